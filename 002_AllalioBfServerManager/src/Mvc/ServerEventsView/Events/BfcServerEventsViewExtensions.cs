@@ -1,0 +1,3 @@
+namespace Allalio.Bf.ServerManager.Mvc.ServerEventsView.Events
+{
+}
