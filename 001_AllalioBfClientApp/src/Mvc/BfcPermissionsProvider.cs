@@ -1,6 +1,5 @@
 using Ninject.Core;
 
-using Allalio.Bf.Client.App.Properties;
 using Allalio.Bf.Client.Connection;
 using Allalio.Bf.Client.Mvc.Controllers;
 using Allalio.Bf.Configuration;

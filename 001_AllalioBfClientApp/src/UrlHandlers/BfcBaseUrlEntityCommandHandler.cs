@@ -113,7 +113,7 @@ namespace Allalio.Bf.Client.App.UrlHandlers
             Assert(detailViewInfo != null, "");
 
             // Opens the form in insert state, which gives a new blank record.
-            detailViewInfo.Show(newState: MvcDetailViewState.InsertRow);
+            detailViewInfo.Show(detailViewState: MvcDetailViewState.InsertRow);
             ViewUpdatingStrategy.UpdateAsync();
         }
     }

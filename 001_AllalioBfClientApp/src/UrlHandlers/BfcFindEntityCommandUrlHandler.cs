@@ -6,7 +6,6 @@ using Ninject.Core;
 using Allalio.Bf.Client.App.Configuration;
 using Allalio.Bf.Client.App.Mvc.Controllers;
 using Allalio.Bf.Client.App.Mvc.Controllers.EntityTemplates;
-using Allalio.Bf.Client.App.Mvc.Templates.Views;
 using Allalio.Bf.Client.Connection;
 using Allalio.Bf.Client.Mvc;
 using Allalio.Bf.Client.Mvc.Common;

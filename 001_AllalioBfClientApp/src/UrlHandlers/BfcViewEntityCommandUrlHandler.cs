@@ -60,7 +60,7 @@ namespace Allalio.Bf.Client.App.UrlHandlers
 			Assert (detailViewInfo != null, "");
 			
 			// The record is opened visible and locked.
-			detailViewInfo.Show (entityId, state: MvcDetailViewState.VisibledAndLocked);
+			detailViewInfo.Show (entityId, detailViewState: MvcDetailViewState.VisibledAndLocked);
 		}
 	}
 }

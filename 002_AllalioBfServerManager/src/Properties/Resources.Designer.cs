@@ -50,7 +50,7 @@ namespace Allalio.Bf.ServerManager.Properties {
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
-        internal static System.Drawing.Bitmap GALVAREL_ServerWizard35 {
+        internal static System.Drawing.Bitmap CQS_ServerWizard35 {
             get {
                 object obj = ResourceManager.GetObject("GALVAREL_ServerWizard35", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));

@@ -116,8 +116,8 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
                     // Shown and enabled only on ordinary entity item views; admin and pivot grid
                     // views are excluded.
                     var isEmntityCommonItemView = View.ViewInfo.IsEntityItemView() &&
-                                                  !(View.ViewInfo is Configuration.Views.AdminView.ICfgAdminView) &&
-                                                  !(View.ViewInfo is Configuration.Views.PivotGridView.ICfgPivotGridView);
+                                                  !(View.ViewInfo is Bf.Configuration.Views.AdminView.ICfgAdminView) &&
+                                                  !(View.ViewInfo is Bf.Configuration.Views.PivotGridView.ICfgPivotGridView);
 
                     UpdateActionEnable(sender, isEmntityCommonItemView);
                     UpdateActionVisible(sender, isEmntityCommonItemView);

@@ -164,7 +164,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
             if (EntityItemInfo == null && UseCommonItemsForEmtptyEntityInfo)
             {
                     properties = 
-                        Configuration.GetEntityItemInfo<Configuration.DataModel.IDBfUser>().FilterItems().ItemsWithBase()
+                        Configuration.GetEntityItemInfo<Bf.Configuration.DataModel.IDBfUser>().FilterItems().ItemsWithBase()
                         .Where(i => baseProperties.Contains(i.Name));
             }
 

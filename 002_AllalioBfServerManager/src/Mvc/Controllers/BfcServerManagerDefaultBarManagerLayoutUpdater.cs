@@ -1,8 +1,6 @@
 using Allalio.Bf.Configuration.Controllers;
 using Allalio.Bf.Configuration.DefaultBarLayout;
 using Allalio.Bf.Server;
-using Allalio.Bf.ServerManager.Client.Configuration.DefaultBarLayout;
-using Allalio.Bf.ServerManager.Client.Mvc.Configuration.DefaultBarLayout;
 using Allalio.Components;
 using Allalio.Configuration;
 using Ninject.Core;
@@ -15,10 +13,6 @@ using Allalio.Bf.Client.Configuration.DefaultBarLayout;
 using Allalio.Bf.Client.Configuration.Controllers;
 using Allalio.Bf.Client.Mvc;
 using Allalio.Bf.Client.Mvc.Controllers;
-using Allalio.Bf.ServerManager.Client.Configuration;
-using Allalio.Bf.ServerManager.Client.Configuration.Controllers;
-using Allalio.Bf.ServerManager.Client.Mvc.Controllers;
-using Allalio.Bf.ServerManager.Client.Mvc.Extentions;
 using Allalio.Bf.ServerManager.Mvc.DatabaseListView;
 using Allalio.Bf.ServerManager.Mvc.MailSettingsView.Events;
 

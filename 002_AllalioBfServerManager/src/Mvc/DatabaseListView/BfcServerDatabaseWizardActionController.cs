@@ -8,7 +8,7 @@ namespace Allalio.Bf.ServerManager.Mvc.DatabaseListView
     using Bf.Configuration;
     using Ninject.Core;
     using DatabaseWizard;
-    using Configuration.Database;
+    using Bf.Configuration.Database;
     using Components.Data;
 
     [MvcController]

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Ninject.Core;
-using Allalio.Bf.Client.App.Mvc.ViewModels;
 using Allalio.Bf.Client.Mvc;
 using Allalio.Bf.Client.Mvc.Actions;
 using Allalio.Bf.Client.Mvc.Controllers;

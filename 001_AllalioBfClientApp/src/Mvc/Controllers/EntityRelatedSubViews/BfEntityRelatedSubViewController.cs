@@ -10,7 +10,6 @@ using Allalio;
 using Allalio.Bf.Client.App.Mvc.Controllers.DetailView;
 using Allalio.Bf.Client.App.Mvc.Controllers.DuplicateEntity;
 using Allalio.Bf.Client.App.Mvc.Controllers.EntityRelatedSubViews;
-using Allalio.Bf.Client.App.Mvc.Views.EntityRelatedSubViews;
 using Allalio.Bf.Client.Connection;
 using Allalio.Bf.Client.Mvc;
 using Allalio.Bf.Client.Mvc.Controllers;

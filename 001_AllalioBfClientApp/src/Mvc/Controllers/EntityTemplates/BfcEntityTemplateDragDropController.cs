@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Allalio.Bf.Client.App.Mvc.Controllers.DuplicateEntity;
-using Allalio.Bf.Client.App.Base;
 using Allalio.Bf.Client.Mvc;
 using Allalio.Bf.Client.Mvc.MvcUtils;
 using Allalio.Bf.Client.Mvc.Controllers;
@@ -22,7 +21,6 @@ using Allalio.Bf.Dtl.Backups;
 using Allalio.Bf.Dtl.Commands.Views.Base;
 using Allalio.Bf.Dtl.Commands.Views.Behaviors;
 using Allalio.Bf.Server.EntityManager.Configuration;
-using Allalio.Bf.Client.App.Properties;
 using Allalio.Components;
 
 using Ninject.Core;

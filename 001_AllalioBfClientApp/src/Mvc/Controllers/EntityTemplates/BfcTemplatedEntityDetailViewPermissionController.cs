@@ -2,7 +2,6 @@ using System;
 
 using Ninject.Core;
 
-using Allalio.Bf.Client.App.Base;
 using Allalio.Bf.Client.Mvc.Controllers.Authorize;
 using Allalio.Bf.Client.Mvc.Controllers.DetailView;
 using Allalio.Bf.Client.Mvc.Views;

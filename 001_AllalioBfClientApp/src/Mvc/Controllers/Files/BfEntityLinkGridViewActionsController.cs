@@ -7,7 +7,6 @@ using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using Ninject.Core;
-using Allalio.Bf.Client.App.Mvc.ViewModels;
 using Allalio.Bf.Client.Connection;
 using Allalio.Bf.Client.DataServices;
 using Allalio.Bf.Client.DataTypeServices.DataNavigation;

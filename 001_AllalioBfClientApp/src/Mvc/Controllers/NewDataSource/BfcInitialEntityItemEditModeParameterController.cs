@@ -1,6 +1,5 @@
 using System;
 using Ninject.Core;
-using Allalio.Bf.Client.App.Mvc.Controllers.Settings;
 using Allalio.Bf.Client.Mvc;
 using Allalio.Bf.Configuration;
 using Allalio.Bf.Dtl.Data;

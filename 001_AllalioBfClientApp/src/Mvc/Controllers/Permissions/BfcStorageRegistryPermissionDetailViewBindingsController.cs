@@ -36,11 +36,7 @@ using Allalio.Bf.Client.Mvc.Controllers;
 using Allalio.Bf.Client.Mvc.Controllers.NewDataSource;
 using Allalio.Bf.Client.Mvc.Controllers.NewDataSource.Linq;
 using Allalio.Bf.Client.App.Mvc.Controllers.Permissions;
-using Allalio.Bf.Client.App.Mvc.UI;
 using Allalio.Bf.Client.Mvc.Controllers.NewDataSource.Infos;
-using Allalio.Bf.Client.App.Mvc.Views.CollectionView;
-using Allalio.Bf.Client.App.Mvc.Controllers.Settings;
-using Allalio.Bf.Client.App.Mvc.Views.DetailView;
 
 using Allalio.Bf.Client.Controllers;
 using Allalio.Bf.Client.Resources;

@@ -9,7 +9,6 @@ using DevExpress.XtraGrid.Views.Base;
 
 using Ninject.Core;
 
-using Allalio.Bf.Client.App.Mvc.Actions;
 using Allalio.Bf.Client.Mvc;
 using Allalio.Bf.Client.Mvc.Actions;
 using Allalio.Bf.Client.Mvc.Controllers;

@@ -1,0 +1,247 @@
+// Stand-in for the maker's framework: the main window (a Form with a menu bar standing in for the ribbon / bars)
+// and the splash form.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Allalio.Bf.Client.Mvc.Actions;
+using Allalio.Bf.Client.Mvc.Host;
+using Allalio.Bf.Client.Mvc.Services;
+using Allalio.Bf.Client.Mvc.Templates;
+
+namespace Allalio.Bf.Client.Mvc.Common
+{
+    /// <summary>The main window: a menu bar with one menu per action category of the shown view, and the view's template.</summary>
+    public class MvcRibbonForm : Form, IMvcFormService
+    {
+        private readonly MenuStrip menu;
+        private MvcTemplateControl templateControl;
+
+        public MvcRibbonForm()
+        {
+            Text = Application.ProductName;
+            Size = new Size(1024, 700);
+            StartPosition = FormStartPosition.CenterScreen;
+            KeyPreview = true;
+            menu = new MenuStrip { Dock = DockStyle.Top };
+            Controls.Add(menu);
+            MainMenuStrip = menu;
+        }
+
+        public Form Form { get { return this; } }
+
+        /// <summary>When set (the default), closing the window closes its view.</summary>
+        public bool CloseViewOnClose { get; set; } = true;
+        public MenuStrip Menu { get { return menu; } }
+        public bool IsMinimized { get { return WindowState == FormWindowState.Minimized; } }
+
+        public event EventHandler WindowClosed;
+        public event Action<MvcWindowMessage> Message;
+
+        public MvcTemplateControl TemplateControl
+        {
+            get { return templateControl; }
+            set
+            {
+                if (templateControl == value) return;
+                if (templateControl != null) Controls.Remove(templateControl);
+                templateControl = value;
+                if (value == null) return;
+                if (value.Parent != null) value.Parent.Controls.Remove(value);
+                value.Dock = DockStyle.Fill;
+                Controls.Add(value);
+                value.BringToFront();
+                var template = value.Template as MvcTemplate;
+                if (template != null)
+                {
+                    template.Services.Add(this);
+                    if (template.View.ViewInfo != null && !string.IsNullOrEmpty(template.View.ViewInfo.Caption)) Text = template.View.ViewInfo.Caption;
+                }
+                BuildMenu();
+            }
+        }
+
+        private IEnumerable<MvcBaseAction> Actions
+        {
+            get
+            {
+                var template = templateControl == null ? null : templateControl.Template as MvcTemplate;
+                return template == null ? Enumerable.Empty<MvcBaseAction>() : template.View.Actions;
+            }
+        }
+
+        /// <summary>One menu per action category, with the actions of the view in it.</summary>
+        public void BuildMenu()
+        {
+            menu.Items.Clear();
+            foreach (var group in Actions.Where(a => (a.Flags & MvcActionFlags.Fake) == 0).GroupBy(a => a.Category ?? "Actions"))
+            {
+                var top = new ToolStripMenuItem(group.Key);
+                foreach (var action in group) top.DropDownItems.Add(MvcActionItems.CreateMenuItem(action));
+                top.DropDownOpening += (o, e) =>
+                {
+                    foreach (ToolStripItem item in top.DropDownItems)
+                    {
+                        var action = (MvcBaseAction)item.Tag;
+                        try { action.DoUpdate(); } catch (Exception ex) { System.Diagnostics.Trace.WriteLine(ex.Message); }
+                        MvcActionItems.Sync(action, item);
+                    }
+                };
+                menu.Items.Add(top);
+            }
+        }
+
+        /// <summary>Makes this form the program's main window.</summary>
+        public void SetupMainForm()
+        {
+            MvcFormService.MainForm = this;
+        }
+
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            if (MvcActionItems.ExecuteShortcut(Actions, keyData)) return true;
+            return base.ProcessCmdKey(ref msg, keyData);
+        }
+
+        protected override void WndProc(ref Message m)
+        {
+            var h = Message;
+            if (h != null) h(new MvcWindowMessage(m));
+            base.WndProc(ref m);
+        }
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            base.OnFormClosed(e);
+            var template = templateControl == null ? null : templateControl.Template as MvcTemplate;
+            if (template != null && CloseViewOnClose) template.View.Publish(MvcEventKeys.WindowClosed, EventArgs.Empty);
+            if (WindowClosed != null) WindowClosed(this, EventArgs.Empty);
+            if (template != null && CloseViewOnClose && !template.View.IsDisposed) template.View.Close(true);
+            if (ReferenceEquals(MvcFormService.MainForm, this)) Application.Exit();
+        }
+
+        private string PositionFile
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Allalio", GetType().Name + "_" + Application.ProductName + ".pos"); }
+        }
+
+        /// <summary>Restores the bounds and state saved by SavePosition.</summary>
+        public void LoadPosition()
+        {
+            try
+            {
+                if (!File.Exists(PositionFile)) return;
+                var parts = File.ReadAllText(PositionFile).Split(';').Select(int.Parse).ToArray();
+                var bounds = new Rectangle(parts[0], parts[1], parts[2], parts[3]);
+                if (!Screen.AllScreens.Any(s => s.WorkingArea.IntersectsWith(bounds))) return;
+                StartPosition = FormStartPosition.Manual;
+                Bounds = bounds;
+                if (parts[4] == (int)FormWindowState.Maximized) WindowState = FormWindowState.Maximized;
+            }
+            catch (Exception ex) { System.Diagnostics.Trace.WriteLine(ex.Message); }
+        }
+
+        public void SavePosition()
+        {
+            try
+            {
+                var b = WindowState == FormWindowState.Normal ? Bounds : RestoreBounds;
+                Directory.CreateDirectory(Path.GetDirectoryName(PositionFile));
+                File.WriteAllText(PositionFile, string.Join(";", b.X, b.Y, b.Width, b.Height, (int)WindowState));
+            }
+            catch (Exception ex) { System.Diagnostics.Trace.WriteLine(ex.Message); }
+        }
+
+        public void SetIconFromImage(Image image)
+        {
+            var bitmap = image as Bitmap;
+            if (bitmap != null) Icon = Icon.FromHandle(bitmap.GetHicon());
+        }
+    }
+
+    /// <summary>The start-up splash: a small borderless form with a text; it also shows wait messages.</summary>
+    public class MvcSplashForm : Form, IMvcWaitPresenter
+    {
+        private static MvcSplashForm instance;
+        private readonly Label label;
+
+        public MvcSplashForm()
+        {
+            FormBorderStyle = FormBorderStyle.None;
+            StartPosition = FormStartPosition.CenterScreen;
+            ShowInTaskbar = false;
+            Size = new Size(360, 120);
+            BackColor = SystemColors.Window;
+            label = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter, Text = Application.ProductName };
+            Controls.Add(label);
+        }
+
+        public static MvcSplashForm Instance
+        {
+            get { return instance == null || instance.IsDisposed ? (instance = new MvcSplashForm()) : instance; }
+        }
+
+        public new void Show()
+        {
+            base.Show();
+            Refresh();
+        }
+
+        /// <summary>Closes and releases the splash; the next Instance is a new form.</summary>
+        public void Destroy()
+        {
+            if (IsDisposed) return;
+            Close();
+            Dispose();
+            if (instance == this) instance = null;
+        }
+
+        public void BeginWait(string text) { SetText(text); }
+        public void UpdateWait(string text, double position) { if (text != null) SetText(text); }
+        public void EndWait() { SetText(Application.ProductName); }
+
+        private void SetText(string text)
+        {
+            if (IsDisposed) return;
+            label.Text = text;
+            if (Visible) label.Refresh();
+        }
+    }
+
+    /// <summary>Runs actions later on the UI thread once the main view is on top.</summary>
+    public static class MvcCheckTopViewIsMainView
+    {
+        public static void BeginInvoke(Action action)
+        {
+            MvcServicesLocator.Post(action);
+        }
+
+        /// <summary>Runs the action on the UI thread once waitWhile returns false (checked while the program is idle).</summary>
+        public static void BeginInvoke(Action action, Func<bool> waitWhile)
+        {
+            if (waitWhile == null || !waitWhile()) { BeginInvoke(action); return; }
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (o, e) =>
+            {
+                if (waitWhile()) return;
+                timer.Stop();
+                timer.Dispose();
+                action();
+            };
+            timer.Start();
+        }
+    }
+
+    public interface IMvcDataRefreshingStrategy
+    {
+        bool RefreshingEnabled { get; }
+    }
+
+    /// <summary>The controller offering the "refresh permissions" action.</summary>
+    public interface IBfcPermissionsUpdateRequestActionConttroller
+    {
+        Allalio.Bf.Client.Mvc.Actions.MvcSimpleAction ActionRefreshPermissions { get; }
+    }
+}

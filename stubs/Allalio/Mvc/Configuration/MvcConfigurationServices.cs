@@ -1,0 +1,142 @@
+// Stand-in for the maker's framework: configuration-side contracts of the host (auto-save, local settings).
+using System;
+using Allalio.Bf;
+using Allalio.Bf.Server.EntityManager.Configuration;
+
+namespace Allalio.Bf.Client.Mvc.Configuration
+{
+    /// <summary>Saves the configuration differences on a timer.</summary>
+    public interface IMvcAutoSaveConfigurationService
+    {
+        int Timeout { get; set; }
+        bool Enabled { get; set; }
+    }
+
+    /// <summary>The default auto-save service: it keeps its values and saves nothing.</summary>
+    public class MvcAutoSaveConfigurationServiceNull : IMvcAutoSaveConfigurationService
+    {
+        public int Timeout { get; set; }
+        public bool Enabled { get; set; }
+    }
+
+    /// <summary>Settings of the program stored on this machine.</summary>
+    public interface IMvcLocalApplicationConfiguration : Allalio.Bf.Client.Configuration.IBfcLocalApplicationSettingsProvider
+    {
+        bool IsInitialized { get; }
+        void SaveDifference();
+    }
+
+    public interface IMvcOptionsSubViewInitializer { }
+    public interface ICfgPrintSettings { }
+    public interface ICfgViewPrintSettings { }
+}
+
+namespace Allalio.Bf.Client.Mvc
+{
+    using Allalio.Bf.Client.AdminView.Controllers.AdminView;
+    using Allalio.Configuration;
+
+    /// <summary>The views configuration of one database, as the client sees it.</summary>
+    public interface IBfcDatabaseClientViewsConfiguration : IAllalioConfiguration, IBfcBaseDatabaseConfiguration
+    {
+        void Reload();
+        /// <summary>The database the configuration belongs to (null until loaded).</summary>
+        Allalio.Bf.Dtl.BfDatabaseFilesMetaData DatabaseInfo { get; }
+        Allalio.Bf.Server.EntityManager.Configuration.ICfgEntityInfo FindEntityInfo(string metaName);
+        Allalio.Bf.Configuration.RibbonBar.BfFavoriteViewItem[] GetFavoriteViews();
+        /// <summary>The localized text of the key (the key itself in the stand-in).</summary>
+        string GetStringValueOrDefault(string key);
+    }
+
+    /// <summary>Searches configuration trees.</summary>
+    public static class MvcConfigurationSearch
+    {
+        /// <summary>The first node of type T below the root (depth first) matching the predicate; null when none.</summary>
+        public static T FindNode<T>(IAllalioConfiguration configuration, System.Func<T, bool> predicate) where T : class
+        {
+            return configuration == null || configuration.Root == null ? null : FindNode(configuration.Root, predicate);
+        }
+
+        public static T FindNode<T>(IAllalioConfigurationNode node, System.Func<T, bool> predicate) where T : class
+        {
+            var t = node as T;
+            if (t != null && predicate(t)) return t;
+            foreach (var child in node.ChildNodes)
+            {
+                var found = FindNode(child, predicate);
+                if (found != null) return found;
+            }
+            return null;
+        }
+    }
+
+    /// <summary>The views configuration of the server's system database.</summary>
+    public interface IBfcSystemDatabaseClientViewsConfiguration : IBfcDatabaseClientViewsConfiguration
+    {
+    }
+
+    /// <summary>
+    /// The client views configuration of one database. Setting CurrentDatabaseId loads it through Loader (the data
+    /// layer sets DefaultLoader); Guid.Empty unloads it.
+    /// </summary>
+    [Ninject.Core.Singleton]
+    public class BfcDatabaseClientViewsConfiguration : AllalioConfiguration, IBfcDatabaseClientViewsConfiguration
+    {
+        private System.Guid currentDatabaseId;
+        private readonly System.Collections.Generic.List<Allalio.Bf.Configuration.RibbonBar.BfFavoriteViewItem> favorites = new System.Collections.Generic.List<Allalio.Bf.Configuration.RibbonBar.BfFavoriteViewItem>();
+
+        /// <summary>Loads a database's configuration into the given one (set by the data layer).</summary>
+        public static System.Action<BfcDatabaseClientViewsConfiguration, System.Guid> DefaultLoader { get; set; }
+
+        public System.Action<BfcDatabaseClientViewsConfiguration, System.Guid> Loader { get; set; }
+
+        public System.Guid CurrentDatabaseId
+        {
+            get { return currentDatabaseId; }
+            set
+            {
+                if (currentDatabaseId == value) return;
+                currentDatabaseId = value;
+                if (value == System.Guid.Empty) Unload(); else Reload();
+            }
+        }
+
+        public bool IsInitialized { get; private set; }
+        public Allalio.Bf.Dtl.BfDatabaseFilesMetaData DatabaseInfo { get; set; }
+
+        /// <summary>The favourite views of the user (filled by the loader / the options).</summary>
+        public System.Collections.Generic.IList<Allalio.Bf.Configuration.RibbonBar.BfFavoriteViewItem> FavoriteViews { get { return favorites; } }
+
+        public void Unload()
+        {
+            Clear();
+            favorites.Clear();
+            DatabaseInfo = null;
+            IsInitialized = false;
+        }
+
+        public void Reload()
+        {
+            Unload();
+            if (currentDatabaseId == System.Guid.Empty) return;
+            var loader = Loader ?? DefaultLoader;
+            if (loader != null) loader(this, currentDatabaseId);
+            IsInitialized = true;
+        }
+
+        public Allalio.Bf.Server.EntityManager.Configuration.ICfgEntityInfo FindEntityInfo(string metaName)
+        {
+            return this.FindEntityInfoByMetaName(metaName, false);
+        }
+
+        public Allalio.Bf.Configuration.RibbonBar.BfFavoriteViewItem[] GetFavoriteViews() { return favorites.ToArray(); }
+
+        public string GetStringValueOrDefault(string key) { return key; }
+    }
+
+    /// <summary>The client views configuration of the server's system database.</summary>
+    [Ninject.Core.Singleton]
+    public class BfcSystemDatabaseClientViewsConfiguration : BfcDatabaseClientViewsConfiguration, IBfcSystemDatabaseClientViewsConfiguration
+    {
+    }
+}

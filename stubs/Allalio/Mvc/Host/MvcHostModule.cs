@@ -1,0 +1,28 @@
+// Stand-in for the maker's framework: the kernel bindings of the host services; modules loaded later may bind
+// the same services again to replace them.
+using Allalio.Bf.Client.Mvc.Configuration;
+using Allalio.Bf.Client.Mvc.Services;
+using Allalio.Bf.Client.Mvc.Templates;
+using Ninject.Core;
+
+namespace Allalio.Bf.Client.Mvc.Host
+{
+    public class MvcHostModule : StandardModule
+    {
+        public override void Load()
+        {
+            MvcServicesLocator.CaptureUiThread();
+            Bind<IMvcViewCreatingStrategy>().To<MvcViewCreatingStrategy>();
+            Bind<IMvcViewUpdatingStrategy>().To<MvcViewUpdatingStrategy>();
+            Bind<IMvcViewSpaceManager>().To<MvcViewSpaceManager>();
+            Bind<IMvcModuleManager>().To<MvcModuleManager>();
+            Bind<IMvcMessagingService>().To<MvcMessagingService>();
+            Bind<IMvcTimerManager>().To<MvcTimerManager>();
+            Bind<IMvcNotifyIconService>().To<MvcNotifyIconService>();
+            Bind<IMvcAutoSaveConfigurationService>().To<MvcAutoSaveConfigurationServiceNull>();
+            Bind<IMvcEditorProvider>().To<MvcDefaultEditorProvider>();
+            Bind<IBfcDatabaseClientViewsConfiguration>().To<BfcDatabaseClientViewsConfiguration>();
+            Bind<IBfcSystemDatabaseClientViewsConfiguration>().To<BfcSystemDatabaseClientViewsConfiguration>();
+        }
+    }
+}

@@ -1,0 +1,649 @@
+// Stand-in for the maker's framework: grid views (DataGridView), tree views (TreeView), the admin view (tree on
+// the left, the selected node's view on the right) and detail views (a panel of labelled editors).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Windows.Forms;
+using Allalio.Bf.Client.Mvc.Views;
+using Allalio.Bf.Client.Mvc.Views.DetailView;
+using Allalio.Bf.Client.Mvc.Views.GridView;
+using Allalio.Bf.Client.Mvc.Views.TreeView;
+using Allalio.Bf.Configuration;
+using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Views.Grid;
+using DevExpress.XtraTreeList;
+using DevExpress.XtraTreeList.Nodes;
+using DevExpress.XtraEditors;
+using DevExpress.XtraEditors.Controls;
+using DevExpress.XtraEditors.Repository;
+using Ninject.Core;
+
+namespace Allalio.Bf.Client.Mvc.Host
+{
+    /// <summary>Common part of grid and tree views: focus, selection and key lookup over the rows.</summary>
+    public abstract class MvcTableViewBase : MvcBaseView, IMvcTableView, IMvcViewHitTestSupport
+    {
+        protected MvcTableViewBase(ICfgView viewInfo, IKernel kernel, MvcViewKind kind) : base(viewInfo, kernel, kind) { }
+
+        public event EventHandler FocusChanged;
+
+        protected void RaiseFocusChanged()
+        {
+            if (FocusChanged != null) FocusChanged(this, EventArgs.Empty);
+            Publish(MvcEventKeys.DataObjectFocused, EventArgs.Empty);
+        }
+
+        public abstract object GetFocusedDataObject();
+        public abstract object[] GetSelectedDataObjects();
+        public abstract void SetFocus(object keyValue);
+        public abstract bool IsItem(int x, int y);
+        public abstract object GetDataObject(int x, int y);
+
+        public PropertyDescriptorCollection PropertyDescriptors
+        {
+            get
+            {
+                var list = Rows as ITypedList;
+                if (list != null) return list.GetItemProperties(null);
+                var first = Rows.Cast<object>().FirstOrDefault();
+                return first == null ? new PropertyDescriptorCollection(new PropertyDescriptor[0]) : TypeDescriptor.GetProperties(first);
+            }
+        }
+
+        public bool HasFocusedValue() { return GetFocusedDataObject() != null; }
+        public T GetFocusedKeyValue<T>() { return Convert<T>(KeyOf(GetFocusedDataObject())); }
+        public T GetFocusedValue<T>(string propertyName) { return Convert<T>(ValueOf(GetFocusedDataObject(), propertyName)); }
+        public int GetSelectedCount() { return GetSelectedDataObjects().Length; }
+        public bool HasSelectedValues() { return GetSelectedDataObjects().Length > 0; }
+        public IEnumerable<T> GetSelectedKeyValues<T>() { return GetSelectedDataObjects().Select(r => Convert<T>(KeyOf(r))).ToList(); }
+        public IEnumerable<T> GetSelectedValues<T>(string propertyName) { return GetSelectedDataObjects().Select(r => Convert<T>(ValueOf(r, propertyName))).ToList(); }
+
+        public object GetDataObject(int rowHandle)
+        {
+            var rows = Rows;
+            return rowHandle >= 0 && rowHandle < rows.Count ? rows[rowHandle] : null;
+        }
+
+        public object GetDataObjectByKey(object keyValue)
+        {
+            return Rows.Cast<object>().FirstOrDefault(r => Equals(KeyOf(r), keyValue));
+        }
+
+        public virtual void MakeFocusedVisible() { }
+
+        public void SetFocuseWithSelect(object keyValue)
+        {
+            SetFocus(keyValue);
+            SetSelection(new[] { keyValue });
+        }
+
+        /// <summary>The user's filter of the view (applied by the data source controllers).</summary>
+        public DevExpress.Data.Filtering.CriteriaOperator ViewUserFilter { get; private set; }
+
+        public void SetViewUserFilter(DevExpress.Data.Filtering.CriteriaOperator filter, bool addToHistory = false)
+        {
+            ViewUserFilter = filter;
+            RefreshData();
+        }
+
+        public virtual string FindHitItemName(int x, int y) { return null; }
+
+        public void SetViewUserFilterWithHystoryUpdate(DevExpress.Data.Filtering.CriteriaOperator filter, bool refresh)
+        {
+            ViewUserFilter = filter;
+            if (refresh) RefreshData();
+        }
+
+        public DevExpress.Data.Filtering.CriteriaOperator CalcViewUserFilter() { return ViewUserFilter; }
+
+        /// <summary>Focuses the given data object.</summary>
+        public void SetFocusObject(object dataObject) { SetFocus(KeyOf(dataObject)); }
+
+        /// <summary>Selects the given data objects.</summary>
+        public void SetSelectionObjects(IEnumerable<object> dataObjects)
+        {
+            SetSelection((dataObjects ?? new object[0]).Select(KeyOf).ToList());
+        }
+
+        public abstract void SetSelection(IEnumerable keys);
+    }
+
+    /// <summary>A grid view shown by a GridControl (a DataGridView) with its GridView.</summary>
+    public class MvcGridViewBase : MvcTableViewBase
+    {
+        private GridControl grid;
+        private GridView gridView;
+
+        public MvcGridViewBase(ICfgView viewInfo, IKernel kernel) : base(viewInfo, kernel, MvcViewKind.Grid) { }
+
+        public GridControl Grid { get { var c = Control; return grid; } }
+        public GridView ControlGridView { get { var c = Control; return gridView; } }
+
+        protected override Control CreateControl()
+        {
+            grid = new GridControl { Dock = DockStyle.Fill };
+            gridView = new GridView(grid);
+            grid.MainView = gridView;
+            gridView.OptionsBehavior.Editable = false;
+            gridView.OptionsSelection.MultiSelect = true;
+            gridView.FocusedRowChanged += (o, e) => RaiseFocusChanged();
+            gridView.RowCellStyle += (o, e) => Publish(MvcEventKeys.RowCellStyle, e);
+            grid.SelectionChanged += (o, e) => Publish(MvcEventKeys.ViewSelectionChanged, EventArgs.Empty);
+            grid.MouseClick += (o, e) => Publish(MvcEventKeys.MouseClick, e);
+            grid.MouseDoubleClick += (o, e) => { if (IsItem(e.X, e.Y)) Publish(MvcEventKeys.MouseDoubleClick, e); };
+            grid.KeyDown += (o, e) => Publish(MvcEventKeys.ProcessKey, e);
+            return grid;
+        }
+
+        protected override void OnDataSourceChanged()
+        {
+            var c = Control;
+            if (!ReferenceEquals(grid.DataSource, DataSource)) grid.DataSource = DataSource;
+            else gridView.RefreshData();
+        }
+
+        public override object GetFocusedDataObject()
+        {
+            var c = Control;
+            return gridView.GetRow(gridView.FocusedRowHandle);
+        }
+
+        public override object[] GetSelectedDataObjects()
+        {
+            var c = Control;
+            return gridView.GetSelectedRows().Select(h => gridView.GetRow(h)).Where(r => r != null).ToArray();
+        }
+
+        private int HandleOf(object keyValue)
+        {
+            var rows = Rows;
+            for (int i = 0; i < rows.Count; i++)
+                if (Equals(KeyOf(rows[i]), keyValue)) return i;
+            return GridControl.InvalidRowHandle;
+        }
+
+        public override void SetFocus(object keyValue)
+        {
+            var c = Control;
+            var handle = HandleOf(keyValue);
+            if (handle == GridControl.InvalidRowHandle) return;
+            gridView.ClearSelection();
+            gridView.FocusedRowHandle = handle;
+            gridView.SelectRow(handle);
+        }
+
+        public override void SetSelection(IEnumerable keys)
+        {
+            var c = Control;
+            gridView.ClearSelection();
+            foreach (var key in (keys ?? new object[0]).Cast<object>())
+            {
+                var handle = HandleOf(key);
+                if (handle != GridControl.InvalidRowHandle) gridView.SelectRow(handle);
+            }
+        }
+
+        public override void MakeFocusedVisible()
+        {
+            var c = Control;
+            if (grid.CurrentCell != null) grid.FirstDisplayedScrollingRowIndex = grid.CurrentCell.RowIndex;
+        }
+
+        public int RowHandleAt(int x, int y)
+        {
+            var c = Control;
+            var hit = gridView.CalcHitInfo(x, y);
+            return hit.InRow ? hit.RowHandle : GridControl.InvalidRowHandle;
+        }
+
+        public override bool IsItem(int x, int y) { return RowHandleAt(x, y) >= 0; }
+
+        public override string FindHitItemName(int x, int y)
+        {
+            var c = Control;
+            var hit = gridView.CalcHitInfo(x, y);
+            return hit.Column == null ? null : hit.Column.FieldName;
+        }
+
+        public int GetGridRowHandle(object keyValue) { return HandleOf(keyValue); }
+
+
+        public override object GetDataObject(int x, int y) { var h = RowHandleAt(x, y); return h >= 0 ? gridView.GetRow(h) : null; }
+        public bool IsEmptySpace(int x, int y) { return RowHandleAt(x, y) == GridControl.InvalidRowHandle; }
+
+        public bool CanPrev(object dataObject) { return Rows.IndexOf(dataObject) > 0; }
+        public bool CanNext(object dataObject) { var i = Rows.IndexOf(dataObject); return i >= 0 && i < Rows.Count - 1; }
+        public object GetPrevObject(object dataObject) { return CanPrev(dataObject) ? Rows[Rows.IndexOf(dataObject) - 1] : null; }
+        public object GetNextObject(object dataObject) { return CanNext(dataObject) ? Rows[Rows.IndexOf(dataObject) + 1] : null; }
+
+        /// <summary>A click on the check-box column of the property toggles it for the focused / selected rows.</summary>
+        public void ProcessCheckBox_MouseClick<T>(MouseEventArgs e, Expression<Func<T, bool>> property, Action<T, T[]> check) where T : class
+        {
+            ProcessCheckBox_MouseClick(e, property, check, false, true, null);
+        }
+
+        public bool ProcessCheckBox_MouseClick<T>(MouseEventArgs e, Expression<Func<T, bool>> property, Action<T, T[]> check, bool onlyFocused, bool handled, Action<T> after) where T : class
+        {
+            var c = Control;
+            var hit = gridView.CalcHitInfo(e.X, e.Y);
+            var member = (property.Body as UnaryExpression == null ? property.Body : ((UnaryExpression)property.Body).Operand) as MemberExpression;
+            if (!hit.InRow || hit.Column == null || member == null || hit.Column.FieldName != member.Member.Name) return false;
+            var row = gridView.GetRow(hit.RowHandle) as T;
+            if (row == null) return false;
+            check(row, onlyFocused ? new[] { row } : GetSelectedDataObjects().OfType<T>().ToArray());
+            if (after != null) after(row);
+            gridView.RefreshData();
+            return handled;
+        }
+
+        public void ProcessCheckBox_ProcessKey<T>(KeyEventArgs e, Action<T, T[]> check) where T : class { ProcessCheckBox_ProcessKey(e, check, true); }
+
+        public void ProcessCheckBoxClick<T>(int x, int y, string propertyName, Action<T, T[]> check, bool handled) where T : class
+        {
+            var c = Control;
+            var hit = gridView.CalcHitInfo(x, y);
+            if (!hit.InRow || hit.Column == null || hit.Column.FieldName != propertyName) return;
+            var row = gridView.GetRow(hit.RowHandle) as T;
+            if (row != null) check(row, GetSelectedDataObjects().OfType<T>().ToArray());
+            gridView.RefreshData();
+        }
+
+        /// <summary>Space toggles the focused row.</summary>
+        public void ProcessCheckBox_ProcessKey<T>(KeyEventArgs e, Action<T, T[]> check, bool handled) where T : class
+        {
+            if (e.KeyCode != Keys.Space || e.Modifiers != Keys.None) return;
+            var row = GetFocusedDataObject() as T;
+            if (row == null) return;
+            check(row, GetSelectedDataObjects().OfType<T>().ToArray());
+            e.Handled = handled;
+            ControlGridView.RefreshData();
+        }
+
+        protected override void OnDataRefreshed() { if (gridView != null) gridView.RefreshData(); }
+    }
+
+    /// <summary>A tree view shown by a TreeList (a TreeView); rows are linked by key and parent key properties.</summary>
+    public class MvcTreeViewBase : MvcTableViewBase, IMvcTreeView
+    {
+        private TreeList tree;
+
+        public MvcTreeViewBase(ICfgView viewInfo, IKernel kernel, MvcViewKind kind = MvcViewKind.Tree) : base(viewInfo, kernel, kind) { }
+
+        public bool HideSortMarker { get; set; }
+        public TreeList TreeListControl { get { var c = Control; return tree; } }
+
+        protected override Control CreateControl()
+        {
+            tree = new TreeList { Dock = DockStyle.Fill, KeyFieldName = "Id", ParentFieldName = "ParentId" };
+            tree.OptionsBehavior.Editable = false;
+            tree.FocusedNodeChanged += (o, e) => RaiseFocusChanged();
+            tree.MouseClick += (o, e) => Publish(MvcEventKeys.MouseClick, e);
+            tree.MouseDoubleClick += (o, e) => Publish(MvcEventKeys.MouseDoubleClick, e);
+            tree.KeyDown += (o, e) => Publish(MvcEventKeys.ProcessKey, e);
+            return tree;
+        }
+
+        protected override void OnDataSourceChanged()
+        {
+            var c = Control;
+            if (!ReferenceEquals(tree.DataSource, DataSource)) tree.DataSource = DataSource;
+            else tree.RefreshDataSource();
+            if (tree.FocusedNode == null && tree.Nodes.Count > 0)
+            {
+                foreach (var node in tree.AllNodes().ToList())
+                {
+                    var expanded = TypeDescriptor.GetProperties(tree.GetDataRecordByNode(node) ?? new object())["Expanded"];
+                    if (expanded == null || Equals(expanded.GetValue(tree.GetDataRecordByNode(node)), true)) node.Expanded = true;
+                }
+                tree.FocusedNode = tree.Nodes.First();
+            }
+        }
+
+        public TreeListNode GetNodeByKey(object key) { var c = Control; return key == null ? null : tree.FindNodeByKeyID(key); }
+        public object GetDataRowByNode(TreeListNode node) { var c = Control; return tree.GetDataRecordByNode(node); }
+        public object GetDataObject(TreeListNode node) { return GetDataRowByNode(node); }
+        public object GetKeyValueForNode(TreeListNode node) { return KeyOf(GetDataRowByNode(node)); }
+
+        public object[] FilterDuplicateChilds(object[] keys)
+        {
+            var set = new HashSet<object>(keys ?? new object[0]);
+            return (keys ?? new object[0]).Where(k =>
+            {
+                var node = GetNodeByKey(k);
+                for (var p = node == null ? null : node.ParentNode; p != null; p = p.ParentNode)
+                    if (set.Contains(GetKeyValueForNode(p))) return false;
+                return true;
+            }).ToArray();
+        }
+
+        public override object GetFocusedDataObject() { var c = Control; return tree.GetDataRecordByNode(tree.FocusedNode); }
+
+        public override object[] GetSelectedDataObjects()
+        {
+            var c = Control;
+            var selected = tree.Selection.Select(n => tree.GetDataRecordByNode(n)).Where(r => r != null).ToArray();
+            if (selected.Length > 0) return selected;
+            var f = GetFocusedDataObject();
+            return f == null ? new object[0] : new[] { f };
+        }
+
+        public override void SetFocus(object keyValue)
+        {
+            var node = GetNodeByKey(keyValue);
+            if (node != null) tree.FocusedNode = node;
+        }
+
+        public override void SetSelection(IEnumerable keys)
+        {
+            var c = Control;
+            tree.Selection.Clear();
+            foreach (var key in (keys ?? new object[0]).Cast<object>())
+            {
+                var node = GetNodeByKey(key);
+                if (node != null) tree.Selection.Add(node);
+            }
+        }
+
+        public override void MakeFocusedVisible() { var c = Control; if (tree.FocusedNode != null) tree.FocusedNode.EnsureVisible(); }
+
+        public override bool IsItem(int x, int y) { var c = Control; return tree.GetNodeAt(x, y) != null; }
+
+        public override object GetDataObject(int x, int y) { var c = Control; return tree.GetDataRecordByNode(tree.GetNodeAt(x, y) as TreeListNode); }
+
+        public bool IsQuickFilterButton(int x, int y) { return false; }
+    }
+
+    /// <summary>The admin view: the tree on the left, the view of the selected node on the right.</summary>
+    public class MvcAdminViewBase : MvcTreeViewBase, Allalio.Bf.Client.AdminView.Controllers.AdminView.IBfcAdminRightViewHost
+    {
+        private SplitContainer split;
+        private Panel rightPanel;
+        private Label rightText;
+
+        public MvcAdminViewBase(ICfgView viewInfo, IKernel kernel) : base(viewInfo, kernel, MvcViewKind.Admin) { }
+
+        /// <summary>The right-hand area; the view of the selected node is placed here.</summary>
+        public Panel RightPanel { get { var c = Control; return rightPanel; } }
+
+        /// <summary>The view currently shown on the right.</summary>
+        public IMvcBaseView RightView { get; private set; }
+
+        protected override IEnumerable<IMvcBaseView> ChildViews { get { return RightView == null ? new IMvcBaseView[0] : new[] { RightView }; } }
+
+        protected override Control CreateControl()
+        {
+            var treeControl = base.CreateControl();
+            split = new SplitContainer { Dock = DockStyle.Fill, FixedPanel = FixedPanel.Panel1 };
+            var sized = false;
+            split.SizeChanged += (o, e) =>
+            {
+                if (sized || split.Width < 400) return;
+                sized = true;
+                split.SplitterDistance = 280;
+            };
+            split.Panel1.Controls.Add(treeControl);
+            rightPanel = new Panel { Dock = DockStyle.Fill };
+            rightText = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter, Visible = false };
+            split.Panel2.Controls.Add(rightPanel);
+            split.Panel2.Controls.Add(rightText);
+            return split;
+        }
+
+        /// <summary>Shows a text instead of the right-hand view (null shows the view again).</summary>
+        public void ShowRightText(string text)
+        {
+            var c = Control;
+            rightText.Text = text ?? string.Empty;
+            rightText.Visible = text != null;
+            rightPanel.Visible = text == null;
+            if (text != null) rightText.BringToFront();
+        }
+
+        /// <summary>Creates and shows on the right the view of info (or the view named viewName); both null clears the area.</summary>
+        public IMvcBaseView ShowRightView(Allalio.Bf.Configuration.LoggerView.BfRightViewInfo info, string viewName)
+        {
+            var viewInfo = ViewInfoOf(info) ?? FindViewByName(viewName);
+            if (viewInfo == null) { ShowRightView((IMvcBaseView)null); return null; }
+            var strategy = Kernel.Get<IMvcViewCreatingStrategy>() as Allalio.Bf.Client.Mvc.Templates.MvcViewCreatingStrategy;
+            if (strategy == null) return null;
+            var view = strategy.Build(viewInfo, Allalio.Bf.Client.Mvc.Templates.MvcGeneralTemplateComponents.Control, this, string.Empty, null);
+            view.ParentView = this;
+            ShowRightView(view);
+            return view;
+        }
+
+        private static ICfgView ViewInfoOf(object info)
+        {
+            if (info == null) return null;
+            var direct = info as ICfgView;
+            if (direct != null) return direct;
+            foreach (var p in info.GetType().GetProperties())
+                if (typeof(ICfgView).IsAssignableFrom(p.PropertyType) && p.GetIndexParameters().Length == 0)
+                    return p.GetValue(info, null) as ICfgView;
+            return null;
+        }
+
+        /// <summary>A view by name: in this view's configuration, else in the database configurations of the kernel.</summary>
+        private ICfgView FindViewByName(string viewName)
+        {
+            if (string.IsNullOrEmpty(viewName)) return null;
+            var found = Allalio.Bf.Client.Mvc.Templates.MvcViewCreatingStrategy.FindView(ViewInfo, viewName);
+            if (found != null) return found;
+            foreach (var type in new[] { typeof(IBfcSystemDatabaseClientViewsConfiguration), typeof(IBfcDatabaseClientViewsConfiguration) })
+            {
+                if (!Kernel.HasBinding(type)) continue;
+                var configuration = Kernel.Get(type) as Allalio.Configuration.IAllalioConfiguration;
+                found = MvcConfigurationSearch.FindNode<ICfgView>(configuration, v => v.ViewName == viewName);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        /// <summary>Shows a view (its template control) in the right-hand area, closing the previous one.</summary>
+        public void ShowRightView(IMvcBaseView view)
+        {
+            var c = Control;
+            if (ReferenceEquals(RightView, view)) return;
+            var old = RightView as MvcBaseView;
+            RightView = view;
+            rightPanel.Controls.Clear();
+            if (old != null && !old.IsDisposed) old.Close(true);
+            var template = view == null ? null : view.Template as MvcTemplate;
+            if (template == null) return;
+            template.TemplateControl.Dock = DockStyle.Fill;
+            rightPanel.Controls.Add(template.TemplateControl);
+            ((MvcBaseView)view).Activate();
+        }
+    }
+
+    /// <summary>A detail view: one data object edited by labelled editors (the editors of the stand-in controls).</summary>
+    public class MvcDetailViewBase : MvcBaseView, IMvcDetailView, IMvcDataObjectTrackingService,
+        Allalio.Bf.Client.Mvc.Views.Templates.MessageBroker.IMvcSubViewSupport, Allalio.Bf.Client.Mvc.Controls.IMvcViewItemsSupport
+    {
+        private Panel panel;
+        private DevExpress.XtraLayout.LayoutControl layout;
+        private bool readOnly;
+        private Allalio.Components.DataObjectTracker.AllalioDataObjectTracker tracker;
+        private readonly List<IMvcBaseView> subViews = new List<IMvcBaseView>();
+        private readonly Dictionary<string, BaseEdit> editors = new Dictionary<string, BaseEdit>();
+        private readonly List<Tuple<ICfgRepositoryItem, EditorButton, Action<BaseEdit, ICfgRepositoryItem>>> buttons = new List<Tuple<ICfgRepositoryItem, EditorButton, Action<BaseEdit, ICfgRepositoryItem>>>();
+
+        public MvcDetailViewBase(ICfgView viewInfo, IKernel kernel) : base(viewInfo, kernel, MvcViewKind.Detail) { }
+
+        /// <summary>Tracks the changes of the edited data row.</summary>
+        public Allalio.Components.DataObjectTracker.AllalioDataObjectTracker Tracker
+        {
+            get
+            {
+                if (tracker != null) return tracker;
+                tracker = new Allalio.Components.DataObjectTracker.AllalioDataObjectTracker();
+                tracker.PropertyChanged += (o, e) => Publish(MvcEventKeys.DataObjectTrackingPropertyChanged, e);
+                tracker.ListChanged += (o, e) => Publish(MvcEventKeys.DataObjectTrackingListChanged, e);
+                if (DataRow != null) tracker.Add(DataRow);
+                return tracker;
+            }
+        }
+
+        public object DataRow { get { var raw = RawDataSource; var list = raw as IList; return list != null ? (list.Count > 0 ? list[0] : null) : raw; } }
+        public IEnumerable<IMvcBaseView> SubViews { get { return subViews; } }
+        public IList<IMvcBaseView> SubViewList { get { return subViews; } }
+        protected override IEnumerable<IMvcBaseView> ChildViews { get { return subViews; } }
+
+        /// <summary>While set, the editors do not change the data row.</summary>
+        public bool ReadOnly
+        {
+            get { return readOnly; }
+            set { readOnly = value; foreach (var e in editors.Values) e.Properties.ReadOnly = value; }
+        }
+
+        protected override Control CreateControl()
+        {
+            panel = new Panel { Dock = DockStyle.Fill, AutoScroll = true, Padding = new Padding(8) };
+            layout = new DevExpress.XtraLayout.LayoutControl { Dock = DockStyle.Fill };
+            panel.Controls.Add(layout);
+            return panel;
+        }
+
+        public DevExpress.XtraLayout.LayoutControl LayoutControl { get { var c = Control; return layout; } }
+
+        public bool IsCustomizationFormOpen() { return false; }
+
+        protected override void OnDataSourceChanged()
+        {
+            if (tracker != null)
+            {
+                tracker.Clear();
+                if (DataRow != null) tracker.Add(DataRow);
+            }
+            BuildEditors();
+        }
+
+        /// <summary>The editor of a property of the data row (null when none).</summary>
+        public BaseEdit FindEditor(string propertyName)
+        {
+            BaseEdit e;
+            return propertyName != null && editors.TryGetValue(propertyName, out e) ? e : null;
+        }
+
+        public RepositoryItem FindRepositoryItem(ICfgRepositoryItem itemInfo)
+        {
+            var e = itemInfo == null ? null : FindEditor(itemInfo.Name);
+            return e == null ? null : e.Properties;
+        }
+
+        public EditorButton DefineEditorButton(ICfgRepositoryItem item, string tag, ButtonPredefines kind, Action<EditorButton> init, Action<BaseEdit, ICfgRepositoryItem> click)
+        {
+            var button = new EditorButton(kind) { Tag = tag };
+            if (init != null) init(button);
+            buttons.Add(Tuple.Create(item, button, click));
+            if (DataRow != null) BuildEditors();
+            return button;
+        }
+
+        /// <summary>One label and one editor per browsable property of the data row, bound to it.</summary>
+        public void BuildEditors()
+        {
+            var c = Control;
+            panel.SuspendLayout();
+            panel.Controls.Clear();
+            layout = new DevExpress.XtraLayout.LayoutControl { Dock = DockStyle.Fill };
+            editors.Clear();
+            var row = DataRow;
+            if (row != null)
+            {
+                layout.BeginUpdate();
+                foreach (PropertyDescriptor p in TypeDescriptor.GetProperties(row))
+                {
+                    if (!p.IsBrowsable) continue;
+                    var editor = CreateEditor(p, row, buttons.Where(b => b.Item1 != null && b.Item1.Name == p.Name).ToList());
+                    if (editor == null) continue;
+                    editor.Name = p.Name;
+                    if (readOnly) editor.Properties.ReadOnly = true;
+                    editors[p.Name] = editor;
+                    layout.Controls.Add(editor);
+                    layout.Root.AddItem(p.DisplayName, editor);
+                }
+                layout.EndUpdate();
+            }
+            panel.Controls.Add(layout);
+            panel.ResumeLayout();
+            ApplyControlBindings();
+            Publish(MvcEventKeys.View_ControlsCreated, EventArgs.Empty);
+        }
+
+        /// <summary>Sets the editor properties the controllers' control bindings name (ReadOnly, PasswordChar, Visible, DataSource ...).</summary>
+        public void ApplyControlBindings()
+        {
+            foreach (var provider in Controllers.OfType<Allalio.Bf.Client.Mvc.Controllers.IMvcControlBindingsProvider>())
+            {
+                IEnumerable<Allalio.Bf.Client.Mvc.Controllers.MvcViewControlBinding> bindings;
+                try { bindings = provider.ControlBindings.ToList(); }
+                catch (Exception ex) { System.Diagnostics.Trace.WriteLine(ex.ToString()); continue; }
+                foreach (var b in bindings)
+                {
+                    var editor = FindEditor(b.ControlName);
+                    if (editor == null) continue;
+                    object target = editor;
+                    var property = editor.GetType().GetProperty(b.ControlProperty ?? string.Empty);
+                    if (property == null || !property.CanWrite)
+                    {
+                        target = editor.Properties;
+                        property = editor.Properties.GetType().GetProperty(b.ControlProperty ?? string.Empty);
+                    }
+                    if (property == null || !property.CanWrite) continue;
+                    try
+                    {
+                        var value = b.GetValue();
+                        if (value != null && !property.PropertyType.IsInstanceOfType(value))
+                            value = System.Convert.ChangeType(value, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType);
+                        property.SetValue(target, value, null);
+                    }
+                    catch (Exception ex) { System.Diagnostics.Trace.WriteLine(ex.Message); }
+                }
+            }
+        }
+
+        private static BaseEdit CreateEditor(PropertyDescriptor p, object row, List<Tuple<ICfgRepositoryItem, EditorButton, Action<BaseEdit, ICfgRepositoryItem>>> extraButtons)
+        {
+            var type = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
+            BaseEdit editor;
+            if (type == typeof(bool)) editor = new CheckEdit();
+            else if (type == typeof(int) || type == typeof(long) || type == typeof(decimal) || type == typeof(short) || type == typeof(double)) editor = new SpinEdit();
+            else if (type.IsEnum)
+            {
+                var combo = new ComboBoxEdit();
+                foreach (var v in Enum.GetValues(type)) combo.Properties.Items.Add(v);
+                editor = combo;
+            }
+            else if (type == typeof(string) || type == typeof(Guid) || type == typeof(DateTime) || type.IsPrimitive)
+            {
+                if (extraButtons.Count > 0)
+                {
+                    var buttonEdit = new ButtonEdit();
+                    buttonEdit.Properties.Buttons.Clear();
+                    foreach (var b in extraButtons) buttonEdit.Properties.Buttons.Add(b.Item2);
+                    buttonEdit.ButtonClick += (o, e) =>
+                    {
+                        var def = extraButtons.FirstOrDefault(b => b.Item2 == e.Button);
+                        if (def != null && def.Item3 != null) def.Item3(buttonEdit, def.Item1);
+                    };
+                    editor = buttonEdit;
+                }
+                else editor = new TextEdit();
+            }
+            else return null;
+            editor.Properties.ReadOnly = p.IsReadOnly;
+            try
+            {
+                editor.DataBindings.Add("EditValue", row, p.Name, true,
+                    p.IsReadOnly ? DataSourceUpdateMode.Never : DataSourceUpdateMode.OnPropertyChanged);
+            }
+            catch (ArgumentException) { }
+            return editor;
+        }
+    }
+}

@@ -1,0 +1,328 @@
+// Stand-in for the maker's framework: a view's template: the control holding a toolbar with the view's actions,
+// the view control and the text shown instead of the view; it opens the window the view is shown in.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using Allalio.Bf.Client.Mvc.Actions;
+using Allalio.Bf.Client.Mvc.Common;
+using Allalio.Bf.Client.Mvc.Templates;
+using Allalio.Bf.Client.Mvc.Views;
+
+namespace Allalio.Bf.Client.Mvc.Host
+{
+    public class MvcTemplate : IMvcTemplate, IMvcUnderControlTextService, IMvcPopupMenuService
+    {
+        private readonly MvcTemplateServices services = new MvcTemplateServices();
+        private readonly Dictionary<string, Tuple<bool, int, string>> underControlItems = new Dictionary<string, Tuple<bool, int, string>>();
+        private readonly Label underControlText;
+        private readonly MvcActionBar toolbar;
+        private Form ownForm;
+
+        public MvcTemplate(MvcBaseView view, MvcGeneralTemplateComponents context)
+        {
+            View = view;
+            TemplateContext = context;
+            view.Template = this;
+            TemplateControl = new MvcTemplateControl { Template = this, Dock = DockStyle.Fill, Name = view.ViewName };
+            underControlText = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter, Visible = false, AutoSize = false };
+            toolbar = new MvcActionBar(view);
+            TemplateControl.Controls.Add(view.Control);
+            TemplateControl.Controls.Add(underControlText);
+            TemplateControl.Controls.Add(toolbar.Strip);
+            view.Control.Dock = DockStyle.Fill;
+            view.Control.BringToFront();
+            services.Add(this);
+            if (view is MvcAdminViewBase) services.Add(view);
+            if ((context & (MvcGeneralTemplateComponents.Form | MvcGeneralTemplateComponents.IntegratedAdminGrid)) != 0) services.Add(new MvcAdditionalViewService(this));
+            SetupPopupMenu();
+        }
+
+        public MvcBaseView View { get; private set; }
+        IMvcBaseView IMvcTemplate.View { get { return View; } }
+        public MvcTemplateServices Services { get { return services; } }
+        public MvcGeneralTemplateComponents TemplateContext { get; private set; }
+        public MvcTemplateControl TemplateControl { get; private set; }
+        public MvcActionBar Toolbar { get { return toolbar; } }
+        public IMvcFormService FormService { get { return services.Service<IMvcFormService>(); } }
+
+        private ContextMenuStrip popupMenu;
+
+        /// <summary>True while the view's popup menu is open.</summary>
+        public bool PopupMenuVisble { get { return popupMenu != null && popupMenu.Visible; } }
+
+        /// <summary>Screen point the popup menu was opened at.</summary>
+        public Point PopupMenuLocation { get; private set; }
+
+        public void ShowPopupMenu(object tag, int x, int y, Action<object, EventArgs> closed)
+        {
+            if (popupMenu == null) return;
+            if (closed != null)
+            {
+                ToolStripDropDownClosedEventHandler handler = null;
+                handler = (o, e) => { popupMenu.Closed -= handler; closed(tag, e); };
+                popupMenu.Closed += handler;
+            }
+            popupMenu.Show(new Point(x, y));
+        }
+
+        /// <summary>The popup menu of the view: the view's actions marked for the context menu.</summary>
+        private void SetupPopupMenu()
+        {
+            popupMenu = new ContextMenuStrip();
+            popupMenu.Opening += (o, e) =>
+            {
+                PopupMenuLocation = Control.MousePosition;
+                popupMenu.Items.Clear();
+                foreach (var action in View.Actions.Where(a => (a.Flags & MvcActionFlags.ContextMenu) != 0))
+                {
+                    try { action.DoUpdate(); } catch (Exception ex) { System.Diagnostics.Trace.WriteLine(ex.Message); }
+                    var item = MvcActionItems.CreateMenuItem(action);
+                    MvcActionItems.Sync(action, item);
+                    popupMenu.Items.Add(item);
+                }
+                e.Cancel = popupMenu.Items.Count == 0;
+            };
+            View.Control.ContextMenuStrip = popupMenu;
+        }
+
+        public bool IsClientApp() { return BfcApplication.IsClientApp(this); }
+        public bool IsServerManager() { return BfcApplication.ApplicationKind == BfcMainFormKind.ServerManager; }
+
+        public void AttachTo(Control parent)
+        {
+            TemplateControl.Dock = DockStyle.Fill;
+            parent.Controls.Add(TemplateControl);
+            View.Activate();
+        }
+
+        /// <summary>Shows or hides the view control; while any item hides it, the text of the first such item shows.</summary>
+        public void SetControlVisibleItem(string key, bool controlVisible, int priority, string text)
+        {
+            underControlItems[key] = Tuple.Create(controlVisible, priority, text);
+            var hiding = underControlItems.Values.Where(i => !i.Item1).OrderBy(i => i.Item2).FirstOrDefault();
+            var admin = View as MvcAdminViewBase;
+            if (admin != null)
+            {
+                admin.ShowRightText(hiding == null ? null : hiding.Item3);
+                return;
+            }
+            View.Control.Visible = hiding == null;
+            underControlText.Text = hiding == null ? string.Empty : hiding.Item3;
+            underControlText.Visible = hiding != null;
+            if (hiding != null) underControlText.BringToFront(); else View.Control.BringToFront();
+        }
+
+        /// <summary>
+        /// Puts the template into its window (the main form it was made for, else a new window) and shows it; activated
+        /// runs once the view is on screen (for a modal window: when it opens, before ShowWindow returns).
+        /// </summary>
+        public void ShowWindow(Action activated)
+        {
+            var formService = FormService;
+            if (formService != null)
+            {
+                if (formService.TemplateControl != TemplateControl) formService.TemplateControl = TemplateControl;
+                if (!formService.Form.Visible) formService.Form.Show();
+                formService.Form.Activate();
+                if (activated != null) activated();
+                return;
+            }
+            if (TemplateControl.Parent != null)
+            {
+                if (activated != null) activated();
+                return;
+            }
+            ownForm = new Form { Text = View.ViewInfo == null ? View.ViewName : (View.ViewInfo.Caption ?? View.ViewName), Size = new Size(800, 560), StartPosition = FormStartPosition.CenterScreen, KeyPreview = true };
+            ownForm.Controls.Add(TemplateControl);
+            ownForm.KeyDown += (o, e) => { if (toolbar.ProcessShortcut(e.KeyData)) e.Handled = true; };
+            ownForm.FormClosed += (o, e) => { ownForm = null; if (!View.IsDisposed) View.Close(true); };
+            if (activated != null) ownForm.Shown += (o, e) => activated();
+            if ((TemplateContext & MvcGeneralTemplateComponents.ObjectActionListEditor) != 0) ownForm.ShowDialog(MvcServicesLocator.OwnerForm);
+            else ownForm.Show();
+        }
+
+        public void CloseWindow()
+        {
+            toolbar.Dispose();
+            if (ownForm != null && !ownForm.IsDisposed) { var f = ownForm; ownForm = null; f.Close(); }
+        }
+    }
+
+    /// <summary>The toolbar of a template: one item per action of the view; states refresh while the program is idle.</summary>
+    public class MvcActionBar : IDisposable
+    {
+        private readonly MvcBaseView view;
+        private readonly Dictionary<MvcBaseAction, ToolStripItem> items = new Dictionary<MvcBaseAction, ToolStripItem>();
+        private readonly Timer timer;
+
+        public MvcActionBar(MvcBaseView view)
+        {
+            this.view = view;
+            Strip = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
+            timer = new Timer { Interval = 400 };
+            timer.Tick += (o, e) => { if (Strip.Visible && Strip.FindForm() != null) UpdateState(); };
+            timer.Start();
+        }
+
+        public ToolStrip Strip { get; private set; }
+
+        /// <summary>Actions of the view in the order the controllers declared them.</summary>
+        public IEnumerable<MvcBaseAction> Actions { get { return view.Actions; } }
+
+        public void Build()
+        {
+            Strip.Items.Clear();
+            items.Clear();
+            foreach (var action in view.Actions)
+            {
+                if ((action.Flags & MvcActionFlags.Fake) != 0) continue;
+                var item = MvcActionItems.CreateToolItem(action);
+                items[action] = item;
+                Strip.Items.Add(item);
+            }
+            Strip.Visible = items.Count > 0;
+            UpdateState();
+        }
+
+        /// <summary>Runs the actions' Update handlers and shows their state.</summary>
+        public void UpdateState()
+        {
+            if (view.IsDisposed) return;
+            var changed = false;
+            foreach (var pair in items)
+            {
+                try { pair.Key.DoUpdate(); } catch (Exception ex) { System.Diagnostics.Trace.WriteLine(ex.Message); }
+                changed |= MvcActionItems.Sync(pair.Key, pair.Value);
+            }
+            if (!changed) return;
+            Strip.PerformLayout();
+            Strip.Invalidate();
+        }
+
+        public bool ProcessShortcut(Keys keys)
+        {
+            return MvcActionItems.ExecuteShortcut(view.Actions, keys);
+        }
+
+        public void Dispose() { timer.Stop(); timer.Dispose(); }
+    }
+
+    /// <summary>Makes menu / toolbar items for actions and keeps them in step.</summary>
+    public static class MvcActionItems
+    {
+        public static string CaptionOf(MvcBaseAction action)
+        {
+            return (action.Caption ?? action.Id ?? string.Empty).Replace("&", "&&");
+        }
+
+        public static ToolStripItem CreateToolItem(MvcBaseAction action)
+        {
+            var choice = action as MvcChoiceAction;
+            ToolStripItem item;
+            if (choice != null && !choice.ActAsDropDown)
+            {
+                var split = new ToolStripSplitButton(CaptionOf(action));
+                split.ButtonClick += (o, e) => Execute(action);
+                split.DropDownOpening += (o, e) => FillChoiceItems(choice, split.DropDownItems);
+                split.DropDownItems.Add(new ToolStripMenuItem("..."));
+                item = split;
+            }
+            else if (choice != null)
+            {
+                var drop = new ToolStripDropDownButton(CaptionOf(action));
+                drop.DropDownOpening += (o, e) => FillChoiceItems(choice, drop.DropDownItems);
+                drop.DropDownItems.Add(new ToolStripMenuItem("..."));
+                item = drop;
+            }
+            else
+            {
+                var button = new ToolStripButton(CaptionOf(action));
+                button.Click += (o, e) => Execute(action);
+                item = button;
+            }
+            item.DisplayStyle = ToolStripItemDisplayStyle.Text;
+            item.Tag = action;
+            item.ToolTipText = ShortcutText(action.ShortCut) == null ? action.Caption : action.Caption + " (" + ShortcutText(action.ShortCut) + ")";
+            return item;
+        }
+
+        public static ToolStripMenuItem CreateMenuItem(MvcBaseAction action)
+        {
+            var item = new ToolStripMenuItem(CaptionOf(action)) { Tag = action };
+            var text = ShortcutText(action.ShortCut);
+            if (text != null) item.ShortcutKeyDisplayString = text;
+            var choice = action as MvcChoiceAction;
+            if (choice != null)
+            {
+                item.DropDownItems.Add(new ToolStripMenuItem("..."));
+                item.DropDownOpening += (o, e) => FillChoiceItems(choice, item.DropDownItems);
+            }
+            else item.Click += (o, e) => Execute(action);
+            return item;
+        }
+
+        private static void FillChoiceItems(MvcChoiceAction choice, ToolStripItemCollection target)
+        {
+            try { choice.DoUpdate(); } catch (Exception ex) { System.Diagnostics.Trace.WriteLine(ex.Message); }
+            target.Clear();
+            foreach (var ci in choice.Items.ToList())
+            {
+                var captured = ci;
+                var mi = new ToolStripMenuItem((ci.Caption ?? string.Empty).Replace("&", "&&")) { Checked = ci.Checked, Enabled = ci.Enabled, Tag = ci };
+                mi.Click += (o, e) => Execute(() => choice.DoExecute(captured));
+                target.Add(mi);
+            }
+            if (target.Count == 0) target.Add(new ToolStripMenuItem("(" + CaptionOf(choice) + ")") { Enabled = false });
+        }
+
+        /// <summary>Shows the action's state on the item; true when its size or visibility changed.</summary>
+        public static bool Sync(MvcBaseAction action, ToolStripItem item)
+        {
+            var changed = false;
+            var caption = CaptionOf(action);
+            if (item.Text != caption) { item.Text = caption; changed = true; }
+            if (item.Enabled != action.Enabled) item.Enabled = action.Enabled;
+            if (item.Available != action.Visible) { item.Visible = action.Visible; changed = true; }
+            if (item.Font.Bold != action.BoldCaption) item.Font = new Font(item.Font, action.BoldCaption ? FontStyle.Bold : FontStyle.Regular);
+            var simple = action as MvcSimpleAction;
+            var button = item as ToolStripButton;
+            if (simple != null && button != null) button.Checked = simple.Checked;
+            var menu = item as ToolStripMenuItem;
+            if (simple != null && menu != null) menu.Checked = simple.Checked;
+            return changed;
+        }
+
+        public static void Execute(MvcBaseAction action)
+        {
+            var simple = action as MvcSimpleAction;
+            if (simple != null) Execute(() => simple.DoExecute());
+            var choice = action as MvcChoiceAction;
+            if (choice != null) Execute(() => choice.DoExecute(choice.Items.FirstOrDefault()));
+        }
+
+        public static void Execute(Action run)
+        {
+            try { run(); }
+            catch (Exception ex) { MvcBaseView.ReportError(ex); }
+        }
+
+        public static bool ExecuteShortcut(IEnumerable<MvcBaseAction> actions, Keys keys)
+        {
+            if (keys == Keys.None) return false;
+            var action = actions.FirstOrDefault(a => a.ShortCut == keys && !(a is MvcChoiceAction));
+            if (action == null) return false;
+            action.DoUpdate();
+            if (!action.IsAvailable) return false;
+            Execute(action);
+            return true;
+        }
+
+        public static string ShortcutText(Keys keys)
+        {
+            if (keys == Keys.None) return null;
+            return new KeysConverter().ConvertToString(keys);
+        }
+    }
+}

@@ -1,0 +1,230 @@
+// Stand-in for the maker's framework: creates views (the WinForms control of the view's kind, its template and
+// its controllers) and shows modal views in a dialog.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Allalio.Bf.Client.Mvc.Common;
+using Allalio.Bf.Client.Mvc.Host;
+using Allalio.Bf.Client.Mvc.Services;
+using Allalio.Bf.Client.Mvc.Views.GridView;
+using Allalio.Bf.Configuration;
+using Allalio.Bf.Configuration.Views;
+using Ninject.Core;
+
+namespace Allalio.Bf.Client.Mvc.Templates
+{
+    [Singleton]
+    public class MvcViewCreatingStrategy : IMvcViewCreatingStrategy
+    {
+        [Inject]
+        public IKernel Kernel { get; set; }
+
+        /// <summary>While set, new views do not load their saved settings.</summary>
+        public static bool DisableLoadSettings { get; set; }
+
+        /// <summary>The view kind of a configuration item, read from the configuration interfaces it implements.</summary>
+        public static MvcViewKind KindOf(ICfgView viewInfo)
+        {
+            if (viewInfo == null) return MvcViewKind.Grid;
+            var types = new List<Type> { viewInfo.GetType() };
+            var nodeType = viewInfo.GetType().GetProperty("NodeType");
+            var declared = nodeType == null ? null : nodeType.GetValue(viewInfo, null) as Type;
+            if (declared != null) types.Add(declared);
+            var names = new HashSet<string>(types.SelectMany(t => t.GetInterfaces().Concat(new[] { t })).Select(i => i.Name));
+            Func<string, bool> has = n => names.Any(x => x.StartsWith(n, StringComparison.Ordinal));
+            if (has("ICfgAdminView") || has("CfgAdminView")) return MvcViewKind.Admin;
+            if (has("ICfgDetailView") || has("CfgDetailView")) return MvcViewKind.Detail;
+            if (has("ICfgTreeView") || has("CfgTreeView")) return MvcViewKind.Tree;
+            if (has("ICfgPivotGridView")) return MvcViewKind.Pivot;
+            if (has("ICfgChartView")) return MvcViewKind.Chart;
+            if (has("ICfgCalendarView")) return MvcViewKind.Calendar;
+            return MvcViewKind.Grid;
+        }
+
+        /// <summary>Finds a view of the configuration a view belongs to by its name.</summary>
+        public static ICfgView FindView(ICfgView anyView, string viewName)
+        {
+            if (anyView == null || string.IsNullOrEmpty(viewName)) return null;
+            return MvcConfigurationSearch.FindNode<ICfgView>(anyView.Configuration, v => v.ViewName == viewName);
+        }
+
+        protected virtual MvcBaseView NewView(ICfgView viewInfo)
+        {
+            switch (KindOf(viewInfo))
+            {
+                case MvcViewKind.Admin: return new MvcAdminViewBase(viewInfo, Kernel);
+                case MvcViewKind.Detail: return new MvcDetailViewBase(viewInfo, Kernel);
+                case MvcViewKind.Tree: return new MvcTreeViewBase(viewInfo, Kernel);
+                default: return new MvcGridView(viewInfo, Kernel);
+            }
+        }
+
+        public MvcCreatedViews CreateView(ICfgView viewInfo, MvcGeneralTemplateComponents templateContext, BfViewFlags viewFlags)
+        {
+            return CreateView(viewInfo, templateContext, null, null, MvcCreatingStrategyUpdateKind.None, null, viewFlags, string.Empty);
+        }
+
+        public MvcCreatedViews CreateView(ICfgView viewInfo, MvcGeneralTemplateComponents templateContext, IMvcViewSpace spaceBuilder = null,
+            Action<IMvcBaseView> beforeShowing = null, MvcCreatingStrategyUpdateKind updateKind = MvcCreatingStrategyUpdateKind.None,
+            IMvcBaseView masterView = null, BfViewFlags flags = default(BfViewFlags), string viewContext = "")
+        {
+            var view = Build(viewInfo, templateContext, masterView, viewContext, null);
+            var space = spaceBuilder ?? Kernel.Get<IMvcViewSpaceManager>().ActiveViewSpace;
+            view.ViewSpace = space;
+            if (space != null) space.Add(view);
+            if (beforeShowing != null) beforeShowing(view);
+            return new MvcCreatedViews(view, kind =>
+            {
+                if ((kind & (MvcCreatingStrategyUpdateKind.Update | MvcCreatingStrategyUpdateKind.OnlyData)) != 0) view.RefreshData();
+            });
+        }
+
+        public MvcCreatedViews CreateView(ICfgView viewInfo, IMvcTemplate template, IMvcViewSpace spaceBuilder, Action<IMvcBaseView> beforeShowing,
+            MvcCreatingStrategyUpdateKind updateKind, IMvcBaseView masterView, BfViewFlags flags, string viewContext)
+        {
+            var old = template as MvcTemplate;
+            var context = old == null ? MvcGeneralTemplateComponents.Control : old.TemplateContext & ~MvcGeneralTemplateComponents.Form;
+            var created = CreateView(viewInfo, context, spaceBuilder, beforeShowing, updateKind, masterView, flags, viewContext);
+            var view = (MvcBaseView)created.MainView;
+            var control = ((MvcTemplate)view.Template).TemplateControl;
+            var form = old == null ? null : old.FormService;
+            if (form != null)
+            {
+                ((MvcTemplate)view.Template).Services.Add(form);
+                view.IsMain = old.View.IsMain;
+                form.TemplateControl = control;
+            }
+            else if (old != null && old.TemplateControl.Parent != null)
+            {
+                var parent = old.TemplateControl.Parent;
+                parent.Controls.Remove(old.TemplateControl);
+                control.Dock = DockStyle.Fill;
+                parent.Controls.Add(control);
+            }
+            view.Activate();
+            return created;
+        }
+
+        /// <summary>Creates the view, its template (and for a top-level window the main form) and attaches the controllers.</summary>
+        internal MvcBaseView Build(ICfgView viewInfo, MvcGeneralTemplateComponents templateContext, IMvcBaseView ownerView, string viewContext,
+            Action<IMvcBaseView> onCreateControllers)
+        {
+            var view = NewView(viewInfo);
+            view.OwnerView = ownerView;
+            view.ViewContext = viewContext;
+            view.TemplateContext = templateContext;
+            var template = new MvcTemplate(view, templateContext);
+            var topLevel = (templateContext & (MvcGeneralTemplateComponents.Form | MvcGeneralTemplateComponents.IntegratedAdminGrid
+                | MvcGeneralTemplateComponents.IntegratedTreeList | MvcGeneralTemplateComponents.IntegratedAdminSplitContainer)) != 0
+                && ownerView == null;
+            if (topLevel)
+            {
+                view.IsMain = true;
+                var main = MvcFormService.MainForm;
+                if (main == null || main.Form.IsDisposed || (main.TemplateControl != null && main.Form.Visible))
+                {
+                    var form = new MvcRibbonForm();
+                    if (main == null || main.Form.IsDisposed) form.SetupMainForm();
+                    main = form;
+                }
+                template.Services.Add(main);
+            }
+            MvcViewRegistry.Add(view);
+            view.CreateControllers(onCreateControllers);
+            template.Toolbar.Build();
+            if (topLevel)
+            {
+                var ribbon = template.FormService as MvcRibbonForm;
+                if (ribbon != null && ribbon.TemplateControl == null) ribbon.TemplateControl = template.TemplateControl;
+            }
+            return view;
+        }
+
+        public bool ShowModalView(IMvcBaseView ownerView, ICfgView viewInfo, object prepareSource = null, bool saveState = false,
+            IDictionary<object, object> requestedFieldValues = null, object focusedObject = null, object[] parameters = null,
+            IDictionary<object, object> initialFieldValues = null, Action<IMvcBaseView> onBeforeShowView = null, bool wait = false,
+            Action<IMvcBaseView> onCreateControllers = null, MvcGeneralTemplateComponents template = MvcGeneralTemplateComponents.None,
+            Action<IMvcBaseView> onCreated = null, int tag = 0, Action<IMvcBaseView> beforeCreatedView = null,
+            Action<IMvcBaseView> prepareView = null, Action<IMvcBaseView> savedEvent = null,
+            Action<IMvcBaseView> beforeAttachClientComponents = null, Action<IMvcBaseView> afterAttach = null)
+        {
+            Action<IMvcBaseView> beforeControllers = v =>
+            {
+                var mv = (MvcBaseView)v;
+                if (parameters != null) foreach (var p in parameters) mv.InputParameters().Add(p);
+                if (requestedFieldValues != null) mv.InputParameters().Add(requestedFieldValues);
+                if (initialFieldValues != null) mv.InputParameters().Add(initialFieldValues);
+                if (focusedObject != null) mv.InputParameters().Add(focusedObject);
+                if (prepareSource != null) mv.InputParameters().Add(prepareSource);
+                if (beforeCreatedView != null) beforeCreatedView(v);
+                if (onCreateControllers != null) onCreateControllers(v);
+            };
+            var view = Build(viewInfo, template | MvcGeneralTemplateComponents.ObjectActionListEditor, ownerView, string.Empty, beforeControllers);
+            foreach (var a in new[] { prepareView, beforeAttachClientComponents, onBeforeShowView }) if (a != null) a(view);
+            if (focusedObject != null && view.DataSource == null && view.IsDetailView()) view.SetDataSource(focusedObject);
+            bool saved;
+            var mvcTemplate = (MvcTemplate)view.Template;
+            using (var form = new MvcRibbonForm { CloseViewOnClose = false, Text = viewInfo == null ? view.ViewName : (viewInfo.Caption ?? view.ViewName),
+                Size = new System.Drawing.Size(640, 480), StartPosition = FormStartPosition.CenterParent, MinimizeBox = false, ShowInTaskbar = false })
+            {
+                mvcTemplate.Services.Add(form);
+                var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, AutoSize = true };
+                var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
+                var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
+                buttons.Controls.Add(cancel);
+                buttons.Controls.Add(ok);
+                form.AcceptButton = ok;
+                form.CancelButton = cancel;
+                form.Controls.Add(buttons);
+                form.TemplateControl = mvcTemplate.TemplateControl;
+                form.Shown += (o, e) => view.Activate();
+                form.FormClosing += (o, e) =>
+                {
+                    if (form.DialogResult != DialogResult.OK) return;
+                    var args = new System.ComponentModel.CancelEventArgs();
+                    view.Publish(MvcEventKeys.MvcEditActionsController_Saving, args);
+                    if (args.Cancel) { e.Cancel = true; return; }
+                    view.Publish(MvcEventKeys.MvcEditActionsController_Saved, EventArgs.Empty);
+                };
+                saved = form.ShowDialog(MvcServicesLocator.OwnerForm) == DialogResult.OK;
+                form.TemplateControl = null;
+                mvcTemplate.Services.Remove(form);
+            }
+            if (saved)
+            {
+                if (afterAttach != null) afterAttach(view);
+                if (onCreated != null) onCreated(view);
+                if (savedEvent != null) savedEvent(view);
+            }
+            view.Close(saveState);
+            return saved;
+        }
+
+        public void SaveCachedViewSettings()
+        {
+            foreach (var v in MvcViewRegistry.Views) v.SaveControlLayout();
+        }
+
+        public void RemoveCacheItems(ICfgView viewInfo, bool all) { }
+    }
+
+    public static class MvcViewExtensions
+    {
+        public static bool ShowModalView(this IMvcViewCreatingStrategy strategy, IMvcBaseView ownerView, ICfgView viewInfo, object prepareSource,
+            bool saveState, IDictionary<object, object> requestedFieldValues, object focusedObject, object[] parameters,
+            IDictionary<object, object> initialFieldValues)
+        {
+            return strategy.ShowModalView(ownerView, viewInfo, prepareSource, saveState, requestedFieldValues, focusedObject, parameters, initialFieldValues, null);
+        }
+
+        /// <summary>Opens the first view over rows of TRow of the view's configuration that matches the predicate.</summary>
+        public static IMvcBaseView SwitchToView<TRow>(IMvcBaseView view, Func<ICfgView, bool> predicate)
+        {
+            var configuration = view.ViewInfo == null ? null : view.ViewInfo.Configuration;
+            var target = MvcConfigurationSearch.FindNode<ICfgView>(configuration, v => v.IsViewOf<TRow>() && (predicate == null || predicate(v)));
+            return target == null ? null : view.SwitchToView(target, false, null, MvcCreatingStrategyUpdateKind.None, null, string.Empty);
+        }
+
+    }
+}

@@ -1,0 +1,113 @@
+// Stand-in for the maker's framework: base of the add / edit / delete actions of table views. Add and edit open
+// the view's detail view in a dialog; delete asks, then removes the selected rows through DoDeleteRecords.
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Allalio.Bf;
+using Allalio.Bf.Client.Mvc.Actions;
+using Allalio.Bf.Client.Mvc.Controllers;
+using Allalio.Bf.Client.Mvc.Host;
+using Allalio.Bf.Client.Mvc.Services;
+using Allalio.Bf.Client.Mvc.Views.GridView;
+using Allalio.Bf.Configuration.Views.DetailView;
+using Ninject.Core;
+
+namespace Allalio.Bf.Client.Mvc.Views.TreeView
+{
+    public abstract class MvcBaseViewEditActionsController : MvcBaseController
+    {
+        [Inject]
+        public IMvcMessagingService MessagingService { get; set; }
+
+        [Inject]
+        public IMvcViewCreatingStrategy ViewCreatingStrategy { get; set; }
+
+        [Inject]
+        public IMvcViewUpdatingStrategy ViewUpdatingStrategy { get; set; }
+
+        [MvcAction("Edit", "Add"), Inject]
+        public MvcChoiceAction ActionAdd { get; set; }
+
+        [MvcAction("Edit", "Add Sub Item"), Inject]
+        public MvcSimpleAction ActionAddSubItem { get; set; }
+
+        [MvcAction("Edit", "Edit", Keys.F4), Inject]
+        public MvcSimpleAction ActionEdit { get; set; }
+
+        [MvcAction("Edit", "Delete", Keys.Delete), Inject]
+        public MvcSimpleAction ActionDelete { get; set; }
+
+        private IMvcTableView Table { get { return View as IMvcTableView; } }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            SetupChoiceAction(ActionAdd, (o, e) => DoAddOrEdit(MvcEditActionKind.AddNew), (o, e) => UpdateAction(o, MvcEventKeys.ActionEdit_CanEdit, true));
+            SetupSimpleAction(ActionAddSubItem, (o, e) => DoAddOrEdit(MvcEditActionKind.AddNew), (o, e) => UpdateAction(o, MvcEventKeys.ActionEdit_CanAddSubItem, Table != null && Table.HasFocusedValue()));
+            SetupSimpleAction(ActionEdit, (o, e) => DoAddOrEdit(MvcEditActionKind.Edit), (o, e) => UpdateAction(o, MvcEventKeys.ActionEdit_CanEdit, Table != null && Table.HasFocusedValue()));
+            SetupSimpleAction(ActionDelete, (o, e) => DoDelete(), (o, e) => UpdateAction(o, MvcEventKeys.CanDelete, Table != null && Table.HasSelectedValues()));
+            ActionAdd.ButtonMode = true;
+        }
+
+        private void UpdateAction(object action, MvcEventKeys key, bool possible)
+        {
+            var args = new MvcCanActionEventArgs { CanAction = possible };
+            if (possible) Publish(key, args);
+            UpdateActionEnable(action, args.CanAction);
+        }
+
+        private void Publish(object key, object args)
+        {
+            var view = View as MvcBaseView;
+            if (view != null) view.Publish(key, args);
+        }
+
+        /// <summary>Asks the controllers to fill the items of the Add action.</summary>
+        protected void FillAddActionItems()
+        {
+            Publish(MvcEventKeys.ActionAddItemsFilling, new MvcActionUpdateEventArgs(ActionAdd));
+        }
+
+        /// <summary>Called for the detail view before it is shown.</summary>
+        protected virtual void InitializeDetailView(IMvcBaseView detailView)
+        {
+            Publish(MvcEventKeys.ViewActionsControllerActionAddEditInitializeView, new MvcAddEditActionInitializeViewEventArgs(detailView));
+        }
+
+        protected virtual string GetMessageForDelteAction(object[] dataObjects)
+        {
+            return GetString("DoYouWantToDeleteSelectedObjects", dataObjects.Length);
+        }
+
+        /// <summary>Deletes the rows with the given keys.</summary>
+        protected virtual void DoDeleteRecords(object[] selectedIds) { }
+
+        /// <summary>The detail view an add / edit opens: the one a controller names, else the view's edit detail view.</summary>
+        protected virtual ICfgDetailView GetDefaultDetailViewInfo(object actionKind, object focusedDataObject, object[] selectedDataObjects)
+        {
+            var args = new MvcGetDetailViewInfoEventArgs(actionKind, focusedDataObject, selectedDataObjects);
+            Publish(MvcEventKeys.GetDetailViewInfo, args);
+            if (args.Handled || args.DetailViewInfo != null) return args.DetailViewInfo as ICfgDetailView;
+            return View.ViewInfo.HasEditDetailViews() ? View.ViewInfo.EditDetailViews().DetailView : null;
+        }
+
+        private void DoAddOrEdit(MvcEditActionKind kind)
+        {
+            var focused = kind == MvcEditActionKind.AddNew ? null : Table.GetFocusedDataObject();
+            var detail = GetDefaultDetailViewInfo(kind, focused, Table.GetSelectedDataObjects());
+            if (detail == null) return;
+            if (ViewCreatingStrategy.ShowModalView(View, detail, kind, false, null, focused, null, null, InitializeDetailView))
+                ViewUpdatingStrategy.Update(View);
+        }
+
+        private void DoDelete()
+        {
+            var selected = Table.GetSelectedDataObjects();
+            if (selected.Length == 0) return;
+            if (!MessagingService.ShowLocalizedWarningQuery(GetMessageForDelteAction(selected))) return;
+            var ids = new MvcGetSelectedObjectsForDeleteEventArgs { SelectedIds = selected.Select(MvcBaseView.KeyOf).ToArray() };
+            Publish(MvcEventKeys.ActionEdit_GetSeletedObjectsForDelete, ids);
+            ViewUpdatingStrategy.Update(View, () => DoDeleteRecords(ids.SelectedIds));
+        }
+    }
+}

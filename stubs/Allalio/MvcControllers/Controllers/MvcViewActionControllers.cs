@@ -1,0 +1,601 @@
+// Stand-in for the maker's framework: action controllers of particular view kinds (additional views, calendar, chart,
+// pivot, navigator, tree, quick filters, lookups) and their event arguments.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using Allalio.Bf.Client.Mvc.Actions;
+using Allalio.Bf.Client.Mvc.Controllers.GridView;
+using Allalio.Bf.Client.Mvc.Services;
+using Allalio.Bf.Client.Mvc.Views;
+using Allalio.Bf.Configuration;
+using Allalio.Configuration;
+using Allalio.Components.MessageBroker;
+using DevExpress.Data.Filtering;
+using Ninject.Core;
+
+namespace Allalio.Bf.Client.Mvc.Controllers.AdditionalView
+{
+    /// <summary>Asks the server for the user's permissions again.</summary>
+    [MvcController]
+    public class BfcPermissionsUpdateRequestActionConttroller : MvcBaseController
+    {
+        [Inject, MvcAction("General", "RefreshPermissions")]
+        public MvcSimpleAction ActionRefreshPermissions { get; set; }
+
+        [Inject, Optional]
+        public IMvcViewUpdatingStrategy ViewUpdatingStrategy { get; set; }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            SetupSimpleAction(ActionRefreshPermissions, (s, e) => ViewUpdatingStrategy.Update(View));
+        }
+
+        class Checker : IChecker
+        {
+            public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
+            {
+                return view.IsMainView();
+            }
+        }
+    }
+
+    /// <summary>Shows and hides the additional (side) views of a view.</summary>
+    [MvcController(MvcControllerFlags.AttachForced)]
+    public class MvcAdditionalViewsController : MvcBaseController
+    {
+        [Inject, MvcAction("View", "SubViews")]
+        public MvcChoiceAction ActionSubViews { get; set; }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            SetupChoiceAction(ActionSubViews);
+        }
+    }
+
+    /// <summary>Chooses the view shown in the main window (views and dashboards).</summary>
+    [MvcController]
+    public class MvcChoiceMainViewController : MvcBaseController, Allalio.Bf.Client.Mvc.Controllers.TableView.IMvcChoiceMainViewController
+    {
+        [Inject, MvcAction("View", "CreateDashboard")]
+        public MvcSimpleAction ActionCreateDashboard { get; set; }
+
+        [Inject, MvcAction("View", "EditDashboard")]
+        public MvcSimpleAction ActionEditDashboard { get; set; }
+
+        [Inject, MvcAction("View", "DeleteDashboard")]
+        public MvcSimpleAction ActionDeleteDashboard { get; set; }
+
+        [Inject, MvcAction("View", "GoBack", Keys.Alt | Keys.Left)]
+        public MvcSimpleAction ActionGoBack { get; set; }
+
+        /// <summary>Raised for each view to ask whether it is listed.</summary>
+        [Publish(MvcEventKeys.GetClientViewVisible)]
+        public event EventHandler<Allalio.Bf.Client.Mvc.Controllers.TableView.MvcGetViewVisibleEventArgs> GetViewVisible;
+
+        readonly List<ICfgView> visibleViews = new List<ICfgView>();
+
+        /// <summary>The views listed for choosing.</summary>
+        public IEnumerable<ICfgView> VisibleViews
+        {
+            get { return visibleViews; }
+        }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            SetupSimpleAction(ActionCreateDashboard);
+            SetupSimpleAction(ActionEditDashboard);
+            SetupSimpleAction(ActionDeleteDashboard);
+            SetupSimpleAction(ActionGoBack);
+        }
+
+        /// <summary>Asks again which of the configured views are listed.</summary>
+        public void UpdateViewsVisible()
+        {
+            visibleViews.Clear();
+            var configuration = Configuration;
+            if (configuration == null)
+                return;
+            foreach (var view in configuration.Views())
+            {
+                var ea = new Allalio.Bf.Client.Mvc.Controllers.TableView.MvcGetViewVisibleEventArgs(view);
+                if (GetViewVisible != null)
+                    GetViewVisible(this, ea);
+                if (ea.Visible)
+                    visibleViews.Add(view);
+            }
+        }
+
+        class Checker : IChecker
+        {
+            public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
+            {
+                return view.IsMainView();
+            }
+        }
+    }
+
+    /// <summary>Exports the rows of a table view to a file.</summary>
+    [MvcController]
+    public class MvcTableViewExportController : MvcBaseController
+    {
+        [Inject, MvcAction("View", "Export")]
+        public MvcChoiceAction ActionExport { get; set; }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            SetupChoiceAction(ActionExport, (s, e) => Export());
+            ActionExport.AddItem("csv", GetString("ExportToCsv"));
+        }
+
+        /// <summary>Writes the view's rows as comma-separated text to a file the user chooses.</summary>
+        void Export()
+        {
+            var table = View as IMvcTableView;
+            if (table == null)
+                return;
+            using (var dlg = new SaveFileDialog { Filter = "CSV|*.csv" })
+            {
+                if (dlg.ShowDialog() != DialogResult.OK)
+                    return;
+                var props = table.PropertyDescriptors.Cast<System.ComponentModel.PropertyDescriptor>().ToArray();
+                var lines = new List<string> { string.Join(";", props.Select(p => p.DisplayName)) };
+                var data = table.DataSource as System.Collections.IEnumerable;
+                if (data != null)
+                    foreach (var row in data)
+                        lines.Add(string.Join(";", props.Select(p => Convert.ToString(p.GetValue(row)))));
+                System.IO.File.WriteAllLines(dlg.FileName, lines);
+            }
+        }
+
+        class Checker : IChecker
+        {
+            public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
+            {
+                return view.IsTableView();
+            }
+        }
+    }
+
+    /// <summary>Prints a view.</summary>
+    [MvcController(MvcControllerFlags.AttachForced)]
+    public class MvcViewPrintingController : MvcBaseController, IMvcViewPrintingController
+    {
+        [Inject, MvcAction("View", "Print", Keys.Control | Keys.P)]
+        public MvcSimpleAction ActionPrint { get; set; }
+
+        [Inject, MvcAction("View", "PrintPreview")]
+        public MvcSimpleAction ActionPrintPreview { get; set; }
+
+        [Inject, MvcAction("View", "PrintPageSettings")]
+        public MvcSimpleAction ActionPrintPageSettings { get; set; }
+
+        public bool IsInPrint { get; private set; }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            SetupSimpleAction(ActionPrint, (s, e) => Print(false));
+            SetupSimpleAction(ActionPrintPreview, (s, e) => Print(true));
+            SetupSimpleAction(ActionPrintPageSettings, (s, e) =>
+            {
+                using (var dlg = new PageSetupDialog { PageSettings = new System.Drawing.Printing.PageSettings() })
+                    dlg.ShowDialog();
+            });
+        }
+
+        /// <summary>Prints the view's control as it is shown.</summary>
+        void Print(bool preview)
+        {
+            var control = View == null || View.Template == null ? null : View.Template.TemplateControl;
+            if (control == null)
+                return;
+            IsInPrint = true;
+            try
+            {
+                using (var bitmap = new Bitmap(Math.Max(1, control.Width), Math.Max(1, control.Height)))
+                using (var doc = new System.Drawing.Printing.PrintDocument())
+                {
+                    control.DrawToBitmap(bitmap, new Rectangle(0, 0, bitmap.Width, bitmap.Height));
+                    doc.PrintPage += (s, e) => e.Graphics.DrawImage(bitmap, e.MarginBounds.Location);
+                    if (preview)
+                        using (var dlg = new PrintPreviewDialog { Document = doc })
+                            dlg.ShowDialog();
+                    else
+                        using (var dlg = new PrintDialog { Document = doc })
+                            if (dlg.ShowDialog() == DialogResult.OK)
+                                doc.Print();
+                }
+            }
+            finally
+            {
+                IsInPrint = false;
+            }
+        }
+    }
+}
+
+namespace Allalio.Bf.Client.Mvc.Controllers.TableView
+{
+    /// <summary>The chooser of the main window's view.</summary>
+    public interface IMvcChoiceMainViewController
+    {
+        void UpdateViewsVisible();
+    }
+
+    /// <summary>Asks whether a view is listed for choosing.</summary>
+    public class MvcGetViewVisibleEventArgs : EventArgs
+    {
+        public MvcGetViewVisibleEventArgs(ICfgView view)
+        {
+            View = view;
+            Visible = true;
+        }
+
+        public ICfgView View { get; private set; }
+        public bool Visible { get; set; }
+    }
+}
+
+namespace Allalio.Bf.Client.Mvc.Controllers.EntityListController
+{
+    /// <summary>The popup menu of a view is about to open.</summary>
+    public class MvcPopupMenuShowingEventArgs : EventArgs
+    {
+        public MvcPopupMenuShowingEventArgs(Point location)
+        {
+            Location = location;
+        }
+
+        public Point Location { get; private set; }
+        public bool Cancel { get; set; }
+    }
+}
+
+namespace Allalio.Bf.Client.Mvc.Controllers.GenericListSelector
+{
+    /// <summary>A controller that offers a list of T (a lookup source) to the views.</summary>
+    public class MvcBaseBindingSourceController<T> : MvcBaseController
+    {
+        readonly MvcBindingSource<T> dataSource = new MvcBindingSource<T>();
+
+        public MvcBindingSource<T> DataSource
+        {
+            get { return dataSource; }
+        }
+
+        protected void SetupDataSource(IEnumerable<T> items)
+        {
+            dataSource.SetupDataSource(items);
+        }
+    }
+}
+
+namespace Allalio.Bf.Client.Mvc.Controllers.CalendarView
+{
+    /// <summary>Navigation and layout actions of a calendar view.</summary>
+    [MvcController]
+    public class MvcCalendarViewActionController : MvcBaseController
+    {
+        [Inject, MvcAction("Calendar", "Back")] public MvcSimpleAction ActionBack { get; set; }
+        [Inject, MvcAction("Calendar", "Next")] public MvcSimpleAction ActionNext { get; set; }
+        [Inject, MvcAction("Calendar", "Today")] public MvcSimpleAction ActionToday { get; set; }
+        [Inject, MvcAction("Calendar", "ZoomIn")] public MvcSimpleAction ActionZoomIn { get; set; }
+        [Inject, MvcAction("Calendar", "ZoomOut")] public MvcSimpleAction ActionZoomOut { get; set; }
+        [Inject, MvcAction("Calendar", "CalendarView")] public MvcChoiceAction ActionChoiceCalendarView { get; set; }
+        [Inject, MvcAction("Calendar", "GroupType")] public MvcChoiceAction ActionGroupType { get; set; }
+        [Inject, MvcAction("Calendar", "Resources")] public MvcChoiceAction ActionResourceSelect { get; set; }
+        [Inject, MvcAction("Calendar", "DateNavigatorPosition")] public MvcChoiceAction ActionDateNaviagtorPosition { get; set; }
+
+        class Checker : IChecker
+        {
+            public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
+            {
+                return view.IsCalendarView();
+            }
+        }
+    }
+}
+
+namespace Allalio.Bf.Client.Mvc.Controllers.ChartView.LayoutEditor
+{
+    /// <summary>The analytics layout of a chart view: its data settings and its items (dimensions and measures).</summary>
+    public interface ICfgChartViewAnalyticsLayout : IAllalioConfigurationNode
+    {
+        Allalio.Bf.Configuration.Views.PivotGridView.BfdAnalyticsDataSettings AnalyticSettings { get; set; }
+    }
+
+    public static class CfgChartViewAnalyticsLayoutExtensions
+    {
+        public static IEnumerable<Allalio.Bf.Configuration.Views.ChartView.ICfgChartViewAnalyticsItem> Items(this ICfgChartViewAnalyticsLayout layout)
+        {
+            return layout.ChildNodes.OfType<Allalio.Bf.Configuration.Views.ChartView.ICfgChartViewAnalyticsItem>();
+        }
+    }
+
+    /// <summary>Layout actions of a chart view.</summary>
+    [MvcController]
+    public class MvcChartViewLayoutActionController : MvcBaseController
+    {
+        [Inject, MvcAction("Chart", "ChartWizard")]
+        public MvcSimpleAction ActionChartWizard { get; set; }
+
+        /// <summary>True for the pie-like chart kinds.</summary>
+        public static bool IsPieView<TViewType>(TViewType viewType)
+        {
+            var name = Convert.ToString(viewType);
+            return name.IndexOf("Pie", StringComparison.Ordinal) >= 0 || name.IndexOf("Doughnut", StringComparison.Ordinal) >= 0;
+        }
+
+        /// <summary>Applies the chart options of the layout to the chart control (the plain chart has none).</summary>
+        public static void UpdateChartViewOptions(object chartControl, object options)
+        {
+        }
+
+        class Checker : IChecker
+        {
+            public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
+            {
+                return view.ViewInfo != null && view.ViewInfo.GetType().GetInterfaces().Any(i => i.Name.IndexOf("ChartView", StringComparison.Ordinal) >= 0);
+            }
+        }
+    }
+
+    /// <summary>Saved layouts (presets) of table views.</summary>
+    [MvcController]
+    public class MvcTableLayoutsActionsController : MvcBaseController
+    {
+        [Inject, MvcAction("View", "Presets")] public MvcChoiceAction ActionChoicePresets { get; set; }
+        [Inject, MvcAction("View", "CustomizeView")] public MvcSimpleAction ActionCustomizeView { get; set; }
+        [Inject, MvcAction("View", "SaveLayout")] public MvcSimpleAction ActionSaveLayout { get; set; }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            SetupSimpleAction(ActionSaveLayout, (s, e) => View.SaveControlLayout());
+        }
+
+        class Checker : IChecker
+        {
+            public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
+            {
+                return view.IsTableView();
+            }
+        }
+    }
+}
+
+namespace Allalio.Bf.Client.Mvc.Controllers.PivotGridView
+{
+    [MvcController(MvcControllerFlags.AttachForced)]
+    public class BfcNotificationViewActionController : MvcBaseController
+    {
+        [Inject, MvcAction("Notifications", "MarkAllRead")] public MvcSimpleAction MarkAllReadAction { get; set; }
+        [Inject, MvcAction("Notifications", "MarkRead")] public MvcSimpleAction MarkCurrentReadAction { get; set; }
+        [Inject, MvcAction("Notifications", "MarkUnread")] public MvcSimpleAction MarkCurrentUnreadAction { get; set; }
+        [Inject, MvcAction("Notifications", "ShowUnreadOnly")] public MvcSimpleAction ShowUnreadOnlyAction { get; set; }
+    }
+
+    [MvcController]
+    public class MvcCheckListActionController : MvcBaseController
+    {
+        [Inject, MvcAction("View", "CheckAll")] public MvcSimpleAction ActionCheckAll { get; set; }
+        [Inject, MvcAction("View", "UncheckAll")] public MvcSimpleAction ActionUncheckAll { get; set; }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            SetupSimpleAction(ActionCheckAll, (s, e) => CheckAll(true));
+            SetupSimpleAction(ActionUncheckAll, (s, e) => CheckAll(false));
+        }
+
+        void CheckAll(bool value)
+        {
+            if (Scope != null)
+                foreach (var c in Scope.Services.OfType<IMvcCheckAllSupport>().ToArray())
+                    c.CheckAll(value);
+        }
+
+        class Checker : IChecker
+        {
+            public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
+            {
+                return view.IsGridView();
+            }
+        }
+    }
+
+    [MvcController]
+    public class MvcNavigatorActionController : MvcBaseController
+    {
+        [Inject, MvcAction("Navigator", "Active")] public MvcSimpleAction ActionActiveCheck { get; set; }
+        [Inject, MvcAction("Navigator", "IncludeNulls")] public MvcSimpleAction ActionIncludeNullsCheck { get; set; }
+        [Inject, MvcAction("Navigator", "Reset")] public MvcSimpleAction ActionReset { get; set; }
+        [Inject, MvcAction("Navigator", "Set")] public MvcSimpleAction ActionSet { get; set; }
+
+        class Checker : IChecker
+        {
+            public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
+            {
+                return view.IsNavigatorView() || view.IsDateNavigatorView();
+            }
+        }
+    }
+
+    [MvcController]
+    public class MvcNavigatorBarDockPanelController : MvcBaseController
+    {
+        [Inject, MvcAction("View", "NavigatorBar")] public MvcSimpleAction ActionViewNavigatorBar { get; set; }
+
+        class Checker : IChecker
+        {
+            public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
+            {
+                return view.IsMainView();
+            }
+        }
+    }
+
+    [MvcController]
+    public class MvcNotifyIconAndMinimizeToTrayController : MvcBaseController
+    {
+        [Inject, MvcAction("General", "ShowHide")] public MvcSimpleAction ShowHideTrayMenuAction { get; set; }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            SetupSimpleAction(ShowHideTrayMenuAction, (s, e) =>
+            {
+                var form = View == null || View.Template == null || View.Template.TemplateControl == null ? null : View.Template.TemplateControl.FindForm();
+                if (form == null)
+                    return;
+                if (form.Visible && form.WindowState != FormWindowState.Minimized)
+                    form.Hide();
+                else
+                {
+                    form.Show();
+                    form.WindowState = FormWindowState.Normal;
+                    form.Activate();
+                }
+            });
+        }
+
+        class Checker : IChecker
+        {
+            public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
+            {
+                return view.IsMainView();
+            }
+        }
+    }
+
+    [MvcController]
+    public class MvcPivotChartAppearanceController : MvcBaseController
+    {
+        [Inject, MvcAction("Chart", "ChartKind")] public MvcChoiceAction ActionChoiceChartView { get; set; }
+
+        class Checker : IChecker
+        {
+            public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
+            {
+                return view.IsPivotGridView();
+            }
+        }
+    }
+
+    /// <summary>Select action of a lookup (choosing) view.</summary>
+    [MvcController]
+    public class MvcTableViewLookupActionsController : MvcBaseController
+    {
+        [Inject, MvcAction("Lookup", "Select", Keys.Enter)] public MvcSimpleAction ActionSelect { get; set; }
+
+        class Checker : IChecker
+        {
+            public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
+            {
+                return view.IsLookupView();
+            }
+        }
+    }
+
+    [MvcController]
+    public class MvcUserFilterController : MvcBaseController
+    {
+        [Inject, MvcAction("View", "Filter")] public MvcSimpleAction ActionFilter { get; set; }
+
+        class Checker : IChecker
+        {
+            public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
+            {
+                return view.IsTableView();
+            }
+        }
+    }
+
+    [MvcController]
+    public class MvcViewInplaceEditActionController : MvcBaseController
+    {
+        [Inject, MvcAction("View", "InplaceEdit")] public MvcSimpleAction ActionInplaceEditMode { get; set; }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            SetupSimpleAction(ActionInplaceEditMode, (s, e) => UpdateActionCheck(s, !ActionInplaceEditMode.Checked));
+        }
+
+        class Checker : IChecker
+        {
+            public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
+            {
+                return view.IsTableView();
+            }
+        }
+    }
+}
+
+namespace Allalio.Bf.Client.Mvc.Controllers.QuickFilters
+{
+    /// <summary>Asks for the criteria of "filter by this value" on an item (column) of a view.</summary>
+    public class MvcGettingFilterByValueCriteriaEventArgs : EventArgs
+    {
+        public MvcGettingFilterByValueCriteriaEventArgs(string itemName, string filterItemName, object value)
+        {
+            ItemName = itemName;
+            FilterItemName = filterItemName;
+            Value = value;
+            Criteria = new BinaryOperator(filterItemName, value);
+        }
+
+        public string ItemName { get; private set; }
+        public string FilterItemName { get; private set; }
+        public object Value { get; set; }
+        public CriteriaOperator Criteria { get; set; }
+        public bool Handled { get; set; }
+    }
+
+    /// <summary>Quick filters of table views (filter by the focused value, reset the column filter).</summary>
+    [MvcController]
+    public class MvcQuickFilterGeneralController : MvcBaseController
+    {
+        [Inject, MvcAction("Filter", "FilterByValue")] public MvcSimpleAction ActionFilterByValue { get; set; }
+        [Inject, MvcAction("Filter", "ResetColumnFilter")] public MvcSimpleAction ActionResetColumnFilter { get; set; }
+
+        /// <summary>The name of the item (column) of view at point (client coordinates); empty when none.</summary>
+        public static string GetItemName(IMvcTableView view, Point point)
+        {
+            var control = view == null || view.Template == null ? null : view.Template.TemplateControl;
+            var grid = control == null ? null : FindGrid(control);
+            if (grid == null)
+                return string.Empty;
+            var hit = grid.HitTest(point.X, point.Y);
+            return hit.ColumnIndex < 0 ? string.Empty : grid.Columns[hit.ColumnIndex].DataPropertyName ?? string.Empty;
+        }
+
+        static DataGridView FindGrid(Control control)
+        {
+            var grid = control as DataGridView;
+            if (grid != null)
+                return grid;
+            foreach (Control c in control.Controls)
+            {
+                grid = FindGrid(c);
+                if (grid != null)
+                    return grid;
+            }
+            return null;
+        }
+
+        class Checker : IChecker
+        {
+            public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
+            {
+                return view.IsTableView();
+            }
+        }
+    }
+}

@@ -1,1 +1,0 @@
-namespace DevExpress { public class Placeholder {} }
