@@ -4,5 +4,12 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 dotnet build AllalioBf.slnx -c Debug -v:q -clp:NoSummary
 runner=$(find "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48" -name xunit.console.exe | head -n 1)
+results=$(mktemp)
 export MONO_IOMAP=all
-xvfb-run -a mono "$runner" bin/AllalioBf.Tests/AllalioBf.Tests.dll -parallel none -noshadow
+status=0
+xvfb-run -a mono "$runner" bin/AllalioBf.Tests/AllalioBf.Tests.dll -parallel none -noshadow -xml "$results" || status=$?
+passed=$(grep -o 'passed="[0-9]*"' "$results" | head -n 1 | grep -o '[0-9]*' || echo 0)
+failed=$(grep -o 'failed="[0-9]*"' "$results" | head -n 1 | grep -o '[0-9]*' || echo 0)
+echo "${passed:-0} passed, ${failed:-0} failed"
+rm -f "$results"
+exit $status

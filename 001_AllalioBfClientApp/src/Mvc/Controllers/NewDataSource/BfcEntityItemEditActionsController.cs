@@ -1,3 +1,4 @@
+using Allalio.Bf.Client.Mvc;
 using DevExpress.XtraGrid.Views.Grid;
 using Allalio.Bf.Client.Mvc.Controllers.DataOperations;
 using Allalio.Bf.Client.Mvc.Controllers.NewDataSource;

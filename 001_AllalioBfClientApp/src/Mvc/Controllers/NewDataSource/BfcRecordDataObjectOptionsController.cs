@@ -1,3 +1,4 @@
+using Allalio.Bf.Client.Mvc;
 using System;
 using System.Collections.Generic;
 using System.Linq;

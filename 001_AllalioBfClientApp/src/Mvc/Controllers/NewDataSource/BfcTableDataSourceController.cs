@@ -1,3 +1,4 @@
+using Allalio.Bf.Client.Mvc;
 using DevExpress.Data.Filtering;
 using Allalio.Bf.Client.Mvc.Controllers.NewDataSource;
 using Allalio.Bf.Configuration;

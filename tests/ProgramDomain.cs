@@ -1,0 +1,106 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace AllalioBf.Tests
+{
+	/// <summary>
+	/// Test helper: starts a program's own Main in an application domain of its own, as the program is started (so the
+	/// program is the entry assembly and its module binds), with fresh folders for the local settings and the server
+	/// stand-in's data. The test drives the running program from the message loop through a step function.
+	/// </summary>
+	public sealed class ProgramDomain : IDisposable
+	{
+		private readonly AppDomain domain;
+		private readonly string folder;
+
+		public ProgramDomain()
+		{
+			folder = Path.Combine(Path.GetTempPath(), "allalio-tests", Guid.NewGuid().ToString("N"));
+			Environment.SetEnvironmentVariable("ALLALIO_APPDATA", Path.Combine(folder, "appdata"));
+			Environment.SetEnvironmentVariable("ALLALIO_SERVER_DATA", Path.Combine(folder, "server"));
+			var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory };
+			domain = AppDomain.CreateDomain("program-" + Guid.NewGuid().ToString("N"), null, setup);
+		}
+
+		/// <summary>
+		/// Runs the program (an exe beside the tests) until it ends. Whenever its message loop is idle, step is called
+		/// inside the program's domain until it returns true; after timeoutSeconds the loop is ended.
+		/// </summary>
+		public void Run(string exeName, string[] args, Func<bool> step, int timeoutSeconds = 60)
+		{
+			domain.SetData("step", step);
+			domain.SetData("timeout", timeoutSeconds);
+			domain.DoCallBack(InstallStep);
+			domain.ExecuteAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exeName), args);
+		}
+
+		/// <summary>A value the step recorded with Record.</summary>
+		public T Recorded<T>(string key)
+		{
+			return (T)domain.GetData("recorded:" + key);
+		}
+
+		/// <summary>Called inside the program's domain: keeps a value for the test.</summary>
+		public static void Record(string key, object value)
+		{
+			AppDomain.CurrentDomain.SetData("recorded:" + key, value);
+		}
+
+		/// <summary>Called inside the program's domain: the visible forms of the program.</summary>
+		public static Form[] VisibleForms()
+		{
+			return Application.OpenForms.Cast<Form>().Where(i => i.Visible).ToArray();
+		}
+
+		/// <summary>Called inside the program's domain: the control and all controls below it.</summary>
+		public static Control[] AllControls(Control control)
+		{
+			return new[] { control }.Concat(control.Controls.Cast<Control>().SelectMany(AllControls)).ToArray();
+		}
+
+		private static void InstallStep()
+		{
+			var step = (Func<bool>)AppDomain.CurrentDomain.GetData("step");
+			var timeout = (int)AppDomain.CurrentDomain.GetData("timeout");
+			EventHandler onIdle = null;
+			onIdle = (sender, e) =>
+			{
+				bool done;
+				try
+				{
+					done = step();
+				}
+				catch (Exception ex)
+				{
+					Record("error", ex.ToString());
+					done = true;
+					Application.Exit();
+				}
+				if (done)
+					Application.Idle -= onIdle;
+			};
+			Application.Idle += onIdle;
+			var watchdog = new System.Threading.Timer(_ =>
+			{
+				Record("error", "the program did not end in time");
+				Application.Exit();
+			}, null, timeout * 1000, System.Threading.Timeout.Infinite);
+			AppDomain.CurrentDomain.SetData("watchdog", watchdog);
+		}
+
+		public void Dispose()
+		{
+			// The domain is left loaded: the programs leave background threads (pipe server, timers) that would block its
+			// unloading; the test process ends them.
+			try
+			{
+				Directory.Delete(folder, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
+	}
+}
