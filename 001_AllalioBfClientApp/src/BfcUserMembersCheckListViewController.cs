@@ -48,7 +48,7 @@ namespace Allalio.Bf.Client.App
 		{
 			// The predicate passes each item's Check flag to RemoveFilteredUsers on the check list
 			// data source.
-			DataSourceProvider.DataSource.RemoveFilteredUsers( i => ( (IDBfSubEntityItemCheckListView)i ).Check );
+			((System.ComponentModel.IBindingList)DataSourceProvider.DataSource).RemoveFilteredUsers( i => ( (IDBfSubEntityItemCheckListView)i ).Check );
 		}
 
 		[Subscribe( MvcEventKeys.RowCellStyle )]

@@ -51,7 +51,6 @@ namespace Allalio.Configuration.Legacy { internal static class NamespaceMarker {
 namespace Allalio.Configuration.Notifications { internal static class NamespaceMarker { } }
 namespace Allalio.Configuration.ValueConverter { internal static class NamespaceMarker { } }
 namespace Allalio.Configuration.XtraEditors { internal static class NamespaceMarker { } }
-namespace Vqs.Configuration.Images { internal static class NamespaceMarker { } }
 namespace Allalio.Bf.Configuration.Functions.Templates { internal static class NamespaceMarker { } }
 namespace Allalio.Bf.Configuration.Module.Xml { internal static class NamespaceMarker { } }
 namespace Allalio.Bf.Configuration.Navigations.Templates { internal static class NamespaceMarker { } }

@@ -11,6 +11,7 @@ namespace Allalio.Bf.Client
 		{
 			Bind<BfcConnectionSession>().ToSelf();
 			Bind<IBfcConnection>().To<BfcConnection>();
+			BfcDatabaseConfigurationLoader.Register();
 		}
 	}
 }

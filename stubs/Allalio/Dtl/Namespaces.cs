@@ -24,7 +24,6 @@ namespace Allalio.Dtl.Commands.Tables { internal static class DtlNamespaceMarker
 namespace Allalio.Dtl.Commands.EntityObjects { internal static class DtlNamespaceMarker { } }
 namespace Allalio.Dtl.Commands.Data { internal static class DtlNamespaceMarker { } }
 namespace Allalio.Dtl.Shell.Controllers { internal static class DtlNamespaceMarker { } }
-namespace Allalio.Dtl.Expressions { internal static class DtlNamespaceMarker { } }
 namespace Allalio.Dtl.Entity { internal static class DtlNamespaceMarker { } }
 namespace Allalio.Dtl.Data { internal static class DtlNamespaceMarker { } }
 namespace Allalio.Dtl.ValueHandling { internal static class DtlNamespaceMarker { } }

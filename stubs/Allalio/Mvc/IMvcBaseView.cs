@@ -37,6 +37,10 @@ namespace Allalio.Bf.Client.Mvc
         Allalio.Bf.Client.Mvc.Services.IMvcViewSpace ViewSpace { get; }
         Allalio.Bf.Configuration.ICfgViewContext Context { get; }
         Allalio.Bf.Client.Mvc.Controllers.MvcViewState ViewState { get; }
+        /// <summary>True while the view reloads its data.</summary>
+        bool IsViewUpdating { get; }
+        /// <summary>The grid of a grid view; null for the other kinds of views.</summary>
+        DevExpress.XtraGrid.Views.BandedGrid.AdvBandedGridView ControlGridView { get; }
 
         T GetService<T>() where T : class;
         T FindService<T>() where T : class;
@@ -47,6 +51,7 @@ namespace Allalio.Bf.Client.Mvc
         bool IsTableView();
         bool IsCalendarView();
         bool IsPivotGridView();
+        bool IsChartView();
         bool IsNavigatorView();
         bool IsDateNavigatorView();
         bool IsCalendarDateNavigatorView();

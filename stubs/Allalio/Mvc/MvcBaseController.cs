@@ -10,7 +10,7 @@ namespace Allalio.Bf.Client.Mvc
     /// A controller of one view. The host creates it, sets View and Scope, fills its [Inject] members through the
     /// kernel, connects its [Publish]/[Subscribe] members inside the view scope, then calls Initialize.
     /// </summary>
-    public abstract class MvcBaseController : IDisposable
+    public abstract class MvcBaseController : Ninject.Core.Infrastructure.IDisposableEx
     {
         private IMvcBaseView view;
 

@@ -18,6 +18,9 @@ namespace Allalio.Bf.Client.Mvc
 
         public bool Value { get { return items.Count == 0 ? emptyValue : items.Values.All(v => v); } }
 
+        /// <summary>The combined value of the parts (the same as Value).</summary>
+        public bool ResultValue { get { return Value; } }
+
         public bool this[object key]
         {
             get { bool v; return items.TryGetValue(key ?? string.Empty, out v) ? v : emptyValue; }
@@ -33,6 +36,8 @@ namespace Allalio.Bf.Client.Mvc
             items[key] = value;
             if (before != Value && Changed != null) Changed(this, EventArgs.Empty);
         }
+
+        public void SetItemValue<TKey>(TKey key, bool value) { SetItemValue((object)key, value); }
 
         public void RemoveItem(object key)
         {

@@ -60,7 +60,14 @@ namespace Allalio.Bf.Client.Mvc
     public interface IMvcModuleManager
     {
         IEnumerable<Allalio.Bf.Client.Mvc.Services.MvcModuleInfo> AvailableModules { get; }
-        IEnumerable<object> SubscriptionTokenControllers { get; }
+        IEnumerable<IMvcSubscriptionTokenController> SubscriptionTokenControllers { get; }
+    }
+
+    /// <summary>Offers the tokens (document variables) a subscription's message texts may use.</summary>
+    public interface IMvcSubscriptionTokenController
+    {
+        IEnumerable<Allalio.Components.Controls.RtfEditor.AllalioRtfEditDocumentVariable> GetTokens(
+            Allalio.Configuration.IAllalioConfiguration configuration, Allalio.Bf.Configuration.IDBfSubscription subscription);
     }
 
     public interface IMvcDataSourceProvider

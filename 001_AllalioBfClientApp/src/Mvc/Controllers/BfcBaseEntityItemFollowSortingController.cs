@@ -99,7 +99,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers {
         /// </summary>
         [Subscribe(MvcEventKeys.ViewSettingsSaving)]
         public void DoViewSettingsSaving(object sender, EventArgs ea) {
-            View.Context().FollowSorting().Enabled = FollowSorting;
+            View.Context.FollowSorting().Enabled = FollowSorting;
         }
 
         /// <summary>
@@ -108,8 +108,8 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers {
         /// </summary>
         [Subscribe(MvcEventKeys.ViewSettingsLoading)]
         public void DoViewSettingsLoading(object sender, EventArgs ea) {
-            FollowSorting = View.Context().FollowSorting().Enabled;
-            Lock = View.Context().FollowSorting().Lock;
+            FollowSorting = View.Context.FollowSorting().Enabled;
+            Lock = View.Context.FollowSorting().Lock;
         }
 
         public Boolean Lock { get; private set; }

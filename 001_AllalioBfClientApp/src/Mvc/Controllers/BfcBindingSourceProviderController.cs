@@ -131,6 +131,24 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
             return result.ToArray();
         }
 
+        public void UpdateDataSources(bool forceUpdate)
+        {
+            // Each table source is read with the fields of all its bindings and the result goes to
+            // every one of them; a source already read is read again only when forced.
+            foreach (var source in sources.OfType<TableDataSourceItem>().Where(i => forceUpdate || i.NeedUpdate).ToArray())
+            {
+                var item = source;
+                var fields = item.Bindings.SelectMany(i => i.Fields).Distinct().ToArray();
+                Connection.WrapSendCommand(Configuration.DatabaseId(), ctx => ctx.AddCommand(
+                    new Allalio.Bf.Dtl.Commands.BfdCommandSelectQuery(item.DataSourceName, fields, item.Criteria),
+                    r =>
+                    {
+                        item.Bindings.ForEach(i => i.Update(((BfdSelectQueryResult)r).Table));
+                        item.NeedUpdate = false;
+                    }));
+            }
+        }
+
         [Publish("GetBindingItemType")]
         public event EventHandler<BfcGetBindingItemTypeEventArgs> GetBindingItemType;
         

@@ -33,7 +33,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
         {
             // The data object must implement IAllalioPropertyAccessor; the value is read by the
             // property's name and cast to T.
-            return (T)((IAllalioPropertyAccessor)dataObject)[property.Name()];
+            return (T)((IAllalioPropertyAccessor)dataObject)[ReflectOn.PropertyName(property)];
         }
  
         public void DoEdit(object dataObject, Dictionary<string, object> changedValues, Action cancelEdit)

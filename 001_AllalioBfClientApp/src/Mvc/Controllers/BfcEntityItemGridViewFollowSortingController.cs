@@ -122,7 +122,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers {
 				}
 
 				if (groupItem == null) {
-					groupItem = new GroupItem(View);
+					groupItem = new GroupItem((IMvcGridView)View);
 					groupItems.Add(groupItem);
 				}
 

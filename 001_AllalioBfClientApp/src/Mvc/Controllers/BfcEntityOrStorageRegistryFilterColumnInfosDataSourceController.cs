@@ -85,7 +85,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
                         if (EntityItemInfo != null)
                         {
                             View.Scope.Services.OfType<IBfcEntityFilterControlBindingsProvider>()
-                            .SelectMany(i => i.GetBindings(EntityItemInfo.EntityInfo))
+                            .SelectMany(i => i.GetBindings(EntityItemInfo.EntityInfo()))
                             .Where(i => i.ControlName == repositoryItemInfo.Name)
                             .Where(i => i.Kind.Contains(MvcViewControlBindingKind.Settings))
                             .ForEach(i => i.Bind(repositoryItem, View.ViewControl));

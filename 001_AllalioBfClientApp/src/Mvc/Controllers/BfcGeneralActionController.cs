@@ -120,7 +120,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
             var iconFile = Path.Combine(iconDir, entityMetaName + ".ico");
             if (!File.Exists(iconFile))
             {
-                var icon = new Icon();
+                var icon = new DrawingEx.IconEncoder.Icon();
                 AddIconImageSafe(icon, smallImage);
                 AddIconImageSafe(icon, largeImage);
                 // With neither image present no file is written and null tells the caller to add
@@ -142,7 +142,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
         /// helper метод для добавления нового изображения в иконку.
         /// </summary>
         /// <remarks>Метод иключает взможность возникновения исключительной ситуации если входящие параметры не валидны.</remarks>
-        private static void AddIconImageSafe(Icon icon, Image image)
+        private static void AddIconImageSafe(DrawingEx.IconEncoder.Icon icon, Image image)
         {
             if (image == null) { return; }
             var bitmap = image as Bitmap;

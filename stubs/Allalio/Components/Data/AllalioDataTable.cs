@@ -322,7 +322,7 @@ namespace Allalio.Components.Data
 	/// <summary>Named property access of a data object or data row.</summary>
 	public interface IAllalioPropertyAccessor
 	{
-		object this[string propertyName] { get; }
+		object this[string propertyName] { get; set; }
 	}
 
 	/// <summary>Marks the framework's data objects.</summary>

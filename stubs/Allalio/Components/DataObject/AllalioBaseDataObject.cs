@@ -202,6 +202,22 @@ namespace Allalio.Components.DataObject
 			return Get(propertyName, true).As<T>();
 		}
 
+		/// <summary>The value converted to T; default when the property is unknown, empty or of another kind.</summary>
+		public T GetSafe<T>(string propertyName)
+		{
+			var value = Get(propertyName, false);
+			if (value is T)
+				return (T)value;
+			try
+			{
+				return value.As<T>();
+			}
+			catch (Exception ex) when (ex is InvalidCastException || ex is FormatException || ex is OverflowException || ex is ArgumentException)
+			{
+				return default(T);
+			}
+		}
+
 		/// <summary>The value of the interface property named by the lambda.</summary>
 		public object GetValue<TInterface>(Expression<Func<TInterface, object>> property)
 		{

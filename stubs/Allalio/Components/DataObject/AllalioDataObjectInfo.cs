@@ -227,7 +227,7 @@ namespace Allalio.Components.DataObject
 		public AllalioPropertyAccessorEx DisplayProperty { get; private set; }
 
 		/// <summary>The accessor of the property (throws for an unknown name).</summary>
-		public AllalioPropertyAccessorEx this[string propertyName]
+		public AllalioPropertyAccessor this[string propertyName]
 		{
 			get
 			{

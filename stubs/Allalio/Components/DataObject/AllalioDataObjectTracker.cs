@@ -27,7 +27,7 @@ namespace Allalio.Components.AppEnv
 namespace Allalio.Components.DataObjectTracker
 {
 	/// <summary>A property of a tracked object changed from OldValue to NewValue.</summary>
-	public class AllalioObjectPropertyChangedEventArgs : AllalioObjectPropertyEventArgs
+	public class AllalioObjectPropertyChangedEventArgs : Vqs.Components.DataObjectTracker.VqsObjectPropertyChangedEventArgs
 	{
 		public AllalioObjectPropertyChangedEventArgs(object dataObject, string propertyName, object oldValue, object newValue)
 			: base(dataObject, propertyName)

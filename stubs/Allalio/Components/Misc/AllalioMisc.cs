@@ -53,7 +53,8 @@ namespace Vqs.Components.DataObject
 
 namespace Vqs.Components.DataObjectTracker
 {
-	/// <summary>The older name of the property change arguments of the tracker.</summary>
+	/// <summary>The older name of the property change arguments of the tracker; the tracker's arguments
+	/// (AllalioObjectPropertyChangedEventArgs) derive from it, so handlers written for it accept them.</summary>
 	public class VqsObjectPropertyChangedEventArgs : AllalioObjectPropertyEventArgs
 	{
 		public VqsObjectPropertyChangedEventArgs(object dataObject, string propertyName) : base(dataObject, propertyName) { }

@@ -49,7 +49,6 @@ namespace Allalio.Expressions.SimpleExpressions.Building { internal static class
 namespace Allalio.ExtendableEnumerationKind { internal static class NamespaceMarker { } }
 namespace Allalio.Functions { internal static class NamespaceMarker { } }
 namespace System.EnumExtensions { internal static class NamespaceMarker { } }
-namespace System.PrivateExtensions { internal static class NamespaceMarker { } }
 namespace Vqs.Components { internal static class NamespaceMarker { } }
 namespace Vqs.Components.Data { internal static class NamespaceMarker { } }
 namespace Vqs.Components.ServiceProvider { internal static class NamespaceMarker { } }

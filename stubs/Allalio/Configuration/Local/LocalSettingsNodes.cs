@@ -81,3 +81,10 @@ namespace Allalio.Configuration.Images
 	[AllalioConfigurationNode(false, typeof(ICfgImages))]
 	public interface ICfgDefaultImageHolder : ICfgImageHolder { }
 }
+
+namespace Vqs.Configuration.Images
+{
+	/// <summary>The image holder under its older namespace (node types that hold images derive from this one, so they are
+	/// image holders under both names).</summary>
+	public interface ICfgImageHolder : Allalio.Configuration.Images.ICfgImageHolder { }
+}

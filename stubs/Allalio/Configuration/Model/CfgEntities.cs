@@ -41,10 +41,10 @@ namespace Allalio.TableManager.Configuration
 		string DisplayName { get; set; }
 	}
 
-	/// <summary>A value that formats itself for display.</summary>
+	/// <summary>A value that formats itself for display (the localizer turns string keys into display texts).</summary>
 	public interface IAllalioFormatableValue
 	{
-		string ToString(string format, IFormatProvider formatProvider);
+		string ToString(DevExpress.Utils.FormatInfo formatInfo, Func<string, string> localizer);
 	}
 }
 
@@ -59,6 +59,8 @@ namespace Allalio.Bf.Configuration.Source.Queries
 		Type ValueType { get; set; }
 		/// <summary>For reference fields: the table referred to.</summary>
 		ICfgTableInfo ReferenceTableInfo { get; set; }
+		/// <summary>A field added by the database's configuration (not one of the row interface's properties).</summary>
+		bool Declarative { get; set; }
 	}
 }
 
@@ -87,6 +89,15 @@ namespace Allalio.Bf.Server.EntityManager.Configuration
 		string DisplayName { get; set; }
 		/// <summary>Links to other entities are not offered for this entity.</summary>
 		bool DisableLinks { get; set; }
+		/// <summary>The entity's root items have a code (IBfEntityCodeSupport).</summary>
+		bool EntityCodeSupport { get; set; }
+	}
+
+	/// <summary>Whether an entity has templates (entities kept as patterns for new ones); child of the entity.</summary>
+	[AllalioConfigurationNode(false, typeof(ICfgEntityInfo))]
+	public interface ICfgEntityTemplateOptions : IAllalioConfigurationNode
+	{
+		bool Support { get; set; }
 	}
 
 	/// <summary>A part of an entity (the root item, sub items), stored in a table.</summary>
@@ -98,6 +109,8 @@ namespace Allalio.Bf.Server.EntityManager.Configuration
 		string Name { get; set; }
 		string DisplayName { get; set; }
 		ICfgTableInfo TableInfo { get; set; }
+		/// <summary>For sub items: the property of the parent item's rows that holds the collection of this item's rows.</summary>
+		string ParentCollectionPropertyName { get; set; }
 	}
 
 	/// <summary>A property of an entity item.</summary>
@@ -112,12 +125,14 @@ namespace Allalio.Bf.Server.EntityManager.Configuration
 		ICfgEntityItemInfo EntityItemReferenceInfo { get; set; }
 		/// <summary>Copied whenever the entity is duplicated (not offered as a choice).</summary>
 		bool AlwaysDuplicate { get; set; }
+		/// <summary>A property added by the database's configuration (not one of the row interface's properties).</summary>
+		bool Declarative { get; set; }
 	}
 
 	public static class CfgEntitiesExtensions
 	{
-		/// <summary>Meta code of the current user in filters.</summary>
-		public const string _UserMeCode = "@UserMe";
+		/// <summary>The "current user" entry of user lookups (filters on it mean the user who runs them).</summary>
+		public static readonly AllalioLookupValue _UserMeCode = new AllalioLookupValue("@UserMe", "@UserMe");
 		/// <summary>Name of an entity item's comment field.</summary>
 		public const string STR_CommentFieldName = "Comment";
 	}
@@ -189,6 +204,12 @@ namespace Allalio.Bf
 		}
 
 		public static ICfgEntityInfo EntityInfo(this ICfgEntityItemInfo item) { return item == null ? null : item.ParentNode() as ICfgEntityInfo; }
+
+		/// <summary>The entity the property's item belongs to.</summary>
+		public static ICfgEntityInfo EntityInfo(this ICfgEntityItemPropertyInfo property) { return property == null ? null : property.EntityItemInfo().EntityInfo(); }
+
+		/// <summary>The template options of the entity (created empty when missing: no templates).</summary>
+		public static ICfgEntityTemplateOptions TemplateOptions(this ICfgEntityInfo entity) { return entity.GetChild<ICfgEntityTemplateOptions>(false); }
 
 		public static ICfgEntityItemInfo RootEntityItemInfo(this ICfgEntityInfo entity)
 		{
@@ -333,7 +354,7 @@ namespace Allalio.Bf.Configuration.Views.ChartView
 		string Name { get; set; }
 		string DisplayName { get; set; }
 		long IntValue { get; set; }
-		double Follow { get; set; }
+		long Follow { get; set; }
 	}
 
 }
@@ -378,15 +399,26 @@ namespace Allalio.Bf
 	{
 		public static IEnumerable<ICfgEnumItem> Values(this ICfgEnum item) { return item.ChildNodes.OfType<ICfgEnumItem>(); }
 
-		public static IEnumerable<ICfgStorageRegistry> StorageRegistries(this IAllalioConfiguration configuration)
+		public static ICfgStorageRegistries StorageRegistries(this IAllalioConfiguration configuration)
 		{
-			return configuration.Root.GetChild<ICfgStorageRegistries>(false).ChildNodes.OfType<ICfgStorageRegistry>();
+			return configuration.Root.GetChild<ICfgStorageRegistries>(false);
 		}
 
+		public static IEnumerable<ICfgStorageRegistry> Items(this ICfgStorageRegistries registries) { return registries.ChildNodes.OfType<ICfgStorageRegistry>(); }
+
 		/// <summary>The registries that are dimensions (registry value "IsDimension").</summary>
-		public static IEnumerable<ICfgStorageRegistry> Dimensions(this IEnumerable<ICfgStorageRegistry> registries)
+		public static IEnumerable<ICfgStorageRegistry> Dimensions(this ICfgStorageRegistries registries)
 		{
-			return registries.Where(i => i.GetNodeValue<bool>("IsDimension"));
+			return registries.Items().Where(i => i.GetNodeValue<bool>("IsDimension"));
+		}
+
+		/// <summary>The registry whose records are rows of the row interface (registry value "RowType", else the registry of
+		/// a view of that row type), else null.</summary>
+		public static ICfgStorageRegistry FindStorageRegistry(this IAllalioConfiguration configuration, Type rowType)
+		{
+			if (rowType == null) return null;
+			return configuration.StorageRegistries().Items().FirstOrDefault(i => i.GetNodeValue<Type>("RowType") != null && rowType.IsAssignableFrom(i.GetNodeValue<Type>("RowType")))
+				?? configuration.Views().Where(v => v.RowType() == rowType).Select(v => v.StorageRegistry()).FirstOrDefault(i => i != null);
 		}
 
 		/// <summary>True when the user may read the registry.</summary>
@@ -396,5 +428,17 @@ namespace Allalio.Bf
 		}
 
 		public static IEnumerable<ICfgStorageRegistryField> Fields(this ICfgStorageRegistry registry) { return registry.ChildNodes.OfType<ICfgStorageRegistryField>(); }
+
+		/// <summary>The text of a filter with the fields named by the display names of the filter items.</summary>
+		public static string ToString(this DevExpress.Data.Filtering.CriteriaOperator criteria, Allalio.Bf.Configuration.Filter.ICfgFilterItems filterItems)
+		{
+			if (ReferenceEquals(criteria, null)) return string.Empty;
+			var text = criteria.ToString();
+			if (filterItems == null) return text;
+			foreach (var item in filterItems.ItemsWithBase(true))
+				if (!string.IsNullOrEmpty(item.Name) && !string.IsNullOrEmpty(item.DisplayName))
+					text = text.Replace("[" + item.Name + "]", "[" + item.DisplayName + "]");
+			return text;
+		}
 	}
 }

@@ -151,6 +151,13 @@ namespace Allalio.Bf
 			return new Allalio.Bf.Dtl.Data.BfdQueryField(item.FieldName ?? item.Name, item.ValueType ?? typeof(object));
 		}
 
+		/// <summary>The query field reading the item's field under another name (the alias).</summary>
+		public static Allalio.Bf.Dtl.Data.BfdQueryField ToQueryField(this ICfgViewItem item, string alias)
+		{
+			var field = item.FieldName ?? item.Name;
+			return new Allalio.Bf.Dtl.Data.BfdQueryField(alias, item.ValueType ?? typeof(object), field, false, false);
+		}
+
 		public static Allalio.Bf.Dtl.Data.BfdQueryField ToQueryField(this ICfgRepositoryItem item)
 		{
 			return new Allalio.Bf.Dtl.Data.BfdQueryField(item.Name, item.ValueType ?? typeof(object));
@@ -187,6 +194,9 @@ namespace Allalio.Bf
 		}
 
 		public static bool IsViewOfEntityItem<TRow>(this ICfgView view) { return view.IsEntityItemDefined() && view.EntityItemInfo().Is<TRow>(); }
+
+		/// <summary>True when the view shows the entity item.</summary>
+		public static bool IsViewOfEntityItem(this ICfgView view, ICfgEntityItemInfo item) { return item != null && view.EntityItemInfo() == item; }
 
 		/// <summary>The view, or the nearest owner view, that shows an entity item, else null.</summary>
 		public static BfEntityItemViewInfo FindEntityItemViewInfo(this ICfgView view)
@@ -239,11 +249,15 @@ namespace Allalio.Bf
 		/// <summary>A grid that reads its rows page by page from the server (view value "ServerMode").</summary>
 		public static bool IsGridViewServerMode(this ICfgView view) { return view is ICfgGridView && view.GetNodeValue<bool>("ServerMode"); }
 
-		/// <summary>The layout of the context for table views, else null.</summary>
+		/// <summary>The layout of the context for table views and chart views (their analytics layout hangs below it),
+		/// else null.</summary>
 		public static ICfgTableViewLayout CurrentLayout(this ICfgView view, object context)
 		{
 			var tableView = view as ICfgTableView;
-			return tableView == null ? null : tableView.CurrentTableLayout(context as string);
+			if (tableView != null) return tableView.CurrentTableLayout(context as string);
+			if (!view.IsChartView()) return null;
+			var name = context as string ?? DefaultLayoutName;
+			return view.GetChild<ICfgTableViewLayout>(true, name) ?? view.ChildNodes.OfType<ICfgTableViewLayout>().FirstOrDefault() ?? view.GetChild<ICfgTableViewLayout>(false, name);
 		}
 	}
 }

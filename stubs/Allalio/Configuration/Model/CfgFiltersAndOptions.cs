@@ -56,6 +56,15 @@ namespace Allalio.Bf.Configuration.OptionsViews
 		string SummaryFormatString { get; set; }
 	}
 
+	/// <summary>The lengths of working time a database counts durations with.</summary>
+	[AllalioConfigurationNode(false, typeof(ICfgRoot))]
+	public interface ICfgDatabaseDurationSettings : IAllalioConfigurationNode, ICfgDurationSettings
+	{
+		double WorkingHoursPerDay { get; set; }
+		double WorkingDaysPerWeek { get; set; }
+		double WorkingDaysPerMonth { get; set; }
+	}
+
 	[AllalioConfigurationNode(false, typeof(ICfgUserOptions))]
 	public interface ICfgWorkTimeUserOptions : IAllalioConfigurationNode
 	{
@@ -114,6 +123,12 @@ namespace Allalio.Bf
 
 		public static ICfgRepositoryItem RepositoryItem(this ICfgStorageRegistryField field) { return field.GetChild<ICfgRepositoryItem>(false); }
 
+		/// <summary>Editor settings of an entity item property (child of the property).</summary>
+		public static ICfgRepositoryItem RepositoryItem(this ICfgEntityItemPropertyInfo property) { return property.GetChild<ICfgRepositoryItem>(false); }
+
+		/// <summary>Editor settings of a table field (child of the field).</summary>
+		public static ICfgRepositoryItem RepositoryItem(this Allalio.Bf.Configuration.Source.Queries.ICfgFieldInfo field) { return field.GetChild<ICfgRepositoryItem>(false); }
+
 		/// <summary>The first entity item whose rows are of TRow, else null.</summary>
 		public static ICfgEntityItemInfo FindEntityItemInfo<TRow>(this IAllalioConfiguration configuration)
 		{
@@ -166,6 +181,49 @@ namespace Allalio.Bf
 		}
 
 		public static ICfgUserDurationOptions DurationUserOptions(this ICfgUserOptions options) { return options.GetChild<ICfgUserDurationOptions>(false); }
+
+		/// <summary>The database's duration settings (length of a working day, week, month).</summary>
+		public static ICfgDatabaseDurationSettings DurationSettings(this IAllalioConfiguration configuration)
+		{
+			return configuration.Root.GetChild<ICfgDatabaseDurationSettings>(false);
+		}
+
+		/// <summary>A duration amount (a number of minutes) expressed in the unit the user's options show totals in
+		/// (hours, working days, working weeks or months); Calendar mode counts 24 hours a day, 7 days a week.</summary>
+		public static AllalioDuration CreateDurationValueByUserOptions(this IAllalioConfiguration configuration, ICfgDurationUserOptions userOptions,
+			ICfgDurationSettings settings, object value, AllalioDurationEditorMode durationMode)
+		{
+			double minutes = value == null || value is DBNull ? 0 : Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
+			double hours = minutes / 60;
+			var s = settings as ICfgDatabaseDurationSettings;
+			bool calendar = durationMode == AllalioDurationEditorMode.Calendar;
+			double hoursPerDay = calendar ? 24 : (s != null && s.WorkingHoursPerDay > 0 ? s.WorkingHoursPerDay : 8);
+			double daysPerWeek = calendar ? 7 : (s != null && s.WorkingDaysPerWeek > 0 ? s.WorkingDaysPerWeek : 5);
+			double daysPerMonth = calendar ? 30 : (s != null && s.WorkingDaysPerMonth > 0 ? s.WorkingDaysPerMonth : 21);
+			var options = userOptions as ICfgUserDurationOptions;
+			switch (options == null ? AllalioDurationDisplaySummaryKind.PureHours : options.DisplaySummaryValueType)
+			{
+				case AllalioDurationDisplaySummaryKind.PureWorkingDays: return new AllalioDuration(hours / hoursPerDay, AllalioDurationValueKind.Day);
+				case AllalioDurationDisplaySummaryKind.PureWorkingWeeks: return new AllalioDuration(hours / hoursPerDay / daysPerWeek, AllalioDurationValueKind.Week);
+				case AllalioDurationDisplaySummaryKind.PureMonthHours: return new AllalioDuration(hours / hoursPerDay / daysPerMonth, AllalioDurationValueKind.Month);
+				default: return new AllalioDuration(hours, AllalioDurationValueKind.Hour);
+			}
+		}
+
+		/// <summary>The text of a duration: the amount and the unit (a short unit key such as "h" when shortFormat).</summary>
+		public static string FormatDuration(this IAllalioConfiguration configuration, AllalioDuration duration, bool shortFormat)
+		{
+			string unit;
+			switch (duration.Kind)
+			{
+				case AllalioDurationValueKind.Minute: unit = shortFormat ? "min" : "STR_Minutes"; break;
+				case AllalioDurationValueKind.Hour: unit = shortFormat ? "h" : "STR_Hours"; break;
+				case AllalioDurationValueKind.Day: unit = shortFormat ? "d" : "STR_Days"; break;
+				case AllalioDurationValueKind.Week: unit = shortFormat ? "w" : "STR_Weeks"; break;
+				default: unit = shortFormat ? "mo" : "STR_Months"; break;
+			}
+			return duration.Value.ToString("0.##", System.Globalization.CultureInfo.CurrentCulture) + " " + configuration.GetStringValue(unit);
+		}
 		public static ICfgWorkTimeUserOptions WorkTimeUserOptions(this ICfgUserOptions options) { return options.GetChild<ICfgWorkTimeUserOptions>(false); }
 		public static ICfgNotificationSoundOptions NotificationSoundOptions(this ICfgUserOptions options) { return options.GetChild<ICfgNotificationSoundOptions>(false); }
 		public static ICfgDetailViewUserOptions DetailViewUserOptions(this ICfgUserOptions options) { return options.GetChild<ICfgDetailViewUserOptions>(false); }

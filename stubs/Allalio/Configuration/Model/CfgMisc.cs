@@ -362,6 +362,35 @@ namespace Allalio.Bf.Configuration.Views.ChartView
 		Allalio.Bf.Configuration.Views.PivotGridView.ICfgPivotGridViewItem Item { get; set; }
 		int Index { get; set; }
 	}
+
+	/// <summary>Top-N settings of a measure of an analytics chart (child of the item): only the Count points with the
+	/// highest values are drawn, the others summed up in one "Others" point when ShowOthers.</summary>
+	[AllalioConfigurationNode(false, typeof(ICfgChartViewAnalyticsItem))]
+	public interface ICfgChartViewTopNOptions : IAllalioConfigurationNode
+	{
+		bool Enabled { get; set; }
+		int Count { get; set; }
+		bool ShowOthers { get; set; }
+		string OthersArgument { get; set; }
+	}
+
+	public static class CfgChartViewAnalyticsExtensions
+	{
+		/// <summary>The top-N settings of the item (created when missing: disabled).</summary>
+		public static ICfgChartViewTopNOptions TopNOptions(this ICfgChartViewAnalyticsItem item) { return item.GetChild<ICfgChartViewTopNOptions>(false); }
+
+		/// <summary>Applies the top-N settings to the series' own points (history series, which run over time, keep all
+		/// their points).</summary>
+		public static void SetupTopN(this DevExpress.XtraCharts.Series series, ICfgChartViewTopNOptions options, bool hystoryMode)
+		{
+			if (series == null || options == null || !options.Enabled || hystoryMode || options.Count <= 0 || series.Points.Count <= options.Count) return;
+			var ordered = series.Points.OrderByDescending(p => p.Values.Length == 0 ? 0 : p.Values[0]).ToList();
+			var others = ordered.Skip(options.Count).ToList();
+			foreach (var point in others) series.Points.Remove(point);
+			if (options.ShowOthers)
+				series.Points.Add(new DevExpress.XtraCharts.SeriesPoint(options.OthersArgument ?? "Others", others.Sum(p => p.Values.Length == 0 ? 0 : p.Values[0])));
+		}
+	}
 }
 
 namespace Allalio.Bf.Configuration.Views.PivotGridView
@@ -371,10 +400,12 @@ namespace Allalio.Bf.Configuration.Views.PivotGridView
 	public interface ICfgPivotGridViewItem : ICfgTableViewItem
 	{
 		string ParentItemName { get; set; }
+		string DisplayName { get; set; }
 		ICfgStorageRegistryField SourceRegistryField { get; set; }
 		/// <summary>Display format of the values (a .NET format string).</summary>
 		string FieldFormat { get; set; }
-		Allalio.Components.Duration.AllalioDurationEditorMode? DurationMode { get; set; }
+		/// <summary>For duration measures: how the duration is counted; None for other fields.</summary>
+		Allalio.Components.Duration.AllalioDurationEditorMode DurationMode { get; set; }
 	}
 
 	/// <summary>How analytics data is read: as history or not, and at which date scale.</summary>
@@ -418,11 +449,13 @@ namespace Allalio.Configuration.Locale
 
 	/// <summary>A kind of event subscriptions react to.</summary>
 	[AllalioConfigurationNode(true, typeof(ICfgSubscriptionEventKinds))]
-	public interface ICfgSubscriptionEventKind : IAllalioConfigurationNode, Allalio.Configuration.Images.ICfgImageHolder
+	public interface ICfgSubscriptionEventKind : IAllalioConfigurationNode, Vqs.Configuration.Images.ICfgImageHolder
 	{
 		[AllalioKey]
 		string Name { get; set; }
 		string DisplayName { get; set; }
+		/// <summary>Users may create subscriptions of this kind.</summary>
+		bool AllowCreate { get; set; }
 		/// <summary>The detail view of subscriptions of this kind.</summary>
 		string DetailViewName { get; set; }
 	}

@@ -31,7 +31,11 @@ namespace Allalio.Bf.Server.EntityManager.Dtl
 		bool Deleted { get; set; }
 	}
 
-	public interface IDBfBaseWorkflowDimensionRecord { }
+	/// <summary>A record of the workflow dimension (analytics over workflow states).</summary>
+	public interface IDBfBaseWorkflowDimensionRecord
+	{
+		string WorkflowName { get; set; }
+	}
 }
 
 namespace Allalio.Bf.Server.EntityManager.Configuration
@@ -46,6 +50,8 @@ namespace Allalio.Bf.Server.EntityManager.Configuration
 		bool EntityModified { get; set; }
 		/// <summary>Who may edit the entity now (up to 100: the current user may edit).</summary>
 		int EditPriority { get; set; }
+		/// <summary>True while the row is not saved yet.</summary>
+		bool IsNew { get; set; }
 	}
 
 	public interface IBfEntityCodeSupport
@@ -83,8 +89,22 @@ namespace Allalio.Bf.Server.EntityManager.Configuration
 		/// <summary>The codes of the linked entities (for filtering by a linked entity).</summary>
 		string LinksEntityCodes { get; set; }
 	}
-	public interface IDBfEntityLinks<T> : IDBfEntityLinks { }
-	public interface IDBfEntityRegistryRecord { }
+	public interface IDBfEntityLinks<T> : IDBfEntityLinks
+	{
+		/// <summary>The links (the sub items of the entity's links collection).</summary>
+		T[] Links { get; set; }
+	}
+
+	/// <summary>A record of the entity registry: the code of an entity of a database.</summary>
+	public interface IDBfEntityRegistryRecord
+	{
+		/// <summary>The entity's code (first, so that a query of all columns gives it as column 0).</summary>
+		string Code { get; set; }
+		/// <summary>The database the record belongs to (its id; queries compare it with the server parameter
+		/// BfdSettingsConst.DatabaseId).</summary>
+		object Database { get; set; }
+		Guid Entity { get; set; }
+	}
 	/// <summary>Implemented by the programs' entity link data objects.</summary>
 	public interface IDBfBaseEntityLinkView
 	{
@@ -98,7 +118,13 @@ namespace Allalio.Bf.Server.EntityManager.Configuration
 		bool? Check { get; set; }
 	}
 
-	public interface IDBfSubscriptionEntityChangedDetailView { }
+	/// <summary>A subscription to changes of entities of a kind that match a filter.</summary>
+	public interface IDBfSubscriptionEntityChangedDetailView
+	{
+		/// <summary>The entity kind (key: the entity meta name).</summary>
+		AllalioLookupValue EntityInfo { get; set; }
+		AllalioCriteriaValue Filter { get; set; }
+	}
 }
 
 namespace Allalio.Bf.Configuration
@@ -116,6 +142,8 @@ namespace Allalio.Bf.Configuration
 	public interface IDBfArchivationRule
 	{
 		string EntityMetaName { get; set; }
+		/// <summary>The entities the rule archives.</summary>
+		AllalioCriteriaValue Filter { get; set; }
 	}
 
 	public interface IDBfEntityArchSupport
@@ -136,8 +164,10 @@ namespace Allalio.Bf.Configuration
 	{
 		Guid Id { get; set; }
 		Guid EntityId { get; set; }
-		AllalioEnumValue Kind { get; set; }
-		string Data { get; set; }
+		/// <summary>Name of the subscription event kind (ICfgSubscriptionEventKind.Name).</summary>
+		string Kind { get; set; }
+		/// <summary>The subscription's settings (an IBfdSubscriptionData).</summary>
+		object Data { get; set; }
 	}
 }
 
@@ -223,13 +253,15 @@ namespace Allalio.Bf.Configuration.DataModel
 
 	public interface IDBfNotificationRecord
 	{
-		AllalioLookupValue EventKind { get; set; }
+		/// <summary>Name of the subscription event kind that raised the notification.</summary>
+		string EventKind { get; set; }
 	}
 
 	public interface IDBfUser
 	{
 		Guid Id { get; set; }
 		string Login { get; set; }
+		string DisplayName { get; set; }
 		string Mail { get; set; }
 		Allalio.Bf.Dtl.Data.AdminUserListView.ActiveDirectoryUserKind UserKind { get; set; }
 		bool Active { get; set; }
@@ -316,6 +348,8 @@ namespace Allalio.Bf.Configuration.DuplicateEntity
 	public interface IDBfDuplicateEntityOptionsDetailView
 	{
 		AllalioLookupValue Folder { get; set; }
+		/// <summary>The item the copies are placed under (tree entities).</summary>
+		AllalioLookupValue TargetParent { get; set; }
 	}
 
 	public interface IDBfJobRecord
@@ -384,7 +418,8 @@ namespace Allalio.Bf.Configuration.Notifications
 {
 	public interface IDBfBaseSubscription
 	{
-		AllalioLookupValue Kind { get; set; }
+		/// <summary>Name of the subscription event kind (ICfgSubscriptionEventKind.Name).</summary>
+		string Kind { get; set; }
 	}
 
 	public interface IDBfBaseSubscriptionDetailView
@@ -393,9 +428,28 @@ namespace Allalio.Bf.Configuration.Notifications
 		string Subject { get; set; }
 		string Body { get; set; }
 	}
-	public interface IDBfSubscriptionEntityTimeEventDetailView { }
-	public interface IDBfSubscriptionGridView { }
-	public interface IDBfTimeEventSubscriptionSupport { }
+	/// <summary>A subscription to a time event of entities (a date of the entity is reached).</summary>
+	public interface IDBfSubscriptionEntityTimeEventDetailView
+	{
+		/// <summary>The entity kind (key: the entity meta name).</summary>
+		AllalioLookupValue EntityInfo { get; set; }
+		AllalioCriteriaValue Filter { get; set; }
+		/// <summary>The entities whose event is reset (raised again later).</summary>
+		AllalioCriteriaValue ResetFilter { get; set; }
+	}
+
+	public interface IDBfSubscriptionGridView
+	{
+		/// <summary>Name of the subscription event kind.</summary>
+		string Kind { get; set; }
+	}
+
+	/// <summary>Implemented by entity items that raise time events.</summary>
+	public interface IDBfTimeEventSubscriptionSupport
+	{
+		/// <summary>Which time events the entity raises.</summary>
+		AllalioEnumValue TimeEventSubscriptionFlags { get; set; }
+	}
 }
 
 namespace Allalio.Bf.Configuration.OptionsViews
@@ -423,15 +477,33 @@ namespace Allalio.Bf.Configuration.Permissions
 {
 	public interface IDBfRole
 	{
+		Guid Id { get; set; }
 		string Name { get; set; }
+		string RoleCode { get; set; }
 		AllalioEnumValue RoleKind { get; set; }
+		/// <summary>For the personal role of a user: the user.</summary>
+		AllalioLookupValue RoleOwner { get; set; }
 	}
 }
 
 namespace Allalio.Bf.Configuration.Permissions2
 {
-	public interface IDBfPermissionEntityDetailView { }
-	public interface IDBfPermissionStorageRegistry { }
+	/// <summary>The permissions of a role on an entity.</summary>
+	public interface IDBfPermissionEntityDetailView
+	{
+		string EntityMetaName { get; set; }
+		/// <summary>The entities the role may read.</summary>
+		AllalioCriteriaValue ReadFilter { get; set; }
+		/// <summary>The entities the role may change.</summary>
+		AllalioCriteriaValue WriteFilter { get; set; }
+	}
+
+	/// <summary>The permissions of a role on a storage registry.</summary>
+	public interface IDBfPermissionStorageRegistry
+	{
+		string StorageRegistryMetaName { get; set; }
+		AllalioCriteriaValue Filter { get; set; }
+	}
 }
 
 namespace Allalio.Bf.Configuration.Reports.Templates
@@ -455,5 +527,9 @@ namespace Allalio.Bf.Server.EntityManager.Configuration.Extensions
 
 namespace Vqs.TableManager.Configuration
 {
-	public interface IVqsBaseRecord { }
+	/// <summary>A record with an id.</summary>
+	public interface IVqsBaseRecord
+	{
+		System.Guid Id { get; set; }
+	}
 }

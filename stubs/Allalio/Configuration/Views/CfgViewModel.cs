@@ -48,6 +48,9 @@ namespace Allalio.Bf
 		/// <summary>The display settings node of the view.</summary>
 		public static ICfgViewContext Context(this ICfgView view) { return view.GetChild<ICfgViewContext>(false); }
 
+		/// <summary>The follow sorting settings of the view's context (created when missing: off).</summary>
+		public static ICfgFollowSortingContext FollowSorting(this ICfgViewContext context) { return context.GetChild<ICfgFollowSortingContext>(false); }
+
 		/// <summary>The views below this view.</summary>
 		public static IEnumerable<ICfgView> SubViews(this ICfgView view) { return view.ChildNodes.OfType<ICfgView>(); }
 
@@ -64,8 +67,15 @@ namespace Allalio.Bf
 		/// <summary>The items container of the view.</summary>
 		public static ICfgViewItems Items(this ICfgView view)
 		{
-			return view is ICfgDetailView ? ((ICfgDetailView)view).Items() : view.GetChild<ICfgViewItems>(false);
+			if (view is ICfgDetailView) return ((ICfgDetailView)view).Items();
+			if (view is ICfgTableView) return ((ICfgTableView)view).Items();
+			return view.GetChild<ICfgViewItems>(false);
 		}
+
+		/// <summary>The items container of a table view.</summary>
+		public static ICfgTableViewItems Items(this ICfgTableView view) { return view.GetChild<ICfgTableViewItems>(false); }
+
+		public static IEnumerable<ICfgTableViewItem> Items(this ICfgTableViewItems items) { return items.ChildNodes.OfType<ICfgTableViewItem>(); }
 
 		/// <summary>The items container of a detail view.</summary>
 		public static ICfgDetailViewItems Items(this ICfgDetailView view) { return view.GetChild<ICfgDetailViewItems>(false); }
@@ -106,11 +116,68 @@ namespace Allalio.Bf
 		{
 			var layout = view.ChildNodes.OfType<ICfgTableViewLayout>().FirstOrDefault();
 			if (layout != null) return layout;
-			layout = view is ICfgGridView ? (ICfgTableViewLayout)view.GetChild<ICfgGridViewLayout>(false, DefaultLayoutName) : view.GetChild<ICfgTableViewLayout>(false, DefaultLayoutName);
-			return layout;
+			return (ICfgTableViewLayout)((AllalioConfigurationNode)view).GetChild(LayoutTypeOf(view), false, new object[] { DefaultLayoutName });
+		}
+
+		/// <summary>The node type of a new layout of the view: grid layouts for grids, pivot layouts for pivot grids, else
+		/// plain table layouts.</summary>
+		static Type LayoutTypeOf(ICfgView view)
+		{
+			if (view is ICfgGridView) return typeof(ICfgGridViewLayout);
+			if (view is Allalio.Bf.Configuration.Views.PivotGridView.ICfgPivotGridView) return typeof(Allalio.Bf.Client.Mvc.Views.PivotGridView.ICfgPivotGridViewLayout);
+			return typeof(ICfgTableViewLayout);
 		}
 
 		public static IEnumerable<ICfgTableViewColumn> Columns(this ICfgTableViewLayout layout) { return layout.ChildNodes.OfType<ICfgTableViewColumn>(); }
+
+		/// <summary>The filter node of the layout (created empty when missing).</summary>
+		public static ICfgTableViewFilter GetViewFilter(this ICfgTableViewLayout layout)
+		{
+			var filter = layout.GetChild<ICfgTableViewFilter>(false);
+			// the filter itself is kept in files as the layout's Filter text
+			if (ReferenceEquals(filter.Filter, null) && !string.IsNullOrEmpty(layout.Filter))
+				filter.Filter = DevExpress.Data.Filtering.CriteriaOperator.Parse(layout.Filter);
+			return filter;
+		}
+
+		/// <summary>The filter of the view's layout of the context.</summary>
+		public static ICfgTableViewFilter GetViewFilter(this ICfgTableView view, object layoutContext)
+		{
+			return view.CurrentTableLayout(layoutContext as string).GetViewFilter();
+		}
+
+		/// <summary>The navigator filters of the layout filter.</summary>
+		public static IEnumerable<ICfgTableViewFilterItem> Items(this ICfgTableViewFilter filter) { return filter.ChildNodes.OfType<ICfgTableViewFilterItem>(); }
+
+		/// <summary>Sets the user's filter of the layout (also its text in the layout's Filter); with addToHistory the
+		/// filter's text is appended to the history.</summary>
+		public static void SetViewUserFilter(this ICfgTableViewFilter filter, DevExpress.Data.Filtering.CriteriaOperator criteria, bool addToHistory)
+		{
+			filter.Filter = criteria;
+			var text = ReferenceEquals(criteria, null) ? null : criteria.ToString();
+			var layout = filter.ParentNode() as ICfgTableViewLayout;
+			if (layout != null) layout.Filter = text;
+			if (addToHistory && !string.IsNullOrEmpty(text))
+				filter.History = (filter.History ?? new string[0]).Where(i => i != text).Concat(new[] { text }).ToArray();
+		}
+
+		/// <summary>The user's filter of the layout, null when none is set.</summary>
+		public static DevExpress.Data.Filtering.CriteriaOperator GetViewUserFilter(this ICfgTableViewLayout layout)
+		{
+			return layout.GetViewFilter().Filter;
+		}
+
+		/// <summary>Sets the user's filter of the layout.</summary>
+		public static void SetFilter(this ICfgTableViewLayout layout, DevExpress.Data.Filtering.CriteriaOperator criteria)
+		{
+			layout.GetViewFilter().SetViewUserFilter(criteria, false);
+		}
+
+		/// <summary>The analytics layout of a chart view's layout (its dimensions and measures), created when missing.</summary>
+		public static Allalio.Bf.Client.Mvc.Controllers.ChartView.LayoutEditor.ICfgChartViewAnalyticsLayout AnalyticsLayout(this ICfgTableViewLayout layout)
+		{
+			return layout.GetChild<Allalio.Bf.Client.Mvc.Controllers.ChartView.LayoutEditor.ICfgChartViewAnalyticsLayout>(false);
+		}
 
 		/// <summary>The column of the row property in the layout, created (hidden) when missing.</summary>
 		public static ICfgTableViewColumn Column(this ICfgTableViewLayout layout, string name)
@@ -161,6 +228,19 @@ namespace Allalio.Bf
 		public static ICfgView FindView(this IAllalioConfiguration configuration, string viewName)
 		{
 			return configuration.Root.FindDescendant<ICfgView>(i => string.Equals(i.ViewName, viewName, StringComparison.OrdinalIgnoreCase));
+		}
+
+		/// <summary>The view with this name when it is a TView, else null.</summary>
+		public static TView FindView<TView>(this IAllalioConfiguration configuration, string viewName) where TView : class, ICfgView
+		{
+			return configuration.FindView(viewName) as TView;
+		}
+
+		/// <summary>The first view of rows of TRow shown as the kind (for Default: else any view of TRow), else null.</summary>
+		public static ICfgView FindView<TRow>(this IAllalioConfiguration configuration, BfViewKind kind)
+		{
+			var views = configuration.Views().Where(v => v.IsViewOf<TRow>()).ToList();
+			return views.FirstOrDefault(v => v.ViewKind() == kind) ?? (kind == BfViewKind.Default ? views.FirstOrDefault() : null);
 		}
 
 		/// <summary>All views of the configuration (sub views included).</summary>

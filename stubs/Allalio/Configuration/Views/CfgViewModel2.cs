@@ -165,7 +165,7 @@ namespace Allalio.Bf
 
 		public static ICfgStorageRegistry FindStorageRegistry(this IAllalioConfiguration configuration, string metaName)
 		{
-			return configuration.StorageRegistries().FirstOrDefault(i => i.MetaName == metaName);
+			return configuration.StorageRegistries().Items().FirstOrDefault(i => i.MetaName == metaName);
 		}
 
 		public static bool IsChartViewAnalytics(this ICfgView view) { return view.IsChartView() && view.StorageRegistry() != null; }
@@ -183,7 +183,7 @@ namespace Allalio.Bf
 			var analytics = view == null ? null : view.GetChild<ICfgChartViewAnalytics>(true);
 			if (analytics != null && analytics.PivotGridView != null && analytics.PivotGridView.StorageRegistry != null) return analytics.PivotGridView.StorageRegistry;
 			var metaName = view == null ? null : view.GetNodeValue<string>("StorageRegistryMetaName");
-			return metaName == null ? null : view.Configuration.StorageRegistries().FirstOrDefault(i => i.MetaName == metaName);
+			return metaName == null ? null : view.Configuration.StorageRegistries().Items().FirstOrDefault(i => i.MetaName == metaName);
 		}
 
 		/// <summary>The additional views of the view (only the enabled ones when onlyEnabled).</summary>

@@ -23,7 +23,7 @@ namespace Allalio.Bf.Configuration
 {
 	/// <summary>A view (window content) of the configuration.</summary>
 	[AllalioConfigurationNode(true, typeof(ICfgRoot), typeof(ICfgView))]
-	public interface ICfgView : IAllalioConfigurationNode
+	public interface ICfgView : IAllalioConfigurationNode, Vqs.Configuration.Images.ICfgImageHolder
 	{
 		[AllalioKey]
 		string ViewName { get; set; }
@@ -51,6 +51,10 @@ namespace Allalio.Bf.Configuration
 	/// <summary>The items (fields) of a view: child of the view, holding one ICfgViewItem per row property.</summary>
 	[AllalioConfigurationNode(false, typeof(ICfgView))]
 	public interface ICfgViewItems : IAllalioConfigurationNode { }
+
+	/// <summary>The items of a table view (ICfgTableViewItem children).</summary>
+	[AllalioConfigurationNode(false, typeof(ICfgTableView))]
+	public interface ICfgTableViewItems : ICfgViewItems { }
 
 	/// <summary>The items of a detail view (ICfgDetailViewItem children).</summary>
 	[AllalioConfigurationNode(false, typeof(ICfgView))]
@@ -89,6 +93,16 @@ namespace Allalio.Bf.Configuration
 		bool DisableCustomizeView { get; set; }
 		/// <summary>A filter always applied to the view's rows.</summary>
 		DevExpress.Data.Filtering.CriteriaOperator HardFilter { get; set; }
+	}
+
+	/// <summary>The user's ordering of rows (by their Follow value) in a view (child of the view's context).</summary>
+	[AllalioConfigurationNode(false, typeof(ICfgViewContext))]
+	public interface ICfgFollowSortingContext : IAllalioConfigurationNode
+	{
+		/// <summary>Rows are shown in the user's order.</summary>
+		bool Enabled { get; set; }
+		/// <summary>The order may not be changed.</summary>
+		bool Lock { get; set; }
 	}
 }
 
@@ -191,13 +205,43 @@ namespace Allalio.Bf.Configuration.Views.PivotGridView
 namespace Allalio.TableManager.Configuration
 {
 	/// <summary>A named layout of a table view (columns below it).</summary>
-	[AllalioConfigurationNode(true, typeof(Allalio.Bf.Configuration.ICfgTableView))]
+	[AllalioConfigurationNode(true, typeof(Allalio.Bf.Configuration.ICfgTableView), typeof(Allalio.Bf.Configuration.ICfgView))]
 	public interface ICfgTableViewLayout : IAllalioConfigurationNode
 	{
 		[AllalioKey]
 		string Name { get; set; }
 		bool IsCounter { get; set; }
+		/// <summary>The text of the layout's filter (kept in step with GetViewFilter().Filter).</summary>
 		string Filter { get; set; }
 		bool HideColumnsHeader { get; set; }
+	}
+}
+
+namespace Allalio.Bf.Configuration.Views
+{
+	using Allalio.TableManager.Configuration;
+
+	/// <summary>The filter of a table layout (child of the layout): the user's filter and the navigator filters.</summary>
+	[AllalioConfigurationNode(false, typeof(ICfgTableViewLayout))]
+	public interface ICfgTableViewFilter : IAllalioConfigurationNode, Allalio.Bf.Client.Mvc.DataSource.ICfgViewFilter
+	{
+		/// <summary>The user's filter of the layout.</summary>
+		new DevExpress.Data.Filtering.CriteriaOperator Filter { get; set; }
+		/// <summary>The texts of the filters the user applied before (newest last).</summary>
+		string[] History { get; set; }
+	}
+
+	/// <summary>A filter set by a navigator view (a side view whose selection filters the owner view).</summary>
+	[AllalioConfigurationNode(true, typeof(ICfgTableViewFilter))]
+	public interface ICfgTableViewFilterItem : IAllalioConfigurationNode
+	{
+		/// <summary>Name of the navigator view.</summary>
+		[AllalioKey]
+		string Name { get; set; }
+		bool Active { get; set; }
+		Allalio.Bf.Configuration.ICfgView NavigatorView { get; set; }
+		/// <summary>What the navigator selected (e.g. the keys of the selected rows).</summary>
+		object Data { get; set; }
+		DevExpress.Data.Filtering.CriteriaOperator Filter { get; set; }
 	}
 }

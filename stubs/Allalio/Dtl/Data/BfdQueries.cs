@@ -174,6 +174,13 @@ namespace Allalio.Bf.Dtl.Data
 			Filters = new List<object>();
 			Columns = new List<object>();
 			KeepAlive = true;
+			var source = query as Allalio.Dtl.Expressions.IDtlSelectSource;
+			if (source != null)
+			{
+				TableName = source.TableName;
+				Columns.AddRange(source.Columns);
+				Criteria = source.Conditions;
+			}
 		}
 
 		public BfdSelectQuery(string tableName, IEnumerable columns) : this(null)

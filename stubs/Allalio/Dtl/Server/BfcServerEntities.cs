@@ -704,7 +704,10 @@ namespace Allalio.Bf.Client.Connection
 				var descending = sortField.SortDirection.ToString().StartsWith("Desc", StringComparison.OrdinalIgnoreCase);
 				rows = (descending ? rows.OrderByDescending(r => r[index], Comparer<object>.Create(CompareValues)) : rows.OrderBy(r => r[index], Comparer<object>.Create(CompareValues))).ToList();
 			}
-			var projected = rows.Select(r => columnNames.Select(n => n == null ? null : IndexValue(r, names, n)).ToArray());
+			// A field may read another property than its name (a column given a result name of its own).
+			var sourceNames = columns.Select((c, i) => c is BfdQueryField && ((BfdQueryField)c).ValueDataRequest is OperandProperty
+				? ((OperandProperty)((BfdQueryField)c).ValueDataRequest).PropertyName : columnNames[i]).ToList();
+			var projected = rows.Select(r => sourceNames.Select(n => n == null ? null : IndexValue(r, names, n)).ToArray());
 			if (distinct) projected = projected.Distinct(new ArrayComparer());
 			var list = projected.ToList();
 			var page = list.Skip(Math.Max(0, start));

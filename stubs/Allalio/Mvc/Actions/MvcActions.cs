@@ -137,6 +137,12 @@ namespace Allalio.Bf.Client.Mvc.Actions
         public bool Checked { get; set; }
         public bool Enabled { get; set; } = true;
         public Image Image { get; set; }
+        /// <summary>The name of the item's image (its Image is a blank placeholder).</summary>
+        public string ImageName { get; set; }
+        public bool BoldCaption { get; set; }
+
+        /// <summary>The item's value as a T (default when it is not one).</summary>
+        public T ValueAs<T>() { return Value is T ? (T)Value : default(T); }
     }
 
     public class MvcChoiceActionItemEventArgs : EventArgs
@@ -171,10 +177,12 @@ namespace Allalio.Bf.Client.Mvc.Actions
             return item;
         }
 
-        public MvcChoiceActionItem AddItemWithImage(object value, string caption, Image image, params object[] data)
+        /// <summary>Adds an item with the named image (a blank placeholder picture).</summary>
+        public MvcChoiceActionItem AddItemWithImage(object value, string caption, string imageName, params object[] data)
         {
             var item = AddItem(value, caption, data);
-            item.Image = image;
+            item.ImageName = imageName;
+            item.Image = Allalio.Bf.Client.Mvc.MvcImages.Blank;
             return item;
         }
 

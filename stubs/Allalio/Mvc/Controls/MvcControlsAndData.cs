@@ -86,7 +86,7 @@ namespace Allalio.Bf.Client.Mvc.Configuration
     /// <summary>Asks whether a lookup list must be reloaded after an object was added from it.</summary>
     public class MvcQueryUpdateAfterCreateEventArgs : EventArgs
     {
-        public int ItemsCount { get; set; }
+        public long ItemsCount { get; set; }
         public bool LoadAllRecords { get; set; }
     }
 }

@@ -170,6 +170,19 @@ namespace Allalio.Bf.Client.Mvc.Host
         /// <summary>Asks the controllers to reload the data, then tells them the data is updated.</summary>
         public virtual void RefreshData(bool first = false)
         {
+            IsViewUpdating = true;
+            try { DoRefreshData(first); }
+            finally { IsViewUpdating = false; }
+        }
+
+        /// <summary>True while RefreshData runs.</summary>
+        public bool IsViewUpdating { get; private set; }
+
+        /// <summary>The grid of a grid view; the other views have none.</summary>
+        public virtual DevExpress.XtraGrid.Views.BandedGrid.AdvBandedGridView ControlGridView { get { return null; } }
+
+        private void DoRefreshData(bool first)
+        {
             Publish(MvcEventKeys.ViewDataUpdateStart, EventArgs.Empty);
             Publish(MvcEventKeys.ViewDataRefreshing, EventArgs.Empty);
             Publish(MvcEventKeys.PrepareUpdateDataSource, EventArgs.Empty);
@@ -213,6 +226,7 @@ namespace Allalio.Bf.Client.Mvc.Host
         public bool IsTableView() { return Kind == MvcViewKind.Grid || Kind == MvcViewKind.Tree; }
         public bool IsCalendarView() { return Kind == MvcViewKind.Calendar; }
         public bool IsPivotGridView() { return Kind == MvcViewKind.Pivot; }
+        public bool IsChartView() { return Kind == MvcViewKind.Chart; }
         public bool IsNavigatorView() { return false; }
         public bool IsDateNavigatorView() { return false; }
         public bool IsCalendarDateNavigatorView() { return false; }
@@ -247,7 +261,7 @@ namespace Allalio.Bf.Client.Mvc.Host
         public T GetRootDetailViewDataRow<T>(bool required) where T : class
         {
             var root = FindRootDetailView();
-            var row = root == null ? null : root.DataRow as T;
+            var row = root == null ? null : (object)root.DataRow as T;
             if (row == null && required) throw new InvalidOperationException("The view has no root detail data row of type " + typeof(T).Name + ".");
             return row;
         }

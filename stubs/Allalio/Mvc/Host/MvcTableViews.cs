@@ -116,17 +116,17 @@ namespace Allalio.Bf.Client.Mvc.Host
     public class MvcGridViewBase : MvcTableViewBase
     {
         private GridControl grid;
-        private GridView gridView;
+        private DevExpress.XtraGrid.Views.BandedGrid.AdvBandedGridView gridView;
 
         public MvcGridViewBase(ICfgView viewInfo, IKernel kernel) : base(viewInfo, kernel, MvcViewKind.Grid) { }
 
         public GridControl Grid { get { var c = Control; return grid; } }
-        public GridView ControlGridView { get { var c = Control; return gridView; } }
+        public override DevExpress.XtraGrid.Views.BandedGrid.AdvBandedGridView ControlGridView { get { var c = Control; return gridView; } }
 
         protected override Control CreateControl()
         {
             grid = new GridControl { Dock = DockStyle.Fill };
-            gridView = new GridView(grid);
+            gridView = new DevExpress.XtraGrid.Views.BandedGrid.AdvBandedGridView(grid);
             grid.MainView = gridView;
             gridView.OptionsBehavior.Editable = false;
             gridView.OptionsSelection.MultiSelect = true;
@@ -219,6 +219,22 @@ namespace Allalio.Bf.Client.Mvc.Host
         public bool CanNext(object dataObject) { var i = Rows.IndexOf(dataObject); return i >= 0 && i < Rows.Count - 1; }
         public object GetPrevObject(object dataObject) { return CanPrev(dataObject) ? Rows[Rows.IndexOf(dataObject) - 1] : null; }
         public object GetNextObject(object dataObject) { return CanNext(dataObject) ? Rows[Rows.IndexOf(dataObject) + 1] : null; }
+
+        /// <summary>Applies the grouping and sorting of the current layout's columns to the grid's columns.</summary>
+        public void LoadControlLayout()
+        {
+            var layout = this.CurrentLayout();
+            if (layout != null)
+                foreach (var item in Allalio.Bf.CfgViewModel.Columns(layout))
+                {
+                    var column = ControlGridView.Columns.ColumnByFieldName(item.ItemName);
+                    if (column == null) continue;
+                    column.GroupIndex = item.GroupIndex;
+                    column.SortIndex = item.SortIndex;
+                    if (item.SortIndex >= 0 && item.SortOrder != DevExpress.Data.ColumnSortOrder.None) column.SortOrder = item.SortOrder;
+                }
+            Publish(MvcEventKeys.ViewSettingsLoaded, EventArgs.Empty);
+        }
 
         /// <summary>A click on the check-box column of the property toggles it for the focused / selected rows.</summary>
         public void ProcessCheckBox_MouseClick<T>(MouseEventArgs e, Expression<Func<T, bool>> property, Action<T, T[]> check) where T : class
@@ -355,6 +371,8 @@ namespace Allalio.Bf.Client.Mvc.Host
         public override object GetDataObject(int x, int y) { var c = Control; return tree.GetDataRecordByNode(tree.GetNodeAt(x, y) as TreeListNode); }
 
         public bool IsQuickFilterButton(int x, int y) { return false; }
+
+        public bool SupportDragDropFollowSorting { get; set; }
     }
 
     /// <summary>The admin view: the tree on the left, the view of the selected node on the right.</summary>
@@ -483,12 +501,14 @@ namespace Allalio.Bf.Client.Mvc.Host
                 tracker = new Allalio.Components.DataObjectTracker.AllalioDataObjectTracker();
                 tracker.PropertyChanged += (o, e) => Publish(MvcEventKeys.DataObjectTrackingPropertyChanged, e);
                 tracker.ListChanged += (o, e) => Publish(MvcEventKeys.DataObjectTrackingListChanged, e);
-                if (DataRow != null) tracker.Add(DataRow);
+                if (Row != null) tracker.Add(Row);
                 return tracker;
             }
         }
 
-        public object DataRow { get { var raw = RawDataSource; var list = raw as IList; return list != null ? (list.Count > 0 ? list[0] : null) : raw; } }
+        public dynamic DataRow { get { return Row; } }
+        /// <summary>The edited data object.</summary>
+        public object Row { get { var raw = RawDataSource; var list = raw as IList; return list != null ? (list.Count > 0 ? list[0] : null) : raw; } }
         public IEnumerable<IMvcBaseView> SubViews { get { return subViews; } }
         public IList<IMvcBaseView> SubViewList { get { return subViews; } }
         protected override IEnumerable<IMvcBaseView> ChildViews { get { return subViews; } }
@@ -517,7 +537,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             if (tracker != null)
             {
                 tracker.Clear();
-                if (DataRow != null) tracker.Add(DataRow);
+                if (Row != null) tracker.Add(Row);
             }
             BuildEditors();
         }
@@ -540,7 +560,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             var button = new EditorButton(kind) { Tag = tag };
             if (init != null) init(button);
             buttons.Add(Tuple.Create(item, button, click));
-            if (DataRow != null) BuildEditors();
+            if (Row != null) BuildEditors();
             return button;
         }
 
@@ -552,7 +572,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             panel.Controls.Clear();
             layout = new DevExpress.XtraLayout.LayoutControl { Dock = DockStyle.Fill };
             editors.Clear();
-            var row = DataRow;
+            var row = Row;
             if (row != null)
             {
                 layout.BeginUpdate();

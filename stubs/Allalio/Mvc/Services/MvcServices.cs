@@ -474,7 +474,7 @@ namespace Allalio.Bf.Client.Mvc.Services
     [Singleton]
     public class MvcModuleManager : IMvcModuleManager
     {
-        private readonly List<object> tokens = new List<object>();
+        private List<IMvcSubscriptionTokenController> tokens;
         private MvcModuleInfo[] modules;
 
         /// <summary>The module assemblies ("Allalio.*") found in the program's folder.</summary>
@@ -487,7 +487,26 @@ namespace Allalio.Bf.Client.Mvc.Services
                     .Select(i => new MvcModuleInfo(System.IO.Path.GetFileNameWithoutExtension(i))).ToArray());
             }
         }
-        public IEnumerable<object> SubscriptionTokenControllers { get { return tokens; } }
+        /// <summary>One instance of every class of the loaded assemblies that implements IMvcSubscriptionTokenController.</summary>
+        public IEnumerable<IMvcSubscriptionTokenController> SubscriptionTokenControllers
+        {
+            get
+            {
+                if (tokens != null) return tokens;
+                tokens = new List<IMvcSubscriptionTokenController>();
+                foreach (var asm in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic))
+                {
+                    Type[] types;
+                    try { types = asm.GetTypes(); }
+                    catch (System.Reflection.ReflectionTypeLoadException ex) { types = ex.Types.Where(t => t != null).ToArray(); }
+                    catch { continue; }
+                    foreach (var t in types.Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters
+                        && typeof(IMvcSubscriptionTokenController).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null))
+                        tokens.Add((IMvcSubscriptionTokenController)Activator.CreateInstance(t));
+                }
+                return tokens;
+            }
+        }
     }
 }
 

@@ -31,10 +31,15 @@ namespace Allalio.Bf.Client.Mvc.Views.PivotGridView
     public interface IMvcPivotGridView : IMvcBaseView
     {
         DevExpress.XtraPivotGrid.PivotGridControl ControlPivotGrid { get; }
+        /// <summary>The pivot grid view's configuration item.</summary>
+        new Allalio.Bf.Configuration.Views.PivotGridView.ICfgPivotGridView ViewInfo { get; }
     }
 
-    /// <summary>The layout of a pivot grid view.</summary>
-    public interface ICfgPivotGridViewLayout { }
+    /// <summary>The layout of a pivot grid view: a table layout with the settings the analytics data is read with.</summary>
+    public interface ICfgPivotGridViewLayout : Allalio.TableManager.Configuration.ICfgTableViewLayout
+    {
+        Allalio.Bf.Configuration.Views.PivotGridView.BfdAnalyticsDataSettings DataSourceSettings { get; }
+    }
 }
 
 namespace Allalio.Bf.Client.Mvc.Views.DateNavigatorView
@@ -132,5 +137,9 @@ namespace Allalio.Bf.Client.Mvc.Views.TreeView
 namespace Allalio.Bf.Client.Mvc.Controls
 {
     /// <summary>A repository item whose editor shows a view.</summary>
-    public interface IMvcRepositoryItemView { }
+    public interface IMvcRepositoryItemView
+    {
+        /// <summary>The view the editor shows.</summary>
+        ICfgView ViewInfo { get; set; }
+    }
 }

@@ -51,9 +51,9 @@ namespace Allalio.Bf.Client.Mvc.Views.TreeView
 
         private void UpdateAction(object action, MvcEventKeys key, bool possible)
         {
-            var args = new MvcCanActionEventArgs { CanAction = possible };
+            var args = new MvcCanActionEventArgs();
             if (possible) Publish(key, args);
-            UpdateActionEnable(action, args.CanAction);
+            UpdateActionEnable(action, possible && (args.CanAction ?? true));
         }
 
         private void Publish(object key, object args)

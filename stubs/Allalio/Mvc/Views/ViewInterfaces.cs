@@ -86,8 +86,8 @@ namespace Allalio.Bf.Client.Mvc.Views
 
     public class MvcCanActionEventArgs : EventArgs
     {
-        public MvcCanActionEventArgs() { CanAction = true; }
-        public bool CanAction { get; set; }
+        /// <summary>Null while no subscriber decided; false vetoes the action.</summary>
+        public bool? CanAction { get; set; }
     }
 
     public class BfcSetupEntityViewPermissionFlagsEventArgs : EventArgs
@@ -105,7 +105,6 @@ namespace Allalio.Bf.Client.Mvc.Views.GridView
 
     public interface IMvcGridView : IMvcTableView
     {
-        DevExpress.XtraGrid.Views.Grid.GridView ControlGridView { get; }
         int GetGridRowHandle(object keyValue);
         event EventHandler FocusChanged;
         bool IsEmptySpace(int x, int y);
@@ -113,6 +112,8 @@ namespace Allalio.Bf.Client.Mvc.Views.GridView
         bool CanNext(object dataObject);
         object GetPrevObject(object dataObject);
         object GetNextObject(object dataObject);
+        /// <summary>Applies the grouping and sorting of the view's current layout to the grid.</summary>
+        void LoadControlLayout();
         void ProcessCheckBox_MouseClick<T>(MouseEventArgs e, Expression<Func<T, bool>> property, Action<T, T[]> check) where T : class;
         /// <summary>As above; true when the click hit the check box (handled); onlyFocused: toggle only the clicked row.</summary>
         bool ProcessCheckBox_MouseClick<T>(MouseEventArgs e, Expression<Func<T, bool>> property, Action<T, T[]> check, bool onlyFocused, bool handled, Action<T> after) where T : class;
@@ -152,6 +153,8 @@ namespace Allalio.Bf.Client.Mvc.Views.TreeView
         object[] FilterDuplicateChilds(object[] keys);
         bool HideSortMarker { get; set; }
         bool IsQuickFilterButton(int x, int y);
+        /// <summary>While set, the rows follow the manual order and may be moved by dragging.</summary>
+        bool SupportDragDropFollowSorting { get; set; }
     }
 
     public class MvcGetParentKeyValueEventArgs : EventArgs
@@ -175,7 +178,8 @@ namespace Allalio.Bf.Client.Mvc.Views.DetailView
     /// <summary>A view that edits one data object with labelled editors.</summary>
     public interface IMvcDetailView : IMvcBaseView
     {
-        object DataRow { get; }
+        /// <summary>The edited data object (dynamic: controllers call its own members, e.g. Set(name, value)).</summary>
+        dynamic DataRow { get; }
         IEnumerable<IMvcBaseView> SubViews { get; }
         bool ReadOnly { get; set; }
         /// <summary>The layout control that arranges the captioned editors.</summary>

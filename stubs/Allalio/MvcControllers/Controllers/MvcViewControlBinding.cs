@@ -161,6 +161,8 @@ namespace Allalio.Bf.Client.Mvc.Controllers
     public interface IMvcBindingSource
     {
         System.Collections.IEnumerable DataSource { get; }
+        /// <summary>Removes the items.</summary>
+        void Clear();
     }
 
     /// <summary>A binding source over a list of T that a lookup editor shows.</summary>

@@ -60,7 +60,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.DuplicateEntity
             View.Controls
                 .OfType<DevExpress.XtraEditors.BaseEdit>()
                 .FirstOrDefault(i => i.Name == property_TargetParent)
-                .With(i => i.Properties as Controls.IMvcRepositoryItemView)
+                .With(i => i.Properties as Allalio.Bf.Client.Mvc.Controls.IMvcRepositoryItemView)
                 .With(i => i.ViewInfo = View.OwnerView.With(j => j.ViewInfo.EntityItemInfo().FindLookupView()));
         }
 

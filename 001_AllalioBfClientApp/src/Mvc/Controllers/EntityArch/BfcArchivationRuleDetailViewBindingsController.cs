@@ -72,7 +72,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.EntityArch
 			// No entity meta name, or an unknown one, leaves the filter with no columns.
 			FilterColumnInfos.EntityItemInfo =
 				entityMetaName.IsNullOrEmpty() ? null :
-				((IAllalioConfigurationNode)View.ViewInfo).Configuration.FindEntityInfoByMetaName(entityMetaName).With(i => i.RootEntityItemInfo());
+				((Allalio.Configuration.IAllalioConfigurationNode)View.ViewInfo).Configuration.FindEntityInfoByMetaName(entityMetaName).With(i => i.RootEntityItemInfo());
 		}
 
 		[Subscribe(MvcEventKeys.DataUpdated)]

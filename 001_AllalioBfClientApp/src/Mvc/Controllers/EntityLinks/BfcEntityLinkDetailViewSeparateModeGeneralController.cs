@@ -136,7 +136,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.EntityLinks
                     foreach (var i in ids)
                         ctx.AddCommand(new BfdCommandCreateEntityLink(i, linkedEntityId, linkValue, notes));
                 },
-                iteration: 10, step: 5, syncViews:id);
+                minNonPagingBlockSize: 10, blockSize: 5, views:id);
         }
 
         /// <summary>

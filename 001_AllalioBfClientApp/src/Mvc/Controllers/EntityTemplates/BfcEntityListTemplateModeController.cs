@@ -105,7 +105,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.EntityTemplates
                         // switching from one template to another keeps the filter saved on first
                         // entry instead of overwriting it with the cleared one.
                         if ((this.templateId ?? Guid.Empty) == Guid.Empty)
-                            oldFilter = i.CurrentLayout.GetViewUserFilter();
+                            oldFilter = i.CurrentLayout().GetViewUserFilter();
                         // The user filter is cleared because the template's records are narrowed
                         // by the hard filter instead.
                         i.SetViewUserFilter(null);

@@ -73,7 +73,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.Files
         public override void Initialize()
         {
             base.Initialize();
-            ((GridView)GridView.ControlGridView).CustomRowCellEdit += ControlGridView_CustomRowCellEdit;
+            ((DevExpress.XtraGrid.Views.Grid.GridView)GridView.ControlGridView).CustomRowCellEdit += ControlGridView_CustomRowCellEdit;
             // A plain text editor is created once and reused for titles that have no detail view,
             // so those titles do not render as clickable links.
             textEditItem = DevExpress.XtraEditors.Registrator.EditorRegistrationInfo.Default.Editors["TextEdit"].CreateRepositoryItem();

@@ -71,7 +71,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.Permissions
             FilterColumnInfos.UseCommonItemsForEmtptyEntityInfo = true;
 
             // The handler is attached here with no matching detach.
-            DataObjectTrackingService.Tracker.PropertyChanged +=new EventHandler<VqsObjectPropertyChangedEventArgs>(Tracker_PropertyChanged);
+            DataObjectTrackingService.Tracker.PropertyChanged += Tracker_PropertyChanged;
         }
 
         #endregion

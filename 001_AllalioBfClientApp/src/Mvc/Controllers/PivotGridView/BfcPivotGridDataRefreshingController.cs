@@ -147,7 +147,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.PivotGridView
             get
             {
                 // Falls back to default analytics settings when the layout has none.
-                var v = (View.CurrentLayout as ICfgPivotGridViewLayout)
+                var v = (View.CurrentLayout() as ICfgPivotGridViewLayout)
                  .With(i => i.DataSourceSettings);
 
                 if (v.IsNull)
