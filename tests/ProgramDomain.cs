@@ -60,6 +60,72 @@ namespace AllalioBf.Tests
 			return new[] { control }.Concat(control.Controls.Cast<Control>().SelectMany(AllControls)).ToArray();
 		}
 
+		/// <summary>
+		/// Called inside the program's domain: clicks the enabled menu or toolbar item with the text; false while there
+		/// is none (action states follow the program's own timer).
+		/// </summary>
+		public static bool Click(Form form, string text, string answer = null)
+		{
+			var item = AllControls(form).OfType<ToolStrip>().SelectMany(i => Items(i.Items))
+				.FirstOrDefault(i => i.Text == text && i.Enabled && i.Available);
+			if (item == null)
+				return false;
+			if (answer != null)
+				AnswerNextDialog(answer);
+			item.PerformClick();
+			return true;
+		}
+
+		private static System.Collections.Generic.IEnumerable<ToolStripItem> Items(ToolStripItemCollection items)
+		{
+			foreach (ToolStripItem item in items)
+			{
+				yield return item;
+				var dropDown = item as ToolStripDropDownItem;
+				if (dropDown != null)
+					foreach (var child in Items(dropDown.DropDownItems))
+						yield return child;
+			}
+		}
+
+		/// <summary>Called inside the program's domain: selects the tree node with the text.</summary>
+		public static void SelectNode(Form form, string text)
+		{
+			var tree = AllControls(form).OfType<TreeView>().First();
+			tree.SelectedNode = Nodes(tree.Nodes).First(i => i.Text == text);
+		}
+
+		private static System.Collections.Generic.IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)
+		{
+			foreach (TreeNode node in nodes)
+			{
+				yield return node;
+				foreach (var child in Nodes(node.Nodes))
+					yield return child;
+			}
+		}
+
+		/// <summary>
+		/// Called inside the program's domain: answers the next dialog that opens by clicking its button with the text;
+		/// the dialog's caption is recorded under "dialog".
+		/// </summary>
+		public static void AnswerNextDialog(string buttonText)
+		{
+			var before = Application.OpenForms.Cast<Form>().ToArray();
+			var timer = new Timer { Interval = 100 };
+			timer.Tick += (sender, e) =>
+			{
+				var dialog = VisibleForms().FirstOrDefault(i => !before.Contains(i));
+				var button = dialog == null ? null : AllControls(dialog).OfType<Button>().FirstOrDefault(i => i.Text == buttonText);
+				if (button == null)
+					return;
+				timer.Stop();
+				Record("dialog", dialog.Text);
+				button.PerformClick();
+			};
+			timer.Start();
+		}
+
 		private static void InstallStep()
 		{
 			var step = (Func<bool>)AppDomain.CurrentDomain.GetData("step");

@@ -24,7 +24,7 @@ namespace AllalioBf.Tests.Client
 					return true;
 				});
 
-				Assert.Null(program.Recorded<string>("error"));
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Welcome", program.Recorded<string>("page"));
 			}
 		}

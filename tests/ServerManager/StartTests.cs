@@ -24,7 +24,7 @@ namespace AllalioBf.Tests.ServerManager
 					return true;
 				});
 
-				Assert.Null(program.Recorded<string>("error"));
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Contains("ThereAreNoConnectionToServer", program.Recorded<string[]>("texts"));
 				Assert.Contains("Connect", program.Recorded<string[]>("items"));
 			}

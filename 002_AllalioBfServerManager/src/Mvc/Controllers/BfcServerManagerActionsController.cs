@@ -525,7 +525,7 @@ namespace Allalio.Bf.ServerManager.Mvc.Controllers
 			}
 		}
 		
-		[Publish(BfServerManagerEvents.ServerDisconnecting)]
+		[Publish(BfServerManagerEvents.DatabaseDisconnecting)]
 		public event EventHandler<System.ComponentModel.CancelEventArgs> DatabaseDisconnecting;
 		/// <summary>
 		/// Raises DatabaseDisconnecting so subscribers can veto, then asks for confirmation only

@@ -188,7 +188,12 @@ namespace Allalio.Bf.Client.Mvc.Host
             Publish(MvcEventKeys.PrepareUpdateDataSource, EventArgs.Empty);
             var cancel = new CancelEventArgs();
             Publish(MvcEventKeys.RefreshingDataSource, cancel);
-            if (!cancel.Cancel) Publish(MvcEventKeys.UpdateDataSource, EventArgs.Empty);
+            if (!cancel.Cancel)
+            {
+                // the controllers queue their reads, then fill the rows from the results
+                Publish(MvcEventKeys.UpdateDataSource, EventArgs.Empty);
+                Publish(MvcEventKeys.ViewDataUpdateDirect, EventArgs.Empty);
+            }
             BindProvidedDataSource();
             Publish(MvcEventKeys.ViewDataUpdated, new MvcFirstEventEventArgs(first));
             Publish(MvcEventKeys.ViewUpdated, EventArgs.Empty);

@@ -1,0 +1,75 @@
+using System.Linq;
+using System.Windows.Forms;
+using Allalio.Bf.Client.Mvc.Host;
+using Allalio.Bf.Configuration;
+using Allalio.Bf.Configuration.Database;
+using Allalio;
+using Xunit;
+
+namespace AllalioBf.Tests.ServerManager
+{
+	public class DatabaseTests
+	{
+		private static readonly string[] ConnectArgs = { "host:localhost", "user:admin", "password:admin" };
+
+		// Inside the program's domain (statics are per domain): the step reached and the admin window.
+		private static int stage;
+		private static Form window;
+
+		/// <summary>Inside the program: the focused row of the database list.</summary>
+		private static IDBfDatabaseGridView FocusedDatabase()
+		{
+			var view = MvcViewRegistry.Views.Last(i => !i.IsDisposed && i.ViewInfo != null && i.ViewInfo.IsViewGrid<IDBfDatabaseGridView>());
+			return (IDBfDatabaseGridView)((Allalio.Bf.Client.Mvc.Views.IMvcTableView)view).GetFocusedDataObject();
+		}
+
+		/// <summary>Inside the program: the admin window connected at start, with the Databases node selected.</summary>
+		private static bool OpenDatabases()
+		{
+			window = ProgramDomain.VisibleForms().FirstOrDefault(i => ProgramDomain.AllControls(i).OfType<TreeView>().Any(t => t.Nodes.Count > 0));
+			if (window == null)
+				return false;
+			ProgramDomain.SelectNode(window, "Databases");
+			return true;
+		}
+
+		// SM7, SM11: the Databases node lists the sample database; Deactivate (after its question) and Activate change its state.
+		[Fact]
+		public void DatabasesAreListedAndDeactivatedAndActivated()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.ServerManager.exe", ConnectArgs, () =>
+				{
+					switch (stage)
+					{
+						case 0:
+							if (OpenDatabases())
+								stage++;
+							return false;
+						case 1:
+							ProgramDomain.Record("name", FocusedDatabase().Name);
+							if (ProgramDomain.Click(window, "Deactivate", "Yes"))
+								stage++;
+							return false;
+						case 2:
+							ProgramDomain.Record("deactivated", FocusedDatabase().ActiveFlag.Value.ToStringSafe());
+							if (ProgramDomain.Click(window, "Activate"))
+								stage++;
+							return false;
+						default:
+							ProgramDomain.Record("activated", FocusedDatabase().ActiveFlag.Value.ToStringSafe());
+							window.Close();
+							return true;
+					}
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("Sample", program.Recorded<string>("name"));
+				Assert.NotNull(program.Recorded<string>("dialog"));
+				Assert.Equal("NotActive", program.Recorded<string>("deactivated"));
+				Assert.Equal("Active", program.Recorded<string>("activated"));
+			}
+		}
+	}
+}
