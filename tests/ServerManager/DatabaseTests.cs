@@ -19,7 +19,9 @@ namespace AllalioBf.Tests.ServerManager
 		/// <summary>Inside the program: the focused row of the database list.</summary>
 		private static IDBfDatabaseGridView FocusedDatabase()
 		{
-			var view = MvcViewRegistry.Views.Last(i => !i.IsDisposed && i.ViewInfo != null && i.ViewInfo.IsViewGrid<IDBfDatabaseGridView>());
+			var view = MvcViewRegistry.Views.LastOrDefault(i => !i.IsDisposed && i.ViewInfo != null && i.ViewInfo.IsViewGrid<IDBfDatabaseGridView>());
+			if (view == null)
+				return null;
 			return (IDBfDatabaseGridView)((Allalio.Bf.Client.Mvc.Views.IMvcTableView)view).GetFocusedDataObject();
 		}
 
@@ -71,5 +73,65 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.Equal("Active", program.Recorded<string>("activated"));
 			}
 		}
-	}
+	
+		// SM10: Delete removes the focused database after the question.
+		[Fact]
+		public void DeleteRemovesTheDatabase()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.ServerManager.exe", ConnectArgs, () =>
+				{
+					switch (stage)
+					{
+						case 0:
+							if (OpenDatabases())
+								stage++;
+							return false;
+						case 1:
+							if (FocusedDatabase() != null && ProgramDomain.Click(window, "Delete Database", "Yes"))
+								stage++;
+							return false;
+						default:
+							ProgramDomain.Record("left", FocusedDatabase() == null ? "none" : FocusedDatabase().Name);
+							window.Close();
+							return true;
+					}
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.NotNull(program.Recorded<string>("dialog"));
+				Assert.Equal("none", program.Recorded<string>("left"));
+			}
+		}
+
+		// SM4: Disconnect empties the tree and shows "no connection" again.
+		[Fact]
+		public void DisconnectReturnsToNoConnection()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.ServerManager.exe", ConnectArgs, () =>
+				{
+					switch (stage)
+					{
+						case 0:
+							if (OpenDatabases() && ProgramDomain.Click(window, "Disconnect"))
+								stage++;
+							return false;
+						default:
+							var controls = ProgramDomain.AllControls(window);
+							ProgramDomain.Record("nodes", controls.OfType<TreeView>().First().Nodes.Count);
+							ProgramDomain.Record("texts", controls.Where(i => i.Visible).Select(i => i.Text).ToArray());
+							window.Close();
+							return true;
+					}
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal(0, program.Recorded<int>("nodes"));
+				Assert.Contains("ThereAreNoConnectionToServer", program.Recorded<string[]>("texts"));
+			}
+		}
+}
 }
