@@ -131,9 +131,14 @@ namespace AllalioBf.Tests
 			var step = (Func<bool>)AppDomain.CurrentDomain.GetData("step");
 			var timeout = (int)AppDomain.CurrentDomain.GetData("timeout");
 			EventHandler onIdle = null;
+			var busy = false;
 			onIdle = (sender, e) =>
 			{
+				// a step that opens a modal dialog runs its loop, which is idle too: the step does not run inside itself
+				if (busy)
+					return;
 				bool done;
+				busy = true;
 				try
 				{
 					done = step();
@@ -143,6 +148,10 @@ namespace AllalioBf.Tests
 					Record("error", ex.ToString());
 					done = true;
 					Application.Exit();
+				}
+				finally
+				{
+					busy = false;
 				}
 				if (done)
 					Application.Idle -= onIdle;

@@ -55,12 +55,16 @@ namespace AllalioBf.Tests.ServerManager
 								stage++;
 							return false;
 						case 2:
-							ProgramDomain.Record("deactivated", FocusedDatabase().ActiveFlag.Value.ToStringSafe());
-							if (ProgramDomain.Click(window, "Activate"))
-								stage++;
+							// the list is read again after the change; until then the row may still be the old one
+							if (FocusedDatabase().ActiveFlag.Value.ToStringSafe() != "NotActive" || !ProgramDomain.Click(window, "Activate"))
+								return false;
+							ProgramDomain.Record("deactivated", "NotActive");
+							stage++;
 							return false;
 						default:
-							ProgramDomain.Record("activated", FocusedDatabase().ActiveFlag.Value.ToStringSafe());
+							if (FocusedDatabase().ActiveFlag.Value.ToStringSafe() != "Active")
+								return false;
+							ProgramDomain.Record("activated", "Active");
 							window.Close();
 							return true;
 					}
@@ -132,6 +136,46 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.Equal(0, program.Recorded<int>("nodes"));
 				Assert.Contains("ThereAreNoConnectionToServer", program.Recorded<string[]>("texts"));
 			}
+		}
+
+		// SM1 arguments, SM5, SM6: db:<id> opens the database as administrator at start (its node joins the tree);
+		// Close Database closes it again.
+		[Fact]
+		public void DatabaseOpenedFromTheCommandLineIsClosed()
+		{
+			using (var program = new ProgramDomain())
+			{
+				var args = ConnectArgs.Concat(new[] { "db:6f3c2a1e-8d4b-4c7a-9e21-5b0d7f4a2c10" }).ToArray();
+				program.Run("Allalio.Bf.ServerManager.exe", args, () =>
+				{
+					switch (stage)
+					{
+						case 0:
+							if (!OpenDatabases())
+								return false;
+							ProgramDomain.Record("opened", RootNodes());
+							stage++;
+							return false;
+						case 1:
+							if (ProgramDomain.Click(window, "Close Database", "Yes"))
+								stage++;
+							return false;
+						default:
+							ProgramDomain.Record("closed", RootNodes());
+							window.Close();
+							return true;
+					}
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal(2, program.Recorded<int>("opened"));
+				Assert.Equal(1, program.Recorded<int>("closed"));
+			}
+		}
+
+		private static int RootNodes()
+		{
+			return ProgramDomain.AllControls(window).OfType<TreeView>().First().Nodes.Count;
 		}
 }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the maker's framework: the base of the plain WinForms views; it owns the view scope (controllers,
 // their actions and the publish / subscribe bus) and the control that shows the view.
 using System;
+using Allalio.Bf;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -187,13 +188,19 @@ namespace Allalio.Bf.Client.Mvc.Host
             Publish(MvcEventKeys.ViewDataRefreshing, EventArgs.Empty);
             Publish(MvcEventKeys.PrepareUpdateDataSource, EventArgs.Empty);
             var cancel = new CancelEventArgs();
-            Publish(MvcEventKeys.RefreshingDataSource, cancel);
-            if (!cancel.Cancel)
+            // the controllers queue their reads in one packet to the server, then fill the rows from the results
+            Action queue = () =>
             {
-                // the controllers queue their reads, then fill the rows from the results
-                Publish(MvcEventKeys.UpdateDataSource, EventArgs.Empty);
-                Publish(MvcEventKeys.ViewDataUpdateDirect, EventArgs.Empty);
-            }
+                Publish(MvcEventKeys.RefreshingDataSource, cancel);
+                if (!cancel.Cancel) Publish(MvcEventKeys.UpdateDataSource, EventArgs.Empty);
+            };
+            var connection = Kernel != null && Kernel.HasBinding(typeof(Allalio.Bf.Client.Connection.IBfcConnection))
+                ? Kernel.Get<Allalio.Bf.Client.Connection.IBfcConnection>() : null;
+            if (connection != null && connection.Connected)
+                connection.WrapSendCommand(ViewInfo == null || ViewInfo.Configuration == null ? Guid.Empty : ViewInfo.Configuration.DatabaseId(), ctx => queue());
+            else
+                queue();
+            if (!cancel.Cancel) Publish(MvcEventKeys.ViewDataUpdateDirect, EventArgs.Empty);
             BindProvidedDataSource();
             Publish(MvcEventKeys.ViewDataUpdated, new MvcFirstEventEventArgs(first));
             Publish(MvcEventKeys.ViewUpdated, EventArgs.Empty);
