@@ -15,9 +15,10 @@ namespace AllalioBf.Tests
 		private readonly AppDomain domain;
 		private readonly string folder;
 
-		public ProgramDomain()
+		/// <summary>A new program domain; given the domain of an earlier run, it uses that run's folders (a restart).</summary>
+		public ProgramDomain(ProgramDomain earlierRun = null)
 		{
-			folder = Path.Combine(Path.GetTempPath(), "allalio-tests", Guid.NewGuid().ToString("N"));
+			folder = earlierRun != null ? earlierRun.folder : Path.Combine(Path.GetTempPath(), "allalio-tests", Guid.NewGuid().ToString("N"));
 			Environment.SetEnvironmentVariable("ALLALIO_APPDATA", Path.Combine(folder, "appdata"));
 			Environment.SetEnvironmentVariable("ALLALIO_SERVER_DATA", Path.Combine(folder, "server"));
 			var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory };
@@ -66,8 +67,7 @@ namespace AllalioBf.Tests
 		/// </summary>
 		public static bool Click(Form form, string text, string answer = null)
 		{
-			var item = AllControls(form).OfType<ToolStrip>().SelectMany(i => Items(i.Items))
-				.FirstOrDefault(i => i.Text == text && i.Enabled && i.Available);
+			var item = Item(form, text);
 			if (item == null)
 				return false;
 			if (answer != null)
@@ -76,12 +76,25 @@ namespace AllalioBf.Tests
 			return true;
 		}
 
+		/// <summary>Called inside the program's domain: the enabled menu or toolbar item with the text, else null.</summary>
+		public static ToolStripItem Item(Form form, string text)
+		{
+			return AllControls(form).OfType<ToolStrip>().SelectMany(i => Items(i.Items))
+				.FirstOrDefault(i => i.Text == text && i.Enabled && i.Available);
+		}
+
 		private static System.Collections.Generic.IEnumerable<ToolStripItem> Items(ToolStripItemCollection items)
 		{
 			foreach (ToolStripItem item in items)
 			{
 				yield return item;
 				var dropDown = item as ToolStripDropDownItem;
+				if (dropDown != null && dropDown.Enabled)
+				{
+					// the items of a choice are made when its list opens
+					dropDown.ShowDropDown();
+					dropDown.HideDropDown();
+				}
 				if (dropDown != null)
 					foreach (var child in Items(dropDown.DropDownItems))
 						yield return child;
@@ -105,25 +118,36 @@ namespace AllalioBf.Tests
 			}
 		}
 
+		private static readonly System.Collections.Generic.Queue<Tuple<string, Action<Form>>> answers = new System.Collections.Generic.Queue<Tuple<string, Action<Form>>>();
+		private static Timer answering;
+
 		/// <summary>
-		/// Called inside the program's domain: answers the next dialog that opens by clicking its button with the text;
-		/// the dialog's caption is recorded under "dialog".
+		/// Called inside the program's domain: answers the next dialog that opens (after the ones already planned) by
+		/// filling it and clicking its button with the text; the dialog's caption is recorded under "dialog".
 		/// </summary>
-		public static void AnswerNextDialog(string buttonText)
+		public static void AnswerNextDialog(string buttonText, Action<Form> fill = null)
 		{
-			var before = Application.OpenForms.Cast<Form>().ToArray();
-			var timer = new Timer { Interval = 100 };
-			timer.Tick += (sender, e) =>
+			answers.Enqueue(Tuple.Create(buttonText, fill));
+			if (answering != null)
+				return;
+			var main = Application.OpenForms.Cast<Form>().ToArray();
+			answering = new Timer { Interval = 100 };
+			answering.Tick += (sender, e) =>
 			{
-				var dialog = VisibleForms().FirstOrDefault(i => !before.Contains(i));
-				var button = dialog == null ? null : AllControls(dialog).OfType<Button>().FirstOrDefault(i => i.Text == buttonText);
+				if (answers.Count == 0)
+					return;
+				var answer = answers.Peek();
+				var dialog = VisibleForms().Where(i => !main.Contains(i) && i.Modal).LastOrDefault();
+				var button = dialog == null ? null : AllControls(dialog).OfType<Button>().FirstOrDefault(i => i.Text == answer.Item1);
 				if (button == null)
 					return;
-				timer.Stop();
+				answers.Dequeue();
 				Record("dialog", dialog.Text);
+				if (answer.Item2 != null)
+					answer.Item2(dialog);
 				button.PerformClick();
 			};
-			timer.Start();
+			answering.Start();
 		}
 
 		private static void InstallStep()

@@ -119,12 +119,17 @@ namespace Allalio.Bf.Client.Mvc.Common
             if (template != null && CloseViewOnClose) template.View.Publish(MvcEventKeys.WindowClosed, EventArgs.Empty);
             if (WindowClosed != null) WindowClosed(this, EventArgs.Empty);
             if (template != null && CloseViewOnClose && !template.View.IsDisposed) template.View.Close(true);
-            if (ReferenceEquals(MvcFormService.MainForm, this)) Application.Exit();
+            if (!ReferenceEquals(MvcFormService.MainForm, this)) return;
+            // the main window keeps the program's local settings (the program binds them as IMvcLocalApplicationConfiguration)
+            var kernel = Allalio.Components.AllalioAppKernel.Kernel;
+            if (kernel.HasBinding(typeof(Allalio.Bf.Client.Mvc.Configuration.IMvcLocalApplicationConfiguration)))
+                kernel.Get<Allalio.Bf.Client.Mvc.Configuration.IMvcLocalApplicationConfiguration>().SaveDifference();
+            Application.Exit();
         }
 
         private string PositionFile
         {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Allalio", GetType().Name + "_" + Application.ProductName + ".pos"); }
+            get { return Path.Combine(Allalio.Components.AllalioPaths.UserAppDataPath, GetType().Name + "_" + Application.ProductName + ".pos"); }
         }
 
         /// <summary>Restores the bounds and state saved by SavePosition.</summary>
