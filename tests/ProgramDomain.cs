@@ -120,10 +120,11 @@ namespace AllalioBf.Tests
 
 		private static readonly System.Collections.Generic.Queue<Tuple<string, Action<Form>>> answers = new System.Collections.Generic.Queue<Tuple<string, Action<Form>>>();
 		private static Timer answering;
+		private static int answered;
 
 		/// <summary>
 		/// Called inside the program's domain: answers the next dialog that opens (after the ones already planned) by
-		/// filling it and clicking its button with the text; the dialog's caption is recorded under "dialog".
+		/// filling it and clicking its button with the text; the dialog's caption is recorded under "dialog", the number of dialogs answered under "dialogs".
 		/// </summary>
 		public static void AnswerNextDialog(string buttonText, Action<Form> fill = null)
 		{
@@ -143,6 +144,7 @@ namespace AllalioBf.Tests
 					return;
 				answers.Dequeue();
 				Record("dialog", dialog.Text);
+				Record("dialogs", ++answered);
 				if (answer.Item2 != null)
 					answer.Item2(dialog);
 				button.PerformClick();

@@ -70,5 +70,30 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
 			}
 		}
-	}
+	
+		// SM2 error path: a port the server does not answer on shows the connection error, and no tree.
+		[Fact]
+		public void AWrongPortShowsTheErrorAndNoTree()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.ServerManager.exe", new string[0], () =>
+				{
+					var connect = FindWindow() ? ProgramDomain.Item(window, "ConnectToNewServer") : null;
+					if (connect == null)
+						return false;
+					ProgramDomain.AnswerNextDialog("Ok", i => ProgramDomain.AllControls(i).OfType<DevExpress.XtraEditors.SpinEdit>().First().EditValue = 6496);
+					ProgramDomain.AnswerNextDialog("OK");
+					connect.PerformClick();
+					ProgramDomain.Record("nodes", ProgramDomain.AllControls(window).OfType<TreeView>().First().Nodes.Count);
+					window.Close();
+					return true;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal(2, program.Recorded<int>("dialogs"));
+				Assert.Equal(0, program.Recorded<int>("nodes"));
+			}
+		}
+}
 }
