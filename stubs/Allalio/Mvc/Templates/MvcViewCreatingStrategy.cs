@@ -161,6 +161,12 @@ namespace Allalio.Bf.Client.Mvc.Templates
                 if (onCreateControllers != null) onCreateControllers(v);
             };
             var view = Build(viewInfo, template | MvcGeneralTemplateComponents.ObjectActionListEditor, ownerView, string.Empty, beforeControllers);
+            if (focusedObject != null)
+            {
+                // the view opened on a row of its owner knows that row (its data source controllers read it)
+                var focused = view.GetService<Allalio.Bf.Client.Mvc.Controllers.Parameters.IMvcViewInputFocusedSelectedParameter>();
+                if (focused != null) focused.FocusedObject = focusedObject;
+            }
             foreach (var a in new[] { prepareView, beforeAttachClientComponents, onBeforeShowView }) if (a != null) a(view);
             if (focusedObject != null && view.DataSource == null && view.IsDetailView()) view.SetDataSource(focusedObject);
             bool saved;
