@@ -145,8 +145,15 @@ namespace AllalioBf.Tests
 				answers.Dequeue();
 				Record("dialog", dialog.Text);
 				Record("dialogs", ++answered);
-				if (answer.Item2 != null)
-					answer.Item2(dialog);
+				try
+				{
+					if (answer.Item2 != null)
+						answer.Item2(dialog);
+				}
+				catch (Exception ex)
+				{
+					Record("error", ex.ToString());
+				}
 				button.PerformClick();
 			};
 			answering.Start();
@@ -183,12 +190,17 @@ namespace AllalioBf.Tests
 					Application.Idle -= onIdle;
 			};
 			Application.Idle += onIdle;
-			var watchdog = new System.Threading.Timer(_ =>
+			// a timer of the program's thread, so that it also ends the program while a modal dialog is open
+			var watchdog = new Timer { Interval = timeout * 1000 };
+			watchdog.Tick += (sender, e) =>
 			{
-				Record("error", "the program did not end in time");
+				watchdog.Stop();
+				Record("error", "the program did not end in time" + (AppDomain.CurrentDomain.GetData("recorded:error") as string));
+				foreach (var form in Application.OpenForms.Cast<Form>().Reverse().ToArray())
+					form.Close();
 				Application.Exit();
-			}, null, timeout * 1000, System.Threading.Timeout.Infinite);
-			AppDomain.CurrentDomain.SetData("watchdog", watchdog);
+			};
+			watchdog.Start();
 		}
 
 		public void Dispose()

@@ -177,5 +177,5 @@ namespace AllalioBf.Tests.ServerManager
 		{
 			return ProgramDomain.AllControls(window).OfType<TreeView>().First().Nodes.Count;
 		}
-}
+	}
 }

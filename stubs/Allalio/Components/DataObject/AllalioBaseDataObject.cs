@@ -321,6 +321,18 @@ namespace Allalio.Components.DataObject
 				if (value == null || value is DBNull)
 					errorInfo.Add(accessor.PropertyName, localizator("PropertyShouldBeNotEmpty"));
 			}
+			// numeric properties keep to the range their attribute allows
+			foreach (var property in GetType().GetProperties())
+			{
+				var range = (Allalio.Bf.Dtl.Data.BfdRangeValuesAttribute)Attribute.GetCustomAttribute(property, typeof(Allalio.Bf.Dtl.Data.BfdRangeValuesAttribute));
+				var value = range == null || !property.CanRead ? null : property.GetValue(this, null);
+				if (value is IConvertible && !(value is string))
+				{
+					var number = Convert.ToDecimal(value);
+					errorInfo.Assert(number >= range.MinValue && number <= range.MaxValue, property.Name,
+						string.Format(localizator("ValueMustBeInRange"), range.MinValue, range.MaxValue));
+				}
+			}
 			DoValidate(errorInfo, localizator);
 		}
 

@@ -1,5 +1,6 @@
 // Stand-in for the maker's framework: detail-view controllers (edit one data object: state, save, cancel) and their model.
 using System;
+using System.ComponentModel;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
@@ -333,6 +334,8 @@ namespace Allalio.Bf.Client.Mvc.Controllers.DetailView
             SetupSimpleAction(ActionPrev, (s, e) => MoveTo(false), (s, e) => UpdateActionEnable(s, CanMove(false)));
             SetupSimpleAction(ActionNext, (s, e) => MoveTo(true), (s, e) => UpdateActionEnable(s, CanMove(true)));
             MvcControllerEvents.Subscribe<EventArgs>(this, MvcEventKeys.Actions_OK_Execute, (s, e) => Save());
+            // the OK of a modal window: the window closes itself once the data is saved
+            MvcControllerEvents.Subscribe<CancelEventArgs>(this, MvcEventKeys.MvcEditActionsController_Saving, (s, e) => e.Cancel = !Save(true));
             MvcControllerEvents.Subscribe<EventArgs>(this, MvcEventKeys.Actions_Cancel_Execute, (s, e) => CancelEdit());
             MvcControllerEvents.Subscribe<EventArgs>(this, MvcEventKeys.Actions_OK_Update, (s, e) => DoDetailTemplate_ApplyUpdate(s, e));
         }
@@ -423,7 +426,13 @@ namespace Allalio.Bf.Client.Mvc.Controllers.DetailView
         /// <summary>Checks before saving; false stops the save.</summary>
         protected virtual bool DoSaving(bool continueEdit)
         {
-            return true;
+            // the row's own rules: a row with errors is not saved, and they are shown
+            var row = DataRow as Allalio.Components.DataObject.AllalioBaseDataObject;
+            if (row == null || row.Validate(GetString))
+                return true;
+            if (MessagingService != null)
+                MessagingService.ShowError(string.Join(Environment.NewLine, row.ErrorInfoContainer.PropertyNames.Select(i => i + ": " + row.ErrorInfoContainer[i])));
+            return false;
         }
 
         /// <summary>Writes the data.</summary>
