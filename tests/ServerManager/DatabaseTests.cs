@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Windows.Forms;
 using Allalio.Bf.Client.Mvc.Host;
@@ -23,6 +24,20 @@ namespace AllalioBf.Tests.ServerManager
 			if (view == null)
 				return null;
 			return (IDBfDatabaseGridView)((Allalio.Bf.Client.Mvc.Views.IMvcTableView)view).GetFocusedDataObject();
+		}
+
+		/// <summary>Inside the program: the rows of the database list.</summary>
+		private static IDBfDatabaseGridView[] Databases()
+		{
+			var view = MvcViewRegistry.Views.Last(i => !i.IsDisposed && i.ViewInfo != null && i.ViewInfo.IsViewGrid<IDBfDatabaseGridView>());
+			return ((System.Collections.IEnumerable)((Allalio.Bf.Client.Mvc.Views.IMvcTableView)view).DataSource).OfType<IDBfDatabaseGridView>().ToArray();
+		}
+
+		/// <summary>Inside the program: focuses the row of the list at the index, as a click on it does.</summary>
+		private static void FocusRow(int index)
+		{
+			var grid = ProgramDomain.AllControls(window).OfType<DataGridView>().Last(i => i.Visible && i.Rows.Count > index);
+			grid.CurrentCell = grid.Rows[index].Cells[0];
 		}
 
 		/// <summary>Inside the program: the admin window connected at start, with the Databases node selected.</summary>
@@ -78,7 +93,7 @@ namespace AllalioBf.Tests.ServerManager
 			}
 		}
 	
-		// SM10: Delete removes the focused database after the question.
+		// SM10: Delete removes the focused database after the question; the others stay.
 		[Fact]
 		public void DeleteRemovesTheDatabase()
 		{
@@ -93,11 +108,12 @@ namespace AllalioBf.Tests.ServerManager
 								stage++;
 							return false;
 						case 1:
-							if (FocusedDatabase() != null && ProgramDomain.Click(window, "Delete Database", "Yes"))
-								stage++;
+							if (FocusedDatabase() == null || FocusedDatabase().Name != "Sample" || !ProgramDomain.Click(window, "Delete Database", "Yes"))
+								return false;
+							stage++;
 							return false;
 						default:
-							ProgramDomain.Record("left", FocusedDatabase() == null ? "none" : FocusedDatabase().Name);
+							ProgramDomain.Record("left", string.Join(",", Databases().Select(i => i.Name)));
 							window.Close();
 							return true;
 					}
@@ -105,7 +121,7 @@ namespace AllalioBf.Tests.ServerManager
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.NotNull(program.Recorded<string>("dialog"));
-				Assert.Equal("none", program.Recorded<string>("left"));
+				Assert.Equal("Archive", program.Recorded<string>("left"));
 			}
 		}
 
@@ -177,5 +193,53 @@ namespace AllalioBf.Tests.ServerManager
 		{
 			return ProgramDomain.AllControls(window).OfType<TreeView>().First().Nodes.Count;
 		}
-	}
+	
+		// SM12: Update database is offered only for a database older than the server, and brings it to the server's
+		// version.
+		[Fact]
+		public void UpdateBringsAnOlderDatabaseToTheServersVersion()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.ServerManager.exe", ConnectArgs, () =>
+				{
+					switch (stage)
+					{
+						case 0:
+							if (OpenDatabases())
+								stage++;
+							return false;
+						case 1:
+							if (Databases().Length < 2)
+								return false;
+							ProgramDomain.Record("offeredForCurrent", ProgramDomain.Item(window, "Update database") != null);
+							FocusRow(Array.FindIndex(Databases(), i => i.Name == "Archive"));
+							stage++;
+							return false;
+						case 2:
+							var update = FocusedDatabase().Name == "Archive" ? ProgramDomain.Item(window, "Update database") : null;
+							if (update == null)
+								return false;
+							ProgramDomain.AnswerNextDialog("Yes");
+							ProgramDomain.AnswerNextDialog("OK");
+							update.PerformClick();
+							stage++;
+							return false;
+						default:
+							var archive = Databases().First(i => i.Name == "Archive");
+							if (archive.NeedUpdate)
+								return false;
+							ProgramDomain.Record("version", archive.DatabaseVersion);
+							window.Close();
+							return true;
+					}
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal(2, program.Recorded<int>("dialogs"));
+				Assert.False(program.Recorded<bool>("offeredForCurrent"));
+				Assert.Equal("3.0.0.0", program.Recorded<string>("version"));
+			}
+		}
+}
 }
