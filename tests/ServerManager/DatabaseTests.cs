@@ -241,5 +241,5 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.Equal("3.0.0.0", program.Recorded<string>("version"));
 			}
 		}
-}
+	}
 }

@@ -177,7 +177,7 @@ namespace Allalio.Bf.Client.Mvc.Templates
                 mvcTemplate.Services.Add(form);
                 var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, AutoSize = true };
                 var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-                var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
+                var ok = new Button { Text = "OK" };
                 buttons.Controls.Add(cancel);
                 buttons.Controls.Add(ok);
                 form.AcceptButton = ok;
@@ -185,13 +185,14 @@ namespace Allalio.Bf.Client.Mvc.Templates
                 form.Controls.Add(buttons);
                 form.TemplateControl = mvcTemplate.TemplateControl;
                 form.Shown += (o, e) => view.Activate();
-                form.FormClosing += (o, e) =>
+                // OK saves first (its messages are shown while the window is still open) and closes only after a save
+                ok.Click += (o, e) =>
                 {
-                    if (form.DialogResult != DialogResult.OK) return;
                     var args = new System.ComponentModel.CancelEventArgs();
                     view.Publish(MvcEventKeys.MvcEditActionsController_Saving, args);
-                    if (args.Cancel) { e.Cancel = true; return; }
+                    if (args.Cancel) return;
                     view.Publish(MvcEventKeys.MvcEditActionsController_Saved, EventArgs.Empty);
+                    form.DialogResult = DialogResult.OK;
                 };
                 saved = form.ShowDialog(MvcServicesLocator.OwnerForm) == DialogResult.OK;
                 form.TemplateControl = null;
