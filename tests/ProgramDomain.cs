@@ -154,7 +154,8 @@ namespace AllalioBf.Tests
 				{
 					Record("error", ex.ToString());
 				}
-				button.PerformClick();
+				// clicked after this tick returns: a click that opens the next dialog must not keep the timer inside this tick
+				dialog.BeginInvoke((Action)button.PerformClick);
 			};
 			answering.Start();
 		}
@@ -195,7 +196,8 @@ namespace AllalioBf.Tests
 			watchdog.Tick += (sender, e) =>
 			{
 				watchdog.Stop();
-				Record("error", "the program did not end in time" + (AppDomain.CurrentDomain.GetData("recorded:error") as string));
+				Record("error", "the program did not end in time" + (AppDomain.CurrentDomain.GetData("recorded:error") as string)
+					+ " open: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(i => i.GetType().Name + (i.Visible ? "+visible" : "") + (i.Modal ? "+modal" : ""))));
 				foreach (var form in Application.OpenForms.Cast<Form>().Reverse().ToArray())
 					form.Close();
 				Application.Exit();

@@ -241,5 +241,56 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.Equal("3.0.0.0", program.Recorded<string>("version"));
 			}
 		}
-	}
+	
+		/// <summary>Inside the program: sets MaxBackupsCount on the row of the open database properties view.</summary>
+		private static void SetMaxBackupsCount(int count)
+		{
+			var view = MvcViewRegistry.Views.Last(i => !i.IsDisposed && i.ViewInfo != null && i.ViewInfo.IsViewDetail<IDBfDatabaseDetailView>());
+			object row = ((Allalio.Bf.Client.Mvc.Views.DetailView.IMvcDetailView)view).DataRow;
+			row.GetType().GetProperty("MaxBackupsCount").SetValue(row, count, null);
+		}
+
+		// SM9: Edit Properties refuses MaxBackupsCount 0 with the row's message and saves a valid value, shown when
+		// the list is read again.
+		[Fact]
+		public void PropertiesRefuseAnInvalidBackupCountAndSaveAValidOne()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.ServerManager.exe", ConnectArgs, () =>
+				{
+					switch (stage)
+					{
+						case 0:
+							if (OpenDatabases())
+								stage++;
+							return false;
+						case 1:
+							var edit = FocusedDatabase() == null ? null : ProgramDomain.Item(window, "Edit Properties");
+							if (edit == null)
+								return false;
+							ProgramDomain.AnswerNextDialog("OK", i => SetMaxBackupsCount(0));
+							ProgramDomain.AnswerNextDialog("OK");
+							ProgramDomain.AnswerNextDialog("OK", i => SetMaxBackupsCount(20));
+							edit.PerformClick();
+							stage++;
+							return false;
+						case 2:
+							if (ProgramDomain.Click(window, "Refresh"))
+								stage++;
+							return false;
+						default:
+							var row = FocusedDatabase();
+							ProgramDomain.Record("saved", row.GetType().GetProperty("MaxBackupsCount").GetValue(row, null));
+							window.Close();
+							return true;
+					}
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal(3, program.Recorded<int>("dialogs"));
+				Assert.Equal(20, program.Recorded<int>("saved"));
+			}
+		}
+}
 }
