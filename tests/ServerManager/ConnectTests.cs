@@ -15,7 +15,7 @@ namespace AllalioBf.Tests.ServerManager
 			return window != null;
 		}
 
-		private static void LogOnAsAdmin(Form logOn)
+		internal static void LogOnAsAdmin(Form logOn)
 		{
 			var boxes = ProgramDomain.AllControls(logOn).OfType<TextBox>().ToArray();
 			boxes[0].Text = "admin";

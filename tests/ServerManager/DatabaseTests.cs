@@ -292,5 +292,42 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.Equal(20, program.Recorded<int>("saved"));
 			}
 		}
+
+		// SM5: the Databases menu lists the databases; picking one asks for the log-on and opens it as administrator.
+		[Fact]
+		public void DatabasesMenuOpensADatabaseAfterTheLogOn()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.ServerManager.exe", ConnectArgs, () =>
+				{
+					switch (stage)
+					{
+						case 0:
+							if (OpenDatabases())
+								stage++;
+							return false;
+						case 1:
+							var sample = ProgramDomain.Item(window, "Sample");
+							if (sample == null)
+								return false;
+							ProgramDomain.AnswerNextDialog("OK", ConnectTests.LogOnAsAdmin);
+							sample.PerformClick();
+							stage++;
+							return false;
+						default:
+							if (RootNodes() < 2)
+								return false;
+							ProgramDomain.Record("opened", RootNodes());
+							window.Close();
+							return true;
+					}
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal(1, program.Recorded<int>("dialogs"));
+				Assert.Equal(2, program.Recorded<int>("opened"));
+			}
+		}
 }
 }
