@@ -1,8 +1,15 @@
 // Stand-in for the maker's framework: loads a database's client views configuration from the application server
 // stand-in when a configuration's CurrentDatabaseId is set: the database's description and the views its
-// configuration declares (<Views><View Row="row interface full name" Kind="GridView|DetailView|..." /></Views>).
+// configuration declares (<Views><View Row="row interface full name" Kind="GridView|DetailView|..." /></Views>), and its
+// entities (<Entities><Entity Name Caption Start><Field Name Type Reference/></Entity></Entities>): each gets its entity,
+// item and table infos, a row interface made at run time (IBfBaseEntityItem, IBfEntityCodeSupport for a Code field, one
+// property per field) and a grid view (shown on the main form; Start="true" makes it the default start view) and a
+// detail view of it.
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Xml.Linq;
 using Allalio.Bf.Client.Mvc;
 using Allalio.Bf.Configuration.Views.DetailView;
@@ -11,6 +18,10 @@ using Allalio.Bf.Configuration.Views;
 using Allalio.Bf.Configuration.Server;
 using Allalio.Bf.Configuration.Views.GridView;
 using Allalio.Bf.Dtl;
+using Allalio.Bf.Server.EntityManager.Configuration;
+using Allalio.Bf.Configuration.Source.Queries;
+using Allalio.TableManager.Configuration;
+using Allalio.Configuration;
 
 namespace Allalio.Bf.Client.Connection
 {
@@ -27,7 +38,16 @@ namespace Allalio.Bf.Client.Connection
 			configuration.DatabaseInfo = server.DatabaseMetaData(databaseId);
 			configuration.SetDatabaseId(databaseId);
 			var builder = configuration.ViewBuilder();
-			foreach (var view in server.GetDatabaseContent(databaseId).Elements("Views").Elements("View"))
+			var content = server.GetDatabaseContent(databaseId);
+			var entities = content.Elements("Entities").Elements("Entity").ToList();
+			foreach (var entity in entities)
+				LoadEntity(configuration, builder, databaseId, entity);
+			foreach (var field in entities.SelectMany(e => e.Elements("Field")).Where(f => f.Attribute("Reference") != null))
+			{
+				var property = configuration.FindEntityInfoByMetaName((string)field.Parent.Attribute("Name")).RootEntityItemInfo().GetChild<ICfgEntityItemPropertyInfo>(false, (string)field.Attribute("Name"));
+				property.EntityItemReferenceInfo = configuration.FindEntityItemInfoByMetaName((string)field.Attribute("Reference"), false);
+			}
+			foreach (var view in content.Elements("Views").Elements("View"))
 			{
 				var rowType = FindType((string)view.Attribute("Row"));
 				var kind = (BfViewKind)Enum.Parse(typeof(BfViewKind), (string)view.Attribute("Kind"));
@@ -35,6 +55,67 @@ namespace Allalio.Bf.Client.Connection
 					builder.CreateView<ICfgDetailView>(rowType, kind, BfViewNameBuilderRules.DetailName(rowType));
 				else
 					builder.CreateView<ICfgGridView>(rowType, kind, BfViewNameBuilderRules.GridName(rowType));
+			}
+		}
+
+		static void LoadEntity(BfcDatabaseClientViewsConfiguration configuration, IBfViewsBuilder builder, Guid databaseId, XElement entity)
+		{
+			var name = (string)entity.Attribute("Name");
+			var caption = (string)entity.Attribute("Caption") ?? name;
+			var fields = entity.Elements("Field").Select(f => Tuple.Create((string)f.Attribute("Name"), Type.GetType((string)f.Attribute("Type"), true))).ToList();
+			var info = configuration.Entities().GetChild<ICfgEntityInfo>(false, name);
+			info.Name = name;
+			info.DisplayName = caption;
+			info.EntityCodeSupport = fields.Any(f => f.Item1 == "Code");
+			var table = configuration.Root.GetChild<ICfgTables>(false).GetChild<ICfgTableInfo>(false, name);
+			table.MetaName = name;
+			table.DisplayName = caption;
+			var item = info.GetChild<ICfgEntityItemInfo>(false, name);
+			item.Name = name;
+			item.DisplayName = caption;
+			item.TableInfo = table;
+			foreach (var field in fields)
+			{
+				item.GetChild<ICfgEntityItemPropertyInfo>(false, field.Item1).DisplayName = field.Item1;
+				table.GetChild<ICfgFieldInfo>(false, field.Item1).ValueType = field.Item2;
+			}
+			var rowType = EntityRowType(databaseId, name, fields);
+			var grid = builder.CreateView<ICfgGridView>(rowType, BfViewKind.GridView, BfViewNameBuilderRules.GridName(rowType));
+			grid.Caption = caption;
+			grid.AvailableForMainForm = true;
+			grid.DefaultStartView = (bool?)entity.Attribute("Start") ?? false;
+			grid.SetEntityItemInfo(item);
+			grid.SetNodeValue("TableMetaName", name);
+			var detail = builder.CreateView<ICfgDetailView>(rowType, BfViewKind.DetailView, BfViewNameBuilderRules.DetailName(rowType));
+			detail.Caption = caption;
+			detail.SetEntityItemInfo(item);
+			detail.SetNodeValue("TableMetaName", name);
+		}
+
+		static readonly Dictionary<string, Type> rowTypes = new Dictionary<string, Type>();
+		static ModuleBuilder rowModule;
+
+		/// <summary>The row interface of an entity's root item (one per database, entity and fields).</summary>
+		static Type EntityRowType(Guid databaseId, string name, List<Tuple<string, Type>> fields)
+		{
+			var key = databaseId + "|" + name + "|" + string.Join(",", fields.Select(f => f.Item1 + ":" + f.Item2.FullName));
+			lock (rowTypes)
+			{
+				Type result;
+				if (rowTypes.TryGetValue(key, out result)) return result;
+				if (rowModule == null)
+					rowModule = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Allalio.Bf.Entities.Dynamic"), AssemblyBuilderAccess.Run).DefineDynamicModule("Allalio.Bf.Entities.Dynamic");
+				var tb = rowModule.DefineType("Allalio.Bf.Entities.D" + rowTypes.Count + ".IDBf" + name, TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
+				tb.AddInterfaceImplementation(typeof(IBfBaseEntityItem));
+				if (fields.Any(f => f.Item1 == "Code")) tb.AddInterfaceImplementation(typeof(IBfEntityCodeSupport));
+				foreach (var field in fields.Where(f => f.Item1 != "Code"))
+				{
+					var property = tb.DefineProperty(field.Item1, PropertyAttributes.None, field.Item2, null);
+					const MethodAttributes attributes = MethodAttributes.Public | MethodAttributes.Abstract | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.SpecialName;
+					property.SetGetMethod(tb.DefineMethod("get_" + field.Item1, attributes, field.Item2, Type.EmptyTypes));
+					property.SetSetMethod(tb.DefineMethod("set_" + field.Item1, attributes, null, new[] { field.Item2 }));
+				}
+				return rowTypes[key] = tb.CreateType();
 			}
 		}
 

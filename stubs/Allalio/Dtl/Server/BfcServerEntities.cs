@@ -21,7 +21,7 @@ using DevExpress.Data.Filtering;
 namespace Allalio.Bf.Client.Connection
 {
 	/// <summary>
-	/// Records live in the database content as &lt;Record Entity Id EntityId Revision ...&gt;&lt;Value Name=".."&gt;text&lt;/Value&gt;&lt;/Record&gt;,
+	/// Records live in the database content as &lt;Record Entity Id EntityId Revision Stamp (ModifiedStamp) ...&gt;&lt;Value Name=".."&gt;text&lt;/Value&gt;&lt;/Record&gt;,
 	/// typed by the &lt;Entity&gt;&lt;Field Name Type/&gt; configuration. An edit session locks the entity for the session and keeps a
 	/// copy of its records, so that cancelling restores them; ending the session writes a history session.
 	/// </summary>
@@ -294,6 +294,7 @@ namespace Allalio.Bf.Client.Connection
 				case "EntityRevision": return (int?)record.Attribute("Revision") ?? 0;
 				case "Follow": return (double?)record.Attribute("Follow");
 				case "Parent": return (Guid?)record.Attribute("Parent");
+				case "ModifiedStamp": return (DateTimeOffset?)record.Attribute("Stamp");
 			}
 			var element = record.Elements("Value").FirstOrDefault(v => string.Equals((string)v.Attribute("Name"), name, StringComparison.OrdinalIgnoreCase));
 			if (element == null || (bool?)element.Attribute("Null") == true) return null;
@@ -317,7 +318,8 @@ namespace Allalio.Bf.Client.Connection
 			if (string.IsNullOrEmpty(name)) return;
 			if (name == "Follow") { record.SetAttributeValue("Follow", value == null ? null : Convert.ToString(value, CultureInfo.InvariantCulture)); return; }
 			if (name == "Parent") { record.SetAttributeValue("Parent", value); return; }
-			if (name == "Id" || name == "EntityId" || name == "EntityRevision") return;
+			if (name == "Id" || name == "EntityId" || name == "EntityRevision" || name == "ModifiedStamp") return;
+			record.SetAttributeValue("Stamp", DateTimeOffset.Now.ToString("o", CultureInfo.InvariantCulture));
 			record.Elements("Value").Where(v => string.Equals((string)v.Attribute("Name"), name, StringComparison.OrdinalIgnoreCase)).Remove();
 			if (value is AllalioLookupValue) value = ((AllalioLookupValue)value).Id;
 			if (value == null) return;
@@ -342,7 +344,8 @@ namespace Allalio.Bf.Client.Connection
 
 		XElement NewRecord(XElement content, string entity, Guid entityId, Guid id)
 		{
-			var record = new XElement("Record", new XAttribute("Entity", entity ?? string.Empty), new XAttribute("Id", id), new XAttribute("EntityId", entityId), new XAttribute("Revision", 1));
+			var record = new XElement("Record", new XAttribute("Entity", entity ?? string.Empty), new XAttribute("Id", id), new XAttribute("EntityId", entityId), new XAttribute("Revision", 1),
+				new XAttribute("Stamp", DateTimeOffset.Now.ToString("o", CultureInfo.InvariantCulture)));
 			content.Element("Records").Add(record);
 			return record;
 		}
@@ -678,7 +681,7 @@ namespace Allalio.Bf.Client.Connection
 			var records = Records(content).Where(r => IsOfTable(r, tableName)).ToList();
 			if (NameCandidates(tableName ?? string.Empty).Contains("User", StringComparer.OrdinalIgnoreCase)) records.AddRange(UserRecords(selectDatabaseId));
 			var names = records.SelectMany(r => r.Elements("Value").Select(v => (string)v.Attribute("Name")))
-				.Concat(new[] { "Id", "EntityId", "EntityRevision", "Follow", "Parent" })
+				.Concat(new[] { "Id", "EntityId", "EntityRevision", "Follow", "Parent", "ModifiedStamp" })
 				.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
 			var entity = EntityConfig(content, tableName);
 			if (entity != null) names = names.Union(entity.Elements("Field").Select(f => (string)f.Attribute("Name")), StringComparer.OrdinalIgnoreCase).ToList();

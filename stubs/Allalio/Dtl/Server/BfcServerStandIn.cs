@@ -194,6 +194,9 @@ namespace Allalio.Bf.Client.Connection
 			foreach (var content in root.Element("Contents").Elements("Content"))
 			{
 				var copy = new XElement("Content", content.Elements());
+				// every record carries the time it was last written (its ModifiedStamp)
+				foreach (var record in copy.Elements("Records").Elements("Record"))
+					record.SetAttributeValue("Stamp", DateTimeOffset.Now.ToString("o", System.Globalization.CultureInfo.InvariantCulture));
 				new XDocument(copy).Save(ContentPath((Guid)content.Attribute("Database")));
 			}
 			new XDocument(new XElement(root.Element("Databases"))).Save(FilePath("databases.xml"));

@@ -80,8 +80,12 @@ namespace Allalio.Bf.Client.Mvc
     /// layer sets DefaultLoader); Guid.Empty unloads it.
     /// </summary>
     [Ninject.Core.Singleton]
-    public class BfcDatabaseClientViewsConfiguration : AllalioConfiguration, IBfcDatabaseClientViewsConfiguration
+    public class BfcDatabaseClientViewsConfiguration : AllalioConfiguration, IBfcDatabaseClientViewsConfiguration,
+        Allalio.Bf.Client.Mvc.Controllers.Common.IMvcCommonViewsConfiguration
     {
+        /// <summary>The category that holds the database's views and their layouts: the whole configuration.</summary>
+        public Allalio.Configuration.IAllalioConfigurationNode MainCategory { get { return Root; } }
+
         private System.Guid currentDatabaseId;
         private readonly System.Collections.Generic.List<Allalio.Bf.Configuration.RibbonBar.BfFavoriteViewItem> favorites = new System.Collections.Generic.List<Allalio.Bf.Configuration.RibbonBar.BfFavoriteViewItem>();
 

@@ -185,6 +185,7 @@ namespace Allalio.Bf.Client.Mvc.Host
         private void DoRefreshData(bool first)
         {
             Publish(MvcEventKeys.ViewDataUpdateStart, EventArgs.Empty);
+            AddItemFields();
             Publish(MvcEventKeys.ViewDataRefreshing, EventArgs.Empty);
             Publish(MvcEventKeys.PrepareUpdateDataSource, EventArgs.Empty);
             var cancel = new CancelEventArgs();
@@ -208,6 +209,17 @@ namespace Allalio.Bf.Client.Mvc.Host
         }
 
         protected virtual void OnDataRefreshed() { }
+
+        /// <summary>A view of a table of the database reads the table's fields its items show.</summary>
+        private void AddItemFields()
+        {
+            var tableMetaName = ViewInfo == null ? null : ViewInfo.TableMetaName();
+            var fields = GetService<Allalio.Bf.Client.Mvc.Controllers.Parameters.IMvcRefreshingFieldsParameters>();
+            var table = string.IsNullOrEmpty(tableMetaName) || ViewInfo.Configuration == null ? null : ViewInfo.Configuration.FindTableInfoByName(tableMetaName, false);
+            if (table == null || fields == null) return;
+            foreach (var item in ViewInfo.Items().ChildNodes.OfType<ICfgViewItem>().Where(i => table.FindFieldByName(i.FieldName ?? string.Empty) != null))
+                fields.AddSafe(new Allalio.Bf.Dtl.Data.BfdQueryField(item.FieldName, table.FindFieldByName(item.FieldName).ValueType));
+        }
 
         /// <summary>Shows the data of the scope's data source provider (the controller owning the view's rows), if any.</summary>
         protected void BindProvidedDataSource()

@@ -25,8 +25,23 @@ using Ninject.Core;
 namespace Allalio.Bf.Client.Mvc.Host
 {
     /// <summary>Common part of grid and tree views: focus, selection and key lookup over the rows.</summary>
-    public abstract class MvcTableViewBase : MvcBaseView, IMvcTableView, IMvcViewHitTestSupport
+    public abstract class MvcTableViewBase : MvcBaseView, IMvcTableView, IMvcViewHitTestSupport, IMvcDataObjectTrackingService
     {
+        private Allalio.Components.DataObjectTracker.AllalioDataObjectTracker tracker;
+
+        /// <summary>Tracks the changes of the rows edited in the table.</summary>
+        public Allalio.Components.DataObjectTracker.AllalioDataObjectTracker Tracker
+        {
+            get
+            {
+                if (tracker != null) return tracker;
+                tracker = new Allalio.Components.DataObjectTracker.AllalioDataObjectTracker();
+                tracker.PropertyChanged += (o, e) => Publish(MvcEventKeys.DataObjectTrackingPropertyChanged, e);
+                tracker.ListChanged += (o, e) => Publish(MvcEventKeys.DataObjectTrackingListChanged, e);
+                return tracker;
+            }
+        }
+
         protected MvcTableViewBase(ICfgView viewInfo, IKernel kernel, MvcViewKind kind) : base(viewInfo, kernel, kind) { }
 
         public event EventHandler FocusChanged;
