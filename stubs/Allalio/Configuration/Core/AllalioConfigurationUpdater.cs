@@ -41,14 +41,15 @@ namespace Allalio.Configuration
 			updater.UpdateConfiguration(configuration);
 		}
 
-		/// <summary>Runs, in their order, the updaters of the assemblies whose attribute has this kind (and AutoRun).</summary>
-		public static void RunUpdaters(this IKernel kernel, IAllalioConfiguration configuration, object kind, IEnumerable<Assembly> assemblies)
+		/// <summary>Runs, in their order, the updaters of the assemblies whose attribute has this kind (and AutoRun, unless
+		/// all of the kind are asked for: the ones without AutoRun run only when their kind is run by name).</summary>
+		public static void RunUpdaters(this IKernel kernel, IAllalioConfiguration configuration, object kind, IEnumerable<Assembly> assemblies, bool autoRunOnly = true)
 		{
 			var updaters = assemblies.Distinct()
 				.SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
 				.Where(t => t.IsClass && !t.IsAbstract && typeof(IAllalioConfigurationUpdater).IsAssignableFrom(t))
 				.SelectMany(t => t.GetCustomAttributes(typeof(AllalioConfigurationUpdaterAttribute), false).Cast<AllalioConfigurationUpdaterAttribute>()
-					.Where(a => a.AutoRun && Equals(a.Kind, kind)).Select(a => new { Type = t, a.Order }))
+					.Where(a => (a.AutoRun || !autoRunOnly) && Equals(a.Kind, kind)).Select(a => new { Type = t, a.Order }))
 				.OrderBy(i => i.Order).ToList();
 			foreach (var item in updaters)
 				((IAllalioConfigurationUpdater)kernel.Get(item.Type)).UpdateConfiguration(configuration);

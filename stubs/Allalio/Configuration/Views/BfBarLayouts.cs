@@ -1,7 +1,8 @@
 // Stand-in for the maker's framework: bar layouts (menus, toolbars, popup menus, status bar, ribbon) and their builders.
 //
 // Model (what the Mvc host reads): a layout is an ICfgBarLayout node, list item under the configuration root, keyed by
-// LayoutName (see BfBarLayoutKeys: a BfcDefaultBarManagerLayoutKind, a free name, or a row type + view kind + flags).
+// LayoutName (see BfBarLayoutKeys: a BfcDefaultBarManagerLayoutKind, a free name, or a row type + view kind + flags; ribbon
+// layouts have the prefix "Ribbon.").
 // Its children are ICfgBar nodes (Kind: MainMenu, SubItem, Toolbar, PopupMenu, StatusBar, ApplicationMenu,
 // ApplicationMenuBottom, PageHeaderItems, QuickItems, PageCategory, Page, Group; Name; Caption), which hold, in order,
 // nested ICfgBar nodes (sub items, pages, groups) and ICfgBarItem nodes: ControllerType (the controller class) +
@@ -97,13 +98,16 @@ namespace Allalio.Bf.Configuration.DefaultBarLayout
 		public static string Of(BfcDefaultBarManagerLayoutKind kind) { return "Default." + kind; }
 		public static string Of(string name) { return "Named." + name; }
 		public static string Of(Type rowType, BfViewKind kind, BfViewFlags flags) { return "Row." + rowType.FullName + "." + kind + "." + flags; }
+		/// <summary>The key of the ribbon layout of that name (a ribbon and a bar layout of one kind are two layouts).</summary>
+		public static string Ribbon(string key) { return "Ribbon." + key; }
 
 		/// <summary>The layout for a view of the row type (exact flags first, then flags None), else null.</summary>
 		public static ICfgBarLayout Find(IAllalioConfiguration configuration, Type rowType, BfViewKind kind, BfViewFlags flags, bool ribbon)
 		{
 			var layouts = configuration.Root.ChildNodes.OfType<ICfgBarLayout>().Where(i => i.IsRibbon == ribbon).ToList();
-			return layouts.FirstOrDefault(i => i.LayoutName == Of(rowType, kind, flags))
-				?? layouts.FirstOrDefault(i => i.LayoutName == Of(rowType, kind, BfViewFlags.None));
+			Func<string, string> key = name => ribbon ? Ribbon(name) : name;
+			return layouts.FirstOrDefault(i => i.LayoutName == key(Of(rowType, kind, flags)))
+				?? layouts.FirstOrDefault(i => i.LayoutName == key(Of(rowType, kind, BfViewFlags.None)));
 		}
 	}
 
@@ -170,7 +174,7 @@ namespace Allalio.Bf
 	{
 		static ICfgBarLayout Layout(IAllalioConfiguration configuration, string key, bool ribbon)
 		{
-			var layout = configuration.Root.GetChild<ICfgBarLayout>(false, key);
+			var layout = configuration.Root.GetChild<ICfgBarLayout>(false, ribbon ? BfBarLayoutKeys.Ribbon(key) : key);
 			layout.IsRibbon = ribbon;
 			return layout;
 		}

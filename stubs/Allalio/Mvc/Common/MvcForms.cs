@@ -1,5 +1,5 @@
 // Stand-in for the maker's framework: the main window (a Form with a menu bar standing in for the ribbon / bars)
-// and the splash form.
+// and the splash form; menus made from the configured bar layouts (MvcBarMenus).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -10,13 +10,16 @@ using Allalio.Bf.Client.Mvc.Actions;
 using Allalio.Bf.Client.Mvc.Host;
 using Allalio.Bf.Client.Mvc.Services;
 using Allalio.Bf.Client.Mvc.Templates;
+using Allalio.Bf.Configuration.DefaultBarLayout;
 
 namespace Allalio.Bf.Client.Mvc.Common
 {
-    /// <summary>The main window: a menu bar with one menu per action category of the shown view, and the view's template.</summary>
+    /// <summary>The main window: the view's template under a menu bar made from the main ribbon layout of the view's
+    /// configuration (else one menu per action category of the view), and a status bar from the main bar layout.</summary>
     public class MvcRibbonForm : Form, IMvcFormService
     {
         private readonly MenuStrip menu;
+        private readonly StatusStrip status = new StatusStrip();
         private MvcTemplateControl templateControl;
 
         public MvcRibbonForm()
@@ -28,6 +31,14 @@ namespace Allalio.Bf.Client.Mvc.Common
             menu = new MenuStrip { Dock = DockStyle.Top };
             Controls.Add(menu);
             MainMenuStrip = menu;
+            Controls.Add(status);
+            Application.Idle += SyncStatus;
+        }
+
+        private void SyncStatus(object sender, EventArgs e)
+        {
+            if (IsDisposed) { Application.Idle -= SyncStatus; return; }
+            MvcBarMenus.Sync(status.Items);
         }
 
         public Form Form { get { return this; } }
@@ -72,10 +83,22 @@ namespace Allalio.Bf.Client.Mvc.Common
             }
         }
 
-        /// <summary>One menu per action category, with the actions of the view in it.</summary>
+        /// <summary>The main ribbon's menus (see MvcBarMenus.FillRibbon), else one menu per action category, with the
+        /// actions of the view in it.</summary>
         public void BuildMenu()
         {
             menu.Items.Clear();
+            status.Items.Clear();
+            var template = templateControl == null ? null : templateControl.Template as MvcTemplate;
+            var configuration = template == null || template.View.ViewInfo == null ? null : template.View.ViewInfo.Configuration;
+            var ribbon = configuration == null ? null : configuration.FindBarLayout(BfBarLayoutKeys.Ribbon(BfBarLayoutKeys.Of(BfcDefaultBarManagerLayoutKind.Main)));
+            if (ribbon != null)
+            {
+                MvcBarMenus.FillRibbon(ribbon, Actions, menu.Items);
+                var statusBar = ribbon.ChildNodes.OfType<ICfgBar>().FirstOrDefault(i => i.Kind == BfBarKind.StatusBar);
+                if (statusBar != null) MvcBarMenus.Fill(statusBar, Actions, status.Items, true);
+                return;
+            }
             foreach (var group in Actions.Where(a => (a.Flags & MvcActionFlags.Fake) == 0).GroupBy(a => a.Category ?? "Actions"))
             {
                 var top = new ToolStripMenuItem(group.Key);
@@ -163,6 +186,94 @@ namespace Allalio.Bf.Client.Mvc.Common
         {
             var bitmap = image as Bitmap;
             if (bitmap != null) Icon = Icon.FromHandle(bitmap.GetHicon());
+        }
+    }
+
+    /// <summary>
+    /// Menus from bar layouts: each ICfgBarItem becomes an item of the view's action with that controller class and action
+    /// name; an action whose controller is not attached to the view has no item. Groups and BeginGroup get a separator,
+    /// sub items a sub menu. Item states follow the actions when a menu opens (and, for tool items, when Sync is called).
+    /// </summary>
+    public static class MvcBarMenus
+    {
+        /// <summary>A ribbon as menus: the application menu (with its bottom part), one menu per page (also inside page
+        /// categories) with its groups, then the quick access and page header items.</summary>
+        public static void FillRibbon(ICfgBarLayout ribbon, IEnumerable<MvcBaseAction> actions, ToolStripItemCollection target)
+        {
+            var bars = ribbon.ChildNodes.OfType<ICfgBar>().ToList();
+            var application = new ToolStripMenuItem(BfBarKind.ApplicationMenu.ToString());
+            foreach (var bar in bars.Where(i => i.Kind == BfBarKind.ApplicationMenu || i.Kind == BfBarKind.ApplicationMenuBottom))
+                Fill(bar, actions, application.DropDownItems, false);
+            AddMenu(application, target);
+            var pages = bars.SelectMany(i => i.Kind == BfBarKind.PageCategory ? i.ChildNodes.OfType<ICfgBar>() : new[] { i }).Where(i => i.Kind == BfBarKind.Page);
+            foreach (var page in pages)
+            {
+                var menu = new ToolStripMenuItem(page.Caption ?? page.Name);
+                foreach (var group in page.ChildNodes.OfType<ICfgBar>())
+                    Fill(group, actions, menu.DropDownItems, false);
+                AddMenu(menu, target);
+            }
+            foreach (var bar in bars.Where(i => i.Kind == BfBarKind.QuickItems || i.Kind == BfBarKind.PageHeaderItems))
+            {
+                var menu = new ToolStripMenuItem(bar.Kind.ToString());
+                Fill(bar, actions, menu.DropDownItems, false);
+                AddMenu(menu, target);
+            }
+        }
+
+        /// <summary>Adds the items of the bar (menu items, or tool items for toolbars and status bars), after a separator
+        /// when the target holds items already.</summary>
+        public static void Fill(ICfgBar bar, IEnumerable<MvcBaseAction> actions, ToolStripItemCollection target, bool toolItems)
+        {
+            var separate = target.Count > 0;
+            foreach (var node in bar.ChildNodes)
+            {
+                ToolStripItem item = null;
+                var sub = node as ICfgBar;
+                var barItem = node as ICfgBarItem;
+                if (sub != null)
+                {
+                    var menu = new ToolStripMenuItem(sub.Caption ?? sub.Name);
+                    Fill(sub, actions, menu.DropDownItems, false);
+                    if (menu.DropDownItems.Count > 0) { Hook(menu); item = menu; }
+                }
+                else if (barItem != null && barItem.ControllerType != null && barItem.ActionName != null)
+                {
+                    var action = actions.FirstOrDefault(i => barItem.ControllerType.IsInstanceOfType(i.Controller) && i.Id != null && i.Id.EndsWith("." + barItem.ActionName));
+                    if (action != null) item = toolItems ? MvcActionItems.CreateToolItem(action) : MvcActionItems.CreateMenuItem(action);
+                    if (item != null && barItem.BeginGroup && target.Count > 0) separate = true;
+                }
+                if (item == null) continue;
+                if (separate && target.Count > 0) target.Add(new ToolStripSeparator());
+                separate = false;
+                var tagged = item.Tag as MvcBaseAction;
+                if (tagged != null) MvcActionItems.Sync(tagged, item);
+                target.Add(item);
+            }
+        }
+
+        private static void AddMenu(ToolStripMenuItem menu, ToolStripItemCollection target)
+        {
+            if (menu.DropDownItems.Count == 0) return;
+            Hook(menu);
+            target.Add(menu);
+        }
+
+        private static void Hook(ToolStripMenuItem menu)
+        {
+            menu.DropDownOpening += (o, e) => Sync(menu.DropDownItems);
+        }
+
+        /// <summary>Shows the actions' states on the items.</summary>
+        public static void Sync(ToolStripItemCollection items)
+        {
+            foreach (ToolStripItem item in items)
+            {
+                var action = item.Tag as MvcBaseAction;
+                if (action == null) continue;
+                try { action.DoUpdate(); } catch (Exception ex) { System.Diagnostics.Trace.WriteLine(ex.Message); }
+                MvcActionItems.Sync(action, item);
+            }
         }
     }
 

@@ -125,6 +125,11 @@ namespace Allalio.Bf.Client.Mvc
             if (currentDatabaseId == System.Guid.Empty) return;
             var loader = Loader ?? DefaultLoader;
             if (loader != null) loader(this, currentDatabaseId);
+            // the default bars, menus and ribbons of the views
+            var kernel = Allalio.Components.AllalioAppKernel.Kernel;
+            if (kernel != null)
+                Allalio.Configuration.AllalioConfigurationUpdaterExtensions.RunUpdaters(kernel, this, "DefaultBarManagerLayoutUpdater",
+                    System.Linq.Enumerable.Where(System.AppDomain.CurrentDomain.GetAssemblies(), a => !a.IsDynamic), false);
             IsInitialized = true;
         }
 
