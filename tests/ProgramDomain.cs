@@ -118,6 +118,23 @@ namespace AllalioBf.Tests
 			}
 		}
 
+		/// <summary>
+		/// Called inside the program's domain: on the last visible form that has an enabled button with the text, runs
+		/// fill and clicks the button once the step has returned; false while there is none.
+		/// </summary>
+		public static bool ClickButton(string text, Action<Form> fill = null)
+		{
+			Func<Form, Button> find = f => AllControls(f).OfType<Button>().FirstOrDefault(i => i.Text == text && i.Enabled && i.Visible);
+			var form = VisibleForms().LastOrDefault(i => find(i) != null);
+			if (form == null)
+				return false;
+			if (fill != null)
+				fill(form);
+			var button = find(form);
+			form.BeginInvoke((Action)button.PerformClick);
+			return true;
+		}
+
 		private static readonly System.Collections.Generic.Queue<Tuple<string, Action<Form>>> answers = new System.Collections.Generic.Queue<Tuple<string, Action<Form>>>();
 		private static Timer answering;
 		private static int answered;

@@ -72,6 +72,8 @@ namespace Allalio.Bf.Client.Configuration
 			catch (Exception) { }
 			data.ResetModified();
 			IsInitialized = true;
+			// the language kept by SetLanguage
+			BfcConfigurationHelper.SetThreadLanguage(LocalApplicationSettings.GetNodeValue<string>("Language"));
 			Initialized();
 		}
 

@@ -10,6 +10,8 @@ namespace Allalio.Bf.Client.Mvc.Configuration
     {
         int Timeout { get; set; }
         bool Enabled { get; set; }
+        /// <summary>Saves soon, without waiting for the timeout.</summary>
+        void ForceSave();
     }
 
     /// <summary>The default auto-save service: it keeps its values and saves nothing.</summary>
@@ -17,6 +19,7 @@ namespace Allalio.Bf.Client.Mvc.Configuration
     {
         public int Timeout { get; set; }
         public bool Enabled { get; set; }
+        public void ForceSave() { }
     }
 
     /// <summary>Settings of the program stored on this machine.</summary>
@@ -24,6 +27,8 @@ namespace Allalio.Bf.Client.Mvc.Configuration
     {
         bool IsInitialized { get; }
         void SaveDifference();
+        /// <summary>Keeps the language of the user interface (a culture name) for the next starts.</summary>
+        void SetLanguage(string cultureInfoName);
     }
 
     public interface IMvcOptionsSubViewInitializer { }
@@ -123,6 +128,9 @@ namespace Allalio.Bf.Client.Mvc
         {
             Unload();
             if (currentDatabaseId == System.Guid.Empty) return;
+            // the user's copy of the database's views configuration is kept with the user's settings
+            StorePath = Allalio.Components.AllalioPaths.UserAppDataPath;
+            FileName = currentDatabaseId.ToString("D") + ".views.xml";
             var loader = Loader ?? DefaultLoader;
             if (loader != null) loader(this, currentDatabaseId);
             // the default bars, menus and ribbons of the views

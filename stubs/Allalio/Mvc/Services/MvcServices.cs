@@ -272,6 +272,8 @@ namespace Allalio.Bf.Client.Mvc.Services
                 {
                     icon = new NotifyIcon();
                     icon.DoubleClick += (o, e) => Restore();
+                    icon.ContextMenuStrip = new ContextMenuStrip();
+                    icon.ContextMenuStrip.Opening += (o, e) => e.Cancel = !FillTrayMenu(icon.ContextMenuStrip.Items);
                 }
                 icon.Text = Truncate(value.Form.Text);
                 icon.Icon = value.Form.Icon ?? System.Drawing.SystemIcons.Application;
@@ -279,6 +281,18 @@ namespace Allalio.Bf.Client.Mvc.Services
                 icon.Visible = true;
                 value.Form.FormClosed += (o, e) => { if (icon != null) icon.Visible = false; };
             }
+        }
+
+        /// <summary>The tray menu: the "SystemTrayPopupMenu" of the main bar layout, with the actions of the main window's view.</summary>
+        private bool FillTrayMenu(ToolStripItemCollection items)
+        {
+            items.Clear();
+            var template = mainForm == null || mainForm.TemplateControl == null ? null : mainForm.TemplateControl.Template as Allalio.Bf.Client.Mvc.Host.MvcTemplate;
+            var configuration = template == null || template.View.ViewInfo == null ? null : template.View.ViewInfo.Configuration;
+            var layout = configuration == null ? null : configuration.FindBarLayout(Allalio.Bf.Configuration.DefaultBarLayout.BfBarLayoutKeys.Of(Allalio.Bf.Configuration.DefaultBarLayout.BfcDefaultBarManagerLayoutKind.Main));
+            var bar = layout == null ? null : layout.ChildNodes.OfType<Allalio.Bf.Configuration.DefaultBarLayout.ICfgBar>().FirstOrDefault(i => i.Kind == Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.PopupMenu && i.Name == "SystemTrayPopupMenu");
+            if (bar != null) Allalio.Bf.Client.Mvc.Common.MvcBarMenus.Fill(bar, template.View.Actions, items, false);
+            return items.Count > 0;
         }
 
         private static string Truncate(string s) { return s == null ? string.Empty : (s.Length > 63 ? s.Substring(0, 63) : s); }

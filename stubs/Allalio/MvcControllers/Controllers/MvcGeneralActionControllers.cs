@@ -1,6 +1,7 @@
 // Stand-in for the maker's framework: general action controllers of the views and the main window (refresh, about/exit, language, status texts).
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Allalio.Bf.Client.Connection;
@@ -82,20 +83,27 @@ namespace Allalio.Bf.Client.Mvc.Controllers
         [Inject, MvcAction("General", "Language")]
         public MvcChoiceAction ActionLanguageSelect { get; set; }
 
+        /// <summary>The program's local settings, which keep the language (else only this run switches).</summary>
+        [Inject, Optional]
+        public Allalio.Bf.Client.Mvc.Configuration.IMvcLocalApplicationConfiguration LocalConfiguration { get; set; }
+
         public override void Initialize()
         {
             base.Initialize();
             SetupChoiceAction(ActionLanguageSelect, (s, e) =>
             {
                 var culture = e.Item.Value as CultureInfo;
-                if (culture != null)
-                {
-                    Thread.CurrentThread.CurrentUICulture = culture;
-                    CultureInfo.DefaultThreadCurrentUICulture = culture;
-                }
+                if (culture == null) return;
+                if (LocalConfiguration != null)
+                    LocalConfiguration.SetLanguage(culture.Name);
+                else
+                    Allalio.Bf.Client.Configuration.BfcConfigurationHelper.SetThreadLanguage(culture.Name);
+                foreach (var item in ActionLanguageSelect.Items) item.Checked = item == e.Item;
             });
+            // the languages of the program's texts, and the one in use
             var current = Thread.CurrentThread.CurrentUICulture;
-            ActionLanguageSelect.AddItem(current, current.NativeName);
+            foreach (var culture in new[] { current, CultureInfo.GetCultureInfo("en-US"), CultureInfo.GetCultureInfo("ru-RU") }.Distinct())
+                ActionLanguageSelect.AddItem(culture, culture.NativeName).Checked = culture.Equals(current);
         }
 
         class Checker : IChecker

@@ -353,11 +353,17 @@ namespace Allalio.Bf.Client.Mvc.Controllers.ChartView.LayoutEditor
         [Inject, MvcAction("View", "Presets")] public MvcChoiceAction ActionChoicePresets { get; set; }
         [Inject, MvcAction("View", "CustomizeView")] public MvcSimpleAction ActionCustomizeView { get; set; }
         [Inject, MvcAction("View", "SaveLayout")] public MvcSimpleAction ActionSaveLayout { get; set; }
+        [Inject, Optional] public Allalio.Bf.Client.Mvc.Configuration.IMvcAutoSaveConfigurationService AutoSave { get; set; }
 
         public override void Initialize()
         {
             base.Initialize();
-            SetupSimpleAction(ActionSaveLayout, (s, e) => View.SaveControlLayout());
+            // the saved layout is written with the configuration at once
+            SetupSimpleAction(ActionSaveLayout, (s, e) =>
+            {
+                View.SaveControlLayout();
+                if (AutoSave != null) AutoSave.ForceSave();
+            });
         }
 
         class Checker : IChecker
@@ -372,13 +378,22 @@ namespace Allalio.Bf.Client.Mvc.Controllers.ChartView.LayoutEditor
 
 namespace Allalio.Bf.Client.Mvc.Controllers.PivotGridView
 {
-    [MvcController(MvcControllerFlags.AttachForced)]
+    /// <summary>The actions of the notification views.</summary>
+    [MvcController]
     public class BfcNotificationViewActionController : MvcBaseController
     {
         [Inject, MvcAction("Notifications", "MarkAllRead")] public MvcSimpleAction MarkAllReadAction { get; set; }
         [Inject, MvcAction("Notifications", "MarkRead")] public MvcSimpleAction MarkCurrentReadAction { get; set; }
         [Inject, MvcAction("Notifications", "MarkUnread")] public MvcSimpleAction MarkCurrentUnreadAction { get; set; }
         [Inject, MvcAction("Notifications", "ShowUnreadOnly")] public MvcSimpleAction ShowUnreadOnlyAction { get; set; }
+
+        class Checker : IChecker
+        {
+            public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
+            {
+                return view.ViewInfo != null && view.ViewInfo.IsViewOf<Allalio.Bf.Configuration.DataModel.IDBfNotificationRecord>();
+            }
+        }
     }
 
     [MvcController]
