@@ -98,9 +98,12 @@ namespace AllalioBf.Tests.Client
 			return form == null ? null : ProgramDomain.AllControls(form).OfType<Label>().Last().Text;
 		}
 
+		/// <summary>The texts a dialog shows (Mono's message box draws its text itself).</summary>
 		internal static string Texts(Form form)
 		{
-			return string.Join(" ", ProgramDomain.AllControls(form).Where(i => !(i is Button) && !string.IsNullOrEmpty(i.Text)).Select(i => i.Text));
+			var message = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			return string.Join(" ", ProgramDomain.AllControls(form).Where(i => !(i is Button) && !string.IsNullOrEmpty(i.Text)).Select(i => i.Text)
+				.Concat(message == null ? new string[0] : new[] { (string)message.GetValue(form) }));
 		}
 
 		internal static MvcRibbonForm MainWindow()
