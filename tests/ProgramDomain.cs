@@ -14,11 +14,13 @@ namespace AllalioBf.Tests
 	{
 		private readonly AppDomain domain;
 		private readonly string folder;
+		private readonly bool ownsFolder;
 
 		/// <summary>A new program domain; given the domain of an earlier run, it uses that run's folders (a restart).</summary>
 		public ProgramDomain(ProgramDomain earlierRun = null)
 		{
 			folder = earlierRun != null ? earlierRun.folder : Path.Combine(Path.GetTempPath(), "allalio-tests", Guid.NewGuid().ToString("N"));
+			ownsFolder = earlierRun == null;
 			Environment.SetEnvironmentVariable("ALLALIO_APPDATA", Path.Combine(folder, "appdata"));
 			Environment.SetEnvironmentVariable("ALLALIO_SERVER_DATA", Path.Combine(folder, "server"));
 			var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory };
@@ -228,7 +230,9 @@ namespace AllalioBf.Tests
 			// unloading; the test process ends them.
 			try
 			{
-				Directory.Delete(folder, true);
+				// a restart's folders belong to the first run
+				if (ownsFolder)
+					Directory.Delete(folder, true);
 			}
 			catch (IOException)
 			{

@@ -61,6 +61,8 @@ namespace Allalio.Bf.Client.Mvc.Common
                 templateControl = value;
                 if (value == null) return;
                 if (value.Parent != null) value.Parent.Controls.Remove(value);
+                var attaching = value.Template as MvcTemplate;
+                if (attaching != null) attaching.View.Publish(MvcEventKeys.BeforeTemplateAttached, EventArgs.Empty);
                 value.Dock = DockStyle.Fill;
                 Controls.Add(value);
                 value.BringToFront();

@@ -67,7 +67,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             popupMenu.Show(new Point(x, y));
         }
 
-        /// <summary>The popup menu of the view: the view's actions marked for the context menu.</summary>
+        /// <summary>The popup menu of the view: for the main view the "GeneralPopupMenu" of the main bar layout, else the
+        /// view's actions marked for the context menu.</summary>
         private void SetupPopupMenu()
         {
             popupMenu = new ContextMenuStrip();
@@ -75,6 +76,17 @@ namespace Allalio.Bf.Client.Mvc.Host
             {
                 PopupMenuLocation = Control.MousePosition;
                 popupMenu.Items.Clear();
+                var configuration = View.ViewInfo == null ? null : View.ViewInfo.Configuration;
+                var layout = configuration == null || !View.IsMainView() ? null
+                    : configuration.FindBarLayout(Allalio.Bf.Configuration.DefaultBarLayout.BfBarLayoutKeys.Of(Allalio.Bf.Configuration.DefaultBarLayout.BfcDefaultBarManagerLayoutKind.Main));
+                var bar = layout == null ? null : layout.ChildNodes.OfType<Allalio.Bf.Configuration.DefaultBarLayout.ICfgBar>()
+                    .FirstOrDefault(i => i.Kind == Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.PopupMenu && i.Name == "GeneralPopupMenu");
+                if (bar != null)
+                {
+                    Allalio.Bf.Client.Mvc.Common.MvcBarMenus.Fill(bar, View.Actions, popupMenu.Items, false);
+                    e.Cancel = popupMenu.Items.Count == 0;
+                    return;
+                }
                 foreach (var action in View.Actions.Where(a => (a.Flags & MvcActionFlags.ContextMenu) != 0))
                 {
                     try { action.DoUpdate(); } catch (Exception ex) { System.Diagnostics.Trace.WriteLine(ex.Message); }
