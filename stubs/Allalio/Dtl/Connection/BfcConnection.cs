@@ -24,7 +24,10 @@ namespace Allalio.Bf.Client.Connection
 	public sealed class BfcConnectionSession
 	{
 		readonly Dictionary<Guid, BfcAuthUserInfo> logOns = new Dictionary<Guid, BfcAuthUserInfo>();
-		internal readonly Stack<BfcPacketContext> Packets = new Stack<BfcPacketContext>();
+		readonly System.Threading.ThreadLocal<Stack<BfcPacketContext>> packets = new System.Threading.ThreadLocal<Stack<BfcPacketContext>>(() => new Stack<BfcPacketContext>());
+
+		/// <summary>The packets being filled on the calling thread (each thread fills its own).</summary>
+		internal Stack<BfcPacketContext> Packets { get { return packets.Value; } }
 
 		public string Host { get; internal set; }
 		public int Port { get; internal set; }

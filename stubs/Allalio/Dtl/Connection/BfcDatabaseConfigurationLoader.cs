@@ -37,6 +37,13 @@ namespace Allalio.Bf.Client.Connection
 			var server = BfcServerStandIn.Current;
 			configuration.DatabaseInfo = server.DatabaseMetaData(databaseId);
 			configuration.SetDatabaseId(databaseId);
+			// the user logged on to the database (the configuration's "Me")
+			var user = Allalio.Components.AllalioAppKernel.Kernel.Get<IBfcConnection>().AuthUserInfoForDb(databaseId);
+			if (user != null)
+			{
+				configuration.Root.SetNodeValue("UserId", user.UserId);
+				configuration.Root.SetNodeValue("UserName", user.UserDisplayName ?? user.UserName);
+			}
 			var builder = configuration.ViewBuilder();
 			var content = server.GetDatabaseContent(databaseId);
 			var entities = content.Elements("Entities").Elements("Entity").ToList();
