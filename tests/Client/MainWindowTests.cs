@@ -28,7 +28,7 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("LocalServer", program.Recorded<string>("mode"));
 				Assert.Equal("Sample, Archive", program.Recorded<string>("databases"));
 				Assert.Contains("InvalidUserNameOrPassword", program.Recorded<string>("logOnError"));
-				Assert.Contains("ItIsTrialVersion", program.Recorded<string>("trial"));
+				Assert.Contains("ItIsTrialVersion 29", program.Recorded<string>("trial"));
 				Assert.Equal("IDBfTask.Grid", program.Recorded<string>("view"));
 				Assert.Equal("TSK-1", program.Recorded<string>("codes"));
 				Assert.Equal("ApplicationMenu General PageHeaderItems QuickItems", program.Recorded<string>("menus"));

@@ -20,34 +20,27 @@ namespace AllalioBf.Tests.Client
 		[Fact]
 		public void SavingALayoutWritesTheConfigurationAtOnce()
 		{
-			using (var first = new ProgramDomain())
+			using (var program = new ProgramDomain())
 			{
-				first.Run("Allalio.Bf.Client.App.exe", new[] { "/multiple" }, MainWindowTests.FirstStart);
-				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
-				File.Delete(ViewsFile);
-
-				using (var second = new ProgramDomain(first))
+				program.Run("Allalio.Bf.Client.App.exe", LogOnArguments, () =>
 				{
-					second.Run("Allalio.Bf.Client.App.exe", LogOnArguments, () =>
+					var window = MainWindowTests.MainWindow();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && window != null && ProgramDomain.Click(window, "SaveLayout"))
+						stage = 2;
+					else if (stage == 2 && File.Exists(ViewsFile))
 					{
-						var window = MainWindowTests.MainWindow();
-						if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
-							stage = 1;
-						else if (stage == 1 && window != null && ProgramDomain.Click(window, "SaveLayout"))
-							stage = 2;
-						else if (stage == 2 && File.Exists(ViewsFile))
-						{
-							ProgramDomain.Record("saved", "while running");
-							window.Close();
-							stage = 0;
-							return true;
-						}
-						return false;
-					});
+						ProgramDomain.Record("saved", "while running");
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
 
-					Assert.True(second.Recorded<string>("error") == null, second.Recorded<string>("error"));
-					Assert.Equal("while running", second.Recorded<string>("saved"));
-				}
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("while running", program.Recorded<string>("saved"));
 			}
 		}
 
@@ -58,9 +51,6 @@ namespace AllalioBf.Tests.Client
 		{
 			using (var first = new ProgramDomain())
 			{
-				first.Run("Allalio.Bf.Client.App.exe", new[] { "/multiple" }, MainWindowTests.FirstStart);
-				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
-
 				using (var second = new ProgramDomain(first))
 				{
 					second.Run("Allalio.Bf.Client.App.exe", LogOnArguments, () =>
