@@ -8,6 +8,17 @@ namespace AllalioBf.Tests.Client
 	{
 		private static int stage;
 
+		/// <summary>Goes on from the Welcome page; the wizard while it shows its server page, else null.</summary>
+		private static IBfcWizardForm ServerPage()
+		{
+			var wizard = ProgramDomain.VisibleForms().OfType<BfcWizardForm>().FirstOrDefault();
+			if (stage == 0 && wizard != null && ProgramDomain.ClickButton("Next >"))
+				stage = 1;
+			else if (stage == 1 && wizard != null && ((IBfcWizardForm)wizard).ActivePage == BfcWizardPage.ServerSearchMode)
+				return wizard;
+			return null;
+		}
+
 		// CL3: with no saved host, a server address that does not answer shows the connection error and the wizard
 		// stays on its server page.
 		[Fact]
@@ -18,10 +29,8 @@ namespace AllalioBf.Tests.Client
 				program.Run("Allalio.Bf.Client.App.exe", new[] { "/multiple" }, () =>
 				{
 					var wizard = ProgramDomain.VisibleForms().OfType<BfcWizardForm>().FirstOrDefault();
-					var form = (IBfcWizardForm)wizard;
-					if (stage == 0 && wizard != null && ProgramDomain.ClickButton("Next >"))
-						stage = 1;
-					else if (stage == 1 && form != null && form.ActivePage == BfcWizardPage.ServerSearchMode)
+					var form = ServerPage();
+					if (form != null)
 					{
 						form.InputServerButtonChecked = true;
 						form.InputServerAddressText = "unknown-host.invalid";
@@ -30,9 +39,9 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 2 && ProgramDomain.ClickButton("OK", i => ProgramDomain.Record("message", MainWindowTests.Texts(i))))
 						stage = 3;
-					else if (stage == 3 && form != null && ProgramDomain.VisibleForms().Last() == wizard)
+					else if (stage == 3 && wizard != null && ProgramDomain.VisibleForms().Last() == wizard)
 					{
-						ProgramDomain.Record("page", form.ActivePage.ToString());
+						ProgramDomain.Record("page", ((IBfcWizardForm)wizard).ActivePage.ToString());
 						ProgramDomain.ClickButton("Cancel");
 						stage = 0;
 						return true;
@@ -55,17 +64,14 @@ namespace AllalioBf.Tests.Client
 			{
 				program.Run("Allalio.Bf.Client.App.exe", new[] { "/multiple" }, () =>
 				{
-					var wizard = ProgramDomain.VisibleForms().OfType<BfcWizardForm>().FirstOrDefault();
-					var form = (IBfcWizardForm)wizard;
-					if (stage == 0 && wizard != null && ProgramDomain.ClickButton("Next >"))
-						stage = 1;
-					else if (stage == 1 && form != null && form.ActivePage == BfcWizardPage.ServerSearchMode)
+					var form = ServerPage();
+					if (form != null)
 					{
 						form.AutoSearchButtonChecked = true;
 						if (ProgramDomain.ClickButton("Next >"))
 							stage = 2;
 					}
-					else if (stage == 2 && form != null && form.ActivePage == BfcWizardPage.DatabaseChoice)
+					else if (stage == 2 && (form = ProgramDomain.VisibleForms().OfType<BfcWizardForm>().FirstOrDefault()) != null && form.ActivePage == BfcWizardPage.DatabaseChoice)
 					{
 						ProgramDomain.Record("server", form.DatabaseChoiceServerLabel);
 						ProgramDomain.ClickButton("Cancel");

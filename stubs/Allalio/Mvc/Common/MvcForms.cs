@@ -93,11 +93,11 @@ namespace Allalio.Bf.Client.Mvc.Common
             status.Items.Clear();
             var template = templateControl == null ? null : templateControl.Template as MvcTemplate;
             var configuration = template == null || template.View.ViewInfo == null ? null : template.View.ViewInfo.Configuration;
-            var ribbon = configuration == null ? null : configuration.FindBarLayout(BfBarLayoutKeys.Ribbon(BfBarLayoutKeys.Of(BfcDefaultBarManagerLayoutKind.Main)));
+            var ribbon = MvcBarMenus.MainLayout(configuration, true);
             if (ribbon != null)
             {
                 MvcBarMenus.FillRibbon(ribbon, Actions, menu.Items);
-                var statusBar = ribbon.ChildNodes.OfType<ICfgBar>().FirstOrDefault(i => i.Kind == BfBarKind.StatusBar);
+                var statusBar = MvcBarMenus.Bar(ribbon, BfBarKind.StatusBar);
                 if (statusBar != null) MvcBarMenus.Fill(statusBar, Actions, status.Items, true);
                 return;
             }
@@ -198,6 +198,19 @@ namespace Allalio.Bf.Client.Mvc.Common
     /// </summary>
     public static class MvcBarMenus
     {
+        /// <summary>The main bar layout (or the main ribbon) of the configuration, else null.</summary>
+        public static ICfgBarLayout MainLayout(Allalio.Configuration.IAllalioConfiguration configuration, bool ribbon)
+        {
+            var key = BfBarLayoutKeys.Of(BfcDefaultBarManagerLayoutKind.Main);
+            return configuration == null ? null : configuration.FindBarLayout(ribbon ? BfBarLayoutKeys.Ribbon(key) : key);
+        }
+
+        /// <summary>The bar of the kind (and name, when given) in the layout, else null.</summary>
+        public static ICfgBar Bar(ICfgBarLayout layout, BfBarKind kind, string name = null)
+        {
+            return layout == null ? null : layout.ChildNodes.OfType<ICfgBar>().FirstOrDefault(i => i.Kind == kind && (name == null || i.Name == name));
+        }
+
         /// <summary>A ribbon as menus: the application menu (with its bottom part), one menu per page (also inside page
         /// categories) with its groups, then the quick access and page header items.</summary>
         public static void FillRibbon(ICfgBarLayout ribbon, IEnumerable<MvcBaseAction> actions, ToolStripItemCollection target)

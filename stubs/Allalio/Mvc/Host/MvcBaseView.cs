@@ -210,6 +210,15 @@ namespace Allalio.Bf.Client.Mvc.Host
 
         protected virtual void OnDataRefreshed() { }
 
+        /// <summary>A tracker of data objects whose changes the view publishes to its controllers.</summary>
+        protected Allalio.Components.DataObjectTracker.AllalioDataObjectTracker NewTracker()
+        {
+            var tracker = new Allalio.Components.DataObjectTracker.AllalioDataObjectTracker();
+            tracker.PropertyChanged += (o, e) => Publish(MvcEventKeys.DataObjectTrackingPropertyChanged, e);
+            tracker.ListChanged += (o, e) => Publish(MvcEventKeys.DataObjectTrackingListChanged, e);
+            return tracker;
+        }
+
         /// <summary>A view of a table of the database reads the table's fields its items show.</summary>
         private void AddItemFields()
         {

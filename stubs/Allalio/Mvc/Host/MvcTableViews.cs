@@ -34,11 +34,7 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             get
             {
-                if (tracker != null) return tracker;
-                tracker = new Allalio.Components.DataObjectTracker.AllalioDataObjectTracker();
-                tracker.PropertyChanged += (o, e) => Publish(MvcEventKeys.DataObjectTrackingPropertyChanged, e);
-                tracker.ListChanged += (o, e) => Publish(MvcEventKeys.DataObjectTrackingListChanged, e);
-                return tracker;
+                return tracker ?? (tracker = NewTracker());
             }
         }
 
@@ -513,9 +509,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             get
             {
                 if (tracker != null) return tracker;
-                tracker = new Allalio.Components.DataObjectTracker.AllalioDataObjectTracker();
-                tracker.PropertyChanged += (o, e) => Publish(MvcEventKeys.DataObjectTrackingPropertyChanged, e);
-                tracker.ListChanged += (o, e) => Publish(MvcEventKeys.DataObjectTrackingListChanged, e);
+                tracker = NewTracker();
                 if (Row != null) tracker.Add(Row);
                 return tracker;
             }

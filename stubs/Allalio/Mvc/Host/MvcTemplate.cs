@@ -76,14 +76,11 @@ namespace Allalio.Bf.Client.Mvc.Host
             {
                 PopupMenuLocation = Control.MousePosition;
                 popupMenu.Items.Clear();
-                var configuration = View.ViewInfo == null ? null : View.ViewInfo.Configuration;
-                var layout = configuration == null || !View.IsMainView() ? null
-                    : configuration.FindBarLayout(Allalio.Bf.Configuration.DefaultBarLayout.BfBarLayoutKeys.Of(Allalio.Bf.Configuration.DefaultBarLayout.BfcDefaultBarManagerLayoutKind.Main));
-                var bar = layout == null ? null : layout.ChildNodes.OfType<Allalio.Bf.Configuration.DefaultBarLayout.ICfgBar>()
-                    .FirstOrDefault(i => i.Kind == Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.PopupMenu && i.Name == "GeneralPopupMenu");
+                var configuration = View.ViewInfo == null || !View.IsMainView() ? null : View.ViewInfo.Configuration;
+                var bar = MvcBarMenus.Bar(MvcBarMenus.MainLayout(configuration, false), Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.PopupMenu, "GeneralPopupMenu");
                 if (bar != null)
                 {
-                    Allalio.Bf.Client.Mvc.Common.MvcBarMenus.Fill(bar, View.Actions, popupMenu.Items, false);
+                    MvcBarMenus.Fill(bar, View.Actions, popupMenu.Items, false);
                     e.Cancel = popupMenu.Items.Count == 0;
                     return;
                 }

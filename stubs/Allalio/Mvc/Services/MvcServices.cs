@@ -291,9 +291,8 @@ namespace Allalio.Bf.Client.Mvc.Services
             items.Clear();
             var template = mainForm == null || mainForm.TemplateControl == null ? null : mainForm.TemplateControl.Template as Allalio.Bf.Client.Mvc.Host.MvcTemplate;
             var configuration = template == null || template.View.ViewInfo == null ? null : template.View.ViewInfo.Configuration;
-            var layout = configuration == null ? null : configuration.FindBarLayout(Allalio.Bf.Configuration.DefaultBarLayout.BfBarLayoutKeys.Of(Allalio.Bf.Configuration.DefaultBarLayout.BfcDefaultBarManagerLayoutKind.Main));
-            var bar = layout == null ? null : layout.ChildNodes.OfType<Allalio.Bf.Configuration.DefaultBarLayout.ICfgBar>().FirstOrDefault(i => i.Kind == Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.PopupMenu && i.Name == "SystemTrayPopupMenu");
-            if (bar != null) Allalio.Bf.Client.Mvc.Common.MvcBarMenus.Fill(bar, template.View.Actions, items, false);
+            var bar = MvcBarMenus.Bar(MvcBarMenus.MainLayout(configuration, false), Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.PopupMenu, "SystemTrayPopupMenu");
+            if (bar != null) MvcBarMenus.Fill(bar, template.View.Actions, items, false);
             return items.Count > 0;
         }
 
