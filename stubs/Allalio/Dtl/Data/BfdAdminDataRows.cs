@@ -2,7 +2,6 @@
 using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
-using System.Net;
 using System.Runtime.CompilerServices;
 using Allalio.Components.Data;
 
@@ -159,15 +158,14 @@ namespace Allalio.Bf.Dtl.Data.AdminMailSettings
 			errors.Assert(!EmailServerTypeExchange || Uri.IsWellFormedUriString(ExchangeServiceUri ?? string.Empty, UriKind.Absolute), () => ExchangeServiceUri, localize("PropertyShouldBeValidUrl"));
 		}
 
-		/// <summary>The Exchange web service address derived from the domain of the sender address (autodiscover).</summary>
+		/// <summary>The Exchange web service address the autodiscover service of the sender's domain names; no such service
+		/// answers here (nothing is contacted), so the lookup fails as one that finds no service.</summary>
 		public string AutoDiscoverExchangeUrl()
 		{
 			var address = SenderAddress ?? ExchangeUserName ?? string.Empty;
 			var at = address.IndexOf('@');
 			if (at < 0 || at == address.Length - 1) throw new ArgumentException("SenderAddressIsRequiredForAutodiscover");
-			var host = "autodiscover." + address.Substring(at + 1);
-			Dns.GetHostEntry(host);
-			return "https://" + host + "/EWS/Exchange.asmx";
+			throw new InvalidOperationException("ExchangeAutodiscoverServiceNotFound autodiscover." + address.Substring(at + 1));
 		}
 
 		public void CopyFrom(IBfdAdminMailSettingsViewDataRow source)

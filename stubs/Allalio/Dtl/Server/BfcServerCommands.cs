@@ -23,8 +23,20 @@ namespace Allalio.Bf.Client.Connection
 	{
 		readonly Dictionary<Guid, AllalioRecurrenceInfo> recurrences = new Dictionary<Guid, AllalioRecurrenceInfo>();
 
-		/// <summary>Carries out one command for a session on the database of its packet and returns the command's result.</summary>
+		/// <summary>Carries out one command for a session on the database of its packet and returns the command's result; a
+		/// refused command is recorded in the event log (failed log-ons and licence keys are recorded where they are refused).</summary>
 		public object Execute(BfcConnectionSession session, Guid databaseId, IDtlCommand command)
+		{
+			try { return ExecuteCommand(session, databaseId, command); }
+			catch (BfdServerException ex) when (!(ex is BfdAuthenticationException || ex is BfdLicenseException))
+			{
+				var user = session.AuthenticatedUserInfos.FirstOrDefault();
+				Log("Error", ex.Message, databaseId == Guid.Empty ? (Guid?)null : databaseId, user == null ? null : user.UserName, command == null ? null : command.GetType().Name);
+				throw;
+			}
+		}
+
+		object ExecuteCommand(BfcConnectionSession session, Guid databaseId, IDtlCommand command)
 		{
 			if (command == null) throw new ArgumentNullException("command");
 			lock (sync)

@@ -126,6 +126,12 @@ namespace Allalio.Bf.Client.Mvc.Common
 
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
+            // the shortcuts of the views around the focus first (a sub view, the right view of the admin view)
+            for (var c = Control.FromChildHandle(msg.HWnd); c != null && c != this; c = c.Parent)
+            {
+                var template = c is MvcTemplateControl ? ((MvcTemplateControl)c).Template as MvcTemplate : null;
+                if (template != null && MvcActionItems.ExecuteShortcut(template.View.Actions, keyData)) return true;
+            }
             if (MvcActionItems.ExecuteShortcut(Actions, keyData)) return true;
             return base.ProcessCmdKey(ref msg, keyData);
         }

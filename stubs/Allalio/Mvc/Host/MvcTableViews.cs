@@ -153,7 +153,7 @@ namespace Allalio.Bf.Client.Mvc.Host
         protected override void OnDataSourceChanged()
         {
             var c = Control;
-            if (!ReferenceEquals(grid.DataSource, DataSource)) grid.DataSource = DataSource;
+            if (!ReferenceEquals(grid.DataSource, DataSource)) { grid.DataSource = DataSource; ApplyLayoutColumns(); }
             else gridView.RefreshData();
         }
 
@@ -234,17 +234,28 @@ namespace Allalio.Bf.Client.Mvc.Host
         /// <summary>Applies the grouping and sorting of the current layout's columns to the grid's columns.</summary>
         public void LoadControlLayout()
         {
-            var layout = this.CurrentLayout();
-            if (layout != null)
-                foreach (var item in Allalio.Bf.CfgViewModel.Columns(layout))
-                {
-                    var column = ControlGridView.Columns.ColumnByFieldName(item.ItemName);
-                    if (column == null) continue;
-                    column.GroupIndex = item.GroupIndex;
-                    column.SortIndex = item.SortIndex;
-                    if (item.SortIndex >= 0 && item.SortOrder != DevExpress.Data.ColumnSortOrder.None) column.SortOrder = item.SortOrder;
-                }
+            ApplyLayoutColumns();
             Publish(MvcEventKeys.ViewSettingsLoaded, EventArgs.Empty);
+        }
+
+        /// <summary>Shows the grid's columns as the current layout has them (hidden when the layout hides them or has no
+        /// such column), with their grouping and sorting.</summary>
+        private void ApplyLayoutColumns()
+        {
+            var layout = this.CurrentLayout();
+            var items = layout == null ? new List<Allalio.Bf.Configuration.Views.GridView.ICfgTableViewColumn>() : Allalio.Bf.CfgViewModel.Columns(layout).ToList();
+            if (items.Count == 0) return;
+            ControlGridView.BeginUpdate();
+            foreach (var column in ControlGridView.Columns.ToList())
+            {
+                var item = items.FirstOrDefault(i => i.ItemName == column.FieldName);
+                column.VisibleIndex = item == null ? -1 : item.VisibleIndex;
+                if (item == null) continue;
+                column.GroupIndex = item.GroupIndex;
+                column.SortIndex = item.SortIndex;
+                if (item.SortIndex >= 0 && item.SortOrder != DevExpress.Data.ColumnSortOrder.None) column.SortOrder = item.SortOrder;
+            }
+            ControlGridView.EndUpdate();
         }
 
         /// <summary>A click on the check-box column of the property toggles it for the focused / selected rows.</summary>
@@ -534,7 +545,26 @@ namespace Allalio.Bf.Client.Mvc.Host
             panel = new Panel { Dock = DockStyle.Fill, AutoScroll = true, Padding = new Padding(8) };
             layout = new DevExpress.XtraLayout.LayoutControl { Dock = DockStyle.Fill };
             panel.Controls.Add(layout);
-            return panel;
+            var subInfos = ViewInfo == null ? new List<ICfgView>() : ViewInfo.ChildNodes.OfType<ICfgView>().ToList();
+            if (subInfos.Count == 0) return panel;
+            // the sub views the configuration declares below the view, under its editors
+            var split = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
+            split.Panel1.Controls.Add(panel);
+            var strategy = (Allalio.Bf.Client.Mvc.Templates.MvcViewCreatingStrategy)Kernel.Get<IMvcViewCreatingStrategy>();
+            foreach (var info in subInfos)
+            {
+                var view = strategy.Build(info, Allalio.Bf.Client.Mvc.Templates.MvcGeneralTemplateComponents.Control, this, string.Empty, null);
+                view.ParentView = this;
+                subViews.Add(view);
+                split.Panel2.Controls.Add(((MvcTemplate)view.Template).TemplateControl);
+            }
+            return split;
+        }
+
+        /// <summary>The sub views are read again with the view.</summary>
+        protected override void OnDataRefreshed()
+        {
+            foreach (MvcBaseView view in subViews) view.RefreshData();
         }
 
         public DevExpress.XtraLayout.LayoutControl LayoutControl { get { var c = Control; return layout; } }

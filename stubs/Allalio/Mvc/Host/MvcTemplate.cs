@@ -186,13 +186,22 @@ namespace Allalio.Bf.Client.Mvc.Host
             items.Clear();
             foreach (var action in view.Actions)
             {
-                if ((action.Flags & MvcActionFlags.Fake) != 0) continue;
+                if ((action.Flags & MvcActionFlags.Fake) != 0 && !PlacedOnChildToolbar(action)) continue;
                 var item = MvcActionItems.CreateToolItem(action);
                 items[action] = item;
                 Strip.Items.Add(item);
             }
             Strip.Visible = items.Count > 0;
             UpdateState();
+        }
+
+        /// <summary>True when the child view toolbar of the view's configuration (layout MdiChildView) places the action.</summary>
+        private bool PlacedOnChildToolbar(MvcBaseAction action)
+        {
+            var configuration = view.ViewInfo == null ? null : view.ViewInfo.Configuration;
+            var layout = configuration == null ? null : configuration.FindBarLayout(Allalio.Bf.Configuration.DefaultBarLayout.BfBarLayoutKeys.Of(Allalio.Bf.Configuration.DefaultBarLayout.BfcDefaultBarManagerLayoutKind.MdiChildView));
+            return layout != null && MvcConfigurationSearch.FindNode<Allalio.Bf.Configuration.DefaultBarLayout.ICfgBarItem>(layout, i => i.ControllerType != null
+                && i.ControllerType.IsInstanceOfType(action.Controller) && action.Id != null && action.Id.EndsWith("." + i.ActionName)) != null;
         }
 
         /// <summary>Runs the actions' Update handlers and shows their state.</summary>
