@@ -21,6 +21,9 @@ namespace AllalioBf.Tests.ServerManager
 		private static int stage;
 		private static Form window;
 
+		/// <summary>Inside the program: the admin window (once Open found it).</summary>
+		internal static Form Window { get { return window; } }
+
 		/// <summary>Inside the program: the admin window connected at start, with the node selected.</summary>
 		internal static bool Open(string node)
 		{

@@ -140,11 +140,12 @@ namespace Allalio.Bf
 			return configuration.Views().OfType<ICfgDetailView>().FirstOrDefault(v => v.IsViewOf<TRow>());
 		}
 
-		/// <summary>Creates the options view of TRow (a detail view shown as a popup window) with the name.</summary>
+		/// <summary>Creates the options view of TRow (a detail view shown as a popup window) with the name (also its caption).</summary>
 		public static ICfgDetailView SetupOptionsView<TRow>(this IAllalioConfiguration configuration, object moduleManager, string viewName)
 		{
 			var builder = configuration.ViewBuilder().CreateDetailView<TRow>(viewName);
 			builder.ViewInfo.SetViewKind(BfViewKind.PopupWindow);
+			builder.ViewInfo.Caption = viewName;
 			builder.LoadDefaultLayout();
 			return builder.ViewInfo;
 		}

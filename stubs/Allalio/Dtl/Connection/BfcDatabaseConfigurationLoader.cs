@@ -30,6 +30,26 @@ namespace Allalio.Bf.Client.Connection
 		internal static void Register()
 		{
 			BfcDatabaseClientViewsConfiguration.DefaultLoader = Load;
+			Allalio.Bf.Client.AdminView.BfcBaseDataEditDatabaseConfiguration.DefaultLoader = LoadEditable;
+		}
+
+		/// <summary>The editable configuration (object model or views) of a database in the admin window: the one last
+		/// committed, else (object model) the database settings the server keeps.</summary>
+		static void LoadEditable(Allalio.Bf.Client.AdminView.BfcBaseDataEditDatabaseConfiguration configuration, Guid databaseId)
+		{
+			var server = BfcServerStandIn.Current;
+			var views = configuration is Allalio.Bf.Client.AdminView.IBfcViewsDataEditDatabaseConfiguration;
+			configuration.RegisterControlsData();
+			configuration.SetDatabaseId(databaseId);
+			var committed = server.GetCommittedConfiguration(databaseId, views) as string;
+			if (committed != null)
+				configuration.Merge(XDocument.Parse(committed));
+			var options = server.GetDatabaseContent(databaseId).Element("Options");
+			if (committed != null || views || options == null)
+				return;
+			var settings = configuration.DatabaseSettings();
+			settings.MaxFileSize = (long?)options.Attribute("MaxFileSize") ?? 0;
+			settings.MaxResultsRecordsCount = (int?)options.Attribute("MaxResultsRecordsCount") ?? 0;
 		}
 
 		static void Load(BfcDatabaseClientViewsConfiguration configuration, Guid databaseId)

@@ -133,11 +133,12 @@ namespace Allalio.Bf.Client.Mvc
             FileName = currentDatabaseId.ToString("D") + ".views.xml";
             var loader = Loader ?? DefaultLoader;
             if (loader != null) loader(this, currentDatabaseId);
-            // the default bars, menus and ribbons of the views
+            // the options views of the database, then the default bars, menus and ribbons of the views
             var kernel = Allalio.Components.AllalioAppKernel.Kernel;
             if (kernel != null)
-                Allalio.Configuration.AllalioConfigurationUpdaterExtensions.RunUpdaters(kernel, this, "DefaultBarManagerLayoutUpdater",
-                    System.Linq.Enumerable.Where(System.AppDomain.CurrentDomain.GetAssemblies(), a => !a.IsDynamic), false);
+                foreach (var kind in new[] { "UserOptions", "DefaultBarManagerLayoutUpdater" })
+                    Allalio.Configuration.AllalioConfigurationUpdaterExtensions.RunUpdaters(kernel, this, kind,
+                        System.Linq.Enumerable.Where(System.AppDomain.CurrentDomain.GetAssemblies(), a => !a.IsDynamic), false);
             IsInitialized = true;
         }
 

@@ -38,9 +38,7 @@ namespace Allalio.Bf.Client.Mvc.Services
         {
             if (key == null) return string.Empty;
             if (args == null || args.Length == 0) return key;
-            // a key shows its arguments after it
-            if (key.IndexOf('{') < 0) return key + " " + string.Join(", ", args.Select(a => Convert.ToString(a)));
-            try { return string.Format(key, args); }
+            try { return key.FormatEx(args); }
             catch (FormatException) { return key + " " + string.Join(", ", args.Select(a => Convert.ToString(a))); }
         }
 

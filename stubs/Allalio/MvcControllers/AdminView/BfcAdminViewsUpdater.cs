@@ -19,6 +19,9 @@ namespace Allalio.Bf.Client.AdminView.Configuration
         {
             var adminView = configuration.ViewBuilder().CreateView<ICfgAdminView>(typeof(IBfcAdminViewDataRow), BfViewKind.DetailView,
                 BfViewNameBuilder.ViewNameDetail<IBfcAdminViewDataRow>());
+            // the server manager's admin window edits the configuration the application server keeps
+            if (Allalio.Bf.Client.Mvc.BfcApplication.ApplicationKind == Allalio.Bf.Client.Mvc.BfcMainFormKind.ServerManager)
+                adminView.ConfigurationMode = BfConfigurationMode.ApplicationServerConfiguration;
             adminView.ViewBuilder().CreateGridView<IBfcValidationResultsView>();
         }
     }

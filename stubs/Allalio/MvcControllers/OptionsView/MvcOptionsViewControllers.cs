@@ -22,9 +22,14 @@ namespace Allalio.Bf.Client.Mvc.Controllers.OptionsView
         void SetFavoriteViews(BfFavoriteViewItem[] views);
     }
 
-    /// <summary>An option page over a data object of type T: DoLoad fills it from the settings, DoSave writes them back.</summary>
-    public class MvcBaseOptionsViewController<T> : MvcBaseController, IMvcOptionsSubViewSaveLoadSupport where T : class
+    /// <summary>An option page over a data object of type T: DoLoad fills it from the settings, DoSave writes them back. The
+    /// options view's data object implements T.</summary>
+    public class MvcBaseOptionsViewController<T> : MvcBaseController, IMvcOptionsSubViewSaveLoadSupport, NewDataSource.IMvcDataObjectOptionsProvider where T : class
     {
+        public System.Collections.Generic.IEnumerable<Allalio.Components.DataObject.AllalioPropertyInfo> AdditionalProperties { get { return new Allalio.Components.DataObject.AllalioPropertyInfo[0]; } }
+        public System.Collections.Generic.IEnumerable<System.Type> AdditionalViewInterfaces { get { return new System.Type[0]; } }
+        public System.Collections.Generic.IEnumerable<System.Type> AdditionalDataInterfaces { get { return new[] { typeof(T) }; } }
+
         /// <summary>The options data object the page edits.</summary>
         public T DataRow
         {
@@ -78,6 +83,92 @@ namespace Allalio.Bf.Client.Mvc.Controllers.OptionsView
         {
             if (DataRow != null)
                 DoCancel(DataRow);
+        }
+    }
+
+    /// <summary>
+    /// The data of an options view: one data object with the interfaces of its option pages, which load it from their
+    /// settings when the view is read; in the admin window it is saved (Save / Reset) through the pages.
+    /// </summary>
+    [MvcController]
+    public class MvcOptionsViewDataSourceController : MvcBaseCustomObjectDataSourceController<Allalio.Components.DataObject.AllalioBaseDataObject>,
+        Allalio.Bf.Client.AdminView.Controllers.DetailView.IBfcAdminDetailViewStoreService
+    {
+        private System.Collections.Generic.IEnumerable<IMvcOptionsSubViewSaveLoadSupport> Pages
+        {
+            get { return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.OfType<IMvcOptionsSubViewSaveLoadSupport>(Scope.Services)); }
+        }
+
+        private Allalio.Components.DataObject.AllalioBaseDataObject Row
+        {
+            get { return DataSource.Count == 0 ? null : (Allalio.Components.DataObject.AllalioBaseDataObject)DataSource[0]; }
+        }
+
+        protected override void RefreshData()
+        {
+            DataSource.Add(CreateNewDataObject());
+        }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            MvcControllerEvents.Subscribe<System.EventArgs>(this, MvcEventKeys.ViewDataUpdated, (s, e) =>
+            {
+                foreach (var page in Pages) page.LoadOptions();
+                Modified = false;
+                // the editors show the loaded values
+                ((Allalio.Bf.Client.Mvc.Host.MvcBaseView)View).SetDataSource(ViewDataSource);
+            });
+        }
+
+        private string loaded;
+
+        /// <summary>The values of the data object (its properties are plain fields: a change is seen by comparing).</summary>
+        private string Values()
+        {
+            var row = Row;
+            return row == null ? null : string.Join("|", System.Linq.Enumerable.Select(System.Linq.Enumerable.OfType<System.ComponentModel.PropertyDescriptor>(
+                System.ComponentModel.TypeDescriptor.GetProperties(row)), p => p.Name == "Modified" ? null : System.Convert.ToString(p.GetValue(row))));
+        }
+
+        public bool Saving() { return System.Linq.Enumerable.All(Pages, i => i.SavingOptions()); }
+
+        public void Save()
+        {
+            foreach (var page in Pages) page.SaveOptions();
+        }
+
+        public bool Validate()
+        {
+            Row.ErrorInfoContainer.ResetAllErrors();
+            foreach (var page in Pages) page.ValidateOptions(Row.ErrorInfoContainer);
+            return !Row.ErrorInfoContainer.IsHasAnyError;
+        }
+
+        /// <summary>The pages' values are read from the settings again.</summary>
+        public void Cancel()
+        {
+            foreach (var page in Pages) page.CancelOptions();
+            foreach (var page in Pages) page.LoadOptions();
+        }
+
+        public bool Modified
+        {
+            get { return Row != null && (Row.Modified || Values() != loaded); }
+            set
+            {
+                if (Row == null || value) return;
+                Row.Modified = false;
+                loaded = Values();
+            }
+        }
+
+        private class Checker : IChecker
+        {
+            public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
+            {
+                return view.ViewInfo.ViewKind() == Allalio.Bf.Configuration.Views.BfViewKind.PopupWindow;
+            }
         }
     }
 }

@@ -1,0 +1,121 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Allalio.Bf.Client.Mvc.Host;
+using Allalio.Bf.Client.Mvc.Views;
+using Allalio.Bf.Client.Mvc.Views.DetailView;
+using Allalio.Bf.Configuration;
+using Allalio.Bf.Configuration.LoggerView;
+using Allalio.Bf.Configuration.OptionsViews;
+using AllalioBf.Tests.Client;
+using Xunit;
+
+namespace AllalioBf.Tests.ServerManager
+{
+	public class ConfigurationTests
+	{
+		private static readonly string[] OpenSampleArgs = { "host:localhost", "user:admin", "password:admin", "db:6f3c2a1e-8d4b-4c7a-9e21-5b0d7f4a2c10" };
+
+		// Inside the program's domain: the step reached.
+		private static int stage;
+
+		/// <summary>Inside the program: the row of the shown database options view, else null.</summary>
+		private static object OptionsRow()
+		{
+			var view = MvcViewRegistry.Views.LastOrDefault(i => !i.IsDisposed && i.ViewInfo != null && i.ViewInfo.IsViewDetail<IBfDatabaseOptionsView>());
+			return view == null ? null : ((IMvcDetailView)view).DataRow;
+		}
+
+		private static object MaxFileSize()
+		{
+			var row = OptionsRow();
+			return row == null ? null : row.GetType().GetProperty("MaxFileSize").GetValue(row, null);
+		}
+
+		// SM25, SM24: the database options show MaxFileSize in MB; 5 saved, validated and committed with the backup
+		// "BeforeApply" is shown after a restart, and the server's events list the backup and the commit.
+		[Fact]
+		public void DatabaseOptionsAreCommittedWithABackup()
+		{
+			using (var first = new ProgramDomain())
+			{
+				first.Run("Allalio.Bf.ServerManager.exe", OpenSampleArgs, () =>
+				{
+					switch (stage)
+					{
+						case 0:
+							if (LicenseAndMailTests.Open("DatabaseOptionsView"))
+								stage++;
+							return false;
+						case 1:
+							if (MaxFileSize() == null)
+								return false;
+							ProgramDomain.Record("loaded", MaxFileSize());
+							OptionsRow().GetType().GetProperty("MaxFileSize").SetValue(OptionsRow(), 5L, null);
+							stage++;
+							return false;
+						case 2:
+							if (ProgramDomain.Click(LicenseAndMailTests.Window, "Save"))
+								stage++;
+							return false;
+						case 3:
+							var validate = ProgramDomain.Item(LicenseAndMailTests.Window, "Validate");
+							if (validate == null)
+								return false;
+							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("validated", MainWindowTests.Texts(f)));
+							ProgramDomain.AnswerNextDialog("BackupContinue");
+							validate.PerformClick();
+							stage++;
+							return false;
+						case 4:
+							if (ProgramDomain.Click(LicenseAndMailTests.Window, "Commit"))
+								stage++;
+							return false;
+						default:
+							LicenseAndMailTests.Window.Close();
+							return true;
+					}
+				});
+				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
+				Assert.Equal(10L, first.Recorded<long>("loaded"));
+				Assert.Equal(2, first.Recorded<int>("dialogs"));
+				Assert.Contains("ValidationCompleteThereAreNorErrorsHaveBeenFound", first.Recorded<string>("validated"));
+
+				using (var second = new ProgramDomain(first))
+				{
+					stage = 0;
+					second.Run("Allalio.Bf.ServerManager.exe", OpenSampleArgs, () =>
+					{
+						switch (stage)
+						{
+							case 0:
+								if (LicenseAndMailTests.Open("DatabaseOptionsView"))
+									stage++;
+								return false;
+							case 1:
+								if (MaxFileSize() == null)
+									return false;
+								ProgramDomain.Record("committed", MaxFileSize());
+								ProgramDomain.SelectNode(LicenseAndMailTests.Window, "STR_ServerEvents");
+								stage++;
+								return false;
+							default:
+								var view = MvcViewRegistry.Views.LastOrDefault(i => !i.IsDisposed && i.ViewInfo != null && i.ViewInfo.IsViewGrid<IDBfServerLogging>());
+								var rows = view == null ? new IDBfServerLogging[0] : ((IMvcTableView)view).DataSource.OfType<IDBfServerLogging>().ToArray();
+								if (rows.Length == 0)
+									return false;
+								ProgramDomain.Record("events", rows.Select(i => i.Message + " " + i.Description).ToArray());
+								LicenseAndMailTests.Window.Close();
+								return true;
+						}
+					});
+					Assert.True(second.Recorded<string>("error") == null, second.Recorded<string>("error"));
+					Assert.Equal(5L, second.Recorded<long>("committed"));
+					var events = second.Recorded<string[]>("events");
+					Assert.Contains("BackupCreated BeforeApply", events);
+					Assert.True(Array.IndexOf(events, "ConfigurationCommitted ") < Array.IndexOf(events, "BackupCreated BeforeApply"));
+				}
+			}
+		}
+	}
+}
