@@ -5,6 +5,7 @@ using Allalio.Bf.Client.Mvc.Host;
 using Allalio.Bf.Client.Mvc.Views;
 using Allalio.Bf.Client.Mvc.Views.DetailView;
 using Allalio.Bf.Configuration;
+using Allalio.Bf.Configuration.DatabaseDataRefresh;
 using Allalio.Bf.Configuration.LoggerView;
 using Allalio.Bf.Configuration.OptionsViews;
 using AllalioBf.Tests.Client;
@@ -115,6 +116,65 @@ namespace AllalioBf.Tests.ServerManager
 					Assert.Contains("BackupCreated BeforeApply", events);
 					Assert.True(Array.IndexOf(events, "ConfigurationCommitted ") < Array.IndexOf(events, "BackupCreated BeforeApply"));
 				}
+			}
+		}
+
+		/// <summary>Inside the program: the options and the entity check list of the open reprocess dialog.</summary>
+		private static void SetReprocess(bool options, bool entities)
+		{
+			var view = (IMvcDetailView)MvcViewRegistry.Views.Last(i => !i.IsDisposed && i.ViewInfo != null && i.ViewInfo.IsViewDetail<IDBfDatabaseRefreshDetailView>());
+			var row = (IDBfDatabaseRefreshDetailView)(object)view.DataRow;
+			row.UpdateCalculatedProperties = row.UpdateFullTextSearchIndex = row.UpdateOlapData = options;
+			var list = view.SubViews.Single().DataSource.OfType<IDBfDatabaseRefreshEntityCheckListView>().ToArray();
+			ProgramDomain.Record("entities", list.Select(i => i.EntityMetaName).ToArray());
+			foreach (var item in list)
+				item.Check = entities;
+		}
+
+		// SM26: Reprocess Entity Data refuses no option and no entity with the code's messages; with all ticked the job
+		// runs over the entities, reports done and is listed in the server's events.
+		[Fact]
+		public void ReprocessRefusesNothingTickedAndRunsOverTheEntities()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.ServerManager.exe", OpenSampleArgs, () =>
+				{
+					switch (stage)
+					{
+						case 0:
+							var reprocess = LicenseAndMailTests.Open("STR_ServerEvents") ? ProgramDomain.Item(LicenseAndMailTests.Window, "Reprocess Entity Data...") : null;
+							if (reprocess == null)
+								return false;
+							ProgramDomain.AnswerNextDialog("OK", f => SetReprocess(false, true));
+							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("noOption", MainWindowTests.Texts(f)));
+							ProgramDomain.AnswerNextDialog("OK", f => SetReprocess(true, false));
+							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("noEntity", MainWindowTests.Texts(f)));
+							ProgramDomain.AnswerNextDialog("OK", f => SetReprocess(true, true));
+							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("done", MainWindowTests.Texts(f)));
+							reprocess.PerformClick();
+							stage++;
+							return false;
+						case 1:
+							if (LicenseAndMailTests.Dialogs() < 6)
+								return false;
+							ProgramDomain.Click(LicenseAndMailTests.Window, "Refresh");
+							stage++;
+							return false;
+						default:
+							var view = MvcViewRegistry.Views.Last(i => !i.IsDisposed && i.ViewInfo != null && i.ViewInfo.IsViewGrid<IDBfServerLogging>());
+							ProgramDomain.Record("events", ((IMvcTableView)view).DataSource.OfType<IDBfServerLogging>().Select(i => i.Message + " " + i.Description).ToArray());
+							LicenseAndMailTests.Window.Close();
+							return true;
+					}
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal(new[] { "Folder", "Task" }, program.Recorded<string[]>("entities"));
+				Assert.Contains("STR_YouNeedToSelectAtLeastOneUpdateOptions", program.Recorded<string>("noOption"));
+				Assert.Contains("STR_YouNeedToSelectAtLeastOnEntity", program.Recorded<string>("noEntity"));
+				Assert.Contains("STR_ReprocessEntityDataHaveBeenCompleted", program.Recorded<string>("done"));
+				Assert.Equal("JobCompleted DatabaseDataRefresh: Folder, Task", program.Recorded<string[]>("events")[0]);
 			}
 		}
 	}

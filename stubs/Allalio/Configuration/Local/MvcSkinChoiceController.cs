@@ -56,6 +56,15 @@ namespace Allalio.Bf.Client.Configuration
 			skinsGalery.SkinChosen -= DoSkinChosen;
 			base.Dispose(disposing);
 		}
+
+		/// <summary>The skin is chosen in the main window.</summary>
+		class Checker : IChecker
+		{
+			public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
+			{
+				return view.IsMainView();
+			}
+		}
 	}
 
 	/// <summary>A popup listing the skins; a click applies the skin.</summary>

@@ -74,14 +74,22 @@ namespace Allalio.Bf.Client.Connection
 				var property = configuration.FindEntityInfoByMetaName((string)field.Parent.Attribute("Name")).RootEntityItemInfo().GetChild<ICfgEntityItemPropertyInfo>(false, (string)field.Attribute("Name"));
 				property.EntityItemReferenceInfo = configuration.FindEntityItemInfoByMetaName((string)field.Attribute("Reference"), false);
 			}
-			foreach (var view in content.Elements("Views").Elements("View"))
+			LoadViews(builder, content.Element("Views"));
+		}
+
+		/// <summary>The views the element declares, each with the sub views its element holds.</summary>
+		static void LoadViews(IBfViewsBuilder builder, XElement views)
+		{
+			foreach (var view in views == null ? Enumerable.Empty<XElement>() : views.Elements("View"))
 			{
 				var rowType = FindType((string)view.Attribute("Row"));
 				var kind = (BfViewKind)Enum.Parse(typeof(BfViewKind), (string)view.Attribute("Kind"));
+				ICfgView created;
 				if (kind == BfViewKind.DetailView)
-					builder.CreateView<ICfgDetailView>(rowType, kind, BfViewNameBuilderRules.DetailName(rowType));
+					created = builder.CreateView<ICfgDetailView>(rowType, kind, BfViewNameBuilderRules.DetailName(rowType));
 				else
-					builder.CreateView<ICfgGridView>(rowType, kind, BfViewNameBuilderRules.GridName(rowType));
+					created = builder.CreateView<ICfgGridView>(rowType, kind, BfViewNameBuilderRules.GridName(rowType));
+				LoadViews(created.ViewBuilder(), view);
 			}
 		}
 

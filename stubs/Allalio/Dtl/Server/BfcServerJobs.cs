@@ -26,6 +26,7 @@ namespace Allalio.Bf.Client.Connection
 				var content = LoadContent(databaseId);
 				if (content.Element("Records") == null) content.Add(new XElement("Records"));
 				var ids = JobEntityIds(jobData);
+				var description = jobName;
 				switch (jobName)
 				{
 					case "PutToArchEntities":
@@ -42,7 +43,9 @@ namespace Allalio.Bf.Client.Connection
 						SetNewIds(jobData, newIds);
 						break;
 					case "DatabaseDataRefresh":
-						Retype(content);
+						var refresh = (Allalio.Bf.Configuration.DatabaseDataRefresh.BfdDatabaseRefreshJobData)jobData;
+						Retype(content, refresh.EntityMetaNames);
+						description = jobName + ": " + string.Join(", ", refresh.EntityMetaNames);
 						break;
 					case "TimeEventSubscriptionUpdater":
 						var subscription = jobData as BfdTimeEventSubscriptionUpdaterJobData;
@@ -56,7 +59,7 @@ namespace Allalio.Bf.Client.Connection
 				SetValue(job, "Name", jobName);
 				SetValue(job, JobStateColumn(), SerializeJobData(jobData));
 				SaveContent(databaseId, content);
-				Log("Info", "JobCompleted", databaseId, user.UserName, jobName);
+				Log("Info", "JobCompleted", databaseId, user.UserName, description);
 				return true;
 			}
 		}
@@ -111,10 +114,11 @@ namespace Allalio.Bf.Client.Connection
 			return newEntityId;
 		}
 
-		/// <summary>Converts every stored value to the type its entity field is configured with (values that do not convert are dropped).</summary>
-		static void Retype(XElement content)
+		/// <summary>Converts every stored value of the entities' records to the type its entity field is configured with (values
+		/// that do not convert are dropped).</summary>
+		static void Retype(XElement content, string[] entities)
 		{
-			foreach (var record in Records(content).ToList())
+			foreach (var record in Records(content).Where(r => entities.Contains((string)r.Attribute("Entity"))).ToList())
 			{
 				foreach (var value in record.Elements("Value").ToList())
 				{

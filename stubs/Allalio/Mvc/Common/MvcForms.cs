@@ -92,12 +92,11 @@ namespace Allalio.Bf.Client.Mvc.Common
             menu.Items.Clear();
             status.Items.Clear();
             var template = templateControl == null ? null : templateControl.Template as MvcTemplate;
-            var configuration = template == null || template.View.ViewInfo == null ? null : template.View.ViewInfo.Configuration;
-            var ribbon = MvcBarMenus.MainLayout(configuration, true);
+            var ribbon = MvcBarMenus.MainLayout(template == null ? null : template.View, true);
             if (ribbon != null)
             {
                 MvcBarMenus.FillRibbon(ribbon, Actions, menu.Items);
-                var statusBar = MvcBarMenus.Bar(ribbon, BfBarKind.StatusBar);
+                var statusBar = MvcBarMenus.Bar(ribbon, BfBarKind.StatusBar) ?? MvcBarMenus.Bar(MvcBarMenus.MainLayout(template.View, false), BfBarKind.StatusBar);
                 if (statusBar != null) MvcBarMenus.Fill(statusBar, Actions, status.Items, true);
                 return;
             }
@@ -209,6 +208,17 @@ namespace Allalio.Bf.Client.Mvc.Common
         {
             var key = BfBarLayoutKeys.Of(BfcDefaultBarManagerLayoutKind.Main);
             return configuration == null ? null : configuration.FindBarLayout(ribbon ? BfBarLayoutKeys.Ribbon(key) : key);
+        }
+
+        /// <summary>The main bar layout (or ribbon) of the main view's configuration, else the layout of its row type for the
+        /// main view; null when there is none.</summary>
+        public static ICfgBarLayout MainLayout(MvcBaseView view, bool ribbon)
+        {
+            var info = view == null ? null : view.ViewInfo;
+            var configuration = info == null ? null : info.Configuration;
+            var rowType = info == null ? null : Allalio.Bf.CfgViewModel.RowType(info);
+            return MainLayout(configuration, ribbon) ?? (configuration == null || rowType == null ? null
+                : BfBarLayoutKeys.Find(configuration, rowType, Allalio.Bf.CfgViewModel.ViewKind(info), Allalio.Bf.Configuration.Views.BfViewFlags.IsMainView, ribbon));
         }
 
         /// <summary>The bar of the kind (and name, when given) in the layout, else null.</summary>

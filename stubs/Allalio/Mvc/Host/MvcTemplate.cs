@@ -76,8 +76,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             {
                 PopupMenuLocation = Control.MousePosition;
                 popupMenu.Items.Clear();
-                var configuration = View.ViewInfo == null || !View.IsMainView() ? null : View.ViewInfo.Configuration;
-                var bar = MvcBarMenus.Bar(MvcBarMenus.MainLayout(configuration, false), Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.PopupMenu, "GeneralPopupMenu");
+                var bar = MvcBarMenus.Bar(MvcBarMenus.MainLayout(View.IsMainView() ? View : null, false), Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.PopupMenu, "GeneralPopupMenu");
                 if (bar != null)
                 {
                     MvcBarMenus.Fill(bar, View.Actions, popupMenu.Items, false);

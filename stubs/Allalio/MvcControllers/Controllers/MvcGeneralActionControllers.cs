@@ -56,9 +56,11 @@ namespace Allalio.Bf.Client.Mvc.Controllers
             MessageBox.Show("{0} {1}".FormatWith(name, Application.ProductVersion), GetString("About"), MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
+        /// <summary>Closes the program's main window (which ends the program), else the active window.</summary>
         void DoExit(object sender, EventArgs e)
         {
-            var form = Form.ActiveForm;
+            var main = Allalio.Bf.Client.Mvc.Templates.MvcFormService.MainForm;
+            var form = main != null && !main.Form.IsDisposed ? main.Form : Form.ActiveForm;
             if (form != null && form.IsMdiChild)
                 form = form.MdiParent;
             if (form != null)

@@ -580,6 +580,19 @@ namespace Allalio.Bf.Client.Mvc.Controllers.QuickFilters
         [Inject, MvcAction("Filter", "FilterByValue")] public MvcSimpleAction ActionFilterByValue { get; set; }
         [Inject, MvcAction("Filter", "ResetColumnFilter")] public MvcSimpleAction ActionResetColumnFilter { get; set; }
 
+        DevExpress.XtraGrid.Views.BandedGrid.AdvBandedGridView Grid { get { return ((Allalio.Bf.Client.Mvc.Host.MvcBaseView)View).ControlGridView; } }
+
+        /// <summary>Filter by value shows the rows with the focused cell's value in its column; reset shows all rows again.</summary>
+        public override void Initialize()
+        {
+            base.Initialize();
+            SetupSimpleAction(ActionFilterByValue,
+                (s, e) => Grid.ActiveFilterCriteria = new BinaryOperator(Grid.FocusedColumn.FieldName, Grid.GetFocusedRowCellValue(Grid.FocusedColumn)),
+                (s, e) => UpdateActionEnable(s, Grid != null && Grid.FocusedColumn != null && Grid.FocusedRowHandle >= 0));
+            SetupSimpleAction(ActionResetColumnFilter, (s, e) => Grid.ActiveFilterCriteria = null,
+                (s, e) => UpdateActionEnable(s, Grid != null && !ReferenceEquals(Grid.ActiveFilterCriteria, null)));
+        }
+
         /// <summary>The name of the item (column) of view at point (client coordinates); empty when none.</summary>
         public static string GetItemName(IMvcTableView view, Point point)
         {

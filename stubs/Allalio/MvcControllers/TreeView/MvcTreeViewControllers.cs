@@ -40,7 +40,7 @@ namespace Allalio.Bf.Client.Mvc.Controllers.TreeView
         }
     }
 
-    /// <summary>Expand and collapse of the focused node or of all nodes of a tree view.</summary>
+    /// <summary>Expand and collapse of the focused node or of all nodes of a tree view (also the admin window's tree).</summary>
     [MvcController]
     public class MvcTreeViewExpandAllActionController : MvcBaseController
     {
@@ -91,7 +91,7 @@ namespace Allalio.Bf.Client.Mvc.Controllers.TreeView
         {
             public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
             {
-                return view.IsTreeView();
+                return view.IsTreeView() || view.ViewInfo.IsAdminView();
             }
         }
     }

@@ -1,0 +1,104 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Windows.Forms;
+using Allalio.Bf.Client.Configuration;
+using AllalioBf.Tests.Client;
+using Xunit;
+
+namespace AllalioBf.Tests.ServerManager
+{
+	public class WindowTests
+	{
+		private static readonly string[] ConnectArgs = { "host:localhost", "user:admin", "password:admin" };
+
+		// Inside the program's domain: the step reached.
+		private static int stage;
+
+		private static TreeNode Root()
+		{
+			return ProgramDomain.AllControls(LicenseAndMailTests.Window).OfType<TreeView>().First().Nodes[0];
+		}
+
+		// SM27: the window's menus come from the server manager's layouts; Collapse / Expand change the focused node,
+		// Help and About show their messages, the quick filter shows the rows of the focused value and all rows again,
+		// the language and the skin chosen are kept, and Exit ends the program.
+		[Fact]
+		public void WindowActionsOfTheLayoutsDoTheirWork()
+		{
+			using (var first = new ProgramDomain())
+			{
+				first.Run("Allalio.Bf.ServerManager.exe", ConnectArgs, () =>
+				{
+					var window = LicenseAndMailTests.Window;
+					switch (stage)
+					{
+						case 0:
+							if (!LicenseAndMailTests.Open("ServerManagerProperties (Administrator)") || !ProgramDomain.Click(LicenseAndMailTests.Window, "Collapse"))
+								return false;
+							window = LicenseAndMailTests.Window;
+							ProgramDomain.Record("menus", LicenseAndMailTests.Window.MainMenuStrip.Items.Cast<ToolStripItem>().Select(i => i.Text).ToArray());
+							ProgramDomain.Record("collapsed", !Root().IsExpanded);
+							ProgramDomain.Click(window, "Expand");
+							ProgramDomain.Record("expanded", Root().IsExpanded);
+							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("help", MainWindowTests.Texts(f)));
+							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("about", MainWindowTests.Texts(f)));
+							ProgramDomain.Click(window, "Help");
+							ProgramDomain.Click(window, "About");
+							ProgramDomain.SelectNode(window, "Databases");
+							stage++;
+							return false;
+						case 1:
+							var grid = LicenseAndMailTests.Grid();
+							if (grid == null || grid.Rows.Count < 2)
+								return false;
+							grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(i => (string)i.Cells["colName"].Value == "Archive").Cells["colName"];
+							stage++;
+							return false;
+						case 2:
+							if (ProgramDomain.Click(window, "FilterByValue"))
+								stage++;
+							return false;
+						case 3:
+							ProgramDomain.Record("filtered", LicenseAndMailTests.Rows(LicenseAndMailTests.Grid(), "colName"));
+							if (ProgramDomain.Click(window, "ResetColumnFilter"))
+								stage++;
+							return false;
+						default:
+							ProgramDomain.Record("all", LicenseAndMailTests.Grid().Rows.Count);
+							ProgramDomain.Click(window, CultureInfo.GetCultureInfo("ru-RU").NativeName);
+							ProgramDomain.Click(window, "Caramel");
+							ProgramDomain.Click(window, "Exit");
+							stage = 0;
+							return true;
+					}
+					return false;
+				});
+				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
+				Assert.Equal(new[] { "ApplicationMenu", "General", "PageHeaderItems" }, first.Recorded<string[]>("menus"));
+				Assert.True(first.Recorded<bool>("collapsed"));
+				Assert.True(first.Recorded<bool>("expanded"));
+				Assert.Contains("Help", first.Recorded<string>("help"));
+				Assert.Contains("ServerManager", first.Recorded<string>("about"));
+				Assert.Equal(new[] { "Archive" }, first.Recorded<string[]>("filtered"));
+				Assert.Equal(2, first.Recorded<int>("all"));
+
+				using (var second = new ProgramDomain(first))
+				{
+					second.Run("Allalio.Bf.ServerManager.exe", ConnectArgs, () =>
+					{
+						if (!LicenseAndMailTests.Open("Databases"))
+							return false;
+						ProgramDomain.Record("language", CultureInfo.CurrentUICulture.Name);
+						ProgramDomain.Record("skin", MvcSkinsGallery.CurrentSkinName);
+						LicenseAndMailTests.Window.Close();
+						return true;
+					});
+					Assert.True(second.Recorded<string>("error") == null, second.Recorded<string>("error"));
+					Assert.Equal("ru-RU", second.Recorded<string>("language"));
+					Assert.Equal("Caramel", second.Recorded<string>("skin"));
+				}
+			}
+		}
+	}
+}
