@@ -160,7 +160,7 @@ namespace Allalio.Bf.Client.Mvc
         NewViewInit = ViewInitialized,
         ObjectTrackingPropertyChanged = DataObjectTrackingPropertyChanged,
         OnApplicationIdle = Idle,
-        OnDataUpdate = ViewDataUpdated,
+        OnDataUpdate = 200, // the update of a detail template's Apply action (the action is the sender), not a data event
         OnRefreshData = ViewDataRefreshing,
         OnRefreshingDataSource = RefreshingDataSource,
         OnViewMouseClick = MouseClick,

@@ -66,9 +66,10 @@ namespace Allalio.Components.ActiveDirectory
 	/// <summary>Users and groups of the domain. This machine has no directory: the domain is the user's own, with the local user only.</summary>
 	public static class AllalioActiveDirectoryHelper
 	{
+		/// <summary>The directory domain of this machine: none here (there is no directory service), so empty.</summary>
 		public static string CurrentDomain
 		{
-			get { return Environment.UserDomainName; }
+			get { return string.Empty; }
 		}
 
 		/// <summary>The user names of the domain (here: the current user when the domain is the user's own).</summary>

@@ -268,7 +268,8 @@ namespace Allalio.Bf.Configuration.DataModel
 		bool Deleted { get; set; }
 	}
 
-	public interface IDBfUserDetailView { }
+	/// <summary>The detail view of a user: the user's fields.</summary>
+	public interface IDBfUserDetailView : IDBfUser { }
 }
 
 namespace Allalio.Bf.Configuration.Database

@@ -114,14 +114,17 @@ namespace Allalio.Bf.Client.Connection
 				item.GetChild<ICfgEntityItemPropertyInfo>(false, field.Item1).DisplayName = field.Item1;
 				table.GetChild<ICfgFieldInfo>(false, field.Item1).ValueType = field.Item2;
 			}
-			var rowType = EntityRowType(databaseId, name, fields);
+			// an entity may name the row interfaces of its views (else one is made at run time)
+			var rowType = entity.Attribute("Row") != null ? FindType((string)entity.Attribute("Row")) : EntityRowType(databaseId, name, fields);
+			var detailRowType = entity.Attribute("DetailRow") != null ? FindType((string)entity.Attribute("DetailRow")) : rowType;
 			var grid = builder.CreateView<ICfgGridView>(rowType, BfViewKind.GridView, BfViewNameBuilderRules.GridName(rowType));
 			grid.Caption = caption;
 			grid.AvailableForMainForm = true;
 			grid.DefaultStartView = (bool?)entity.Attribute("Start") ?? false;
 			grid.SetEntityItemInfo(item);
 			grid.SetNodeValue("TableMetaName", name);
-			var detail = builder.CreateView<ICfgDetailView>(rowType, BfViewKind.DetailView, BfViewNameBuilderRules.DetailName(rowType));
+			var detail = builder.CreateView<ICfgDetailView>(detailRowType, BfViewKind.DetailView, BfViewNameBuilderRules.DetailName(detailRowType));
+			grid.SetNodeValue("EditDetailViewName", detail.ViewName);
 			detail.Caption = caption;
 			detail.SetEntityItemInfo(item);
 			detail.SetNodeValue("TableMetaName", name);

@@ -211,7 +211,7 @@ namespace Allalio.Bf.Dtl.Data.AdminUserListView
 	}
 
 	[Serializable]
-	public class BfdAdminUserResetPasswordDetailViewDataRow : Allalio.Bf.Dtl.Data.BfdDataRowBase, IBfdAdminUserResetPasswordDetailViewDataRow
+	public class BfdAdminUserResetPasswordDetailViewDataRow : Allalio.Bf.Dtl.Data.BfdDataRowBase, IBfdAdminUserResetPasswordDetailViewDataRow, IDataErrorInfo
 	{
 		Guid userId;
 		string name, password, confirmationPassword;
@@ -220,6 +220,19 @@ namespace Allalio.Bf.Dtl.Data.AdminUserListView
 		public string Name { get { return name; } set { Set(ref name, value); } }
 		public string Password { get { return password; } set { Set(ref password, value); } }
 		public string ConfirmationPassword { get { return confirmationPassword; } set { Set(ref confirmationPassword, value); } }
+
+		/// <summary>The new password must be given and match its confirmation (messages are localization keys).</summary>
+		public string Error { get { return this["Password"] ?? this["ConfirmationPassword"]; } }
+
+		public string this[string columnName]
+		{
+			get
+			{
+				var value = columnName == "Password" ? password : columnName == "ConfirmationPassword" ? confirmationPassword : null;
+				if ((columnName == "Password" || columnName == "ConfirmationPassword") && string.IsNullOrEmpty(value)) return "PropertyShouldBeNotEmpty";
+				return columnName == "Password" && password != confirmationPassword ? "DifferentPasswords" : null;
+			}
+		}
 	}
 
 	/// <summary>Kind of a user account (local, domain user, domain group).</summary>

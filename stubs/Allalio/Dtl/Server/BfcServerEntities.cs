@@ -726,6 +726,7 @@ namespace Allalio.Bf.Client.Connection
 			{
 				var record = new XElement("Record", new XAttribute("Entity", "User"), new XAttribute("Id", (Guid)user.Attribute("Id")), new XAttribute("EntityId", (Guid)user.Attribute("Id")));
 				SetValue(record, "Name", (string)user.Attribute("Name"));
+				SetValue(record, "Login", (string)user.Attribute("Name"));
 				SetValue(record, "DisplayName", (string)user.Attribute("DisplayName") ?? (string)user.Attribute("Name"));
 				SetValue(record, "EntityItemTitle", (string)user.Attribute("DisplayName") ?? (string)user.Attribute("Name"));
 				SetValue(record, "UserKind", (Allalio.Bf.Dtl.Data.AdminUserListView.ActiveDirectoryUserKind)System.Enum.Parse(typeof(Allalio.Bf.Dtl.Data.AdminUserListView.ActiveDirectoryUserKind), (string)user.Attribute("Kind") ?? "LocalSystemUser"));

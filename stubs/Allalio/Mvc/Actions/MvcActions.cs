@@ -164,6 +164,7 @@ namespace Allalio.Bf.Client.Mvc.Actions
         private int updateCount;
 
         public IList<MvcChoiceActionItem> Items { get { return items; } }
+        /// <summary>When set, pressing the action runs it (its items are offered beside it).</summary>
         public bool ButtonMode { get; set; }
         /// <summary>When set, the action shows its items as a drop-down; otherwise pressing it runs the first item.</summary>
         public bool ActAsDropDown { get; set; } = true;

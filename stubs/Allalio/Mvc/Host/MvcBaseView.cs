@@ -400,6 +400,8 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             if (value == null) return default(T);
             if (value is T) return (T)value;
+            // an enum value read as the framework's enum value (with its display name)
+            if (typeof(T) == typeof(Allalio.Components.Data.AllalioEnumValue) && value is Enum) return (T)(object)new Allalio.Components.Data.AllalioEnumValue((Enum)value);
             try { return (T)System.Convert.ChangeType(value, typeof(T)); }
             catch { return default(T); }
         }

@@ -238,7 +238,7 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             var choice = action as MvcChoiceAction;
             ToolStripItem item;
-            if (choice != null && !choice.ActAsDropDown)
+            if (choice != null && (!choice.ActAsDropDown || choice.ButtonMode))
             {
                 var split = new ToolStripSplitButton(CaptionOf(action));
                 split.ButtonClick += (o, e) => Execute(action);

@@ -1,0 +1,83 @@
+using System.Linq;
+using System.Windows.Forms;
+using Allalio.Bf.Client.Mvc.Host;
+using Allalio.Bf.Client.Mvc.Views;
+using Allalio.Bf.Configuration;
+using Allalio.Bf.Configuration.DataModel;
+using AllalioBf.Tests.Client;
+using Xunit;
+
+namespace AllalioBf.Tests.ServerManager
+{
+	public class UserTests
+	{
+		// Inside the program's domain: the step reached.
+		private static int stage;
+
+		/// <summary>Inside the program: fills the reset password dialog.</summary>
+		private static void Passwords(Form dialog, string password, string confirmation)
+		{
+			var boxes = ProgramDomain.AllControls(dialog).OfType<TextBox>().ToArray();
+			boxes[2].Text = password;
+			boxes[3].Text = confirmation;
+		}
+
+		// SM23: the server administrators list the admin; the logged-on admin cannot be deleted and no directory domain
+		// offers its users; Reset password refuses a confirmation that differs and sets the new one, which the next
+		// log-on needs.
+		[Fact]
+		public void AdministratorsPasswordIsResetAndTheLoggedOnAdminIsNotDeleted()
+		{
+			using (var first = new ProgramDomain())
+			{
+				first.Run("Allalio.Bf.ServerManager.exe", new[] { "host:localhost", "user:admin", "password:admin" }, () =>
+				{
+					switch (stage)
+					{
+						case 0:
+							if (LicenseAndMailTests.Open("ServerManagerAdministrators"))
+								stage++;
+							return false;
+						case 1:
+							var reset = LicenseAndMailTests.Grid() == null ? null : ProgramDomain.Item(LicenseAndMailTests.Window, "Reset password...");
+							if (reset == null)
+								return false;
+							ProgramDomain.Record("users", LicenseAndMailTests.Rows(LicenseAndMailTests.Grid(), "colLogin"));
+							var users = MvcViewRegistry.Views.Last(i => !i.IsDisposed && i.ViewInfo != null && i.ViewInfo.IsViewGrid<IDBfUser>());
+							ProgramDomain.Record("selected", ((IMvcTableView)users).GetSelectedDataObjects().Length);
+							ProgramDomain.Record("delete", ProgramDomain.Item(LicenseAndMailTests.Window, "Delete") != null);
+							ProgramDomain.Record("domain", ProgramDomain.Item(LicenseAndMailTests.Window, "Add Domain User/Group...") != null);
+							ProgramDomain.AnswerNextDialog("OK", f => Passwords(f, "secret", "secrets"));
+							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("refused", MainWindowTests.Texts(f)));
+							ProgramDomain.AnswerNextDialog("OK", f => Passwords(f, "secret", "secret"));
+							reset.PerformClick();
+							LicenseAndMailTests.Window.Close();
+							return true;
+					}
+					return false;
+				});
+				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
+				Assert.Equal(new[] { "admin" }, first.Recorded<string[]>("users"));
+				Assert.Equal(1, first.Recorded<int>("selected"));
+				Assert.False(first.Recorded<bool>("delete"));
+				Assert.False(first.Recorded<bool>("domain"));
+				Assert.Contains("DifferentPasswords", first.Recorded<string>("refused"));
+				Assert.Equal(3, first.Recorded<int>("dialogs"));
+
+				using (var second = new ProgramDomain(first))
+				{
+					second.Run("Allalio.Bf.ServerManager.exe", new[] { "host:localhost", "user:admin", "password:secret" }, () =>
+					{
+						if (!LicenseAndMailTests.Open("ServerManagerAdministrators"))
+							return false;
+						ProgramDomain.Record("root", ProgramDomain.AllControls(LicenseAndMailTests.Window).OfType<TreeView>().First().Nodes[0].Text);
+						LicenseAndMailTests.Window.Close();
+						return true;
+					});
+					Assert.True(second.Recorded<string>("error") == null, second.Recorded<string>("error"));
+					Assert.Equal("ServerManagerProperties (Administrator)", second.Recorded<string>("root"));
+				}
+			}
+		}
+	}
+}
