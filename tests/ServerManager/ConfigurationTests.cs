@@ -27,6 +27,13 @@ namespace AllalioBf.Tests.ServerManager
 			return view == null ? null : ((IMvcDetailView)view).DataRow;
 		}
 
+		/// <summary>Inside the program: the message and description of each row of the shown server events.</summary>
+		private static string[] Events()
+		{
+			var view = MvcViewRegistry.Views.LastOrDefault(i => !i.IsDisposed && i.ViewInfo != null && i.ViewInfo.IsViewGrid<IDBfServerLogging>());
+			return view == null ? new string[0] : ((IMvcTableView)view).DataSource.OfType<IDBfServerLogging>().Select(i => i.Message + " " + i.Description).ToArray();
+		}
+
 		private static object MaxFileSize()
 		{
 			var row = OptionsRow();
@@ -34,7 +41,8 @@ namespace AllalioBf.Tests.ServerManager
 		}
 
 		// SM25, SM24: the database options show MaxFileSize in MB; 5 saved, validated and committed with the backup
-		// "BeforeApply" is shown after a restart, and the server's events list the backup and the commit.
+		// "BeforeApply" is shown after a restart (under the database's node, captioned with its arguments), and the
+		// server's events list the backup and the commit.
 		[Fact]
 		public void DatabaseOptionsAreCommittedWithABackup()
 		{
@@ -97,21 +105,21 @@ namespace AllalioBf.Tests.ServerManager
 								if (MaxFileSize() == null)
 									return false;
 								ProgramDomain.Record("committed", MaxFileSize());
+								ProgramDomain.Record("database", ProgramDomain.AllControls(LicenseAndMailTests.Window).OfType<TreeView>().First().Nodes[1].Text);
 								ProgramDomain.SelectNode(LicenseAndMailTests.Window, "STR_ServerEvents");
 								stage++;
 								return false;
 							default:
-								var view = MvcViewRegistry.Views.LastOrDefault(i => !i.IsDisposed && i.ViewInfo != null && i.ViewInfo.IsViewGrid<IDBfServerLogging>());
-								var rows = view == null ? new IDBfServerLogging[0] : ((IMvcTableView)view).DataSource.OfType<IDBfServerLogging>().ToArray();
-								if (rows.Length == 0)
+								if (Events().Length == 0)
 									return false;
-								ProgramDomain.Record("events", rows.Select(i => i.Message + " " + i.Description).ToArray());
+								ProgramDomain.Record("events", Events());
 								LicenseAndMailTests.Window.Close();
 								return true;
 						}
 					});
 					Assert.True(second.Recorded<string>("error") == null, second.Recorded<string>("error"));
 					Assert.Equal(5L, second.Recorded<long>("committed"));
+					Assert.Equal("DatabasePrefix Sample, Administrator", second.Recorded<string>("database"));
 					var events = second.Recorded<string[]>("events");
 					Assert.Contains("BackupCreated BeforeApply", events);
 					Assert.True(Array.IndexOf(events, "ConfigurationCommitted ") < Array.IndexOf(events, "BackupCreated BeforeApply"));
@@ -162,8 +170,7 @@ namespace AllalioBf.Tests.ServerManager
 							stage++;
 							return false;
 						default:
-							var view = MvcViewRegistry.Views.Last(i => !i.IsDisposed && i.ViewInfo != null && i.ViewInfo.IsViewGrid<IDBfServerLogging>());
-							ProgramDomain.Record("events", ((IMvcTableView)view).DataSource.OfType<IDBfServerLogging>().Select(i => i.Message + " " + i.Description).ToArray());
+							ProgramDomain.Record("events", Events());
 							LicenseAndMailTests.Window.Close();
 							return true;
 					}
