@@ -15,10 +15,10 @@ namespace AllalioBf.Tests.ServerManager
 
 		// Inside the program's domain (statics are per domain): the step reached and the admin window.
 		private static int stage;
-		private static Form window;
+		internal static Form window;
 
 		/// <summary>Inside the program: the focused row of the database list.</summary>
-		private static IDBfDatabaseGridView FocusedDatabase()
+		internal static IDBfDatabaseGridView FocusedDatabase()
 		{
 			var view = MvcViewRegistry.Views.LastOrDefault(i => !i.IsDisposed && i.ViewInfo != null && i.ViewInfo.IsViewGrid<IDBfDatabaseGridView>());
 			if (view == null)
@@ -27,21 +27,21 @@ namespace AllalioBf.Tests.ServerManager
 		}
 
 		/// <summary>Inside the program: the rows of the database list.</summary>
-		private static IDBfDatabaseGridView[] Databases()
+		internal static IDBfDatabaseGridView[] Databases()
 		{
 			var view = MvcViewRegistry.Views.Last(i => !i.IsDisposed && i.ViewInfo != null && i.ViewInfo.IsViewGrid<IDBfDatabaseGridView>());
 			return ((System.Collections.IEnumerable)((Allalio.Bf.Client.Mvc.Views.IMvcTableView)view).DataSource).OfType<IDBfDatabaseGridView>().ToArray();
 		}
 
 		/// <summary>Inside the program: focuses the row of the list at the index, as a click on it does.</summary>
-		private static void FocusRow(int index)
+		internal static void FocusRow(int index)
 		{
 			var grid = ProgramDomain.AllControls(window).OfType<DataGridView>().Last(i => i.Visible && i.Rows.Count > index);
 			grid.CurrentCell = grid.Rows[index].Cells[0];
 		}
 
 		/// <summary>Inside the program: the admin window connected at start, with the Databases node selected.</summary>
-		private static bool OpenDatabases()
+		internal static bool OpenDatabases()
 		{
 			window = ProgramDomain.VisibleForms().FirstOrDefault(i => ProgramDomain.AllControls(i).OfType<TreeView>().Any(t => t.Nodes.Count > 0));
 			if (window == null)
@@ -189,7 +189,7 @@ namespace AllalioBf.Tests.ServerManager
 			}
 		}
 
-		private static int RootNodes()
+		internal static int RootNodes()
 		{
 			return ProgramDomain.AllControls(window).OfType<TreeView>().First().Nodes.Count;
 		}

@@ -1,6 +1,7 @@
 // Stand-in for the maker's framework: loads a database's client views configuration from the application server
 // stand-in when a configuration's CurrentDatabaseId is set: the database's description and the views its
-// configuration declares (<Views><View Row="row interface full name" Kind="GridView|DetailView|..." /></Views>), and its
+// configuration declares (<Views><View Row="row interface full name" Kind="GridView|DetailView|..." /></Views>), the
+// enumerations it declares (<Enums><Enum Type="enum type full name" /></Enums>, one item per value), and its
 // entities (<Entities><Entity Name Caption Start><Field Name Type Reference/></Entity></Entities>): each gets its entity,
 // item and table infos, a row interface made at run time (IBfBaseEntityItem, IBfEntityCodeSupport for a Code field, one
 // property per field) and a grid view (shown on the main form; Start="true" makes it the default start view) and a
@@ -17,6 +18,7 @@ using Allalio.Bf.Configuration;
 using Allalio.Bf.Configuration.Views;
 using Allalio.Bf.Configuration.Server;
 using Allalio.Bf.Configuration.Views.GridView;
+using Allalio.Bf.Configuration.Views.ChartView;
 using Allalio.Bf.Dtl;
 using Allalio.Bf.Server.EntityManager.Configuration;
 using Allalio.Bf.Configuration.Source.Queries;
@@ -53,6 +55,16 @@ namespace Allalio.Bf.Client.Connection
 			{
 				var property = configuration.FindEntityInfoByMetaName((string)field.Parent.Attribute("Name")).RootEntityItemInfo().GetChild<ICfgEntityItemPropertyInfo>(false, (string)field.Attribute("Name"));
 				property.EntityItemReferenceInfo = configuration.FindEntityItemInfoByMetaName((string)field.Attribute("Reference"), false);
+			}
+			foreach (var type in content.Elements("Enums").Elements("Enum").Select(i => FindType((string)i.Attribute("Type"))))
+			{
+				var cfgEnum = configuration.Root.GetChild<ICfgEnums>(false).GetChild<ICfgEnum>(false, type.Name);
+				foreach (var name in Enum.GetNames(type))
+				{
+					var item = cfgEnum.GetChild<ICfgEnumItem>(false, name);
+					item.DisplayName = name;
+					item.IntValue = Convert.ToInt64(Enum.Parse(type, name));
+				}
 			}
 			foreach (var view in content.Elements("Views").Elements("View"))
 			{

@@ -127,12 +127,13 @@ namespace Allalio.Bf.Dtl.Commands
 
 		public static BfDatabaseSolutionFlags ToSolutions(BfSolutionKind mask)
 		{
-			return (BfDatabaseSolutionFlags)(Convert.ToInt32(mask) & (int)(BfDatabaseSolutionFlags.Cm | BfDatabaseSolutionFlags.Mb));
+			return (BfDatabaseSolutionFlags)(Convert.ToInt32(mask) >> 1 & (int)(BfDatabaseSolutionFlags.Cm | BfDatabaseSolutionFlags.Mb));
 		}
 
 		public static BfSolutionKind ToSolutionMask(BfDatabaseSolutionFlags solutions)
 		{
-			return (BfSolutionKind)System.Enum.ToObject(typeof(BfSolutionKind), (int)solutions);
+			// the mask keeps its first bit for Invalid: a solution flag is one bit higher, no flag is None
+			return (BfSolutionKind)System.Enum.ToObject(typeof(BfSolutionKind), (int)solutions << 1);
 		}
 	}
 }
