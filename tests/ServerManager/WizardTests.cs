@@ -18,6 +18,7 @@ namespace AllalioBf.Tests.ServerManager
 		private static int stage;
 		private static List<string> pages = new List<string>();
 		private static Guid created;
+		private static bool clicking;
 
 		/// <summary>Inside the program: clicks the item once the step has returned (the wizard it opens is modal).</summary>
 		private static bool ClickLater(string text)
@@ -25,19 +26,28 @@ namespace AllalioBf.Tests.ServerManager
 			var item = ProgramDomain.Item(window, text);
 			if (item == null)
 				return false;
-			window.BeginInvoke((Action)item.PerformClick);
+			clicking = true;
+			window.BeginInvoke((Action)(() =>
+			{
+				item.PerformClick();
+				clicking = false;
+			}));
 			return true;
 		}
 
 		/// <summary>
 		/// Inside the program: drives the open wizard one page at a time: fills the shown page by its title, then clicks
-		/// Next (Finish on the last page). True once the wizard has closed after its last page.
+		/// Next (Finish on the last page). True once the wizard has closed after its last page and the click that opened it
+		/// has returned.
 		/// </summary>
 		private static bool Wizard(Dictionary<string, Action<BaseWizardPage>> fill)
 		{
 			var wizard = ProgramDomain.VisibleForms().OfType<BfcDatabaseWizardForm>().FirstOrDefault();
 			if (wizard == null)
-				return pages.Contains("Congratulations!");
+				return pages.Contains("Congratulations!") && !clicking;
+			var top = ProgramDomain.VisibleForms().Last();
+			if (top != wizard)
+				ProgramDomain.Record("message", Client.MainWindowTests.Texts(top) + string.Join("\n", System.IO.Directory.GetFiles(Environment.GetEnvironmentVariable("ALLALIO_APPDATA"), "crash*", System.IO.SearchOption.AllDirectories).Select(System.IO.File.ReadAllText)));
 			var page = ProgramDomain.AllControls(wizard).OfType<BaseWizardPage>().First(i => i.Visible);
 			if (pages.LastOrDefault() != page.Text)
 			{
@@ -98,6 +108,76 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.Equal(new[] { "Welcome to Database Creation Wizard!", "Choose the way to create a database", "Choose the database type",
 					"Enter database name", "Check the settings", "Congratulations!" }, program.Recorded<string[]>("pages"));
 				Assert.True(program.Recorded<bool>("opened"));
+			}
+		}
+
+		private static void Choose(BaseWizardPage page, string text)
+		{
+			ProgramDomain.AllControls(page).OfType<RadioButton>().First(i => i.Text.Trim() == text).Checked = true;
+		}
+
+		/// <summary>Inside the program: focuses the row of the page's list (the view made last) whose data object has the name.</summary>
+		private static void Pick(BaseWizardPage page, string name)
+		{
+			var view = (Allalio.Bf.Client.Mvc.Views.IMvcTableView)Allalio.Bf.Client.Mvc.Host.MvcViewRegistry.Views.Last(i => !i.IsDisposed && i is Allalio.Bf.Client.Mvc.Views.IMvcTableView);
+			var rows = ((System.Collections.IEnumerable)view.DataSource).Cast<object>().ToList();
+			var grid = ProgramDomain.AllControls(page).OfType<DataGridView>().First();
+			grid.CurrentCell = grid.Rows[rows.FindIndex(i => (string)i.GetType().GetProperty("Name").GetValue(i, null) == name)].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+		}
+
+		// SM8: the Databases menu's CreateNewDatabase item makes a copy of Sample with its records; the client opens the
+		// copy on Sample's task.
+		[Fact]
+		public void WizardCopiesADatabaseWithItsRecords()
+		{
+			using (var manager = new ProgramDomain())
+			{
+				manager.Run("Allalio.Bf.ServerManager.exe", ConnectArgs, () =>
+				{
+					switch (stage)
+					{
+						case 0:
+							if (OpenDatabases() && ClickLater("CreateNewDatabase"))
+								stage++;
+							return false;
+						case 1:
+							if (!Wizard(new Dictionary<string, Action<BaseWizardPage>>
+								{
+									{ "Choose the way to create a database", p => Choose(p, "Create a new database by copying an existing database") },
+									{ "Choose the database to copy", p => Pick(p, "Sample") },
+									{ "Enter database name", p => Type(p, "Copy1") },
+								}))
+								return false;
+							// the item's action ends on the server's node: back to the list
+							OpenDatabases();
+							stage++;
+							return false;
+						default:
+							var copy = Databases().FirstOrDefault(i => i.Name == "Copy1");
+							if (copy == null)
+								return false;
+							ProgramDomain.Record("copy", copy.Id.ToString());
+							window.Close();
+							return true;
+					}
+				});
+				Assert.True(manager.Recorded<string>("error") == null, manager.Recorded<string>("error") + manager.Recorded<string>("message"));
+				Assert.Contains("Choose the database to copy", manager.Recorded<string[]>("pages"));
+
+				using (var client = new ProgramDomain(manager))
+				{
+					client.Run("Allalio.Bf.Client.App.exe", new[] { "/multiple", "user:admin", "password:admin", "dbid:" + manager.Recorded<string>("copy") }, () =>
+					{
+						var main = Client.MainWindowTests.MainWindow();
+						if (ProgramDomain.ClickButton("TrialTryIt") || main == null)
+							return false;
+						Client.MainWindowTests.RecordMainWindow(main);
+						main.Close();
+						return true;
+					});
+					Assert.True(client.Recorded<string>("error") == null, client.Recorded<string>("error"));
+					Assert.Equal("TSK-1", client.Recorded<string>("codes"));
+				}
 			}
 		}
 	}

@@ -44,9 +44,9 @@ namespace Allalio.Bf.Client.Mvc
         /// <summary>Refreshes the views (asyncUpdate: later, when the program is idle).</summary>
         void Update(IEnumerable<IMvcBaseView> updatingViews, bool asyncUpdate);
         /// <summary>Runs the action, then refreshes the view (an IMvcBaseView, or null for every open view).</summary>
-        void Update(object view, Action action, bool refreshView = true, object refreshUserFilter = null);
+        void Update(object view, Action action, bool byUserCommand = false, object refreshUserFilter = null);
         void Update(IEnumerable<IMvcBaseView> views, Action action);
-        void Update(IEnumerable<IMvcBaseView> views, Action action, bool refreshView, object refreshUserFilter);
+        void Update(IEnumerable<IMvcBaseView> views, Action action, bool byUserCommand, object refreshUserFilter);
         void Update(Action action, IMvcViewSpace viewSpace = null, bool byUserCommand = false, IMvcBaseView syncView = null);
     }
 

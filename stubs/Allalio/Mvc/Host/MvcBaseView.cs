@@ -20,7 +20,7 @@ namespace Allalio.Bf.Client.Mvc.Host
 {
     public enum MvcViewKind { Grid, Tree, Detail, Admin, Pivot, Chart, Calendar }
 
-    public abstract class MvcBaseView : IMvcBaseView
+    public abstract class MvcBaseView : IMvcBaseView, IMvcUpdateActionsController
     {
         private readonly List<object> controllers = new List<object>();
         private readonly List<MvcBaseAction> actions = new List<MvcBaseAction>();
@@ -58,6 +58,7 @@ namespace Allalio.Bf.Client.Mvc.Host
         public bool IsMain { get; internal set; }
         public IList<object> Controllers { get { return controllers; } }
         public IList<MvcBaseAction> Actions { get { return actions; } }
+        IEnumerable<MvcBaseAction> IMvcUpdateActionsController.AllActions { get { return actions; } }
         public virtual string ViewName { get { return ViewInfo == null ? GetType().Name : ViewInfo.ViewName; } }
         public bool IsInitialized { get; private set; }
         public string ContextName { get { return ViewContext; } }

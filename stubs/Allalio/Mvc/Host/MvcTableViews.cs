@@ -25,7 +25,8 @@ using Ninject.Core;
 namespace Allalio.Bf.Client.Mvc.Host
 {
     /// <summary>Common part of grid and tree views: focus, selection and key lookup over the rows.</summary>
-    public abstract class MvcTableViewBase : MvcBaseView, IMvcTableView, IMvcViewHitTestSupport, IMvcDataObjectTrackingService
+    public abstract class MvcTableViewBase : MvcBaseView, IMvcTableView, IMvcViewHitTestSupport, IMvcDataObjectTrackingService,
+        Allalio.Bf.Client.Mvc.Controllers.IMvcViewNextFocusAndSelectValueProvider
     {
         private Allalio.Components.DataObjectTracker.AllalioDataObjectTracker tracker;
 
@@ -46,6 +47,21 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             if (FocusChanged != null) FocusChanged(this, EventArgs.Empty);
             Publish(MvcEventKeys.DataObjectFocused, EventArgs.Empty);
+        }
+
+        // the row focused and the rows selected once the data is read again
+        private readonly List<object> nextSelection = new List<object>();
+        public object NextFocusId { get; set; }
+        public void SelectionClear() { nextSelection.Clear(); }
+        public void SelectionAddValue(object value) { nextSelection.Add(value); }
+        public void FocuseTo(object id) { NextFocusId = id; SetFocus(id); }
+
+        protected override void OnDataRefreshed()
+        {
+            if (NextFocusId != null) SetFocus(NextFocusId);
+            if (nextSelection.Count > 0) SetSelection(nextSelection.ToList());
+            NextFocusId = null;
+            nextSelection.Clear();
         }
 
         public abstract object GetFocusedDataObject();
@@ -290,7 +306,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             ControlGridView.RefreshData();
         }
 
-        protected override void OnDataRefreshed() { if (gridView != null) gridView.RefreshData(); }
+        protected override void OnDataRefreshed() { if (gridView != null) gridView.RefreshData(); base.OnDataRefreshed(); }
     }
 
     /// <summary>A tree view shown by a TreeList (a TreeView); rows are linked by key and parent key properties.</summary>

@@ -148,8 +148,27 @@ namespace Allalio.Bf.Client.Mvc.Host
             ownForm.KeyDown += (o, e) => { if (toolbar.ProcessShortcut(e.KeyData)) e.Handled = true; };
             ownForm.FormClosed += (o, e) => { ownForm = null; if (!View.IsDisposed) View.Close(true); };
             if (activated != null) ownForm.Shown += (o, e) => activated();
-            if ((TemplateContext & MvcGeneralTemplateComponents.ObjectActionListEditor) != 0) ownForm.ShowDialog(MvcServicesLocator.OwnerForm);
-            else ownForm.Show();
+            if ((TemplateContext & MvcGeneralTemplateComponents.ObjectActionListEditor) == 0) { ownForm.Show(); return; }
+            // a choice dialog: its caption and OK / Cancel come from the view's controllers (which close it), OK is enabled as
+            // they tell
+            var form = ownForm;
+            var caption = new GetCaptionEventArgs(form.Text, form.Text);
+            View.Publish(MvcEventKeys.GetCaption, caption);
+            form.Text = caption.HandledTemplateCaption ? caption.TemplateCaption : caption.ViewCaption;
+            var okAction = new MvcSimpleAction();
+            var ok = new Button { Text = "OK" };
+            var cancel = new Button { Text = "Cancel" };
+            var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, AutoSize = true };
+            buttons.Controls.AddRange(new Control[] { cancel, ok });
+            form.Controls.Add(buttons);
+            ok.Click += (o, e) => View.Publish(MvcEventKeys.Actions_OK_Execute, EventArgs.Empty);
+            cancel.Click += (o, e) => { View.Publish(MvcEventKeys.Actions_Cancel_Execute, EventArgs.Empty); if (form.Visible) form.Close(); };
+            using (var timer = new Timer { Interval = 200 })
+            {
+                timer.Tick += (o, e) => { View.Bus.Publish(MvcEventKeys.Actions_OK_Update, okAction, EventArgs.Empty); ok.Enabled = okAction.Enabled.Value; };
+                timer.Start();
+                form.ShowDialog(MvcServicesLocator.OwnerForm);
+            }
         }
 
         public void CloseWindow()

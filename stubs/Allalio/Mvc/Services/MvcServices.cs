@@ -438,10 +438,10 @@ namespace Allalio.Bf.Client.Mvc.Services
             Run(null, views);
         }
 
-        public void Update(object view, Action action, bool refreshView = true, object refreshUserFilter = null)
+        public void Update(object view, Action action, bool byUserCommand = false, object refreshUserFilter = null)
         {
             var v = view as IMvcBaseView;
-            Run(action, refreshView ? (v == null ? MvcViewRegistry.Views : new[] { v }) : new IMvcBaseView[0]);
+            Run(action, v == null ? MvcViewRegistry.Views : new[] { v });
         }
 
         public void Update(IEnumerable<IMvcBaseView> views, Action action) { Run(action, views); }
@@ -453,9 +453,9 @@ namespace Allalio.Bf.Client.Mvc.Services
             else Run(null, views);
         }
 
-        public void Update(IEnumerable<IMvcBaseView> views, Action action, bool refreshView, object refreshUserFilter)
+        public void Update(IEnumerable<IMvcBaseView> views, Action action, bool byUserCommand, object refreshUserFilter)
         {
-            Run(action, refreshView ? views : new IMvcBaseView[0]);
+            Run(action, views);
         }
 
         public void Update(Action action, IMvcViewSpace viewSpace = null, bool byUserCommand = false, IMvcBaseView syncView = null)
