@@ -17,7 +17,7 @@ namespace AllalioBf.Tests.ServerManager
 		private static int stage;
 
 		/// <summary>Inside the program: answers the next dialog with OK, recording its texts under the key.</summary>
-		private static void AnswerOk(string key, string typed = null)
+		internal static void AnswerOk(string key, string typed = null)
 		{
 			ProgramDomain.AnswerNextDialog("OK", f =>
 			{
@@ -123,6 +123,159 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.Equal("SelectBackup", program.Recorded<string>("list"));
 				Assert.Contains("Before", program.Recorded<string>("restored"));
 				Assert.Equal("Prepare the report", program.Recorded<string>("name"));
+			}
+		}
+
+		/// <summary>Inside the program: the open message box (Mono's), else null.</summary>
+		private static Form Message()
+		{
+			return ProgramDomain.VisibleForms().LastOrDefault(i => i.GetType().Name == "MessageBoxForm");
+		}
+
+		/// <summary>Inside the program: answers the open message box with the button, recording its texts; false while none is open.</summary>
+		private static bool Answer(string button, string key)
+		{
+			return Message() != null && ProgramDomain.ClickButton(button, f => ProgramDomain.Record(key, Client.MainWindowTests.Texts(f)));
+		}
+
+		/// <summary>Inside the program: the names in the backup list.</summary>
+		private static string[] Backups()
+		{
+			var view = Allalio.Bf.Client.Mvc.Host.MvcViewRegistry.Views.Last(i => !i.IsDisposed && i.ViewInfo != null && Allalio.Bf.CfgViewModel.IsViewOf<Allalio.Bf.IBfcBackupListView>(i.ViewInfo));
+			return ((System.Collections.IEnumerable)((Allalio.Bf.Client.Mvc.Views.IMvcTableView)view).DataSource).OfType<Allalio.Bf.IBfcBackupListView>().Select(i => i.Name).ToArray();
+		}
+
+		/// <summary>The file a backup is downloaded to (beside the test's data folders).</summary>
+		private static string DownloadFile
+		{
+			get { return Path.Combine(Path.GetDirectoryName(Environment.GetEnvironmentVariable("ALLALIO_SERVER_DATA")), "Before.dbk"); }
+		}
+
+		/// <summary>Inside the program: in the open file dialog, types the path and clicks the button; false while there is none.</summary>
+		private static bool SaveOrOpen(string button, string path)
+		{
+			return ProgramDomain.VisibleForms().Any(i => i.Text == "EnterBackupFileName" || i.Text == "SelectBackupFileForUploadToServer")
+				&& ProgramDomain.ClickButton(button, f => ProgramDomain.AllControls(f).OfType<ComboBox>().First(i => i.Text.EndsWith(".dbk") || i.Text == "").Text = path);
+		}
+
+		/// <summary>Inside the program: clicks the item of the backup list once it is enabled (after the step has returned).</summary>
+		private static bool ClickInList(string text)
+		{
+			var list = ProgramDomain.VisibleForms().LastOrDefault(i => i.Text == "SelectBackup");
+			if (list == null || Message() != null || ProgramDomain.Item(list, text) == null)
+				return false;
+			list.BeginInvoke((Action)(() => ProgramDomain.Click(list, text)));
+			return true;
+		}
+
+		// SM15: in the backup list, a backup is downloaded to a .dbk file and deleted; the uploaded file is listed again and
+		// Sample is restored from it.
+		[Fact]
+		public void BackupFilesAreDownloadedDeletedAndUploaded()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.ServerManager.exe", ConnectArgs, () =>
+				{
+					switch (stage)
+					{
+						case 0:
+							if (OpenDatabases())
+								stage++;
+							return false;
+						case 1:
+							if (FocusedDatabase() == null || ProgramDomain.Item(window, "Backup") == null)
+								return false;
+							AnswerOk("named", "Before");
+							AnswerOk("complete");
+							ProgramDomain.Click(window, "Backup");
+							window.BeginInvoke((Action)(() => ProgramDomain.Click(window, "Restore")));
+							stage++;
+							return false;
+						case 2:
+							if (ClickInList("Download  backup..."))
+								stage++;
+							return false;
+						case 3:
+							if (SaveOrOpen("Save", DownloadFile))
+								stage++;
+							return false;
+						case 4:
+							if (Answer("OK", "downloaded"))
+								stage++;
+							return false;
+						case 5:
+							if (ClickInList("Delete backup(s)"))
+								stage++;
+							return false;
+						case 6:
+							if (Answer("Yes", "delete"))
+								stage++;
+							return false;
+						case 7:
+							if (Backups().Length == 0 && ClickInList("Upload backup..."))
+								stage++;
+							return false;
+						case 8:
+							if (SaveOrOpen("Open", DownloadFile))
+								stage++;
+							return false;
+						case 9:
+							if (!Answer("OK", "uploaded"))
+								return false;
+							ProgramDomain.Record("listed", string.Join(",", Backups()));
+							stage++;
+							return false;
+						case 10:
+							if (ProgramDomain.ClickButton("OK"))
+								stage++;
+							return false;
+						case 11:
+							if (Answer("Yes", "restore"))
+								stage++;
+							return false;
+						case 12:
+							if (Answer("OK", "restored"))
+								stage++;
+							return false;
+						default:
+							if (ProgramDomain.VisibleForms().Length > 1)
+								return false;
+							window.Close();
+							return true;
+					}
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Contains("DownloadBackupHaveCompletted Before", program.Recorded<string>("downloaded"));
+				Assert.Contains("DoYouWantToDeleteBackup Before", program.Recorded<string>("delete"));
+				Assert.Contains("UploadBackupHaveCompletted Before", program.Recorded<string>("uploaded"));
+				Assert.Equal("Before", program.Recorded<string>("listed"));
+				Assert.Contains("Before", program.Recorded<string>("restored"));
+			}
+		}
+
+		// SM16: the shared buffer folder asked for shows the server's folder; the folder set is shown at the next ask.
+		[Fact]
+		public void TheSharedBufferFolderIsSetAndShownAtTheNextAsk()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.ServerManager.exe", ConnectArgs, () =>
+				{
+					if (!OpenDatabases() || ProgramDomain.Item(window, "Set shared buffer folder...") == null)
+						return false;
+					AnswerOk("first", Environment.GetEnvironmentVariable("ALLALIO_APPDATA"));
+					ProgramDomain.AnswerNextDialog("Cancel", f => ProgramDomain.Record("next", Client.MainWindowTests.Texts(f)));
+					ProgramDomain.Click(window, "Set shared buffer folder...");
+					ProgramDomain.Click(window, "Set shared buffer folder...");
+					window.Close();
+					return true;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Contains(Path.Combine(Environment.GetEnvironmentVariable("ALLALIO_SERVER_DATA"), "backups"), program.Recorded<string>("first"));
+				Assert.Contains(Environment.GetEnvironmentVariable("ALLALIO_APPDATA"), program.Recorded<string>("next"));
 			}
 		}
 	}

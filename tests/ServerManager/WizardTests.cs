@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using Allalio.Bf;
 using Allalio.Bf.ServerManager.DatabaseWizard.Form;
 using DevExpress.XtraWizard;
@@ -47,7 +49,7 @@ namespace AllalioBf.Tests.ServerManager
 				return pages.Contains("Congratulations!") && !clicking;
 			var top = ProgramDomain.VisibleForms().Last();
 			if (top != wizard)
-				ProgramDomain.Record("message", Client.MainWindowTests.Texts(top) + string.Join("\n", System.IO.Directory.GetFiles(Environment.GetEnvironmentVariable("ALLALIO_APPDATA"), "crash*", System.IO.SearchOption.AllDirectories).Select(System.IO.File.ReadAllText)));
+				ProgramDomain.Record("message", Client.MainWindowTests.Texts(top));
 			var page = ProgramDomain.AllControls(wizard).OfType<BaseWizardPage>().First(i => i.Visible);
 			if (pages.LastOrDefault() != page.Text)
 			{
@@ -161,7 +163,7 @@ namespace AllalioBf.Tests.ServerManager
 							return true;
 					}
 				});
-				Assert.True(manager.Recorded<string>("error") == null, manager.Recorded<string>("error") + manager.Recorded<string>("message"));
+				Assert.True(manager.Recorded<string>("error") == null, manager.Recorded<string>("error"));
 				Assert.Contains("Choose the database to copy", manager.Recorded<string[]>("pages"));
 
 				using (var client = new ProgramDomain(manager))
@@ -178,6 +180,217 @@ namespace AllalioBf.Tests.ServerManager
 					Assert.True(client.Recorded<string>("error") == null, client.Recorded<string>("error"));
 					Assert.Equal("TSK-1", client.Recorded<string>("codes"));
 				}
+			}
+		}
+
+		/// <summary>The stored content of a database (the server stand-in's data folder).</summary>
+		private static XElement Content(string id)
+		{
+			return XDocument.Load(Path.Combine(Environment.GetEnvironmentVariable("ALLALIO_SERVER_DATA"), "content", id + ".xml")).Root;
+		}
+
+		// SM8: the wizard makes a database from a backup of Sample (with its records) and one from Sample's structure only.
+		[Fact]
+		public void WizardCreatesFromABackupAndFromAStructure()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.ServerManager.exe", ConnectArgs, () =>
+				{
+					switch (stage)
+					{
+						case 0:
+							if (!OpenDatabases() || FocusedDatabase() == null || ProgramDomain.Item(window, "Backup") == null)
+								return false;
+							BackupTests.AnswerOk("named", "Before");
+							BackupTests.AnswerOk("complete");
+							ProgramDomain.Click(window, "Backup");
+							if (ClickLater("Database Creation Wizard"))
+								stage++;
+							return false;
+						case 1:
+							if (!Wizard(new Dictionary<string, Action<BaseWizardPage>>
+								{
+									{ "Choose the way to create a database", p => Choose(p, "Create a new database by restoring a backup file") },
+									{ "Choose the backup to restore", p => Pick(p, "Before") },
+									{ "Enter database name", p => Type(p, "Restored") },
+								}) || !ClickLater("Database Creation Wizard"))
+								return false;
+							pages.Clear();
+							stage++;
+							return false;
+						case 2:
+							if (!Wizard(new Dictionary<string, Action<BaseWizardPage>>
+								{
+									{ "Choose the way to create a database", p => Choose(p, "Create a new database by copying the structure of an existing database") },
+									{ "Choose the database to copy", p => Pick(p, "Sample") },
+									{ "Enter database name", p => Type(p, "Structure") },
+								}))
+								return false;
+							ProgramDomain.Record("restored", Databases().First(i => i.Name == "Restored").Id.ToString());
+							ProgramDomain.Record("structure", Databases().First(i => i.Name == "Structure").Id.ToString());
+							window.Close();
+							return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				var restored = Content(program.Recorded<string>("restored"));
+				Assert.Contains("TSK-1", restored.Element("Records").Elements().SelectMany(i => i.Elements()).Select(i => i.Value));
+				var structure = Content(program.Recorded<string>("structure"));
+				Assert.Equal(new[] { "Folder", "Task" }, structure.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
+				Assert.Empty(structure.Element("Records").Elements());
+			}
+		}
+
+		/// <summary>Inside the program: the shown page of the open wizard, else null.</summary>
+		private static BaseWizardPage Page(string title)
+		{
+			var wizard = ProgramDomain.VisibleForms().LastOrDefault();
+			return wizard is BfcDatabaseWizardForm ? ProgramDomain.AllControls(wizard).OfType<BaseWizardPage>().FirstOrDefault(i => i.Visible && i.Text == title) : null;
+		}
+
+		/// <summary>Inside the program: types into the page's editor of the name.</summary>
+		private static void Type(BaseWizardPage page, string editor, string text)
+		{
+			ProgramDomain.AllControls(ProgramDomain.AllControls(page).First(i => i.Name == editor)).OfType<TextBox>().First().Text = text;
+		}
+
+		private static bool NextEnabled()
+		{
+			return ProgramDomain.AllControls(ProgramDomain.VisibleForms().Last()).OfType<Button>().Any(i => i.Text == "Next >" && i.Enabled);
+		}
+
+		// SM8 branches: the MS SQL page (no server found here) wants a name, and a user and password for SQL Server
+		// authentication, and its summary shows the connection string; the Firebird page wants a name, and a name in use
+		// is refused by the server with the wizard back on the name page.
+		[Fact]
+		public void WizardWantsNamesAndShowsTheConnectionString()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.ServerManager.exe", ConnectArgs, () =>
+				{
+					switch (stage)
+					{
+						case 0:
+							if (OpenDatabases() && ClickLater("Database Creation Wizard"))
+								stage++;
+							return false;
+						case 1:
+							if ((Page("Welcome to Database Creation Wizard!") != null || Page("Choose the way to create a database") != null) && ProgramDomain.ClickButton("Next >"))
+								return false;
+							if (Page("Choose the database type") == null)
+								return false;
+							Choose(Page("Choose the database type"), "Microsoft SQL Server");
+							ProgramDomain.ClickButton("Next >");
+							stage++;
+							return false;
+						case 2:
+							var sql = Page("Choose server settings");
+							if (sql == null)
+								return false;
+							ProgramDomain.Record("sqlWithoutName", NextEnabled());
+							Type(sql, "textDatabasename", "Sql1");
+							Choose(sql, "SQL Server Authentication");
+							ProgramDomain.Record("sqlAuthWithoutUser", NextEnabled());
+							Type(sql, "textUser", "sa");
+							Type(sql, "textPassword", "secret");
+							ProgramDomain.Record("sqlAuthWithUser", NextEnabled());
+							ProgramDomain.ClickButton("Next >");
+							stage++;
+							return false;
+						case 3:
+							var summary = Page("Check the settings");
+							if (summary == null)
+								return false;
+							ProgramDomain.Record("connection", ProgramDomain.AllControls(summary).First(i => i.Name == "labelConnectionString").Text);
+							ProgramDomain.ClickButton("< Back");
+							stage++;
+							return false;
+						case 4:
+							if (Page("Choose server settings") != null)
+								ProgramDomain.ClickButton("< Back");
+							if (Page("Choose the database type") == null)
+								return false;
+							Choose(Page("Choose the database type"), "Firebird Embedded Server");
+							ProgramDomain.ClickButton("Next >");
+							stage++;
+							return false;
+						case 5:
+							var name = Page("Enter database name");
+							if (name == null)
+								return false;
+							Type(name, "textFirebirdDatabaseName", "");
+							ProgramDomain.Record("firebirdWithoutName", NextEnabled());
+							Type(name, "textFirebirdDatabaseName", "Sample");
+							ProgramDomain.ClickButton("Next >");
+							stage++;
+							return false;
+						case 6:
+							if (Page("Check the settings") != null && ProgramDomain.ClickButton("Next >"))
+								stage++;
+							return false;
+						case 7:
+							if (ProgramDomain.VisibleForms().LastOrDefault() is BfcDatabaseWizardForm || !ProgramDomain.ClickButton("OK", f => ProgramDomain.Record("refused", Client.MainWindowTests.Texts(f))))
+								return false;
+							stage++;
+							return false;
+						case 8:
+							if (Page("Enter database name") != null && ProgramDomain.ClickButton("Cancel"))
+								stage++;
+							return false;
+						default:
+							if (clicking)
+								return false;
+							window.Close();
+							return true;
+					}
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.False(program.Recorded<bool>("sqlWithoutName"));
+				Assert.False(program.Recorded<bool>("sqlAuthWithoutUser"));
+				Assert.True(program.Recorded<bool>("sqlAuthWithUser"));
+				Assert.Contains("databaseProvider=MSSQL2008;data source=;initial catalog=Sql1;User Id=sa;Password=secret", program.Recorded<string>("connection"));
+				Assert.False(program.Recorded<bool>("firebirdWithoutName"));
+				Assert.Contains("DatabaseWithNameAlreadyExists", program.Recorded<string>("refused"));
+			}
+		}
+
+		// SM17: Sample migrates to a new database made by the wizard, with its records.
+		[Fact]
+		public void MigrationCopiesTheConfigurationAndRecordsToANewDatabase()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.ServerManager.exe", ConnectArgs, () =>
+				{
+					switch (stage)
+					{
+						case 0:
+							if (!OpenDatabases() || FocusedDatabase() == null || FocusedDatabase().Name != "Sample" || !ClickLater("Migration to another database..."))
+								return false;
+							ProgramDomain.AnswerNextDialog("Yes", f => ProgramDomain.Record("copyData", Client.MainWindowTests.Texts(f)));
+							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("migrated", Client.MainWindowTests.Texts(f)));
+							stage++;
+							return false;
+						default:
+							if (!Wizard(new Dictionary<string, Action<BaseWizardPage>> { { "Enter database name", p => Type(p, "Migrated") } }))
+								return false;
+							ProgramDomain.Record("id", Databases().First(i => i.Name == "Migrated").Id.ToString());
+							window.Close();
+							return true;
+					}
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Contains("CopyDatabaseDataYesNo", program.Recorded<string>("copyData"));
+				Assert.Contains("MigrationDatabaseComplette Sample, Migrated", program.Recorded<string>("migrated"));
+				var content = Content(program.Recorded<string>("id"));
+				Assert.Equal(new[] { "Folder", "Task" }, content.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
+				Assert.Contains("TSK-1", content.Element("Records").Elements().SelectMany(i => i.Elements()).Select(i => i.Value));
 			}
 		}
 	}

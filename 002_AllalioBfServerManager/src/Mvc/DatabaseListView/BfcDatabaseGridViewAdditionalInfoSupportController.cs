@@ -56,8 +56,8 @@ namespace Allalio.Bf.ServerManager.Mvc.DatabaseListView {
             var row = ((IMvcGridView)View).GetDataObject(e.RowHandle) as IDBfDatabaseGridView;
             if (row == null)
                 return;
-            // Rows newer than the server, or with a pending operation, are drawn grey.
-            if (row.HighestVersion || row.State.ToValue<BfDatabaseOperationState>() != BfDatabaseOperationState.NoOperation) {
+            // Rows newer than the server, or of a database that is not running, are drawn grey.
+            if (row.HighestVersion || row.State.ToValue<BfDatabaseOperationState>() == BfDatabaseOperationState.NoOperation) {
                 e.Appearance.ForeColor = AllalioColors.GrayedTextColor;
             }
         }

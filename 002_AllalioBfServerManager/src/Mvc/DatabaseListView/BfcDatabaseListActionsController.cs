@@ -107,11 +107,10 @@ namespace Allalio.Bf.ServerManager.Mvc.DatabaseListView
 			SetupSimpleAction(ActionEditDatabaseProperties, DoActionEditDatabasePropertiesExecute, DoActionEditDatabasePropertiesUpdate);
 			SetupSimpleAction(ActionUpdateDatabase, DoActionUpdateDatabaseExecute, DoActionUpdateDatabaseUpdate);
 
-			// Migration and copy-config start hidden under this key; their Update handlers then
-			// drive visibility through UpdateActionVisible, so they stay hidden until a suitable
-			// row is focused.
-			ActionMigrationToAnotherDatabase.Visible.SetItemValue(ThisClassId + "Hide", false);
-			ActionCopyConfigToDatabase.Visible.SetItemValue(ThisClassId + "Hide", false);
+			// Migration and copy-config start hidden under the key their Update handlers then
+			// drive through UpdateActionVisible, so they stay hidden until a suitable row is focused.
+			ActionMigrationToAnotherDatabase.Visible.SetItemValue(ThisClassId, false);
+			ActionCopyConfigToDatabase.Visible.SetItemValue(ThisClassId, false);
 		}
 
 		#endregion

@@ -9,11 +9,11 @@ using ProtoBuf;
 
 namespace Allalio.Bf.Dtl
 {
-	/// <summary>Current state of a database file on the server.</summary>
+	/// <summary>Current state of a database on the server (the values of BfDatabaseOperationState): not running, or running idle.</summary>
 	public enum BfdDatabaseFileState
 	{
-		Ok,
-		Error
+		NoOperation,
+		Idle
 	}
 
 	/// <summary>One database registered on the server.</summary>

@@ -206,7 +206,7 @@ namespace Allalio.Bf.Client.Connection
 				Blocked = (bool?)d.Attribute("Blocked") ?? false,
 				Customized = (bool?)d.Attribute("Customized") ?? false,
 				SolutionMask = BfdAdditionalDatabaseInfo.ToSolutionMask((BfDatabaseSolutionFlags)((int?)d.Attribute("Solutions") ?? 0)),
-				State = (bool)d.Attribute("Active") ? BfdDatabaseFileState.Ok : BfdDatabaseFileState.Error,
+				State = (bool)d.Attribute("Active") ? BfdDatabaseFileState.Idle : BfdDatabaseFileState.NoOperation,
 				AutoBackup = (bool?)d.Attribute("AutoBackup") ?? false,
 				BackupRecurrenceInfo = recurrence,
 				BackupNamePrefix = (string)d.Attribute("BackupNamePrefix"),
@@ -393,7 +393,7 @@ namespace Allalio.Bf.Client.Connection
 				DatabaseProviderName = (string)database.Attribute("Provider"),
 				DatabaseVersion = new Version((string)database.Attribute("Version")),
 				DatabaseCustomized = (bool?)database.Attribute("Customized") ?? false,
-				SolutionMaskValue = (int?)database.Attribute("Solutions") ?? 0
+				SolutionMask = BfdAdditionalDatabaseInfo.ToSolutionMask((BfDatabaseSolutionFlags)((int?)database.Attribute("Solutions") ?? 0))
 			};
 			var data = System.Text.Encoding.UTF8.GetBytes(LoadContent(databaseId).ToString(SaveOptions.DisableFormatting));
 			meta.FileSize = data.Length;
