@@ -10,14 +10,13 @@ namespace AllalioBf.Tests.ServerManager
 {
 	public class BackupTests
 	{
-		private static readonly string[] ConnectArgs = { "host:localhost", "user:admin", "password:admin" };
 		private const string SampleId = "6f3c2a1e-8d4b-4c7a-9e21-5b0d7f4a2c10";
 
 		// Inside the program's domain: the step reached.
 		private static int stage;
 
 		/// <summary>Inside the program: answers the next dialog with OK, recording its texts under the key.</summary>
-		internal static void AnswerOk(string key, string typed = null)
+		private static void AnswerOk(string key, string typed = null)
 		{
 			ProgramDomain.AnswerNextDialog("OK", f =>
 			{
@@ -25,6 +24,16 @@ namespace AllalioBf.Tests.ServerManager
 				if (typed != null)
 					ProgramDomain.AllControls(f).OfType<TextBox>().First().Text = typed;
 			});
+		}
+
+		/// <summary>Inside the program: with the database list open, backs Sample up as "Before"; false while the list is not there.</summary>
+		internal static bool BackUpSample()
+		{
+			if (!OpenDatabases() || FocusedDatabase() == null || ProgramDomain.Item(window, "Backup") == null)
+				return false;
+			AnswerOk("named", "Before");
+			AnswerOk("complete");
+			return ProgramDomain.Click(window, "Backup");
 		}
 
 		/// <summary>The stored name of the sample database's task TSK-1 (the server stand-in's data folder).</summary>
@@ -53,11 +62,9 @@ namespace AllalioBf.Tests.ServerManager
 								return false;
 							AnswerOk("unnamed", " ");
 							AnswerOk("notFound");
-							AnswerOk("named", "Before");
-							AnswerOk("complete");
 							ProgramDomain.Click(window, "Backup");
 							ProgramDomain.Click(window, "Restore");
-							ProgramDomain.Click(window, "Backup");
+							BackUpSample();
 							window.Close();
 							return true;
 					}
@@ -81,27 +88,20 @@ namespace AllalioBf.Tests.ServerManager
 					switch (stage)
 					{
 						case 0:
-							if (OpenDatabases())
-								stage++;
-							return false;
-						case 1:
-							if (FocusedDatabase() == null || ProgramDomain.Item(window, "Backup") == null)
+							if (!BackUpSample())
 								return false;
-							AnswerOk("named", "Before");
-							AnswerOk("complete");
-							ProgramDomain.Click(window, "Backup");
 							// the task is changed as the client saves it (in the server's data)
 							var name = TaskName();
 							name.Value = "Changed";
 							name.Document.Save(Path.Combine(Environment.GetEnvironmentVariable("ALLALIO_SERVER_DATA"), "content", SampleId + ".xml"));
 							stage++;
 							return false;
-						case 2:
+						case 1:
 							ProgramDomain.Record("changed", TaskName().Value);
 							window.BeginInvoke((Action)(() => ProgramDomain.Click(window, "Restore")));
 							stage++;
 							return false;
-						case 3:
+						case 2:
 							// the backup list opens on the newest backup of Sample
 							if (!ProgramDomain.ClickButton("OK", f => ProgramDomain.Record("list", f.Text)))
 								return false;
@@ -180,17 +180,10 @@ namespace AllalioBf.Tests.ServerManager
 					switch (stage)
 					{
 						case 0:
-							if (OpenDatabases())
-								stage++;
-							return false;
-						case 1:
-							if (FocusedDatabase() == null || ProgramDomain.Item(window, "Backup") == null)
+							if (!BackUpSample())
 								return false;
-							AnswerOk("named", "Before");
-							AnswerOk("complete");
-							ProgramDomain.Click(window, "Backup");
 							window.BeginInvoke((Action)(() => ProgramDomain.Click(window, "Restore")));
-							stage++;
+							stage += 2;
 							return false;
 						case 2:
 							if (ClickInList("Download  backup..."))

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using System.Xml.Linq;
 using Xunit;
 using static AllalioBf.Tests.ServerManager.DatabaseTests;
 
@@ -10,9 +9,6 @@ namespace AllalioBf.Tests.ServerManager
 {
 	public class CopyConfigurationTests
 	{
-		private static readonly string[] ConnectArgs = { "host:localhost", "user:admin", "password:admin" };
-		private const string ArchiveId = "2d7b9e40-1c6a-4f0e-8a3b-7e5c9d1f0a22";
-
 		// Inside the program's domain: the step reached.
 		private static int stage;
 
@@ -57,7 +53,7 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.Equal("Archive", program.Recorded<string>("choice"));
 				Assert.Contains("ConfigurationOfDatabaseWillBeCopiedToDatabase Sample, Archive", program.Recorded<string>("question"));
 				Assert.Contains("CopyDatabaseCfgComplette Sample, Archive", program.Recorded<string>("copied"));
-				var archive = XDocument.Load(Path.Combine(Environment.GetEnvironmentVariable("ALLALIO_SERVER_DATA"), "content", ArchiveId + ".xml")).Root;
+				var archive = WizardTests.Content("2d7b9e40-1c6a-4f0e-8a3b-7e5c9d1f0a22");
 				Assert.Equal(new[] { "Folder", "Task" }, archive.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
 				Assert.Empty(archive.Element("Records").Elements());
 			}

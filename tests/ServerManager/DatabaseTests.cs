@@ -11,7 +11,7 @@ namespace AllalioBf.Tests.ServerManager
 {
 	public class DatabaseTests
 	{
-		private static readonly string[] ConnectArgs = { "host:localhost", "user:admin", "password:admin" };
+		internal static readonly string[] ConnectArgs = { "host:localhost", "user:admin", "password:admin" };
 
 		// Inside the program's domain (statics are per domain): the step reached and the admin window.
 		private static int stage;

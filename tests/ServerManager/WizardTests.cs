@@ -14,8 +14,6 @@ namespace AllalioBf.Tests.ServerManager
 {
 	public class WizardTests
 	{
-		private static readonly string[] ConnectArgs = { "host:localhost", "user:admin", "password:admin" };
-
 		// Inside the program's domain: the step reached and the wizard pages seen (the admin window: DatabaseTests.window).
 		private static int stage;
 		private static List<string> pages = new List<string>();
@@ -47,9 +45,6 @@ namespace AllalioBf.Tests.ServerManager
 			var wizard = ProgramDomain.VisibleForms().OfType<BfcDatabaseWizardForm>().FirstOrDefault();
 			if (wizard == null)
 				return pages.Contains("Congratulations!") && !clicking;
-			var top = ProgramDomain.VisibleForms().Last();
-			if (top != wizard)
-				ProgramDomain.Record("message", Client.MainWindowTests.Texts(top));
 			var page = ProgramDomain.AllControls(wizard).OfType<BaseWizardPage>().First(i => i.Visible);
 			if (pages.LastOrDefault() != page.Text)
 			{
@@ -63,9 +58,46 @@ namespace AllalioBf.Tests.ServerManager
 			return false;
 		}
 
-		private static void Type(BaseWizardPage page, string text)
+		/// <summary>Inside the program: the page of the open wizard with the title while it is shown, else null.</summary>
+		private static BaseWizardPage Page(string title)
 		{
-			ProgramDomain.AllControls(page).OfType<TextBox>().First(i => i.Enabled).Text = text;
+			var wizard = ProgramDomain.VisibleForms().LastOrDefault();
+			return wizard is BfcDatabaseWizardForm ? ProgramDomain.AllControls(wizard).OfType<BaseWizardPage>().FirstOrDefault(i => i.Visible && i.Text == title) : null;
+		}
+
+		private const string Name = "textFirebirdDatabaseName";
+
+		/// <summary>Inside the program: types into the page's editor of the name.</summary>
+		private static void Type(BaseWizardPage page, string editor, string text)
+		{
+			ProgramDomain.AllControls(ProgramDomain.AllControls(page).First(i => i.Name == editor)).OfType<TextBox>().First().Text = text;
+		}
+
+		/// <summary>Inside the program: whether the wizard's Next button is enabled.</summary>
+		private static bool NextEnabled()
+		{
+			return ProgramDomain.AllControls(ProgramDomain.VisibleForms().Last()).OfType<Button>().Any(i => i.Text == "Next >" && i.Enabled);
+		}
+
+		/// <summary>Inside the program: checks the page's choice with the text.</summary>
+		private static void Choose(BaseWizardPage page, string text)
+		{
+			ProgramDomain.AllControls(page).OfType<RadioButton>().First(i => i.Text.Trim() == text).Checked = true;
+		}
+
+		/// <summary>Inside the program: focuses the row of the page's list (the view made last) whose data object has the name.</summary>
+		private static void Pick(BaseWizardPage page, string name)
+		{
+			var view = (Allalio.Bf.Client.Mvc.Views.IMvcTableView)Allalio.Bf.Client.Mvc.Host.MvcViewRegistry.Views.Last(i => !i.IsDisposed && i is Allalio.Bf.Client.Mvc.Views.IMvcTableView);
+			var rows = ((System.Collections.IEnumerable)view.DataSource).Cast<object>().ToList();
+			var grid = ProgramDomain.AllControls(page).OfType<DataGridView>().First();
+			grid.CurrentCell = grid.Rows[rows.FindIndex(i => (string)i.GetType().GetProperty("Name").GetValue(i, null) == name)].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+		}
+
+		/// <summary>The stored content of a database (the server stand-in's data folder).</summary>
+		internal static XElement Content(string id)
+		{
+			return XDocument.Load(Path.Combine(Environment.GetEnvironmentVariable("ALLALIO_SERVER_DATA"), "content", id + ".xml")).Root;
 		}
 
 		// SM8, SM5: the toolbar's wizard creates a blank Firebird database (its name page asks for a name first); the
@@ -84,7 +116,7 @@ namespace AllalioBf.Tests.ServerManager
 								stage++;
 							return false;
 						case 1:
-							if (Wizard(new Dictionary<string, Action<BaseWizardPage>> { { "Enter database name", p => Type(p, "Test1") } }))
+							if (Wizard(new Dictionary<string, Action<BaseWizardPage>> { { "Enter database name", p => Type(p, Name, "Test1") } }))
 								stage++;
 							return false;
 						case 2:
@@ -113,20 +145,6 @@ namespace AllalioBf.Tests.ServerManager
 			}
 		}
 
-		private static void Choose(BaseWizardPage page, string text)
-		{
-			ProgramDomain.AllControls(page).OfType<RadioButton>().First(i => i.Text.Trim() == text).Checked = true;
-		}
-
-		/// <summary>Inside the program: focuses the row of the page's list (the view made last) whose data object has the name.</summary>
-		private static void Pick(BaseWizardPage page, string name)
-		{
-			var view = (Allalio.Bf.Client.Mvc.Views.IMvcTableView)Allalio.Bf.Client.Mvc.Host.MvcViewRegistry.Views.Last(i => !i.IsDisposed && i is Allalio.Bf.Client.Mvc.Views.IMvcTableView);
-			var rows = ((System.Collections.IEnumerable)view.DataSource).Cast<object>().ToList();
-			var grid = ProgramDomain.AllControls(page).OfType<DataGridView>().First();
-			grid.CurrentCell = grid.Rows[rows.FindIndex(i => (string)i.GetType().GetProperty("Name").GetValue(i, null) == name)].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
-		}
-
 		// SM8: the Databases menu's CreateNewDatabase item makes a copy of Sample with its records; the client opens the
 		// copy on Sample's task.
 		[Fact]
@@ -147,7 +165,7 @@ namespace AllalioBf.Tests.ServerManager
 								{
 									{ "Choose the way to create a database", p => Choose(p, "Create a new database by copying an existing database") },
 									{ "Choose the database to copy", p => Pick(p, "Sample") },
-									{ "Enter database name", p => Type(p, "Copy1") },
+									{ "Enter database name", p => Type(p, Name, "Copy1") },
 								}))
 								return false;
 							// the item's action ends on the server's node: back to the list
@@ -183,12 +201,6 @@ namespace AllalioBf.Tests.ServerManager
 			}
 		}
 
-		/// <summary>The stored content of a database (the server stand-in's data folder).</summary>
-		private static XElement Content(string id)
-		{
-			return XDocument.Load(Path.Combine(Environment.GetEnvironmentVariable("ALLALIO_SERVER_DATA"), "content", id + ".xml")).Root;
-		}
-
 		// SM8: the wizard makes a database from a backup of Sample (with its records) and one from Sample's structure only.
 		[Fact]
 		public void WizardCreatesFromABackupAndFromAStructure()
@@ -200,12 +212,7 @@ namespace AllalioBf.Tests.ServerManager
 					switch (stage)
 					{
 						case 0:
-							if (!OpenDatabases() || FocusedDatabase() == null || ProgramDomain.Item(window, "Backup") == null)
-								return false;
-							BackupTests.AnswerOk("named", "Before");
-							BackupTests.AnswerOk("complete");
-							ProgramDomain.Click(window, "Backup");
-							if (ClickLater("Database Creation Wizard"))
+							if (BackupTests.BackUpSample() && ClickLater("Database Creation Wizard"))
 								stage++;
 							return false;
 						case 1:
@@ -213,7 +220,7 @@ namespace AllalioBf.Tests.ServerManager
 								{
 									{ "Choose the way to create a database", p => Choose(p, "Create a new database by restoring a backup file") },
 									{ "Choose the backup to restore", p => Pick(p, "Before") },
-									{ "Enter database name", p => Type(p, "Restored") },
+									{ "Enter database name", p => Type(p, Name, "Restored") },
 								}) || !ClickLater("Database Creation Wizard"))
 								return false;
 							pages.Clear();
@@ -224,7 +231,7 @@ namespace AllalioBf.Tests.ServerManager
 								{
 									{ "Choose the way to create a database", p => Choose(p, "Create a new database by copying the structure of an existing database") },
 									{ "Choose the database to copy", p => Pick(p, "Sample") },
-									{ "Enter database name", p => Type(p, "Structure") },
+									{ "Enter database name", p => Type(p, Name, "Structure") },
 								}))
 								return false;
 							ProgramDomain.Record("restored", Databases().First(i => i.Name == "Restored").Id.ToString());
@@ -242,24 +249,6 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.Equal(new[] { "Folder", "Task" }, structure.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
 				Assert.Empty(structure.Element("Records").Elements());
 			}
-		}
-
-		/// <summary>Inside the program: the shown page of the open wizard, else null.</summary>
-		private static BaseWizardPage Page(string title)
-		{
-			var wizard = ProgramDomain.VisibleForms().LastOrDefault();
-			return wizard is BfcDatabaseWizardForm ? ProgramDomain.AllControls(wizard).OfType<BaseWizardPage>().FirstOrDefault(i => i.Visible && i.Text == title) : null;
-		}
-
-		/// <summary>Inside the program: types into the page's editor of the name.</summary>
-		private static void Type(BaseWizardPage page, string editor, string text)
-		{
-			ProgramDomain.AllControls(ProgramDomain.AllControls(page).First(i => i.Name == editor)).OfType<TextBox>().First().Text = text;
-		}
-
-		private static bool NextEnabled()
-		{
-			return ProgramDomain.AllControls(ProgramDomain.VisibleForms().Last()).OfType<Button>().Any(i => i.Text == "Next >" && i.Enabled);
 		}
 
 		// SM8 branches: the MS SQL page (no server found here) wants a name, and a user and password for SQL Server
@@ -322,9 +311,9 @@ namespace AllalioBf.Tests.ServerManager
 							var name = Page("Enter database name");
 							if (name == null)
 								return false;
-							Type(name, "textFirebirdDatabaseName", "");
+							Type(name, Name, "");
 							ProgramDomain.Record("firebirdWithoutName", NextEnabled());
-							Type(name, "textFirebirdDatabaseName", "Sample");
+							Type(name, Name, "Sample");
 							ProgramDomain.ClickButton("Next >");
 							stage++;
 							return false;
@@ -377,7 +366,7 @@ namespace AllalioBf.Tests.ServerManager
 							stage++;
 							return false;
 						default:
-							if (!Wizard(new Dictionary<string, Action<BaseWizardPage>> { { "Enter database name", p => Type(p, "Migrated") } }))
+							if (!Wizard(new Dictionary<string, Action<BaseWizardPage>> { { "Enter database name", p => Type(p, Name, "Migrated") } }))
 								return false;
 							ProgramDomain.Record("id", Databases().First(i => i.Name == "Migrated").Id.ToString());
 							window.Close();
