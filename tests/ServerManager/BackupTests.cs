@@ -120,7 +120,7 @@ namespace AllalioBf.Tests.ServerManager
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Changed", program.Recorded<string>("changed"));
-				Assert.Equal("SelectBackup", program.Recorded<string>("list"));
+				Assert.Equal("SelectBackup Sample", program.Recorded<string>("list"));
 				Assert.Contains("Before", program.Recorded<string>("restored"));
 				Assert.Equal("Prepare the report", program.Recorded<string>("name"));
 			}
@@ -161,7 +161,7 @@ namespace AllalioBf.Tests.ServerManager
 		/// <summary>Inside the program: clicks the item of the backup list once it is enabled (after the step has returned).</summary>
 		private static bool ClickInList(string text)
 		{
-			var list = ProgramDomain.VisibleForms().LastOrDefault(i => i.Text == "SelectBackup");
+			var list = ProgramDomain.VisibleForms().LastOrDefault(i => i.Text.StartsWith("SelectBackup "));
 			if (list == null || Message() != null || ProgramDomain.Item(list, text) == null)
 				return false;
 			list.BeginInvoke((Action)(() => ProgramDomain.Click(list, text)));

@@ -31,7 +31,7 @@ namespace AllalioBf.Tests.ServerManager
 							stage++;
 							return false;
 						case 1:
-							var choice = ProgramDomain.VisibleForms().LastOrDefault(i => i.Text == "ChooseDatabase");
+							var choice = ProgramDomain.VisibleForms().LastOrDefault(i => i.Text.StartsWith("ChooseDatabase "));
 							var grid = choice == null ? null : ProgramDomain.AllControls(choice).OfType<DataGridView>().FirstOrDefault(i => i.Rows.Count > 0);
 							if (grid == null)
 								return false;
