@@ -137,6 +137,28 @@ namespace AllalioBf.Tests
 			return true;
 		}
 
+		/// <summary>Called inside the program's domain: the values of the grid's column with the header, row by row.</summary>
+		public static string[] Column(DataGridView grid, string header)
+		{
+			var column = grid.Columns.Cast<DataGridViewColumn>().First(i => i.HeaderText == header && i.Visible).Index;
+			return grid.Rows.Cast<DataGridViewRow>().Select(i => Convert.ToString(i.Cells[column].FormattedValue)).ToArray();
+		}
+
+		/// <summary>
+		/// Called inside the program's domain: focuses the grid's row (and selects the rows given) and, once the step has
+		/// returned, double-clicks it or presses the key on it as the user would.
+		/// </summary>
+		public static void OnRow(DataGridView grid, int row, Keys key = Keys.None, params int[] selected)
+		{
+			grid.CurrentCell = grid.Rows[row].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+			foreach (var index in selected)
+				grid.Rows[index].Selected = true;
+			var cell = grid.GetCellDisplayRectangle(grid.CurrentCell.ColumnIndex, row, false);
+			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+			grid.BeginInvoke((Action)(() => typeof(Control).GetMethod(key == Keys.None ? "OnMouseDoubleClick" : "OnKeyDown", flags).Invoke(grid,
+				new object[] { key == Keys.None ? (EventArgs)new MouseEventArgs(MouseButtons.Left, 2, cell.X + 2, cell.Y + 2, 0) : new KeyEventArgs(key) })));
+		}
+
 		private static readonly System.Collections.Generic.Queue<Tuple<string, Action<Form>>> answers = new System.Collections.Generic.Queue<Tuple<string, Action<Form>>>();
 		private static Timer answering;
 		private static int answered;

@@ -243,6 +243,18 @@ namespace Allalio.Components.DataObject
 			return values.TryGetValue(propertyName, out value) ? value : null;
 		}
 
+		/// <summary>The stored value of the property as T (default when there is none); the accessor of made properties.</summary>
+		public T GetStored<T>(string propertyName)
+		{
+			var value = GetStoredValue(propertyName);
+			return value is T ? (T)value : default(T);
+		}
+
+		public void SetStored<T>(string propertyName, T value)
+		{
+			SetStoredValue(propertyName, value);
+		}
+
 		public void SetStoredValue(string propertyName, object value)
 		{
 			object old;

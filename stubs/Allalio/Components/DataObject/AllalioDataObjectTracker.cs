@@ -266,7 +266,9 @@ namespace Allalio.Components.DataObjectTracker
 				if (name.Length > 0)
 				{
 					lastValues[name] = newValue;
-					if (!undoing)
+					// values loaded into the object (between BeginInit and EndInit) are no changes
+					var loading = DataObject is AllalioBaseDataObject && ((AllalioBaseDataObject)DataObject).IsInInit;
+					if (!undoing && !loading)
 					{
 						if (!originals.ContainsKey(name))
 							originals[name] = oldValue;

@@ -268,7 +268,7 @@ namespace Allalio.Bf
 		/// <summary>The first view of the entity item shown as a grid (used for lookups), else null.</summary>
 		public static ICfgView FindLookupView(this ICfgEntityItemInfo item)
 		{
-			return item == null ? null : item.Configuration.Views().OfType<ICfgTableView>().FirstOrDefault(v => v.EntityItemInfo() == item);
+			return item == null ? null : item.Configuration.Views().OfType<ICfgTableView>().FirstOrDefault(v => v.EntityItemInfo() == item && !(v is ICfgDetailView));
 		}
 
 		/// <summary>True when the entity is the one with this meta name.</summary>

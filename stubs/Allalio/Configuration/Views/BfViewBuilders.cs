@@ -140,21 +140,11 @@ namespace Allalio.Bf
 			// one item per row property
 			foreach (var property in CfgViewModel.RowProperties(rowType))
 			{
-				if (view is ICfgTableView)
-				{
-					var item = view.Items().GetChild<ICfgTableViewItem>(false, property.Name);
-					item.FieldName = property.Name;
-					item.ValueType = property.PropertyType;
-					item.ReadOnly = !property.CanWrite;
-				}
-				else if (view is ICfgDetailView)
-				{
-					var item = view.Items().GetChild<ICfgDetailViewItem>(false, property.Name);
-					item.FieldName = property.Name;
-					item.ValueType = property.PropertyType;
-					item.ReadOnly = !property.CanWrite;
-					item.AllowNull = !property.PropertyType.IsValueType || Nullable.GetUnderlyingType(property.PropertyType) != null;
-				}
+				var item = view.Items().GetChild<ICfgTableViewItem>(false, property.Name);
+				item.FieldName = property.Name;
+				item.ValueType = property.PropertyType;
+				item.ReadOnly = !property.CanWrite;
+				item.AllowNull = !property.PropertyType.IsValueType || Nullable.GetUnderlyingType(property.PropertyType) != null;
 			}
 			return view;
 		}

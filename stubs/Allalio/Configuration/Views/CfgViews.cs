@@ -6,8 +6,8 @@
 // - Stand-in data of a view (no interface property; read through CfgViewModel's extension methods): RowType() (the row
 //   interface), ViewKind() (BfViewKind), ViewVersion(), PreviewColumn(), DetailViewName() (the detail view opened from a
 //   grid), DefaultBarManagerLayoutName(flags).
-// - Items(): the ICfgViewItems child; its Items() are one ICfgTableViewItem (grids/trees) or ICfgDetailViewItem (detail
-//   views) per row property, in row order (Name = FieldName = the property, ValueType its type).
+// - Items(): the ICfgViewItems child; its Items() are one ICfgTableViewItem per row property, in row order (Name =
+//   FieldName = the property, ValueType its type); a detail view is a table view too.
 // - Context(): the ICfgViewContext child (ShowViewCaption, HideAllToolbars, DisableExport ...).
 // - CurrentTableLayout(): the layout child (ICfgGridViewLayout / ICfgDetailViewLayout); a grid layout holds one
 //   ICfgGridViewColumn per item (ItemName = row property, VisibleIndex -1 = hidden, Width, SortOrder/SortIndex, GroupIndex,
@@ -58,7 +58,7 @@ namespace Allalio.Bf.Configuration
 
 	/// <summary>The items of a detail view (ICfgDetailViewItem children).</summary>
 	[AllalioConfigurationNode(false, typeof(ICfgView))]
-	public interface ICfgDetailViewItems : ICfgViewItems { }
+	public interface ICfgDetailViewItems : ICfgTableViewItems { }
 
 	/// <summary>A field of a view (Name = row property).</summary>
 	public interface ICfgViewItem : ICfgRepositoryItem
@@ -157,9 +157,9 @@ namespace Allalio.Bf.Configuration.Views.GridView
 
 namespace Allalio.Bf.Configuration.Views.DetailView
 {
-	/// <summary>A detail view (a form of labelled editors, one per item).</summary>
+	/// <summary>A detail view (a form of labelled editors, one per item); its items are table view items too.</summary>
 	[AllalioConfigurationNode(true, typeof(ICfgRoot), typeof(ICfgView))]
-	public interface ICfgDetailView : ICfgView { }
+	public interface ICfgDetailView : ICfgTableView { }
 
 	/// <summary>An editor of a detail view (one per row property). The items of every view kind derive from it, so a
 	/// view's Items().Items() lists ICfgDetailViewItem whatever the view is.</summary>

@@ -58,13 +58,11 @@ namespace Allalio.Bf.Dtl.Commands
 
 	/// <summary>Server answer about one entity: ids, edit state, title and the error that prevents editing.</summary>
 	[Serializable]
-	public class BfdEntityInfo
+	public struct BfdEntityInfo
 	{
-		public BfdEntityInfo() { }
-
 		public BfdEntityInfo(Guid entityId, Guid editableEntityItemId, Guid originalEntityItemId, BfdEntityEditMode editMode,
 			Guid editingByUserId, string code, string title, Exception exception, bool systemLockEdit, string editingByUserTitle,
-			bool isEntityEditable, bool allowDelete, bool archive, bool archiveManual, string metaName)
+			bool isEntityEditable, bool allowDelete, bool archive, bool archiveManual, string metaName) : this()
 		{
 			EntityId = entityId;
 			EditableEntityItemId = editableEntityItemId;
@@ -304,14 +302,15 @@ namespace Allalio.Bf.Dtl.Commands
 	[Serializable]
 	public class BfdCommandLockEntity : IDtlCommand
 	{
-		public BfdCommandLockEntity(Guid entityId, bool unlock)
+		public BfdCommandLockEntity(Guid entityId, bool lockEntity)
 		{
 			EntityId = entityId;
-			Unlock = unlock;
+			Lock = lockEntity;
 		}
 
 		public Guid EntityId { get; private set; }
-		public bool Unlock { get; private set; }
+		/// <summary>True locks the entity for its editor, false unlocks it.</summary>
+		public bool Lock { get; private set; }
 	}
 
 	/// <summary>Result: BfdEntityInfo.</summary>

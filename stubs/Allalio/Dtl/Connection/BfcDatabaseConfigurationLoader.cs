@@ -1,10 +1,12 @@
 // Stand-in for the maker's framework: loads a database's client views configuration from the application server
 // stand-in when a configuration's CurrentDatabaseId is set: the database's description and the views its
 // configuration declares (<Views><View Row="row interface full name" Kind="GridView|DetailView|..." /></Views>), and its
-// entities (<Entities><Entity Name Caption Start><Field Name Type Reference/></Entity></Entities>): each gets its entity,
-// item and table infos, a row interface made at run time (IBfBaseEntityItem, IBfEntityCodeSupport for a Code field, one
-// property per field) and a grid view (shown on the main form; Start="true" makes it the default start view) and a
-// detail view of it.
+// entities (<Entities><Entity Name Caption Start Row Table><Field Name Type Reference Default Required/></Entity></Entities>): each gets its
+// entity, item and table infos, a row interface made at run time (IBfBaseEntityItem, IDBfTitleSupport, the interfaces of
+// the fields Code, Active, SystemLock, Follow, one property per other field; a reference is a lookup value) and a grid
+// view (shown on the main form; Start="true" makes it the default start view) and a detail view of it, which show the
+// entity's fields (a reference field is edited by a lookup of the entity it names). An entity given a Row type (users)
+// has that row type and no views.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -65,17 +67,31 @@ namespace Allalio.Bf.Client.Connection
 			}
 		}
 
+		/// <summary>Interfaces an entity row gets for the fields of these names (their properties are not declared again).</summary>
+		static readonly Dictionary<string, Type> fieldInterfaces = new Dictionary<string, Type>
+		{
+			{ "Code", typeof(IBfEntityCodeSupport) }, { "Active", typeof(IDBfActiveFlagSupport) }, { "SystemLock", typeof(IBfSystemLock) }, { "Follow", typeof(IBfFollowSorting) }
+		};
+
+		/// <summary>The type a field has on the client: references are lookup values (id and title), enums enum values.</summary>
+		static Type ClientType(XElement field)
+		{
+			var type = Allalio.Dtl.Parts.TypeCache.GetType((string)field.Attribute("Type"));
+			return field.Attribute("Reference") != null ? typeof(Allalio.Components.Data.AllalioLookupValue)
+				: type.IsEnum ? typeof(Allalio.Components.Data.AllalioEnumValue) : type.IsValueType && type != typeof(bool) ? typeof(Nullable<>).MakeGenericType(type) : type;
+		}
+
 		static void LoadEntity(BfcDatabaseClientViewsConfiguration configuration, IBfViewsBuilder builder, Guid databaseId, XElement entity)
 		{
 			var name = (string)entity.Attribute("Name");
 			var caption = (string)entity.Attribute("Caption") ?? name;
-			var fields = entity.Elements("Field").Select(f => Tuple.Create((string)f.Attribute("Name"), Type.GetType((string)f.Attribute("Type"), true))).ToList();
+			var fields = entity.Elements("Field").Select(f => Tuple.Create((string)f.Attribute("Name"), ClientType(f))).ToList();
 			var info = configuration.Entities().GetChild<ICfgEntityInfo>(false, name);
 			info.Name = name;
 			info.DisplayName = caption;
 			info.EntityCodeSupport = fields.Any(f => f.Item1 == "Code");
-			var table = configuration.Root.GetChild<ICfgTables>(false).GetChild<ICfgTableInfo>(false, name);
-			table.MetaName = name;
+			var table = configuration.Root.GetChild<ICfgTables>(false).GetChild<ICfgTableInfo>(false, (string)entity.Attribute("Table") ?? name);
+			table.MetaName = table.Name;
 			table.DisplayName = caption;
 			var item = info.GetChild<ICfgEntityItemInfo>(false, name);
 			item.Name = name;
@@ -86,17 +102,37 @@ namespace Allalio.Bf.Client.Connection
 				item.GetChild<ICfgEntityItemPropertyInfo>(false, field.Item1).DisplayName = field.Item1;
 				table.GetChild<ICfgFieldInfo>(false, field.Item1).ValueType = field.Item2;
 			}
-			var rowType = EntityRowType(databaseId, name, fields);
+			// the server keeps every record's title and editing priority too
+			table.GetChild<ICfgFieldInfo>(false, "EntityItemTitle").ValueType = typeof(string);
+			table.GetChild<ICfgFieldInfo>(false, "EditPriority").ValueType = typeof(int);
+			// an entity of the framework's own rows (users) has no views of its own
+			var row = (string)entity.Attribute("Row");
+			var rowType = row != null ? FindType(row) : EntityRowType(databaseId, name, fields);
+			item.SetNodeValue("RowType", rowType);
+			if (row != null) return;
 			var grid = builder.CreateView<ICfgGridView>(rowType, BfViewKind.GridView, BfViewNameBuilderRules.GridName(rowType));
-			grid.Caption = caption;
 			grid.AvailableForMainForm = true;
 			grid.DefaultStartView = (bool?)entity.Attribute("Start") ?? false;
-			grid.SetEntityItemInfo(item);
-			grid.SetNodeValue("TableMetaName", name);
 			var detail = builder.CreateView<ICfgDetailView>(rowType, BfViewKind.DetailView, BfViewNameBuilderRules.DetailName(rowType));
-			detail.Caption = caption;
-			detail.SetEntityItemInfo(item);
-			detail.SetNodeValue("TableMetaName", name);
+			foreach (var view in new ICfgView[] { grid, detail })
+			{
+				view.Caption = caption;
+				view.SetEntityItemInfo(item);
+				view.SetNodeValue("TableMetaName", table.Name);
+				// the view shows the entity's fields, in their order; the other row properties are hidden
+				foreach (var viewItem in view.Items().Items())
+				{
+					var field = entity.Elements("Field").FirstOrDefault(f => (string)f.Attribute("Name") == viewItem.Name);
+					viewItem.Hidden = field == null;
+					viewItem.AllowNull = field == null || (bool?)field.Attribute("Required") != true;
+					if (view == grid) grid.CurrentTableLayout().Column(viewItem.Name).VisibleIndex = field == null ? -1 : field.ElementsBeforeSelf("Field").Count();
+					if (field == null || field.Attribute("Reference") == null) continue;
+					viewItem.EditorName = "ImageComboLookupEditor";
+					viewItem.DataSourceName = (string)field.Attribute("Reference");
+					viewItem.LookupIdFieldName = "Id";
+					viewItem.LookupDisplayFieldName = "EntityItemTitle";
+				}
+			}
 		}
 
 		static readonly Dictionary<string, Type> rowTypes = new Dictionary<string, Type>();
@@ -114,9 +150,11 @@ namespace Allalio.Bf.Client.Connection
 					rowModule = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Allalio.Bf.Entities.Dynamic"), AssemblyBuilderAccess.Run).DefineDynamicModule("Allalio.Bf.Entities.Dynamic");
 				var tb = rowModule.DefineType("Allalio.Bf.Entities.D" + rowTypes.Count + ".IDBf" + name, TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
 				tb.AddInterfaceImplementation(typeof(IBfBaseEntityItem));
-				if (fields.Any(f => f.Item1 == "Code")) tb.AddInterfaceImplementation(typeof(IBfEntityCodeSupport));
-				foreach (var field in fields.Where(f => f.Item1 != "Code"))
+				tb.AddInterfaceImplementation(typeof(IDBfTitleSupport));
+				foreach (var field in fields)
 				{
+					Type implemented;
+					if (fieldInterfaces.TryGetValue(field.Item1, out implemented)) { tb.AddInterfaceImplementation(implemented); continue; }
 					var property = tb.DefineProperty(field.Item1, PropertyAttributes.None, field.Item2, null);
 					const MethodAttributes attributes = MethodAttributes.Public | MethodAttributes.Abstract | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.SpecialName;
 					property.SetGetMethod(tb.DefineMethod("get_" + field.Item1, attributes, field.Item2, Type.EmptyTypes));

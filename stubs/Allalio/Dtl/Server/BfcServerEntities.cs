@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Xml.Linq;
+using Allalio.Bf.Configuration;
 using Allalio.Bf.Dtl;
 using Allalio.Bf.Dtl.BasicTypes;
 using Allalio.Bf.Dtl.Commands;
@@ -115,6 +116,8 @@ namespace Allalio.Bf.Client.Connection
 				foreach (var id in delete.EntityIds)
 				{
 					CheckNotLockedByOther(session, content, id);
+					if (!Info(session, content, id, BfdEntityEditMode.Browse).AllowDelete) throw new BfdEntitySystemLockException("ObjectIsLockedBySystem");
+					foreach (var record in EntityRecords(content, id).ToList()) NoteDeleted(content, record);
 					AddHistory(content, user, id, BfdHystoryActionKind.Delete, null, new Dictionary<string, string>());
 					Records(content).Where(r => (Guid)r.Attribute("EntityId") == id).Remove();
 					entityLocks.Remove(id);
@@ -123,11 +126,17 @@ namespace Allalio.Bf.Client.Connection
 				return null;
 			}
 			var deleteItem = command as BfdCommandDeleteEntityItem;
-			if (deleteItem != null) { Records(content).Where(r => deleteItem.EntityItemIds.Contains((Guid)r.Attribute("Id"))).Remove(); return null; }
+			if (deleteItem != null)
+			{
+				foreach (var record in Records(content).Where(r => deleteItem.EntityItemIds.Contains((Guid)r.Attribute("Id"))).ToList()) NoteDeleted(content, record);
+				Records(content).Where(r => deleteItem.EntityItemIds.Contains((Guid)r.Attribute("Id"))).Remove();
+				return null;
+			}
 			var lockEntity = command as BfdCommandLockEntity;
 			if (lockEntity != null)
 			{
-				foreach (var record in EntityRecords(content, lockEntity.EntityId)) record.SetAttributeValue("SystemLock", !lockEntity.Unlock);
+				// a locked entity has the editing priority of its editor (up to 100)
+				foreach (var record in EntityRecords(content, lockEntity.EntityId)) record.SetAttributeValue("EditPriority", lockEntity.Lock ? (object)100 : null);
 				return null;
 			}
 			var info = command as BfdCommandGetEntityInfo;
@@ -144,8 +153,9 @@ namespace Allalio.Bf.Client.Connection
 				return validate.EntityIds.Select(id =>
 				{
 					var entityInfo = Info(session, content, id, BfdEntityEditMode.Browse);
-					if (entityInfo.EditMode != BfdEntityEditMode.Removed && validate.Revision != null
-						&& Convert.ToString(validate.Revision, CultureInfo.InvariantCulture) != Convert.ToString(Revision(content, id), CultureInfo.InvariantCulture))
+					// a revision below 0 asks for no revision check
+					if (entityInfo.EditMode != BfdEntityEditMode.Removed && validate.Revision != null && Convert.ToInt64(validate.Revision, CultureInfo.InvariantCulture) >= 0
+						&& Convert.ToInt64(validate.Revision, CultureInfo.InvariantCulture) != Revision(content, id))
 						entityInfo.EditMode = BfdEntityEditMode.Change;
 					return entityInfo;
 				}).ToArray();
@@ -295,8 +305,11 @@ namespace Allalio.Bf.Client.Connection
 				case "Follow": return (double?)record.Attribute("Follow");
 				case "Parent": return (Guid?)record.Attribute("Parent");
 				case "ModifiedStamp": return (DateTimeOffset?)record.Attribute("Stamp");
+				case "EditPriority": return (int?)record.Attribute("EditPriority") ?? 1000;
+				case "IsOriginal": case "IsMarkedAsDeleted": return false;
 			}
 			var element = record.Elements("Value").FirstOrDefault(v => string.Equals((string)v.Attribute("Name"), name, StringComparison.OrdinalIgnoreCase));
+			if (element == null && name == "EntityItemTitle") return Value(record, "Name") ?? Value(record, "Code");
 			if (element == null || (bool?)element.Attribute("Null") == true) return null;
 			var type = Allalio.Dtl.Parts.TypeCache.GetType((string)element.Attribute("Type") ?? "System.String") ?? typeof(string);
 			return Parse(element.Value, type);
@@ -318,7 +331,7 @@ namespace Allalio.Bf.Client.Connection
 			if (string.IsNullOrEmpty(name)) return;
 			if (name == "Follow") { record.SetAttributeValue("Follow", value == null ? null : Convert.ToString(value, CultureInfo.InvariantCulture)); return; }
 			if (name == "Parent") { record.SetAttributeValue("Parent", value); return; }
-			if (name == "Id" || name == "EntityId" || name == "EntityRevision" || name == "ModifiedStamp") return;
+			if (name == "Id" || name == "EntityId" || name == "EntityRevision" || name == "ModifiedStamp" || name == "EditPriority") return;
 			record.SetAttributeValue("Stamp", DateTimeOffset.Now.ToString("o", CultureInfo.InvariantCulture));
 			record.Elements("Value").Where(v => string.Equals((string)v.Attribute("Name"), name, StringComparison.OrdinalIgnoreCase)).Remove();
 			if (value is AllalioLookupValue) value = ((AllalioLookupValue)value).Id;
@@ -347,8 +360,31 @@ namespace Allalio.Bf.Client.Connection
 			var record = new XElement("Record", new XAttribute("Entity", entity ?? string.Empty), new XAttribute("Id", id), new XAttribute("EntityId", entityId), new XAttribute("Revision", 1),
 				new XAttribute("Stamp", DateTimeOffset.Now.ToString("o", CultureInfo.InvariantCulture)));
 			content.Element("Records").Add(record);
+			var config = EntityConfig(content, entity);
+			if (config != null)
+				foreach (var field in config.Elements("Field").Where(f => f.Attribute("Default") != null))
+					SetValue(record, (string)field.Attribute("Name"), Parse((string)field.Attribute("Default"), Allalio.Dtl.Parts.TypeCache.GetType((string)field.Attribute("Type"))));
 			return record;
 		}
+
+		/// <summary>Keeps a note of a deleted record (its table, id and time) for the lists that refresh only what changed.</summary>
+		void NoteDeleted(XElement content, XElement record)
+		{
+			var note = NewRecord(content, AllalioMetaNameAttribute.GetMetaName(typeof(IDAllalioDeletedRecordHandle)), Guid.NewGuid(), Guid.NewGuid());
+			SetValue(note, "TableName", (string)record.Attribute("Entity"));
+			SetValue(note, "RecordId", (Guid)record.Attribute("Id"));
+			SetValue(note, "DeletedStamp", DateTimeOffset.Now);
+		}
+
+		/// <summary>The system lock flags of a record (its SystemLock field).</summary>
+		static BfSytemLockFlags SystemLock(XElement record)
+		{
+			var value = Value(record, "SystemLock");
+			return value == null ? BfSytemLockFlags.None : (BfSytemLockFlags)Convert.ToInt32(value, CultureInfo.InvariantCulture);
+		}
+
+		const BfSytemLockFlags EditLocks = BfSytemLockFlags.EditRecord | BfSytemLockFlags.EditEntity | BfSytemLockFlags.System | BfSytemLockFlags.Administrative;
+		const BfSytemLockFlags DeleteLocks = BfSytemLockFlags.DeleteRecord | BfSytemLockFlags.DeleteEntity | BfSytemLockFlags.System | BfSytemLockFlags.Administrative;
 
 		static int Revision(XElement content, Guid entityId)
 		{
@@ -367,7 +403,7 @@ namespace Allalio.Bf.Client.Connection
 			var root = records.FirstOrDefault(r => r.Attribute("Parent") == null || EntityConfig(content, (string)r.Attribute("Entity")) != null) ?? records[0];
 			BfcConnectionSession owner;
 			var locked = entityLocks.TryGetValue(entityId, out owner) && owner != session;
-			var systemLock = records.Any(r => (bool?)r.Attribute("SystemLock") == true);
+			var systemLock = records.Any(r => (SystemLock(r) & EditLocks) != 0);
 			var info = new BfdEntityInfo
 			{
 				EntityId = entityId,
@@ -378,7 +414,7 @@ namespace Allalio.Bf.Client.Connection
 				Title = Convert.ToString(Value(root, "Name") ?? Value(root, "Code")),
 				MetaName = (string)root.Attribute("Entity"),
 				IsEntityEditable = !systemLock && !locked,
-				AllowDelete = !systemLock,
+				AllowDelete = !records.Any(r => (SystemLock(r) & DeleteLocks) != 0),
 				SystemLockEdit = systemLock,
 				Archive = (bool?)root.Attribute("Archive") ?? false
 			};
@@ -406,7 +442,8 @@ namespace Allalio.Bf.Client.Connection
 
 		BfdEntityInfo[] SetupEdit(BfcConnectionSession session, XElement content, BfdCommandSetupEditEntity setup)
 		{
-			var readOnly = setup.Mode == BfdEntityEditViewMode.ActiveOrReadonly || setup.Mode == BfdEntityEditViewMode.ActiveOnly;
+			// ActiveOnly only reads the edit state; the other modes start editing (locked for the session) where they may
+			var readOnly = setup.Mode == BfdEntityEditViewMode.ActiveOnly;
 			var infos = new List<BfdEntityInfo>();
 			foreach (var entityId in setup.EntityIds)
 			{
@@ -418,7 +455,6 @@ namespace Allalio.Bf.Client.Connection
 						entityLocks[entityId] = session;
 						editCopies[entityId] = EntityRecords(content, entityId).Select(r => new XElement(r)).ToArray();
 					}
-					info.EditMode = BfdEntityEditMode.Edit == BfdEntityEditMode.Edit && setup.Mode == BfdEntityEditViewMode.NewOnly ? BfdEntityEditMode.Edit : BfdEntityEditMode.Self;
 				}
 				infos.Add(info);
 			}
@@ -434,7 +470,7 @@ namespace Allalio.Bf.Client.Connection
 				if (record == null) throw new BfdServerException("EntityItemNotFound", id);
 				var entityId = (Guid)record.Attribute("EntityId");
 				CheckNotLockedByOther(session, content, entityId);
-				if (edit.WithValidating && (bool?)record.Attribute("SystemLock") == true) throw new BfdEntitySystemLockException("ObjectIsLockedBySystem");
+				if (edit.WithValidating && (SystemLock(record) & EditLocks) != 0) throw new BfdEntitySystemLockException("ObjectIsLockedBySystem");
 				foreach (DictionaryEntry pair in values) SetValue(record, FieldName(pair.Key), pair.Value);
 				if (!entityLocks.ContainsKey(entityId)) record.SetAttributeValue("Revision", ((int?)record.Attribute("Revision") ?? 0) + 1);
 			}
@@ -681,7 +717,7 @@ namespace Allalio.Bf.Client.Connection
 			var records = Records(content).Where(r => IsOfTable(r, tableName)).ToList();
 			if (NameCandidates(tableName ?? string.Empty).Contains("User", StringComparer.OrdinalIgnoreCase)) records.AddRange(UserRecords(selectDatabaseId));
 			var names = records.SelectMany(r => r.Elements("Value").Select(v => (string)v.Attribute("Name")))
-				.Concat(new[] { "Id", "EntityId", "EntityRevision", "Follow", "Parent", "ModifiedStamp" })
+				.Concat(new[] { "Id", "EntityId", "EntityRevision", "Follow", "Parent", "ModifiedStamp", "EntityItemTitle", "EditPriority", "IsOriginal", "IsMarkedAsDeleted" })
 				.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
 			var entity = EntityConfig(content, tableName);
 			if (entity != null) names = names.Union(entity.Elements("Field").Select(f => (string)f.Attribute("Name")), StringComparer.OrdinalIgnoreCase).ToList();
@@ -710,13 +746,23 @@ namespace Allalio.Bf.Client.Connection
 			// A field may read another property than its name (a column given a result name of its own).
 			var sourceNames = columns.Select((c, i) => c is BfdQueryField && ((BfdQueryField)c).ValueDataRequest is OperandProperty
 				? ((OperandProperty)((BfdQueryField)c).ValueDataRequest).PropertyName : columnNames[i]).ToList();
-			var projected = rows.Select(r => sourceNames.Select(n => n == null ? null : IndexValue(r, names, n)).ToArray());
+			var projected = rows.Select(r => sourceNames.Select(n => n == null ? null : ClientValue(content, entity, n, IndexValue(r, names, n))).ToArray());
 			if (distinct) projected = projected.Distinct(new ArrayComparer());
 			var list = projected.ToList();
 			var page = list.Skip(Math.Max(0, start));
 			if (top >= 0) page = page.Take(top);
 			foreach (var values in page) result.AddRow(values);
 			return new BfdSelectQueryResult(result, top >= 0 && list.Count - Math.Max(0, start) > top);
+		}
+
+		/// <summary>A value as the client reads it: a reference gives the referred record's id and title, an enum field its enum value.</summary>
+		object ClientValue(XElement content, XElement entity, string name, object value)
+		{
+			var field = entity == null || value == null ? null : entity.Elements("Field").FirstOrDefault(f => string.Equals((string)f.Attribute("Name"), name, StringComparison.OrdinalIgnoreCase));
+			if (field == null) return value;
+			if (field.Attribute("Reference") == null) return value is System.Enum ? (object)new AllalioEnumValue((System.Enum)value) : value;
+			var referred = Records(content).Concat(UserRecords(selectDatabaseId)).FirstOrDefault(r => Equals((Guid)r.Attribute("Id"), value));
+			return new AllalioLookupValue(value, referred == null ? null : Convert.ToString(Value(referred, "EntityItemTitle")));
 		}
 
 		/// <summary>The users of a database (users.xml) as records of the User table.</summary>

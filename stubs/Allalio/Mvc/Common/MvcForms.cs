@@ -370,6 +370,14 @@ namespace Allalio.Bf.Client.Mvc.Common
         bool RefreshingEnabled { get; }
     }
 
+    /// <summary>Whether views refresh their data from the server (on unless a caller turns it off).</summary>
+    [Ninject.Core.Singleton]
+    public class MvcDataRefreshingStrategy : IMvcDataRefreshingStrategy
+    {
+        public MvcDataRefreshingStrategy() { RefreshingEnabled = true; }
+        public bool RefreshingEnabled { get; set; }
+    }
+
     /// <summary>The controller offering the "refresh permissions" action.</summary>
     public interface IBfcPermissionsUpdateRequestActionConttroller
     {

@@ -189,6 +189,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             Publish(MvcEventKeys.ViewDataRefreshing, EventArgs.Empty);
             Publish(MvcEventKeys.PrepareUpdateDataSource, EventArgs.Empty);
             var cancel = new CancelEventArgs();
+            // the view shows its data source's list from the start, so that the controllers see the rows as they are filled
+            if (dataSource == null) BindProvidedDataSource();
             // the controllers queue their reads in one packet to the server, then fill the rows from the results
             Action queue = () =>
             {
@@ -239,7 +241,11 @@ namespace Allalio.Bf.Client.Mvc.Host
             try { data = provider.DataSource; }
             catch (Exception ex) { Trace.WriteLine(ex.ToString()); return; }
             if (!ReferenceEquals(data, dataSource)) SetDataSource(data);
-            else OnDataSourceChanged();
+            else
+            {
+                OnDataSourceChanged();
+                Publish(MvcEventKeys.DataSourceUpdated, EventArgs.Empty);
+            }
         }
 
         public T GetService<T>() where T : class { return FindService<T>(); }

@@ -1,5 +1,6 @@
 // Stand-in for the maker's framework: the kernel bindings of the host services; modules loaded later may bind
 // the same services again to replace them.
+using Allalio.Bf.Client.Mvc.Common;
 using Allalio.Bf.Client.Mvc.Configuration;
 using Allalio.Bf.Client.Mvc.Services;
 using Allalio.Bf.Client.Mvc.Templates;
@@ -18,6 +19,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             Bind<IMvcModuleManager>().To<MvcModuleManager>();
             Bind<IMvcMessagingService>().To<MvcMessagingService>();
             Bind<IMvcTimerManager>().To<MvcTimerManager>();
+            Bind<IMvcDataRefreshingStrategy>().To<MvcDataRefreshingStrategy>();
             Bind<IMvcNotifyIconService>().To<MvcNotifyIconService>();
             Bind<IMvcAutoSaveConfigurationService>().To<MvcAutoSaveConfigurationServiceNull>();
             Bind<IMvcEditorProvider>().To<MvcDefaultEditorProvider>();

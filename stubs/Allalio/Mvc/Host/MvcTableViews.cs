@@ -153,8 +153,27 @@ namespace Allalio.Bf.Client.Mvc.Host
         protected override void OnDataSourceChanged()
         {
             var c = Control;
-            if (!ReferenceEquals(grid.DataSource, DataSource)) grid.DataSource = DataSource;
+            if (!ReferenceEquals(grid.DataSource, DataSource))
+            {
+                grid.DataSource = DataSource;
+                ShowItemColumns();
+            }
             else gridView.RefreshData();
+        }
+
+        /// <summary>Shows the columns of the view's items that are not hidden, in the order the layout places them.</summary>
+        private void ShowItemColumns()
+        {
+            var items = ViewInfo == null ? null : ViewInfo.Items().Items().ToList();
+            var layout = this.CurrentLayout();
+            if (items == null || items.Count == 0) return;
+            foreach (var column in gridView.Columns.ToList())
+            {
+                var item = items.FirstOrDefault(i => i.Name == column.FieldName);
+                var laid = layout == null ? null : Allalio.Bf.CfgViewModel.Columns(layout).FirstOrDefault(i => i.ItemName == column.FieldName);
+                column.Visible = item != null && !item.Hidden && (laid == null || laid.VisibleIndex >= 0);
+                if (column.Visible && laid != null) column.VisibleIndex = laid.VisibleIndex;
+            }
         }
 
         public override object GetFocusedDataObject()
@@ -585,7 +604,10 @@ namespace Allalio.Bf.Client.Mvc.Host
             if (row != null)
             {
                 layout.BeginUpdate();
-                foreach (PropertyDescriptor p in TypeDescriptor.GetProperties(row))
+                // the editors of the view's items that are not hidden (of every browsable property when the view has no items)
+                var properties = TypeDescriptor.GetProperties(row);
+                var items = ViewInfo == null ? new List<Allalio.Bf.Configuration.Views.DetailView.ICfgDetailViewItem>() : ViewInfo.Items().Items().ToList();
+                foreach (var p in items.Count == 0 ? properties.Cast<PropertyDescriptor>() : items.Where(i => !i.Hidden).Select(i => properties.Find(i.Name, false)).Where(i => i != null))
                 {
                     if (!p.IsBrowsable) continue;
                     var editor = CreateEditor(p, row, buttons.Where(b => b.Item1 != null && b.Item1.Name == p.Name).ToList());
@@ -640,7 +662,8 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             var type = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
             BaseEdit editor;
-            if (type == typeof(bool)) editor = new CheckEdit();
+            if (type == typeof(Allalio.Components.Data.AllalioLookupValue)) editor = new MvcLookupComboEdit();
+            else if (type == typeof(bool)) editor = new CheckEdit();
             else if (type == typeof(int) || type == typeof(long) || type == typeof(decimal) || type == typeof(short) || type == typeof(double)) editor = new SpinEdit();
             else if (type.IsEnum)
             {
@@ -668,11 +691,36 @@ namespace Allalio.Bf.Client.Mvc.Host
             editor.Properties.ReadOnly = p.IsReadOnly;
             try
             {
+                // an emptied editor gives the property no value
                 editor.DataBindings.Add("EditValue", row, p.Name, true,
-                    p.IsReadOnly ? DataSourceUpdateMode.Never : DataSourceUpdateMode.OnPropertyChanged);
+                    p.IsReadOnly ? DataSourceUpdateMode.Never : DataSourceUpdateMode.OnPropertyChanged).DataSourceNullValue = null;
             }
             catch (ArgumentException) { }
             return editor;
+        }
+    }
+
+    /// <summary>The lookup combo of a reference field: it lists the lookup values of DataSource (a binding source its controllers fill).</summary>
+    public class MvcLookupComboEdit : ImageComboBoxEdit
+    {
+        private BindingSource source;
+
+        public object DataSource
+        {
+            get { return source; }
+            set
+            {
+                if (source != null) source.ListChanged -= Fill;
+                source = value as BindingSource;
+                if (source != null) source.ListChanged += Fill;
+                Fill(null, null);
+            }
+        }
+
+        private void Fill(object sender, ListChangedEventArgs e)
+        {
+            Properties.Items.Clear();
+            if (source != null) foreach (var value in source.List) Properties.Items.Add(new ImageComboBoxItem(Convert.ToString(value), value));
         }
     }
 }

@@ -205,9 +205,21 @@ namespace Allalio.Bf.Client.Mvc.Host
                 try { pair.Key.DoUpdate(); } catch (Exception ex) { System.Diagnostics.Trace.WriteLine(ex.Message); }
                 changed |= MvcActionItems.Sync(pair.Key, pair.Value);
             }
+            UpdateCaption();
             if (!changed) return;
             Strip.PerformLayout();
             Strip.Invalidate();
+        }
+
+        /// <summary>The window of the view shows the caption its controllers build (GetCaption), with their suffixes.</summary>
+        private void UpdateCaption()
+        {
+            var form = Strip.FindForm();
+            if (form == null || view.ViewInfo == null) return;
+            var args = new GetCaptionEventArgs(view.DefaultViewCaption, view.DefaultViewCaption);
+            view.Publish(MvcEventKeys.GetCaption, args);
+            var text = (view.IsMainView() ? args.ViewCaption : args.TemplateCaption) + string.Concat(args.ViewCaptionSufixes.Values.Concat(args.TemplateCaptionSufixes.Values).Select(i => " " + i));
+            if (form.Text != text) form.Text = text;
         }
 
         public bool ProcessShortcut(Keys keys)
@@ -320,12 +332,15 @@ namespace Allalio.Bf.Client.Mvc.Host
         public static bool ExecuteShortcut(IEnumerable<MvcBaseAction> actions, Keys keys)
         {
             if (keys == Keys.None) return false;
-            var action = actions.FirstOrDefault(a => a.ShortCut == keys && !(a is MvcChoiceAction));
-            if (action == null) return false;
-            action.DoUpdate();
-            if (!action.IsAvailable) return false;
-            Execute(action);
-            return true;
+            // the first available action with the shortcut (actions change their shortcut with their state)
+            foreach (var action in actions.Where(a => !(a is MvcChoiceAction)).ToList())
+            {
+                action.DoUpdate();
+                if (action.ShortCut != keys || !action.IsAvailable) continue;
+                Execute(action);
+                return true;
+            }
+            return false;
         }
 
         public static string ShortcutText(Keys keys)

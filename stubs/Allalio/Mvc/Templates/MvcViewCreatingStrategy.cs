@@ -155,6 +155,14 @@ namespace Allalio.Bf.Client.Mvc.Templates
                 if (parameters != null) foreach (var p in parameters) mv.InputParameters().Add(p);
                 if (requestedFieldValues != null) mv.InputParameters().Add(requestedFieldValues);
                 if (initialFieldValues != null) mv.InputParameters().Add(initialFieldValues);
+                // the detail view's controllers start from the given values and hand back the requested ones
+                foreach (var c in mv.Controllers)
+                {
+                    var general = c as Allalio.Bf.Client.Mvc.Controllers.DetailView.MvcBaseDetailViewGeneralController;
+                    if (general != null && requestedFieldValues is Dictionary<object, object>) general.DetailViewResult = new Allalio.Bf.Client.Mvc.Controllers.DetailView.MvcDetailViewResult { RequestedResultsFieldValues = requestedFieldValues };
+                    var values = c as Allalio.Bf.Client.Mvc.Controllers.Parameters.IMvcViewInputFieldValuesParameter;
+                    if (values != null && initialFieldValues != null) foreach (var pair in initialFieldValues) values.InitialFieldValues[pair.Key] = pair.Value;
+                }
                 if (focusedObject != null) mv.InputParameters().Add(focusedObject);
                 if (prepareSource != null) mv.InputParameters().Add(prepareSource);
                 if (beforeCreatedView != null) beforeCreatedView(v);
@@ -168,7 +176,8 @@ namespace Allalio.Bf.Client.Mvc.Templates
                 if (focused != null) focused.FocusedObject = focusedObject;
             }
             foreach (var a in new[] { prepareView, beforeAttachClientComponents, onBeforeShowView }) if (a != null) a(view);
-            if (focusedObject != null && view.DataSource == null && view.IsDetailView()) view.SetDataSource(focusedObject);
+            // a detail view without a data source of its own shows the row it was opened on
+            if (focusedObject != null && view.DataSource == null && view.IsDetailView() && !view.Controllers.OfType<IMvcDataSourceProvider>().Any()) view.SetDataSource(focusedObject);
             bool saved;
             var mvcTemplate = (MvcTemplate)view.Template;
             using (var form = new MvcRibbonForm { CloseViewOnClose = false, Text = viewInfo == null ? view.ViewName : (viewInfo.Caption ?? view.ViewName),
@@ -185,6 +194,8 @@ namespace Allalio.Bf.Client.Mvc.Templates
                 form.Controls.Add(buttons);
                 form.TemplateControl = mvcTemplate.TemplateControl;
                 form.Shown += (o, e) => view.Activate();
+                // the view closed by its controllers (after a save or a delete) closes its window
+                view.Bus.Subscribe(MvcEventKeys.ViewClosed, (o, e) => { if (form.Visible) form.BeginInvoke((Action)form.Close); });
                 // OK saves first (its messages are shown while the window is still open) and closes only after a save
                 ok.Click += (o, e) =>
                 {

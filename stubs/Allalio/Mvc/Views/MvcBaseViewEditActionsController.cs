@@ -1,5 +1,6 @@
 // Stand-in for the maker's framework: base of the add / edit / delete actions of table views. Add and edit open
-// the view's detail view in a dialog; delete asks, then removes the selected rows through DoDeleteRecords.
+// the view's detail view in a dialog (edit, also by a double-click or Enter on a row, shows the focused row to view
+// first); delete asks, then removes the selected rows through DoDeleteRecords.
 using System;
 using System.Linq;
 using System.Windows.Forms;
@@ -47,6 +48,13 @@ namespace Allalio.Bf.Client.Mvc.Views.TreeView
             SetupSimpleAction(ActionEdit, (o, e) => DoAddOrEdit(MvcEditActionKind.Edit), (o, e) => UpdateAction(o, MvcEventKeys.ActionEdit_CanEdit, Table != null && Table.HasFocusedValue()));
             SetupSimpleAction(ActionDelete, (o, e) => DoDelete(), (o, e) => UpdateAction(o, MvcEventKeys.CanDelete, Table != null && Table.HasSelectedValues()));
             ActionAdd.ButtonMode = true;
+            MvcControllerEvents.Subscribe<MouseEventArgs>(this, MvcEventKeys.MouseDoubleClick, (o, e) => ActionEdit.DoExecute(Allalio.Components.UsageMonitor.AllalioActionExecuteSource.MouseDoubleClick));
+            MvcControllerEvents.Subscribe<KeyEventArgs>(this, MvcEventKeys.ProcessKey, (o, e) =>
+            {
+                if (e.KeyCode != Keys.Return || e.Modifiers != Keys.None) return;
+                e.Handled = true;
+                ActionEdit.DoExecute(Allalio.Components.UsageMonitor.AllalioActionExecuteSource.ShortKey);
+            });
         }
 
         private void UpdateAction(object action, MvcEventKeys key, bool possible)
@@ -96,7 +104,9 @@ namespace Allalio.Bf.Client.Mvc.Views.TreeView
             var focused = kind == MvcEditActionKind.AddNew ? null : Table.GetFocusedDataObject();
             var detail = GetDefaultDetailViewInfo(kind, focused, Table.GetSelectedDataObjects());
             if (detail == null) return;
-            if (ViewCreatingStrategy.ShowModalView(View, detail, kind, false, null, focused, null, null, InitializeDetailView))
+            Action<IMvcBaseView> initialize = kind == MvcEditActionKind.AddNew ? (Action<IMvcBaseView>)InitializeDetailView
+                : v => v.InputParameters().ProcessParameter<Allalio.Bf.Client.Mvc.Controllers.Parameters.IMvcViewInputDetailInitialStateParameter>(i => i.InitialState = MvcDetailViewState.View);
+            if (ViewCreatingStrategy.ShowModalView(View, detail, kind, false, null, focused, null, null, initialize))
                 ViewUpdatingStrategy.Update(View);
         }
 

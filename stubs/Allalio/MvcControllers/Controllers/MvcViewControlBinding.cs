@@ -82,9 +82,12 @@ namespace Allalio.Bf.Client.Mvc.Controllers
                 return null;
             if (string.IsNullOrEmpty(DataMember))
                 return DataSource;
-            object source = DataSource is BindingSource bs ? bs.Current : DataSource;
+            // a list's current (first) row; a data object gives its values by name
+            object source = DataSource is BindingSource bs ? bs.Current : DataSource is System.Collections.IList list ? (list.Count > 0 ? list[0] : null) : DataSource;
             if (source == null)
                 return null;
+            if (source is Allalio.Components.DataObject.AllalioBaseDataObject row)
+                return row.Get(DataMember, false);
             var p = source.GetType().GetProperty(DataMember);
             return p == null ? null : p.GetValue(source, null);
         }

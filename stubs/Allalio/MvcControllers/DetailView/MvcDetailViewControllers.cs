@@ -295,11 +295,20 @@ namespace Allalio.Bf.Client.Mvc.Controllers.DetailView
             }
         }
 
+        /// <summary>True while the view makes a new object: its state, or the state it was opened in, is a new one.</summary>
         public virtual bool IsNew
         {
             get
             {
-                switch (state)
+                var p = InputDetailInitialStateParameter;
+                return IsNewState(state) || (state != MvcDetailViewState.Closed && p != null && IsNewState(p.InitialState));
+            }
+        }
+
+        static bool IsNewState(MvcDetailViewState value)
+        {
+            {
+                switch (value)
                 {
                     case MvcDetailViewState.New:
                     case MvcDetailViewState.Create:
@@ -330,7 +339,20 @@ namespace Allalio.Bf.Client.Mvc.Controllers.DetailView
             base.Initialize();
             NeedCheckModifiedBeforeClose = true;
             State = GetInitialState();
-            DoInitDetailView();
+            // the view knows what it shows (its input parameters) when it is first activated
+            MvcControllerEvents.Subscribe<MvcFirstEventEventArgs>(this, MvcEventKeys.ViewActivate, (s, e) => { if (e.FirstEvent) DoInitDetailView(); });
+            // the user's changes (not the loading of the data) start editing
+            MvcControllerEvents.Subscribe<AllalioObjectPropertyChangedEventArgs>(this, MvcEventKeys.DataObjectTrackingPropertyChanged, (s, e) =>
+            {
+                var view = View as Allalio.Bf.Client.Mvc.Host.MvcBaseView;
+                if (view != null && !view.IsViewUpdating) DoDataObjectTrackingPropertyChanged(s, e);
+            });
+            // a view closed while editing drops the edit
+            MvcControllerEvents.Subscribe<EventArgs>(this, MvcEventKeys.ViewClosed, (s, e) =>
+            {
+                if (state == MvcDetailViewState.Edit || state == MvcDetailViewState.EditWithNoLocking) DoCancel(state);
+                state = MvcDetailViewState.Closed;
+            });
             SetupSimpleAction(ActionPrev, (s, e) => MoveTo(false), (s, e) => UpdateActionEnable(s, CanMove(false)));
             SetupSimpleAction(ActionNext, (s, e) => MoveTo(true), (s, e) => UpdateActionEnable(s, CanMove(true)));
             MvcControllerEvents.Subscribe<EventArgs>(this, MvcEventKeys.Actions_OK_Execute, (s, e) => Save());
@@ -412,7 +434,8 @@ namespace Allalio.Bf.Client.Mvc.Controllers.DetailView
 
         protected virtual void DoDataObjectTrackingPropertyChanged(object o, AllalioObjectPropertyChangedEventArgs ea)
         {
-            DoBeginEditByPropertyChanged();
+            if (state == MvcDetailViewState.View || state == MvcDetailViewState.Preview)
+                DoBeginEditByPropertyChanged();
         }
 
         /// <summary>The Apply action of the detail template: saves and keeps editing.</summary>
@@ -428,7 +451,18 @@ namespace Allalio.Bf.Client.Mvc.Controllers.DetailView
         {
             // the row's own rules: a row with errors is not saved, and they are shown
             var row = DataRow as Allalio.Components.DataObject.AllalioBaseDataObject;
-            if (row == null || row.Validate(GetString))
+            if (row == null)
+                return true;
+            row.Validate(GetString);
+            // an entity's required fields (items that allow no empty value) need one
+            if (View.ViewInfo.IsEntityItemDefined())
+                foreach (var item in View.ViewInfo.Items().Items().Where(i => !i.Hidden && !i.AllowNull && !i.ReadOnly))
+                {
+                    var value = row.Get(item.Name, false);
+                    if (value == null || Equals(value, string.Empty) || (value is AllalioLookupValue && ((AllalioLookupValue)value).IsEmpty))
+                        row.ErrorInfoContainer.Add(item.Name, GetString("PropertyShouldBeNotEmpty"));
+                }
+            if (!row.ErrorInfoContainer.IsHasAnyError)
                 return true;
             if (MessagingService != null)
                 MessagingService.ShowError(string.Join(Environment.NewLine, row.ErrorInfoContainer.PropertyNames.Select(i => i + ": " + row.ErrorInfoContainer[i])));
@@ -475,6 +509,9 @@ namespace Allalio.Bf.Client.Mvc.Controllers.DetailView
             {
                 DoSave(continueEdit);
                 State = DoSaved(continueEdit);
+                // the owner view shows what was saved
+                if (!ManualUpdateOwnerViewScope && View != null && View.OwnerView != null && ViewUpdatingStrategy != null)
+                    ViewUpdatingStrategy.Update(View.OwnerView);
             }
             catch (Exception ex)
             {

@@ -9,7 +9,8 @@ namespace Allalio.Bf.Client.Mvc.Controllers.NewDataSource
 {
     /// <summary>
     /// Makes a class that derives from a base class and implements interfaces: interface properties the base class has
-    /// (same name and type) map to them, the others get a field of their own. Built classes are cached.
+    /// (same name and type) map to them, the others get a field of their own (on a data object: its value store, so
+    /// that a change marks it modified and is reported). Built classes are cached.
     /// </summary>
     public static class MvcDataObjectTypeBuilder
     {
@@ -63,6 +64,7 @@ namespace Allalio.Bf.Client.Mvc.Controllers.NewDataSource
             }
 
             var fields = new Dictionary<string, FieldBuilder>();
+            var stored = typeof(Allalio.Components.DataObject.AllalioBaseDataObject).IsAssignableFrom(baseType);
             var publicNames = new HashSet<string>(baseType.GetProperties(BindingFlags.Public | BindingFlags.Instance).Select(bp => bp.Name));
             foreach (var itf in interfaces)
             {
@@ -102,7 +104,12 @@ namespace Allalio.Bf.Client.Mvc.Controllers.NewDataSource
                         var get = tb.DefineMethod(prefix + "get_" + p.Name, attrs, p.PropertyType, Type.EmptyTypes);
                         var il = get.GetILGenerator();
                         il.Emit(OpCodes.Ldarg_0);
-                        if (field != null)
+                        if (field != null && stored)
+                        {
+                            il.Emit(OpCodes.Ldstr, p.Name);
+                            il.Emit(OpCodes.Call, typeof(Allalio.Components.DataObject.AllalioBaseDataObject).GetMethod("GetStored").MakeGenericMethod(p.PropertyType));
+                        }
+                        else if (field != null)
                             il.Emit(OpCodes.Ldfld, field);
                         else if (baseProp.CanRead)
                             il.Emit(OpCodes.Call, baseProp.GetGetMethod());
@@ -122,7 +129,14 @@ namespace Allalio.Bf.Client.Mvc.Controllers.NewDataSource
                     {
                         var set = tb.DefineMethod(prefix + "set_" + p.Name, attrs, null, new[] { p.PropertyType });
                         var il = set.GetILGenerator();
-                        if (field != null)
+                        if (field != null && stored)
+                        {
+                            il.Emit(OpCodes.Ldarg_0);
+                            il.Emit(OpCodes.Ldstr, p.Name);
+                            il.Emit(OpCodes.Ldarg_1);
+                            il.Emit(OpCodes.Call, typeof(Allalio.Components.DataObject.AllalioBaseDataObject).GetMethod("SetStored").MakeGenericMethod(p.PropertyType));
+                        }
+                        else if (field != null)
                         {
                             il.Emit(OpCodes.Ldarg_0);
                             il.Emit(OpCodes.Ldarg_1);
@@ -144,8 +158,17 @@ namespace Allalio.Bf.Client.Mvc.Controllers.NewDataSource
                         var set = tb.DefineMethod("set_" + p.Name, MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.SpecialName, null, new[] { p.PropertyType });
                         var il = set.GetILGenerator();
                         il.Emit(OpCodes.Ldarg_0);
-                        il.Emit(OpCodes.Ldarg_1);
-                        il.Emit(OpCodes.Stfld, field);
+                        if (stored)
+                        {
+                            il.Emit(OpCodes.Ldstr, p.Name);
+                            il.Emit(OpCodes.Ldarg_1);
+                            il.Emit(OpCodes.Call, typeof(Allalio.Components.DataObject.AllalioBaseDataObject).GetMethod("SetStored").MakeGenericMethod(p.PropertyType));
+                        }
+                        else
+                        {
+                            il.Emit(OpCodes.Ldarg_1);
+                            il.Emit(OpCodes.Stfld, field);
+                        }
                         il.Emit(OpCodes.Ret);
                         pb.SetSetMethod(set);
                     }

@@ -1,0 +1,180 @@
+using System.Linq;
+using System.Windows.Forms;
+using Allalio.Bf.Client.Mvc.Common;
+using DevExpress.XtraEditors;
+using Xunit;
+
+namespace AllalioBf.Tests.Client
+{
+	public class DetailViewTests
+	{
+		internal static readonly string[] LogOnArguments = { "/multiple", "user:admin", "password:admin", "dbid:6f3c2a1e-8d4b-4c7a-9e21-5b0d7f4a2c10" };
+		private static int stage;
+		private static System.DateTime shown;
+
+		internal static DataGridView Grid()
+		{
+			var window = MainWindowTests.MainWindow();
+			return window == null ? null : ProgramDomain.AllControls(window).OfType<DataGridView>().FirstOrDefault(i => i.RowCount > 0);
+		}
+
+		private static Form opened;
+
+		/// <summary>The open detail view window (a modal window of the program).</summary>
+		internal static Form Dialog()
+		{
+			var dialog = ProgramDomain.VisibleForms().OfType<MvcRibbonForm>().LastOrDefault(i => i.Modal);
+			opened = dialog ?? opened;
+			return dialog;
+		}
+
+		/// <summary>True once the last detail view window is closed and its loop has ended (it is disposed then).</summary>
+		internal static bool DialogEnded
+		{
+			get { return opened == null || opened.IsDisposed; }
+		}
+
+		internal static BaseEdit Editor(Form form, string name)
+		{
+			return ProgramDomain.AllControls(form).OfType<BaseEdit>().First(i => i.Name == name);
+		}
+
+		// CC1: a Task opens from the list (double-click, Enter) to view; typing starts editing ([EditMode_Edit]), Save
+		// writes it and the list shows it; Cancel discards a change; Lock and unlock; Delete asks and removes the Task.
+		[Fact]
+		public void ATaskIsViewedEditedSavedCancelledLockedAndDeleted()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", LogOnArguments, () =>
+				{
+					var grid = Grid();
+					var dialog = Dialog();
+					var name = dialog == null ? null : Editor(dialog, "Name");
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null)
+					{
+						ProgramDomain.OnRow(grid, 0);
+						stage = 2;
+					}
+					else if (stage == 2 && name != null && name.Text == "Prepare the report")
+					{
+						ProgramDomain.Record("viewed", dialog.Text);
+						name.Text = "Prepare the annual report";
+						stage = 3;
+					}
+					else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))
+					{
+						ProgramDomain.Record("edited", dialog.Text);
+						stage = 4;
+					}
+					else if (stage == 4 && DialogEnded && ProgramDomain.Column(grid, "Name")[0] == "Prepare the annual report")
+					{
+						ProgramDomain.OnRow(grid, 1, Keys.Return);
+						stage = 5;
+					}
+					else if (stage == 5 && name != null && name.Text == "Review the budget")
+					{
+						name.Text = "Changed";
+						stage = 6;
+					}
+					else if (stage == 6 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Cancel"))
+						stage = 7;
+					else if (stage == 7 && !dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Lock"))
+					{
+						ProgramDomain.Record("cancelled", name.Text);
+						stage = 8;
+					}
+					else if (stage == 8 && ((ToolStripButton)ProgramDomain.Item(dialog, "Lock")).Checked && ProgramDomain.Click(dialog, "Lock"))
+						stage = 9;
+					else if (stage == 9 && !((ToolStripButton)ProgramDomain.Item(dialog, "Lock")).Checked)
+					{
+						ProgramDomain.AnswerNextDialog("Yes", form => ProgramDomain.Record("question", MainWindowTests.Texts(form)));
+						ProgramDomain.Click(dialog, "Delete");
+						stage = 10;
+					}
+					else if (stage == 10 && DialogEnded && grid.RowCount == 2)
+					{
+						ProgramDomain.Record("codes", string.Join(", ", ProgramDomain.Column(grid, "Code")));
+						MainWindowTests.MainWindow().Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("Task", program.Recorded<string>("viewed"));
+				Assert.Equal("Task [EditMode_Edit]", program.Recorded<string>("edited"));
+				Assert.Equal("Review the budget", program.Recorded<string>("cancelled"));
+				Assert.Contains("STR_DoYouWantToDeleteThisEntity Review the budget", program.Recorded<string>("question"));
+				Assert.Equal("TSK-1, TSK-3", program.Recorded<string>("codes"));
+			}
+		}
+
+		// CC1: the system-locked Task opens read only, without Edit, Lock or Delete, and cannot be deleted from the list;
+		// a Task whose required name is emptied is not saved: the message names the field.
+		[Fact]
+		public void ALockedTaskCannotBeChangedAndARequiredFieldIsChecked()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", LogOnArguments, () =>
+				{
+					var grid = Grid();
+					var dialog = Dialog();
+					var name = dialog == null ? null : Editor(dialog, "Name");
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null)
+					{
+						ProgramDomain.OnRow(grid, 2);
+						stage = 2;
+					}
+					else if (stage == 2 && name != null && name.Text == "Keep the server running" && ProgramDomain.ClickButton("Cancel",
+						form => ProgramDomain.Record("locked", name.Properties.ReadOnly + " " + string.Join(" ", new[] { "Edit", "Lock", "Delete" }.Where(i => ProgramDomain.Item(form, i) != null)))))
+						stage = 3;
+					else if (stage == 3 && DialogEnded)
+					{
+						shown = System.DateTime.Now;
+						stage = 4;
+					}
+					else if (stage == 4 && (ProgramDomain.Item(MainWindowTests.MainWindow(), "Delete") == null || System.DateTime.Now > shown.AddSeconds(3)))
+					{
+						// the list's actions follow the focused row at the next update of their state
+						ProgramDomain.Record("listDelete", ProgramDomain.Item(MainWindowTests.MainWindow(), "Delete") == null ? "refused" : "offered");
+						ProgramDomain.OnRow(grid, 0);
+						stage = 5;
+					}
+					else if (stage == 5 && name != null && name.Text == "Prepare the report")
+					{
+						name.Text = "";
+						stage = 6;
+					}
+					else if (stage == 6 && dialog.Text.EndsWith("[EditMode_Edit]"))
+					{
+						ProgramDomain.AnswerNextDialog("OK", form => { ProgramDomain.Record("message", MainWindowTests.Texts(form)); stage = 7; });
+						ProgramDomain.Click(dialog, "Save");
+					}
+					else if (stage == 7 && ProgramDomain.VisibleForms().Length == 2 && ProgramDomain.ClickButton("Cancel"))
+						stage = 8;
+					else if (stage == 8 && DialogEnded)
+					{
+						ProgramDomain.Record("names", string.Join(", ", ProgramDomain.Column(grid, "Name")));
+						MainWindowTests.MainWindow().Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("True ", program.Recorded<string>("locked"));
+				Assert.Equal("refused", program.Recorded<string>("listDelete"));
+				Assert.Contains("Name: PropertyShouldBeNotEmpty", program.Recorded<string>("message"));
+				Assert.Equal("Prepare the report, Review the budget, Keep the server running", program.Recorded<string>("names"));
+			}
+		}
+	}
+}
