@@ -90,6 +90,8 @@ namespace Allalio.Bf.Client.Mvc
         View_PopupMenuShowing = 84,
         WindowClosed = 85,
         WindowClosing = 86,
+        /// <summary>Before a view's data is read again or saved: the edits of its rows are collected.</summary>
+        PrepareDataUpdate = 1010,
         ActionEdit_CanDelete = CanDelete,
         Activate = ViewActivate,
         ActivateView = ViewActivate,
@@ -167,7 +169,6 @@ namespace Allalio.Bf.Client.Mvc
         OnViewMouseDoubleClick = MouseDoubleClick,
         OnViewProcessKey = ProcessKey,
         OpenCustomDeleteMessage = DoCustomDeleteMessage,
-        PrepareDataUpdate = ViewDataUpdateStart,
         ProcessDblClick = MouseDoubleClick,
         Refreshing = RefreshingDataSource,
         SettingsLoaded = ViewSettingsLoaded,

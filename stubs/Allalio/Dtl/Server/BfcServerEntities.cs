@@ -515,7 +515,8 @@ namespace Allalio.Bf.Client.Connection
 			var name = entity == null ? create.EntityName : (string)entity.Attribute("Name");
 			var entityId = create.EntityId == Guid.Empty ? Guid.NewGuid() : create.EntityId;
 			if (EntityRecords(content, entityId).Any()) throw new BfdServerException("ObjectAlreadyExists", entityId);
-			var record = NewRecord(content, name, entityId, Guid.NewGuid());
+			// the root item of an entity has the entity's id
+			var record = NewRecord(content, name, entityId, entityId);
 			if (create.SourceId != Guid.Empty)
 			{
 				var source = EntityRecords(content, create.SourceId).FirstOrDefault();
@@ -582,7 +583,7 @@ namespace Allalio.Bf.Client.Connection
 			for (var i = 0; i < fill.Count; i++)
 			{
 				var entityId = Guid.NewGuid();
-				var record = NewRecord(content, (string)entity.Attribute("Name"), entityId, Guid.NewGuid());
+				var record = NewRecord(content, (string)entity.Attribute("Name"), entityId, entityId);
 				foreach (var field in entity.Elements("Field").Where(f => f.Attribute("Reference") == null))
 				{
 					var name = (string)field.Attribute("Name");

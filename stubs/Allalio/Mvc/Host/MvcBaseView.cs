@@ -184,6 +184,7 @@ namespace Allalio.Bf.Client.Mvc.Host
 
         private void DoRefreshData(bool first)
         {
+            Publish(MvcEventKeys.PrepareDataUpdate, EventArgs.Empty);
             Publish(MvcEventKeys.ViewDataUpdateStart, EventArgs.Empty);
             AddItemFields();
             Publish(MvcEventKeys.ViewDataRefreshing, EventArgs.Empty);

@@ -17,7 +17,10 @@ using Ninject.Core;
 
 namespace Allalio.Bf.Client.Mvc.Controllers.AdditionalView
 {
-    /// <summary>Asks the server for the user's permissions again.</summary>
+    /// <summary>
+    /// Asks the server for the user's permissions again; the controllers of the main view hear that the permissions are
+    /// known when the view first shows (activated) and after each refresh (changed, updated).
+    /// </summary>
     [MvcController]
     public class BfcPermissionsUpdateRequestActionConttroller : MvcBaseController
     {
@@ -30,7 +33,22 @@ namespace Allalio.Bf.Client.Mvc.Controllers.AdditionalView
         public override void Initialize()
         {
             base.Initialize();
-            SetupSimpleAction(ActionRefreshPermissions, (s, e) => ViewUpdatingStrategy.Update(View));
+            SetupSimpleAction(ActionRefreshPermissions, (s, e) =>
+            {
+                Publish(false);
+                ViewUpdatingStrategy.Update(View);
+            });
+            MvcControllerEvents.Subscribe<MvcFirstEventEventArgs>(this, MvcEventKeys.ViewActivate, (s, e) => { if (e.FirstEvent) Publish(true); });
+        }
+
+        void Publish(bool activate)
+        {
+            var view = (Allalio.Bf.Client.Mvc.Host.MvcBaseView)View;
+            view.Publish(BfcPermissionUpdateEventKind.ClearCacheOnly, new Allalio.Bf.Configuration.Permissions2.BfcPermissionsChangedEventArgs(activate));
+            view.Publish(BfcPermissionUpdateEventKind.PermissionsChanged, EventArgs.Empty);
+            if (activate) return;
+            view.Publish(BfcPermissionUpdateEventKind.PermissionsUpdated, EventArgs.Empty);
+            view.Publish(BfcPermissionUpdateEventKind.AppPermissionsUpdated, EventArgs.Empty);
         }
 
         class Checker : IChecker

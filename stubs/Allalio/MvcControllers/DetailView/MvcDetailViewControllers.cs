@@ -504,6 +504,9 @@ namespace Allalio.Bf.Client.Mvc.Controllers.DetailView
         {
             if (isInSaving || !DoSaving(continueEdit))
                 return false;
+            // the edits not sent yet go first
+            var view = View as Allalio.Bf.Client.Mvc.Host.MvcBaseView;
+            if (view != null) view.Publish(MvcEventKeys.PrepareDataUpdate, EventArgs.Empty);
             isInSaving = true;
             try
             {
