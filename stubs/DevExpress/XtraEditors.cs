@@ -373,6 +373,12 @@ namespace DevExpress.XtraEditors
             return box;
         }
 
+        protected override void OnEnter(EventArgs e)
+        {
+            base.OnEnter(e);
+            UpdateInnerControl();
+        }
+
         void OnInnerTextChanged(TextBox box)
         {
             if (IsShowingValue) return;
@@ -389,7 +395,10 @@ namespace DevExpress.XtraEditors
 
         protected override void ShowValue(object value)
         {
-            var text = value == null || value is DBNull ? string.Empty : Properties.GetDisplayText(value);
+            // a null value shows the null text (greyed) while the editor has no focus
+            var nullText = (value == null || value is DBNull) && !ContainsFocus && InnerControl is TextBox ? Properties.NullText : string.Empty;
+            var text = value == null || value is DBNull ? nullText : Properties.GetDisplayText(value);
+            if (InnerControl is TextBox) InnerControl.ForeColor = nullText.Length > 0 ? System.Drawing.SystemColors.GrayText : System.Drawing.SystemColors.WindowText;
             var inner = InnerControl;
             if (inner is TextBoxBase || inner is ComboBox)
             {

@@ -176,5 +176,50 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("Prepare the report, Review the budget, Keep the server running", program.Recorded<string>("names"));
 			}
 		}
+
+		// CC2: two Tasks selected → Edit opens the multiple edit: fields where they differ show "DifferentValues"; a
+		// Folder chosen there is saved to both.
+		[Fact]
+		public void TwoTasksAreEditedAtOnce()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = Grid();
+					var dialog = Dialog();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null)
+					{
+						grid.CurrentCell = grid.Rows[0].Cells[0];
+						grid.Rows[1].Selected = true;
+						window.BeginInvoke((System.Action)ProgramDomain.Item(window, "Edit").PerformClick);
+						stage = 2;
+					}
+					else if (stage == 2 && dialog != null && Editor(dialog, "Name").Properties.NullText != "" && dialog.Text.StartsWith("MultipleEditOfEntity"))
+					{
+						ProgramDomain.Record("multiple", dialog.Text + ": " + string.Join(", ", new[] { "Name", "Date", "Folder", "Active" }.Select(i => i + " " + Editor(dialog, i).Properties.NullText)));
+						var folder = ProgramDomain.AllControls(Editor(dialog, "Folder")).OfType<ComboBox>().First();
+						folder.SelectedIndex = folder.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf("Projects");
+						ProgramDomain.ClickButton("OK");
+						stage = 3;
+					}
+					else if (stage == 3 && DialogEnded && ProgramDomain.Column(grid, "Folder")[0] == "Projects")
+					{
+						ProgramDomain.Record("folders", string.Join(", ", ProgramDomain.Column(grid, "Folder")));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("MultipleEditOfEntity - TSK-1,TSK-2: Name DifferentValues, Date DifferentValues, Folder DifferentValues, Active ", program.Recorded<string>("multiple"));
+				Assert.Equal("Projects, Projects, ", program.Recorded<string>("folders"));
+			}
+		}
 	}
 }

@@ -4,7 +4,8 @@
 // entities (<Entities><Entity Name Caption Start Row Table><Field Name Type Reference Default Required/></Entity></Entities>): each gets its
 // entity, item and table infos, a row interface made at run time (IBfBaseEntityItem, IDBfTitleSupport, the interfaces of
 // the fields Code, Active, SystemLock, Follow, one property per other field; a reference is a lookup value) and a grid
-// view (shown on the main form; Start="true" makes it the default start view) and a detail view of it, which show the
+// view (shown on the main form; Start="true" makes it the default start view), a detail view and a detail view editing
+// several rows at once of it, which show the
 // entity's fields (a reference field is edited by a lookup of the entity it names). An entity given a Row type (users)
 // has that row type and no views.
 using System;
@@ -114,7 +115,10 @@ namespace Allalio.Bf.Client.Connection
 			grid.AvailableForMainForm = true;
 			grid.DefaultStartView = (bool?)entity.Attribute("Start") ?? false;
 			var detail = builder.CreateView<ICfgDetailView>(rowType, BfViewKind.DetailView, BfViewNameBuilderRules.DetailName(rowType));
-			foreach (var view in new ICfgView[] { grid, detail })
+			var multiple = builder.CreateView<ICfgDetailView>(rowType, BfViewKind.DetailView, rowType.Name + ".MultipleEdit");
+			multiple.SetNodeValue("MultipleEdit", true);
+			grid.SetNodeValue("MultipleEditDetailViewName", multiple.ViewName);
+			foreach (var view in new ICfgView[] { grid, detail, multiple })
 			{
 				view.Caption = caption;
 				view.SetEntityItemInfo(item);

@@ -442,12 +442,14 @@ namespace Allalio.Bf.Client.Connection
 
 		BfdEntityInfo[] SetupEdit(BfcConnectionSession session, XElement content, BfdCommandSetupEditEntity setup)
 		{
-			// ActiveOnly only reads the edit state; the other modes start editing (locked for the session) where they may
-			var readOnly = setup.Mode == BfdEntityEditViewMode.ActiveOnly;
+			// ActiveOnly only reads the edit state, NewOnly tells which entities may be edited (Edit) without starting; the
+			// other modes start editing (locked for the session) where they may
+			var readOnly = setup.Mode == BfdEntityEditViewMode.ActiveOnly || setup.Mode == BfdEntityEditViewMode.NewOnly;
 			var infos = new List<BfdEntityInfo>();
 			foreach (var entityId in setup.EntityIds)
 			{
 				var info = Info(session, content, entityId, readOnly ? BfdEntityEditMode.Browse : BfdEntityEditMode.Self);
+				if (setup.Mode == BfdEntityEditViewMode.NewOnly && info.EditMode == BfdEntityEditMode.Browse && info.IsEntityEditable) info.EditMode = BfdEntityEditMode.Edit;
 				if (!readOnly && info.EditMode == BfdEntityEditMode.Self)
 				{
 					if (!entityLocks.ContainsKey(entityId))

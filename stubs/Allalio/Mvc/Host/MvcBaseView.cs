@@ -184,14 +184,14 @@ namespace Allalio.Bf.Client.Mvc.Host
 
         private void DoRefreshData(bool first)
         {
+            // the view shows its data source's list from the start, so that the controllers see the rows as they are filled
+            if (dataSource == null) BindProvidedDataSource();
             Publish(MvcEventKeys.PrepareDataUpdate, EventArgs.Empty);
             Publish(MvcEventKeys.ViewDataUpdateStart, EventArgs.Empty);
             AddItemFields();
             Publish(MvcEventKeys.ViewDataRefreshing, EventArgs.Empty);
             Publish(MvcEventKeys.PrepareUpdateDataSource, EventArgs.Empty);
             var cancel = new CancelEventArgs();
-            // the view shows its data source's list from the start, so that the controllers see the rows as they are filled
-            if (dataSource == null) BindProvidedDataSource();
             // the controllers queue their reads in one packet to the server, then fill the rows from the results
             Action queue = () =>
             {
@@ -276,8 +276,8 @@ namespace Allalio.Bf.Client.Mvc.Host
         public bool IsNormalView() { return !IsAdditional && !IsLookup; }
         public bool IsMainView() { return IsMain; }
         public bool IsNotInLayoutEditMode() { return true; }
-        public bool IsDetailViewSingleEdit() { return Kind == MvcViewKind.Detail; }
-        public bool IsDetailViewMultipleEdit() { return false; }
+        public bool IsDetailViewSingleEdit() { return Kind == MvcViewKind.Detail && !IsDetailViewMultipleEdit(); }
+        public bool IsDetailViewMultipleEdit() { return Kind == MvcViewKind.Detail && ViewInfo.IsDetailViewMultipleEdit(); }
         public bool IsVisible() { return control != null && control.Visible && !control.IsDisposed; }
         public bool IsActive() { return activated && IsVisible(); }
         public bool IsInLayoutEditMode() { return false; }

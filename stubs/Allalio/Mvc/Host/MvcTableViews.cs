@@ -534,7 +534,21 @@ namespace Allalio.Bf.Client.Mvc.Host
             }
         }
 
+        private BindingSource binding;
+
         public dynamic DataRow { get { return Row; } }
+
+        /// <summary>A list given as the data source is shown through a binding source (its current row is the edited one).</summary>
+        public override void SetDataSource(object value)
+        {
+            var list = value as IList;
+            if (list != null && !(list is BindingSource))
+            {
+                if (binding == null || binding.DataSource != list) binding = new BindingSource { DataSource = list };
+                value = binding;
+            }
+            base.SetDataSource(value);
+        }
         /// <summary>The edited data object.</summary>
         public object Row { get { var raw = RawDataSource; var list = raw as IList; return list != null ? (list.Count > 0 ? list[0] : null) : raw; } }
         public IEnumerable<IMvcBaseView> SubViews { get { return subViews; } }
@@ -583,14 +597,23 @@ namespace Allalio.Bf.Client.Mvc.Host
             return e == null ? null : e.Properties;
         }
 
+        /// <summary>Adds a button tagged tag to the item's editor (once; the button defined before is returned again).</summary>
         public EditorButton DefineEditorButton(ICfgRepositoryItem item, string tag, ButtonPredefines kind, Action<EditorButton> init, Action<BaseEdit, ICfgRepositoryItem> click)
         {
+            var defined = buttons.FirstOrDefault(b => b.Item1 != null && item != null && b.Item1.Name == item.Name && Equals(b.Item2.Tag, tag));
+            if (defined != null) return defined.Item2;
             var button = new EditorButton(kind) { Tag = tag };
             if (init != null) init(button);
             buttons.Add(Tuple.Create(item, button, click));
-            if (Row != null) BuildEditors();
+            // an editor with buttons gets it at once; another one is made again (once more when the editors are being announced)
+            var buttonEdit = FindEditor(item == null ? null : item.Name) as ButtonEdit;
+            if (buttonEdit != null) AddButton(buttonEdit, buttons.Last());
+            else if (announcing) rebuild = true;
+            else if (Row != null) BuildEditors();
             return button;
         }
+
+        private bool announcing, rebuild;
 
         /// <summary>One label and one editor per browsable property of the data row, bound to it.</summary>
         public void BuildEditors()
@@ -623,7 +646,12 @@ namespace Allalio.Bf.Client.Mvc.Host
             panel.Controls.Add(layout);
             panel.ResumeLayout();
             ApplyControlBindings();
-            Publish(MvcEventKeys.View_ControlsCreated, EventArgs.Empty);
+            announcing = true;
+            try { Publish(MvcEventKeys.View_ControlsCreated, EventArgs.Empty); }
+            finally { announcing = false; }
+            if (!rebuild) return;
+            rebuild = false;
+            BuildEditors();
         }
 
         /// <summary>Sets the editor properties the controllers' control bindings name (ReadOnly, PasswordChar, Visible, DataSource ...).</summary>
@@ -639,8 +667,13 @@ namespace Allalio.Bf.Client.Mvc.Host
                     var editor = FindEditor(b.ControlName);
                     if (editor == null) continue;
                     object target = editor;
-                    var property = editor.GetType().GetProperty(b.ControlProperty ?? string.Empty);
-                    if (property == null || !property.CanWrite)
+                    // a property path (Properties.NullText) is followed from the editor
+                    var path = (b.ControlProperty ?? string.Empty).Split('.');
+                    for (var i = 0; i < path.Length - 1 && target != null; i++)
+                        target = PropertyOf(target, path[i]) == null ? null : PropertyOf(target, path[i]).GetValue(target, null);
+                    if (target == null) continue;
+                    var property = PropertyOf(target, path.Last());
+                    if ((property == null || !property.CanWrite) && path.Length == 1)
                     {
                         target = editor.Properties;
                         property = editor.Properties.GetType().GetProperty(b.ControlProperty ?? string.Empty);
@@ -656,6 +689,24 @@ namespace Allalio.Bf.Client.Mvc.Host
                     catch (Exception ex) { System.Diagnostics.Trace.WriteLine(ex.Message); }
                 }
             }
+        }
+
+        private static void AddButton(ButtonEdit editor, Tuple<ICfgRepositoryItem, EditorButton, Action<BaseEdit, ICfgRepositoryItem>> button)
+        {
+            if (editor == null) return;
+            editor.Properties.Buttons.Add(button.Item2);
+            editor.ButtonClick += (o, e) => { if (e.Button == button.Item2 && button.Item3 != null) button.Item3(editor, button.Item1); };
+        }
+
+        /// <summary>The public property of the name, the most derived one (editors hide their Properties with their own kind).</summary>
+        private static System.Reflection.PropertyInfo PropertyOf(object target, string name)
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+            {
+                var property = type.GetProperty(name, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly);
+                if (property != null) return property;
+            }
+            return null;
         }
 
         private static BaseEdit CreateEditor(PropertyDescriptor p, object row, List<Tuple<ICfgRepositoryItem, EditorButton, Action<BaseEdit, ICfgRepositoryItem>>> extraButtons)
@@ -675,19 +726,13 @@ namespace Allalio.Bf.Client.Mvc.Host
             {
                 if (extraButtons.Count > 0)
                 {
-                    var buttonEdit = new ButtonEdit();
-                    buttonEdit.Properties.Buttons.Clear();
-                    foreach (var b in extraButtons) buttonEdit.Properties.Buttons.Add(b.Item2);
-                    buttonEdit.ButtonClick += (o, e) =>
-                    {
-                        var def = extraButtons.FirstOrDefault(b => b.Item2 == e.Button);
-                        if (def != null && def.Item3 != null) def.Item3(buttonEdit, def.Item1);
-                    };
-                    editor = buttonEdit;
+                    editor = new ButtonEdit();
+                    ((ButtonEdit)editor).Properties.Buttons.Clear();
                 }
                 else editor = new TextEdit();
             }
             else return null;
+            foreach (var b in extraButtons) AddButton(editor as ButtonEdit, b);
             editor.Properties.ReadOnly = p.IsReadOnly;
             try
             {

@@ -102,10 +102,14 @@ namespace Allalio.Bf.Client.Mvc.Views.TreeView
         private void DoAddOrEdit(MvcEditActionKind kind)
         {
             var focused = kind == MvcEditActionKind.AddNew ? null : Table.GetFocusedDataObject();
-            var detail = GetDefaultDetailViewInfo(kind, focused, Table.GetSelectedDataObjects());
+            var selected = Table.GetSelectedDataObjects();
+            var detail = GetDefaultDetailViewInfo(kind, focused, selected);
             if (detail == null) return;
-            Action<IMvcBaseView> initialize = kind == MvcEditActionKind.AddNew ? (Action<IMvcBaseView>)InitializeDetailView
-                : v => v.InputParameters().ProcessParameter<Allalio.Bf.Client.Mvc.Controllers.Parameters.IMvcViewInputDetailInitialStateParameter>(i => i.InitialState = MvcDetailViewState.View);
+            Action<IMvcBaseView> initialize = kind == MvcEditActionKind.AddNew ? (Action<IMvcBaseView>)InitializeDetailView : v =>
+            {
+                v.InputParameters().ProcessParameter<Allalio.Bf.Client.Mvc.Controllers.Parameters.IMvcViewInputDetailInitialStateParameter>(i => i.InitialState = MvcDetailViewState.View);
+                v.InputParameters().ProcessParameter<Allalio.Bf.Client.Mvc.Controllers.Parameters.IMvcViewInputFocusedSelectedParameter>(i => i.SelectedObjects = selected);
+            };
             if (ViewCreatingStrategy.ShowModalView(View, detail, kind, false, null, focused, null, null, initialize))
                 ViewUpdatingStrategy.Update(View);
         }

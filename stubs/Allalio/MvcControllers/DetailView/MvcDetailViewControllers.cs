@@ -156,23 +156,34 @@ namespace Allalio.Bf.Client.Mvc.Controllers.DetailView
         }
 
         /// <summary>
-        /// Selects the given fields of the rows the view edits (its selected objects) from the table of T and hands the
+        /// Selects the given fields of the rows the view edits (its selected objects) from the table of T (the view's table for
+        /// a row type of the view's entity) and hands the
         /// result to onResult: at most top rows (0 for all), only distinct ones when distinct is set.
         /// </summary>
         protected void SimpleSelectData<T>(Func<MvcSelectFields<T>, MvcSelectFields<T>> fields, Action<BfdSelectQueryResult> onResult, int top, bool distinct, string itemName = null)
         {
             var columns = fields(new MvcSelectFields<T>()).Fields;
             var ids = EditedIds();
-            var cmd = new BfdCommandSelectQuery(AllalioMetaNameAttribute.GetMetaName(typeof(T)), columns, new InOperator("Id", ids))
+            // rows of the view's own entity are read from its table
+            var rowType = View.ViewInfo.RowType();
+            var table = rowType != null && typeof(T).IsAssignableFrom(rowType) && View.ViewInfo.IsEntityItemDefined() ? View.ViewInfo.EntityItemInfo().TableInfo.MetaName : AllalioMetaNameAttribute.GetMetaName(typeof(T));
+            var cmd = new BfdCommandSelectQuery(table, columns, new InOperator("Id", ids))
             {
                 Distinct = distinct,
                 TopReturnedRecords = top > 0 ? top : -1,
                 Tag = itemName,
             };
+            // without a handler the result sets up the view's item of the field the default way (DefaultSetupItem of the
+            // controller, as the multiple-edit processors have it)
+            var setup = onResult != null ? null : GetType().GetMethod("DefaultSetupItem", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic,
+                null, new[] { typeof(string), typeof(BfdSelectQueryResult), typeof(int) }, null);
             Scope.Get<IBfcConnection>().AddCommand(cmd, r =>
             {
                 if (onResult != null)
                     onResult(r as BfdSelectQueryResult);
+                else if (setup != null)
+                    foreach (var field in columns)
+                        setup.Invoke(this, new object[] { itemName ?? field.Name, r, columns.ToList().IndexOf(field) });
             });
         }
 
@@ -455,7 +466,7 @@ namespace Allalio.Bf.Client.Mvc.Controllers.DetailView
                 return true;
             row.Validate(GetString);
             // an entity's required fields (items that allow no empty value) need one
-            if (View.ViewInfo.IsEntityItemDefined())
+            if (View.ViewInfo.IsEntityItemDefined() && View.ViewInfo.IsDetailViewSingleEdit())
                 foreach (var item in View.ViewInfo.Items().Items().Where(i => !i.Hidden && !i.AllowNull && !i.ReadOnly))
                 {
                     var value = row.Get(item.Name, false);
