@@ -109,7 +109,7 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("Task [EditMode_Edit]", program.Recorded<string>("edited"));
 				Assert.Equal("Review the budget", program.Recorded<string>("cancelled"));
 				Assert.Contains("STR_DoYouWantToDeleteThisEntity Review the budget", program.Recorded<string>("question"));
-				Assert.Equal("TSK-1, TSK-3", program.Recorded<string>("codes"));
+				Assert.Equal("TSK1, TSK3", program.Recorded<string>("codes"));
 			}
 		}
 
@@ -217,8 +217,41 @@ namespace AllalioBf.Tests.Client
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
-				Assert.Equal("MultipleEditOfEntity - TSK-1,TSK-2: Name DifferentValues, Date DifferentValues, Folder DifferentValues, Active ", program.Recorded<string>("multiple"));
+				Assert.Equal("MultipleEditOfEntity - TSK1,TSK2: Name DifferentValues, Date DifferentValues, Folder DifferentValues, Active ", program.Recorded<string>("multiple"));
 				Assert.Equal("Projects, Projects, ", program.Recorded<string>("folders"));
+			}
+		}
+
+		// CC3: a Task opened by itself (here from the start url) finds itself in its list: Find It, and once its window is
+		// closed the list has the Task focused.
+		[Fact]
+		public void FindItFocusesTheTaskInItsList()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", LogOnArguments.Concat(new[] { "/url:centriqs://viewentity/TSK2" }).ToArray(), () =>
+				{
+					var grid = Grid();
+					var dialog = Dialog();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && dialog != null && Editor(dialog, "Name").Text == "Review the budget" && ProgramDomain.Click(dialog, "STR_FindItIn"))
+					{
+						ProgramDomain.ClickButton("Cancel");
+						stage = 2;
+					}
+					else if (stage == 2 && DialogEnded && grid != null && grid.CurrentCell.RowIndex == 1)
+					{
+						ProgramDomain.Record("focused", ProgramDomain.Column(grid, "Code")[grid.CurrentCell.RowIndex]);
+						MainWindowTests.MainWindow().Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("TSK2", program.Recorded<string>("focused"));
 			}
 		}
 	}

@@ -49,9 +49,9 @@ namespace AllalioBf.Tests.Client
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
-				Assert.Equal("Task [EditMode_New] TSK-4", program.Recorded<string>("created"));
+				Assert.Equal("Task [EditMode_New] TSK4", program.Recorded<string>("created"));
 				Assert.Contains("Name: PropertyShouldBeNotEmpty", program.Recorded<string>("message"));
-				Assert.Equal("TSK-4 Write the plan", program.Recorded<string>("focused"));
+				Assert.Equal("TSK4 Write the plan", program.Recorded<string>("focused"));
 			}
 		}
 	}

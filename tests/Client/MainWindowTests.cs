@@ -30,7 +30,7 @@ namespace AllalioBf.Tests.Client
 				Assert.Contains("InvalidUserNameOrPassword", program.Recorded<string>("logOnError"));
 				Assert.Contains("ItIsTrialVersion 29", program.Recorded<string>("trial"));
 				Assert.Equal("IDBfTask.Grid", program.Recorded<string>("view"));
-				Assert.Equal("TSK-1, TSK-2, TSK-3", program.Recorded<string>("codes"));
+				Assert.Equal("TSK1, TSK2, TSK3", program.Recorded<string>("codes"));
 				Assert.Equal("ApplicationMenu General PageHeaderItems QuickItems", program.Recorded<string>("menus"));
 				// the view's own actions are there; those of controllers not attached to a task list are not
 				Assert.Contains("Refresh", program.Recorded<string>("generalItems"));

@@ -536,9 +536,10 @@ namespace Allalio.Bf.Client.Connection
 		static string NextCode(XElement content, XElement entity, string name)
 		{
 			var prefix = entity == null ? name.ToUpperInvariant() : ((string)entity.Attribute("CodePrefix") ?? name.ToUpperInvariant());
-			var numbers = Records(content).Select(r => Value(r, "Code") as string).Where(c => c != null && c.StartsWith(prefix + "-", StringComparison.Ordinal))
-				.Select(c => { int n; return int.TryParse(c.Substring(prefix.Length + 1), out n) ? n : 0; });
-			return prefix + "-" + (numbers.DefaultIfEmpty(0).Max() + 1);
+			// codes are the prefix and a number (the form the entity urls take)
+			var numbers = Records(content).Select(r => Value(r, "Code") as string).Where(c => c != null && c.StartsWith(prefix, StringComparison.Ordinal))
+				.Select(c => { int n; return int.TryParse(c.Substring(prefix.Length), out n) ? n : 0; });
+			return prefix + (numbers.DefaultIfEmpty(0).Max() + 1);
 		}
 
 		void AddHistory(XElement content, BfcAuthUserInfo user, Guid entityId, BfdHystoryActionKind kind, string comment, Dictionary<string, string> changes)
