@@ -870,6 +870,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 }
                 catch (Exception) { return; }
             }
+            if (Equals(pd.GetValue(row), value)) return;
             pd.SetValue(row, value);
             RaiseCellValueChanged(new CellValueChangedEventArgs(rowHandle, column, value));
             RefreshRow(rowHandle);

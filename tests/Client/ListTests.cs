@@ -1,4 +1,8 @@
+using System;
+using System.Drawing;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Xunit;
 
 namespace AllalioBf.Tests.Client
@@ -6,6 +10,47 @@ namespace AllalioBf.Tests.Client
 	public class ListTests
 	{
 		private static int stage;
+		private const BindingFlags Protected = BindingFlags.NonPublic | BindingFlags.Instance;
+
+		private static int ColumnIndex(DataGridView grid, string header)
+		{
+			return grid.Columns.Cast<DataGridViewColumn>().First(i => i.HeaderText == header && i.Visible).Index;
+		}
+
+		/// <summary>Clicks the cell once the step has returned.</summary>
+		internal static void ClickCell(DataGridView grid, int row, string header)
+		{
+			var cell = grid.GetCellDisplayRectangle(ColumnIndex(grid, header), row, false);
+			grid.CurrentCell = grid[ColumnIndex(grid, header), row];
+			grid.BeginInvoke((Action)(() => typeof(Control).GetMethod("OnMouseClick", Protected).Invoke(grid,
+				new object[] { new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0) })));
+		}
+
+		/// <summary>Types the value into the cell and leaves it, once the step has returned.</summary>
+		private static void EditCell(DataGridView grid, int row, string header, string value)
+		{
+			grid.BeginInvoke((Action)(() =>
+			{
+				grid.CurrentCell = grid[ColumnIndex(grid, header), row];
+				grid.BeginEdit(true);
+				grid.EditingControl.Text = value;
+				grid.EndEdit();
+			}));
+		}
+
+		/// <summary>Presses the keys in the window (its shortcuts), once the step has returned.</summary>
+		private static void PressKeys(Form form, Keys keys)
+		{
+			form.BeginInvoke((Action)(() => typeof(Form).GetMethod("ProcessCmdKey", Protected).Invoke(form, new object[] { new Message(), keys })));
+		}
+
+		/// <summary>The text colour the grid gives the cell.</summary>
+		private static Color ForeColor(DataGridView grid, int row, string header)
+		{
+			var args = new DataGridViewCellFormattingEventArgs(ColumnIndex(grid, header), row, grid[ColumnIndex(grid, header), row].Value, typeof(string), new DataGridViewCellStyle());
+			typeof(DataGridView).GetMethod("OnCellFormatting", Protected).Invoke(grid, new object[] { args });
+			return args.CellStyle.ForeColor;
+		}
 
 		// CC31: Create → Task opens a new Task ([EditMode_New], the next code); OK without its required name is refused,
 		// with a name it saves the Task, which the list shows focused.
@@ -52,6 +97,93 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("Task [EditMode_New] TSK4", program.Recorded<string>("created"));
 				Assert.Contains("Name: PropertyShouldBeNotEmpty", program.Recorded<string>("message"));
 				Assert.Equal("TSK4 Write the plan", program.Recorded<string>("focused"));
+			}
+		}
+
+		// CC33: a click on a Task's active-flag box makes it inactive: its row is greyed, and the flag is read back from
+		// the server.
+		[Fact]
+		public void TheActiveFlagGreysATaskAndIsSaved()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null)
+					{
+						ProgramDomain.Record("before", ForeColor(grid, 1, "Name").Name);
+						ClickCell(grid, 1, "Active");
+						stage = 2;
+					}
+					else if (stage == 2 && ProgramDomain.Column(grid, "Active")[1] == "False" && ProgramDomain.Click(window, "Refresh"))
+						stage = 3;
+					else if (stage == 3)
+					{
+						ProgramDomain.Record("after", ProgramDomain.Column(grid, "Active")[1] + " " + ForeColor(grid, 1, "Name").Name + " " + ForeColor(grid, 0, "Name").Name);
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("0", program.Recorded<string>("before"));
+				Assert.Equal("False GrayText 0", program.Recorded<string>("after"));
+			}
+		}
+
+		// CC34: in inline edit mode a Task's name is edited in its cell and saved; the system-locked Task refuses it with
+		// the server's message; Del asks, then deletes the focused Task.
+		[Fact]
+		public void TasksAreEditedInTheirCellsAndDeletedByDel()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && ProgramDomain.Click(window, "InplaceEdit"))
+					{
+						EditCell(grid, 1, "Name", "Budget review");
+						stage = 2;
+					}
+					else if (stage == 2 && ProgramDomain.Column(grid, "Name")[1] == "Budget review" && ProgramDomain.Click(window, "Refresh"))
+					{
+						ProgramDomain.Record("edited", ProgramDomain.Column(grid, "Name")[1]);
+						ProgramDomain.AnswerNextDialog("OK", form => { ProgramDomain.Record("refused", MainWindowTests.Texts(form)); stage = 4; });
+						EditCell(grid, 2, "Name", "Stop the server");
+						stage = 3;
+					}
+					else if (stage == 4 && ProgramDomain.VisibleForms().Length == 1 && ProgramDomain.Column(grid, "Name")[2] == "Keep the server running")
+					{
+						grid.CurrentCell = grid[0, 1];
+						ProgramDomain.AnswerNextDialog("Yes", form => ProgramDomain.Record("question", MainWindowTests.Texts(form)));
+						PressKeys(window, Keys.Delete);
+						stage = 5;
+					}
+					else if (stage == 5 && grid.RowCount == 2)
+					{
+						ProgramDomain.Record("codes", string.Join(", ", ProgramDomain.Column(grid, "Code")));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("Budget review", program.Recorded<string>("edited"));
+				Assert.Contains("ObjectIsLockedBySystem", program.Recorded<string>("refused"));
+				Assert.Contains("DoYouWantToDeleteEntity", program.Recorded<string>("question"));
+				Assert.Equal("TSK1, TSK3", program.Recorded<string>("codes"));
 			}
 		}
 	}

@@ -121,7 +121,21 @@ namespace Allalio.Bf.Client.Mvc.Host
         internal void CreateControllers(Action<IMvcBaseView> onCreateControllers)
         {
             ViewState = Allalio.Bf.Client.Mvc.Controllers.MvcViewState.Creating;
-            var types = MvcControllerFactory.ControllerTypes.Where(t => MvcControllerFactory.Accepts(t, this, Template)).ToList();
+            AddControllers(MvcControllerFactory.ControllerTypes.Where(t => MvcControllerFactory.Accepts(t, this, Template)).ToList(), onCreateControllers);
+            IsInitialized = true;
+            ViewState = Allalio.Bf.Client.Mvc.Controllers.MvcViewState.ReadyForUse;
+            Publish(MvcEventKeys.ViewInitialized, EventArgs.Empty);
+        }
+
+        /// <summary>Attaches the controllers attached only on request (Manual) that implement T and whose checker accepts the view.</summary>
+        public void AttachManualControllers<T>()
+        {
+            AddControllers(MvcControllerFactory.ControllerTypes.Where(t => typeof(T).IsAssignableFrom(t) && (MvcControllerFactory.FlagsOf(t) & MvcControllerFlags.Manual) != 0
+                && controllers.All(c => c.GetType() != t) && (MvcControllerFactory.CheckerOf(t) == null || MvcControllerFactory.CheckerOf(t).IsAttachableToView(this, Template))).ToList(), null);
+        }
+
+        private void AddControllers(List<Type> types, Action<IMvcBaseView> onCreateControllers)
+        {
             var created = new List<object>();
             foreach (var type in types)
             {
@@ -152,9 +166,6 @@ namespace Allalio.Bf.Client.Mvc.Host
                 try { bc.Initialize(); }
                 catch (Exception ex) { Trace.WriteLine("Initialize of " + c.GetType().FullName + " failed: " + ex); }
             }
-            IsInitialized = true;
-            ViewState = Allalio.Bf.Client.Mvc.Controllers.MvcViewState.ReadyForUse;
-            Publish(MvcEventKeys.ViewInitialized, EventArgs.Empty);
         }
 
         /// <summary>Tells the controllers the view became active (first time: FirstEvent set) and refreshes its data.</summary>

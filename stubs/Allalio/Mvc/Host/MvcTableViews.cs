@@ -143,6 +143,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             gridView.OptionsSelection.MultiSelect = true;
             gridView.FocusedRowChanged += (o, e) => RaiseFocusChanged();
             gridView.RowCellStyle += (o, e) => Publish(MvcEventKeys.RowCellStyle, e);
+            gridView.CellValueChanged += (o, e) => EditCell(e);
+            grid.CellValuePushed += (o, e) => edited = gridView.GetRowCellValue(gridView.GetVisibleRowHandle(e.RowIndex), grid.Columns[e.ColumnIndex].Tag as DevExpress.XtraGrid.Columns.GridColumn);
             grid.SelectionChanged += (o, e) => Publish(MvcEventKeys.ViewSelectionChanged, EventArgs.Empty);
             grid.MouseClick += (o, e) => Publish(MvcEventKeys.MouseClick, e);
             grid.MouseDoubleClick += (o, e) => { if (IsItem(e.X, e.Y)) Publish(MvcEventKeys.MouseDoubleClick, e); };
@@ -173,6 +175,23 @@ namespace Allalio.Bf.Client.Mvc.Host
                 var laid = layout == null ? null : Allalio.Bf.CfgViewModel.Columns(layout).FirstOrDefault(i => i.ItemName == column.FieldName);
                 column.Visible = item != null && !item.Hidden && (laid == null || laid.VisibleIndex >= 0);
                 if (column.Visible && laid != null) column.VisibleIndex = laid.VisibleIndex;
+            }
+        }
+
+        private object edited;
+
+        /// <summary>A value edited in a cell is written by the view's data edit service; a refused one is taken back.</summary>
+        private void EditCell(DevExpress.XtraGrid.Views.Base.CellValueChangedEventArgs e)
+        {
+            var service = Controllers.OfType<Allalio.Bf.Client.Mvc.Controllers.NewDataSource.IMvcDataEditService>().FirstOrDefault();
+            if (service == null || e.Column == null) return;
+            var row = gridView.GetRow(e.RowHandle);
+            Action cancel = () => TypeDescriptor.GetProperties(row)[e.Column.FieldName].SetValue(row, edited);
+            try { service.DoEdit(row, new Dictionary<string, object> { { e.Column.FieldName, e.Value } }, cancel); }
+            catch (Exception ex)
+            {
+                ReportError(ex);
+                cancel();
             }
         }
 

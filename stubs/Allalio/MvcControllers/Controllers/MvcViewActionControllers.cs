@@ -555,10 +555,17 @@ namespace Allalio.Bf.Client.Mvc.Controllers.PivotGridView
     {
         [Inject, MvcAction("View", "InplaceEdit")] public MvcSimpleAction ActionInplaceEditMode { get; set; }
 
+        /// <summary>The mode lets the grid's cells be edited; the view's data edit service (attached then) writes each change.</summary>
         public override void Initialize()
         {
             base.Initialize();
-            SetupSimpleAction(ActionInplaceEditMode, (s, e) => UpdateActionCheck(s, !ActionInplaceEditMode.Checked));
+            SetupSimpleAction(ActionInplaceEditMode, (s, e) =>
+            {
+                UpdateActionCheck(s, !ActionInplaceEditMode.Checked);
+                var view = (Allalio.Bf.Client.Mvc.Host.MvcBaseView)View;
+                view.AttachManualControllers<Allalio.Bf.Client.Mvc.Controllers.NewDataSource.IMvcDataEditService>();
+                if (view.ControlGridView != null) view.ControlGridView.OptionsBehavior.Editable = ActionInplaceEditMode.Checked;
+            });
         }
 
         class Checker : IChecker
