@@ -9,7 +9,7 @@ namespace AllalioBf.Tests.Client
 {
 	public class ListTests
 	{
-		private static int stage;
+		private static int stage, firstPage;
 		private const BindingFlags Protected = BindingFlags.NonPublic | BindingFlags.Instance;
 
 		private static int ColumnIndex(DataGridView grid, string header)
@@ -66,9 +66,13 @@ namespace AllalioBf.Tests.Client
 					var dialog = DetailViewTests.Dialog();
 					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
 						stage = 1;
-					else if (stage == 1 && grid != null && ProgramDomain.Item(window, "Task") != null)
+					else if (stage == 1 && grid != null && ProgramDomain.Item(window, "Create") != null)
 					{
-						window.BeginInvoke((System.Action)ProgramDomain.Item(window, "Task").PerformClick);
+						// the Task of the Create menu (the Views menu lists a Task list too)
+						var create = (ToolStripDropDownItem)ProgramDomain.Item(window, "Create");
+						create.ShowDropDown();
+						create.HideDropDown();
+						window.BeginInvoke((System.Action)create.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "Task").PerformClick);
 						stage = 2;
 					}
 					else if (stage == 2 && dialog != null && DetailViewTests.Editor(dialog, "Code").Text != "")
@@ -184,6 +188,57 @@ namespace AllalioBf.Tests.Client
 				Assert.Contains("ObjectIsLockedBySystem", program.Recorded<string>("refused"));
 				Assert.Contains("DoYouWantToDeleteEntity", program.Recorded<string>("question"));
 				Assert.Equal("TSK1, TSK3", program.Recorded<string>("codes"));
+			}
+		}
+
+		// CC35, CC24: Add test entities (450) adds Tasks the list shows after Refresh; the server-mode list of Tasks reads
+		// them a page (400) at a time, the next page when the grid is scrolled to its end.
+		[Fact]
+		public void TestTasksAreAddedAndTheServerModeListPagesThroughThem()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null)
+					{
+						window.BeginInvoke((Action)ProgramDomain.Item(window, "Add test entities").PerformClick);
+						stage = 2;
+					}
+					else if (stage == 2 && ProgramDomain.ClickButton("Go", form => ProgramDomain.AllControls(form).OfType<DevExpress.XtraEditors.TextEdit>().First().Text = "450"))
+						stage = 3;
+					else if (stage == 3 && ProgramDomain.VisibleForms().Length == 1 && ProgramDomain.Click(window, "Refresh"))
+						stage = 4;
+					else if (stage == 4 && grid.RowCount == 453)
+					{
+						ProgramDomain.Record("list", grid.RowCount + " " + ProgramDomain.Column(grid, "Code")[452]);
+						window.BeginInvoke((Action)ProgramDomain.Item(window, "Task (ServerMode)").PerformClick);
+						stage = 5;
+					}
+					else if (stage == 5 && window.Text == "Task (ServerMode)" && grid.RowCount == 400)
+					{
+						firstPage = grid.RowCount;
+						grid.FirstDisplayedScrollingRowIndex = 399;
+						typeof(DataGridView).GetMethod("OnScroll", Protected).Invoke(grid, new object[] { new ScrollEventArgs(ScrollEventType.LargeIncrement, 399, ScrollOrientation.VerticalScroll) });
+						stage = 6;
+					}
+					else if (stage == 6 && grid.RowCount == 453)
+					{
+						ProgramDomain.Record("pages", firstPage + " " + grid.RowCount);
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("453 TSK453", program.Recorded<string>("list"));
+				Assert.Equal("400 453", program.Recorded<string>("pages"));
 			}
 		}
 	}

@@ -92,6 +92,8 @@ namespace Allalio.Bf.Client.Mvc
         WindowClosing = 86,
         /// <summary>Before a view's data is read again or saved: the edits of its rows are collected.</summary>
         PrepareDataUpdate = 1010,
+        /// <summary>A server-mode view's rows are read again by its list (in place of UpdateDataSource).</summary>
+        DataSourceMethodUpdateDataSource = 1011,
         ActionEdit_CanDelete = CanDelete,
         Activate = ViewActivate,
         ActivateView = ViewActivate,
@@ -102,7 +104,6 @@ namespace Allalio.Bf.Client.Mvc
         DataObjectTracking_PropertyChanged = DataObjectTrackingPropertyChanged,
         DataRefreshed = DataSourceUpdated,
         DataRefreshing = ViewDataRefreshing,
-        DataSourceMethodUpdateDataSource = UpdateDataSource,
         DataSourceRefreshing = RefreshingDataSource,
         DataUpdateDirect = ViewDataUpdateDirect,
         DataUpdateStart = ViewDataUpdateStart,

@@ -21,6 +21,21 @@ namespace Allalio.Components.Data
 			if (dataSource == null) throw new ArgumentNullException("dataSource");
 			var newest = DateTimeOffset.MinValue;
 			if (table == null) return newest;
+			// a binding list tells its viewers once, at the end
+			var binding = dataSource as BindingList<object>;
+			if (binding == null || !binding.RaiseListChangedEvents) return Merge(dataSource, table, idPropertyName, stampPropertyName, liteRefreshingMode, notClearDataSource);
+			binding.RaiseListChangedEvents = false;
+			try { return Merge(dataSource, table, idPropertyName, stampPropertyName, liteRefreshingMode, notClearDataSource); }
+			finally
+			{
+				binding.RaiseListChangedEvents = true;
+				binding.ResetBindings();
+			}
+		}
+
+		static DateTimeOffset Merge(IBindingList dataSource, AllalioDataTable table, string idPropertyName, string stampPropertyName, bool liteRefreshingMode, bool notClearDataSource)
+		{
+			var newest = DateTimeOffset.MinValue;
 			var columns = table.Columns.Select(c => c.Name).ToArray();
 			int idIndex = table.Columns.IndexOf(idPropertyName), stampIndex = table.Columns.IndexOf(stampPropertyName);
 			var items = new Dictionary<object, object>();

@@ -1,11 +1,11 @@
 // Stand-in for the maker's framework: loads a database's client views configuration from the application server
 // stand-in when a configuration's CurrentDatabaseId is set: the database's description and the views its
 // configuration declares (<Views><View Row="row interface full name" Kind="GridView|DetailView|..." /></Views>), and its
-// entities (<Entities><Entity Name Caption Start Row Table><Field Name Type Reference Default Required/></Entity></Entities>): each gets its
+// entities (<Entities><Entity Name Caption Start ServerMode Row Table><Field Name Type Reference Default Required/></Entity></Entities>): each gets its
 // entity, item and table infos, a row interface made at run time (IBfBaseEntityItem, IDBfTitleSupport, the interfaces of
 // the fields Code, Active, SystemLock, Follow, one property per other field; a reference is a lookup value) and a grid
 // view (shown on the main form; Start="true" makes it the default start view), a detail view and a detail view editing
-// several rows at once of it, which show the
+// several rows at once of it (ServerMode="true" adds a list reading its rows page by page), which show the
 // entity's fields (a reference field is edited by a lookup of the entity it names). An entity given a Row type (users)
 // has that row type and no views.
 using System;
@@ -118,9 +118,19 @@ namespace Allalio.Bf.Client.Connection
 			var multiple = builder.CreateView<ICfgDetailView>(rowType, BfViewKind.DetailView, rowType.Name + ".MultipleEdit");
 			multiple.SetNodeValue("MultipleEdit", true);
 			grid.SetNodeValue("MultipleEditDetailViewName", multiple.ViewName);
-			foreach (var view in new ICfgView[] { grid, detail, multiple })
+			var views = new List<ICfgView> { grid, detail, multiple };
+			// a list that reads its rows page by page from the server
+			if ((bool?)entity.Attribute("ServerMode") == true)
 			{
-				view.Caption = caption;
+				var server = builder.CreateView<ICfgGridView>(rowType, BfViewKind.GridView, rowType.Name + ".ServerGrid");
+				server.AvailableForMainForm = true;
+				server.SetNodeValue("ServerMode", true);
+				server.SetNodeValue("MultipleEditDetailViewName", multiple.ViewName);
+				views.Add(server);
+			}
+			foreach (var view in views)
+			{
+				view.Caption = view.IsGridViewServerMode() ? caption + " (ServerMode)" : caption;
 				view.SetEntityItemInfo(item);
 				view.SetNodeValue("TableMetaName", table.Name);
 				// the view shows the entity's fields, in their order; the other row properties are hidden
@@ -129,7 +139,7 @@ namespace Allalio.Bf.Client.Connection
 					var field = entity.Elements("Field").FirstOrDefault(f => (string)f.Attribute("Name") == viewItem.Name);
 					viewItem.Hidden = field == null;
 					viewItem.AllowNull = field == null || (bool?)field.Attribute("Required") != true;
-					if (view == grid) grid.CurrentTableLayout().Column(viewItem.Name).VisibleIndex = field == null ? -1 : field.ElementsBeforeSelf("Field").Count();
+					if (view is ICfgGridView) ((ICfgGridView)view).CurrentTableLayout().Column(viewItem.Name).VisibleIndex = field == null ? -1 : field.ElementsBeforeSelf("Field").Count();
 					if (field == null || field.Attribute("Reference") == null) continue;
 					viewItem.EditorName = "ImageComboLookupEditor";
 					viewItem.DataSourceName = (string)field.Attribute("Reference");

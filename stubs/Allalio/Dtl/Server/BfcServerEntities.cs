@@ -750,7 +750,10 @@ namespace Allalio.Bf.Client.Connection
 			// A field may read another property than its name (a column given a result name of its own).
 			var sourceNames = columns.Select((c, i) => c is BfdQueryField && ((BfdQueryField)c).ValueDataRequest is OperandProperty
 				? ((OperandProperty)((BfdQueryField)c).ValueDataRequest).PropertyName : columnNames[i]).ToList();
-			var projected = rows.Select(r => sourceNames.Select(n => n == null ? null : ClientValue(content, entity, n, IndexValue(r, names, n))).ToArray());
+			// the titles of the records a reference may refer to, read once
+			var titles = new Lazy<Dictionary<object, string>>(() => Records(content).Concat(UserRecords(selectDatabaseId))
+				.GroupBy(r => (object)(Guid)r.Attribute("Id")).ToDictionary(g => g.Key, g => Convert.ToString(Value(g.First(), "EntityItemTitle"))));
+			var projected = rows.Select(r => sourceNames.Select(n => n == null ? null : ClientValue(entity, n, IndexValue(r, names, n), titles)).ToArray());
 			if (distinct) projected = projected.Distinct(new ArrayComparer());
 			var list = projected.ToList();
 			var page = list.Skip(Math.Max(0, start));
@@ -760,13 +763,13 @@ namespace Allalio.Bf.Client.Connection
 		}
 
 		/// <summary>A value as the client reads it: a reference gives the referred record's id and title, an enum field its enum value.</summary>
-		object ClientValue(XElement content, XElement entity, string name, object value)
+		static object ClientValue(XElement entity, string name, object value, Lazy<Dictionary<object, string>> titles)
 		{
 			var field = entity == null || value == null ? null : entity.Elements("Field").FirstOrDefault(f => string.Equals((string)f.Attribute("Name"), name, StringComparison.OrdinalIgnoreCase));
 			if (field == null) return value;
 			if (field.Attribute("Reference") == null) return value is System.Enum ? (object)new AllalioEnumValue((System.Enum)value) : value;
-			var referred = Records(content).Concat(UserRecords(selectDatabaseId)).FirstOrDefault(r => Equals((Guid)r.Attribute("Id"), value));
-			return new AllalioLookupValue(value, referred == null ? null : Convert.ToString(Value(referred, "EntityItemTitle")));
+			string title;
+			return new AllalioLookupValue(value, titles.Value.TryGetValue(value, out title) ? title : null);
 		}
 
 		/// <summary>The users of a database (users.xml) as records of the User table.</summary>

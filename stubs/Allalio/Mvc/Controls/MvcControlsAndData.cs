@@ -132,6 +132,110 @@ namespace Allalio.Bf.Client.Mvc.DataSource
         public object GroupValue { get; private set; }
     }
 
+    /// <summary>
+    /// The list of a server-mode grid over the rows read so far (Data): it asks its controllers for the first rows when
+    /// its cache is reset and for the next ones (LoadMore, as the grid scrolls to the end) until fewer than asked came;
+    /// a sort of the grid asks for its cache again (SortData, SendUpdateCache).
+    /// </summary>
+    public class MvcListServerDataSource : IMvcListServerDataSource, IBindingList, ITypedList, Allalio.Components.DataObject.IAllalioBindingListWrapper
+    {
+        IBindingList data = new BindingList<object>();
+
+        public IBindingList Data
+        {
+            set
+            {
+                data.ListChanged -= OnListChanged;
+                data = value;
+                data.ListChanged += OnListChanged;
+            }
+        }
+
+        void OnListChanged(object sender, ListChangedEventArgs e) { if (ListChanged != null) ListChanged(this, e); }
+
+        public string PrimaryKeyFieldName { get; set; }
+        public bool InProcessing { get; set; }
+        public bool FetchedLessThanExpected { get; set; }
+        public IDictionary<ServerModeSummaryDescriptor, object> TotalSummary { get; private set; }
+        public IList<MvcSortDescription> Sorting { get; private set; }
+        public event EventHandler LoadDataSummeries;
+        public event EventHandler<ListServerEventArgs> LoadGroupChildren;
+        public event EventHandler<ListServerEventArgs> PreloadData;
+        public event EventHandler<ListServerEventArgs> SortData;
+        public event EventHandler<ListServerEventArgs> GroupData;
+        public event EventHandler OnGetGroupInfo;
+        public event EventHandler<ListServerEventArgs> SendUpdateCache;
+        public event ListChangedEventHandler ListChanged;
+
+        ListServerEventArgs Request { get { return new ListServerEventArgs(Sorting, null, null, null); } }
+
+        /// <summary>Forgets the rows read and asks for the first ones.</summary>
+        public void ResetCache()
+        {
+            data.Clear();
+            FetchedLessThanExpected = false;
+            InProcessing = false;
+            LoadMore();
+        }
+
+        /// <summary>Asks for the rows after those read, unless a request runs or the last rows came.</summary>
+        public void LoadMore()
+        {
+            if (InProcessing || FetchedLessThanExpected || PreloadData == null) return;
+            InProcessing = true;
+            PreloadData(this, Request);
+        }
+
+        /// <summary>Sorts by the property (descending when desc): the rows are asked for again in that order.</summary>
+        public void Sort(string propertyName, bool desc)
+        {
+            Sorting = new List<MvcSortDescription> { new MvcSortDescription(new OperandProperty(propertyName), desc) };
+            if (SortData != null) SortData(this, Request);
+            if (SendUpdateCache != null) SendUpdateCache(this, Request);
+        }
+
+        public void SetData(ITypedList table)
+        {
+            data.Clear();
+            foreach (var row in (IEnumerable)table) ((Allalio.Components.DataObject.AllalioBaseDataObject)data.AddNew()).CopyFrom(row);
+        }
+
+        public void SetTotalSummaryCache(IDictionary<ServerModeSummaryDescriptor, object> summaries) { TotalSummary = summaries; }
+
+        public object AddNew() { return data.AddNew(); }
+        public PropertyDescriptorCollection GetItemProperties(PropertyDescriptor[] listAccessors) { return ((ITypedList)data).GetItemProperties(listAccessors); }
+        public string GetListName(PropertyDescriptor[] listAccessors) { return ((ITypedList)data).GetListName(listAccessors); }
+        public object this[int index] { get { return data[index]; } set { data[index] = value; } }
+        public int Count { get { return data.Count; } }
+        public bool IsReadOnly { get { return data.IsReadOnly; } }
+        public bool IsFixedSize { get { return data.IsFixedSize; } }
+        public object SyncRoot { get { return data.SyncRoot; } }
+        public bool IsSynchronized { get { return false; } }
+        public bool AllowNew { get { return data.AllowNew; } }
+        public bool AllowEdit { get { return data.AllowEdit; } }
+        public bool AllowRemove { get { return data.AllowRemove; } }
+        public bool SupportsChangeNotification { get { return true; } }
+        public bool SupportsSearching { get { return false; } }
+        public bool SupportsSorting { get { return false; } }
+        public bool IsSorted { get { return false; } }
+        public PropertyDescriptor SortProperty { get { return null; } }
+        public ListSortDirection SortDirection { get { return ListSortDirection.Ascending; } }
+        public int Add(object value) { return data.Add(value); }
+        public bool Contains(object value) { return data.Contains(value); }
+        public void Clear() { data.Clear(); }
+        public int IndexOf(object value) { return data.IndexOf(value); }
+        public void Insert(int index, object value) { data.Insert(index, value); }
+        public void Remove(object value) { data.Remove(value); }
+        public void RemoveAt(int index) { data.RemoveAt(index); }
+        public void CopyTo(Array array, int index) { data.CopyTo(array, index); }
+        public IEnumerator GetEnumerator() { return data.GetEnumerator(); }
+        public void AddIndex(PropertyDescriptor property) { }
+        public void ApplySort(PropertyDescriptor property, ListSortDirection direction) { throw new NotSupportedException(); }
+        public int Find(PropertyDescriptor property, object key) { return -1; }
+        public void RemoveIndex(PropertyDescriptor property) { }
+        public void RemoveSort() { }
+    }
+
     /// <summary>The list of a server-mode grid: rows are requested from the controllers through the events.</summary>
     public interface IMvcListServerDataSource : IList
     {

@@ -207,7 +207,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             Action queue = () =>
             {
                 Publish(MvcEventKeys.RefreshingDataSource, cancel);
-                if (!cancel.Cancel) Publish(MvcEventKeys.UpdateDataSource, EventArgs.Empty);
+                if (!cancel.Cancel) Publish(ViewInfo != null && ViewInfo.IsGridViewServerMode() ? MvcEventKeys.DataSourceMethodUpdateDataSource : MvcEventKeys.UpdateDataSource, EventArgs.Empty);
             };
             var connection = Kernel != null && Kernel.HasBinding(typeof(Allalio.Bf.Client.Connection.IBfcConnection))
                 ? Kernel.Get<Allalio.Bf.Client.Connection.IBfcConnection>() : null;

@@ -20,6 +20,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             Bind<IMvcMessagingService>().To<MvcMessagingService>();
             Bind<IMvcTimerManager>().To<MvcTimerManager>();
             Bind<IMvcDataRefreshingStrategy>().To<MvcDataRefreshingStrategy>();
+            Bind<Allalio.Bf.Client.Mvc.DataSource.IMvcListServerDataSource>().To<Allalio.Bf.Client.Mvc.DataSource.MvcListServerDataSource>();
             Bind<IMvcNotifyIconService>().To<MvcNotifyIconService>();
             Bind<IMvcAutoSaveConfigurationService>().To<MvcAutoSaveConfigurationServiceNull>();
             Bind<IMvcEditorProvider>().To<MvcDefaultEditorProvider>();

@@ -144,6 +144,20 @@ namespace Allalio.Bf.Client.Mvc.Host
             gridView.FocusedRowChanged += (o, e) => RaiseFocusChanged();
             gridView.RowCellStyle += (o, e) => Publish(MvcEventKeys.RowCellStyle, e);
             gridView.CellValueChanged += (o, e) => EditCell(e);
+            // a server-mode list reads its next rows when the grid scrolls to its end, and sorts on the server
+            grid.Scroll += (o, e) =>
+            {
+                var list = DataSource as Allalio.Bf.Client.Mvc.DataSource.MvcListServerDataSource;
+                if (list != null && grid.FirstDisplayedScrollingRowIndex + grid.DisplayedRowCount(true) >= list.Count) list.LoadMore();
+            };
+            grid.ColumnHeaderMouseClick += (o, e) =>
+            {
+                var list = DataSource as Allalio.Bf.Client.Mvc.DataSource.MvcListServerDataSource;
+                var column = grid.Columns[e.ColumnIndex].Tag as DevExpress.XtraGrid.Columns.GridColumn;
+                if (list == null || column == null) return;
+                var sorted = list.Sorting == null ? null : list.Sorting.FirstOrDefault(i => ((DevExpress.Data.Filtering.OperandProperty)i.SortExpression).PropertyName == column.FieldName);
+                list.Sort(column.FieldName, sorted != null && !sorted.IsDesc);
+            };
             grid.CellValuePushed += (o, e) => edited = gridView.GetRowCellValue(gridView.GetVisibleRowHandle(e.RowIndex), grid.Columns[e.ColumnIndex].Tag as DevExpress.XtraGrid.Columns.GridColumn);
             grid.SelectionChanged += (o, e) => Publish(MvcEventKeys.ViewSelectionChanged, EventArgs.Empty);
             grid.MouseClick += (o, e) => Publish(MvcEventKeys.MouseClick, e);

@@ -152,17 +152,6 @@ namespace Allalio.Bf.Client.Mvc.Controllers.NewDataSource
             return (T)result;
         }
 
-        /// <summary>The server-mode list asks for its row cache to be sent again; the plain list holds every row, so nothing is cached.</summary>
-        protected void DataSource_SendUpdateCache(object sender, Allalio.Bf.Client.Mvc.DataSource.ListServerEventArgs e)
-        {
-        }
-
-        /// <summary>Sends a command to the application server through the view's connection; onResult gets its answer.</summary>
-        protected void AddCommand(IDtlCommand command, Action<object> onResult)
-        {
-            Scope.Get<IBfcConnection>().AddCommand(command, onResult);
-        }
-
         public AllalioDataObjectInfo GetDataObjectInfo()
         {
             return new AllalioDataObjectInfo(DataObjectType);
