@@ -122,7 +122,21 @@ namespace Allalio.Bf.Client.Mvc.Host
         internal void CreateControllers(Action<IMvcBaseView> onCreateControllers)
         {
             ViewState = Allalio.Bf.Client.Mvc.Controllers.MvcViewState.Creating;
-            var types = MvcControllerFactory.ControllerTypes.Where(t => MvcControllerFactory.Accepts(t, this, Template)).ToList();
+            AddControllers(MvcControllerFactory.ControllerTypes.Where(t => MvcControllerFactory.Accepts(t, this, Template)).ToList(), onCreateControllers);
+            IsInitialized = true;
+            ViewState = Allalio.Bf.Client.Mvc.Controllers.MvcViewState.ReadyForUse;
+            Publish(MvcEventKeys.ViewInitialized, EventArgs.Empty);
+        }
+
+        /// <summary>Attaches the controllers attached only on request (Manual) that implement T and whose checker accepts the view.</summary>
+        public void AttachManualControllers<T>()
+        {
+            AddControllers(MvcControllerFactory.ControllerTypes.Where(t => typeof(T).IsAssignableFrom(t) && (MvcControllerFactory.FlagsOf(t) & MvcControllerFlags.Manual) != 0
+                && controllers.All(c => c.GetType() != t) && (MvcControllerFactory.CheckerOf(t) == null || MvcControllerFactory.CheckerOf(t).IsAttachableToView(this, Template))).ToList(), null);
+        }
+
+        private void AddControllers(List<Type> types, Action<IMvcBaseView> onCreateControllers)
+        {
             var created = new List<object>();
             foreach (var type in types)
             {
@@ -153,9 +167,6 @@ namespace Allalio.Bf.Client.Mvc.Host
                 try { bc.Initialize(); }
                 catch (Exception ex) { Trace.WriteLine("Initialize of " + c.GetType().FullName + " failed: " + ex); }
             }
-            IsInitialized = true;
-            ViewState = Allalio.Bf.Client.Mvc.Controllers.MvcViewState.ReadyForUse;
-            Publish(MvcEventKeys.ViewInitialized, EventArgs.Empty);
         }
 
         /// <summary>Tells the controllers the view became active (first time: FirstEvent set) and refreshes its data.</summary>
@@ -185,6 +196,9 @@ namespace Allalio.Bf.Client.Mvc.Host
 
         private void DoRefreshData(bool first)
         {
+            // the view shows its data source's list from the start, so that the controllers see the rows as they are filled
+            if (dataSource == null) BindProvidedDataSource();
+            Publish(MvcEventKeys.PrepareDataUpdate, EventArgs.Empty);
             Publish(MvcEventKeys.ViewDataUpdateStart, EventArgs.Empty);
             AddItemFields();
             Publish(MvcEventKeys.ViewDataRefreshing, EventArgs.Empty);
@@ -194,7 +208,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             Action queue = () =>
             {
                 Publish(MvcEventKeys.RefreshingDataSource, cancel);
-                if (!cancel.Cancel) Publish(MvcEventKeys.UpdateDataSource, EventArgs.Empty);
+                if (!cancel.Cancel) Publish(ViewInfo != null && ViewInfo.IsGridViewServerMode() ? MvcEventKeys.DataSourceMethodUpdateDataSource : MvcEventKeys.UpdateDataSource, EventArgs.Empty);
             };
             var connection = Kernel != null && Kernel.HasBinding(typeof(Allalio.Bf.Client.Connection.IBfcConnection))
                 ? Kernel.Get<Allalio.Bf.Client.Connection.IBfcConnection>() : null;
@@ -240,7 +254,11 @@ namespace Allalio.Bf.Client.Mvc.Host
             try { data = provider.DataSource; }
             catch (Exception ex) { Trace.WriteLine(ex.ToString()); return; }
             if (!ReferenceEquals(data, dataSource)) SetDataSource(data);
-            else OnDataSourceChanged();
+            else
+            {
+                OnDataSourceChanged();
+                Publish(MvcEventKeys.DataSourceUpdated, EventArgs.Empty);
+            }
         }
 
         public T GetService<T>() where T : class { return FindService<T>(); }
@@ -270,8 +288,8 @@ namespace Allalio.Bf.Client.Mvc.Host
         public bool IsNormalView() { return !IsAdditional && !IsLookup; }
         public bool IsMainView() { return IsMain; }
         public bool IsNotInLayoutEditMode() { return true; }
-        public bool IsDetailViewSingleEdit() { return Kind == MvcViewKind.Detail; }
-        public bool IsDetailViewMultipleEdit() { return false; }
+        public bool IsDetailViewSingleEdit() { return Kind == MvcViewKind.Detail && !IsDetailViewMultipleEdit(); }
+        public bool IsDetailViewMultipleEdit() { return Kind == MvcViewKind.Detail && ViewInfo.IsDetailViewMultipleEdit(); }
         public bool IsVisible() { return control != null && control.Visible && !control.IsDisposed; }
         public bool IsActive() { return activated && IsVisible(); }
         public bool IsInLayoutEditMode() { return false; }

@@ -159,6 +159,22 @@ namespace Allalio.Bf.Client.Mvc.Host
             gridView.OptionsSelection.MultiSelect = true;
             gridView.FocusedRowChanged += (o, e) => RaiseFocusChanged();
             gridView.RowCellStyle += (o, e) => Publish(MvcEventKeys.RowCellStyle, e);
+            gridView.CellValueChanged += (o, e) => EditCell(e);
+            // a server-mode list reads its next rows when the grid scrolls to its end, and sorts on the server
+            grid.Scroll += (o, e) =>
+            {
+                var list = DataSource as Allalio.Bf.Client.Mvc.DataSource.MvcListServerDataSource;
+                if (list != null && grid.FirstDisplayedScrollingRowIndex + grid.DisplayedRowCount(true) >= list.Count) list.LoadMore();
+            };
+            grid.ColumnHeaderMouseClick += (o, e) =>
+            {
+                var list = DataSource as Allalio.Bf.Client.Mvc.DataSource.MvcListServerDataSource;
+                var column = grid.Columns[e.ColumnIndex].Tag as DevExpress.XtraGrid.Columns.GridColumn;
+                if (list == null || column == null) return;
+                var sorted = list.Sorting == null ? null : list.Sorting.FirstOrDefault(i => ((DevExpress.Data.Filtering.OperandProperty)i.SortExpression).PropertyName == column.FieldName);
+                list.Sort(column.FieldName, sorted != null && !sorted.IsDesc);
+            };
+            grid.CellValuePushed += (o, e) => edited = gridView.GetRowCellValue(gridView.GetVisibleRowHandle(e.RowIndex), grid.Columns[e.ColumnIndex].Tag as DevExpress.XtraGrid.Columns.GridColumn);
             grid.SelectionChanged += (o, e) => Publish(MvcEventKeys.ViewSelectionChanged, EventArgs.Empty);
             grid.MouseClick += (o, e) => Publish(MvcEventKeys.MouseClick, e);
             grid.MouseDoubleClick += (o, e) => { if (IsItem(e.X, e.Y)) Publish(MvcEventKeys.MouseDoubleClick, e); };
@@ -171,6 +187,23 @@ namespace Allalio.Bf.Client.Mvc.Host
             var c = Control;
             if (!ReferenceEquals(grid.DataSource, DataSource)) { grid.DataSource = DataSource; ApplyLayoutColumns(); }
             else gridView.RefreshData();
+        }
+
+        private object edited;
+
+        /// <summary>A value edited in a cell is written by the view's data edit service; a refused one is taken back.</summary>
+        private void EditCell(DevExpress.XtraGrid.Views.Base.CellValueChangedEventArgs e)
+        {
+            var service = Controllers.OfType<Allalio.Bf.Client.Mvc.Controllers.NewDataSource.IMvcDataEditService>().FirstOrDefault();
+            if (service == null || e.Column == null) return;
+            var row = gridView.GetRow(e.RowHandle);
+            Action cancel = () => TypeDescriptor.GetProperties(row)[e.Column.FieldName].SetValue(row, edited);
+            try { service.DoEdit(row, new Dictionary<string, object> { { e.Column.FieldName, e.Value } }, cancel); }
+            catch (Exception ex)
+            {
+                ReportError(ex);
+                cancel();
+            }
         }
 
         public override object GetFocusedDataObject()
@@ -255,17 +288,18 @@ namespace Allalio.Bf.Client.Mvc.Host
         }
 
         /// <summary>Shows the grid's columns as the current layout has them (hidden when the layout hides them or has no
-        /// such column), with their grouping and sorting.</summary>
+        /// such column, or the view's item is hidden), with their grouping and sorting.</summary>
         private void ApplyLayoutColumns()
         {
             var layout = this.CurrentLayout();
             var items = layout == null ? new List<Allalio.Bf.Configuration.Views.GridView.ICfgTableViewColumn>() : Allalio.Bf.CfgViewModel.Columns(layout).ToList();
-            if (items.Count == 0) return;
+            var hidden = ViewInfo == null ? new List<string>() : ViewInfo.Items().Items().Where(i => i.Hidden).Select(i => i.Name).ToList();
+            if (items.Count == 0 && hidden.Count == 0) return;
             ControlGridView.BeginUpdate();
             foreach (var column in ControlGridView.Columns.ToList())
             {
                 var item = items.FirstOrDefault(i => i.ItemName == column.FieldName);
-                column.VisibleIndex = item == null ? -1 : item.VisibleIndex;
+                column.VisibleIndex = hidden.Contains(column.FieldName) || (item == null && items.Count > 0) ? -1 : item == null ? column.VisibleIndex : item.VisibleIndex;
                 if (item == null) continue;
                 column.GroupIndex = item.GroupIndex;
                 column.SortIndex = item.SortIndex;
@@ -542,7 +576,21 @@ namespace Allalio.Bf.Client.Mvc.Host
             }
         }
 
+        private BindingSource binding;
+
         public dynamic DataRow { get { return Row; } }
+
+        /// <summary>A list given as the data source is shown through a binding source (its current row is the edited one).</summary>
+        public override void SetDataSource(object value)
+        {
+            var list = value as IList;
+            if (list != null && !(list is BindingSource))
+            {
+                if (binding == null || binding.DataSource != list) binding = new BindingSource { DataSource = list };
+                value = binding;
+            }
+            base.SetDataSource(value);
+        }
         /// <summary>The edited data object.</summary>
         public object Row { get { var raw = RawDataSource; var list = raw as IList; return list != null ? (list.Count > 0 ? list[0] : null) : raw; } }
         public IEnumerable<IMvcBaseView> SubViews { get { return subViews; } }
@@ -610,14 +658,23 @@ namespace Allalio.Bf.Client.Mvc.Host
             return e == null ? null : e.Properties;
         }
 
+        /// <summary>Adds a button tagged tag to the item's editor (once; the button defined before is returned again).</summary>
         public EditorButton DefineEditorButton(ICfgRepositoryItem item, string tag, ButtonPredefines kind, Action<EditorButton> init, Action<BaseEdit, ICfgRepositoryItem> click)
         {
+            var defined = buttons.FirstOrDefault(b => b.Item1 != null && item != null && b.Item1.Name == item.Name && Equals(b.Item2.Tag, tag));
+            if (defined != null) return defined.Item2;
             var button = new EditorButton(kind) { Tag = tag };
             if (init != null) init(button);
             buttons.Add(Tuple.Create(item, button, click));
-            if (Row != null) BuildEditors();
+            // an editor with buttons gets it at once; another one is made again (once more when the editors are being announced)
+            var buttonEdit = FindEditor(item == null ? null : item.Name) as ButtonEdit;
+            if (buttonEdit != null) AddButton(buttonEdit, buttons.Last());
+            else if (announcing) rebuild = true;
+            else if (Row != null) BuildEditors();
             return button;
         }
+
+        private bool announcing, rebuild;
 
         /// <summary>One label and one editor per browsable property of the data row, bound to it.</summary>
         public void BuildEditors()
@@ -631,7 +688,10 @@ namespace Allalio.Bf.Client.Mvc.Host
             if (row != null)
             {
                 layout.BeginUpdate();
-                foreach (PropertyDescriptor p in TypeDescriptor.GetProperties(row))
+                // the editors of the view's items that are not hidden (of every browsable property when the view has no items)
+                var properties = TypeDescriptor.GetProperties(row);
+                var items = ViewInfo == null ? new List<Allalio.Bf.Configuration.Views.DetailView.ICfgDetailViewItem>() : ViewInfo.Items().Items().ToList();
+                foreach (var p in items.Count == 0 ? properties.Cast<PropertyDescriptor>() : items.Where(i => !i.Hidden).Select(i => properties.Find(i.Name, false)).Where(i => i != null))
                 {
                     if (!p.IsBrowsable) continue;
                     var editor = CreateEditor(p, row, buttons.Where(b => b.Item1 != null && b.Item1.Name == p.Name).ToList());
@@ -647,7 +707,12 @@ namespace Allalio.Bf.Client.Mvc.Host
             panel.Controls.Add(layout);
             panel.ResumeLayout();
             ApplyControlBindings();
-            Publish(MvcEventKeys.View_ControlsCreated, EventArgs.Empty);
+            announcing = true;
+            try { Publish(MvcEventKeys.View_ControlsCreated, EventArgs.Empty); }
+            finally { announcing = false; }
+            if (!rebuild) return;
+            rebuild = false;
+            BuildEditors();
         }
 
         /// <summary>Sets the editor properties the controllers' control bindings name (ReadOnly, PasswordChar, Visible, DataSource ...).</summary>
@@ -663,8 +728,13 @@ namespace Allalio.Bf.Client.Mvc.Host
                     var editor = FindEditor(b.ControlName);
                     if (editor == null) continue;
                     object target = editor;
-                    var property = editor.GetType().GetProperty(b.ControlProperty ?? string.Empty);
-                    if (property == null || !property.CanWrite)
+                    // a property path (Properties.NullText) is followed from the editor
+                    var path = (b.ControlProperty ?? string.Empty).Split('.');
+                    for (var i = 0; i < path.Length - 1 && target != null; i++)
+                        target = PropertyOf(target, path[i]) == null ? null : PropertyOf(target, path[i]).GetValue(target, null);
+                    if (target == null) continue;
+                    var property = PropertyOf(target, path.Last());
+                    if ((property == null || !property.CanWrite) && path.Length == 1)
                     {
                         target = editor.Properties;
                         property = editor.Properties.GetType().GetProperty(b.ControlProperty ?? string.Empty);
@@ -682,11 +752,30 @@ namespace Allalio.Bf.Client.Mvc.Host
             }
         }
 
+        private static void AddButton(ButtonEdit editor, Tuple<ICfgRepositoryItem, EditorButton, Action<BaseEdit, ICfgRepositoryItem>> button)
+        {
+            if (editor == null) return;
+            editor.Properties.Buttons.Add(button.Item2);
+            editor.ButtonClick += (o, e) => { if (e.Button == button.Item2 && button.Item3 != null) button.Item3(editor, button.Item1); };
+        }
+
+        /// <summary>The public property of the name, the most derived one (editors hide their Properties with their own kind).</summary>
+        private static System.Reflection.PropertyInfo PropertyOf(object target, string name)
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+            {
+                var property = type.GetProperty(name, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly);
+                if (property != null) return property;
+            }
+            return null;
+        }
+
         private static BaseEdit CreateEditor(PropertyDescriptor p, object row, List<Tuple<ICfgRepositoryItem, EditorButton, Action<BaseEdit, ICfgRepositoryItem>>> extraButtons)
         {
             var type = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
             BaseEdit editor;
-            if (type == typeof(bool)) editor = new CheckEdit();
+            if (type == typeof(Allalio.Components.Data.AllalioLookupValue)) editor = new MvcLookupComboEdit();
+            else if (type == typeof(bool)) editor = new CheckEdit();
             else if (type == typeof(int) || type == typeof(long) || type == typeof(decimal) || type == typeof(short) || type == typeof(double)) editor = new SpinEdit();
             else if (type.IsEnum)
             {
@@ -698,27 +787,46 @@ namespace Allalio.Bf.Client.Mvc.Host
             {
                 if (extraButtons.Count > 0)
                 {
-                    var buttonEdit = new ButtonEdit();
-                    buttonEdit.Properties.Buttons.Clear();
-                    foreach (var b in extraButtons) buttonEdit.Properties.Buttons.Add(b.Item2);
-                    buttonEdit.ButtonClick += (o, e) =>
-                    {
-                        var def = extraButtons.FirstOrDefault(b => b.Item2 == e.Button);
-                        if (def != null && def.Item3 != null) def.Item3(buttonEdit, def.Item1);
-                    };
-                    editor = buttonEdit;
+                    editor = new ButtonEdit();
+                    ((ButtonEdit)editor).Properties.Buttons.Clear();
                 }
                 else editor = new TextEdit();
             }
             else return null;
+            foreach (var b in extraButtons) AddButton(editor as ButtonEdit, b);
             editor.Properties.ReadOnly = p.IsReadOnly;
             try
             {
+                // an emptied editor gives the property no value
                 editor.DataBindings.Add("EditValue", row, p.Name, true,
-                    p.IsReadOnly ? DataSourceUpdateMode.Never : DataSourceUpdateMode.OnPropertyChanged);
+                    p.IsReadOnly ? DataSourceUpdateMode.Never : DataSourceUpdateMode.OnPropertyChanged).DataSourceNullValue = null;
             }
             catch (ArgumentException) { }
             return editor;
+        }
+    }
+
+    /// <summary>The lookup combo of a reference field: it lists the lookup values of DataSource (a binding source its controllers fill).</summary>
+    public class MvcLookupComboEdit : ImageComboBoxEdit
+    {
+        private BindingSource source;
+
+        public object DataSource
+        {
+            get { return source; }
+            set
+            {
+                if (source != null) source.ListChanged -= Fill;
+                source = value as BindingSource;
+                if (source != null) source.ListChanged += Fill;
+                Fill(null, null);
+            }
+        }
+
+        private void Fill(object sender, ListChangedEventArgs e)
+        {
+            Properties.Items.Clear();
+            if (source != null) foreach (var value in source.List) Properties.Items.Add(new ImageComboBoxItem(Convert.ToString(value), value));
         }
     }
 }

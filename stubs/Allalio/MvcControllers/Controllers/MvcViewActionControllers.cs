@@ -17,7 +17,10 @@ using Ninject.Core;
 
 namespace Allalio.Bf.Client.Mvc.Controllers.AdditionalView
 {
-    /// <summary>Asks the server for the user's permissions again.</summary>
+    /// <summary>
+    /// Asks the server for the user's permissions again; the controllers of the main view hear that the permissions are
+    /// known when the view first shows (activated) and after each refresh (changed, updated).
+    /// </summary>
     [MvcController]
     public class BfcPermissionsUpdateRequestActionConttroller : MvcBaseController
     {
@@ -30,7 +33,22 @@ namespace Allalio.Bf.Client.Mvc.Controllers.AdditionalView
         public override void Initialize()
         {
             base.Initialize();
-            SetupSimpleAction(ActionRefreshPermissions, (s, e) => ViewUpdatingStrategy.Update(View));
+            SetupSimpleAction(ActionRefreshPermissions, (s, e) =>
+            {
+                Publish(false);
+                ViewUpdatingStrategy.Update(View);
+            });
+            MvcControllerEvents.Subscribe<MvcFirstEventEventArgs>(this, MvcEventKeys.ViewActivate, (s, e) => { if (e.FirstEvent) Publish(true); });
+        }
+
+        void Publish(bool activate)
+        {
+            var view = (Allalio.Bf.Client.Mvc.Host.MvcBaseView)View;
+            view.Publish(BfcPermissionUpdateEventKind.ClearCacheOnly, new Allalio.Bf.Configuration.Permissions2.BfcPermissionsChangedEventArgs(activate));
+            view.Publish(BfcPermissionUpdateEventKind.PermissionsChanged, EventArgs.Empty);
+            if (activate) return;
+            view.Publish(BfcPermissionUpdateEventKind.PermissionsUpdated, EventArgs.Empty);
+            view.Publish(BfcPermissionUpdateEventKind.AppPermissionsUpdated, EventArgs.Empty);
         }
 
         class Checker : IChecker
@@ -537,10 +555,17 @@ namespace Allalio.Bf.Client.Mvc.Controllers.PivotGridView
     {
         [Inject, MvcAction("View", "InplaceEdit")] public MvcSimpleAction ActionInplaceEditMode { get; set; }
 
+        /// <summary>The mode lets the grid's cells be edited; the view's data edit service (attached then) writes each change.</summary>
         public override void Initialize()
         {
             base.Initialize();
-            SetupSimpleAction(ActionInplaceEditMode, (s, e) => UpdateActionCheck(s, !ActionInplaceEditMode.Checked));
+            SetupSimpleAction(ActionInplaceEditMode, (s, e) =>
+            {
+                UpdateActionCheck(s, !ActionInplaceEditMode.Checked);
+                var view = (Allalio.Bf.Client.Mvc.Host.MvcBaseView)View;
+                view.AttachManualControllers<Allalio.Bf.Client.Mvc.Controllers.NewDataSource.IMvcDataEditService>();
+                if (view.ControlGridView != null) view.ControlGridView.OptionsBehavior.Editable = ActionInplaceEditMode.Checked;
+            });
         }
 
         class Checker : IChecker

@@ -156,23 +156,34 @@ namespace Allalio.Bf.Client.Mvc.Controllers.DetailView
         }
 
         /// <summary>
-        /// Selects the given fields of the rows the view edits (its selected objects) from the table of T and hands the
+        /// Selects the given fields of the rows the view edits (its selected objects) from the table of T (the view's table for
+        /// a row type of the view's entity) and hands the
         /// result to onResult: at most top rows (0 for all), only distinct ones when distinct is set.
         /// </summary>
         protected void SimpleSelectData<T>(Func<MvcSelectFields<T>, MvcSelectFields<T>> fields, Action<BfdSelectQueryResult> onResult, int top, bool distinct, string itemName = null)
         {
             var columns = fields(new MvcSelectFields<T>()).Fields;
             var ids = EditedIds();
-            var cmd = new BfdCommandSelectQuery(AllalioMetaNameAttribute.GetMetaName(typeof(T)), columns, new InOperator("Id", ids))
+            // rows of the view's own entity are read from its table
+            var rowType = View.ViewInfo.RowType();
+            var table = rowType != null && typeof(T).IsAssignableFrom(rowType) && View.ViewInfo.IsEntityItemDefined() ? View.ViewInfo.EntityItemInfo().TableInfo.MetaName : AllalioMetaNameAttribute.GetMetaName(typeof(T));
+            var cmd = new BfdCommandSelectQuery(table, columns, new InOperator("Id", ids))
             {
                 Distinct = distinct,
                 TopReturnedRecords = top > 0 ? top : -1,
                 Tag = itemName,
             };
+            // without a handler the result sets up the view's item of the field the default way (DefaultSetupItem of the
+            // controller, as the multiple-edit processors have it)
+            var setup = onResult != null ? null : GetType().GetMethod("DefaultSetupItem", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic,
+                null, new[] { typeof(string), typeof(BfdSelectQueryResult), typeof(int) }, null);
             Scope.Get<IBfcConnection>().AddCommand(cmd, r =>
             {
                 if (onResult != null)
                     onResult(r as BfdSelectQueryResult);
+                else if (setup != null)
+                    foreach (var field in columns)
+                        setup.Invoke(this, new object[] { itemName ?? field.Name, r, columns.ToList().IndexOf(field) });
             });
         }
 
@@ -295,11 +306,20 @@ namespace Allalio.Bf.Client.Mvc.Controllers.DetailView
             }
         }
 
+        /// <summary>True while the view makes a new object: its state, or the state it was opened in, is a new one.</summary>
         public virtual bool IsNew
         {
             get
             {
-                switch (state)
+                var p = InputDetailInitialStateParameter;
+                return IsNewState(state) || (state != MvcDetailViewState.Closed && p != null && IsNewState(p.InitialState));
+            }
+        }
+
+        static bool IsNewState(MvcDetailViewState value)
+        {
+            {
+                switch (value)
                 {
                     case MvcDetailViewState.New:
                     case MvcDetailViewState.Create:
@@ -330,7 +350,20 @@ namespace Allalio.Bf.Client.Mvc.Controllers.DetailView
             base.Initialize();
             NeedCheckModifiedBeforeClose = true;
             State = GetInitialState();
-            DoInitDetailView();
+            // the view knows what it shows (its input parameters) when it is first activated
+            MvcControllerEvents.Subscribe<MvcFirstEventEventArgs>(this, MvcEventKeys.ViewActivate, (s, e) => { if (e.FirstEvent) DoInitDetailView(); });
+            // the user's changes (not the loading of the data) start editing
+            MvcControllerEvents.Subscribe<AllalioObjectPropertyChangedEventArgs>(this, MvcEventKeys.DataObjectTrackingPropertyChanged, (s, e) =>
+            {
+                var view = View as Allalio.Bf.Client.Mvc.Host.MvcBaseView;
+                if (view != null && !view.IsViewUpdating) DoDataObjectTrackingPropertyChanged(s, e);
+            });
+            // a view closed while editing drops the edit
+            MvcControllerEvents.Subscribe<EventArgs>(this, MvcEventKeys.ViewClosed, (s, e) =>
+            {
+                if (state == MvcDetailViewState.Edit || state == MvcDetailViewState.EditWithNoLocking) DoCancel(state);
+                state = MvcDetailViewState.Closed;
+            });
             SetupSimpleAction(ActionPrev, (s, e) => MoveTo(false), (s, e) => UpdateActionEnable(s, CanMove(false)));
             SetupSimpleAction(ActionNext, (s, e) => MoveTo(true), (s, e) => UpdateActionEnable(s, CanMove(true)));
             MvcControllerEvents.Subscribe<EventArgs>(this, MvcEventKeys.Actions_OK_Execute, (s, e) => Save());
@@ -412,7 +445,8 @@ namespace Allalio.Bf.Client.Mvc.Controllers.DetailView
 
         protected virtual void DoDataObjectTrackingPropertyChanged(object o, AllalioObjectPropertyChangedEventArgs ea)
         {
-            DoBeginEditByPropertyChanged();
+            if (state == MvcDetailViewState.View || state == MvcDetailViewState.Preview)
+                DoBeginEditByPropertyChanged();
         }
 
         /// <summary>The Apply action of the detail template: saves and keeps editing.</summary>
@@ -428,7 +462,18 @@ namespace Allalio.Bf.Client.Mvc.Controllers.DetailView
         {
             // the row's own rules: a row with errors is not saved, and they are shown
             var row = DataRow as Allalio.Components.DataObject.AllalioBaseDataObject;
-            if (row == null || row.Validate(GetString))
+            if (row == null)
+                return true;
+            row.Validate(GetString);
+            // an entity's required fields (items that allow no empty value) need one
+            if (View.ViewInfo.IsEntityItemDefined() && View.ViewInfo.IsDetailViewSingleEdit())
+                foreach (var item in View.ViewInfo.Items().Items().Where(i => !i.Hidden && !i.AllowNull && !i.ReadOnly))
+                {
+                    var value = row.Get(item.Name, false);
+                    if (value == null || Equals(value, string.Empty) || (value is AllalioLookupValue && ((AllalioLookupValue)value).IsEmpty))
+                        row.ErrorInfoContainer.Add(item.Name, GetString("PropertyShouldBeNotEmpty"));
+                }
+            if (!row.ErrorInfoContainer.IsHasAnyError)
                 return true;
             if (MessagingService != null)
                 MessagingService.ShowError(string.Join(Environment.NewLine, row.ErrorInfoContainer.PropertyNames.Select(i => i + ": " + row.ErrorInfoContainer[i])));
@@ -470,11 +515,17 @@ namespace Allalio.Bf.Client.Mvc.Controllers.DetailView
         {
             if (isInSaving || !DoSaving(continueEdit))
                 return false;
+            // the edits not sent yet go first
+            var view = View as Allalio.Bf.Client.Mvc.Host.MvcBaseView;
+            if (view != null) view.Publish(MvcEventKeys.PrepareDataUpdate, EventArgs.Empty);
             isInSaving = true;
             try
             {
                 DoSave(continueEdit);
                 State = DoSaved(continueEdit);
+                // the owner view shows what was saved
+                if (!ManualUpdateOwnerViewScope && View != null && View.OwnerView != null && ViewUpdatingStrategy != null)
+                    ViewUpdatingStrategy.Update(View.OwnerView);
             }
             catch (Exception ex)
             {
