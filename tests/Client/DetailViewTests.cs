@@ -217,7 +217,7 @@ namespace AllalioBf.Tests.Client
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
-				Assert.Equal("MultipleEditOfEntity - TSK1,TSK2: Name DifferentValues, Date DifferentValues, Folder DifferentValues, Active ", program.Recorded<string>("multiple"));
+				Assert.Equal("MultipleEditOfEntity Task - TSK1,TSK2: Name DifferentValues, Date DifferentValues, Folder DifferentValues, Active ", program.Recorded<string>("multiple"));
 				Assert.Equal("Projects, Projects, ", program.Recorded<string>("folders"));
 			}
 		}
@@ -235,7 +235,7 @@ namespace AllalioBf.Tests.Client
 					var dialog = Dialog();
 					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
 						stage = 1;
-					else if (stage == 1 && dialog != null && Editor(dialog, "Name").Text == "Review the budget" && ProgramDomain.Click(dialog, "STR_FindItIn"))
+					else if (stage == 1 && dialog != null && Editor(dialog, "Name").Text == "Review the budget" && ProgramDomain.Click(dialog, "STR_FindItIn Task"))
 					{
 						ProgramDomain.ClickButton("Cancel");
 						stage = 2;

@@ -36,11 +36,11 @@ namespace AllalioBf.Tests.ServerManager
 			return ProgramDomain.Click(window, "Backup");
 		}
 
-		/// <summary>The stored name of the sample database's task TSK-1 (the server stand-in's data folder).</summary>
+		/// <summary>The stored name of the sample database's task TSK1 (the server stand-in's data folder).</summary>
 		private static XElement TaskName()
 		{
 			var content = XDocument.Load(Path.Combine(Environment.GetEnvironmentVariable("ALLALIO_SERVER_DATA"), "content", SampleId + ".xml"));
-			return content.Descendants("Record").First(i => i.Elements("Value").Any(v => (string)v == "TSK-1")).Elements("Value").First(i => (string)i.Attribute("Name") == "Name");
+			return content.Descendants("Record").First(i => i.Elements("Value").Any(v => (string)v == "TSK1")).Elements("Value").First(i => (string)i.Attribute("Name") == "Name");
 		}
 
 		// SM13, SM14: a backup without a name is not made, so Restore finds none; a named backup shows CreateBackupComplete.

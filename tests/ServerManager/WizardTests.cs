@@ -196,7 +196,7 @@ namespace AllalioBf.Tests.ServerManager
 						return true;
 					});
 					Assert.True(client.Recorded<string>("error") == null, client.Recorded<string>("error"));
-					Assert.Equal("TSK-1", client.Recorded<string>("codes"));
+					Assert.Equal("TSK1, TSK2, TSK3", client.Recorded<string>("codes"));
 				}
 			}
 		}
@@ -244,9 +244,9 @@ namespace AllalioBf.Tests.ServerManager
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				var restored = Content(program.Recorded<string>("restored"));
-				Assert.Contains("TSK-1", restored.Element("Records").Elements().SelectMany(i => i.Elements()).Select(i => i.Value));
+				Assert.Contains("TSK1", restored.Element("Records").Elements().SelectMany(i => i.Elements()).Select(i => i.Value));
 				var structure = Content(program.Recorded<string>("structure"));
-				Assert.Equal(new[] { "Folder", "Task" }, structure.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
+				Assert.Equal(new[] { "User", "EntityTemplate", "Folder", "Task" }, structure.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
 				Assert.Empty(structure.Element("Records").Elements());
 			}
 		}
@@ -378,8 +378,8 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.Contains("CopyDatabaseDataYesNo", program.Recorded<string>("copyData"));
 				Assert.Contains("MigrationDatabaseComplette Sample, Migrated", program.Recorded<string>("migrated"));
 				var content = Content(program.Recorded<string>("id"));
-				Assert.Equal(new[] { "Folder", "Task" }, content.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
-				Assert.Contains("TSK-1", content.Element("Records").Elements().SelectMany(i => i.Elements()).Select(i => i.Value));
+				Assert.Equal(new[] { "User", "EntityTemplate", "Folder", "Task" }, content.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
+				Assert.Contains("TSK1", content.Element("Records").Elements().SelectMany(i => i.Elements()).Select(i => i.Value));
 			}
 		}
 	}

@@ -179,7 +179,7 @@ namespace Allalio.Bf
 			return layout.GetChild<Allalio.Bf.Client.Mvc.Controllers.ChartView.LayoutEditor.ICfgChartViewAnalyticsLayout>(false);
 		}
 
-		/// <summary>The column of the row property in the layout, created (hidden) when missing.</summary>
+		/// <summary>The column of the row property in the layout, created (hidden, unsorted, ungrouped) when missing.</summary>
 		public static ICfgTableViewColumn Column(this ICfgTableViewLayout layout, string name)
 		{
 			var column = layout.Columns().FirstOrDefault(i => string.Equals(i.ItemName, name, StringComparison.OrdinalIgnoreCase));
@@ -187,6 +187,7 @@ namespace Allalio.Bf
 			column = layout is ICfgGridViewLayout ? (ICfgTableViewColumn)layout.GetChild<ICfgGridViewColumn>(false, name) : layout.GetChild<ICfgTableViewColumn>(false, name);
 			column.VisibleIndex = -1;
 			column.GroupIndex = -1;
+			column.SortIndex = -1;
 			return column;
 		}
 

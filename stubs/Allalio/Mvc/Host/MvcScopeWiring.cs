@@ -115,6 +115,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             var self = typeof(IMvcSelfChecker).IsAssignableFrom(type);
             if ((flags & MvcControllerFlags.Manual) != 0 && !self) return false;
             if ((flags & MvcControllerFlags.ClientOnly) != 0 && BfcApplication.ApplicationKind == BfcMainFormKind.ServerManager) return false;
+            // a controller depending on entity objects reads the rows of entity views only
+            if ((flags & MvcControllerFlags.DependOnEntityObjects) != 0 && (view.ViewInfo == null || !Allalio.Bf.CfgEntityModel.IsEntityItemDefined(view.ViewInfo))) return false;
             var checker = CheckerOf(type);
             try
             {
