@@ -145,7 +145,8 @@ namespace Allalio.Bf.Client.Connection
 			if (byCode != null)
 			{
 				var record = Records(content).FirstOrDefault(r => string.Equals(Value(r, "Code") as string, byCode.Code, StringComparison.OrdinalIgnoreCase));
-				if (record == null) throw new BfdServerException("EntityWithCodeNotFound", byCode.Code);
+				// no entity has the code: an info without an entity id
+				if (record == null) return new BfdEntityInfo();
 				return Info(session, content, (Guid)record.Attribute("EntityId"), BfdEntityEditMode.Browse);
 			}
 			var validate = command as BfdCommandValidateEntitiesId;

@@ -1,0 +1,106 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace AllalioBf.Tests.Client
+{
+	public class UrlTests
+	{
+		private static int stage;
+
+		/// <summary>Called inside the program's domain: tells the test which url the running program waits for now.</summary>
+		private static void Ready(int step)
+		{
+			ProgramDomain.Record("ready", step);
+		}
+
+		// CL1, CL9–CL12: a first start with /url opens its Task once the main window is up; later starts (without
+		// /multiple) hand their urls to the first and end at once: findentity focuses the Task in its list, createentity
+		// opens a new Task, viewentities shows the list with the url's filter, an unknown code ends in the code's message.
+		[Fact]
+		public void AStartUrlOpensItsTaskAndLaterStartsHandTheirUrlsToTheFirst()
+		{
+			var urls = new[]
+			{
+				"pritenex://findentity/TSK2", "pritenex://createentity/Task",
+				"centriqs://viewentities/Task/" + Uri.EscapeDataString("[Name] = 'Keep the server running'"), "centriqs://viewentity/TSK99"
+			};
+			var handedOff = new long[urls.Length];
+			using (var program = new ProgramDomain())
+			{
+				var second = new Thread(() =>
+				{
+					for (var i = 0; i < urls.Length; i++)
+					{
+						var waited = Stopwatch.StartNew();
+						while (!Equals(program.Recorded<object>("ready"), i + 1) && waited.Elapsed.TotalSeconds < 60)
+							Thread.Sleep(50);
+						var took = Stopwatch.StartNew();
+						new ProgramDomain(program).Run("Allalio.Bf.Client.App.exe", new[] { "/url:" + urls[i] }, () => true, 10);
+						handedOff[i] = took.ElapsedMilliseconds;
+					}
+				});
+				second.IsBackground = true;
+				second.Start();
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments.Concat(new[] { "/url:centriqs://viewentity/TSK1" }).ToArray(), () =>
+				{
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && dialog != null && DetailViewTests.Editor(dialog, "Name").Text == "Prepare the report" && ProgramDomain.ClickButton("Cancel"))
+					{
+						ProgramDomain.Record("viewed", DetailViewTests.Editor(dialog, "Code").Text);
+						stage = 2;
+					}
+					else if (stage == 2 && DetailViewTests.DialogEnded && grid != null && grid.CurrentCell.RowIndex == 0)
+					{
+						Ready(1);
+						stage = 3;
+					}
+					else if (stage == 3 && grid.CurrentCell.RowIndex == 1)
+					{
+						ProgramDomain.Record("found", ProgramDomain.Column(grid, "Code")[1]);
+						Ready(2);
+						stage = 4;
+					}
+					else if (stage == 4 && dialog != null && dialog.Text.EndsWith("]") && ProgramDomain.ClickButton("Cancel"))
+					{
+						ProgramDomain.Record("created", dialog.Text + " " + DetailViewTests.Editor(dialog, "Code").Text);
+						stage = 5;
+					}
+					else if (stage == 5 && DetailViewTests.DialogEnded)
+					{
+						Ready(3);
+						stage = 6;
+					}
+					else if (stage == 6 && grid != null && grid.RowCount == 1)
+					{
+						ProgramDomain.Record("filtered", string.Join(", ", ProgramDomain.Column(grid, "Code")));
+						ProgramDomain.AnswerNextDialog("OK", form => { ProgramDomain.Record("unknown", MainWindowTests.Texts(form)); stage = 8; });
+						Ready(4);
+						stage = 7;
+					}
+					else if (stage == 8)
+					{
+						MainWindowTests.MainWindow().Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+				second.Join(5000);
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("TSK1", program.Recorded<string>("viewed"));
+				Assert.Equal("TSK2", program.Recorded<string>("found"));
+				Assert.Equal("Task [EditMode_New] TSK4", program.Recorded<string>("created"));
+				Assert.Equal("TSK3", program.Recorded<string>("filtered"));
+				Assert.Contains("EntityWithCodeDoesntExist TSK99", program.Recorded<string>("unknown"));
+				Assert.True(handedOff.All(i => i > 0 && i < 3000), string.Join(", ", handedOff));
+			}
+		}
+	}
+}
