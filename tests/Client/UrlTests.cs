@@ -102,5 +102,42 @@ namespace AllalioBf.Tests.Client
 				Assert.True(handedOff.All(i => i > 0 && i < 3000), string.Join(", ", handedOff));
 			}
 		}
+	
+
+		// CL14: a click on a Task's link cell (an internal hyperlink) opens the Task it points to.
+		[Fact]
+		public void AHyperLinkCellOpensItsTask()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null)
+					{
+						ListTests.ClickCell(grid, 1, "Link");
+						stage = 2;
+					}
+					else if (stage == 2 && dialog != null && DetailViewTests.Editor(dialog, "Name").Text != "" && ProgramDomain.ClickButton("Cancel"))
+					{
+						ProgramDomain.Record("opened", DetailViewTests.Editor(dialog, "Code").Text);
+						stage = 3;
+					}
+					else if (stage == 3 && DetailViewTests.DialogEnded)
+					{
+						MainWindowTests.MainWindow().Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("TSK1", program.Recorded<string>("opened"));
+			}
+		}
 	}
 }

@@ -182,6 +182,7 @@ namespace Allalio.Bf.Client.Connection
 					viewItem.Hidden = field == null;
 					viewItem.AllowNull = field == null || (bool?)field.Attribute("Required") != true;
 					if (view is ICfgGridView) ((ICfgGridView)view).CurrentTableLayout().Column(viewItem.Name).VisibleIndex = field == null ? -1 : field.ElementsBeforeSelf("Field").Count();
+					if (field != null && field.Attribute("Editor") != null) viewItem.EditorName = (string)field.Attribute("Editor");
 					if (field == null || field.Attribute("Reference") == null) continue;
 					viewItem.EditorName = "ImageComboLookupEditor";
 					viewItem.DataSourceName = (string)field.Attribute("Reference");

@@ -176,10 +176,22 @@ namespace Allalio.Bf.Client.Mvc.Host
             };
             grid.CellValuePushed += (o, e) => edited = gridView.GetRowCellValue(gridView.GetVisibleRowHandle(e.RowIndex), grid.Columns[e.ColumnIndex].Tag as DevExpress.XtraGrid.Columns.GridColumn);
             grid.SelectionChanged += (o, e) => Publish(MvcEventKeys.ViewSelectionChanged, EventArgs.Empty);
-            grid.MouseClick += (o, e) => Publish(MvcEventKeys.MouseClick, e);
+            grid.MouseClick += (o, e) => { Publish(MvcEventKeys.MouseClick, e); ClickHyperLink(e); };
             grid.MouseDoubleClick += (o, e) => { if (IsItem(e.X, e.Y)) Publish(MvcEventKeys.MouseDoubleClick, e); };
             grid.KeyDown += (o, e) => Publish(MvcEventKeys.ProcessKey, e);
             return grid;
+        }
+
+        /// <summary>A click on a filled cell of a hyperlink column (the expression editor's) publishes HyperLinkClick with its url.</summary>
+        private void ClickHyperLink(MouseEventArgs e)
+        {
+            var hit = grid.HitTest(e.X, e.Y);
+            var column = hit.Type == DataGridViewHitTestType.Cell ? grid.Columns[hit.ColumnIndex].Tag as DevExpress.XtraGrid.Columns.GridColumn : null;
+            var items = ViewInfo is ICfgTableView ? ((ICfgTableView)ViewInfo).Items().Items() : Enumerable.Empty<ICfgTableViewItem>();
+            var item = column == null ? null : items.FirstOrDefault(i => i.Name == column.FieldName && i.EditorName == Allalio.Components.AllalioEditorKind.ExpressionEditor.ToString());
+            var url = item == null ? null : grid[hit.ColumnIndex, hit.RowIndex].Value as string;
+            if (string.IsNullOrEmpty(url)) return;
+            Publish(MvcEventKeys.HyperLinkClick, new Allalio.Bf.Client.Mvc.Controllers.MvcHyperLinkClickEventArgs(gridView.GetRow(gridView.GetVisibleRowHandle(hit.RowIndex)), item.Name, url));
         }
 
         protected override void OnDataSourceChanged()
