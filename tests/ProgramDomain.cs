@@ -85,7 +85,7 @@ namespace AllalioBf.Tests
 				.FirstOrDefault(i => i.Text == text && i.Enabled && i.Available);
 		}
 
-		private static System.Collections.Generic.IEnumerable<ToolStripItem> Items(ToolStripItemCollection items)
+		internal static System.Collections.Generic.IEnumerable<ToolStripItem> Items(ToolStripItemCollection items)
 		{
 			foreach (ToolStripItem item in items)
 			{

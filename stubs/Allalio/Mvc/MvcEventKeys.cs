@@ -160,7 +160,7 @@ namespace Allalio.Bf.Client.Mvc
         MvcView_DeletingEntity = ControllerBfcBaseEntityItemEditController_DeletingEntity,
         MvcView_MouseDoubleClick = MouseDoubleClick,
         MvcView_Updated = ViewUpdated,
-        NewViewInit = ViewInitialized,
+        NewViewInit = 1301, // published when a view's update has ended (after ViewUpdated and the results it asked for)
         ObjectTrackingPropertyChanged = DataObjectTrackingPropertyChanged,
         OnApplicationIdle = Idle,
         OnDataUpdate = 200, // the update of a detail template's Apply action (the action is the sender), not a data event

@@ -15,6 +15,7 @@ using Allalio.Bf.Dtl.Data;
 using Allalio.Bf.Dtl.Entity;
 using Allalio.Bf.Dtl.Exceptions;
 using Allalio.Bf.Dtl.Expressions.MemberInfo;
+using Allalio.Components.Controls.HightlightEdit;
 using Allalio.Components.Data;
 using Allalio.Components.DataObject;
 using DevExpress.Data.Filtering;
@@ -646,7 +647,10 @@ namespace Allalio.Bf.Client.Connection
 		static BfdFullTextSearchResult Search(XElement content, BfdCommandSearchByQuery search)
 		{
 			if (string.IsNullOrWhiteSpace(search.SearchText)) return new BfdFullTextSearchResult(new object[0], 0, "SearchTextIsEmpty");
-			var words = search.SearchText.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			// words, and phrases in double quotes; a quote left open cannot be parsed
+			var parts = search.SearchText.Split('"');
+			if (parts.Length % 2 == 0) return new BfdFullTextSearchResult(new object[0], 0, "SearchQueryCannotBeParsed: " + search.SearchText);
+			var words = parts.SelectMany((p, i) => i % 2 == 1 ? new[] { p.Trim() } : p.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)).Where(w => w.Length > 0).ToArray();
 			var found = Records(content).Where(r => EntityConfig(content, (string)r.Attribute("Entity")) != null)
 				.Where(r => words.All(w => r.Elements("Value").Any(v => v.Value.IndexOf(w, StringComparison.CurrentCultureIgnoreCase) >= 0)))
 				.ToList();
@@ -657,9 +661,27 @@ namespace Allalio.Bf.Client.Connection
 				EntityId = (Guid)r.Attribute("EntityId"),
 				Code = Value(r, "Code") as string,
 				Title = Convert.ToString(Value(r, "Name")),
-				EntityName = (string)r.Attribute("Entity")
+				EntityName = (string)r.Attribute("Entity"),
+				ViewContent = Preview(r, words, search.Highlight)
 			}).ToArray();
 			return new BfdFullTextSearchResult(rows, page.Count, null);
+		}
+
+		/// <summary>The record's text values, the found words in highlighted pieces.</summary>
+		static AllalioStringChunk[] Preview(XElement record, string[] words, bool highlight)
+		{
+			var text = string.Join("; ", record.Elements("Value").Where(v => v.Attribute("Type") == null).Select(v => (string)v.Attribute("Name") + ": " + v.Value));
+			var chunks = new List<AllalioStringChunk>();
+			var start = 0;
+			while (start < text.Length)
+			{
+				var hits = words.Select(w => new { w, at = text.IndexOf(w, start, StringComparison.CurrentCultureIgnoreCase) }).Where(h => h.at >= 0).OrderBy(h => h.at).FirstOrDefault();
+				if (hits == null || !highlight) { chunks.Add(new AllalioStringChunk(text.Substring(start), false)); break; }
+				if (hits.at > start) chunks.Add(new AllalioStringChunk(text.Substring(start, hits.at - start), false));
+				chunks.Add(new AllalioStringChunk(text.Substring(hits.at, hits.w.Length), true));
+				start = hits.at + hits.w.Length;
+			}
+			return chunks.ToArray();
 		}
 
 		#endregion

@@ -271,7 +271,7 @@ namespace Allalio.Bf.Client.Mvc.Common
                 else if (barItem != null && barItem.ControllerType != null && barItem.ActionName != null)
                 {
                     var action = actions.FirstOrDefault(i => barItem.ControllerType.IsInstanceOfType(i.Controller) && i.Id != null && i.Id.EndsWith("." + barItem.ActionName));
-                    if (action != null) item = toolItems ? MvcActionItems.CreateToolItem(action) : MvcActionItems.CreateMenuItem(action);
+                    if (action != null) item = toolItems || action is MvcTextButtonAction ? MvcActionItems.CreateToolItem(action) : MvcActionItems.CreateMenuItem(action);
                     if (item != null && barItem.BeginGroup && target.Count > 0) separate = true;
                 }
                 if (item == null) continue;

@@ -220,6 +220,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             BindProvidedDataSource();
             Publish(MvcEventKeys.ViewDataUpdated, new MvcFirstEventEventArgs(first));
             Publish(MvcEventKeys.ViewUpdated, EventArgs.Empty);
+            Publish(MvcEventKeys.NewViewInit, EventArgs.Empty);
             OnDataRefreshed();
         }
 

@@ -269,6 +269,7 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             var choice = action as MvcChoiceAction;
             ToolStripItem item;
+            if (action is MvcTextButtonAction) return CreateTextItem((MvcTextButtonAction)action);
             if (choice != null && (!choice.ActAsDropDown || choice.ButtonMode))
             {
                 var split = new ToolStripSplitButton(CaptionOf(action));
@@ -294,6 +295,16 @@ namespace Allalio.Bf.Client.Mvc.Host
             item.Tag = action;
             item.ToolTipText = ShortcutText(action.ShortCut) == null ? action.Caption : action.Caption + " (" + ShortcutText(action.ShortCut) + ")";
             return item;
+        }
+
+        /// <summary>A text box for a text action: its text is the action's NewText, Enter runs the action.</summary>
+        public static ToolStripItem CreateTextItem(MvcTextButtonAction action)
+        {
+            var box = new ToolStripTextBox(action.Caption) { Tag = action, ToolTipText = action.Caption, Alignment = action.AlignRight ? ToolStripItemAlignment.Right : ToolStripItemAlignment.Left };
+            if (action.InitialWidth > 0) box.Size = new Size(action.InitialWidth, box.Height);
+            box.TextChanged += (o, e) => action.NewText = box.Text;
+            box.KeyDown += (o, e) => { if (e.KeyCode == Keys.Enter) { e.Handled = true; Execute(action); } };
+            return box;
         }
 
         public static ToolStripMenuItem CreateMenuItem(MvcBaseAction action)
@@ -330,7 +341,14 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             var changed = false;
             var caption = CaptionOf(action);
-            if (item.Text != caption) { item.Text = caption; changed = true; }
+            var text = action as MvcTextButtonAction;
+            if (text != null && item is ToolStripTextBox)
+            {
+                // the box shows a new NextText once, and keeps what is typed in it
+                if (text.NextText != null && !Equals(((ToolStripTextBox)item).TextBox.Tag, text.NextText)) item.Text = text.NextText;
+                ((ToolStripTextBox)item).TextBox.Tag = text.NextText;
+            }
+            else if (item.Text != caption) { item.Text = caption; changed = true; }
             if (item.Enabled != action.Enabled) item.Enabled = action.Enabled;
             if (item.Available != action.Visible) { item.Visible = action.Visible; changed = true; }
             if (item.Font.Bold != action.BoldCaption) item.Font = new Font(item.Font, action.BoldCaption ? FontStyle.Bold : FontStyle.Regular);

@@ -137,6 +137,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.FullTextSearch
 				{
 					searchText = value;
 					IsNewSearch = true;
+					PrcessesResultsCount = 0;
 				}
 			}
 		}

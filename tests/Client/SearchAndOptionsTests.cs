@@ -1,0 +1,84 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace AllalioBf.Tests.Client
+{
+	public class SearchAndOptionsTests
+	{
+		private static int stage;
+		private const BindingFlags Protected = BindingFlags.NonPublic | BindingFlags.Instance;
+
+		/// <summary>Types the query into the search box of the window and presses F3, once the step has returned.</summary>
+		private static void Search(Form form, string query)
+		{
+			ProgramDomain.AllControls(form).OfType<ToolStrip>().SelectMany(i => ProgramDomain.Items(i.Items)).OfType<ToolStripTextBox>().First(i => i.Name == "Search").Text = query;
+			form.BeginInvoke((Action)(() => typeof(Form).GetMethod("ProcessCmdKey", Protected).Invoke(form, new object[] { new Message(), Keys.F3 })));
+		}
+
+		/// <summary>The text of the row's preview, its highlighted pieces in brackets.</summary>
+		private static string Preview(DataGridView grid, int row)
+		{
+			var found = (Allalio.Bf.Dtl.Commands.IBfdBaseViewSearchResultRow)((DevExpress.XtraGrid.Views.Grid.GridView)((DevExpress.XtraGrid.GridControl)grid).MainView).GetRow(row);
+			return string.Concat(found.ViewContent.Select(i => i.Highlighted ? "[" + i.Text + "]" : i.Text));
+		}
+
+		// CC18: F3 searches for the word of a Task's name and lists it with its preview; a query with an open quote shows
+		// the warning of the search view; Get More Results adds the next 30 results.
+		[Fact]
+		public void SearchListsFoundTasksAndGetsMoreResults()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null)
+					{
+						window.BeginInvoke((Action)ProgramDomain.Item(window, "Add test entities").PerformClick);
+						stage = 2;
+					}
+					else if (stage == 2 && ProgramDomain.ClickButton("Go", form => ProgramDomain.AllControls(form).OfType<DevExpress.XtraEditors.TextEdit>().First().Text = "40"))
+						stage = 3;
+					else if (stage == 3 && ProgramDomain.VisibleForms().Length == 1)
+					{
+						Search(window, "report");
+						stage = 4;
+					}
+					else if (stage == 4 && window.Text.Contains("report") && grid.RowCount == 1)
+					{
+						ProgramDomain.Record("found", window.Text + " | " + ProgramDomain.Column(grid, "Code")[0] + " | " + Preview(grid, 0));
+						ProgramDomain.AnswerNextDialog("OK", form => ProgramDomain.Record("warning", MainWindowTests.Texts(form)));
+						Search(window, "\"report");
+						stage = 5;
+					}
+					else if (stage == 5 && AppDomain.CurrentDomain.GetData("recorded:warning") != null && ProgramDomain.VisibleForms().Length == 1)
+					{
+						Search(window, "Test Name");
+						stage = 6;
+					}
+					else if (stage == 6 && grid.RowCount == 30 && ProgramDomain.Click(window, "Get More Results"))
+						stage = 7;
+					else if (stage == 7 && grid.RowCount == 40)
+					{
+						ProgramDomain.Record("more", ProgramDomain.Column(grid, "Title")[39] + " " + (ProgramDomain.Item(window, "Get More Results") == null));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("ResultsForQuery report | TSK1 | Code: TSK1; Name: Prepare the [report]", program.Recorded<string>("found"));
+				Assert.Contains("InvalidSearchQuery SearchQueryCannotBeParsed: \"report", program.Recorded<string>("warning"));
+				Assert.Equal("Test Name 40 True", program.Recorded<string>("more"));
+			}
+		}
+	}
+}
