@@ -139,5 +139,42 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("TSK1", program.Recorded<string>("opened"));
 			}
 		}
+
+		// CL16: the User column's quick filter offers the logged-on user ("Me") first; choosing it keeps only admin's Tasks.
+		[Fact]
+		public void TheMeQuickFilterKeepsOnlyTheLoggedOnUsersTasks()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var grid = DetailViewTests.Grid();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && grid.RowCount == 3)
+					{
+						var menu = grid.Columns.Cast<System.Windows.Forms.DataGridViewColumn>().First(i => i.HeaderText == "User" && i.Visible).HeaderCell.ContextMenuStrip;
+						menu.Show(grid, System.Drawing.Point.Empty);
+						ProgramDomain.Record("offered", string.Join(", ", menu.Items.Cast<System.Windows.Forms.ToolStripItem>().Select(i => i.Text)));
+						var me = menu.Items[0];
+						menu.Close();
+						me.PerformClick();
+						stage = 2;
+					}
+					else if (stage == 2 && grid.RowCount == 1)
+					{
+						ProgramDomain.Record("mine", string.Join(", ", ProgramDomain.Column(grid, "Code")));
+						MainWindowTests.MainWindow().Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("Administrator", program.Recorded<string>("offered"));
+				Assert.Equal("TSK1", program.Recorded<string>("mine"));
+			}
+		}
 	}
 }

@@ -10,7 +10,7 @@ using Allalio.Components.Data;
 
 namespace Allalio.Components.Data
 {
-	/// <summary>A key with its display text (for combo boxes and lookup cells). Equal when the keys are equal.</summary>
+	/// <summary>A key with its display text (for combo boxes and lookup cells). Equal when the keys are equal (also to the bare key).</summary>
 	[Serializable]
 	public struct AllalioLookupValue : IComparable, IEquatable<AllalioLookupValue>
 	{
@@ -60,7 +60,7 @@ namespace Allalio.Components.Data
 
 		public override bool Equals(object obj)
 		{
-			return obj is AllalioLookupValue && Equals((AllalioLookupValue)obj);
+			return obj is AllalioLookupValue ? Equals((AllalioLookupValue)obj) : !IsNull && Equals(id, obj);
 		}
 
 		public override int GetHashCode()

@@ -143,6 +143,13 @@ namespace Allalio.Bf.Client.Connection
 				item.GetChild<ICfgEntityItemPropertyInfo>(false, field.Item1).DisplayName = field.Item1;
 				table.GetChild<ICfgFieldInfo>(false, field.Item1).ValueType = field.Item2;
 			}
+			// a reference field is filtered by the items it refers to
+			foreach (var field in entity.Elements("Field").Where(f => f.Attribute("Reference") != null))
+			{
+				var filter = item.FilterItems().GetChild<Allalio.Bf.Configuration.Filter.ICfgFilterItem>(false, (string)field.Attribute("Name"));
+				filter.Name = (string)field.Attribute("Name");
+				filter.DataSourceName = (string)field.Attribute("Reference");
+			}
 			// the server keeps every record's title and editing priority too
 			table.GetChild<ICfgFieldInfo>(false, "EntityItemTitle").ValueType = typeof(string);
 			table.GetChild<ICfgFieldInfo>(false, "EditPriority").ValueType = typeof(int);

@@ -176,10 +176,31 @@ namespace Allalio.Bf.Client.Mvc.Host
             };
             grid.CellValuePushed += (o, e) => edited = gridView.GetRowCellValue(gridView.GetVisibleRowHandle(e.RowIndex), grid.Columns[e.ColumnIndex].Tag as DevExpress.XtraGrid.Columns.GridColumn);
             grid.SelectionChanged += (o, e) => Publish(MvcEventKeys.ViewSelectionChanged, EventArgs.Empty);
+            grid.ColumnAdded += (o, e) => e.Column.HeaderCell.ContextMenuStrip = QuickFilterMenu(e.Column);
             grid.MouseClick += (o, e) => { Publish(MvcEventKeys.MouseClick, e); ClickHyperLink(e); };
             grid.MouseDoubleClick += (o, e) => { if (IsItem(e.X, e.Y)) Publish(MvcEventKeys.MouseDoubleClick, e); };
             grid.KeyDown += (o, e) => Publish(MvcEventKeys.ProcessKey, e);
             return grid;
+        }
+
+        /// <summary>The quick filter of a column: its menu lists the check items the controllers offer; a click filters the view by one.</summary>
+        private ContextMenuStrip QuickFilterMenu(DataGridViewColumn column)
+        {
+            var menu = new ContextMenuStrip();
+            menu.Opening += (o, e) =>
+            {
+                var field = column.Tag as DevExpress.XtraGrid.Columns.GridColumn;
+                var args = new Allalio.Bf.Client.Mvc.Views.QuickFilters.MvcGetQuickFilterItemsEventArgs(field == null ? column.DataPropertyName : field.FieldName);
+                Publish(MvcEventKeys.QuickFilterItems, args);
+                menu.Items.Clear();
+                foreach (var item in args.Items.OfType<Allalio.Bf.Client.Mvc.Views.QuickFilters.MvcQuickFilterCheckItem>())
+                {
+                    var criteria = item.Criteria;
+                    menu.Items.Add(item.Caption, null, (s, a) => SetViewUserFilterWithHystoryUpdate(criteria, true));
+                }
+                e.Cancel = menu.Items.Count == 0;
+            };
+            return menu;
         }
 
         /// <summary>A click on a filled cell of a hyperlink column (the expression editor's) publishes HyperLinkClick with its url.</summary>

@@ -37,7 +37,8 @@ namespace Allalio.Bf.Client.Mvc.Views.QuickFilters
             tableViewItem = null;
             filterItem = null;
             if (view == null || view.ViewInfo == null || string.IsNullOrEmpty(itemName)) return false;
-            tableViewItem = view.ViewInfo.ChildNodes.OfType<ICfgTableViewItem>().FirstOrDefault(i => i.Name == itemName || i.FieldName == itemName);
+            var items = view.ViewInfo is ICfgTableView ? ((ICfgTableView)view.ViewInfo).Items().Items() : Enumerable.Empty<ICfgTableViewItem>();
+            tableViewItem = items.FirstOrDefault(i => i.Name == itemName || i.FieldName == itemName);
             if (tableViewItem == null) return false;
             var fieldName = tableViewItem.FieldName ?? tableViewItem.Name;
             filterItem = MvcConfigurationSearch.FindNode<ICfgFilterItem>(view.ViewInfo, f => f.Name == fieldName)
