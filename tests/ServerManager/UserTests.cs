@@ -79,5 +79,76 @@ namespace AllalioBf.Tests.ServerManager
 				}
 			}
 		}
+
+		// SM23: Add opens the user form; a confirmation that differs from the password is refused with the code's message;
+		// the new local user is listed and logs on with its password at the next start.
+		[Fact]
+		public void ANewLocalUserIsAddedAndLogsOn()
+		{
+			using (var first = new ProgramDomain())
+			{
+				first.Run("Allalio.Bf.ServerManager.exe", new[] { "host:localhost", "user:admin", "password:admin" }, () =>
+				{
+					var dialog = DetailViewTests.Dialog();
+					switch (stage)
+					{
+						case 0:
+							if (LicenseAndMailTests.Open("ServerManagerAdministrators"))
+								stage++;
+							return false;
+						case 1:
+							var add = LicenseAndMailTests.Grid() == null ? null : ProgramDomain.Item(LicenseAndMailTests.Window, "Add") as ToolStripSplitButton;
+							if (add == null)
+								return false;
+							LicenseAndMailTests.Window.BeginInvoke((System.Action)add.PerformButtonClick);
+							stage++;
+							return false;
+						case 2:
+							if (dialog == null || !ProgramDomain.AllControls(dialog).Any(i => i.Name == "Password"))
+								return false;
+							DetailViewTests.Editor(dialog, "Login").Text = "jane";
+							DetailViewTests.Editor(dialog, "DisplayName").Text = "Jane";
+							DetailViewTests.Editor(dialog, "Password").Text = "secret";
+							DetailViewTests.Editor(dialog, "ConfirmationPassword").Text = "secrets";
+							ProgramDomain.AnswerNextDialog("OK", f => { ProgramDomain.Record("refused", MainWindowTests.Texts(f)); stage = 4; });
+							ProgramDomain.ClickButton("OK");
+							stage++;
+							return false;
+						case 4:
+							if (ProgramDomain.VisibleForms().Length != 2)
+								return false;
+							DetailViewTests.Editor(dialog, "ConfirmationPassword").Text = "secret";
+							ProgramDomain.ClickButton("OK");
+							stage++;
+							return false;
+						case 5:
+							if (!DetailViewTests.DialogEnded || LicenseAndMailTests.Grid().RowCount != 2)
+								return false;
+							ProgramDomain.Record("users", LicenseAndMailTests.Rows(LicenseAndMailTests.Grid(), "colLogin"));
+							LicenseAndMailTests.Window.Close();
+							stage = 0;
+							return true;
+					}
+					return false;
+				});
+				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
+				Assert.Contains("DifferentPasswords", first.Recorded<string>("refused"));
+				Assert.Equal(new[] { "admin", "jane" }, first.Recorded<string[]>("users"));
+
+				using (var second = new ProgramDomain(first))
+				{
+					second.Run("Allalio.Bf.ServerManager.exe", new[] { "host:localhost", "user:jane", "password:secret" }, () =>
+					{
+						if (!LicenseAndMailTests.Open("ServerManagerAdministrators"))
+							return false;
+						ProgramDomain.Record("root", ProgramDomain.AllControls(LicenseAndMailTests.Window).OfType<TreeView>().First().Nodes[0].Text);
+						LicenseAndMailTests.Window.Close();
+						return true;
+					});
+					Assert.True(second.Recorded<string>("error") == null, second.Recorded<string>("error"));
+					Assert.Equal("ServerManagerProperties (Jane)", second.Recorded<string>("root"));
+				}
+			}
+		}
 	}
 }

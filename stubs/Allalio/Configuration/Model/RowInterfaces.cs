@@ -269,7 +269,11 @@ namespace Allalio.Bf.Configuration.DataModel
 	}
 
 	/// <summary>The detail view of a user: the user's fields.</summary>
-	public interface IDBfUserDetailView : IDBfUser { }
+	public interface IDBfUserDetailView : IDBfUser
+	{
+		string Password { get; set; }
+		string ConfirmationPassword { get; set; }
+	}
 }
 
 namespace Allalio.Bf.Configuration.Database

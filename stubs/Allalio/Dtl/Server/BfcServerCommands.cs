@@ -642,6 +642,7 @@ namespace Allalio.Bf.Client.Connection
 			var salt = Guid.NewGuid().ToString("N").Substring(0, 16);
 			target.SetAttributeValue("Salt", salt);
 			target.SetAttributeValue("Hash", Hash(salt, password));
+			target.SetAttributeValue("PasswordHash", null);
 			SaveUsers();
 			Log("Info", "UserPasswordChanged", databaseId, user, (string)target.Attribute("Name"));
 		}

@@ -59,6 +59,7 @@ namespace Allalio.Bf.Client.Connection
 			if (content.Element("Records") == null) content.Add(new XElement("Records"));
 			selectDatabaseId = databaseId;
 			var result = ExecuteEntityCommand(session, user, content, command);
+			StoreCreatedUsers(databaseId, content, user);
 			SaveContent(databaseId, content);
 			return result;
 		}

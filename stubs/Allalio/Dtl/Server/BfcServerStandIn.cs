@@ -128,7 +128,7 @@ namespace Allalio.Bf.Client.Connection
 				if (!(bool)database.Attribute("Active")) throw new BfdServerException("DatabaseIsNotActive", (string)database.Attribute("Name"));
 				var user = users.Root.Elements("User").FirstOrDefault(u => (Guid)u.Attribute("Database") == databaseId
 					&& string.Equals((string)u.Attribute("Name"), userName ?? string.Empty, StringComparison.OrdinalIgnoreCase));
-				if (user == null || user.Attribute("Hash") == null || Hash((string)user.Attribute("Salt"), password) != (string)user.Attribute("Hash"))
+				if (user == null || (user.Attribute("Hash") == null || Hash((string)user.Attribute("Salt"), password) != (string)user.Attribute("Hash")) && !HasCodeHash(user, password))
 				{
 					Log("Warning", "AuthenticationFailed", databaseId, userName, null);
 					throw new BfdAuthenticationException("InvalidUserNameOrPassword");

@@ -1,0 +1,40 @@
+// Stand-in for the maker's application server: users made in a user detail view (records of the User entity) kept in the users store.
+using System;
+using System.Linq;
+using System.Xml.Linq;
+using Allalio.Bf.Dtl;
+using Allalio.Bf.Dtl.Exceptions;
+
+namespace Allalio.Bf.Client.Connection
+{
+	internal sealed partial class BfcServerStandIn
+	{
+		/// <summary>
+		/// A User record whose editing has ended becomes a local user of the database in users.xml: its login, names and
+		/// mail, and the hash the client code makes of its password (ComputeMD5HashSafe); the password itself is not kept.
+		/// </summary>
+		void StoreCreatedUsers(Guid databaseId, XElement content, BfcAuthUserInfo user)
+		{
+			var created = Records(content).Where(r => (string)r.Attribute("Entity") == "User" && !entityLocks.ContainsKey((Guid)r.Attribute("EntityId"))).ToList();
+			foreach (var record in created)
+			{
+				var login = Convert.ToString(Value(record, "Login"));
+				if (users.Root.Elements("User").Any(u => (Guid)u.Attribute("Database") == databaseId && string.Equals((string)u.Attribute("Name"), login, StringComparison.OrdinalIgnoreCase)))
+					throw new BfdServerException("UserAlreadyExists", login);
+				users.Root.Add(new XElement("User", new XAttribute("Id", (Guid)record.Attribute("EntityId")), new XAttribute("Database", databaseId),
+					new XAttribute("Name", login), new XAttribute("DisplayName", Convert.ToString(Value(record, "DisplayName") ?? login)),
+					new XAttribute("Mail", Convert.ToString(Value(record, "Mail"))), new XAttribute("Administrator", false), new XAttribute("Kind", "LocalSystemUser"),
+					new XAttribute("PasswordHash", Convert.ToString(Value(record, "Password")).ComputeMD5HashSafe())));
+				record.Remove();
+				Log("Info", "UserAdded", databaseId, user.UserName, login);
+			}
+			if (created.Count > 0) SaveUsers();
+		}
+
+		/// <summary>True when the user has a password hash made by the client code and the password gives it.</summary>
+		static bool HasCodeHash(XElement user, string password)
+		{
+			return user.Attribute("PasswordHash") != null && (password ?? string.Empty).ComputeMD5HashSafe() == (string)user.Attribute("PasswordHash");
+		}
+	}
+}
