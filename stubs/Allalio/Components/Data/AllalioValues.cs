@@ -78,9 +78,12 @@ namespace Allalio.Components.Data
 			return !a.Equals(b);
 		}
 
+		/// <summary>By display text; values of one text but other keys of one comparable type by their keys.</summary>
 		public int CompareTo(object obj)
 		{
-			return string.Compare(DisplayText, obj is AllalioLookupValue ? ((AllalioLookupValue)obj).DisplayText : null, StringComparison.CurrentCulture);
+			var result = string.Compare(DisplayText, obj is AllalioLookupValue ? ((AllalioLookupValue)obj).DisplayText : null, StringComparison.CurrentCulture);
+			var other = obj is AllalioLookupValue ? ((AllalioLookupValue)obj).id : null;
+			return result != 0 || !(id is IComparable) || other == null || id.GetType() != other.GetType() ? result : ((IComparable)id).CompareTo(other);
 		}
 
 		public override string ToString()

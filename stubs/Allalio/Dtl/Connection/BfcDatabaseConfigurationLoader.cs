@@ -7,7 +7,8 @@
 // the fields Code, Active, SystemLock, Follow, one property per other field; a reference is a lookup value) and a grid
 // view (shown on the main form; Start="true" makes it the default start view), a detail view and a detail view editing
 // several rows at once of it (ServerMode="true" adds a list reading its rows page by page), which show the
-// entity's fields (a reference field is edited by a lookup of the entity it names). An entity given a Row type (users)
+// entity's fields (a reference field is edited by a lookup of the entity it names) and the sub views the entity's <View>
+// elements declare (a grid's <Column Name GroupIndex SortOrder/> elements are the columns its layout shows). An entity given a Row type (users)
 // has that row type, and views only when it names a DetailRow type for its detail view.
 using System;
 using System.Collections.Generic;
@@ -104,6 +105,15 @@ namespace Allalio.Bf.Client.Connection
 					created = builder.CreateView<ICfgDetailView>(rowType, kind, BfViewNameBuilderRules.DetailName(rowType));
 				else
 					created = builder.CreateView<ICfgGridView>(rowType, kind, BfViewNameBuilderRules.GridName(rowType));
+				// <Column Name GroupIndex SortOrder/>: the grid's layout shows these columns in this order, grouped or sorted
+				foreach (var column in view.Elements("Column"))
+				{
+					var layoutColumn = ((ICfgGridView)created).CurrentTableLayout().Column((string)column.Attribute("Name"));
+					layoutColumn.VisibleIndex = column.ElementsBeforeSelf("Column").Count();
+					layoutColumn.GroupIndex = (int?)column.Attribute("GroupIndex") ?? -1;
+					layoutColumn.SortOrder = (DevExpress.Data.ColumnSortOrder)Enum.Parse(typeof(DevExpress.Data.ColumnSortOrder), (string)column.Attribute("SortOrder") ?? "None");
+					layoutColumn.SortIndex = layoutColumn.SortOrder == DevExpress.Data.ColumnSortOrder.None ? -1 : 0;
+				}
 				LoadViews(created.ViewBuilder(), view);
 			}
 		}
@@ -160,6 +170,7 @@ namespace Allalio.Bf.Client.Connection
 			var multiple = builder.CreateView<ICfgDetailView>(rowType, BfViewKind.DetailView, rowType.Name + ".MultipleEdit");
 			multiple.SetNodeValue("MultipleEdit", true);
 			grid.SetNodeValue("MultipleEditDetailViewName", multiple.ViewName);
+			LoadViews(detail.ViewBuilder(), entity);
 			var views = new List<ICfgView> { grid, detail, multiple };
 			// a list that reads its rows page by page from the server
 			if ((bool?)entity.Attribute("ServerMode") == true)

@@ -625,9 +625,10 @@ namespace Allalio.Bf.Client.Mvc.Host
             return split;
         }
 
-        /// <summary>The sub views are read again with the view.</summary>
+        /// <summary>The sub views (made with the view's control) are read again with the view.</summary>
         protected override void OnDataRefreshed()
         {
+            var c = Control;
             foreach (MvcBaseView view in subViews) view.RefreshData();
         }
 

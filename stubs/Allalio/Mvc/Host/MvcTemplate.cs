@@ -238,11 +238,12 @@ namespace Allalio.Bf.Client.Mvc.Host
             Strip.Invalidate();
         }
 
-        /// <summary>The window of the view shows the caption its controllers build (GetCaption), with their suffixes.</summary>
+        /// <summary>The window of the view shows the caption its controllers build (GetCaption), with their suffixes (a sub view's
+        /// window is its parent's).</summary>
         private void UpdateCaption()
         {
             var form = Strip.FindForm();
-            if (form == null || view.ViewInfo == null) return;
+            if (form == null || view.ViewInfo == null || view.ParentView != null) return;
             var args = new GetCaptionEventArgs(view.DefaultViewCaption, view.DefaultViewCaption);
             view.Publish(MvcEventKeys.GetCaption, args);
             var text = (view.IsMainView() ? args.ViewCaption : args.TemplateCaption) + string.Concat(args.ViewCaptionSufixes.Values.Concat(args.TemplateCaptionSufixes.Values).Select(i => " " + i));

@@ -181,9 +181,9 @@ namespace Allalio.Bf.Client.Mvc.Controllers.GridView
         public override void Initialize()
         {
             base.Initialize();
-            SetupSimpleAction(ActionExpandAllGroups);
-            SetupSimpleAction(ActionCollapseAll);
-            SetupSimpleAction(ActionAlwaysExpandAll, (s, e) => UpdateActionCheck(s, !ActionAlwaysExpandAll.Checked));
+            SetupSimpleAction(ActionExpandAllGroups, (s, e) => View.ControlGridView.ExpandAllGroups());
+            SetupSimpleAction(ActionCollapseAll, (s, e) => View.ControlGridView.CollapseAllGroups());
+            SetupSimpleAction(ActionAlwaysExpandAll, (s, e) => { UpdateActionCheck(s, !ActionAlwaysExpandAll.Checked); View.ControlGridView.DataController.AutoExpandAllGroups = ActionAlwaysExpandAll.Checked; });
         }
 
         class Checker : IChecker

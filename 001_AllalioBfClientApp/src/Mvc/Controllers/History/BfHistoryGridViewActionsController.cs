@@ -42,7 +42,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.History
       // index kept for the update handler.
       sortAscIndex = ActionSortDirection.AddImages("SortAsc");
       DescCaption = GetString("SortDescending");
-      AscCaption = GetString("SortDescending");
+      AscCaption = GetString("SortAscending");
     }
 
     /// <summary>

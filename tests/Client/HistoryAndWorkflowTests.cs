@@ -1,0 +1,83 @@
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace AllalioBf.Tests.Client
+{
+	public class HistoryAndWorkflowTests
+	{
+		private static int stage;
+
+		/// <summary>The grid of the history shown under the editors of the detail view window.</summary>
+		private static DataGridView HistoryGrid(Form dialog)
+		{
+			return ProgramDomain.AllControls(dialog).OfType<DataGridView>().FirstOrDefault(i => i.Columns.Cast<DataGridViewColumn>().Any(c => c.HeaderText == "FieldName"));
+		}
+
+		/// <summary>The changed fields' values the history lists, in its order (its group rows, one per saved edit, left out).</summary>
+		private static string Texts(DataGridView grid)
+		{
+			return string.Join(", ", ProgramDomain.Column(grid, "Text").Where(i => i != ""));
+		}
+
+		// CC10: two saved edits of a Task show in its history, newest first; Sort flips the order (its caption follows).
+		[Fact]
+		public void TheHistoryOfATaskShowsItsSavedEditsAndSortFlipsIt()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					var name = dialog == null ? null : DetailViewTests.Editor(dialog, "Name");
+					var history = dialog == null ? null : HistoryGrid(dialog);
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if ((stage == 1 || stage == 4) && grid != null && DetailViewTests.DialogEnded)
+					{
+						ProgramDomain.OnRow(grid, 0);
+						stage++;
+					}
+					else if ((stage == 2 || stage == 5) && name != null && name.Text != "")
+					{
+						name.Text = stage == 2 ? "First edit" : "Second edit";
+						stage++;
+					}
+					else if ((stage == 3 || stage == 6) && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))
+						stage++;
+					else if (stage == 7 && grid != null && DetailViewTests.DialogEnded && ProgramDomain.Column(grid, "Name")[0] == "Second edit")
+					{
+						ProgramDomain.OnRow(grid, 0);
+						stage = 8;
+					}
+					else if (stage == 8 && history != null && history.RowCount == 2 && ProgramDomain.Click(dialog, "ExpandAllGroups"))
+						stage = 9;
+					else if (stage == 9 && history.RowCount > 3 && ProgramDomain.Item(dialog, "SortDescending") != null)
+					{
+						ProgramDomain.Record("newest", Texts(history));
+						ProgramDomain.Click(dialog, "SortDescending");
+						stage = 10;
+					}
+					else if (stage == 10 && ProgramDomain.Item(dialog, "SortAscending") != null)
+					{
+						ProgramDomain.Record("oldest", Texts(history));
+						ProgramDomain.ClickButton("Cancel");
+						stage = 11;
+					}
+					else if (stage == 11 && DetailViewTests.DialogEnded)
+					{
+						MainWindowTests.MainWindow().Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("Second edit, First edit", program.Recorded<string>("newest"));
+				Assert.Equal("First edit, Second edit", program.Recorded<string>("oldest"));
+			}
+		}
+	}
+}
