@@ -176,5 +176,34 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("TSK1", program.Recorded<string>("mine"));
 			}
 		}
+
+		// CL10: a url that finds an archived Folder asks to change to archive mode; with OK the Folder is focused in its list.
+		[Fact]
+		public void FindingAnArchivedFolderAsksForArchiveMode()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments.Concat(new[] { "/url:pritenex://findentity/FLD3" }).ToArray(), () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var list = window == null ? null : ((Allalio.Bf.Client.Mvc.Host.MvcTemplate)window.TemplateControl.Template).View as Allalio.Bf.Client.Mvc.Views.IMvcViewFocuseSupport;
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+					{
+						ProgramDomain.AnswerNextDialog("OK", form => ProgramDomain.Record("question", MainWindowTests.Texts(form)));
+						stage = 1;
+					}
+					else if (stage == 1 && list != null && list.HasFocusedValue() && list.GetFocusedKeyValue<Guid>() == new Guid("b7e1d3c2-4a5f-4e6b-8c9d-0a1b2c3d4e03"))
+					{
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Contains("To find the entity need to change acrhive mode.", program.Recorded<string>("question"));
+			}
+		}
 	}
 }
