@@ -28,15 +28,18 @@ namespace AllalioBf.Tests.Client
 				"centriqs://viewentities/Task/" + Uri.EscapeDataString("[Name] = 'Keep the server running'"), "centriqs://viewentity/TSK99"
 			};
 			var handedOff = new long[urls.Length];
+			var ended = false;
 			using (var program = new ProgramDomain())
 			{
 				var second = new Thread(() =>
 				{
 					for (var i = 0; i < urls.Length; i++)
 					{
-						var waited = Stopwatch.StartNew();
-						while (!Equals(program.Recorded<object>("ready"), i + 1) && waited.Elapsed.TotalSeconds < 60)
+						while (!Equals(program.Recorded<object>("ready"), i + 1) && !ended)
 							Thread.Sleep(50);
+						// no url for a program that has ended (it would go to the next test's program)
+						if (ended)
+							return;
 						var took = Stopwatch.StartNew();
 						new ProgramDomain(program).Run("Allalio.Bf.Client.App.exe", new[] { "/url:" + urls[i] }, () => true, 10);
 						handedOff[i] = took.ElapsedMilliseconds;
@@ -91,6 +94,7 @@ namespace AllalioBf.Tests.Client
 					}
 					return false;
 				});
+				ended = true;
 				second.Join(5000);
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
