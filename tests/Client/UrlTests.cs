@@ -106,7 +106,6 @@ namespace AllalioBf.Tests.Client
 				Assert.True(handedOff.All(i => i > 0 && i < 3000), string.Join(", ", handedOff));
 			}
 		}
-	
 
 		// CL14: a click on a Task's link cell (an internal hyperlink) opens the Task it points to.
 		[Fact]
