@@ -28,15 +28,18 @@ namespace AllalioBf.Tests.Client
 				"centriqs://viewentities/Task/" + Uri.EscapeDataString("[Name] = 'Keep the server running'"), "centriqs://viewentity/TSK99"
 			};
 			var handedOff = new long[urls.Length];
+			var ended = false;
 			using (var program = new ProgramDomain())
 			{
 				var second = new Thread(() =>
 				{
 					for (var i = 0; i < urls.Length; i++)
 					{
-						var waited = Stopwatch.StartNew();
-						while (!Equals(program.Recorded<object>("ready"), i + 1) && waited.Elapsed.TotalSeconds < 60)
+						while (!Equals(program.Recorded<object>("ready"), i + 1) && !ended)
 							Thread.Sleep(50);
+						// no url for a program that has ended (it would go to the next test's program)
+						if (ended)
+							return;
 						var took = Stopwatch.StartNew();
 						new ProgramDomain(program).Run("Allalio.Bf.Client.App.exe", new[] { "/url:" + urls[i] }, () => true, 10);
 						handedOff[i] = took.ElapsedMilliseconds;
@@ -91,6 +94,7 @@ namespace AllalioBf.Tests.Client
 					}
 					return false;
 				});
+				ended = true;
 				second.Join(5000);
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
@@ -102,7 +106,6 @@ namespace AllalioBf.Tests.Client
 				Assert.True(handedOff.All(i => i > 0 && i < 3000), string.Join(", ", handedOff));
 			}
 		}
-	
 
 		// CL14: a click on a Task's link cell (an internal hyperlink) opens the Task it points to.
 		[Fact]
@@ -174,6 +177,35 @@ namespace AllalioBf.Tests.Client
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Administrator", program.Recorded<string>("offered"));
 				Assert.Equal("TSK1", program.Recorded<string>("mine"));
+			}
+		}
+
+		// CL10: a url that finds an archived Folder asks to change to archive mode; with OK the Folder is focused in its list.
+		[Fact]
+		public void FindingAnArchivedFolderAsksForArchiveMode()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments.Concat(new[] { "/url:pritenex://findentity/FLD3" }).ToArray(), () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var list = window == null ? null : ((Allalio.Bf.Client.Mvc.Host.MvcTemplate)window.TemplateControl.Template).View as Allalio.Bf.Client.Mvc.Views.IMvcViewFocuseSupport;
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+					{
+						ProgramDomain.AnswerNextDialog("OK", form => ProgramDomain.Record("question", MainWindowTests.Texts(form)));
+						stage = 1;
+					}
+					else if (stage == 1 && list != null && list.HasFocusedValue() && list.GetFocusedKeyValue<Guid>() == new Guid("b7e1d3c2-4a5f-4e6b-8c9d-0a1b2c3d4e03"))
+					{
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Contains("To find the entity need to change acrhive mode.", program.Recorded<string>("question"));
 			}
 		}
 	}
