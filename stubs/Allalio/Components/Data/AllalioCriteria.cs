@@ -166,6 +166,8 @@ namespace Allalio
 
 		private static CriteriaOperator AsOperand(object value)
 		{
+			// a lookup value is compared by the id it holds
+			if (value is AllalioLookupValue) return new OperandValue(((AllalioLookupValue)value).Id);
 			return value as CriteriaOperator ?? new OperandValue(value);
 		}
 
@@ -204,7 +206,27 @@ namespace Allalio.Components.Definition
 	{
 		public static string EncodeCriteria(CriteriaOperator criteria)
 		{
+			LookupIds(criteria);
 			return ReferenceEquals(criteria, null) ? string.Empty : criteria.ToString();
+		}
+
+		/// <summary>Lookup values in the criteria are written as the ids they hold.</summary>
+		private static void LookupIds(CriteriaOperator criteria)
+		{
+			var value = criteria as OperandValue;
+			if (value != null && value.Value is AllalioLookupValue)
+				value.Value = ((AllalioLookupValue)value.Value).Id;
+			if (ReferenceEquals(criteria, null) || value != null)
+				return;
+			foreach (var property in criteria.GetType().GetProperties().Where(i => i.GetIndexParameters().Length == 0))
+			{
+				var child = property.GetValue(criteria, null);
+				if (child is CriteriaOperator)
+					LookupIds((CriteriaOperator)child);
+				else if (child is IEnumerable<CriteriaOperator>)
+					foreach (var item in (IEnumerable<CriteriaOperator>)child)
+						LookupIds(item);
+			}
 		}
 
 		/// <summary>Parses the text; an invalid text throws, or with throwOnError false gives null.</summary>

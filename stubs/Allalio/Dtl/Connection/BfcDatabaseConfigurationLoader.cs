@@ -78,6 +78,9 @@ namespace Allalio.Bf.Client.Connection
 			{
 				var property = configuration.FindEntityInfoByMetaName((string)field.Parent.Attribute("Name")).RootEntityItemInfo().GetChild<ICfgEntityItemPropertyInfo>(false, (string)field.Attribute("Name"));
 				property.EntityItemReferenceInfo = configuration.FindEntityItemInfoByMetaName((string)field.Attribute("Reference"), false);
+				// the table field refers to the referenced entity's table
+				var referenced = property.EntityItemReferenceInfo == null ? null : property.EntityItemReferenceInfo.TableInfo;
+				configuration.FindEntityItemInfoByMetaName((string)field.Parent.Attribute("Name"), false).TableInfo.GetChild<ICfgFieldInfo>(false, (string)field.Attribute("Name")).ReferenceTableInfo = referenced;
 			}
 			foreach (var type in content.Elements("Enums").Elements("Enum").Select(i => FindType((string)i.Attribute("Type"))))
 			{
@@ -169,6 +172,12 @@ namespace Allalio.Bf.Client.Connection
 				server.SetNodeValue("ServerMode", true);
 				server.SetNodeValue("MultipleEditDetailViewName", multiple.ViewName);
 				views.Add(server);
+			}
+			// the lists of the entity filter by its fields
+			foreach (var field in fields)
+			{
+				item.FilterItems().GetChild<Allalio.Bf.Configuration.Filter.ICfgFilterItem>(false, field.Item1).DisplayName = field.Item1;
+				grid.FilterItems().GetChild<Allalio.Bf.Configuration.Filter.ICfgFilterItem>(false, field.Item1).DisplayName = field.Item1;
 			}
 			foreach (var view in views)
 			{

@@ -285,6 +285,8 @@ namespace Allalio.Bf.Client.Connection
 
 		static bool IsOfTable(XElement record, string tableName)
 		{
+			// a select of the code interface reads the records of every entity with codes
+			if (tableName == typeof(Allalio.Bf.Server.EntityManager.Configuration.IBfEntityCodeSupport).Name) return record.Elements("Value").Any(v => (string)v.Attribute("Name") == "Code");
 			return !string.IsNullOrEmpty(tableName) && NameCandidates(tableName).Contains((string)record.Attribute("Entity"), StringComparer.OrdinalIgnoreCase);
 		}
 

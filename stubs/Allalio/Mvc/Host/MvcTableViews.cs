@@ -177,6 +177,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             grid.CellValuePushed += (o, e) => edited = gridView.GetRowCellValue(gridView.GetVisibleRowHandle(e.RowIndex), grid.Columns[e.ColumnIndex].Tag as DevExpress.XtraGrid.Columns.GridColumn);
             grid.SelectionChanged += (o, e) => Publish(MvcEventKeys.ViewSelectionChanged, EventArgs.Empty);
             grid.MouseClick += (o, e) => Publish(MvcEventKeys.MouseClick, e);
+            grid.MouseMove += (o, e) => Publish(MvcEventKeys.MouseMove, e);
             grid.MouseDoubleClick += (o, e) => { if (IsItem(e.X, e.Y)) Publish(MvcEventKeys.MouseDoubleClick, e); };
             grid.KeyDown += (o, e) => Publish(MvcEventKeys.ProcessKey, e);
             return grid;

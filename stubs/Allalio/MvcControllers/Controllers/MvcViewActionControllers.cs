@@ -618,15 +618,21 @@ namespace Allalio.Bf.Client.Mvc.Controllers.QuickFilters
                 (s, e) => UpdateActionEnable(s, Grid != null && !ReferenceEquals(Grid.ActiveFilterCriteria, null)));
         }
 
-        /// <summary>The name of the item (column) of view at point (client coordinates); empty when none.</summary>
+        /// <summary>The name of the item (column) of view at point (screen coordinates); empty when none.</summary>
         public static string GetItemName(IMvcTableView view, Point point)
         {
             var control = view == null || view.Template == null ? null : view.Template.TemplateControl;
             var grid = control == null ? null : FindGrid(control);
             if (grid == null)
                 return string.Empty;
-            var hit = grid.HitTest(point.X, point.Y);
-            return hit.ColumnIndex < 0 ? string.Empty : grid.Columns[hit.ColumnIndex].DataPropertyName ?? string.Empty;
+            // the point is on the screen
+            var client = grid.PointToClient(point);
+            var hit = grid.HitTest(client.X, client.Y);
+            if (hit.ColumnIndex < 0)
+                return string.Empty;
+            // the field of the grid's column, else the property the column shows
+            var column = grid.Columns[hit.ColumnIndex].Tag as DevExpress.XtraGrid.Columns.GridColumn;
+            return column != null ? column.FieldName : grid.Columns[hit.ColumnIndex].DataPropertyName ?? string.Empty;
         }
 
         static DataGridView FindGrid(Control control)
