@@ -178,6 +178,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             grid.SelectionChanged += (o, e) => Publish(MvcEventKeys.ViewSelectionChanged, EventArgs.Empty);
             grid.ColumnAdded += (o, e) => e.Column.HeaderCell.ContextMenuStrip = QuickFilterMenu(e.Column);
             grid.MouseClick += (o, e) => { Publish(MvcEventKeys.MouseClick, e); ClickHyperLink(e); };
+            grid.MouseMove += (o, e) => Publish(MvcEventKeys.MouseMove, e);
             grid.MouseDoubleClick += (o, e) => { if (IsItem(e.X, e.Y)) Publish(MvcEventKeys.MouseDoubleClick, e); };
             grid.KeyDown += (o, e) => Publish(MvcEventKeys.ProcessKey, e);
             return grid;
