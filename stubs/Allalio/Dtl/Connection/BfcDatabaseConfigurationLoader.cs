@@ -156,13 +156,6 @@ namespace Allalio.Bf.Client.Connection
 				item.GetChild<ICfgEntityItemPropertyInfo>(false, field.Item1).DisplayName = field.Item1;
 				table.GetChild<ICfgFieldInfo>(false, field.Item1).ValueType = field.Item2;
 			}
-			// a reference field is filtered by the items it refers to
-			foreach (var field in entity.Elements("Field").Where(f => f.Attribute("Reference") != null))
-			{
-				var filter = item.FilterItems().GetChild<Allalio.Bf.Configuration.Filter.ICfgFilterItem>(false, (string)field.Attribute("Name"));
-				filter.Name = (string)field.Attribute("Name");
-				filter.DataSourceName = (string)field.Attribute("Reference");
-			}
 			// the server keeps every record's title and editing priority too
 			table.GetChild<ICfgFieldInfo>(false, "EntityItemTitle").ValueType = typeof(string);
 			table.GetChild<ICfgFieldInfo>(false, "EditPriority").ValueType = typeof(int);
@@ -191,12 +184,18 @@ namespace Allalio.Bf.Client.Connection
 				server.SetNodeValue("MultipleEditDetailViewName", multiple.ViewName);
 				views.Add(server);
 			}
-			// the lists of the entity filter by its fields
+			// the lists of the entity filter by its fields, a reference field by the items it refers to
 			foreach (var field in fields)
 			{
 				item.FilterItems().GetChild<Allalio.Bf.Configuration.Filter.ICfgFilterItem>(false, field.Item1).DisplayName = field.Item1;
 				grid.FilterItems().GetChild<Allalio.Bf.Configuration.Filter.ICfgFilterItem>(false, field.Item1).DisplayName = field.Item1;
 			}
+			foreach (var field in entity.Elements("Field").Where(f => f.Attribute("Reference") != null))
+				foreach (var filter in new[] { item.FilterItems(), grid.FilterItems() }.Select(i => i.GetChild<Allalio.Bf.Configuration.Filter.ICfgFilterItem>(false, (string)field.Attribute("Name"))))
+				{
+					filter.Name = (string)field.Attribute("Name");
+					filter.DataSourceName = (string)field.Attribute("Reference");
+				}
 			foreach (var view in views)
 			{
 				view.Caption = view.IsGridViewServerMode() ? caption + " (ServerMode)" : caption;
