@@ -234,10 +234,10 @@ namespace DevExpress.XtraTreeList
                 var created = new List<Tuple<TreeListNode, object>>();
                 foreach (var record in list)
                 {
-                    var node = new TreeListNode(nextId++) { DataRecord = record };
+                    var node = new TreeListNode(nextId++) { DataRecord = record, Tag = record };
                     object key = keyProp != null ? keyProp.GetValue(record) : null;
                     if (key != null && !byKey.ContainsKey(key)) byKey[key] = node;
-                    created.Add(Tuple.Create(node, parentProp != null ? parentProp.GetValue(record) : null));
+                    created.Add(Tuple.Create(node, GetParentKey(record, parentProp)));
                 }
                 foreach (var pair in created)
                 {
@@ -255,6 +255,12 @@ namespace DevExpress.XtraTreeList
             finally { base.EndUpdate(); }
             ApplySort();
             RefreshAllNodes();
+        }
+
+        /// <summary>The key of a record's parent record (its ParentFieldName value).</summary>
+        protected virtual object GetParentKey(object record, PropertyDescriptor parentProperty)
+        {
+            return parentProperty != null ? parentProperty.GetValue(record) : null;
         }
 
         public object GetDataRecordByNode(TreeListNode node) { return node != null ? node.DataRecord : null; }

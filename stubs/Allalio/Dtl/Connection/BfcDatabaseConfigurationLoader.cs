@@ -2,11 +2,12 @@
 // stand-in when a configuration's CurrentDatabaseId is set: the database's description and the views its
 // configuration declares (<Views><View Row="row interface full name" Kind="GridView|DetailView|..." /></Views>), the
 // enumerations it declares (<Enums><Enum Type="enum type full name" /></Enums>, one item per value), and its
-// entities (<Entities><Entity Name Caption Start ServerMode Row DetailRow Table><Field Name Type Reference Default Required/></Entity></Entities>): each gets its
+// entities (<Entities><Entity Name Caption Start ServerMode Tree Row DetailRow Table><Field Name Type Reference Default Required Hidden/></Entity></Entities>): each gets its
 // entity, item and table infos, a row interface made at run time (IBfBaseEntityItem, IDBfTitleSupport, the interfaces of
-// the fields Code, Active, SystemLock, Follow, one property per other field; a reference is a lookup value) and a grid
+// the fields Code, Active, SystemLock, Follow, Name, one property per other field; a reference is a lookup value) and a grid
 // view (shown on the main form; Start="true" makes it the default start view), a detail view and a detail view editing
-// several rows at once of it (ServerMode="true" adds a list reading its rows page by page), which show the
+// several rows at once of it (ServerMode="true" adds a list reading its rows page by page, Tree="true" a tree view whose
+// rows hang below the row their Parent field names), which show the
 // entity's fields (a reference field is edited by a lookup of the entity it names). An entity given a Row type (users)
 // has that row type, and views only when it names a DetailRow type for its detail view.
 using System;
@@ -111,7 +112,8 @@ namespace Allalio.Bf.Client.Connection
 		/// <summary>Interfaces an entity row gets for the fields of these names (their properties are not declared again).</summary>
 		static readonly Dictionary<string, Type> fieldInterfaces = new Dictionary<string, Type>
 		{
-			{ "Code", typeof(IBfEntityCodeSupport) }, { "Active", typeof(IDBfActiveFlagSupport) }, { "SystemLock", typeof(IBfSystemLock) }, { "Follow", typeof(IBfFollowSorting) }
+			{ "Code", typeof(IBfEntityCodeSupport) }, { "Active", typeof(IDBfActiveFlagSupport) }, { "SystemLock", typeof(IBfSystemLock) }, { "Follow", typeof(IBfFollowSorting) },
+			{ "Name", typeof(Allalio.Bf.Configuration.DataModel.IDBfBaseName) }
 		};
 
 		/// <summary>The type a field has on the client: references are lookup values (id and title), enums enum values.</summary>
@@ -161,6 +163,17 @@ namespace Allalio.Bf.Client.Connection
 			multiple.SetNodeValue("MultipleEdit", true);
 			grid.SetNodeValue("MultipleEditDetailViewName", multiple.ViewName);
 			var views = new List<ICfgView> { grid, detail, multiple };
+			// an entity kept as a tree (its Parent field) has a tree view of its rows too
+			if ((bool?)entity.Attribute("Tree") == true)
+			{
+				item.SetNodeValue("TreeParentProperty", "Parent");
+				var tree = builder.CreateView<ICfgTableView>(rowType, BfViewKind.TreeView, rowType.Name + ".Tree");
+				tree.GetChild<Allalio.Bf.Configuration.TreeView.ICfgTreeViewContext>(false);
+				tree.AvailableForMainForm = true;
+				tree.ParentItem = tree.Item("Parent");
+				tree.SetNodeValue("EditDetailViewName", detail.ViewName);
+				views.Add(tree);
+			}
 			// a list that reads its rows page by page from the server
 			if ((bool?)entity.Attribute("ServerMode") == true)
 			{
@@ -172,16 +185,16 @@ namespace Allalio.Bf.Client.Connection
 			}
 			foreach (var view in views)
 			{
-				view.Caption = view.IsGridViewServerMode() ? caption + " (ServerMode)" : caption;
+				view.Caption = view.IsGridViewServerMode() ? caption + " (ServerMode)" : view.IsTreeView() ? caption + " (Tree)" : caption;
 				view.SetEntityItemInfo(item);
 				view.SetNodeValue("TableMetaName", table.Name);
 				// the view shows the entity's fields, in their order; the other row properties are hidden
 				foreach (var viewItem in view.Items().Items())
 				{
 					var field = entity.Elements("Field").FirstOrDefault(f => (string)f.Attribute("Name") == viewItem.Name);
-					viewItem.Hidden = field == null;
+					viewItem.Hidden = field == null || (bool?)field.Attribute("Hidden") == true;
 					viewItem.AllowNull = field == null || (bool?)field.Attribute("Required") != true;
-					if (view is ICfgGridView) ((ICfgGridView)view).CurrentTableLayout().Column(viewItem.Name).VisibleIndex = field == null ? -1 : field.ElementsBeforeSelf("Field").Count();
+					if (view is ICfgTableView && !(view is ICfgDetailView)) ((ICfgTableView)view).CurrentTableLayout().Column(viewItem.Name).VisibleIndex = viewItem.Hidden ? -1 : field.ElementsBeforeSelf("Field").Count();
 					if (field == null || field.Attribute("Reference") == null) continue;
 					viewItem.EditorName = "ImageComboLookupEditor";
 					viewItem.DataSourceName = (string)field.Attribute("Reference");

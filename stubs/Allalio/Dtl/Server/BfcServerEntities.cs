@@ -225,8 +225,11 @@ namespace Allalio.Bf.Client.Connection
 			var sort = command as BfCommandSortingEntityItemTreeLevelAlphabatically;
 			if (sort != null)
 			{
-				var children = Records(content).Where(r => (Guid?)r.Attribute("Parent") == sort.ParentId).OrderBy(r => Convert.ToString(Value(r, "Name")), StringComparer.CurrentCultureIgnoreCase).ToList();
-				for (var i = 0; i < children.Count; i++) children[i].SetAttributeValue("Follow", (i + 1).ToString(CultureInfo.InvariantCulture));
+				// the client names a record of the level (its focused row): that record's siblings are sorted
+				var item = FindRecord(content, sort.ParentId);
+				var children = (item == null ? Records(content).Where(r => (Guid?)r.Attribute("Parent") == sort.ParentId) : Siblings(content, item))
+					.OrderBy(r => Convert.ToString(Value(r, "Name")), StringComparer.CurrentCultureIgnoreCase).ToList();
+				for (var i = 0; i < children.Count; i++) SetValue(children[i], "Follow", i + 1);
 				return null;
 			}
 			var delivery = command as BfdCommandSubscriptionDeliveryMethodsUpdate;
@@ -329,10 +332,10 @@ namespace Allalio.Bf.Client.Connection
 		static void SetValue(XElement record, string name, object value)
 		{
 			if (string.IsNullOrEmpty(name)) return;
-			if (name == "Follow") { record.SetAttributeValue("Follow", value == null ? null : Convert.ToString(value, CultureInfo.InvariantCulture)); return; }
-			if (name == "Parent") { record.SetAttributeValue("Parent", value); return; }
 			if (name == "Id" || name == "EntityId" || name == "EntityRevision" || name == "ModifiedStamp" || name == "EditPriority") return;
 			record.SetAttributeValue("Stamp", DateTimeOffset.Now.ToString("o", CultureInfo.InvariantCulture));
+			if (name == "Follow") { record.SetAttributeValue("Follow", value == null ? null : Convert.ToString(value, CultureInfo.InvariantCulture)); return; }
+			if (name == "Parent") { record.SetAttributeValue("Parent", value is AllalioLookupValue ? ((AllalioLookupValue)value).Id : value); return; }
 			record.Elements("Value").Where(v => string.Equals((string)v.Attribute("Name"), name, StringComparison.OrdinalIgnoreCase)).Remove();
 			if (value is AllalioLookupValue) value = ((AllalioLookupValue)value).Id;
 			if (value == null) return;
@@ -602,14 +605,20 @@ namespace Allalio.Bf.Client.Connection
 			}
 		}
 
+		/// <summary>The records of the record's entity table under the same parent (the record too).</summary>
+		static IEnumerable<XElement> Siblings(XElement content, XElement record)
+		{
+			return Records(content).Where(r => (string)r.Attribute("Entity") == (string)record.Attribute("Entity") && (Guid?)r.Attribute("Parent") == (Guid?)record.Attribute("Parent"));
+		}
+
 		static double? NextFollow(XElement content, Guid targetId, BfdEntiyTreeInsertDirection direction)
 		{
 			var target = FindRecord(content, targetId);
 			if (target == null) return null;
 			var follow = (double?)target.Attribute("Follow") ?? 0;
-			var siblings = Records(content).Where(r => (Guid?)r.Attribute("Parent") == (Guid?)target.Attribute("Parent") && r.Attribute("Follow") != null)
+			var siblings = Siblings(content, target).Where(r => r.Attribute("Follow") != null)
 				.Select(r => (double)r.Attribute("Follow"));
-			var before = direction == BfdEntiyTreeInsertDirection.Before || direction == BfdEntiyTreeInsertDirection.BeforeNode || direction == BfdEntiyTreeInsertDirection.Over;
+			var before = direction == BfdEntiyTreeInsertDirection.Before || direction == BfdEntiyTreeInsertDirection.AfterNode || direction == BfdEntiyTreeInsertDirection.Over;
 			var next = before ? siblings.Where(f => f < follow).DefaultIfEmpty(double.NaN).Max() : siblings.Where(f => f > follow).DefaultIfEmpty(double.NaN).Min();
 			return double.IsNaN(next) ? (double?)null : next;
 		}
@@ -620,8 +629,8 @@ namespace Allalio.Bf.Client.Connection
 			if (record == null) throw new BfdServerException("EntityItemNotFound", command.EntityId);
 			if (command.Follow.HasValue)
 			{
-				record.SetAttributeValue("Parent", command.ParentId == Guid.Empty ? null : (object)command.ParentId);
-				record.SetAttributeValue("Follow", command.Follow.Value.ToString(CultureInfo.InvariantCulture));
+				SetValue(record, "Parent", command.ParentId == Guid.Empty ? null : (object)command.ParentId);
+				SetValue(record, "Follow", command.Follow.Value);
 				return;
 			}
 			var target = FindRecord(content, command.TargetId);
@@ -629,18 +638,18 @@ namespace Allalio.Bf.Client.Connection
 			var direction = command.Direction.GetValueOrDefault();
 			if (direction == BfdEntiyTreeInsertDirection.InChildBegin)
 			{
-				record.SetAttributeValue("Parent", command.TargetId);
+				SetValue(record, "Parent", command.TargetId);
 				var first = Records(content).Where(r => (Guid?)r.Attribute("Parent") == command.TargetId && r != record && r.Attribute("Follow") != null)
 					.Select(r => (double)r.Attribute("Follow")).DefaultIfEmpty(1).Min();
-				record.SetAttributeValue("Follow", (first - 1).ToString(CultureInfo.InvariantCulture));
+				SetValue(record, "Follow", (first - 1));
 				return;
 			}
-			record.SetAttributeValue("Parent", (Guid?)target.Attribute("Parent"));
+			SetValue(record, "Parent", (Guid?)target.Attribute("Parent"));
 			var follow = (double?)target.Attribute("Follow") ?? 0;
 			var next = NextFollow(content, command.TargetId, direction);
-			var step = direction == BfdEntiyTreeInsertDirection.Before || direction == BfdEntiyTreeInsertDirection.BeforeNode || direction == BfdEntiyTreeInsertDirection.Over ? -1 : 1;
+			var step = direction == BfdEntiyTreeInsertDirection.Before || direction == BfdEntiyTreeInsertDirection.AfterNode || direction == BfdEntiyTreeInsertDirection.Over ? -1 : 1;
 			var value = next.HasValue ? (follow + next.Value) / 2 : follow + step;
-			record.SetAttributeValue("Follow", value.ToString(CultureInfo.InvariantCulture));
+			SetValue(record, "Follow", value);
 		}
 
 		static BfdFullTextSearchResult Search(XElement content, BfdCommandSearchByQuery search)

@@ -366,9 +366,23 @@ namespace Allalio.Bf.Client.Mvc.Host
 
         protected override Control CreateControl()
         {
-            tree = new TreeList { Dock = DockStyle.Fill, KeyFieldName = "Id", ParentFieldName = "ParentId" };
+            tree = new ViewTreeList(this) { Dock = DockStyle.Fill, KeyFieldName = "Id", ParentFieldName = "ParentId", AllowDrop = true };
             tree.OptionsBehavior.Editable = false;
-            tree.FocusedNodeChanged += (o, e) => RaiseFocusChanged();
+            // nodes dragged onto a node: its middle puts them below it, its top or bottom edge before or after it
+            tree.ItemDrag += (o, e) => tree.DoDragDrop(tree.Selection.ToArray(), DragDropEffects.Move);
+            tree.DragOver += (o, e) => e.Effect = e.Data.GetDataPresent(typeof(TreeListNode[])) ? DragDropEffects.Move : DragDropEffects.None;
+            tree.DragDrop += (o, e) =>
+            {
+                var nodes = e.Data.GetData(typeof(TreeListNode[])) as TreeListNode[];
+                var point = tree.PointToClient(new System.Drawing.Point(e.X, e.Y));
+                var target = tree.GetNodeAt(point) as TreeListNode;
+                if (nodes == null || target == null || nodes.Contains(target)) return;
+                var quarter = target.Bounds.Height / 4;
+                var direction = point.Y < target.Bounds.Top + quarter ? DragInsertDirection.Before
+                    : point.Y >= target.Bounds.Bottom - quarter ? DragInsertDirection.After : DragInsertDirection.Add;
+                Publish(MvcEventKeys.TreeViewAfterDragNodes, new Allalio.Bf.Client.Mvc.Controllers.TreeView.MvcTreeViewAfterDragNodes(nodes, target, direction));
+            };
+            tree.FocusedNodeChanged += (o, e) => { RaiseFocusChanged(); Publish(MvcEventKeys.ViewSelectionChanged, EventArgs.Empty); };
             tree.MouseClick += (o, e) => Publish(MvcEventKeys.MouseClick, e);
             tree.MouseDoubleClick += (o, e) => Publish(MvcEventKeys.MouseDoubleClick, e);
             tree.KeyDown += (o, e) => Publish(MvcEventKeys.ProcessKey, e);
@@ -378,7 +392,7 @@ namespace Allalio.Bf.Client.Mvc.Host
         protected override void OnDataSourceChanged()
         {
             var c = Control;
-            if (!ReferenceEquals(tree.DataSource, DataSource)) tree.DataSource = DataSource;
+            if (!ReferenceEquals(tree.DataSource, DataSource)) { tree.DataSource = DataSource; ApplyLayoutColumns(); }
             else tree.RefreshDataSource();
             if (tree.FocusedNode == null && tree.Nodes.Count > 0)
             {
@@ -389,6 +403,21 @@ namespace Allalio.Bf.Client.Mvc.Host
                 }
                 tree.FocusedNode = tree.Nodes.First();
             }
+        }
+
+        /// <summary>Shows the tree's columns as the current layout has them (hidden items and columns it lacks are hidden).</summary>
+        private void ApplyLayoutColumns()
+        {
+            var layout = this.CurrentLayout();
+            var items = layout == null ? new List<Allalio.Bf.Configuration.Views.GridView.ICfgTableViewColumn>() : Allalio.Bf.CfgViewModel.Columns(layout).ToList();
+            var hidden = ViewInfo == null ? new List<string>() : ViewInfo.Items().Items().Where(i => i.Hidden).Select(i => i.Name).ToList();
+            tree.BeginUpdate();
+            foreach (var column in tree.Columns.ToList())
+            {
+                var item = items.FirstOrDefault(i => i.ItemName == column.FieldName);
+                column.VisibleIndex = hidden.Contains(column.FieldName) || (item == null && items.Count > 0) ? -1 : item == null ? column.VisibleIndex : item.VisibleIndex;
+            }
+            tree.EndUpdate();
         }
 
         public TreeListNode GetNodeByKey(object key) { var c = Control; return key == null ? null : tree.FindNodeByKeyID(key); }
@@ -445,6 +474,20 @@ namespace Allalio.Bf.Client.Mvc.Host
         public bool IsQuickFilterButton(int x, int y) { return false; }
 
         public bool SupportDragDropFollowSorting { get; set; }
+
+        /// <summary>A tree list whose controllers give each row's parent key (TreeView_GettingParentKeyValue).</summary>
+        sealed class ViewTreeList : TreeList
+        {
+            readonly MvcTreeViewBase view;
+            public ViewTreeList(MvcTreeViewBase view) { this.view = view; }
+
+            protected override object GetParentKey(object record, PropertyDescriptor parentProperty)
+            {
+                var args = new MvcGetParentKeyValueEventArgs(record);
+                view.Publish(MvcEventKeys.TreeView_GettingParentKeyValue, args);
+                return args.Handled ? args.ParentKeyValue : base.GetParentKey(record, parentProperty);
+            }
+        }
     }
 
     /// <summary>The admin view: the tree on the left, the view of the selected node on the right.</summary>

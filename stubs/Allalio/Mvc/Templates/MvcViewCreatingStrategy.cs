@@ -35,7 +35,7 @@ namespace Allalio.Bf.Client.Mvc.Templates
             Func<string, bool> has = n => names.Any(x => x.StartsWith(n, StringComparison.Ordinal));
             if (has("ICfgAdminView") || has("CfgAdminView")) return MvcViewKind.Admin;
             if (has("ICfgDetailView") || has("CfgDetailView")) return MvcViewKind.Detail;
-            if (has("ICfgTreeView") || has("CfgTreeView")) return MvcViewKind.Tree;
+            if (has("ICfgTreeView") || has("CfgTreeView") || Allalio.Bf.CfgViewModel.ViewKind(viewInfo) == BfViewKind.TreeView) return MvcViewKind.Tree;
             if (has("ICfgPivotGridView")) return MvcViewKind.Pivot;
             if (has("ICfgChartView")) return MvcViewKind.Chart;
             if (has("ICfgCalendarView")) return MvcViewKind.Calendar;

@@ -1,0 +1,123 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using DevExpress.XtraTreeList;
+using DevExpress.XtraTreeList.Nodes;
+using Xunit;
+
+namespace AllalioBf.Tests.Client
+{
+	public class TreeAndLookupTests
+	{
+		private static int stage;
+		private static TreeList shownTree;
+		private static readonly string[] FolderListArguments = DetailViewTests.LogOnArguments.Concat(new[] { "/url:pritenex://findentity/FLD1" }).ToArray();
+
+		private static TreeList Tree(Form window)
+		{
+			return window == null ? null : ProgramDomain.AllControls(window).OfType<TreeList>().FirstOrDefault(i => i.Nodes.Count > 0);
+		}
+
+		/// <summary>The folders of the tree in their shown order, the children of a folder in brackets.</summary>
+		private static string Order(TreeListNodes nodes)
+		{
+			return string.Join(", ", nodes.Select(i => i.GetDisplayText("Name") + (i.Nodes.Count > 0 ? " (" + Order(i.Nodes) + ")" : "")));
+		}
+
+		private static TreeListNode Node(TreeList tree, string name)
+		{
+			return tree.AllNodes().First(i => i.GetDisplayText("Name") == name);
+		}
+
+		/// <summary>Drops the node in the middle of the target node (below it), as a drag with the mouse ends.</summary>
+		private static void Drop(TreeList tree, TreeListNode node, TreeListNode target)
+		{
+			var point = tree.PointToScreen(new System.Drawing.Point(target.Bounds.X + target.Bounds.Width / 2, target.Bounds.Y + target.Bounds.Height / 2));
+			var args = new DragEventArgs(new DataObject(new[] { node }), 0, point.X, point.Y, DragDropEffects.Move, DragDropEffects.Move);
+			tree.BeginInvoke((Action)(() => typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree, new object[] { args })));
+		}
+
+		// CC32, CC23: Views switches the Folder list to its tree; in manual order two folders move down together, one moves
+		// up, a folder dragged onto another goes below it, Sort Alphabetically orders a level; after Reload View the manual
+		// order is the same.
+		[Fact]
+		public void FoldersAreOrderedByHandInTheirTree()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", FolderListArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var tree = Tree(window);
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && window != null && window.Text == "Folder" && DetailViewTests.Grid() != null)
+					{
+						var item = ProgramDomain.Item(window, "Folder (Tree)");
+						ProgramDomain.Record("views", string.Join(", ", item.Owner.Items.Cast<ToolStripItem>().Select(i => i.Text)));
+						window.BeginInvoke((Action)item.PerformClick);
+						stage = 2;
+					}
+					else if (stage == 2 && window.Text == "Folder (Tree)" && tree != null && ProgramDomain.Click(window, "Sort Manually"))
+						stage = 3;
+					else if (stage == 3 && Order(tree.Nodes) == "General, Projects, Meetings")
+					{
+						tree.FocusedNode = Node(tree, "General");
+						tree.Selection.Add(Node(tree, "Projects"));
+						stage = 4;
+					}
+					else if (stage == 4 && ProgramDomain.Click(window, "Move Down"))
+						stage = 5;
+					else if (stage == 5 && Order(tree.Nodes) == "Meetings, General, Projects")
+					{
+						tree.FocusedNode = Node(tree, "Projects");
+						stage = 6;
+					}
+					else if (stage == 6 && ProgramDomain.Click(window, "Move Up"))
+						stage = 7;
+					else if (stage == 7 && Order(tree.Nodes) == "Meetings, Projects, General" && ProgramDomain.Click(window, "Reload View"))
+					{
+						shownTree = tree;
+						stage = 8;
+					}
+					else if (stage == 8 && tree != null && tree != shownTree && ProgramDomain.Click(window, "Sort Manually"))
+						stage = 9;
+					else if (stage == 9 && tree.Columns.Any(i => i.SortIndex >= 0))
+					{
+						ProgramDomain.Record("moved", Order(tree.Nodes));
+						Drop(tree, Node(tree, "Meetings"), Node(tree, "General"));
+						stage = 10;
+					}
+					else if (stage == 10 && Order(tree.Nodes) == "Projects, General (Meetings)")
+					{
+						tree.FocusedNode = Node(tree, "Projects");
+						stage = 11;
+					}
+					else if (stage == 11 && ProgramDomain.Click(window, "Sort Alphabetically"))
+						stage = 12;
+					else if (stage == 12 && Order(tree.Nodes) == "General (Meetings), Projects" && ProgramDomain.Click(window, "Reload View"))
+					{
+						shownTree = tree;
+						stage = 13;
+					}
+					else if (stage == 13 && tree != null && tree != shownTree && ProgramDomain.Click(window, "Sort Manually"))
+						stage = 14;
+					else if (stage == 14 && tree.Columns.Any(i => i.SortIndex >= 0))
+					{
+						ProgramDomain.Record("sorted", Order(tree.Nodes));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("Folder, Folder (Tree)", program.Recorded<string>("views"));
+				Assert.Equal("Meetings, Projects, General", program.Recorded<string>("moved"));
+				Assert.Equal("General (Meetings), Projects", program.Recorded<string>("sorted"));
+			}
+		}
+	}
+}
