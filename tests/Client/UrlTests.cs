@@ -186,7 +186,7 @@ namespace AllalioBf.Tests.Client
 		{
 			using (var program = new ProgramDomain())
 			{
-				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments.Concat(new[] { "/url:pritenex://findentity/FLD3" }).ToArray(), () =>
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments.Concat(new[] { "/url:pritenex://findentity/FLD4" }).ToArray(), () =>
 				{
 					var window = MainWindowTests.MainWindow();
 					var list = window == null ? null : ((Allalio.Bf.Client.Mvc.Host.MvcTemplate)window.TemplateControl.Template).View as Allalio.Bf.Client.Mvc.Views.IMvcViewFocuseSupport;
