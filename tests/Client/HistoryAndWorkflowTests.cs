@@ -79,5 +79,50 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("First edit, Second edit", program.Recorded<string>("oldest"));
 			}
 		}
+
+		// CC4: Duplicate... (Ctrl+D) on a Task asks for the fields to copy; the copy gets the chosen ones and is selected.
+		[Fact]
+		public void DuplicateCopiesTheChosenFieldsAndSelectsTheCopy()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					var fields = dialog == null ? null : ProgramDomain.AllControls(dialog).OfType<DataGridView>().FirstOrDefault(i => i.RowCount == 3);
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && ProgramDomain.Item(window, "Duplicate...") != null)
+					{
+						grid.CurrentCell = grid.Rows[0].Cells[0];
+						ListTests.PressKeys(window, Keys.Control | Keys.D);
+						stage = 2;
+					}
+					else if (stage == 2 && fields != null)
+					{
+						ProgramDomain.Record("fields", string.Join(", ", ProgramDomain.Column(fields, "DisplayName")));
+						ListTests.ClickCell(fields, System.Array.IndexOf(ProgramDomain.Column(fields, "DisplayName"), "Date"), "Check");
+						stage = 3;
+					}
+					else if (stage == 3 && ProgramDomain.ClickButton("OK"))
+						stage = 4;
+					else if (stage == 4 && DetailViewTests.DialogEnded && grid.RowCount == 4 && grid.SelectedRows.Count == 1)
+					{
+						var row = grid.SelectedRows[0].Index;
+						ProgramDomain.Record("copy", string.Join(" ", new[] { "Code", "Name", "Date", "Folder" }.Select(i => ProgramDomain.Column(grid, i)[row])));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("Name, Date, Folder", program.Recorded<string>("fields"));
+				Assert.Equal("TSK4 Prepare the report  General", program.Recorded<string>("copy"));
+			}
+		}
 	}
 }

@@ -39,7 +39,7 @@ namespace AllalioBf.Tests.Client
 		}
 
 		/// <summary>Presses the keys in the window (its shortcuts), once the step has returned.</summary>
-		private static void PressKeys(Form form, Keys keys)
+		internal static void PressKeys(Form form, Keys keys)
 		{
 			form.BeginInvoke((Action)(() => typeof(Form).GetMethod("ProcessCmdKey", Protected).Invoke(form, new object[] { new Message(), keys })));
 		}

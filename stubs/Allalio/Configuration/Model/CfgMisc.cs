@@ -32,8 +32,8 @@ namespace Allalio.Bf.Configuration.DuplicateEntity
 		AllalioEntityLookupValue LinkTo { get; set; }
 	}
 
-	/// <summary>What the "DuplicateEntities" job is given.</summary>
-	[Serializable]
+	/// <summary>What the "DuplicateEntities" job is given (its record keeps it with the new ids as protocol buffers).</summary>
+	[Serializable, ProtoBuf.ProtoContract(SkipConstructor = true)]
 	public class BfDuplicateEntitiesJobData
 	{
 		public BfDuplicateEntitiesJobData(string[] duplicatedFields, string entityMetaName, Guid[] sourceIds, bool duplicateSubItems,
@@ -50,16 +50,25 @@ namespace Allalio.Bf.Configuration.DuplicateEntity
 			Comment = comment;
 			NewIds = new List<Guid>();
 		}
+		[ProtoBuf.ProtoMember(1)]
 		public string[] DuplicatedFields { get; private set; }
+		[ProtoBuf.ProtoMember(2)]
 		public string EntityMetaName { get; private set; }
+		[ProtoBuf.ProtoMember(3)]
 		public Guid[] SourceIds { get; private set; }
+		[ProtoBuf.ProtoMember(4)]
 		public bool DuplicateSubItems { get; private set; }
+		[ProtoBuf.ProtoMember(5)]
 		public Guid TargetParentId { get; private set; }
+		[ProtoBuf.ProtoMember(6)]
 		public Guid FolderId { get; private set; }
 		public AllalioEntityLookupValue LinkTo { get; private set; }
+		[ProtoBuf.ProtoMember(7)]
 		public Guid TemplateId { get; private set; }
+		[ProtoBuf.ProtoMember(8)]
 		public string Comment { get; private set; }
 		/// <summary>Ids of the entities the job created (filled by the job).</summary>
+		[ProtoBuf.ProtoMember(9)]
 		public List<Guid> NewIds { get; private set; }
 	}
 

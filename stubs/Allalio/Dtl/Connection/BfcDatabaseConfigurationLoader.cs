@@ -153,6 +153,9 @@ namespace Allalio.Bf.Client.Connection
 				item.GetChild<ICfgEntityItemPropertyInfo>(false, field.Item1).DisplayName = field.Item1;
 				table.GetChild<ICfgFieldInfo>(false, field.Item1).ValueType = field.Item2;
 			}
+			// <DuplicateField Name/>: a field a duplicate of the entity may copy
+			foreach (var duplicate in entity.Elements("DuplicateField"))
+				item.GetChild<ICfgEntityItemPropertyInfo>(false, (string)duplicate.Attribute("Name")).SetNodeValue("Duplicate", true);
 			// the server keeps every record's title and editing priority too
 			table.GetChild<ICfgFieldInfo>(false, "EntityItemTitle").ValueType = typeof(string);
 			table.GetChild<ICfgFieldInfo>(false, "EditPriority").ValueType = typeof(int);

@@ -204,7 +204,7 @@ namespace Allalio.Bf.Client.Connection
 			{
 				var record = EntityRecords(content, file.EntityId).FirstOrDefault(r => Value(r, "FileData") != null);
 				if (record == null) throw new BfdServerException("FileNotFound", file.EntityId);
-				return new BfdFileData(Value(record, "FileName") as string, Convert.FromBase64String((string)Value(record, "FileData")));
+				return new BfdFileData(Value(record, "FileName") as string, (byte[])Value(record, "FileData"));
 			}
 			var search = command as BfdCommandSearchByQuery;
 			if (search != null) return Search(content, search);
@@ -318,6 +318,7 @@ namespace Allalio.Bf.Client.Connection
 		static object Parse(string text, Type type)
 		{
 			if (type == typeof(string)) return text;
+			if (type == typeof(byte[])) return Convert.FromBase64String(text);
 			if (type == typeof(Guid)) return Guid.Parse(text);
 			if (type == typeof(DateTime)) return DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
 			if (type == typeof(DateTimeOffset)) return DateTimeOffset.Parse(text, CultureInfo.InvariantCulture);
@@ -339,7 +340,7 @@ namespace Allalio.Bf.Client.Connection
 			string text;
 			if (value is DateTime) text = ((DateTime)value).ToString("o", CultureInfo.InvariantCulture);
 			else if (value is DateTimeOffset) text = ((DateTimeOffset)value).ToString("o", CultureInfo.InvariantCulture);
-			else if (value is byte[]) { text = Convert.ToBase64String((byte[])value); value = text; }
+			else if (value is byte[]) text = Convert.ToBase64String((byte[])value);
 			else text = Convert.ToString(value, CultureInfo.InvariantCulture);
 			record.Add(new XElement("Value", new XAttribute("Name", name), new XAttribute("Type", value.GetType().FullName), text));
 		}

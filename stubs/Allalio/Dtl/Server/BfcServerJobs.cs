@@ -39,7 +39,7 @@ namespace Allalio.Bf.Client.Connection
 						}
 						break;
 					case "DuplicateEntities":
-						var newIds = ids.Select(id => Duplicate(content, user, id)).ToArray();
+						var newIds = ids.Select(id => Duplicate(content, user, id, jobData as Allalio.Bf.Configuration.DuplicateEntity.BfDuplicateEntitiesJobData)).ToArray();
 						SetNewIds(jobData, newIds);
 						break;
 					case "DatabaseDataRefresh":
@@ -91,15 +91,25 @@ namespace Allalio.Bf.Client.Connection
 			}
 		}
 
-		Guid Duplicate(XElement content, BfcAuthUserInfo user, Guid entityId)
+		/// <summary>A copy of the entity; given job data, of the fields it names only (sub items when it asks for them), in its
+		/// folder, with its comment in the history.</summary>
+		Guid Duplicate(XElement content, BfcAuthUserInfo user, Guid entityId, Allalio.Bf.Configuration.DuplicateEntity.BfDuplicateEntitiesJobData options)
 		{
 			var records = EntityRecords(content, entityId).ToList();
 			if (records.Count == 0) throw new BfdServerException("EntityNotFound", entityId);
 			var newEntityId = Guid.NewGuid();
+			if (options != null && !options.DuplicateSubItems) records = records.Where(r => (Guid)r.Attribute("Id") == entityId).ToList();
 			foreach (var record in records)
 			{
 				var copy = new XElement(record);
-				copy.SetAttributeValue("Id", Guid.NewGuid());
+				if (options != null && (Guid)record.Attribute("Id") == entityId)
+				{
+					copy.Elements("Value").Where(v => (string)v.Attribute("Name") != "Code" && !(options.DuplicatedFields ?? new string[0]).Contains((string)v.Attribute("Name"))).Remove();
+					copy.SetAttributeValue("Id", newEntityId);
+					if (options.FolderId != Guid.Empty) SetValue(copy, "Folder", options.FolderId);
+				}
+				else
+					copy.SetAttributeValue("Id", Guid.NewGuid());
 				copy.SetAttributeValue("EntityId", newEntityId);
 				copy.SetAttributeValue("Revision", 1);
 				copy.SetAttributeValue("SystemLock", null);
@@ -110,7 +120,7 @@ namespace Allalio.Bf.Client.Connection
 					SetValue(copy, "Code", NextCode(content, entity, (string)copy.Attribute("Entity")));
 				}
 			}
-			AddHistory(content, user, newEntityId, BfdHystoryActionKind.Create, "Duplicate of " + entityId, new Dictionary<string, string>());
+			AddHistory(content, user, newEntityId, BfdHystoryActionKind.Create, options != null && !string.IsNullOrEmpty(options.Comment) ? options.Comment : "Duplicate of " + entityId, new Dictionary<string, string>());
 			return newEntityId;
 		}
 

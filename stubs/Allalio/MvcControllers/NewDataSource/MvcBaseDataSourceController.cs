@@ -312,9 +312,11 @@ namespace Allalio.Bf.Client.Mvc.Controllers
             DataSource.Clear();
         }
 
-        /// <summary>Reads the data into DataSource.</summary>
+        /// <summary>Reads the data into DataSource: a detail view gets one new object.</summary>
         protected virtual void RefreshData()
         {
+            if (View != null && View.IsDetailView() && DataSource.Count == 0)
+                DataSource.AddNew();
         }
 
         public override void Initialize()
