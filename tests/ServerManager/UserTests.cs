@@ -15,7 +15,7 @@ namespace AllalioBf.Tests.ServerManager
 		private static int stage;
 
 		/// <summary>Inside the program: fills the reset password dialog.</summary>
-		private static void Passwords(Form dialog, string password, string confirmation)
+		internal static void Passwords(Form dialog, string password, string confirmation)
 		{
 			var boxes = ProgramDomain.AllControls(dialog).OfType<TextBox>().ToArray();
 			boxes[2].Text = password;

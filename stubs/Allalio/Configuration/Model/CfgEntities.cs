@@ -348,7 +348,7 @@ namespace Allalio.Bf.Configuration.Views.ChartView
 
 	/// <summary>A value of an enumeration.</summary>
 	[AllalioConfigurationNode(true, typeof(ICfgEnum))]
-	public interface ICfgEnumItem : IAllalioConfigurationNode
+	public interface ICfgEnumItem : IAllalioConfigurationNode, Allalio.Configuration.Images.ICfgImageHolder
 	{
 		[AllalioKey]
 		string Name { get; set; }

@@ -266,8 +266,9 @@ namespace Allalio.Bf.Dtl
 namespace Allalio.Bf.Dtl.Data.Filters
 {
 	/// <summary>Grid row of the users and roles view.</summary>
-	public interface IDBfRoleGridView
+	public interface IDBfRoleGridView : Allalio.Bf.Configuration.Permissions.IDBfRole, Allalio.Bf.Server.EntityManager.Configuration.IBfBaseEntityItem, Allalio.Bf.Server.EntityManager.Configuration.IDBfTitleSupport
 	{
-		bool UserSystemLock { get; set; }
+		/// <summary>For the personal role of a user: the user's system lock flags.</summary>
+		Allalio.Components.Data.AllalioEnumValue UserSystemLock { get; set; }
 	}
 }

@@ -52,6 +52,7 @@ namespace Allalio.Bf.Client.Connection
 					case "BfdCommandGetDatabaseBlocking": return (bool?)GetDatabase(((BfdCommandGetDatabaseBlocking)command).DatabaseId).Attribute("Blocked") ?? false;
 				}
 				if (IsEntityCommand(command)) return ExecuteEntityCommand(session, ResolveDatabase(session, databaseId), command);
+				if (IsDatabaseUserCommand(session, databaseId, command)) return ExecuteDatabaseUserCommand(session, databaseId, command);
 				RequireAdministrator(session);
 				return ExecuteAdministration(session, databaseId, command);
 			}

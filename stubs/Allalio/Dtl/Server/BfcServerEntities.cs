@@ -721,6 +721,7 @@ namespace Allalio.Bf.Client.Connection
 		{
 			var records = Records(content).Where(r => IsOfTable(r, tableName)).ToList();
 			if (NameCandidates(tableName ?? string.Empty).Contains("User", StringComparer.OrdinalIgnoreCase)) records.AddRange(UserRecords(selectDatabaseId));
+			if (string.Equals(tableName, "Role", StringComparison.OrdinalIgnoreCase)) records.AddRange(UserRoleRecords(selectDatabaseId));
 			var names = records.SelectMany(r => r.Elements("Value").Select(v => (string)v.Attribute("Name")))
 				.Concat(new[] { "Id", "EntityId", "EntityRevision", "Follow", "Parent", "ModifiedStamp", "EntityItemTitle", "EditPriority", "IsOriginal", "IsMarkedAsDeleted" })
 				.Distinct(StringComparer.OrdinalIgnoreCase).ToList();

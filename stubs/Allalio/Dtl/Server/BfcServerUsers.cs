@@ -1,9 +1,14 @@
 // Stand-in for the maker's application server: users made in a user detail view (records of the User entity) kept in the users store.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using Allalio.Bf.Dtl;
+using Allalio.Bf.Configuration.Permissions2;
+using Allalio.Bf.Dtl.Commands;
+using Allalio.Bf.Dtl.BasicTypes;
 using Allalio.Bf.Dtl.Exceptions;
+
 
 namespace Allalio.Bf.Client.Connection
 {
@@ -23,12 +28,50 @@ namespace Allalio.Bf.Client.Connection
 					throw new BfdServerException("UserAlreadyExists", login);
 				users.Root.Add(new XElement("User", new XAttribute("Id", (Guid)record.Attribute("EntityId")), new XAttribute("Database", databaseId),
 					new XAttribute("Name", login), new XAttribute("DisplayName", Convert.ToString(Value(record, "DisplayName") ?? login)),
-					new XAttribute("Mail", Convert.ToString(Value(record, "Mail"))), new XAttribute("Administrator", false), new XAttribute("Kind", "LocalSystemUser"),
+					new XAttribute("Email", Convert.ToString(Value(record, "Mail"))), new XAttribute("Administrator", false), new XAttribute("Kind", "LocalSystemUser"),
 					new XAttribute("PasswordHash", Convert.ToString(Value(record, "Password")).ComputeMD5HashSafe())));
 				record.Remove();
 				Log("Info", "UserAdded", databaseId, user.UserName, login);
 			}
 			if (created.Count > 0) SaveUsers();
+		}
+
+		/// <summary>The users of a database as rows of the Role table: the personal role (kind User) of each, owned by the user.</summary>
+		IEnumerable<XElement> UserRoleRecords(Guid databaseId)
+		{
+			foreach (var user in UserRecords(databaseId))
+			{
+				var record = new XElement("Record", new XAttribute("Entity", "Role"), new XAttribute("Id", (Guid)user.Attribute("Id")), new XAttribute("EntityId", (Guid)user.Attribute("Id")));
+				SetValue(record, "Name", Value(user, "DisplayName"));
+				SetValue(record, "RoleCode", Value(user, "Login"));
+				SetValue(record, "RoleKind", BfRoleKind.User);
+				SetValue(record, "RoleOwner", (Guid)user.Attribute("Id"));
+				SetValue(record, "EntityItemTitle", Value(user, "DisplayName"));
+				yield return record;
+			}
+		}
+
+		/// <summary>
+		/// True for a password reset or user removal sent by a client logged on only to a database (not to the server), as
+		/// an administrator of that database: it acts on the users of that database.
+		/// </summary>
+		bool IsDatabaseUserCommand(BfcConnectionSession session, Guid databaseId, IDtlCommand command)
+		{
+			if (!(command is BfdCommandUserSetPassword || command is BfdCommandUserRemove) || session.AuthInfoFor(BfdDatabases.SystemDatabaseId) != null) return false;
+			var user = session.AuthInfoFor(ResolveDatabase(session, databaseId));
+			if (user == null || !user.IsAdministrator) throw new BfdPermissionException("DatabaseAdministratorRightsRequired");
+			return true;
+		}
+
+		object ExecuteDatabaseUserCommand(BfcConnectionSession session, Guid databaseId, IDtlCommand command)
+		{
+			var target = ResolveDatabase(session, databaseId);
+			var user = session.AuthInfoFor(target).UserName;
+			var password = command as BfdCommandUserSetPassword;
+			if (password != null) SetPassword(target, password.UserId, password.Password, user);
+			var remove = command as BfdCommandUserRemove;
+			if (remove != null) RemoveUser(target, remove.UserId, remove.SafeMode, user);
+			return null;
 		}
 
 		/// <summary>True when the user has a password hash made by the client code and the password gives it.</summary>

@@ -43,7 +43,7 @@ namespace Allalio.Bf.Client.Mvc.Views.TreeView
         public override void Initialize()
         {
             base.Initialize();
-            SetupChoiceAction(ActionAdd, (o, e) => DoAddOrEdit(MvcEditActionKind.AddNew), (o, e) => UpdateAction(o, MvcEventKeys.ActionEdit_CanEdit, true));
+            SetupChoiceAction(ActionAdd, (o, e) => DoAdd(e.Item), (o, e) => UpdateAction(o, MvcEventKeys.ActionEdit_CanEdit, true));
             SetupSimpleAction(ActionAddSubItem, (o, e) => DoAddOrEdit(MvcEditActionKind.AddNew), (o, e) => UpdateAction(o, MvcEventKeys.ActionEdit_CanAddSubItem, Table != null && Table.HasFocusedValue()));
             SetupSimpleAction(ActionEdit, (o, e) => DoAddOrEdit(MvcEditActionKind.Edit), (o, e) => UpdateAction(o, MvcEventKeys.ActionEdit_CanEdit, Table != null && Table.HasFocusedValue()));
             SetupSimpleAction(ActionDelete, (o, e) => DoDelete(), (o, e) => UpdateAction(o, MvcEventKeys.CanDelete, Table != null && Table.HasSelectedValues()));
@@ -99,11 +99,23 @@ namespace Allalio.Bf.Client.Mvc.Views.TreeView
             return View.ViewInfo.HasEditDetailViews() ? View.ViewInfo.EditDetailViews().DetailView : null;
         }
 
-        private void DoAddOrEdit(MvcEditActionKind kind)
+        /// <summary>A chosen item of Add is offered to the controllers first (DoAdd); else it opens the detail view its value names.</summary>
+        private void DoAdd(MvcChoiceActionItem item)
+        {
+            if (item != null)
+            {
+                var args = new MvcChoiceActionHandledEventArgs(item);
+                Publish(MvcEventKeys.DoAdd, args);
+                if (args.Handled) return;
+            }
+            DoAddOrEdit(MvcEditActionKind.AddNew, item == null ? null : item.Value);
+        }
+
+        private void DoAddOrEdit(MvcEditActionKind kind, object itemKind = null)
         {
             var focused = kind == MvcEditActionKind.AddNew ? null : Table.GetFocusedDataObject();
             var selected = Table.GetSelectedDataObjects();
-            var detail = GetDefaultDetailViewInfo(kind, focused, selected);
+            var detail = GetDefaultDetailViewInfo(itemKind ?? kind, focused, selected);
             if (detail == null) return;
             Action<IMvcBaseView> initialize = kind == MvcEditActionKind.AddNew ? (Action<IMvcBaseView>)InitializeDetailView : v =>
             {

@@ -1,0 +1,123 @@
+using System.Linq;
+using System.Windows.Forms;
+using AllalioBf.Tests.ServerManager;
+using Xunit;
+
+namespace AllalioBf.Tests.Client
+{
+	public class PermissionTests
+	{
+		private static int stage;
+
+		/// <summary>The role list opened by the url that finds the seed's role Managers.</summary>
+		private static readonly string[] RoleListArguments = DetailViewTests.LogOnArguments.Concat(new[] { "/url:pritenex://findentity/ROL1" }).ToArray();
+
+		/// <summary>Inside the program: chooses the item of the Add action, once the step has returned.</summary>
+		private static void Add(Form window, string kind)
+		{
+			var add = (ToolStripDropDownItem)ProgramDomain.Item(window, "Add");
+			add.ShowDropDown();
+			add.HideDropDown();
+			window.BeginInvoke((System.Action)add.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == kind).PerformClick);
+		}
+
+		/// <summary>Inside the program: focuses the row of that name.</summary>
+		private static void Focus(DataGridView grid, string name)
+		{
+			grid.CurrentCell = grid.Rows[ProgramDomain.Column(grid, "Name").ToList().IndexOf(name)].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+		}
+
+		// CC13: the users and roles list offers Add by role kind (no domain kinds here); a role and a user are added in
+		// their forms, the user's password is reset and logs the user on at the next start; the signed-in admin cannot be
+		// deleted (Delete is disabled on its row).
+		[Fact]
+		public void ARoleAndAUserAreAddedAndTheUsersPasswordIsReset()
+		{
+			using (var first = new ProgramDomain())
+			{
+				first.Run("Allalio.Bf.Client.App.exe", RoleListArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && window.Text.StartsWith("Role") && grid.RowCount == 2 && ProgramDomain.Item(window, "Add") != null)
+					{
+						var add = (ToolStripDropDownItem)ProgramDomain.Item(window, "Add");
+						add.ShowDropDown();
+						add.HideDropDown();
+						ProgramDomain.Record("kinds", string.Join(", ", add.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text)));
+						Add(window, "Role");
+						stage = 2;
+					}
+					else if (stage == 2 && dialog != null && ProgramDomain.AllControls(dialog).Any(i => i.Name == "Name"))
+					{
+						DetailViewTests.Editor(dialog, "Name").Text = "Editors";
+						ProgramDomain.ClickButton("OK");
+						stage = 3;
+					}
+					else if (stage == 3 && DetailViewTests.DialogEnded && grid.RowCount == 3)
+					{
+						Add(window, "User");
+						stage = 4;
+					}
+					else if (stage == 4 && dialog != null && ProgramDomain.AllControls(dialog).Any(i => i.Name == "Password"))
+					{
+						DetailViewTests.Editor(dialog, "Login").Text = "jane";
+						DetailViewTests.Editor(dialog, "DisplayName").Text = "Jane";
+						DetailViewTests.Editor(dialog, "Password").Text = "first";
+						DetailViewTests.Editor(dialog, "ConfirmationPassword").Text = "first";
+						ProgramDomain.ClickButton("OK");
+						stage = 5;
+					}
+					else if (stage == 5 && DetailViewTests.DialogEnded && grid.RowCount == 4)
+					{
+						ProgramDomain.Record("rows", string.Join(", ", Enumerable.Range(0, grid.RowCount).Select(i => ProgramDomain.Column(grid, "Name")[i] + " " + ProgramDomain.Column(grid, "RoleKind")[i])));
+						Focus(grid, "Administrator");
+						stage = 6;
+					}
+					else if (stage == 6 && ProgramDomain.Item(window, "Delete") == null)
+					{
+						Focus(grid, "Jane");
+						stage = 7;
+					}
+					else if (stage == 7 && ProgramDomain.Item(window, "Reset Password") != null)
+					{
+						ProgramDomain.AnswerNextDialog("OK", f => { UserTests.Passwords(f, "secret", "secret"); stage = 8; });
+						ProgramDomain.Click(window, "Reset Password");
+					}
+					else if (stage == 8 && DetailViewTests.DialogEnded && ProgramDomain.VisibleForms().Length == 1)
+					{
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
+				Assert.Equal("User, Role, Group, Composite", first.Recorded<string>("kinds"));
+				Assert.Equal("Managers Role, Administrator User, Editors Role, Jane User", first.Recorded<string>("rows"));
+
+				using (var second = new ProgramDomain(first))
+				{
+					second.Run("Allalio.Bf.Client.App.exe", new[] { "/multiple", "user:jane", "password:secret", "dbid:6f3c2a1e-8d4b-4c7a-9e21-5b0d7f4a2c10" }, () =>
+					{
+						if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+							stage = 1;
+						else if (stage == 1 && DetailViewTests.Grid() != null)
+						{
+							ProgramDomain.Record("loggedOn", MainWindowTests.MainWindow().Text);
+							MainWindowTests.MainWindow().Close();
+							stage = 0;
+							return true;
+						}
+						return false;
+					});
+					Assert.True(second.Recorded<string>("error") == null, second.Recorded<string>("error"));
+					Assert.Equal("Task", second.Recorded<string>("loggedOn"));
+				}
+			}
+		}
+	}
+}
