@@ -28,8 +28,8 @@ namespace AllalioBf.Tests.Client
 		}
 
 		// CC13: the users and roles list offers Add by role kind (no domain kinds here); a role and a user are added in
-		// their forms, the user's password is reset and logs the user on at the next start; the signed-in admin cannot be
-		// deleted (Delete is disabled on its row).
+		// their forms (each refuses its empty required field first); the user's password is reset and logs the user on
+		// at the next start; the signed-in admin cannot be deleted (Delete is disabled on its row).
 		[Fact]
 		public void ARoleAndAUserAreAddedAndTheUsersPasswordIsReset()
 		{
@@ -53,6 +53,12 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 2 && dialog != null && ProgramDomain.AllControls(dialog).Any(i => i.Name == "Name"))
 					{
+						ProgramDomain.AnswerNextDialog("OK", f => { ProgramDomain.Record("emptyName", MainWindowTests.Texts(f)); stage = 21; });
+						ProgramDomain.ClickButton("OK");
+						stage = 20;
+					}
+					else if (stage == 21 && ProgramDomain.VisibleForms().Length == 2)
+					{
 						DetailViewTests.Editor(dialog, "Name").Text = "Editors";
 						ProgramDomain.ClickButton("OK");
 						stage = 3;
@@ -66,6 +72,12 @@ namespace AllalioBf.Tests.Client
 					{
 						DetailViewTests.Editor(dialog, "Login").Text = "jane";
 						DetailViewTests.Editor(dialog, "DisplayName").Text = "Jane";
+						ProgramDomain.AnswerNextDialog("OK", f => { ProgramDomain.Record("emptyPassword", MainWindowTests.Texts(f)); stage = 41; });
+						ProgramDomain.ClickButton("OK");
+						stage = 40;
+					}
+					else if (stage == 41 && ProgramDomain.VisibleForms().Length == 2)
+					{
 						DetailViewTests.Editor(dialog, "Password").Text = "first";
 						DetailViewTests.Editor(dialog, "ConfirmationPassword").Text = "first";
 						ProgramDomain.ClickButton("OK");
@@ -97,6 +109,8 @@ namespace AllalioBf.Tests.Client
 				});
 				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
 				Assert.Equal("User, Role, Group, Composite", first.Recorded<string>("kinds"));
+				Assert.Contains("Name: PropertyShouldBeNotEmpty", first.Recorded<string>("emptyName"));
+				Assert.Contains("Password: PropertyShouldBeNotEmpty", first.Recorded<string>("emptyPassword"));
 				Assert.Equal("Managers Role, Administrator User, Editors Role, Jane User", first.Recorded<string>("rows"));
 
 				using (var second = new ProgramDomain(first))
