@@ -81,9 +81,9 @@ namespace AllalioBf.Tests.ServerManager
 		}
 
 		// SM23: Add opens the user form; a confirmation that differs from the password is refused with the code's message;
-		// the new local user is listed and logs on with its password at the next start.
+		// the new local user is listed and logs on with its password at the next start; then the admin deletes it.
 		[Fact]
-		public void ANewLocalUserIsAddedAndLogsOn()
+		public void ANewLocalUserIsAddedLogsOnAndIsDeleted()
 		{
 			using (var first = new ProgramDomain())
 			{
@@ -147,6 +147,42 @@ namespace AllalioBf.Tests.ServerManager
 					});
 					Assert.True(second.Recorded<string>("error") == null, second.Recorded<string>("error"));
 					Assert.Equal("ServerManagerProperties (Jane)", second.Recorded<string>("root"));
+				}
+
+				using (var third = new ProgramDomain(first))
+				{
+					third.Run("Allalio.Bf.ServerManager.exe", new[] { "host:localhost", "user:admin", "password:admin" }, () =>
+					{
+						switch (stage)
+						{
+							case 0:
+								if (LicenseAndMailTests.Open("ServerManagerAdministrators"))
+									stage++;
+								return false;
+							case 1:
+								var grid = LicenseAndMailTests.Grid();
+								if (grid == null || grid.RowCount != 2)
+									return false;
+								grid.CurrentCell = grid.Rows[1].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+								stage++;
+								return false;
+							case 2:
+								if (!ProgramDomain.Click(LicenseAndMailTests.Window, "Delete", "Yes"))
+									return false;
+								stage++;
+								return false;
+							case 3:
+								if (LicenseAndMailTests.Grid().RowCount != 1)
+									return false;
+								ProgramDomain.Record("left", LicenseAndMailTests.Rows(LicenseAndMailTests.Grid(), "colLogin"));
+								LicenseAndMailTests.Window.Close();
+								stage = 0;
+								return true;
+						}
+						return false;
+					});
+					Assert.True(third.Recorded<string>("error") == null, third.Recorded<string>("error"));
+					Assert.Equal(new[] { "admin" }, third.Recorded<string[]>("left"));
 				}
 			}
 		}
