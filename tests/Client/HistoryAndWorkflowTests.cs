@@ -124,5 +124,52 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("TSK4 Prepare the report  General", program.Recorded<string>("copy"));
 			}
 		}
+
+		// CC16: in Archive Mode, Archive Entity hides a Task from the normal list and Restore Entity brings it back.
+		[Fact]
+		public void ArchiveEntityHidesATaskAndRestoreEntityBringsItBack()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var codes = grid == null ? "" : string.Join(", ", ProgramDomain.Column(grid, "Code"));
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && ProgramDomain.Click(window, "Archive Mode"))
+						stage = 2;
+					else if (stage == 4 && codes == "TSK1, TSK3" && ProgramDomain.Click(window, "Archive Mode"))
+					{
+						ProgramDomain.Record("archived", codes);
+						stage = 5;
+					}
+					else if ((stage == 2 || stage == 3 || stage == 5 || stage == 6) && codes.Contains("TSK2"))
+					{
+						// TSK2 is archived (restored), then Archive Mode is left once its row shows it
+						var row = grid.Rows[System.Array.IndexOf(ProgramDomain.Column(grid, "Code"), "TSK2")];
+						if (grid.CurrentCell == null || grid.CurrentCell.RowIndex != row.Index)
+							grid.CurrentCell = row.Cells[0];
+						else if ((stage == 2 || stage == 5) && ProgramDomain.Click(window, stage == 2 ? "Archive Entity" : "Restore Entity"))
+							stage++;
+						else if ((stage == 3 || stage == 6) && ProgramDomain.Item(window, stage == 3 ? "Restore Entity" : "Archive Entity") != null && ProgramDomain.Click(window, "Archive Mode"))
+							stage++;
+					}
+					else if (stage == 7 && codes.Split(',').Length == 3)
+					{
+						ProgramDomain.Record("restored", string.Join(", ", ProgramDomain.Column(grid, "Code").OrderBy(i => i)));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("TSK1, TSK3", program.Recorded<string>("archived"));
+				Assert.Equal("TSK1, TSK2, TSK3", program.Recorded<string>("restored"));
+			}
+		}
 	}
 }

@@ -121,7 +121,8 @@ namespace Allalio.Bf.Client.Connection
 		/// <summary>Interfaces an entity row gets for the fields of these names (their properties are not declared again).</summary>
 		static readonly Dictionary<string, Type> fieldInterfaces = new Dictionary<string, Type>
 		{
-			{ "Code", typeof(IBfEntityCodeSupport) }, { "Active", typeof(IDBfActiveFlagSupport) }, { "SystemLock", typeof(IBfSystemLock) }, { "Follow", typeof(IBfFollowSorting) }
+			{ "Code", typeof(IBfEntityCodeSupport) }, { "Active", typeof(IDBfActiveFlagSupport) }, { "SystemLock", typeof(IBfSystemLock) }, { "Follow", typeof(IBfFollowSorting) },
+			{ "Archive", typeof(IDBfEntityArchSupport) }
 		};
 
 		/// <summary>The type a field has on the client: references are lookup values (id and title), enums enum values.</summary>
@@ -137,6 +138,8 @@ namespace Allalio.Bf.Client.Connection
 			var name = (string)entity.Attribute("Name");
 			var caption = (string)entity.Attribute("Caption") ?? name;
 			var fields = entity.Elements("Field").Select(f => Tuple.Create((string)f.Attribute("Name"), ClientType(f))).ToList();
+			// <ArchSupport/>: the entity's records can be archived (a hidden Archive flag)
+			if (entity.Element("ArchSupport") != null) fields.Add(Tuple.Create("Archive", typeof(bool)));
 			var info = configuration.Entities().GetChild<ICfgEntityInfo>(false, name);
 			info.Name = name;
 			info.DisplayName = caption;

@@ -307,6 +307,7 @@ namespace Allalio.Bf.Client.Connection
 				case "ModifiedStamp": return (DateTimeOffset?)record.Attribute("Stamp");
 				case "EditPriority": return (int?)record.Attribute("EditPriority") ?? 1000;
 				case "IsOriginal": case "IsMarkedAsDeleted": return false;
+				case "Archive": return (bool?)record.Attribute("Archive") ?? false;
 			}
 			var element = record.Elements("Value").FirstOrDefault(v => string.Equals((string)v.Attribute("Name"), name, StringComparison.OrdinalIgnoreCase));
 			if (element == null && name == "EntityItemTitle") return Value(record, "Name") ?? Value(record, "Code");
@@ -722,7 +723,7 @@ namespace Allalio.Bf.Client.Connection
 			var records = Records(content).Where(r => IsOfTable(r, tableName)).ToList();
 			if (NameCandidates(tableName ?? string.Empty).Contains("User", StringComparer.OrdinalIgnoreCase)) records.AddRange(UserRecords(selectDatabaseId));
 			var names = records.SelectMany(r => r.Elements("Value").Select(v => (string)v.Attribute("Name")))
-				.Concat(new[] { "Id", "EntityId", "EntityRevision", "Follow", "Parent", "ModifiedStamp", "EntityItemTitle", "EditPriority", "IsOriginal", "IsMarkedAsDeleted" })
+				.Concat(new[] { "Id", "EntityId", "EntityRevision", "Follow", "Parent", "ModifiedStamp", "EntityItemTitle", "EditPriority", "IsOriginal", "IsMarkedAsDeleted", "Archive" })
 				.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
 			var entity = EntityConfig(content, tableName);
 			if (entity != null) names = names.Union(entity.Elements("Field").Select(f => (string)f.Attribute("Name")), StringComparer.OrdinalIgnoreCase).ToList();

@@ -34,7 +34,11 @@ namespace Allalio.Bf.Client.Connection
 						foreach (var id in ids)
 						{
 							CheckNotLockedByOther(session, content, id);
-							foreach (var record in EntityRecords(content, id)) record.SetAttributeValue("Archive", jobName == "PutToArchEntities");
+							foreach (var record in EntityRecords(content, id))
+							{
+								record.SetAttributeValue("Archive", jobName == "PutToArchEntities");
+								record.SetAttributeValue("Stamp", DateTimeOffset.Now.ToString("o", CultureInfo.InvariantCulture));
+							}
 							AddHistory(content, user, id, jobName == "PutToArchEntities" ? BfdHystoryActionKind.Archive : BfdHystoryActionKind.Restore, null, new Dictionary<string, string>());
 						}
 						break;

@@ -111,7 +111,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.EntityArch
 		{
 			public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
 			{
-				if (BfcApplication.ApplicationKind != BfcMainFormKind.MDI)
+				if (BfcApplication.ApplicationKind == BfcMainFormKind.ServerManager)
 					return false;
 				if (!view.IsGridView() && !view.IsTreeView() && !view.IsCalendarView())
 					return false;
