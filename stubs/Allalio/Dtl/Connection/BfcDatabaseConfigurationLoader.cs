@@ -126,7 +126,8 @@ namespace Allalio.Bf.Client.Connection
 		static readonly Dictionary<string, Type> fieldInterfaces = new Dictionary<string, Type>
 		{
 			{ "Code", typeof(IBfEntityCodeSupport) }, { "Active", typeof(IDBfActiveFlagSupport) }, { "SystemLock", typeof(IBfSystemLock) }, { "Follow", typeof(IBfFollowSorting) },
-			{ "Name", typeof(Allalio.Bf.Configuration.DataModel.IDBfBaseName) }
+			{ "Name", typeof(Allalio.Bf.Configuration.DataModel.IDBfBaseName) },
+			{ "Archive", typeof(IDBfEntityArchSupport) }
 		};
 
 		/// <summary>The type a field has on the client: references are lookup values (id and title), enums enum values.</summary>
@@ -142,6 +143,8 @@ namespace Allalio.Bf.Client.Connection
 			var name = (string)entity.Attribute("Name");
 			var caption = (string)entity.Attribute("Caption") ?? name;
 			var fields = entity.Elements("Field").Select(f => Tuple.Create((string)f.Attribute("Name"), ClientType(f))).ToList();
+			// <ArchSupport/>: the entity's records can be archived (a hidden Archive flag)
+			if (entity.Element("ArchSupport") != null) fields.Add(Tuple.Create("Archive", typeof(bool)));
 			var info = configuration.Entities().GetChild<ICfgEntityInfo>(false, name);
 			info.Name = name;
 			info.DisplayName = caption;

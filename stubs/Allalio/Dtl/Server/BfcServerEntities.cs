@@ -315,6 +315,7 @@ namespace Allalio.Bf.Client.Connection
 				case "ModifiedStamp": return (DateTimeOffset?)record.Attribute("Stamp");
 				case "EditPriority": return (int?)record.Attribute("EditPriority") ?? 1000;
 				case "IsOriginal": case "IsMarkedAsDeleted": return false;
+				case "Archive": return (bool?)record.Attribute("Archive") ?? false;
 			}
 			var element = record.Elements("Value").FirstOrDefault(v => string.Equals((string)v.Attribute("Name"), name, StringComparison.OrdinalIgnoreCase));
 			if (element == null && name == "EntityItemTitle") return Value(record, "Name") ?? Value(record, "Code");
@@ -758,7 +759,7 @@ namespace Allalio.Bf.Client.Connection
 			if (NameCandidates(tableName ?? string.Empty).Contains("User", StringComparer.OrdinalIgnoreCase)) records.AddRange(UserRecords(selectDatabaseId));
 			if (string.Equals(tableName, "Role", StringComparison.OrdinalIgnoreCase)) records.AddRange(UserRoleRecords(selectDatabaseId));
 			var names = records.SelectMany(r => r.Elements("Value").Select(v => (string)v.Attribute("Name")))
-				.Concat(new[] { "Id", "EntityId", "EntityRevision", "Follow", "Parent", "ModifiedStamp", "EntityItemTitle", "EditPriority", "IsOriginal", "IsMarkedAsDeleted" })
+				.Concat(new[] { "Id", "EntityId", "EntityRevision", "Follow", "Parent", "ModifiedStamp", "EntityItemTitle", "EditPriority", "IsOriginal", "IsMarkedAsDeleted", "Archive" })
 				.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
 			var entity = EntityConfig(content, tableName);
 			if (entity != null) names = names.Union(entity.Elements("Field").Select(f => (string)f.Attribute("Name")), StringComparer.OrdinalIgnoreCase).ToList();
