@@ -1,14 +1,13 @@
-// Stand-in for the maker's application server: users made in a user detail view (records of the User entity) kept in the users store.
+// Stand-in for the maker's application server: users made in a user detail view kept in the users store, users as rows of the Role list, user commands of a database administrator.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using Allalio.Bf.Dtl;
 using Allalio.Bf.Configuration.Permissions2;
-using Allalio.Bf.Dtl.Commands;
+using Allalio.Bf.Dtl;
 using Allalio.Bf.Dtl.BasicTypes;
+using Allalio.Bf.Dtl.Commands;
 using Allalio.Bf.Dtl.Exceptions;
-
 
 namespace Allalio.Bf.Client.Connection
 {
