@@ -56,6 +56,7 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 9 && history.RowCount > 3 && ProgramDomain.Item(dialog, "SortDescending") != null)
 					{
 						ProgramDomain.Record("newest", Texts(history));
+						ProgramDomain.Record("title", ProgramDomain.Column(history, "SessionTitle")[1]);
 						ProgramDomain.Click(dialog, "SortDescending");
 						stage = 10;
 					}
@@ -75,6 +76,7 @@ namespace AllalioBf.Tests.Client
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.StartsWith("Edit by 'Administrator' on ", program.Recorded<string>("title"));
 				Assert.Equal("Second edit, First edit", program.Recorded<string>("newest"));
 				Assert.Equal("First edit, Second edit", program.Recorded<string>("oldest"));
 			}

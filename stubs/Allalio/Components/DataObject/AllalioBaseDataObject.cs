@@ -109,7 +109,8 @@ namespace Allalio.Components.DataObject
 		/// <summary>Stores the value into the field; on a change marks the object modified and raises PropertyChanged.</summary>
 		protected bool SetPropertyValue<T>(Expression<Func<T>> property, ref T field, T value)
 		{
-			if (EqualityComparer<T>.Default.Equals(field, value))
+			// a lookup value of the same key with another text is a change
+			if (EqualityComparer<T>.Default.Equals(field, value) && !(field is AllalioLookupValue && ((AllalioLookupValue)(object)field).DisplayText != ((AllalioLookupValue)(object)value).DisplayText))
 				return false;
 			field = value;
 			OnValueChanged(ReflectOn.PropertyName(property));

@@ -644,6 +644,9 @@ namespace Allalio.Bf.Client.Mvc.Host
                 if (Row != null) tracker.Add(Row);
             }
             BuildEditors();
+            // the window shows the state of the new row at once (its caption)
+            var template = Template as MvcTemplate;
+            if (template != null) template.Toolbar.UpdateState();
         }
 
         /// <summary>The editor of a property of the data row (null when none).</summary>
