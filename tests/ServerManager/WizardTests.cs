@@ -94,6 +94,12 @@ namespace AllalioBf.Tests.ServerManager
 			grid.CurrentCell = grid.Rows[rows.FindIndex(i => (string)i.GetType().GetProperty("Name").GetValue(i, null) == name)].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
 		}
 
+		/// <summary>The entities the sample database declares (its stored configuration).</summary>
+		internal static string[] SampleEntities()
+		{
+			return Content("6f3c2a1e-8d4b-4c7a-9e21-5b0d7f4a2c10").Element("Entities").Elements().Select(i => (string)i.Attribute("Name")).ToArray();
+		}
+
 		/// <summary>The stored content of a database (the server stand-in's data folder).</summary>
 		internal static XElement Content(string id)
 		{
@@ -246,7 +252,7 @@ namespace AllalioBf.Tests.ServerManager
 				var restored = Content(program.Recorded<string>("restored"));
 				Assert.Contains("TSK1", restored.Element("Records").Elements().SelectMany(i => i.Elements()).Select(i => i.Value));
 				var structure = Content(program.Recorded<string>("structure"));
-				Assert.Equal(new[] { "User", "EntityTemplate", "Folder", "Task" }, structure.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
+				Assert.Equal(SampleEntities(), structure.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
 				Assert.Empty(structure.Element("Records").Elements());
 			}
 		}
@@ -378,7 +384,7 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.Contains("CopyDatabaseDataYesNo", program.Recorded<string>("copyData"));
 				Assert.Contains("MigrationDatabaseComplette Sample, Migrated", program.Recorded<string>("migrated"));
 				var content = Content(program.Recorded<string>("id"));
-				Assert.Equal(new[] { "User", "EntityTemplate", "Folder", "Task" }, content.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
+				Assert.Equal(SampleEntities(), content.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
 				Assert.Contains("TSK1", content.Element("Records").Elements().SelectMany(i => i.Elements()).Select(i => i.Value));
 			}
 		}
