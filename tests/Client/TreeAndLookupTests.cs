@@ -119,5 +119,68 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("General (Meetings), Projects", program.Recorded<string>("sorted"));
 			}
 		}
+			// CC25: the Folder lookup of a new Task lists the folders; its Add button opens a new Folder, whose saved title is
+		// written back into the field, and the Task saves with it.
+		[Fact]
+		public void AFolderAddedFromTheLookupIsWrittenBack()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && ProgramDomain.Item(window, "Create") != null)
+					{
+						var create = (ToolStripDropDownItem)ProgramDomain.Item(window, "Create");
+						create.ShowDropDown();
+						create.HideDropDown();
+						window.BeginInvoke((Action)create.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "Task").PerformClick);
+						stage = 2;
+					}
+					else if (stage == 2 && dialog != null && DetailViewTests.Editor(dialog, "Code").Text != "" && AddButton(dialog) != null)
+					{
+						var folder = ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "Folder")).OfType<ComboBox>().First();
+						ProgramDomain.Record("folders", string.Join(", ", folder.Items.Cast<object>()));
+						dialog.BeginInvoke((Action)AddButton(dialog).PerformClick);
+						stage = 3;
+					}
+					else if (stage == 3 && dialog != null && dialog.Text.StartsWith("Folder") && ProgramDomain.AllControls(dialog).OfType<DevExpress.XtraEditors.BaseEdit>().Any(i => i.Name == "Code" && i.Text != ""))
+					{
+						DetailViewTests.Editor(dialog, "Name").Text = "Invoices";
+						ProgramDomain.ClickButton("OK");
+						stage = 4;
+					}
+					else if (stage == 4 && dialog != null && dialog.Text.StartsWith("Task") && DetailViewTests.Editor(dialog, "Folder").Text == "Invoices")
+					{
+						DetailViewTests.Editor(dialog, "Name").Text = "Pay the bills";
+						ProgramDomain.ClickButton("OK");
+						stage = 5;
+					}
+					else if (stage == 5 && DetailViewTests.DialogEnded && grid.RowCount == 4)
+					{
+						ProgramDomain.Record("task", ProgramDomain.Column(grid, "Name")[3] + " " + ProgramDomain.Column(grid, "Folder")[3]);
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal(", General, Meetings, Projects", program.Recorded<string>("folders"));
+				Assert.Equal("Pay the bills Invoices", program.Recorded<string>("task"));
+			}
+		}
+
+		/// <summary>The Add button of the detail view's Folder field (shown while the field is empty).</summary>
+		private static Button AddButton(Form dialog)
+		{
+			return ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "Folder")).OfType<Button>()
+				.FirstOrDefault(i => i.Tag is DevExpress.XtraEditors.Controls.EditorButton && Equals(((DevExpress.XtraEditors.Controls.EditorButton)i.Tag).Tag, "AddNewObject") && i.Visible);
+		}
 	}
 }

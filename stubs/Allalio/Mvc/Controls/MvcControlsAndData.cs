@@ -19,6 +19,18 @@ namespace Allalio.Bf.Client.Mvc.Controls
         string GetAddNewObjectDeatilViewName(ICfgRepositoryItem itemInfo, IAllalioConfiguration configuration);
     }
 
+    /// <summary>The detail view of the entity a lookup item lists (its DataSourceName) adds its new objects.</summary>
+    public class MvcLookupViewNameFinder : IMvcLookupViewNameFinder
+    {
+        public string GetAddNewObjectDeatilViewName(ICfgRepositoryItem itemInfo, IAllalioConfiguration configuration)
+        {
+            var name = itemInfo == null ? null : itemInfo.DataSourceName;
+            var entityItem = string.IsNullOrEmpty(name) ? null : configuration.FindEntityItemInfoByMetaName(name, false) ?? configuration.FindEntityItemInfo(name);
+            var view = entityItem == null ? null : entityItem.EntityInfo().FindDetailViewInfo();
+            return view == null ? null : view.ViewName;
+        }
+    }
+
     /// <summary>A controller that adds items to the view's popup menu.</summary>
     public interface IMvcPopupMenuProvider
     {

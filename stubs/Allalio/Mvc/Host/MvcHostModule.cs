@@ -24,6 +24,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             Bind<IMvcNotifyIconService>().To<MvcNotifyIconService>();
             Bind<IMvcAutoSaveConfigurationService>().To<MvcAutoSaveConfigurationServiceNull>();
             Bind<IMvcEditorProvider>().To<MvcDefaultEditorProvider>();
+            Bind<Allalio.Bf.Client.Mvc.Controls.IMvcLookupViewNameFinder>().To<Allalio.Bf.Client.Mvc.Controls.MvcLookupViewNameFinder>();
             Bind<IBfcDatabaseClientViewsConfiguration>().To<BfcDatabaseClientViewsConfiguration>();
             Bind<IBfcSystemDatabaseClientViewsConfiguration>().To<BfcSystemDatabaseClientViewsConfiguration>();
         }

@@ -751,7 +751,12 @@ namespace Allalio.Bf.Client.Mvc.Host
             panel.ResumeLayout();
             ApplyControlBindings();
             announcing = true;
-            try { Publish(MvcEventKeys.View_ControlsCreated, EventArgs.Empty); }
+            try
+            {
+                Publish(MvcEventKeys.View_ControlsCreated, EventArgs.Empty);
+                // the editors are laid out as the view's settings have them: controllers set up their editors now
+                Publish(MvcEventKeys.ViewSettingsLoaded, EventArgs.Empty);
+            }
             finally { announcing = false; }
             if (!rebuild) return;
             rebuild = false;

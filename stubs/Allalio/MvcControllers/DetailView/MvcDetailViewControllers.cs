@@ -306,13 +306,15 @@ namespace Allalio.Bf.Client.Mvc.Controllers.DetailView
             }
         }
 
-        /// <summary>True while the view makes a new object: its state, or the state it was opened in, is a new one.</summary>
+        /// <summary>True while the view makes a new object: its state, or the state it was opened in, is a new one, or it was
+        /// opened to add a new object (MvcEditActionKind.AddNew).</summary>
         public virtual bool IsNew
         {
             get
             {
                 var p = InputDetailInitialStateParameter;
-                return IsNewState(state) || (state != MvcDetailViewState.Closed && p != null && IsNewState(p.InitialState));
+                return IsNewState(state) || (state != MvcDetailViewState.Closed && ((p != null && IsNewState(p.InitialState))
+                    || (View != null && View.InputParameters().Parameters.Contains(MvcEditActionKind.AddNew))));
             }
         }
 
