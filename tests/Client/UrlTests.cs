@@ -208,5 +208,51 @@ namespace AllalioBf.Tests.Client
 				Assert.Contains("To find the entity need to change acrhive mode.", program.Recorded<string>("question"));
 			}
 		}
+
+		// CL17: a role opened from its url lists the users to tick; ticking one makes them a member (kept by the server), which
+		// the list shows again after Refresh.
+		[Fact]
+		public void TickingAUserInARolesMemberListMakesThemAMember()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments.Concat(new[] { "/url:centriqs://viewentity/ROL1" }).ToArray(), () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					var members = dialog == null ? null : ProgramDomain.AllControls(dialog).OfType<System.Windows.Forms.DataGridView>().FirstOrDefault(i => i.RowCount == 2);
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && members != null && ProgramDomain.Column(members, "EntityItemTitle").Contains("Anna"))
+					{
+						ProgramDomain.Record("members", string.Join(", ", ProgramDomain.Column(members, "EntityItemTitle")) + ": " + string.Join(", ", ProgramDomain.Column(members, "Check")));
+						ListTests.ClickCell(members, ProgramDomain.Column(members, "EntityItemTitle").ToList().IndexOf("Anna"), "Check");
+						stage = 2;
+					}
+					else if (stage == 2 && members != null && ProgramDomain.Column(members, "Check").Contains("True"))
+					{
+						// the Refresh of the role's own bar (the one with Save), which reads the role and its member list again
+						var reload = ProgramDomain.AllControls(dialog).OfType<System.Windows.Forms.ToolStrip>().SelectMany(i => i.Items.Cast<System.Windows.Forms.ToolStripItem>())
+							.First(i => i.Text == "Refresh" && i.Available && i.Owner.Items.Cast<System.Windows.Forms.ToolStripItem>().Any(j => j.Text == "Save"));
+						dialog.BeginInvoke((Action)reload.PerformClick);
+						stage = 3;
+					}
+					else if (stage == 3 && members != null && ProgramDomain.ClickButton("Cancel", form => ProgramDomain.Record("reloaded", string.Join(", ", ProgramDomain.Column(members, "Check")))))
+						stage = 4;
+					else if (stage == 4 && DetailViewTests.DialogEnded)
+					{
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("Administrator, Anna: False, False", program.Recorded<string>("members"));
+				Assert.Equal("False, True", program.Recorded<string>("reloaded"));
+			}
+		}
 	}
 }

@@ -111,7 +111,8 @@ namespace Allalio.Bf.Client.Connection
 		/// <summary>Interfaces an entity row gets for the fields of these names (their properties are not declared again).</summary>
 		static readonly Dictionary<string, Type> fieldInterfaces = new Dictionary<string, Type>
 		{
-			{ "Code", typeof(IBfEntityCodeSupport) }, { "Active", typeof(IDBfActiveFlagSupport) }, { "SystemLock", typeof(IBfSystemLock) }, { "Follow", typeof(IBfFollowSorting) }
+			{ "Code", typeof(IBfEntityCodeSupport) }, { "Active", typeof(IDBfActiveFlagSupport) }, { "SystemLock", typeof(IBfSystemLock) }, { "Follow", typeof(IBfFollowSorting) },
+			{ "Check", typeof(IDBfSubEntityItemCheckListView) }
 		};
 
 		/// <summary>The type a field has on the client: references are lookup values (id and title), enums enum values.</summary>
@@ -195,6 +196,33 @@ namespace Allalio.Bf.Client.Connection
 					viewItem.DataSourceName = (string)field.Attribute("Reference");
 					viewItem.LookupIdFieldName = "Id";
 					viewItem.LookupDisplayFieldName = "EntityItemTitle";
+				}
+			}
+			// the check list below the detail view of the items a sub item refers to (a ticked one has a sub item)
+			foreach (var checkList in entity.Elements("CheckList"))
+			{
+				var subName = (string)checkList.Attribute("Item");
+				var fieldName = (string)checkList.Attribute("Field");
+				var subTable = configuration.Root.GetChild<ICfgTables>(false).GetChild<ICfgTableInfo>(false, subName);
+				subTable.MetaName = subTable.Name;
+				subTable.GetChild<ICfgFieldInfo>(false, fieldName).ValueType = typeof(Guid);
+				var subItem = info.GetChild<ICfgEntityItemInfo>(false, subName);
+				subItem.Name = subName;
+				subItem.TableInfo = subTable;
+				subItem.SetNodeValue("ParentMetaName", name);
+				var property = subItem.GetChild<ICfgEntityItemPropertyInfo>(false, fieldName);
+				property.DisplayName = fieldName;
+				var referred = configuration.FindEntityItemInfoByMetaName((string)checkList.Attribute("Reference"), false);
+				var listRowType = EntityRowType(databaseId, subName + "CheckList", new List<Tuple<string, Type>> { Tuple.Create("Check", typeof(bool)) });
+				var list = detail.ViewBuilder().CreateView<ICfgGridView>(listRowType, BfViewKind.GridView, subName + ".CheckList");
+				list.Caption = (string)checkList.Attribute("Caption");
+				list.SetEntityItemInfo(referred);
+				list.SetNodeValue("TableMetaName", referred.TableInfo.Name);
+				list.SubEntityItemCheckListView().PropertyInfo = property;
+				foreach (var viewItem in list.Items().Items())
+				{
+					viewItem.Hidden = viewItem.Name != "EntityItemTitle" && viewItem.Name != "Check";
+					list.CurrentTableLayout().Column(viewItem.Name).VisibleIndex = viewItem.Name == "Check" ? 0 : viewItem.Name == "EntityItemTitle" ? 1 : -1;
 				}
 			}
 		}

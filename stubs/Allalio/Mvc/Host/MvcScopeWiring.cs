@@ -25,6 +25,8 @@ namespace Allalio.Bf.Client.Mvc.Host
                 return KeyOf(arg.Value);
             }
             if (key is Enum) return key.GetType().Name + "." + Convert.ToInt64(key);
+            // a key given as the number of an MvcEventKeys member is that member's event
+            if (key is int) return KeyOf((MvcEventKeys)(int)key);
             var text = key.ToString();
             MvcEventKeys named;
             // a key given by the name of an MvcEventKeys member is that member's event

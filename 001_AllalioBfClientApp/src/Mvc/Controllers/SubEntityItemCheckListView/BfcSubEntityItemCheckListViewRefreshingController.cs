@@ -5,6 +5,7 @@ using DevExpress.Accessibility;
 using DevExpress.Data.Filtering;
 using DevExpress.XtraGrid.Views.Grid;
 using Ninject.Core;
+using Allalio.Bf.Client.App.Mvc.Controllers.DetailView;
 using Allalio.Bf.Client.Connection;
 using Allalio.Bf.Client.Mvc;
 using Allalio.Bf.Client.Mvc.Controllers;
@@ -44,6 +45,29 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.SubEntityItemCheckListView
         /// Keys are the ids of linked rows; only key presence is read here.
         /// </summary>
         private Dictionary<Guid, Guid> refIds = new Dictionary<Guid, Guid>();
+
+        /// <summary>
+        /// Reads the sub items of the edited record before the rows are updated: each refers to a linked row.
+        /// </summary>
+        [Subscribe((int) MvcEventKeys.PrepareDataUpdate)]
+        void DoView_PrepareDataUpdate(object sender, EventArgs ea)
+        {
+            refIds.Clear();
+            var propertyInfo = View.ViewInfo.SubEntityItemCheckListView().PropertyInfo;
+            var entityId = View.ParentView.GetService<IBfcDetailViewGeneralEntityItemController>().With(i => i.EditableEntityIds.SingleOrDefault());
+
+            Connection.WrapSendCommand(View.ViewInfo.Configuration.DatabaseId(), ctx =>
+                ctx.AddCommand(new BfdCommandSelectQuery(propertyInfo.EntityItemInfo().MetaName,
+                                                         new[] { new BfdQueryField("Id", typeof(Guid)), new BfdQueryField(propertyInfo.Name, typeof(Guid)) },
+                                                         CriteriaOperator.Parse("EntityId = ?", entityId)),
+                               r =>
+                                   {
+                                       foreach (var row in ((BfdSelectQueryResult)r).Table)
+                                       {
+                                           refIds[row[1].As<Guid>()] = row[0].As<Guid>();
+                                       }
+                                   }));
+        }
 
         [Subscribe((int) MvcEventKeys.View_DataUpdateDirect)]
         void DoView_DataUpdateDirect(object sender, EventArgs ea)
