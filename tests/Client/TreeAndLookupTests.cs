@@ -176,6 +176,53 @@ namespace AllalioBf.Tests.Client
 			}
 		}
 
+		// CC24: a Folder renamed in its own window shows its new name in the tree once the tree has refreshed only the
+		// records changed since its last read (their ModifiedStamp).
+		[Fact]
+		public void AFolderChangedInItsWindowIsReadAgainByTheTree()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", FolderListArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var tree = Tree(window);
+					var dialog = DetailViewTests.Dialog();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && window != null && window.Text == "Folder" && DetailViewTests.Grid() != null)
+					{
+						window.BeginInvoke((Action)ProgramDomain.Item(window, "Folder (Tree)").PerformClick);
+						stage = 2;
+					}
+					else if (stage == 2 && window.Text == "Folder (Tree)" && tree != null)
+					{
+						tree.FocusedNode = Node(tree, "Projects");
+						window.BeginInvoke((Action)ProgramDomain.Item(window, "Edit").PerformClick);
+						stage = 3;
+					}
+					else if (stage == 3 && dialog != null && ProgramDomain.AllControls(dialog).OfType<DevExpress.XtraEditors.BaseEdit>().Any(i => i.Name == "Name" && i.Text == "Projects"))
+					{
+						DetailViewTests.Editor(dialog, "Name").Text = "Plans";
+						stage = 4;
+					}
+					else if (stage == 4 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))
+						stage = 5;
+					else if (stage == 5 && DetailViewTests.DialogEnded && Order(tree.Nodes).Contains("Plans"))
+					{
+						ProgramDomain.Record("tree", Order(tree.Nodes));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("General, Plans, Meetings", program.Recorded<string>("tree"));
+			}
+		}
+
 		/// <summary>The Add button of the detail view's Folder field (shown while the field is empty).</summary>
 		private static Button AddButton(Form dialog)
 		{
