@@ -177,11 +177,11 @@ namespace AllalioBf.Tests.ServerManager
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
-				Assert.Equal(new[] { "EntityTemplate", "Folder", "Task", "User" }, program.Recorded<string[]>("entities"));
+				Assert.Equal(new[] { "EntityTemplate", "Folder", "Role", "Task", "User" }, program.Recorded<string[]>("entities"));
 				Assert.Contains("STR_YouNeedToSelectAtLeastOneUpdateOptions", program.Recorded<string>("noOption"));
 				Assert.Contains("STR_YouNeedToSelectAtLeastOnEntity", program.Recorded<string>("noEntity"));
 				Assert.Contains("STR_ReprocessEntityDataHaveBeenCompleted", program.Recorded<string>("done"));
-				Assert.Equal("JobCompleted DatabaseDataRefresh: EntityTemplate, Folder, Task, User", program.Recorded<string[]>("events")[0]);
+				Assert.Equal("JobCompleted DatabaseDataRefresh: EntityTemplate, Folder, Role, Task, User", program.Recorded<string[]>("events")[0]);
 			}
 		}
 	}

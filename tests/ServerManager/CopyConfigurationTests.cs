@@ -54,7 +54,7 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.Contains("ConfigurationOfDatabaseWillBeCopiedToDatabase Sample, Archive", program.Recorded<string>("question"));
 				Assert.Contains("CopyDatabaseCfgComplette Sample, Archive", program.Recorded<string>("copied"));
 				var archive = WizardTests.Content("2d7b9e40-1c6a-4f0e-8a3b-7e5c9d1f0a22");
-				Assert.Equal(new[] { "User", "EntityTemplate", "Folder", "Task" }, archive.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
+				Assert.Equal(new[] { "User", "EntityTemplate", "Folder", "Task", "Role" }, archive.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
 				Assert.Empty(archive.Element("Records").Elements());
 			}
 		}

@@ -246,7 +246,7 @@ namespace AllalioBf.Tests.ServerManager
 				var restored = Content(program.Recorded<string>("restored"));
 				Assert.Contains("TSK1", restored.Element("Records").Elements().SelectMany(i => i.Elements()).Select(i => i.Value));
 				var structure = Content(program.Recorded<string>("structure"));
-				Assert.Equal(new[] { "User", "EntityTemplate", "Folder", "Task" }, structure.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
+				Assert.Equal(new[] { "User", "EntityTemplate", "Folder", "Task", "Role" }, structure.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
 				Assert.Empty(structure.Element("Records").Elements());
 			}
 		}
@@ -378,7 +378,7 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.Contains("CopyDatabaseDataYesNo", program.Recorded<string>("copyData"));
 				Assert.Contains("MigrationDatabaseComplette Sample, Migrated", program.Recorded<string>("migrated"));
 				var content = Content(program.Recorded<string>("id"));
-				Assert.Equal(new[] { "User", "EntityTemplate", "Folder", "Task" }, content.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
+				Assert.Equal(new[] { "User", "EntityTemplate", "Folder", "Task", "Role" }, content.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
 				Assert.Contains("TSK1", content.Element("Records").Elements().SelectMany(i => i.Elements()).Select(i => i.Value));
 			}
 		}
