@@ -44,10 +44,12 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 2 && dialog != null && DetailViewTests.Editor(dialog, "Name").Text != "")
 					{
-						ProgramDomain.Record("opened", dialog.Text + " " + DetailViewTests.Editor(dialog, "Name").Text);
-						var related = (ToolStripDropDownItem)ProgramDomain.AllControls(dialog).OfType<ToolStrip>().SelectMany(i => ProgramDomain.Items(i.Items)).First(i => i.Text == "Go To Related");
-						related.ShowDropDown();
-						related.HideDropDown();
+						ProgramDomain.Record("opened", dialog.Text.Split(' ')[0] + " " + DetailViewTests.Editor(dialog, "Name").Text);
+						// the Folder's own Go To Related (its list of Tasks has one too)
+						var related = ProgramDomain.AllControls(dialog).OfType<ToolStrip>().SelectMany(i => ProgramDomain.Items(i.Items)).ToList().OfType<ToolStripDropDownItem>()
+							.FirstOrDefault(i => i.Text == "Go To Related" && i.DropDownItems.Cast<ToolStripItem>().Any(j => j.Text.StartsWith("STR_")));
+						if (related == null)
+							return false;
 						ProgramDomain.Record("related", string.Join(", ", related.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text)));
 						dialog.BeginInvoke((Action)related.DropDownItems[0].PerformClick);
 						stage = 3;
@@ -71,6 +73,63 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("Folder General", program.Recorded<string>("opened"));
 				Assert.Equal("STR_ShowEntitiesByProperty Task, [Folder] = 'General'", program.Recorded<string>("related"));
 				Assert.Equal("Task TSK1", program.Recorded<string>("list"));
+			}
+		}
+
+		private static Form folderDialog;
+
+		// CC30: the Folder's detail view lists its Tasks; a Task added there gets the Folder.
+		[Fact]
+		public void AFoldersDetailViewListsItsTasksAndAddsOne()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					var related = dialog == null ? null : ProgramDomain.AllControls(dialog).OfType<DataGridView>().FirstOrDefault();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null)
+					{
+						ClickLink(grid, 0, "Folder");
+						stage = 2;
+					}
+					else if (stage == 2 && related != null && related.RowCount == 1)
+					{
+						ProgramDomain.Record("listed", dialog.Text + ": " + string.Join(", ", ProgramDomain.Column(related, "Code")));
+						folderDialog = dialog;
+						dialog.BeginInvoke((Action)((ToolStripSplitButton)ProgramDomain.Item(dialog, "Add")).PerformButtonClick);
+						stage = 3;
+					}
+					else if (stage == 3 && dialog != folderDialog && dialog != null && DetailViewTests.Editor(dialog, "Code").Text != "")
+					{
+						ProgramDomain.Record("new", DetailViewTests.Editor(dialog, "Folder").Text);
+						DetailViewTests.Editor(dialog, "Name").Text = "File the report";
+						ProgramDomain.ClickButton("OK");
+						stage = 4;
+					}
+					else if (stage == 4 && dialog == folderDialog && related.RowCount == 2)
+					{
+						ProgramDomain.Record("added", string.Join(", ", ProgramDomain.Column(related, "Name")));
+						dialog.Close();
+						stage = 5;
+					}
+					else if (stage == 5 && DetailViewTests.DialogEnded)
+					{
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("Folder: TSK1", program.Recorded<string>("listed"));
+				Assert.Equal("General", program.Recorded<string>("new"));
+				Assert.Equal("Prepare the report, File the report", program.Recorded<string>("added"));
 			}
 		}
 	}

@@ -251,12 +251,12 @@ namespace Allalio.Bf
 				.FirstOrDefault(v => v.EntityItemInfo() == root && v.IsDetailViewMultipleEdit() == multipleEdit);
 		}
 
-		/// <summary>The first grid view of the table's (entity's) root item, else null.</summary>
+		/// <summary>The first grid view of the table's (entity's) root item, one of the main form first, else null.</summary>
 		public static ICfgView FindGeneralListView(this ICfgTable table)
 		{
 			var entity = table as ICfgEntityInfo;
 			var root = entity.RootEntityItemInfo();
-			return root == null ? null : table.Configuration.Views().OfType<ICfgGridView>().FirstOrDefault(v => v.EntityItemInfo() == root);
+			return root == null ? null : table.Configuration.Views().OfType<ICfgGridView>().Where(v => v.EntityItemInfo() == root).OrderBy(v => v.AvailableForMainForm ? 0 : 1).FirstOrDefault();
 		}
 
 		/// <summary>The first view of kind TView showing the entity item (used for lookups), else null.</summary>

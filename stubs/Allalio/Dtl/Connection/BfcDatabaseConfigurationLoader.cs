@@ -93,6 +93,31 @@ namespace Allalio.Bf.Client.Connection
 				}
 			}
 			LoadViews(builder, content.Element("Views"));
+			foreach (var related in content.Elements("RelatedSubViews").Elements("RelatedSubView"))
+				LoadRelatedSubView(configuration, content, related);
+		}
+
+		/// <summary>A list of the records of an entity (Entity) whose field (Field) refers to the record of the owner entity's
+		/// detail view (Owner), shown inside that detail view: &lt;RelatedSubView Owner Entity Field /&gt;.</summary>
+		static void LoadRelatedSubView(BfcDatabaseClientViewsConfiguration configuration, XElement content, XElement related)
+		{
+			var owner = configuration.FindEntityInfoByMetaName((string)related.Attribute("Owner")).FindDetailViewInfo();
+			var entity = content.Elements("Entities").Elements("Entity").First(e => (string)e.Attribute("Name") == (string)related.Attribute("Entity"));
+			var item = configuration.FindEntityItemInfoByMetaName((string)entity.Attribute("Name"), false);
+			var list = item.EntityInfo().FindGeneralListView();
+			var sub = owner.ViewBuilder().CreateView<ICfgGridView>(Allalio.Bf.CfgViewModel.RowType(list), BfViewKind.GridView, list.ViewName + ".Related." + owner.ViewName);
+			ShowFields(sub, entity, list.Caption, item, item.TableInfo);
+			sub.SetNodeValue("EditDetailViewName", list.GetNodeValue<string>("EditDetailViewName"));
+			var key = Guid.NewGuid();
+			var relation = owner.EntityItemViewInfo().GetChild<Allalio.Bf.Configuration.EntityRelatedSubViews.ICfgEntityRelatedSubView>(false, key.ToString());
+			relation.Key = key;
+			relation.RelatedView = sub;
+			relation.Kind = Allalio.Bf.Dtl.Commands.BfdEntityRelatedSubViewKind.Arrayed;
+			relation.PropertyInfo = item.GetChild<ICfgEntityItemPropertyInfo>(false, (string)related.Attribute("Field"));
+			// the detail view's item of the sub view (named after it) tells its relation
+			var layoutItem = owner.Items().GetChild<ICfgDetailViewItem>(false, sub.ViewName);
+			layoutItem.Hidden = true;
+			layoutItem.Tag = key.ToString("N");
 		}
 
 		/// <summary>The views the element declares, each with the sub views its element holds.</summary>
@@ -180,11 +205,16 @@ namespace Allalio.Bf.Client.Connection
 				grid.FilterItems().GetChild<Allalio.Bf.Configuration.Filter.ICfgFilterItem>(false, field.Item1).DisplayName = field.Item1;
 			}
 			foreach (var view in views)
+				ShowFields(view, entity, view.IsGridViewServerMode() ? caption + " (ServerMode)" : caption, item, table);
+		}
+
+		/// <summary>The view shows the entity's fields, in their order; the other row properties are hidden.</summary>
+		static void ShowFields(ICfgView view, XElement entity, string caption, ICfgEntityItemInfo item, ICfgTableInfo table)
+		{
 			{
-				view.Caption = view.IsGridViewServerMode() ? caption + " (ServerMode)" : caption;
+				view.Caption = caption;
 				view.SetEntityItemInfo(item);
 				view.SetNodeValue("TableMetaName", table.Name);
-				// the view shows the entity's fields, in their order; the other row properties are hidden
 				foreach (var viewItem in view.Items().Items())
 				{
 					var field = entity.Elements("Field").FirstOrDefault(f => (string)f.Attribute("Name") == viewItem.Name);

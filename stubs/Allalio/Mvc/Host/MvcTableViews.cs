@@ -618,8 +618,9 @@ namespace Allalio.Bf.Client.Mvc.Host
             var strategy = (Allalio.Bf.Client.Mvc.Templates.MvcViewCreatingStrategy)Kernel.Get<IMvcViewCreatingStrategy>();
             foreach (var info in subInfos)
             {
-                var view = strategy.Build(info, Allalio.Bf.Client.Mvc.Templates.MvcGeneralTemplateComponents.Control, this, string.Empty, null);
-                view.ParentView = this;
+                var view = strategy.Build(info, Allalio.Bf.Client.Mvc.Templates.MvcGeneralTemplateComponents.Control, this, string.Empty, null, this);
+                // the template control is named after its view (the detail view's item of the sub view has that name)
+                ((MvcTemplate)view.Template).TemplateControl.Name = info.ViewName;
                 subViews.Add(view);
                 split.Panel2.Controls.Add(((MvcTemplate)view.Template).TemplateControl);
             }

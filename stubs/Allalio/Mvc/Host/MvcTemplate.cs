@@ -242,7 +242,8 @@ namespace Allalio.Bf.Client.Mvc.Host
         private void UpdateCaption()
         {
             var form = Strip.FindForm();
-            if (form == null || view.ViewInfo == null) return;
+            // a sub view leaves the window's caption to its parent
+            if (form == null || view.ViewInfo == null || view.ParentView != null) return;
             var args = new GetCaptionEventArgs(view.DefaultViewCaption, view.DefaultViewCaption);
             view.Publish(MvcEventKeys.GetCaption, args);
             var text = (view.IsMainView() ? args.ViewCaption : args.TemplateCaption) + string.Concat(args.ViewCaptionSufixes.Values.Concat(args.TemplateCaptionSufixes.Values).Select(i => " " + i));

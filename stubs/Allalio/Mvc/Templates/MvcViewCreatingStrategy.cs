@@ -108,10 +108,12 @@ namespace Allalio.Bf.Client.Mvc.Templates
 
         /// <summary>Creates the view, its template (and for a top-level window the main form) and attaches the controllers.</summary>
         internal MvcBaseView Build(ICfgView viewInfo, MvcGeneralTemplateComponents templateContext, IMvcBaseView ownerView, string viewContext,
-            Action<IMvcBaseView> onCreateControllers)
+            Action<IMvcBaseView> onCreateControllers, IMvcBaseView parentView = null)
         {
             var view = NewView(viewInfo);
             view.OwnerView = ownerView;
+            // a sub view knows its parent before its controllers are attached
+            view.ParentView = parentView;
             view.ViewContext = viewContext;
             view.TemplateContext = templateContext;
             var template = new MvcTemplate(view, templateContext);

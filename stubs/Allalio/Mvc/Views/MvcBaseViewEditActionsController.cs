@@ -110,7 +110,10 @@ namespace Allalio.Bf.Client.Mvc.Views.TreeView
                 v.InputParameters().ProcessParameter<Allalio.Bf.Client.Mvc.Controllers.Parameters.IMvcViewInputDetailInitialStateParameter>(i => i.InitialState = MvcDetailViewState.View);
                 v.InputParameters().ProcessParameter<Allalio.Bf.Client.Mvc.Controllers.Parameters.IMvcViewInputFocusedSelectedParameter>(i => i.SelectedObjects = selected);
             };
-            if (ViewCreatingStrategy.ShowModalView(View, detail, kind, false, null, focused, null, null, initialize))
+            // the controllers of the list give the new record its first values
+            var values = new MvcAddActionInitialValuesCustomizationEventArgs(kind, detail, kind == MvcEditActionKind.AddNew, new System.Collections.Generic.Dictionary<object, object>());
+            Publish(MvcEventKeys.EditActionsController_AddActionInitialValuesCustomization, values);
+            if (ViewCreatingStrategy.ShowModalView(View, detail, kind, false, null, focused, null, values.InitialFieldValues, initialize))
                 ViewUpdatingStrategy.Update(View);
         }
 
