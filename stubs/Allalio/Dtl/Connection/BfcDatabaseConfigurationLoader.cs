@@ -95,6 +95,31 @@ namespace Allalio.Bf.Client.Connection
 				}
 			}
 			LoadViews(builder, content.Element("Views"));
+			foreach (var related in content.Elements("RelatedSubViews").Elements("RelatedSubView"))
+				LoadRelatedSubView(configuration, content, related);
+		}
+
+		/// <summary>A list of the records of an entity (Entity) whose field (Field) refers to the record of the owner entity's
+		/// detail view (Owner), shown inside that detail view: &lt;RelatedSubView Owner Entity Field /&gt;.</summary>
+		static void LoadRelatedSubView(BfcDatabaseClientViewsConfiguration configuration, XElement content, XElement related)
+		{
+			var owner = configuration.FindEntityInfoByMetaName((string)related.Attribute("Owner")).FindDetailViewInfo();
+			var entity = content.Elements("Entities").Elements("Entity").First(e => (string)e.Attribute("Name") == (string)related.Attribute("Entity"));
+			var item = configuration.FindEntityItemInfoByMetaName((string)entity.Attribute("Name"), false);
+			var list = item.EntityInfo().FindGeneralListView();
+			var sub = owner.ViewBuilder().CreateView<ICfgGridView>(Allalio.Bf.CfgViewModel.RowType(list), BfViewKind.GridView, list.ViewName + ".Related." + owner.ViewName);
+			ShowFields(sub, entity, list.Caption, item, item.TableInfo);
+			sub.SetNodeValue("EditDetailViewName", list.GetNodeValue<string>("EditDetailViewName"));
+			var key = Guid.NewGuid();
+			var relation = owner.EntityItemViewInfo().GetChild<Allalio.Bf.Configuration.EntityRelatedSubViews.ICfgEntityRelatedSubView>(false, key.ToString());
+			relation.Key = key;
+			relation.RelatedView = sub;
+			relation.Kind = Allalio.Bf.Dtl.Commands.BfdEntityRelatedSubViewKind.Arrayed;
+			relation.PropertyInfo = item.GetChild<ICfgEntityItemPropertyInfo>(false, (string)related.Attribute("Field"));
+			// the detail view's item of the sub view (named after it) tells its relation
+			var layoutItem = owner.Items().GetChild<ICfgDetailViewItem>(false, sub.ViewName);
+			layoutItem.Hidden = true;
+			layoutItem.Tag = key.ToString("N");
 		}
 
 		/// <summary>The views the element declares, each with the sub views its element holds.</summary>
@@ -217,25 +242,7 @@ namespace Allalio.Bf.Client.Connection
 					filter.DataSourceName = (string)field.Attribute("Reference");
 				}
 			foreach (var view in views)
-			{
-				view.Caption = view.IsGridViewServerMode() ? caption + " (ServerMode)" : view.IsTreeView() ? caption + " (Tree)" : caption;
-				view.SetEntityItemInfo(item);
-				view.SetNodeValue("TableMetaName", table.Name);
-				// the view shows the entity's fields, in their order; the other row properties are hidden
-				foreach (var viewItem in view.Items().Items())
-				{
-					var field = entity.Elements("Field").FirstOrDefault(f => (string)f.Attribute("Name") == viewItem.Name);
-					viewItem.Hidden = field == null || (bool?)field.Attribute("Hidden") == true;
-					viewItem.AllowNull = field == null || (bool?)field.Attribute("Required") != true;
-					if (view is ICfgTableView && !(view is ICfgDetailView)) ((ICfgTableView)view).CurrentTableLayout().Column(viewItem.Name).VisibleIndex = viewItem.Hidden ? -1 : field.ElementsBeforeSelf("Field").Count();
-					if (field != null && field.Attribute("Editor") != null) viewItem.EditorName = (string)field.Attribute("Editor");
-					if (field == null || field.Attribute("Reference") == null) continue;
-					viewItem.EditorName = "ImageComboLookupEditor";
-					viewItem.DataSourceName = (string)field.Attribute("Reference");
-					viewItem.LookupIdFieldName = "Id";
-					viewItem.LookupDisplayFieldName = "EntityItemTitle";
-				}
-			}
+				ShowFields(view, entity, view.IsGridViewServerMode() ? caption + " (ServerMode)" : view.IsTreeView() ? caption + " (Tree)" : caption, item, table);
 			// the check list below the detail view of the items a sub item refers to (a ticked one has a sub item)
 			foreach (var checkList in entity.Elements("CheckList"))
 			{
@@ -262,6 +269,27 @@ namespace Allalio.Bf.Client.Connection
 					viewItem.Hidden = viewItem.Name != "EntityItemTitle" && viewItem.Name != "Check";
 					list.CurrentTableLayout().Column(viewItem.Name).VisibleIndex = viewItem.Name == "Check" ? 0 : viewItem.Name == "EntityItemTitle" ? 1 : -1;
 				}
+			}
+		}
+
+		/// <summary>The view shows the entity's fields, in their order; the other row properties are hidden.</summary>
+		static void ShowFields(ICfgView view, XElement entity, string caption, ICfgEntityItemInfo item, ICfgTableInfo table)
+		{
+			view.Caption = caption;
+			view.SetEntityItemInfo(item);
+			view.SetNodeValue("TableMetaName", table.Name);
+			foreach (var viewItem in view.Items().Items())
+			{
+				var field = entity.Elements("Field").FirstOrDefault(f => (string)f.Attribute("Name") == viewItem.Name);
+				viewItem.Hidden = field == null || (bool?)field.Attribute("Hidden") == true;
+				viewItem.AllowNull = field == null || (bool?)field.Attribute("Required") != true;
+				if (view is ICfgTableView && !(view is ICfgDetailView)) ((ICfgTableView)view).CurrentTableLayout().Column(viewItem.Name).VisibleIndex = viewItem.Hidden ? -1 : field.ElementsBeforeSelf("Field").Count();
+				if (field != null && field.Attribute("Editor") != null) viewItem.EditorName = (string)field.Attribute("Editor");
+				if (field == null || field.Attribute("Reference") == null) continue;
+				viewItem.EditorName = "ImageComboLookupEditor";
+				viewItem.DataSourceName = (string)field.Attribute("Reference");
+				viewItem.LookupIdFieldName = "Id";
+				viewItem.LookupDisplayFieldName = "EntityItemTitle";
 			}
 		}
 

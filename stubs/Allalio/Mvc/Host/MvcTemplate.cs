@@ -243,6 +243,7 @@ namespace Allalio.Bf.Client.Mvc.Host
         private void UpdateCaption()
         {
             var form = Strip.FindForm();
+            // a sub view leaves the window's caption to its parent
             if (form == null || view.ViewInfo == null || view.ParentView != null) return;
             var args = new GetCaptionEventArgs(view.DefaultViewCaption, view.DefaultViewCaption);
             view.Publish(MvcEventKeys.GetCaption, args);
