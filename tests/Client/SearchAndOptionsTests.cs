@@ -12,7 +12,7 @@ namespace AllalioBf.Tests.Client
 		private const BindingFlags Protected = BindingFlags.NonPublic | BindingFlags.Instance;
 
 		/// <summary>Types the query into the search box of the window and presses F3, once the step has returned.</summary>
-		private static void Search(Form form, string query)
+		internal static void Search(Form form, string query)
 		{
 			ProgramDomain.AllControls(form).OfType<ToolStrip>().SelectMany(i => ProgramDomain.Items(i.Items)).OfType<ToolStripTextBox>().First(i => i.Name == "Search").Text = query;
 			form.BeginInvoke((Action)(() => typeof(Form).GetMethod("ProcessCmdKey", Protected).Invoke(form, new object[] { new Message(), Keys.F3 })));

@@ -209,6 +209,55 @@ namespace AllalioBf.Tests.Client
 			}
 		}
 
+		// CL13: in the search results, Enter opens the found Task's detail view and Ctrl+Enter finds it in the Task list.
+		[Fact]
+		public void EnterOpensAFoundTaskAndCtrlEnterFindsItInItsList()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null)
+					{
+						SearchAndOptionsTests.Search(window, "budget");
+						stage = 2;
+					}
+					else if (stage == 2 && window.Text.Contains("budget") && grid.RowCount == 1)
+					{
+						ProgramDomain.OnRow(grid, 0, System.Windows.Forms.Keys.Return);
+						stage = 3;
+					}
+					else if (stage == 3 && dialog != null && DetailViewTests.Editor(dialog, "Name").Text != "" && ProgramDomain.ClickButton("Cancel"))
+					{
+						ProgramDomain.Record("opened", DetailViewTests.Editor(dialog, "Code").Text);
+						stage = 4;
+					}
+					else if (stage == 4 && DetailViewTests.DialogEnded)
+					{
+						ProgramDomain.OnRow(grid, 0, System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Return);
+						stage = 5;
+					}
+					else if (stage == 5 && grid != null && !window.Text.Contains("budget") && grid.CurrentCell != null && grid.CurrentCell.RowIndex > 0)
+					{
+						ProgramDomain.Record("found", ProgramDomain.Column(grid, "Code")[grid.CurrentCell.RowIndex]);
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("TSK2", program.Recorded<string>("opened"));
+				Assert.Equal("TSK2", program.Recorded<string>("found"));
+			}
+		}
+
 		// CL17: a role opened from its url lists the users to tick; ticking one makes them a member (kept by the server), which
 		// the list shows again after Refresh.
 		[Fact]
