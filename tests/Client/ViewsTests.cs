@@ -99,7 +99,7 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 2 && related != null && related.RowCount == 1)
 					{
-						ProgramDomain.Record("listed", dialog.Text + ": " + string.Join(", ", ProgramDomain.Column(related, "Code")));
+						ProgramDomain.Record("listed", dialog.Text.Split(' ')[0] + ": " + string.Join(", ", ProgramDomain.Column(related, "Code")));
 						folderDialog = dialog;
 						dialog.BeginInvoke((Action)((ToolStripSplitButton)ProgramDomain.Item(dialog, "Add")).PerformButtonClick);
 						stage = 3;
