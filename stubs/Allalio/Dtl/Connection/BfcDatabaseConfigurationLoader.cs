@@ -9,7 +9,7 @@
 // several rows at once of it (ServerMode="true" adds a list reading its rows page by page, Tree="true" a tree view whose
 // rows hang below the row their Parent field names), which show the entity's fields (a reference field is edited by a
 // lookup of the entity it names) and the sub views the entity's <View> elements declare (a grid's <Column Name
-// GroupIndex SortOrder/> elements are the columns its layout shows). An entity given a Row type (users)
+// GroupIndex SortOrder/> elements are the columns its layout shows) and its <Workflow> its workflow. An entity given a Row type (users)
 // has that row type, and views only when it names a DetailRow type for its detail view.
 using System;
 using System.Collections.Generic;
@@ -127,7 +127,8 @@ namespace Allalio.Bf.Client.Connection
 		{
 			{ "Code", typeof(IBfEntityCodeSupport) }, { "Active", typeof(IDBfActiveFlagSupport) }, { "SystemLock", typeof(IBfSystemLock) }, { "Follow", typeof(IBfFollowSorting) },
 			{ "Name", typeof(Allalio.Bf.Configuration.DataModel.IDBfBaseName) },
-			{ "Archive", typeof(IDBfEntityArchSupport) }
+			{ "Archive", typeof(IDBfEntityArchSupport) },
+			{ "State", typeof(Allalio.Bf.Configuration.EntityWorkflow.IDBfEntityWorkflow) }, { "Reason", typeof(Allalio.Bf.Configuration.EntityWorkflow.IDBfEntityWorkflow) }
 		};
 
 		/// <summary>The type a field has on the client: references are lookup values (id and title), enums enum values.</summary>
@@ -164,6 +165,7 @@ namespace Allalio.Bf.Client.Connection
 			// <DuplicateField Name/>: a field a duplicate of the entity may copy
 			foreach (var duplicate in entity.Elements("DuplicateField"))
 				item.GetChild<ICfgEntityItemPropertyInfo>(false, (string)duplicate.Attribute("Name")).SetNodeValue("Duplicate", true);
+			LoadWorkflow(info, entity.Element("Workflow"));
 			// the server keeps every record's title and editing priority too
 			table.GetChild<ICfgFieldInfo>(false, "EntityItemTitle").ValueType = typeof(string);
 			table.GetChild<ICfgFieldInfo>(false, "EditPriority").ValueType = typeof(int);
@@ -237,6 +239,34 @@ namespace Allalio.Bf.Client.Connection
 			}
 		}
 
+		/// <summary>&lt;Workflow&gt;&lt;State Name DisplayName/&gt;&lt;Transition Name From To DefaultReason&gt;&lt;Reason Name DisplayName/&gt;&lt;/Transition&gt;&lt;/Workflow&gt;:
+		/// the states of the entity's records and the moves between them (no From: the state of a new record).</summary>
+		static void LoadWorkflow(ICfgEntityInfo info, XElement element)
+		{
+			if (element == null) return;
+			var workflow = info.Workflow();
+			foreach (var state in element.Elements("State"))
+			{
+				var node = workflow.GetChild<Allalio.Bf.Configuration.EntityWorkflow.ICfgEntityWorkflowState>(false, (string)state.Attribute("Name"));
+				node.Name = (string)state.Attribute("Name");
+				node.DisplayName = (string)state.Attribute("DisplayName") ?? node.Name;
+			}
+			foreach (var transition in element.Elements("Transition"))
+			{
+				var node = workflow.GetChild<Allalio.Bf.Configuration.EntityWorkflow.ICfgEntityWorkflowTransition>(false, (string)transition.Attribute("Name"));
+				node.Name = (string)transition.Attribute("Name");
+				node.StateFrom = transition.Attribute("From") == null ? null : workflow.GetState((string)transition.Attribute("From"));
+				node.StateTo = workflow.GetState((string)transition.Attribute("To"));
+				foreach (var reason in transition.Elements("Reason"))
+				{
+					var reasonNode = node.GetChild<Allalio.Bf.Configuration.EntityWorkflow.ICfgEntityWorkflowReason>(false, (string)reason.Attribute("Name"));
+					reasonNode.Name = (string)reason.Attribute("Name");
+					reasonNode.DisplayName = (string)reason.Attribute("DisplayName") ?? reasonNode.Name;
+					if (reasonNode.Name == (string)transition.Attribute("DefaultReason")) node.DefaultReason = reasonNode;
+				}
+			}
+		}
+
 		static readonly Dictionary<string, Type> rowTypes = new Dictionary<string, Type>();
 		static ModuleBuilder rowModule;
 
@@ -253,10 +283,11 @@ namespace Allalio.Bf.Client.Connection
 				var tb = rowModule.DefineType("Allalio.Bf.Entities.D" + rowTypes.Count + ".IDBf" + name, TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
 				tb.AddInterfaceImplementation(typeof(IBfBaseEntityItem));
 				tb.AddInterfaceImplementation(typeof(IDBfTitleSupport));
+				var implementedOnce = new HashSet<Type>();
 				foreach (var field in fields)
 				{
 					Type implemented;
-					if (fieldInterfaces.TryGetValue(field.Item1, out implemented)) { tb.AddInterfaceImplementation(implemented); continue; }
+					if (fieldInterfaces.TryGetValue(field.Item1, out implemented)) { if (implementedOnce.Add(implemented)) tb.AddInterfaceImplementation(implemented); continue; }
 					var property = tb.DefineProperty(field.Item1, PropertyAttributes.None, field.Item2, null);
 					const MethodAttributes attributes = MethodAttributes.Public | MethodAttributes.Abstract | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.SpecialName;
 					property.SetGetMethod(tb.DefineMethod("get_" + field.Item1, attributes, field.Item2, Type.EmptyTypes));

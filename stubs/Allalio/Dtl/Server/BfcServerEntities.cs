@@ -507,6 +507,7 @@ namespace Allalio.Bf.Client.Connection
 					foreach (var record in EntityRecords(content, entityId))
 					{
 						var before = copy == null ? null : copy.FirstOrDefault(r => (string)r.Attribute("Id") == (string)record.Attribute("Id"));
+						CheckWorkflow(content, record, before);
 						foreach (var value in record.Elements("Value"))
 						{
 							var old = before == null ? null : before.Elements("Value").FirstOrDefault(v => (string)v.Attribute("Name") == (string)value.Attribute("Name"));

@@ -775,7 +775,7 @@ namespace Allalio.Bf.Client.Mvc.Host
                 foreach (var p in items.Count == 0 ? properties.Cast<PropertyDescriptor>() : items.Where(i => !i.Hidden).Select(i => properties.Find(i.Name, false)).Where(i => i != null))
                 {
                     if (!p.IsBrowsable) continue;
-                    var editor = CreateEditor(p, row, buttons.Where(b => b.Item1 != null && b.Item1.Name == p.Name).ToList());
+                    var editor = CreateEditor(p, row, buttons.Where(b => b.Item1 != null && b.Item1.Name == p.Name).ToList(), items.Where(i => i.Name == p.Name).Select(i => i.EditorName).FirstOrDefault());
                     if (editor == null) continue;
                     editor.Name = p.Name;
                     if (readOnly) editor.Properties.ReadOnly = true;
@@ -787,6 +787,10 @@ namespace Allalio.Bf.Client.Mvc.Host
             }
             panel.Controls.Add(layout);
             panel.ResumeLayout();
+            // a row value set by code (a controller) shows in its editor
+            if (watchedRow != null) watchedRow.PropertyChanged -= RowPropertyChanged;
+            watchedRow = row as INotifyPropertyChanged;
+            if (watchedRow != null) watchedRow.PropertyChanged += RowPropertyChanged;
             ApplyControlBindings();
             announcing = true;
             try { Publish(MvcEventKeys.View_ControlsCreated, EventArgs.Empty); }
@@ -796,9 +800,22 @@ namespace Allalio.Bf.Client.Mvc.Host
             BuildEditors();
         }
 
-        /// <summary>Sets the editor properties the controllers' control bindings name (ReadOnly, PasswordChar, Visible, DataSource ...).</summary>
+        private INotifyPropertyChanged watchedRow;
+        private readonly HashSet<INotifyPropertyChanged> watchedSources = new HashSet<INotifyPropertyChanged>();
+        private bool reapplying;
+
+        private void RowPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            var editor = FindEditor(e.PropertyName);
+            if (editor == null || !editor.IsHandleCreated) return;
+            editor.BeginInvoke((MethodInvoker)(() => { foreach (Binding b in editor.DataBindings) b.ReadValue(); }));
+        }
+
+        /// <summary>Sets the editor properties the controllers' control bindings name (ReadOnly, PasswordChar, Visible, DataSource ...);
+        /// they are set again when a bound source object tells of a change.</summary>
         public void ApplyControlBindings()
         {
+            reapplying = false;
             foreach (var provider in Controllers.OfType<Allalio.Bf.Client.Mvc.Controllers.IMvcControlBindingsProvider>())
             {
                 IEnumerable<Allalio.Bf.Client.Mvc.Controllers.MvcViewControlBinding> bindings;
@@ -808,6 +825,9 @@ namespace Allalio.Bf.Client.Mvc.Host
                 {
                     var editor = FindEditor(b.ControlName);
                     if (editor == null) continue;
+                    var source = b.DataSource as INotifyPropertyChanged;
+                    if (source != null && source != watchedRow && watchedSources.Add(source))
+                        source.PropertyChanged += (o, e) => { if (reapplying || !layout.IsHandleCreated) return; reapplying = true; layout.BeginInvoke((MethodInvoker)ApplyControlBindings); };
                     object target = editor;
                     // a property path (Properties.NullText) is followed from the editor
                     var path = (b.ControlProperty ?? string.Empty).Split('.');
@@ -851,11 +871,13 @@ namespace Allalio.Bf.Client.Mvc.Host
             return null;
         }
 
-        private static BaseEdit CreateEditor(PropertyDescriptor p, object row, List<Tuple<ICfgRepositoryItem, EditorButton, Action<BaseEdit, ICfgRepositoryItem>>> extraButtons)
+        private static BaseEdit CreateEditor(PropertyDescriptor p, object row, List<Tuple<ICfgRepositoryItem, EditorButton, Action<BaseEdit, ICfgRepositoryItem>>> extraButtons, string editorName)
         {
             var type = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
             BaseEdit editor;
             if (type == typeof(Allalio.Components.Data.AllalioLookupValue)) editor = new MvcLookupComboEdit();
+            // a text field edited by a lookup combo keeps the key of the chosen item
+            else if (type == typeof(string) && editorName == "ImageComboLookupEditor") editor = new MvcLookupComboEdit { KeyValues = true };
             else if (type == typeof(bool)) editor = new CheckEdit();
             else if (type == typeof(int) || type == typeof(long) || type == typeof(decimal) || type == typeof(short) || type == typeof(double)) editor = new SpinEdit();
             else if (type.IsEnum)
@@ -890,7 +912,10 @@ namespace Allalio.Bf.Client.Mvc.Host
     /// <summary>The lookup combo of a reference field: it lists the lookup values of DataSource (a binding source its controllers fill).</summary>
     public class MvcLookupComboEdit : ImageComboBoxEdit
     {
-        private BindingSource source;
+        private IBindingList source;
+
+        /// <summary>The edited value is the key (Id) of the chosen lookup value.</summary>
+        public bool KeyValues { get; set; }
 
         public object DataSource
         {
@@ -898,7 +923,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             set
             {
                 if (source != null) source.ListChanged -= Fill;
-                source = value as BindingSource;
+                source = value as IBindingList;
                 if (source != null) source.ListChanged += Fill;
                 Fill(null, null);
             }
@@ -907,7 +932,15 @@ namespace Allalio.Bf.Client.Mvc.Host
         private void Fill(object sender, ListChangedEventArgs e)
         {
             Properties.Items.Clear();
-            if (source != null) foreach (var value in source.List) Properties.Items.Add(new ImageComboBoxItem(Convert.ToString(value), value));
+            if (source == null) return;
+            foreach (var item in source)
+            {
+                // an image combo item (a description and a lookup value) or a lookup value
+                var described = item as Allalio.Components.Controls.ImageComboLookupEditor.IAllalioImageComboBoxItem;
+                var value = described != null ? described.Value : item;
+                Properties.Items.Add(new ImageComboBoxItem(described != null ? described.Description : Convert.ToString(value),
+                    KeyValues && value is Allalio.Components.Data.AllalioLookupValue ? ((Allalio.Components.Data.AllalioLookupValue)value).Id : value));
+            }
         }
     }
 }
