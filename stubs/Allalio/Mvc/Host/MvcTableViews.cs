@@ -808,6 +808,8 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             var editor = FindEditor(e.PropertyName);
             if (editor == null || !editor.IsHandleCreated) return;
+            var property = TypeDescriptor.GetProperties(sender).Find(e.PropertyName, false);
+            if (property == null || Equals(editor.EditValue, property.GetValue(sender))) return;
             editor.BeginInvoke((MethodInvoker)(() => { foreach (Binding b in editor.DataBindings) b.ReadValue(); }));
         }
 
@@ -922,6 +924,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             get { return source; }
             set
             {
+                if (source == value) return;
                 if (source != null) source.ListChanged -= Fill;
                 source = value as IBindingList;
                 if (source != null) source.ListChanged += Fill;
