@@ -256,6 +256,7 @@ namespace DevExpress.XtraBars.Alerter
             Text = info.Caption;
             var label = new Label { Dock = DockStyle.Fill, Text = info.Text, Padding = new Padding(6) };
             label.Click += (s, e) => control.RaiseAlertClick(this);
+            ContextMenuStrip = label.ContextMenuStrip = control.PopupMenu;
             Controls.Add(label);
             if (info.Image != null) Controls.Add(new PictureBox { Image = info.Image, Dock = DockStyle.Left, Width = info.Image.Width + 8, SizeMode = PictureBoxSizeMode.CenterImage });
             timer.Interval = Math.Max(1, control.AutoFormDelay);
@@ -293,6 +294,8 @@ namespace DevExpress.XtraBars.Alerter
 
         public List<AlertForm> AlertFormList { get { return forms; } }
         public int AutoFormDelay { get; set; }
+        /// <summary>The context menu of the alert windows.</summary>
+        public ContextMenuStrip PopupMenu { get; set; }
         public event AlertClickEventHandler AlertClick;
         internal void RaiseAlertClick(AlertForm form) { if (AlertClick != null) AlertClick(this, new AlertClickEventArgs(form)); }
 

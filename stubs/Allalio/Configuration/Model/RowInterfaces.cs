@@ -253,9 +253,17 @@ namespace Allalio.Bf.Configuration.DataModel
 
 	public interface IDBfNotificationRecord
 	{
+		Guid Id { get; set; }
 		/// <summary>Name of the subscription event kind that raised the notification.</summary>
 		string EventKind { get; set; }
+		string Text { get; set; }
+		/// <summary>The url of the entity the notification is about.</summary>
+		string Url { get; set; }
+		bool IsRead { get; set; }
 	}
+
+	/// <summary>The detail view of a notification.</summary>
+	public interface IDBfNotificationDetailView : IDBfNotificationRecord { }
 
 	public interface IDBfUser
 	{

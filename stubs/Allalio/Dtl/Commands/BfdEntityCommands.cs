@@ -443,12 +443,12 @@ namespace Allalio.Bf.Dtl.Commands
 		public Guid[] NotificationIds { get; private set; }
 	}
 
-	/// <summary>Turns the delivery of change notifications to this client on or off.</summary>
+	/// <summary>Marks all notifications of the user as read (or unread).</summary>
 	[Serializable]
 	public class BfdCommandChangeNotifications : IDtlCommand
 	{
-		public BfdCommandChangeNotifications(bool enabled) { Enabled = enabled; }
-		public bool Enabled { get; private set; }
+		public BfdCommandChangeNotifications(bool isRead) { IsRead = isRead; }
+		public bool IsRead { get; private set; }
 	}
 
 	/// <summary>Creates test entities (with sub-items) in an entity.</summary>

@@ -34,8 +34,6 @@ namespace Allalio.Bf.Client.Connection
 		public bool Connected { get { return Server != null; } }
 		internal BfcServerStandIn Server { get; set; }
 		internal Guid CurrentDatabaseId { get; set; }
-		/// <summary>Whether the server sends change notifications to this session.</summary>
-		internal bool NotificationsEnabled { get; set; }
 		internal EventHandler Disconnected;
 		internal EventHandler<BfcErrorProcessingEventArgs> ErrorProcessing;
 

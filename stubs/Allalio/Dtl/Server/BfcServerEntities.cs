@@ -59,6 +59,7 @@ namespace Allalio.Bf.Client.Connection
 			var content = LoadContent(databaseId);
 			if (content.Element("Records") == null) content.Add(new XElement("Records"));
 			selectDatabaseId = databaseId;
+			commandUser = user;
 			var result = ExecuteEntityCommand(session, user, content, command);
 			StoreCreatedUsers(databaseId, content, user);
 			SaveContent(databaseId, content);
@@ -218,7 +219,7 @@ namespace Allalio.Bf.Client.Connection
 				return null;
 			}
 			var notifications = command as BfdCommandChangeNotifications;
-			if (notifications != null) { session.NotificationsEnabled = notifications.Enabled; return null; }
+			if (notifications != null) { ChangeNotifications(content, user, notifications.IsRead); return null; }
 			var fill = command as BfdCommandTestFillEntity;
 			if (fill != null) { TestFill(session, user, content, fill); return null; }
 			var next = command as BfCommandGetNextFollowValue;
@@ -515,6 +516,7 @@ namespace Allalio.Bf.Client.Connection
 						record.SetAttributeValue("Revision", ((int?)record.Attribute("Revision") ?? 0) + 1);
 					}
 					if (changes.Count > 0) AddHistory(content, user, entityId, copy == null || copy.Length == 0 ? BfdHystoryActionKind.Create : BfdHystoryActionKind.Edit, null, changes);
+					NotifySubscribers(content, user, entityId, changes);
 				}
 				entityLocks.Remove(entityId);
 				editCopies.Remove(entityId);
@@ -758,6 +760,7 @@ namespace Allalio.Bf.Client.Connection
 			var records = Records(content).Where(r => IsOfTable(r, tableName)).ToList();
 			if (NameCandidates(tableName ?? string.Empty).Contains("User", StringComparer.OrdinalIgnoreCase)) records.AddRange(UserRecords(selectDatabaseId));
 			if (string.Equals(tableName, "Role", StringComparison.OrdinalIgnoreCase)) records.AddRange(UserRoleRecords(selectDatabaseId));
+			records = OwnNotifications(records, tableName);
 			var names = records.SelectMany(r => r.Elements("Value").Select(v => (string)v.Attribute("Name")))
 				.Concat(new[] { "Id", "EntityId", "EntityRevision", "Follow", "Parent", "ModifiedStamp", "EntityItemTitle", "EditPriority", "IsOriginal", "IsMarkedAsDeleted", "Archive" })
 				.Distinct(StringComparer.OrdinalIgnoreCase).ToList();

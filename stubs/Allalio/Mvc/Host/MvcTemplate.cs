@@ -366,7 +366,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             var simple = action as MvcSimpleAction;
             if (simple != null) Execute(() => simple.DoExecute());
             var choice = action as MvcChoiceAction;
-            if (choice != null) Execute(() => choice.DoExecute(choice.Items.FirstOrDefault()));
+            // a choice in button mode executes without an item when its button is pressed
+            if (choice != null) Execute(() => choice.DoExecute(choice.ButtonMode ? null : choice.Items.FirstOrDefault()));
         }
 
         public static void Execute(Action run)

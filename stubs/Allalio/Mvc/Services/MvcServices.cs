@@ -267,13 +267,19 @@ namespace Allalio.Bf.Client.Mvc.Services
             set
             {
                 mainForm = value;
+                var messaging = MvcServicesLocator.Messaging;
+                if (value != null && messaging != null && messaging.AlertControl.PopupMenu == null)
+                {
+                    messaging.AlertControl.PopupMenu = new ContextMenuStrip();
+                    messaging.AlertControl.PopupMenu.Opening += (o, e) => e.Cancel = !FillTrayMenu(messaging.AlertControl.PopupMenu.Items, "AlertPopupMenu");
+                }
                 if (value == null || !MvcFormService.TrayIconEnabled) return;
                 if (icon == null)
                 {
                     icon = new NotifyIcon();
                     icon.DoubleClick += (o, e) => Restore();
                     icon.ContextMenuStrip = new ContextMenuStrip();
-                    icon.ContextMenuStrip.Opening += (o, e) => e.Cancel = !FillTrayMenu(icon.ContextMenuStrip.Items);
+                    icon.ContextMenuStrip.Opening += (o, e) => e.Cancel = !FillTrayMenu(icon.ContextMenuStrip.Items, "SystemTrayPopupMenu");
                 }
                 icon.Text = Truncate(value.Form.Text);
                 icon.Icon = value.Form.Icon ?? System.Drawing.SystemIcons.Application;
@@ -283,13 +289,14 @@ namespace Allalio.Bf.Client.Mvc.Services
             }
         }
 
-        /// <summary>The tray menu: the "SystemTrayPopupMenu" of the main bar layout, with the actions of the main window's view.</summary>
-        private bool FillTrayMenu(ToolStripItemCollection items)
+        /// <summary>The tray menu ("SystemTrayPopupMenu") or the alerts' menu ("AlertPopupMenu") of the main bar layout, with the
+        /// actions of the main window's view.</summary>
+        private bool FillTrayMenu(ToolStripItemCollection items, string name)
         {
             items.Clear();
             var template = mainForm == null || mainForm.TemplateControl == null ? null : mainForm.TemplateControl.Template as Allalio.Bf.Client.Mvc.Host.MvcTemplate;
             var configuration = template == null || template.View.ViewInfo == null ? null : template.View.ViewInfo.Configuration;
-            var bar = MvcBarMenus.Bar(MvcBarMenus.MainLayout(configuration, false), Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.PopupMenu, "SystemTrayPopupMenu");
+            var bar = MvcBarMenus.Bar(MvcBarMenus.MainLayout(configuration, false), Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.PopupMenu, name);
             if (bar != null) MvcBarMenus.Fill(bar, template.View.Actions, items, false);
             return items.Count > 0;
         }

@@ -1,0 +1,97 @@
+using System.Linq;
+using System.Windows.Forms;
+using DevExpress.XtraBars.Alerter;
+using Xunit;
+
+namespace AllalioBf.Tests.Client
+{
+	public class NotificationTests
+	{
+		private static int stage;
+
+		/// <summary>Inside the program: the texts of the status bar's items.</summary>
+		private static string StatusBar(Form window)
+		{
+			return string.Join(", ", ProgramDomain.AllControls(window).OfType<StatusStrip>().SelectMany(i => i.Items.Cast<ToolStripItem>()).Select(i => i.Text).Where(i => i != ""));
+		}
+
+		private static AlertForm Alert()
+		{
+			return ProgramDomain.VisibleForms().OfType<AlertForm>().FirstOrDefault();
+		}
+
+		// CL20, CC11, CC12: the seed's subscription of admin to Tasks named "Call the client": admin renames a Task so, the
+		// server makes a notification, an alert pops up and the status bar counts one unread; the alert's Mark as Read
+		// closes it and the count goes to none; the status bar's button opens the notifications grid.
+		[Fact]
+		public void AChangedTaskPopsUpAnAlertThatMarkAsReadCloses()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					var name = dialog == null ? null : DetailViewTests.Editor(dialog, "Name");
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null)
+					{
+						ProgramDomain.Record("before", StatusBar(window));
+						ProgramDomain.OnRow(grid, 0);
+						stage = 2;
+					}
+					else if (stage == 2 && name != null && name.Text == "Prepare the report")
+					{
+						name.Text = "Call the client";
+						stage = 3;
+					}
+					else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))
+						stage = 4;
+					else if (stage == 4 && DetailViewTests.DialogEnded && Alert() != null && !StatusBar(window).StartsWith("YouNotHave"))
+					{
+						var alert = Alert();
+						ProgramDomain.Record("alert", alert.Text + ": " + MainWindowTests.Texts(alert));
+						ProgramDomain.Record("unread", StatusBar(window));
+						stage = 41;
+					}
+					else if (stage == 41)
+					{
+						// the alert's menu shows its actions as the program's timer last updated them
+						var menu = Alert().ContextMenuStrip;
+						menu.Show(Alert(), 5, 5);
+						var item = menu.Items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == "Mark as Read" && i.Available && i.Enabled);
+						ProgramDomain.Record("menu", string.Join(", ", menu.Items.Cast<ToolStripItem>().Where(i => i.Available).Select(i => i.Text)));
+						if (item != null)
+						{
+							window.BeginInvoke((System.Action)item.PerformClick);
+							stage = 5;
+						}
+						else
+							menu.Close();
+					}
+					else if (stage == 5 && Alert() == null && StatusBar(window).StartsWith("YouNotHave"))
+					{
+						ProgramDomain.AllControls(window).OfType<StatusStrip>().SelectMany(i => i.Items.OfType<ToolStripSplitButton>()).First(i => i.Text == "YouNotHaveUnreadNotifications").PerformButtonClick();
+						stage = 6;
+					}
+					else if (stage == 6 && window.Text.StartsWith("Notification") && grid != null)
+					{
+						ProgramDomain.Record("grid", window.Text + ": " + string.Join(", ", ProgramDomain.Column(grid, "Text")) + " " + string.Join(", ", ProgramDomain.Column(grid, "IsRead")));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.StartsWith("YouNotHaveUnreadNotifications", program.Recorded<string>("before"));
+				Assert.Contains("Task TSK1 changed by Administrator: Name", program.Recorded<string>("alert"));
+				Assert.StartsWith("YouHaveUnreadNotifications 1", program.Recorded<string>("unread"));
+				Assert.StartsWith("Mark as Read", program.Recorded<string>("menu"));
+				Assert.Equal("Notification: Task TSK1 changed by Administrator: Name True", program.Recorded<string>("grid"));
+			}
+		}
+	}
+}
