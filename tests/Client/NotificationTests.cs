@@ -15,14 +15,25 @@ namespace AllalioBf.Tests.Client
 			return string.Join(", ", ProgramDomain.AllControls(window).OfType<StatusStrip>().SelectMany(i => i.Items.Cast<ToolStripItem>()).Select(i => i.Text).Where(i => i != ""));
 		}
 
+		/// <summary>Inside the program: the item of the alert's open menu, once the program's timer has enabled it.</summary>
+		private static ToolStripItem MenuItem(string text)
+		{
+			var menu = Alert().ContextMenuStrip;
+			menu.Show(Alert(), 5, 5);
+			var item = menu.Items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == text && i.Available && i.Enabled);
+			if (item == null)
+				menu.Close();
+			return item;
+		}
+
 		private static AlertForm Alert()
 		{
 			return ProgramDomain.VisibleForms().OfType<AlertForm>().FirstOrDefault();
 		}
 
 		// CL20, CC11, CC12: the seed's subscription of admin to Tasks named "Call the client": admin renames a Task so, the
-		// server makes a notification, an alert pops up and the status bar counts one unread; the alert's Mark as Read
-		// closes it and the count goes to none; the status bar's button opens the notifications grid.
+		// server makes a notification, an alert pops up and the status bar counts one unread; the alert's Open Entity opens
+		// the Task; its Mark as Read closes it and the count goes to none; the status bar's button opens the notifications.
 		[Fact]
 		public void AChangedTaskPopsUpAnAlertThatMarkAsReadCloses()
 		{
@@ -56,20 +67,22 @@ namespace AllalioBf.Tests.Client
 						ProgramDomain.Record("unread", StatusBar(window));
 						stage = 41;
 					}
-					else if (stage == 41)
+					else if (stage == 41 && MenuItem("Open Entity") != null)
 					{
-						// the alert's menu shows its actions as the program's timer last updated them
-						var menu = Alert().ContextMenuStrip;
-						menu.Show(Alert(), 5, 5);
-						var item = menu.Items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == "Mark as Read" && i.Available && i.Enabled);
-						ProgramDomain.Record("menu", string.Join(", ", menu.Items.Cast<ToolStripItem>().Where(i => i.Available).Select(i => i.Text)));
-						if (item != null)
-						{
-							window.BeginInvoke((System.Action)item.PerformClick);
-							stage = 5;
-						}
-						else
-							menu.Close();
+						window.BeginInvoke((System.Action)MenuItem("Open Entity").PerformClick);
+						stage = 42;
+					}
+					else if (stage == 42 && name != null && name.Text == "Call the client")
+					{
+						ProgramDomain.Record("opened", dialog.Text);
+						dialog.Close();
+						stage = 43;
+					}
+					else if (stage == 43 && DetailViewTests.DialogEnded && Alert() != null && MenuItem("Mark as Read") != null)
+					{
+						ProgramDomain.Record("menu", string.Join(", ", Alert().ContextMenuStrip.Items.Cast<ToolStripItem>().Where(i => i.Available).Select(i => i.Text)));
+						window.BeginInvoke((System.Action)MenuItem("Mark as Read").PerformClick);
+						stage = 5;
 					}
 					else if (stage == 5 && Alert() == null && StatusBar(window).StartsWith("YouNotHave"))
 					{
@@ -90,6 +103,7 @@ namespace AllalioBf.Tests.Client
 				Assert.Contains("Task TSK1 changed by Administrator: Name", program.Recorded<string>("alert"));
 				Assert.StartsWith("YouHaveUnreadNotifications 1", program.Recorded<string>("unread"));
 				Assert.StartsWith("Mark as Read", program.Recorded<string>("menu"));
+				Assert.Equal("Task", program.Recorded<string>("opened"));
 				Assert.Equal("Notification: Task TSK1 changed by Administrator: Name True", program.Recorded<string>("grid"));
 			}
 		}
