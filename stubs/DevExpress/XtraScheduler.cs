@@ -346,6 +346,17 @@ namespace DevExpress.XtraScheduler
 
         public event EventHandler ActiveViewChanged;
         public event EventHandler VisibleIntervalChanged;
+        public event EventHandler SelectionChanged;
+
+        // where the last paint put each appointment and each day
+        readonly List<Tuple<Rectangle, Appointment>> shown = new List<Tuple<Rectangle, Appointment>>();
+        readonly List<Tuple<Rectangle, DateTime>> dayCells = new List<Tuple<Rectangle, DateTime>>();
+        readonly List<Appointment> selected = new List<Appointment>();
+
+        public IList<Appointment> SelectedAppointments { get { return selected; } }
+
+        /// <summary>The appointment painted at a point of the control (null if none).</summary>
+        public Appointment AppointmentAt(Point point) { return shown.Where(i => i.Item1.Contains(point)).Select(i => i.Item2).LastOrDefault(); }
 
         public void GoToToday() { Start = DateTime.Today; }
         public void RefreshData() { lastFetched = null; Invalidate(); }
@@ -364,7 +375,16 @@ namespace DevExpress.XtraScheduler
             else if (e.KeyCode == Keys.PageUp || e.KeyCode == Keys.Left) Start = start.AddDays(-step);
         }
 
-        protected override void OnMouseDown(MouseEventArgs e) { base.OnMouseDown(e); Focus(); }
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            base.OnMouseDown(e);
+            Focus();
+            var appointment = AppointmentAt(e.Location);
+            selected.Clear();
+            if (appointment != null) selected.Add(appointment);
+            if (SelectionChanged != null) SelectionChanged(this, EventArgs.Empty);
+            Invalidate();
+        }
 
         protected override void OnPaint(PaintEventArgs e)
         {
@@ -375,6 +395,8 @@ namespace DevExpress.XtraScheduler
                 lastFetched = interval;
                 storage.RaiseFetchAppointments(interval.Clone());
             }
+            shown.Clear();
+            dayCells.Clear();
             var appointments = storage != null ? storage.Appointments.Items.Where(a => a.Start < interval.End && a.End >= interval.Start).ToList() : new List<Appointment>();
             if (activeView.IsMonth) PaintDays(e.Graphics, appointments);
             else PaintTimeline(e.Graphics, appointments);
@@ -407,6 +429,7 @@ namespace DevExpress.XtraScheduler
             for (int d = 0; d < days.Count; d++)
             {
                 float x = gutter + d * colWidth;
+                dayCells.Add(Tuple.Create(new Rectangle((int)x, 0, (int)colWidth, ClientSize.Height), days[d].Start));
                 foreach (var a in appointments.Where(a => a.Start < days[d].End && a.End >= days[d].Start))
                 {
                     var s = a.Start < days[d].Start ? from : a.Start.TimeOfDay;
@@ -430,6 +453,7 @@ namespace DevExpress.XtraScheduler
                 for (int i = 0; i < days.Count; i++)
                 {
                     var cell = new Rectangle((int)((i % cols) * w), (int)((i / cols) * h), (int)w, (int)h);
+                    dayCells.Add(Tuple.Create(cell, days[i].Start));
                     g.DrawRectangle(pen, cell);
                     TextRenderer.DrawText(g, days[i].Start.ToString("d MMM", CultureInfo.CurrentCulture), Font, new Point(cell.Left + 2, cell.Top + 2), days[i].Start.Date == DateTime.Today ? Color.SteelBlue : ForeColor);
                     int y = cell.Top + Font.Height + 4;
@@ -444,7 +468,8 @@ namespace DevExpress.XtraScheduler
 
         void DrawAppointment(Graphics g, Appointment a, Rectangle r)
         {
-            using (var back = new SolidBrush(Color.FromArgb(220, 232, 245))) g.FillRectangle(back, r);
+            shown.Add(Tuple.Create(r, a));
+            using (var back = new SolidBrush(selected.Any(i => Equals(i.SourceObject, a.SourceObject)) ? Color.FromArgb(180, 205, 235) : Color.FromArgb(220, 232, 245))) g.FillRectangle(back, r);
             g.DrawRectangle(Pens.SteelBlue, r);
             TextRenderer.DrawText(g, a.Subject ?? string.Empty, Font, r, Color.Black, TextFormatFlags.EndEllipsis | TextFormatFlags.WordBreak);
         }

@@ -97,6 +97,22 @@ namespace Allalio.Bf.Client.Connection
 			LoadViews(builder, content.Element("Views"));
 			foreach (var related in content.Elements("RelatedSubViews").Elements("RelatedSubView"))
 				LoadRelatedSubView(configuration, content, related);
+			foreach (var calendar in content.Elements("CalendarViews").Elements("CalendarView"))
+				LoadCalendarView(configuration, builder, content, calendar);
+		}
+
+		/// <summary>A calendar of an entity's records on their date field: &lt;CalendarView Entity Start Subject /&gt;.</summary>
+		static void LoadCalendarView(BfcDatabaseClientViewsConfiguration configuration, IBfViewsBuilder builder, XElement content, XElement calendar)
+		{
+			var entity = content.Elements("Entities").Elements("Entity").First(e => (string)e.Attribute("Name") == (string)calendar.Attribute("Entity"));
+			var item = configuration.FindEntityItemInfoByMetaName((string)entity.Attribute("Name"), false);
+			var list = item.EntityInfo().FindGeneralListView();
+			var view = builder.CreateView<ICfgTableView>(Allalio.Bf.CfgViewModel.RowType(list), BfViewKind.CalendarView, list.ViewName + ".Calendar");
+			ShowFields(view, entity, list.Caption + " (Calendar)", item, item.TableInfo);
+			view.AvailableForMainForm = true;
+			view.SetNodeValue("EditDetailViewName", list.GetNodeValue<string>("EditDetailViewName"));
+			view.ItemSubject = view.Items().GetChild<ICfgTableViewItem>(false, (string)calendar.Attribute("Subject"));
+			view.ItemStart = view.ItemFinish = view.Items().GetChild<ICfgTableViewItem>(false, (string)calendar.Attribute("Start"));
 		}
 
 		/// <summary>A list of the records of an entity (Entity) whose field (Field) refers to the record of the owner entity's

@@ -38,7 +38,7 @@ namespace Allalio.Bf.Client.Mvc.Templates
             if (has("ICfgTreeView") || has("CfgTreeView") || Allalio.Bf.CfgViewModel.ViewKind(viewInfo) == BfViewKind.TreeView) return MvcViewKind.Tree;
             if (has("ICfgPivotGridView")) return MvcViewKind.Pivot;
             if (has("ICfgChartView")) return MvcViewKind.Chart;
-            if (has("ICfgCalendarView")) return MvcViewKind.Calendar;
+            if (has("ICfgCalendarView") || Allalio.Bf.CfgViewModel.ViewKind(viewInfo) == BfViewKind.CalendarView) return MvcViewKind.Calendar;
             return MvcViewKind.Grid;
         }
 
@@ -56,6 +56,7 @@ namespace Allalio.Bf.Client.Mvc.Templates
                 case MvcViewKind.Admin: return new MvcAdminViewBase(viewInfo, Kernel);
                 case MvcViewKind.Detail: return new MvcDetailViewBase(viewInfo, Kernel);
                 case MvcViewKind.Tree: return new MvcTreeViewBase(viewInfo, Kernel);
+                case MvcViewKind.Calendar: return new MvcCalendarView(viewInfo, Kernel);
                 default: return new MvcGridView(viewInfo, Kernel);
             }
         }

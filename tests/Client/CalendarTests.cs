@@ -1,0 +1,77 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using DevExpress.XtraScheduler;
+using Xunit;
+
+namespace AllalioBf.Tests.Client
+{
+	public class CalendarTests
+	{
+		private static int stage;
+		private static readonly DateTime date = new DateTime(2026, 12, 1);
+		private const BindingFlags Protected = BindingFlags.NonPublic | BindingFlags.Instance;
+
+		private static SchedulerControl Scheduler(Form window)
+		{
+			return window == null ? null : ProgramDomain.AllControls(window).OfType<SchedulerControl>().FirstOrDefault();
+		}
+
+		/// <summary>A point on the line-th appointment of a day in the scheduler's month view.</summary>
+		private static Point DayCell(SchedulerControl scheduler, DateTime day, int line)
+		{
+			var first = scheduler.ActiveView.GetVisibleIntervals().Start;
+			var index = (int)(day - first).TotalDays;
+			float w = scheduler.ClientSize.Width / 7f, h = scheduler.ClientSize.Height / (float)(scheduler.ActiveView.GetVisibleIntervals().Count / 7);
+			return new Point((int)((index % 7) * w + w / 2), (int)((index / 7) * h + (scheduler.Font.Height + 4) * line + scheduler.Font.Height / 2 + 4));
+		}
+
+		/// <summary>The subject of the first appointment shown on the day ("-" for none).</summary>
+		private static string Shown(SchedulerControl scheduler, DateTime day)
+		{
+			var appointment = scheduler.AppointmentAt(DayCell(scheduler, day, 1));
+			return appointment == null ? "-" : appointment.Subject;
+		}
+
+		// CC22: Views opens the Task calendar, which shows TSK1 on its date.
+		[Fact]
+		public void TheCalendarShowsTasksOnTheirDates()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var scheduler = Scheduler(window);
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && DetailViewTests.Grid() != null)
+					{
+						window.BeginInvoke((Action)ProgramDomain.Item(window, "Task (Calendar)").PerformClick);
+						stage = 2;
+					}
+					else if (stage == 2 && window.Text == "Task (Calendar)" && scheduler != null)
+					{
+						// the user pages to the Task's month
+						scheduler.Start = date;
+						scheduler.Refresh();
+						stage = 3;
+					}
+					else if (stage == 3 && Shown(scheduler, date) != "-")
+					{
+						ProgramDomain.Record("shown", Shown(scheduler, date) + " / " + Shown(scheduler, date.AddDays(2)));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("Prepare the report / -", program.Recorded<string>("shown"));
+			}
+		}
+	}
+}
