@@ -144,6 +144,15 @@ namespace DevExpress.XtraScheduler
         public object SourceObject { get; set; }
     }
 
+    /// <summary>An appointment dropped at another time: EditedAppointment has the new times; Allow = false takes it back.</summary>
+    public class AppointmentDragEventArgs : EventArgs
+    {
+        public AppointmentDragEventArgs(Appointment source, Appointment edited) { SourceAppointment = source; EditedAppointment = edited; Allow = true; }
+        public Appointment SourceAppointment { get; private set; }
+        public Appointment EditedAppointment { get; private set; }
+        public bool Allow { get; set; }
+    }
+
     /// <summary>Which data source fields hold the appointment values.</summary>
     public class AppointmentMappingInfo
     {
@@ -347,16 +356,32 @@ namespace DevExpress.XtraScheduler
         public event EventHandler ActiveViewChanged;
         public event EventHandler VisibleIntervalChanged;
         public event EventHandler SelectionChanged;
+        public event EventHandler<AppointmentDragEventArgs> AppointmentDrop;
 
         // where the last paint put each appointment and each day
         readonly List<Tuple<Rectangle, Appointment>> shown = new List<Tuple<Rectangle, Appointment>>();
         readonly List<Tuple<Rectangle, DateTime>> dayCells = new List<Tuple<Rectangle, DateTime>>();
         readonly List<Appointment> selected = new List<Appointment>();
+        Appointment dragged;
 
         public IList<Appointment> SelectedAppointments { get { return selected; } }
 
         /// <summary>The appointment painted at a point of the control (null if none).</summary>
         public Appointment AppointmentAt(Point point) { return shown.Where(i => i.Item1.Contains(point)).Select(i => i.Item2).LastOrDefault(); }
+
+        /// <summary>A press selects the appointment under the mouse; releasing it over another day moves it there.</summary>
+        protected override void OnMouseUp(MouseEventArgs e)
+        {
+            base.OnMouseUp(e);
+            var source = dragged;
+            dragged = null;
+            var cell = dayCells.FirstOrDefault(c => c.Item1.Contains(e.Location));
+            if (source == null || cell == null || cell.Item2 == source.Start.Date || AppointmentDrop == null) return;
+            var shift = cell.Item2 - source.Start.Date;
+            var args = new AppointmentDragEventArgs(source, new Appointment { Start = source.Start + shift, End = source.End + shift, Subject = source.Subject, Id = source.Id, SourceObject = source.SourceObject });
+            AppointmentDrop(this, args);
+            Invalidate();
+        }
 
         public void GoToToday() { Start = DateTime.Today; }
         public void RefreshData() { lastFetched = null; Invalidate(); }
@@ -379,9 +404,9 @@ namespace DevExpress.XtraScheduler
         {
             base.OnMouseDown(e);
             Focus();
-            var appointment = AppointmentAt(e.Location);
+            dragged = AppointmentAt(e.Location);
             selected.Clear();
-            if (appointment != null) selected.Add(appointment);
+            if (dragged != null) selected.Add(dragged);
             if (SelectionChanged != null) SelectionChanged(this, EventArgs.Empty);
             Invalidate();
         }

@@ -11,6 +11,7 @@ namespace AllalioBf.Tests.Client
 	public class CalendarTests
 	{
 		private static int stage;
+		private static object movedRow;
 		private static readonly DateTime date = new DateTime(2026, 12, 1);
 		private const BindingFlags Protected = BindingFlags.NonPublic | BindingFlags.Instance;
 
@@ -35,9 +36,10 @@ namespace AllalioBf.Tests.Client
 			return appointment == null ? "-" : appointment.Subject;
 		}
 
-		// CC22: Views opens the Task calendar, which shows TSK1 on its date.
+		// CC22: Views opens the Task calendar, which shows TSK1 on its date; dragged onto another day it keeps the new
+		// date after Reload View.
 		[Fact]
-		public void TheCalendarShowsTasksOnTheirDates()
+		public void TheCalendarShowsTasksOnTheirDatesAndAMovedTaskKeepsItsNewDate()
 		{
 			using (var program = new ProgramDomain())
 			{
@@ -62,6 +64,20 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 3 && Shown(scheduler, date) != "-")
 					{
 						ProgramDomain.Record("shown", Shown(scheduler, date) + " / " + Shown(scheduler, date.AddDays(2)));
+						var from = DayCell(scheduler, date, 1);
+						var to = DayCell(scheduler, date.AddDays(2), 1);
+						movedRow = scheduler.AppointmentAt(from).SourceObject;
+						typeof(Control).GetMethod("OnMouseDown", Protected).Invoke(scheduler, new object[] { new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0) });
+						typeof(Control).GetMethod("OnMouseUp", Protected).Invoke(scheduler, new object[] { new MouseEventArgs(MouseButtons.Left, 1, to.X, to.Y, 0) });
+						stage = 4;
+					}
+					else if (stage == 4 && ProgramDomain.Click(window, "Reload View"))
+						stage = 5;
+					// the rows read again from the server
+					else if (stage == 5 && scheduler.Storage.Appointments.Items.All(i => i.SourceObject != movedRow))
+					{
+						scheduler.Refresh();
+						ProgramDomain.Record("moved", Shown(scheduler, date) + " / " + Shown(scheduler, date.AddDays(2)));
 						window.Close();
 						stage = 0;
 						return true;
@@ -71,6 +87,7 @@ namespace AllalioBf.Tests.Client
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Prepare the report / -", program.Recorded<string>("shown"));
+				Assert.Equal("- / Prepare the report", program.Recorded<string>("moved"));
 			}
 		}
 	}

@@ -1,6 +1,8 @@
 // Stand-in for the maker's framework: the calendar view (a SchedulerControl showing the view's rows on their dates).
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 using Allalio.Bf.Client.Mvc.Views.CalendarView;
@@ -33,9 +35,38 @@ namespace Allalio.Bf.Client.Mvc.Host
                 RaiseFocusChanged();
                 Publish(MvcEventKeys.ViewSelectionChanged, EventArgs.Empty);
             };
+            scheduler.AppointmentDrop += (o, e) => MoveAppointment(e);
             scheduler.MouseDoubleClick += (o, e) => Publish(MvcEventKeys.MouseDoubleClick, e);
             scheduler.KeyDown += (o, e) => Publish(MvcEventKeys.ProcessKey, e);
             return scheduler;
+        }
+
+        /// <summary>A record moved to another time gets the new start (and finish) written by the view's data edit service.</summary>
+        private void MoveAppointment(AppointmentDragEventArgs e)
+        {
+            AttachManualControllers<Allalio.Bf.Client.Mvc.Controllers.NewDataSource.IMvcDataEditService>();
+            var service = Controllers.OfType<Allalio.Bf.Client.Mvc.Controllers.NewDataSource.IMvcDataEditService>().FirstOrDefault();
+            var row = e.SourceAppointment.SourceObject;
+            if (service == null || row == null) { e.Allow = false; return; }
+            var mappings = scheduler.Storage.Appointments.Mappings;
+            var properties = TypeDescriptor.GetProperties(row);
+            var changes = new Dictionary<string, object>();
+            var old = new Dictionary<string, object>();
+            foreach (var field in new[] { Tuple.Create(mappings.Start, e.EditedAppointment.Start), Tuple.Create(mappings.End, e.EditedAppointment.End) })
+            {
+                if (string.IsNullOrEmpty(field.Item1) || changes.ContainsKey(field.Item1)) continue;
+                old[field.Item1] = properties[field.Item1].GetValue(row);
+                changes[field.Item1] = field.Item2;
+                properties[field.Item1].SetValue(row, field.Item2);
+            }
+            Action cancel = () => { foreach (var value in old) properties[value.Key].SetValue(row, value.Value); scheduler.Refresh(); };
+            try { service.DoEdit(row, changes, cancel); }
+            catch (Exception ex)
+            {
+                ReportError(ex);
+                cancel();
+            }
+            scheduler.Refresh();
         }
 
         protected override void OnDataSourceChanged()
