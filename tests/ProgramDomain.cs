@@ -250,6 +250,10 @@ namespace AllalioBf.Tests
 		{
 			// The domain is left loaded: the programs leave background threads (pipe server, timers) that would block its
 			// unloading; the test process ends them.
+			// A client's url pipe server still waiting for a connection when its program ended is woken, so its aborted
+			// thread ends instead of taking the next program's urls.
+			using (var pipe = new System.IO.Pipes.NamedPipeClientStream(".", Allalio.Bf.Client.App.UrlHandlers.BfcUrlPrtocolServer.PipeName, System.IO.Pipes.PipeDirection.Out))
+				try { pipe.Connect(100); } catch (TimeoutException) { } catch (IOException) { }
 			try
 			{
 				// a restart's folders belong to the first run

@@ -74,7 +74,7 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 42 && name != null && name.Text == "Call the client")
 					{
-						ProgramDomain.Record("opened", dialog.Text);
+						ProgramDomain.Record("opened", dialog.Text.Split(' ')[0]);
 						dialog.Close();
 						stage = 43;
 					}
