@@ -594,7 +594,8 @@ namespace DevExpress.XtraEditors
 
         protected override bool IsDrawnByInner(EditorButton button)
         {
-            return button.Kind == ButtonPredefines.Combo || button.Kind == ButtonPredefines.DropDown;
+            // a button a controller added (it has a tag) is a button of its own
+            return (button.Kind == ButtonPredefines.Combo || button.Kind == ButtonPredefines.DropDown) && button.Tag == null;
         }
 
         protected virtual object ItemToValue(object item) { return item; }

@@ -223,6 +223,73 @@ namespace AllalioBf.Tests.Client
 			}
 		}
 
+		// CC25: the menu button of a Task's filled Folder field offers Open Entity and Find Entity: Open shows the Folder's
+		// detail view, Find focuses the Folder in its list.
+		[Fact]
+		public void AFolderOfATaskIsOpenedAndFoundFromItsLookup()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					var menu = dialog == null ? null : ProgramDomain.AllControls(dialog).Select(i => i.ContextMenuStrip).FirstOrDefault(i => i != null && i.Visible);
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && window.Text == "Task")
+					{
+						ProgramDomain.OnRow(grid, 1, Keys.Return);
+						stage = 2;
+					}
+					else if ((stage == 2 || stage == 5) && dialog != null && dialog.Text.StartsWith("Task") && MenuButton(dialog) != null)
+					{
+						dialog.BeginInvoke((Action)MenuButton(dialog).PerformClick);
+						stage++;
+					}
+					else if ((stage == 3 || stage == 6) && menu != null)
+					{
+						ProgramDomain.Record("menu", string.Join(", ", menu.Items.Cast<ToolStripItem>().Where(i => i.Available && !(i is ToolStripSeparator)).Select(i => i.Text)));
+						var item = menu.Items.Cast<ToolStripItem>().First(i => i.Text == (stage == 3 ? "Open Entity" : "Find Entity"));
+						menu.BeginInvoke((Action)item.PerformClick);
+						stage++;
+					}
+					else if (stage == 4 && dialog != null && dialog.Text.StartsWith("Folder") && ProgramDomain.AllControls(dialog).OfType<DevExpress.XtraEditors.BaseEdit>().Any(i => i.Name == "Code" && i.Text != ""))
+					{
+						ProgramDomain.Record("opened", DetailViewTests.Editor(dialog, "Code").Text + " " + DetailViewTests.Editor(dialog, "Name").Text);
+						dialog.Close();
+						stage = 5;
+					}
+					else if (stage == 7 && window.Text == "Folder" && grid != null && grid.CurrentCell != null)
+					{
+						ProgramDomain.Record("found", ProgramDomain.Column(grid, "Name")[grid.CurrentCell.RowIndex]);
+						dialog.Close();
+						stage = 8;
+					}
+					else if (stage == 8 && DetailViewTests.DialogEnded)
+					{
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("Open Entity, Find Entity", program.Recorded<string>("menu"));
+				Assert.Equal("FLD2 Projects", program.Recorded<string>("opened"));
+				Assert.Equal("Projects", program.Recorded<string>("found"));
+			}
+		}
+
+		/// <summary>The menu button of the detail view's Folder field (shown while the field is filled).</summary>
+		private static Button MenuButton(Form dialog)
+		{
+			return ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "Folder")).OfType<Button>()
+				.FirstOrDefault(i => i.Tag is DevExpress.XtraEditors.Controls.EditorButton && Equals(((DevExpress.XtraEditors.Controls.EditorButton)i.Tag).Tag, "EntityMenuButton") && i.Visible);
+		}
+
 		/// <summary>The Add button of the detail view's Folder field (shown while the field is empty).</summary>
 		private static Button AddButton(Form dialog)
 		{

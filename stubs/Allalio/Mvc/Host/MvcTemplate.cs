@@ -55,15 +55,22 @@ namespace Allalio.Bf.Client.Mvc.Host
         /// <summary>Screen point the popup menu was opened at.</summary>
         public Point PopupMenuLocation { get; private set; }
 
+        /// <summary>The name of the popup menu bar shown by ShowPopupMenu; null for the view's own popup menu.</summary>
+        private string popupMenuName;
+
+        /// <summary>Shows the popup menu bar named tag (of any bar layout of the configuration), else the view's popup menu;
+        /// closed runs after a clicked item's action.</summary>
         public void ShowPopupMenu(object tag, int x, int y, Action<object, EventArgs> closed)
         {
             if (popupMenu == null) return;
-            if (closed != null)
+            popupMenuName = tag as string;
+            ToolStripDropDownClosedEventHandler handler = null;
+            handler = (o, e) =>
             {
-                ToolStripDropDownClosedEventHandler handler = null;
-                handler = (o, e) => { popupMenu.Closed -= handler; closed(tag, e); };
-                popupMenu.Closed += handler;
-            }
+                popupMenu.Closed -= handler;
+                popupMenu.BeginInvoke((Action)(() => { popupMenuName = null; if (closed != null) closed(tag, e); }));
+            };
+            popupMenu.Closed += handler;
             popupMenu.Show(new Point(x, y));
         }
 
@@ -76,7 +83,10 @@ namespace Allalio.Bf.Client.Mvc.Host
             {
                 PopupMenuLocation = Control.MousePosition;
                 popupMenu.Items.Clear();
-                var bar = MvcBarMenus.Bar(MvcBarMenus.MainLayout(View.IsMainView() ? View : null, false), Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.PopupMenu, "GeneralPopupMenu");
+                var kind = Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.PopupMenu;
+                var configuration = View.ViewInfo == null ? null : View.ViewInfo.Configuration;
+                var bar = popupMenuName == null ? MvcBarMenus.Bar(MvcBarMenus.MainLayout(View.IsMainView() ? View : null, false), kind, "GeneralPopupMenu")
+                    : configuration == null ? null : configuration.Root.ChildNodes.OfType<Allalio.Bf.Configuration.DefaultBarLayout.ICfgBarLayout>().Select(i => MvcBarMenus.Bar(i, kind, popupMenuName)).FirstOrDefault(i => i != null);
                 if (bar != null)
                 {
                     MvcBarMenus.Fill(bar, View.Actions, popupMenu.Items, false);
