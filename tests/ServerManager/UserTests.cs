@@ -62,6 +62,7 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.False(first.Recorded<bool>("delete"));
 				Assert.False(first.Recorded<bool>("domain"));
 				Assert.Contains("DifferentPasswords", first.Recorded<string>("refused"));
+				Assert.Contains("STR_TestEmailMessageHaveBeenSentToTheMailAddress jane@localhost", first.Recorded<string>("tested"));
 				Assert.Equal(3, first.Recorded<int>("dialogs"));
 
 				using (var second = new ProgramDomain(first))
@@ -118,10 +119,18 @@ namespace AllalioBf.Tests.ServerManager
 							if (ProgramDomain.VisibleForms().Length != 2)
 								return false;
 							DetailViewTests.Editor(dialog, "ConfirmationPassword").Text = "secret";
+							// Test e-mail: the mail field's button sends BfdCommandCheckMail and says so
+							var mail = (DevExpress.XtraEditors.ButtonEdit)DetailViewTests.Editor(dialog, "Mail");
+							mail.Text = "jane@localhost";
+							ProgramDomain.AnswerNextDialog("OK", f => { ProgramDomain.Record("tested", MainWindowTests.Texts(f)); stage = 5; });
+							mail.BeginInvoke((System.Action)(() => mail.PerformClick(mail.Properties.Buttons.Cast<DevExpress.XtraEditors.Controls.EditorButton>().First(i => "TestEMail".Equals(i.Tag)))));
+							stage = 40;
+							return false;
+						case 5:
 							ProgramDomain.ClickButton("OK");
 							stage++;
 							return false;
-						case 5:
+						case 6:
 							if (!DetailViewTests.DialogEnded || LicenseAndMailTests.Grid().RowCount != 2)
 								return false;
 							ProgramDomain.Record("users", LicenseAndMailTests.Rows(LicenseAndMailTests.Grid(), "colLogin"));
@@ -133,6 +142,7 @@ namespace AllalioBf.Tests.ServerManager
 				});
 				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
 				Assert.Contains("DifferentPasswords", first.Recorded<string>("refused"));
+				Assert.Contains("STR_TestEmailMessageHaveBeenSentToTheMailAddress jane@localhost", first.Recorded<string>("tested"));
 				Assert.Equal(new[] { "admin", "jane" }, first.Recorded<string[]>("users"));
 
 				using (var second = new ProgramDomain(first))

@@ -896,7 +896,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             }
             else if (type == typeof(string) || type == typeof(Guid) || type == typeof(DateTime) || type.IsPrimitive)
             {
-                if (extraButtons.Count > 0)
+                if (extraButtons.Count > 0 || editorName == "ButtonEdit")
                 {
                     editor = new ButtonEdit();
                     ((ButtonEdit)editor).Properties.Buttons.Clear();
