@@ -75,7 +75,7 @@ namespace AllalioBf.Tests.Client
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
-				Assert.Equal("ResultsForQuery report | TSK1 | Code: TSK1; Name: Prepare the [report]", program.Recorded<string>("found"));
+				Assert.Equal("ResultsForQuery report | TSK1 | Code: TSK1; Name: Prepare the [report]; State: New", program.Recorded<string>("found"));
 				Assert.Contains("InvalidSearchQuery SearchQueryCannotBeParsed: \"report", program.Recorded<string>("warning"));
 				Assert.Equal("Test Name 40 True", program.Recorded<string>("more"));
 			}
