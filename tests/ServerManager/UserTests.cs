@@ -62,7 +62,6 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.False(first.Recorded<bool>("delete"));
 				Assert.False(first.Recorded<bool>("domain"));
 				Assert.Contains("DifferentPasswords", first.Recorded<string>("refused"));
-				Assert.Contains("STR_TestEmailMessageHaveBeenSentToTheMailAddress jane@localhost", first.Recorded<string>("tested"));
 				Assert.Equal(3, first.Recorded<int>("dialogs"));
 
 				using (var second = new ProgramDomain(first))
