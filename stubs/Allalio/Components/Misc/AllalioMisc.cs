@@ -285,6 +285,10 @@ namespace Allalio.Components.BindingList
 
 		protected override object AddNewCore()
 		{
+			// an interface's items are data objects made for it
+			if (ItemFactory == null && typeof(T).IsInterface)
+				ItemFactory = () => (T)Activator.CreateInstance(Allalio.Bf.Client.Mvc.Controllers.NewDataSource.MvcDataObjectTypeBuilder.Build(
+					typeof(Allalio.Components.DataObject.AllalioBaseDataObject), new[] { typeof(T) }));
 			if (ItemFactory == null)
 				return base.AddNewCore();
 			var item = ItemFactory();

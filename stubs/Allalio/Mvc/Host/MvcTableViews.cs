@@ -776,6 +776,16 @@ namespace Allalio.Bf.Client.Mvc.Host
                 foreach (var p in items.Count == 0 ? properties.Cast<PropertyDescriptor>() : items.Where(i => !i.Hidden).Select(i => properties.Find(i.Name, false)).Where(i => i != null))
                 {
                     if (!p.IsBrowsable) continue;
+                    // a text shown as a label (AllalioEditorKind.TextEditor): a label named after the property
+                    var kind = row.GetType().GetInterfaces().Select(i => i.GetProperty(p.Name)).Where(i => i != null)
+                        .SelectMany(i => i.GetCustomAttributes(typeof(Allalio.Components.AllalioEditorAttribute), true)).Cast<Allalio.Components.AllalioEditorAttribute>().FirstOrDefault();
+                    if (kind != null && kind.Kind == Allalio.Components.AllalioEditorKind.TextEditor)
+                    {
+                        var label = new Allalio.Components.Controls.AllalioLabelEx { Name = p.Name, Text = System.Convert.ToString(p.GetValue(row)) };
+                        layout.Controls.Add(label);
+                        layout.Root.AddItem(p.DisplayName, label);
+                        continue;
+                    }
                     var editor = CreateEditor(p, row, buttons.Where(b => b.Item1 != null && b.Item1.Name == p.Name).ToList());
                     if (editor == null) continue;
                     editor.Name = p.Name;
@@ -870,7 +880,7 @@ namespace Allalio.Bf.Client.Mvc.Host
                 foreach (var v in Enum.GetValues(type)) combo.Properties.Items.Add(v);
                 editor = combo;
             }
-            else if (type == typeof(string) || type == typeof(Guid) || type == typeof(DateTime) || type.IsPrimitive)
+            else if (type == typeof(string) || type == typeof(Guid) || type == typeof(DateTime) || type == typeof(DateTimeOffset) || type.IsPrimitive)
             {
                 if (extraButtons.Count > 0)
                 {

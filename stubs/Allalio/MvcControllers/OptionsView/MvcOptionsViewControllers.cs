@@ -119,7 +119,18 @@ namespace Allalio.Bf.Client.Mvc.Controllers.OptionsView
                 // the editors show the loaded values
                 ((Allalio.Bf.Client.Mvc.Host.MvcBaseView)View).SetDataSource(ViewDataSource);
             });
+            // the OK of the options window: the pages check their values (the errors are shown) and save them
+            MvcControllerEvents.Subscribe<System.ComponentModel.CancelEventArgs>(this, MvcEventKeys.MvcEditActionsController_Saving, (s, e) =>
+            {
+                e.Cancel = Row == null || !Saving() || !Validate();
+                if (Row != null && Row.ErrorInfoContainer.IsHasAnyError && MessagingService != null)
+                    MessagingService.ShowError(string.Join(System.Environment.NewLine, System.Linq.Enumerable.Select(Row.ErrorInfoContainer.PropertyNames, i => Row.ErrorInfoContainer[i])));
+                if (!e.Cancel) Save();
+            });
         }
+
+        [Ninject.Core.Inject, Ninject.Core.Optional]
+        public Allalio.Bf.Client.Mvc.Services.IMvcMessagingService MessagingService { get; set; }
 
         private string loaded;
 

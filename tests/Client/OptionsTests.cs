@@ -1,0 +1,48 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace AllalioBf.Tests.Client
+{
+	public class OptionsTests
+	{
+		private static int stage;
+
+		// CC19: Options opens from the main window's menu with the pages of the code; a working time ending before it
+		// starts is refused with the options' message.
+		[Fact]
+		public void OptionsOpenAndRefuseAWorkingTimeEndingBeforeItStarts()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && DetailViewTests.Grid() != null && ProgramDomain.Item(window, "Options") != null)
+					{
+						ProgramDomain.AnswerNextDialog("OK", form =>
+						{
+							ProgramDomain.Record("options", form.Text + " | " + string.Join(",", ProgramDomain.AllControls(form).Where(i => i.Name == "RefreshMainViewEnabled" || i.Name == "WorkTimeStart" || i.Name == "FavoritesComment").Select(i => i.Name)));
+							DetailViewTests.Editor(form, "WorkTimeStart").EditValue = new DateTimeOffset(DateTime.Today.AddHours(18));
+							DetailViewTests.Editor(form, "WorkTimeEnd").EditValue = new DateTimeOffset(DateTime.Today.AddHours(9));
+						});
+						ProgramDomain.AnswerNextDialog("OK", form => ProgramDomain.Record("refused", MainWindowTests.Texts(form)));
+						ProgramDomain.AnswerNextDialog("Cancel");
+						// the options window is modal: the click returns once it is closed
+						ProgramDomain.Click(window, "Options");
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				}, 40);
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("UserOptionsView | RefreshMainViewEnabled,FavoritesComment,WorkTimeStart", program.Recorded<string>("options"));
+				Assert.Contains("InvalidWorkingTimeRange", program.Recorded<string>("refused"));
+			}
+		}
+	}
+}
