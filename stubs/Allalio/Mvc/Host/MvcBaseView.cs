@@ -381,6 +381,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             if (IsDisposed) return;
             if (saveSettings) SaveControlLayout();
             Publish(MvcEventKeys.ViewClosed, EventArgs.Empty);
+            Publish(MvcEventKeys.View_ActionDispostingBeforeDelete, EventArgs.Empty);
             IsDisposed = true;
             ViewState = Allalio.Bf.Client.Mvc.Controllers.MvcViewState.Closed;
             foreach (var c in controllers.OfType<IDisposable>().Reverse().ToArray())
