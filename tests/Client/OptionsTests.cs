@@ -30,7 +30,11 @@ namespace AllalioBf.Tests.Client
 							DetailViewTests.Editor(form, "WorkTimeEnd").EditValue = new DateTimeOffset(DateTime.Today.AddHours(9));
 						});
 						ProgramDomain.AnswerNextDialog("OK", form => ProgramDomain.Record("refused", MainWindowTests.Texts(form)));
-						ProgramDomain.AnswerNextDialog("Cancel");
+						ProgramDomain.AnswerNextDialog("OK", form =>
+						{
+							DetailViewTests.Editor(form, "WorkTimeEnd").EditValue = new DateTimeOffset(DateTime.Today.AddHours(20));
+							DetailViewTests.Editor(form, "RefreshMainViewEnabled").EditValue = true;
+						});
 						// the options window is modal: the click returns once it is closed
 						ProgramDomain.Click(window, "Options");
 						window.Close();
@@ -42,6 +46,28 @@ namespace AllalioBf.Tests.Client
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("UserOptionsView | RefreshMainViewEnabled,FavoritesComment,WorkTimeStart", program.Recorded<string>("options"));
 				Assert.Contains("InvalidWorkingTimeRange", program.Recorded<string>("refused"));
+
+				// the saved options are read back at the next start
+				using (var restart = new ProgramDomain(program))
+				{
+					restart.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+					{
+						var window = MainWindowTests.MainWindow();
+						if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+							stage = 1;
+						else if (stage == 1 && DetailViewTests.Grid() != null && ProgramDomain.Item(window, "Options") != null)
+						{
+							ProgramDomain.AnswerNextDialog("Cancel", form => ProgramDomain.Record("kept", DetailViewTests.Editor(form, "RefreshMainViewEnabled").EditValue + " " + DetailViewTests.Editor(form, "WorkTimeStart").EditValue));
+							ProgramDomain.Click(window, "Options");
+							window.Close();
+							stage = 0;
+							return true;
+						}
+						return false;
+					}, 40);
+					Assert.True(restart.Recorded<string>("error") == null, restart.Recorded<string>("error"));
+					Assert.Equal("True " + new DateTimeOffset(DateTime.Today.AddHours(18)), restart.Recorded<string>("kept"));
+				}
 			}
 		}
 	}

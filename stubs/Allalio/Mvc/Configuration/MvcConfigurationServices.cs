@@ -133,6 +133,13 @@ namespace Allalio.Bf.Client.Mvc
             FileName = currentDatabaseId.ToString("D") + ".views.xml";
             var loader = Loader ?? DefaultLoader;
             if (loader != null) loader(this, currentDatabaseId);
+            // the user's options are read back from the user's copy (the views themselves come from the database)
+            var saved = System.IO.File.Exists(FullFileName) ? System.Xml.Linq.XDocument.Load(FullFileName).Root.Element(typeof(Allalio.Bf.Configuration.OptionsViews.ICfgUserOptions).Name) : null;
+            if (saved != null)
+            {
+                Allalio.Configuration.AllalioConfigurationDataTypesExtensions.RegisterControlsData(this);
+                Merge(new System.Xml.Linq.XDocument(new System.Xml.Linq.XElement("Configuration", saved)));
+            }
             // the options views of the database, then the default bars, menus and ribbons of the views
             var kernel = Allalio.Components.AllalioAppKernel.Kernel;
             if (kernel != null)
