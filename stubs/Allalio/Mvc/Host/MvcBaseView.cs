@@ -203,6 +203,9 @@ namespace Allalio.Bf.Client.Mvc.Host
             AddItemFields();
             Publish(MvcEventKeys.ViewDataRefreshing, EventArgs.Empty);
             Publish(MvcEventKeys.PrepareUpdateDataSource, EventArgs.Empty);
+            // a detail view tells its controllers that its data is being updated (grids and trees hear the same key's
+            // quick filter requests)
+            if (this is Allalio.Bf.Client.Mvc.Views.DetailView.IMvcDetailView) Publish(MvcEventKeys.DataUpdating, EventArgs.Empty);
             var cancel = new CancelEventArgs();
             // the controllers queue their reads in one packet to the server, then fill the rows from the results
             Action queue = () =>

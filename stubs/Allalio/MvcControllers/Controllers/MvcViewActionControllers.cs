@@ -105,10 +105,20 @@ namespace Allalio.Bf.Client.Mvc.Controllers.AdditionalView
         public override void Initialize()
         {
             base.Initialize();
-            SetupSimpleAction(ActionCreateDashboard);
+            SetupSimpleAction(ActionCreateDashboard, (sender, e) => CreateDashboard());
             SetupSimpleAction(ActionEditDashboard);
             SetupSimpleAction(ActionDeleteDashboard);
             SetupSimpleAction(ActionGoBack);
+        }
+
+        /// <summary>Adds a new dashboard view to the configuration, offered in the main window, and shows it there.</summary>
+        void CreateDashboard()
+        {
+            var number = Configuration.Views().Count(v => v.IsViewOf<Allalio.Bf.Configuration.Dashboard.IDBfDashboardView>()) + 1;
+            var dashboard = Configuration.ViewBuilder().CreateView<Allalio.Bf.Configuration.Views.DetailView.ICfgDetailView>(typeof(Allalio.Bf.Configuration.Dashboard.IDBfDashboardView), Allalio.Bf.Configuration.Views.BfViewKind.DetailView, "Dashboard" + number);
+            dashboard.Caption = "Dashboard " + number;
+            dashboard.AvailableForMainForm = true;
+            View.SwitchToView(dashboard.ViewName);
         }
 
         /// <summary>Asks again which of the configured views are listed.</summary>

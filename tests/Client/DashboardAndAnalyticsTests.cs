@@ -1,0 +1,42 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace AllalioBf.Tests.Client
+{
+	public class DashboardAndAnalyticsTests
+	{
+		private static int stage;
+
+		// CC20: the application menu's CreateDashboard adds a dashboard and shows it in the main window with its one row.
+		[Fact]
+		public void CreateDashboardOpensADashboard()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && DetailViewTests.Grid() != null && ProgramDomain.Item(window, "CreateDashboard") != null)
+					{
+						window.BeginInvoke((Action)ProgramDomain.Item(window, "CreateDashboard").PerformClick);
+						stage = 2;
+					}
+					else if (stage == 2 && window.Text.StartsWith("Dashboard 1"))
+					{
+						var dashboard = (Allalio.Bf.Client.Mvc.Views.DetailView.IMvcDetailView)((Allalio.Bf.Client.Mvc.Host.MvcTemplate)window.TemplateControl.Template).View;
+						ProgramDomain.Record("dashboard", window.Text + ": " + (dashboard.DataRow is Allalio.Bf.Configuration.Dashboard.IDBfDashboardView));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				}, 40);
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("Dashboard 1: True", program.Recorded<string>("dashboard"));
+			}
+		}
+	}
+}
