@@ -38,5 +38,31 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("Dashboard 1: True", program.Recorded<string>("dashboard"));
 			}
 		}
+
+		// CC21: the pivot grid of the Work registry (opened by its url) shows the hours the server summed per folder and day.
+		[Fact]
+		public void ThePivotShowsTheRegistrysSumsByDimension()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments.Concat(new[] { "/url:centriqs://viewentities/WorkPivot/" + Uri.EscapeDataString("[Hours] > 0") }).ToArray(), () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var pivot = window == null ? null : ProgramDomain.AllControls(window).OfType<DevExpress.XtraPivotGrid.PivotGridControl>().FirstOrDefault(i => i.RowCount > 0);
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && pivot != null)
+					{
+						ProgramDomain.Record("pivot", window.Text + ": " + string.Join("; ", pivot.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Select(r => string.Join(" ", r.Cells.Cast<System.Windows.Forms.DataGridViewCell>().Select(c => Convert.ToString(c.Value, System.Globalization.CultureInfo.InvariantCulture))))));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				}, 40);
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("Work (Pivot): General 2 3.5; Reports 5 ", program.Recorded<string>("pivot"));
+			}
+		}
 	}
 }

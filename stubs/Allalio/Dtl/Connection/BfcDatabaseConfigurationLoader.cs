@@ -24,6 +24,8 @@ using Allalio.Bf.Configuration.Views;
 using Allalio.Bf.Configuration.Server;
 using Allalio.Bf.Configuration.Views.GridView;
 using Allalio.Bf.Configuration.Views.ChartView;
+using Allalio.Bf.Configuration.Views.PivotGridView;
+using Allalio.Bf.StorageRegistry.Configuration;
 using Allalio.Bf.Dtl;
 using Allalio.Bf.Server.EntityManager.Configuration;
 using Allalio.Bf.Configuration.Source.Queries;
@@ -99,6 +101,44 @@ namespace Allalio.Bf.Client.Connection
 				LoadRelatedSubView(configuration, content, related);
 			foreach (var calendar in content.Elements("CalendarViews").Elements("CalendarView"))
 				LoadCalendarView(configuration, builder, content, calendar);
+			foreach (var registry in content.Elements("StorageRegistries").Elements("StorageRegistry"))
+				LoadStorageRegistry(configuration, databaseId, registry);
+		}
+
+		/// <summary>A storage registry (&lt;StorageRegistry Name Caption&gt;&lt;Field Name Kind Type/&gt;...) and its pivot grid view
+		/// (named Name + "Pivot", offered in the main window), a pivot field per registry field.</summary>
+		static void LoadStorageRegistry(BfcDatabaseClientViewsConfiguration configuration, Guid databaseId, XElement registry)
+		{
+			var name = (string)registry.Attribute("Name");
+			var caption = (string)registry.Attribute("Caption") ?? name;
+			var fields = registry.Elements("Field").Select(f => Tuple.Create((string)f.Attribute("Name"), ClientType(f))).ToList();
+			var table = configuration.Root.GetChild<ICfgTables>(false).GetChild<ICfgTableInfo>(false, name);
+			table.MetaName = table.Name;
+			table.DisplayName = caption;
+			var storage = configuration.StorageRegistries().GetChild<ICfgStorageRegistry>(false, name);
+			storage.DisplayName = caption;
+			storage.Table = table;
+			var view = configuration.Root.GetChild<ICfgPivotGridView>(false, name + "Pivot");
+			view.SetRowType(EntityRowType(databaseId, name, fields));
+			view.SetViewKind(BfViewKind.PivotGridView);
+			view.Caption = caption + " (Pivot)";
+			view.AvailableForMainForm = true;
+			view.StorageRegistry = storage;
+			view.SetNodeValue("TableMetaName", table.Name);
+			foreach (var field in registry.Elements("Field"))
+			{
+				var fieldName = (string)field.Attribute("Name");
+				var type = fields.First(f => f.Item1 == fieldName).Item2;
+				table.GetChild<ICfgFieldInfo>(false, fieldName).ValueType = type;
+				var source = storage.GetChild<ICfgStorageRegistryField>(false, fieldName);
+				source.Kind = (BfStorageRegistryFieldKind)Enum.Parse(typeof(BfStorageRegistryFieldKind), (string)field.Attribute("Kind"));
+				source.NonNullableTypeName = (Nullable.GetUnderlyingType(type) ?? type).FullName;
+				var item = view.Items().GetChild<ICfgPivotGridViewItem>(false, fieldName);
+				item.FieldName = fieldName;
+				item.DisplayName = fieldName;
+				item.ValueType = type;
+				item.SourceRegistryField = source;
+			}
 		}
 
 		/// <summary>A calendar of an entity's records on their date field: &lt;CalendarView Entity Start Subject /&gt;.</summary>

@@ -75,6 +75,7 @@ namespace Allalio.Bf.Client.Connection
 				var table = SourceName(builder.Source);
 				return Select(content, table, builder.ResultItems.Items.ToArray(), CombineCriteria(table, builder.Conditions.ToArray(), null), null, select.Distinct, select.StartRecordIndex, select.TopReturnedRecords);
 			}
+			if (select is BfdCommandStorageRegistrySelectQuery) return SelectStorageRegistry(content, (BfdCommandStorageRegistrySelectQuery)select);
 			if (select != null)
 				return Select(content, select.TableMetaName, select.Fields.Cast<object>().ToArray(), select.Filter, select.Fields, select.Distinct, select.StartRecordIndex, select.TopReturnedRecords);
 			var direct = command as BfdCommandDirectSelect;

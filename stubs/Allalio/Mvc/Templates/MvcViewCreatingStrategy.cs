@@ -57,6 +57,7 @@ namespace Allalio.Bf.Client.Mvc.Templates
                 case MvcViewKind.Detail: return new MvcDetailViewBase(viewInfo, Kernel);
                 case MvcViewKind.Tree: return new MvcTreeViewBase(viewInfo, Kernel);
                 case MvcViewKind.Calendar: return new MvcCalendarView(viewInfo, Kernel);
+                case MvcViewKind.Pivot: return new MvcPivotGridView(viewInfo, Kernel);
                 default: return new MvcGridView(viewInfo, Kernel);
             }
         }
