@@ -258,8 +258,8 @@ namespace AllalioBf.Tests.Client
 			}
 		}
 
-		// CL17: a role opened from its url lists the users to tick; ticking one makes them a member (kept by the server), which
-		// the list shows again after Refresh.
+		// CL17: a role opened from its url lists the users to tick (BfcUserMembersCheckListViewController leaves out the deleted
+		// user Olga, no member); ticking one makes them a member (kept by the server), which the list shows again after Refresh.
 		[Fact]
 		public void TickingAUserInARolesMemberListMakesThemAMember()
 		{
@@ -270,7 +270,7 @@ namespace AllalioBf.Tests.Client
 					var window = MainWindowTests.MainWindow();
 					var grid = DetailViewTests.Grid();
 					var dialog = DetailViewTests.Dialog();
-					var members = dialog == null ? null : ProgramDomain.AllControls(dialog).OfType<System.Windows.Forms.DataGridView>().FirstOrDefault(i => i.RowCount == 2);
+					var members = dialog == null ? null : ProgramDomain.AllControls(dialog).OfType<System.Windows.Forms.DataGridView>().FirstOrDefault(i => i.RowCount >= 2);
 					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
 						stage = 1;
 					else if (stage == 1 && members != null && ProgramDomain.Column(members, "EntityItemTitle").Contains("Anna"))

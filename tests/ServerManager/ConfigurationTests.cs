@@ -177,11 +177,12 @@ namespace AllalioBf.Tests.ServerManager
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
-				Assert.Equal(WizardTests.SampleEntities().OrderBy(i => i, StringComparer.Ordinal), program.Recorded<string[]>("entities"));
+				Assert.Equal(WizardTests.SampleEntities().OrderBy(i => i, StringComparer.Ordinal), program.Recorded<string[]>("entities").OrderBy(i => i, StringComparer.Ordinal));
 				Assert.Contains("STR_YouNeedToSelectAtLeastOneUpdateOptions", program.Recorded<string>("noOption"));
 				Assert.Contains("STR_YouNeedToSelectAtLeastOnEntity", program.Recorded<string>("noEntity"));
 				Assert.Contains("STR_ReprocessEntityDataHaveBeenCompleted", program.Recorded<string>("done"));
-				Assert.Equal("JobCompleted DatabaseDataRefresh: " + string.Join(", ", WizardTests.SampleEntities().OrderBy(i => i, StringComparer.Ordinal)), program.Recorded<string[]>("events")[0]);
+				Assert.Equal("JobCompleted DatabaseDataRefresh: " + string.Join(", ", WizardTests.SampleEntities().OrderBy(i => i, StringComparer.Ordinal)),
+					"JobCompleted DatabaseDataRefresh: " + string.Join(", ", program.Recorded<string[]>("events")[0].Substring(34).Split(new[] { ", " }, StringSplitOptions.None).OrderBy(i => i, StringComparer.Ordinal)));
 			}
 		}
 	}

@@ -276,7 +276,8 @@ namespace Allalio.Bf.Client.Connection
 				var property = subItem.GetChild<ICfgEntityItemPropertyInfo>(false, fieldName);
 				property.DisplayName = fieldName;
 				var referred = configuration.FindEntityItemInfoByMetaName((string)checkList.Attribute("Reference"), false);
-				var listRowType = EntityRowType(databaseId, subName + "CheckList", new List<Tuple<string, Type>> { Tuple.Create("Check", typeof(bool)) });
+				// its rows are rows of the referred item too (a user check list lists users)
+				var listRowType = EntityRowType(databaseId, subName + "CheckList", new List<Tuple<string, Type>> { Tuple.Create("Check", typeof(bool)) }, referred.GetNodeValue<Type>("RowType"));
 				var list = detail.ViewBuilder().CreateView<ICfgGridView>(listRowType, BfViewKind.GridView, subName + ".CheckList");
 				list.Caption = (string)checkList.Attribute("Caption");
 				list.SetEntityItemInfo(referred);
@@ -343,9 +344,9 @@ namespace Allalio.Bf.Client.Connection
 		static ModuleBuilder rowModule;
 
 		/// <summary>The row interface of an entity's root item (one per database, entity and fields).</summary>
-		static Type EntityRowType(Guid databaseId, string name, List<Tuple<string, Type>> fields)
+		static Type EntityRowType(Guid databaseId, string name, List<Tuple<string, Type>> fields, Type baseRow = null)
 		{
-			var key = databaseId + "|" + name + "|" + string.Join(",", fields.Select(f => f.Item1 + ":" + f.Item2.FullName));
+			var key = databaseId + "|" + name + "|" + string.Join(",", fields.Select(f => f.Item1 + ":" + f.Item2.FullName)) + "|" + baseRow;
 			lock (rowTypes)
 			{
 				Type result;
@@ -355,6 +356,7 @@ namespace Allalio.Bf.Client.Connection
 				var tb = rowModule.DefineType("Allalio.Bf.Entities.D" + rowTypes.Count + ".IDBf" + name, TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
 				tb.AddInterfaceImplementation(typeof(IBfBaseEntityItem));
 				tb.AddInterfaceImplementation(typeof(IDBfTitleSupport));
+				if (baseRow != null && baseRow.IsInterface) tb.AddInterfaceImplementation(baseRow);
 				var implementedOnce = new HashSet<Type>();
 				foreach (var field in fields)
 				{

@@ -829,7 +829,7 @@ namespace Allalio.Bf.Client.Connection
 				SetValue(record, "IsAdministrator", (bool?)user.Attribute("Administrator") ?? false);
 				SetValue(record, "Email", (string)user.Attribute("Email"));
 				SetValue(record, "Active", true);
-				SetValue(record, "Deleted", false);
+				SetValue(record, "Deleted", (bool?)user.Attribute("Deleted") ?? false);
 				yield return record;
 			}
 		}

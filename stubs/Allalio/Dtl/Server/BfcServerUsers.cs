@@ -19,7 +19,7 @@ namespace Allalio.Bf.Client.Connection
 		/// </summary>
 		void StoreCreatedUsers(Guid databaseId, XElement content, BfcAuthUserInfo user)
 		{
-			var created = Records(content).Where(r => (string)r.Attribute("Entity") == "User" && !entityLocks.ContainsKey((Guid)r.Attribute("EntityId"))).ToList();
+			var created = Records(content).Where(r => IsOfTable(r, "DBfUser") && !entityLocks.ContainsKey((Guid)r.Attribute("EntityId"))).ToList();
 			foreach (var record in created)
 			{
 				var login = Convert.ToString(Value(record, "Login"));
@@ -35,10 +35,10 @@ namespace Allalio.Bf.Client.Connection
 			if (created.Count > 0) SaveUsers();
 		}
 
-		/// <summary>The users of a database as rows of the Role table: the personal role (kind User) of each, owned by the user.</summary>
+		/// <summary>The users of a database as rows of the Role table: the personal role (kind User) of each user not deleted, owned by the user.</summary>
 		IEnumerable<XElement> UserRoleRecords(Guid databaseId)
 		{
-			foreach (var user in UserRecords(databaseId))
+			foreach (var user in UserRecords(databaseId).Where(u => !(bool)Value(u, "Deleted")))
 			{
 				var record = new XElement("Record", new XAttribute("Entity", "Role"), new XAttribute("Id", (Guid)user.Attribute("Id")), new XAttribute("EntityId", (Guid)user.Attribute("Id")));
 				SetValue(record, "Name", Value(user, "DisplayName"));
