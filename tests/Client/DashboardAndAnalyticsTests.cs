@@ -64,5 +64,35 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("Work (Pivot): General 2 3.5; Reports 5 ", program.Recorded<string>("pivot"));
 			}
 		}
+
+		// CC21: the analytics chart of the Work registry (opened by its url) draws the hours summed per folder.
+		[Fact]
+		public void TheChartShowsTheRegistrysSumsByDimension()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments.Concat(new[] { "/url:centriqs://viewentities/WorkChart/" + Uri.EscapeDataString("[Hours] > 0") }).ToArray(), () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var chart = window == null ? null : ProgramDomain.AllControls(window).OfType<DevExpress.XtraCharts.ChartControl>().FirstOrDefault(i => i.DataSource != null);
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && chart != null)
+					{
+						var series = chart.Series.Single();
+						var columns = ((System.ComponentModel.ITypedList)chart.DataSource).GetItemProperties(null);
+						var points = ((System.Collections.IEnumerable)chart.DataSource).Cast<object>().Select(r => columns[series.ArgumentDataMember].GetValue(r) + " "
+							+ Convert.ToString(columns[series.ValueDataMembers[0]].GetValue(r), System.Globalization.CultureInfo.InvariantCulture));
+						ProgramDomain.Record("chart", window.Text + ": " + series.Name + ": " + string.Join("; ", points));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				}, 40);
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("Work (Chart): Hours: General 5.5; Reports 5", program.Recorded<string>("chart"));
+			}
+		}
 	}
 }

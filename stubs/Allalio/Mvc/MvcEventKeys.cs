@@ -75,7 +75,8 @@ namespace Allalio.Bf.Client.Mvc
         OnViewProviderCompositeStateChanged = 69,
         QuickFilterItems = 70,
         SubViewShowedBeforeLoadViewInfo = 71,
-        TimerAction = 72,
+        // the chart's data source sets its query fields under this name (its handler is DoRefreshingDataSource)
+        TimerAction = RefreshingDataSource,
         ToolTipShow = 73,
         TreeViewAfterDragNodes = 74,
         TreeView_GettingParentKeyValue = 75,

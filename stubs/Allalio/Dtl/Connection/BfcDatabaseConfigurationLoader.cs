@@ -24,6 +24,7 @@ using Allalio.Bf.Configuration.Views;
 using Allalio.Bf.Configuration.Server;
 using Allalio.Bf.Configuration.Views.GridView;
 using Allalio.Bf.Configuration.Views.ChartView;
+using Allalio.Bf.Client.Mvc.Controllers.ChartView.LayoutEditor;
 using Allalio.Bf.Configuration.Views.PivotGridView;
 using Allalio.Bf.StorageRegistry.Configuration;
 using Allalio.Bf.Dtl;
@@ -138,6 +139,19 @@ namespace Allalio.Bf.Client.Connection
 				item.DisplayName = fieldName;
 				item.ValueType = type;
 				item.SourceRegistryField = source;
+			}
+			// its analytics chart (named Name + "Chart"): the measures by the first dimension
+			var chart = configuration.ViewBuilder().CreateView<ICfgTableView>(typeof(Allalio.Bf.Client.Mvc.Views.ChartView.IBfcChartViewEmptyInterface), BfViewKind.ChartView, name + "Chart");
+			chart.Caption = caption + " (Chart)";
+			chart.AvailableForMainForm = true;
+			chart.GetChild<ICfgChartViewAnalytics>(false).PivotGridView = view;
+			var layout = chart.CurrentTableLayout().AnalyticsLayout();
+			foreach (var item in view.Items().Items().OfType<ICfgPivotGridViewItem>().Where(i => i.SourceRegistryField.Kind != BfStorageRegistryFieldKind.Date))
+			{
+				var index = item.IsMeasure() ? 0 : layout.Items().Count(i => i.Item.IsDimension());
+				var chartItem = layout.AddChild<ICfgChartViewAnalyticsItem>();
+				chartItem.Item = item;
+				chartItem.Index = index;
 			}
 		}
 

@@ -27,7 +27,8 @@ namespace Allalio.Bf.Client.Connection
 				records.AddRow(names.Select((n, i) => record.Attribute(n) == null ? null : Convert.ChangeType(record.Attribute(n).Value, types[i], CultureInfo.InvariantCulture)).ToArray());
 			var evaluator = new DevExpress.Data.Filtering.ExpressionEvaluator(((ITypedList)records).GetItemProperties(null), query.Filter, false);
 			var rows = records.Cast<AllalioDataRow>().Where(evaluator.Fit).ToList();
-			var queried = query.Fields.Select(f => names.IndexOf(f.Name)).ToList();
+			// a field may read a registry field under another name
+			var queried = query.Fields.Select(f => names.IndexOf(f.ValueDataRequest as string ?? f.Name)).ToList();
 			Func<AllalioDataRow, int, object> value = (row, i) => kinds[i] == "Date" && row[i] != null ? ScaleDate((DateTime)row[i], settings.ScaleKind) : row[i];
 			var dimensions = queried.Where(i => i >= 0 && kinds[i] != "Measure").ToList();
 			var groups = rows.GroupBy(r => dimensions.Select(i => value(r, i)).ToArray(), new ArrayComparer()).ToList();

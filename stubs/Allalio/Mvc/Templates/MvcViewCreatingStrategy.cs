@@ -37,7 +37,7 @@ namespace Allalio.Bf.Client.Mvc.Templates
             if (has("ICfgDetailView") || has("CfgDetailView")) return MvcViewKind.Detail;
             if (has("ICfgTreeView") || has("CfgTreeView") || Allalio.Bf.CfgViewModel.ViewKind(viewInfo) == BfViewKind.TreeView) return MvcViewKind.Tree;
             if (has("ICfgPivotGridView")) return MvcViewKind.Pivot;
-            if (has("ICfgChartView")) return MvcViewKind.Chart;
+            if (has("ICfgChartView") || Allalio.Bf.CfgViewModel.ViewKind(viewInfo) == BfViewKind.ChartView) return MvcViewKind.Chart;
             if (has("ICfgCalendarView") || Allalio.Bf.CfgViewModel.ViewKind(viewInfo) == BfViewKind.CalendarView) return MvcViewKind.Calendar;
             return MvcViewKind.Grid;
         }
@@ -58,6 +58,7 @@ namespace Allalio.Bf.Client.Mvc.Templates
                 case MvcViewKind.Tree: return new MvcTreeViewBase(viewInfo, Kernel);
                 case MvcViewKind.Calendar: return new MvcCalendarView(viewInfo, Kernel);
                 case MvcViewKind.Pivot: return new MvcPivotGridView(viewInfo, Kernel);
+                case MvcViewKind.Chart: return new MvcChartView(viewInfo, Kernel);
                 default: return new MvcGridView(viewInfo, Kernel);
             }
         }

@@ -154,7 +154,8 @@ namespace Allalio.Bf.Client.Mvc.Controllers.NewDataSource
 
         public AllalioDataObjectInfo GetDataObjectInfo()
         {
-            return new AllalioDataObjectInfo(DataObjectType);
+            // the data objects keep the properties the options providers add in their value store
+            return AllalioDataObjectInfo.ForType(DataObjectType, ScopeServices<IMvcDataObjectOptionsProvider>().SelectMany(i => i.AdditionalProperties ?? new AllalioPropertyInfo[0]));
         }
 
         /// <summary>Puts one data object per item of data into the list (after clearing it when clear is true).</summary>
