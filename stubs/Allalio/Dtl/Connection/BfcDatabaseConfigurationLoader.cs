@@ -261,6 +261,13 @@ namespace Allalio.Bf.Client.Connection
 				}
 			foreach (var view in views)
 				ShowFields(view, entity, view.IsGridViewServerMode() ? caption + " (ServerMode)" : view.IsTreeView() ? caption + " (Tree)" : caption, item, table);
+			// <Preset Name Filter Counter/>: a layout of the list beside its current one, with a filter (Counter: its count is shown)
+			foreach (var preset in entity.Elements("Preset"))
+			{
+				var layout = grid.GetChild<ICfgGridViewLayout>(false, (string)preset.Attribute("Name"));
+				layout.Filter = (string)preset.Attribute("Filter");
+				layout.IsCounter = (bool?)preset.Attribute("Counter") ?? false;
+			}
 			// the check list below the detail view of the items a sub item refers to (a ticked one has a sub item)
 			foreach (var checkList in entity.Elements("CheckList"))
 			{

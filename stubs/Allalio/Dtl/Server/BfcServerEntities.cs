@@ -79,6 +79,7 @@ namespace Allalio.Bf.Client.Connection
 				return Select(content, select.TableMetaName, select.Fields.Cast<object>().ToArray(), select.Filter, select.Fields, select.Distinct, select.StartRecordIndex, select.TopReturnedRecords);
 			var direct = command as BfdCommandDirectSelect;
 			if (direct != null && direct.Query.TableName == typeof(Allalio.Bf.Server.EntityManager.Configuration.IDBfEntityRegistryRecord).Name) return SelectEntityRegistry(content, direct.Query);
+			if (direct != null && IsEntityItemCount(direct.Query)) return CountEntityItems(content, direct.Query);
 			if (direct != null)
 				return Select(content, direct.Query.TableName, direct.Query.Columns.ToArray(), CombineCriteria(direct.Query.TableName, direct.Query.Criteria, direct.Query.Filters), null, false, 0, direct.Query.Range > 0 ? direct.Query.Range : -1);
 			var queryInfo = command as BfdCommandQueryInfo;

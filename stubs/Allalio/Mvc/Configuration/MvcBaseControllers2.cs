@@ -108,7 +108,11 @@ namespace Allalio.Bf.Client.Mvc.Services
 namespace Allalio.Bf.Client.Mvc.Services.Reports.Model
 {
     /// <summary>Gives the counters shown beside the view presets.</summary>
-    public interface IMvcPresetsCounterInfoProvider { }
+    public interface IMvcPresetsCounterInfoProvider
+    {
+        /// <summary>The number of records the preset's filter selects.</summary>
+        long GetCount(string presetName);
+    }
 }
 
 namespace Allalio.Bf.Client.Mvc.Adapters

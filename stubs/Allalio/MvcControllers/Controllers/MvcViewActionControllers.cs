@@ -382,6 +382,22 @@ namespace Allalio.Bf.Client.Mvc.Controllers.ChartView.LayoutEditor
                 View.SaveControlLayout();
                 if (AutoSave != null) AutoSave.ForceSave();
             });
+            // the view's presets (its layouts beside the current one); a counter preset shows its count, choosing one filters the view
+            SetupChoiceAction(ActionChoicePresets, (s, e) =>
+            {
+                var preset = (Allalio.TableManager.Configuration.ICfgTableViewLayout)e.Item.Value;
+                ((IMvcTableView)View).SetViewUserFilterWithHystoryUpdate(CriteriaOperator.Parse(preset.Filter), true);
+            }, (s, e) =>
+            {
+                var counters = Scope == null ? null : Scope.Services.OfType<Allalio.Bf.Client.Mvc.Services.Reports.Model.IMvcPresetsCounterInfoProvider>().FirstOrDefault();
+                var presets = View.ViewInfo.ChildNodes.OfType<Allalio.TableManager.Configuration.ICfgTableViewLayout>().Where(i => i != View.CurrentLayout())
+                    .Select(i => Tuple.Create(i, i.IsCounter && counters != null ? i.Name + " (" + counters.GetCount(i.Name) + ")" : i.Name)).ToList();
+                if (presets.Select(i => i.Item2).SequenceEqual(ActionChoicePresets.Items.Select(i => i.Caption))) return;
+                ActionChoicePresets.BeginUpdate();
+                ActionChoicePresets.Clear();
+                foreach (var preset in presets) ActionChoicePresets.AddItem(preset.Item1, preset.Item2);
+                ActionChoicePresets.EndUpdate();
+            });
         }
 
         class Checker : IChecker
