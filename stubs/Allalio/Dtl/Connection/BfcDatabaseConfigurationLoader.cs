@@ -4,7 +4,7 @@
 // enumerations it declares (<Enums><Enum Type="enum type full name" /></Enums>, one item per value), and its
 // entities (<Entities><Entity Name Caption Start ServerMode Tree Row DetailRow Table><Field Name Type Reference Default Required Hidden/></Entity></Entities>): each gets its
 // entity, item and table infos, a row interface made at run time (IBfBaseEntityItem, IDBfTitleSupport, the interfaces of
-// the fields Code, Active, SystemLock, Follow, Name, one property per other field; a reference is a lookup value) and a grid
+// the fields Code, Active, SystemLock, Follow, Name, Path (a navigator's areas), one property per other field; a reference is a lookup value) and a grid
 // view (shown on the main form; Start="true" makes it the default start view), a detail view and a detail view editing
 // several rows at once of it (ServerMode="true" adds a list reading its rows page by page, Tree="true" a tree view whose
 // rows hang below the row their Parent field names), which show the entity's fields (a reference field is edited by a
@@ -99,6 +99,29 @@ namespace Allalio.Bf.Client.Connection
 				LoadRelatedSubView(configuration, content, related);
 			foreach (var calendar in content.Elements("CalendarViews").Elements("CalendarView"))
 				LoadCalendarView(configuration, builder, content, calendar);
+			foreach (var navigator in content.Elements("Navigators").Elements("Navigator"))
+				LoadNavigator(configuration, builder, databaseId, content, navigator);
+		}
+
+		/// <summary>A tree of an entity's records (Entity) beside the list of another (Owner), whose field (Field) refers to them;
+		/// Area="true" shows them as areas (folders): &lt;Navigator Owner Entity Field Area /&gt;.</summary>
+		static void LoadNavigator(BfcDatabaseClientViewsConfiguration configuration, IBfViewsBuilder builder, Guid databaseId, XElement content, XElement navigator)
+		{
+			var owner = configuration.FindEntityInfoByMetaName((string)navigator.Attribute("Owner")).FindGeneralListView();
+			var entity = content.Elements("Entities").Elements("Entity").First(e => (string)e.Attribute("Name") == (string)navigator.Attribute("Entity"));
+			var item = configuration.FindEntityItemInfoByMetaName((string)entity.Attribute("Name"), false);
+			var list = item.EntityInfo().FindGeneralListView();
+			var fields = entity.Elements("Field").Select(f => Tuple.Create((string)f.Attribute("Name"), ClientType(f))).ToList();
+			if (entity.Element("ArchSupport") != null) fields.Add(Tuple.Create("Archive", typeof(bool)));
+			if ((bool?)navigator.Attribute("Area") == true) fields.Add(Tuple.Create("Path", typeof(string)));
+			var view = builder.CreateView<ICfgTableView>(EntityRowType(databaseId, (string)entity.Attribute("Name"), fields), BfViewKind.TreeView, list.ViewName + ".Navigator." + owner.ViewName);
+			view.GetChild<Allalio.Bf.Configuration.TreeView.ICfgTreeViewContext>(false);
+			view.ParentItem = view.Item("Parent");
+			ShowFields(view, entity, list.Caption, item, item.TableInfo);
+			view.SetNodeValue("EditDetailViewName", list.GetNodeValue<string>("EditDetailViewName"));
+			view.SetNodeValue("IsNavigator", true);
+			view.SetNodeValue("NavigatorField", (string)navigator.Attribute("Field"));
+			owner.AddAdditionalView(view, true);
 		}
 
 		/// <summary>A calendar of an entity's records on their date field: &lt;CalendarView Entity Start Subject /&gt;.</summary>
@@ -168,7 +191,7 @@ namespace Allalio.Bf.Client.Connection
 		{
 			{ "Code", typeof(IBfEntityCodeSupport) }, { "Active", typeof(IDBfActiveFlagSupport) }, { "SystemLock", typeof(IBfSystemLock) }, { "Follow", typeof(IBfFollowSorting) },
 			{ "Name", typeof(Allalio.Bf.Configuration.DataModel.IDBfBaseName) },
-			{ "Archive", typeof(IDBfEntityArchSupport) },
+			{ "Archive", typeof(IDBfEntityArchSupport) }, { "Path", typeof(Allalio.Bf.Configuration.DataModel.IDBfArea) },
 			{ "Check", typeof(IDBfSubEntityItemCheckListView) },
 			{ "State", typeof(Allalio.Bf.Configuration.EntityWorkflow.IDBfEntityWorkflow) }, { "Reason", typeof(Allalio.Bf.Configuration.EntityWorkflow.IDBfEntityWorkflow) }
 		};

@@ -1,4 +1,5 @@
-// Stand-in for the maker's framework: additional views of a window (panes under the main view, hidden until shown).
+// Stand-in for the maker's framework: additional views of a window (panes under the main view, hidden until shown; navigators
+// beside it, shown at once: a click on a record filters the main view by it, rows of the main view dropped on one get it).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,6 +9,7 @@ using Allalio.Bf.Client.Mvc.Templates;
 using Allalio.Bf.Client.Mvc.Views;
 using Allalio.Bf.Configuration;
 using Allalio.Bf.Client.Mvc.Configuration;
+using Allalio.Configuration;
 
 namespace Allalio.Bf.Client.Mvc.Host
 {
@@ -38,7 +40,7 @@ namespace Allalio.Bf.Client.Mvc.Host
     }
 
     /// <summary>The additional views of a template, docked under its view; created from the configuration on first use.</summary>
-    public class MvcAdditionalViewService : IMvcAdditionalViewService
+    public class MvcAdditionalViewService : IMvcAdditionalViewService, Allalio.Bf.Client.Mvc.Templates.IMvcAdditionalViewSupport
     {
         private readonly MvcTemplate template;
         private readonly List<MvcAdditionalView> views = new List<MvcAdditionalView>();
@@ -64,14 +66,58 @@ namespace Allalio.Bf.Client.Mvc.Host
             ((MvcBaseView)view.View).MakeViewFocused();
         }
 
-        private MvcAdditionalView Add(ICfgView info)
+        /// <summary>Shows the navigators of the template's view on its left.</summary>
+        internal void ShowNavigators()
+        {
+            foreach (var info in template.View.ViewInfo == null ? new ICfgView[0] : template.View.ViewInfo.NavigatorViews().ToArray())
+            {
+                var navigator = Add(info, DockStyle.Left);
+                if (navigator == null) continue;
+                navigator.AdditionalViewVisible = true;
+                template.View.Control.BringToFront();
+                // a navigator shows no toolbar: the window's actions are the main view's
+                var own = (MvcTemplate)navigator.View.Template;
+                own.TemplateControl.Controls.Remove(own.Toolbar.Strip);
+                var table = (MvcTableViewBase)navigator.View;
+                var field = info.GetNodeValue<string>("NavigatorField");
+                var control = table.Control;
+                control.AllowDrop = true;
+                control.MouseClick += (o, e) => Filter(info, field, table.GetDataObject(e.X, e.Y));
+                control.DragOver += (o, e) => { if (e.Data.GetDataPresent(typeof(Allalio.Bf.Client.Mvc.Controllers.Common.MvcDragDropContext))) e.Effect = DragDropEffects.Move; };
+                control.DragDrop += (o, e) =>
+                {
+                    var context = e.Data.GetData(typeof(Allalio.Bf.Client.Mvc.Controllers.Common.MvcDragDropContext)) as Allalio.Bf.Client.Mvc.Controllers.Common.MvcDragDropContext;
+                    var point = control.PointToClient(new System.Drawing.Point(e.X, e.Y));
+                    var row = table.GetDataObject(point.X, point.Y);
+                    var drop = template.View.FindService<Allalio.Bf.Client.Mvc.Controllers.Navigator.IMvcDropProcessService>() as Allalio.Bf.Client.Mvc.Controllers.Navigator.MvcBaseDragDropMainViewController;
+                    // with Ctrl the dropped rows get the record added, else it replaces their reference
+                    if (context != null && row != null && drop != null)
+                        drop.DropToItem(context, MvcBaseView.KeyOf(row), template.View.ViewInfo.Items().GetChild<ICfgTableViewItem>(false, field), (e.KeyState & 8) != 0);
+                };
+            }
+        }
+
+        /// <summary>The navigator's filter of the main view: its field refers to the clicked record (none: no filter).</summary>
+        private void Filter(ICfgView navigator, string field, object row)
+        {
+            var owner = (MvcTableViewBase)template.View;
+            var item = owner.CurrentLayout().GetViewFilter().GetChild<Allalio.Bf.Configuration.Views.ICfgTableViewFilterItem>(false, navigator.ViewName);
+            var id = row == null ? null : MvcBaseView.KeyOf(row);
+            item.NavigatorView = navigator;
+            item.Active = id != null;
+            item.Data = id == null ? null : new[] { new Allalio.Components.Data.AllalioLookupValue(id, Convert.ToString(row.GetType().GetProperty("EntityItemTitle").GetValue(row, null))) };
+            item.Filter = id == null ? null : new DevExpress.Data.Filtering.BinaryOperator(field, id);
+            owner.RefreshData();
+        }
+
+        private MvcAdditionalView Add(ICfgView info, DockStyle dock = DockStyle.Bottom)
         {
             var strategy = template.View.Kernel.Get<IMvcViewCreatingStrategy>() as MvcViewCreatingStrategy;
             if (strategy == null) return null;
             var view = strategy.Build(info, MvcGeneralTemplateComponents.Control, template.View, string.Empty, null);
             view.IsAdditional = true;
             view.ParentView = template.View;
-            var pane = new Panel { Dock = DockStyle.Bottom, Height = 180, Visible = false };
+            var pane = new Panel { Dock = dock, Height = 180, Width = 200, Visible = false };
             var control = ((MvcTemplate)view.Template).TemplateControl;
             control.Dock = DockStyle.Fill;
             pane.Controls.Add(control);

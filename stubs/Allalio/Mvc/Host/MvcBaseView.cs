@@ -280,7 +280,7 @@ namespace Allalio.Bf.Client.Mvc.Host
         public bool IsCalendarView() { return Kind == MvcViewKind.Calendar; }
         public bool IsPivotGridView() { return Kind == MvcViewKind.Pivot; }
         public bool IsChartView() { return Kind == MvcViewKind.Chart; }
-        public bool IsNavigatorView() { return false; }
+        public bool IsNavigatorView() { return ViewInfo != null && Allalio.Configuration.AllalioConfigurationNodeExtensions.GetNodeValue<bool>(ViewInfo, "IsNavigator"); }
         public bool IsDateNavigatorView() { return false; }
         public bool IsCalendarDateNavigatorView() { return false; }
         public bool IsNavigatorInfoDefined() { return false; }

@@ -125,7 +125,12 @@ namespace Allalio.Bf.Client.Mvc.Host
             if (refresh) RefreshData();
         }
 
-        public DevExpress.Data.Filtering.CriteriaOperator CalcViewUserFilter() { return ViewUserFilter; }
+        /// <summary>The user's filter and the active filters of the navigators.</summary>
+        public DevExpress.Data.Filtering.CriteriaOperator CalcViewUserFilter()
+        {
+            var layout = this.CurrentLayout();
+            return layout == null ? ViewUserFilter : ViewUserFilter & DevExpress.Data.Filtering.CriteriaOperator.And(layout.GetViewFilter().Items().Where(i => i.Active).Select(i => i.Filter));
+        }
 
         /// <summary>Focuses the given data object.</summary>
         public void SetFocusObject(object dataObject) { SetFocus(KeyOf(dataObject)); }
@@ -179,9 +184,23 @@ namespace Allalio.Bf.Client.Mvc.Host
             grid.ColumnAdded += (o, e) => e.Column.HeaderCell.ContextMenuStrip = QuickFilterMenu(e.Column);
             grid.MouseClick += (o, e) => { Publish(MvcEventKeys.MouseClick, e); ClickHyperLink(e); };
             grid.MouseMove += (o, e) => Publish(MvcEventKeys.MouseMove, e);
+            // rows dragged with the left button (past the drag size) carry the view's focused and selected keys
+            var down = Point.Empty;
+            grid.MouseDown += (o, e) => down = e.Location;
+            grid.MouseMove += (o, e) =>
+            {
+                if (e.Button == MouseButtons.Left && IsItem(down.X, down.Y) && (Math.Abs(e.X - down.X) > SystemInformation.DragSize.Width || Math.Abs(e.Y - down.Y) > SystemInformation.DragSize.Height))
+                    grid.DoDragDrop(DragData(), DragDropEffects.Move | DragDropEffects.Copy);
+            };
             grid.MouseDoubleClick += (o, e) => { if (IsItem(e.X, e.Y)) Publish(MvcEventKeys.MouseDoubleClick, e); };
             grid.KeyDown += (o, e) => Publish(MvcEventKeys.ProcessKey, e);
             return grid;
+        }
+
+        /// <summary>What a drag of the view's rows carries: the view and the keys of its focused and selected rows.</summary>
+        public DataObject DragData()
+        {
+            return new DataObject(new Allalio.Bf.Client.Mvc.Controllers.Common.MvcDragDropContext(this, KeyOf(GetFocusedDataObject()), GetSelectedDataObjects().Select(KeyOf).ToArray()));
         }
 
         /// <summary>The quick filter of a column: its menu lists the check items the controllers offer; a click filters the view by one.</summary>

@@ -1,0 +1,86 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using DevExpress.XtraTreeList;
+using DevExpress.XtraTreeList.Nodes;
+using Xunit;
+
+namespace AllalioBf.Tests.Client
+{
+	public class AreaAndNavigatorTests
+	{
+		private static int stage;
+		private const BindingFlags Protected = BindingFlags.NonPublic | BindingFlags.Instance;
+
+		private static TreeList Navigator(Form window)
+		{
+			return window == null ? null : ProgramDomain.AllControls(window).OfType<TreeList>().FirstOrDefault(i => i.Nodes.Count > 0);
+		}
+
+		/// <summary>A point in the middle of the folder's node.</summary>
+		private static System.Drawing.Point Middle(TreeList tree, string folder)
+		{
+			var node = tree.AllNodes().First(i => i.GetDisplayText("Name") == folder);
+			return new System.Drawing.Point(node.Bounds.X + node.Bounds.Width / 2, node.Bounds.Y + node.Bounds.Height / 2);
+		}
+
+		/// <summary>Clicks the folder's node (which focuses it) once the step has returned.</summary>
+		private static void ClickFolder(TreeList tree, string folder)
+		{
+			var point = Middle(tree, folder);
+			tree.BeginInvoke((Action)(() =>
+			{
+				tree.FocusedNode = tree.GetNodeAt(point) as TreeListNode;
+				typeof(Control).GetMethod("OnMouseClick", Protected).Invoke(tree, new object[] { new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0) });
+			}));
+		}
+
+		// CC27: the folder navigator beside the Task list: a click on a folder lists its Tasks only; a Task added there gets
+		// that folder.
+		[Fact]
+		public void AFolderOfTheNavigatorFiltersTheTasksAndANewTaskGetsIt()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var tree = Navigator(window);
+					var dialog = DetailViewTests.Dialog();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && grid.RowCount == 3 && tree != null)
+					{
+						ClickFolder(tree, "Projects");
+						stage = 2;
+					}
+					else if (stage == 2 && grid.RowCount == 1)
+					{
+						ProgramDomain.Record("filtered", string.Join(", ", ProgramDomain.Column(grid, "Code")));
+						window.BeginInvoke((Action)((ToolStripSplitButton)ProgramDomain.Item(window, "Add")).PerformButtonClick);
+						stage = 3;
+					}
+					else if (stage == 3 && dialog != null && DetailViewTests.Editor(dialog, "Code").Text != "")
+					{
+						ProgramDomain.Record("new", DetailViewTests.Editor(dialog, "Folder").Text);
+						dialog.Close();
+						stage = 4;
+					}
+					else if (stage == 4 && DetailViewTests.DialogEnded)
+					{
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("TSK2", program.Recorded<string>("filtered"));
+				Assert.Equal("Projects", program.Recorded<string>("new"));
+			}
+		}
+	}
+}
