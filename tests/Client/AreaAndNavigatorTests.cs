@@ -36,6 +36,56 @@ namespace AllalioBf.Tests.Client
 			}));
 		}
 
+		/// <summary>Drops what a drag of the grid's rows carries on the folder's node, as a drag with the mouse ends there.</summary>
+		private static void DropOnFolder(DataGridView grid, TreeList tree, string folder)
+		{
+			var data = ((Allalio.Bf.Client.Mvc.Host.MvcGridViewBase)((Allalio.Bf.Client.Mvc.MvcTemplateControl)grid.Parent).Template.View).DragData();
+			var point = tree.PointToScreen(Middle(tree, folder));
+			var args = new DragEventArgs(data, 0, point.X, point.Y, DragDropEffects.Move | DragDropEffects.Copy, DragDropEffects.Move);
+			tree.BeginInvoke((Action)(() =>
+			{
+				typeof(Control).GetMethod("OnDragOver", Protected).Invoke(tree, new object[] { args });
+				if (args.Effect == DragDropEffects.Move)
+					typeof(Control).GetMethod("OnDragDrop", Protected).Invoke(tree, new object[] { args });
+			}));
+		}
+
+		// CC28: a Task dragged from the list onto a folder of the navigator gets that folder, also after Refresh.
+		[Fact]
+		public void ATaskDroppedOnAFolderGetsIt()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var tree = Navigator(window);
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && grid.RowCount == 3 && tree != null)
+					{
+						grid.CurrentCell = grid[grid.CurrentCell.ColumnIndex, 0];
+						DropOnFolder(grid, tree, "Projects");
+						stage = 2;
+					}
+					else if (stage == 2 && ProgramDomain.Column(grid, "Folder")[0] == "Projects" && ProgramDomain.Click(window, "Refresh"))
+						stage = 3;
+					else if (stage == 3)
+					{
+						ProgramDomain.Record("folders", string.Join(", ", ProgramDomain.Column(grid, "Code").Zip(ProgramDomain.Column(grid, "Folder"), (c, f) => c + " " + f)));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("TSK1 Projects, TSK2 Projects, TSK3 ", program.Recorded<string>("folders"));
+			}
+		}
+
 		// CC27: the folder navigator beside the Task list: a click on a folder lists its Tasks only; a Task added there gets
 		// that folder.
 		[Fact]
