@@ -158,6 +158,7 @@ namespace Allalio.Bf.Client.Ext.Utils
 	/// Writes the file into a per-entity folder under the user's temp folder, opens it with its program and watches it;
 	/// FileChanged is raised with the new content when the file is saved.
 	/// </summary>
+	[Ninject.Core.Singleton]
 	public class BfcFileWatcher : IBfcFileWatcher, IDisposable
 	{
 		private readonly List<FileSystemWatcher> watchers = new List<FileSystemWatcher>();

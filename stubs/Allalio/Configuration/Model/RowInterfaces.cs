@@ -191,7 +191,8 @@ namespace Allalio.Bf.Configuration.Dashboard
 
 namespace Allalio.Bf.Configuration.DataModel
 {
-	public interface IDBFileEditDetailView { }
+	/// <summary>The detail view of a stored file (the row of an entity with a Data field).</summary>
+	public interface IDBFileEditDetailView : IDBfFile { }
 
 	public interface IDBfArea
 	{

@@ -1,10 +1,10 @@
 // Stand-in for the maker's framework: loads a database's client views configuration from the application server
-// stand-in when a configuration's CurrentDatabaseId is set: the database's description and the views its
+// stand-in when a configuration's CurrentDatabaseId is set: the database's description, its MaxFileSize option, the views its
 // configuration declares (<Views><View Row="row interface full name" Kind="GridView|DetailView|..." /></Views>), the
 // enumerations it declares (<Enums><Enum Type="enum type full name" /></Enums>, one item per value), and its
 // entities (<Entities><Entity Name Caption Start ServerMode Tree Row DetailRow Table><Field Name Type Reference Default Required Hidden/></Entity></Entities>): each gets its
 // entity, item and table infos, a row interface made at run time (IBfBaseEntityItem, IDBfTitleSupport, the interfaces of
-// the fields Code, Active, SystemLock, Follow, Name, one property per other field; a reference is a lookup value) and a grid
+// the fields Code, Active, SystemLock, Follow, Name, Data (a stored file), one property per other field; a reference is a lookup value) and a grid
 // view (shown on the main form; Start="true" makes it the default start view), a detail view and a detail view editing
 // several rows at once of it (ServerMode="true" adds a list reading its rows page by page, Tree="true" a tree view whose
 // rows hang below the row their Parent field names), which show the entity's fields (a reference field is edited by a
@@ -73,6 +73,7 @@ namespace Allalio.Bf.Client.Connection
 			}
 			var builder = configuration.ViewBuilder();
 			var content = server.GetDatabaseContent(databaseId);
+			configuration.DatabaseSettings().MaxFileSize = (long?)content.Elements("Options").Attributes("MaxFileSize").FirstOrDefault() ?? 0;
 			var entities = content.Elements("Entities").Elements("Entity").ToList();
 			foreach (var entity in entities)
 				LoadEntity(configuration, builder, databaseId, entity);
@@ -170,7 +171,8 @@ namespace Allalio.Bf.Client.Connection
 			{ "Name", typeof(Allalio.Bf.Configuration.DataModel.IDBfBaseName) },
 			{ "Archive", typeof(IDBfEntityArchSupport) },
 			{ "Check", typeof(IDBfSubEntityItemCheckListView) },
-			{ "State", typeof(Allalio.Bf.Configuration.EntityWorkflow.IDBfEntityWorkflow) }, { "Reason", typeof(Allalio.Bf.Configuration.EntityWorkflow.IDBfEntityWorkflow) }
+			{ "State", typeof(Allalio.Bf.Configuration.EntityWorkflow.IDBfEntityWorkflow) }, { "Reason", typeof(Allalio.Bf.Configuration.EntityWorkflow.IDBfEntityWorkflow) },
+			{ "Data", typeof(Allalio.Bf.Configuration.DataModel.IDBFileEditDetailView) }
 		};
 
 		/// <summary>The type a field has on the client: references are lookup values (id and title), enums enum values.</summary>

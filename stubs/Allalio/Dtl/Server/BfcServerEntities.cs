@@ -207,9 +207,9 @@ namespace Allalio.Bf.Client.Connection
 			var file = command as BfdCommandGetFile;
 			if (file != null)
 			{
-				var record = EntityRecords(content, file.EntityId).FirstOrDefault(r => Value(r, "FileData") != null);
+				var record = EntityRecords(content, file.EntityId).FirstOrDefault(r => Value(r, "Data") != null);
 				if (record == null) throw new BfdServerException("FileNotFound", file.EntityId);
-				return new BfdFileData(Value(record, "FileName") as string, (byte[])Value(record, "FileData"));
+				return new BfdFileData(Value(record, "Name") as string, (byte[])Value(record, "Data"));
 			}
 			var search = command as BfdCommandSearchByQuery;
 			if (search != null) return Search(content, search);
@@ -330,6 +330,7 @@ namespace Allalio.Bf.Client.Connection
 		{
 			if (type == typeof(string)) return text;
 			if (type == typeof(byte[])) return Convert.FromBase64String(text);
+			if (type == typeof(AllalioImageValue)) return new AllalioImageValue(System.Drawing.Image.FromStream(new System.IO.MemoryStream(Convert.FromBase64String(text))));
 			if (type == typeof(Guid)) return Guid.Parse(text);
 			if (type == typeof(DateTime)) return DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
 			if (type == typeof(DateTimeOffset)) return DateTimeOffset.Parse(text, CultureInfo.InvariantCulture);
@@ -347,11 +348,13 @@ namespace Allalio.Bf.Client.Connection
 			if (name == "Parent") { record.SetAttributeValue("Parent", value is AllalioLookupValue ? ((AllalioLookupValue)value).Id : value); return; }
 			record.Elements("Value").Where(v => string.Equals((string)v.Attribute("Name"), name, StringComparison.OrdinalIgnoreCase)).Remove();
 			if (value is AllalioLookupValue) value = ((AllalioLookupValue)value).Id;
+			if (value is AllalioImageValue && ((AllalioImageValue)value).IsEmpty) value = null;
 			if (value == null) return;
 			string text;
 			if (value is DateTime) text = ((DateTime)value).ToString("o", CultureInfo.InvariantCulture);
 			else if (value is DateTimeOffset) text = ((DateTimeOffset)value).ToString("o", CultureInfo.InvariantCulture);
 			else if (value is byte[]) text = Convert.ToBase64String((byte[])value);
+			else if (value is AllalioImageValue) { var png = new System.IO.MemoryStream(); ((AllalioImageValue)value).Image.Save(png, System.Drawing.Imaging.ImageFormat.Png); text = Convert.ToBase64String(png.ToArray()); }
 			else text = Convert.ToString(value, CultureInfo.InvariantCulture);
 			record.Add(new XElement("Value", new XAttribute("Name", name), new XAttribute("Type", value.GetType().FullName), text));
 		}

@@ -19,6 +19,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             Bind<IMvcModuleManager>().To<MvcModuleManager>();
             Bind<IMvcMessagingService>().To<MvcMessagingService>();
             Bind<IMvcTimerManager>().To<MvcTimerManager>();
+            Bind<Allalio.Bf.Client.Ext.Utils.IBfcFileWatcher>().To<Allalio.Bf.Client.Ext.Utils.BfcFileWatcher>();
             Bind<IMvcDataRefreshingStrategy>().To<MvcDataRefreshingStrategy>();
             Bind<Allalio.Bf.Client.Mvc.DataSource.IMvcListServerDataSource>().To<Allalio.Bf.Client.Mvc.DataSource.MvcListServerDataSource>();
             Bind<IMvcNotifyIconService>().To<MvcNotifyIconService>();

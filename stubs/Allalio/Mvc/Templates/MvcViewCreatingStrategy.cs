@@ -181,6 +181,9 @@ namespace Allalio.Bf.Client.Mvc.Templates
             foreach (var a in new[] { prepareView, beforeAttachClientComponents, onBeforeShowView }) if (a != null) a(view);
             // a detail view without a data source of its own shows the row it was opened on
             if (focusedObject != null && view.DataSource == null && view.IsDetailView() && !view.Controllers.OfType<IMvcDataSourceProvider>().Any()) view.SetDataSource(focusedObject);
+            // a detail view takes its first data before it is shown (a new file record asks for its file); a controller may stop it
+            try { if (view.IsDetailView()) view.Bus.Publish(MvcEventKeys.DoDetailView_InitData, view, EventArgs.Empty); }
+            catch (Allalio.Bf.Client.Mvc.Controllers.Parameters.MvcBreakCreateViewException) { view.Close(saveState); return false; }
             bool saved;
             var mvcTemplate = (MvcTemplate)view.Template;
             using (var form = new MvcRibbonForm { CloseViewOnClose = false, Text = viewInfo == null ? view.ViewName : (viewInfo.Caption ?? view.ViewName),

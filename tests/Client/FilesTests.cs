@@ -1,0 +1,139 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace AllalioBf.Tests.Client
+{
+	public class FilesTests
+	{
+		private static readonly string[] FileListArguments = DetailViewTests.LogOnArguments.Concat(new[] { "/url:pritenex://findentity/FIL1" }).ToArray();
+		private static int stage;
+
+		// the same in the test's and the program's domain
+		private static readonly string folder = Path.Combine(Path.GetTempPath(), "allalio-files-test");
+		private static readonly string big = Path.Combine(folder, "big.bin");
+		private static readonly string small = Path.Combine(folder, "notes.txt");
+		private static readonly string saved = Path.Combine(folder, "saved.txt");
+		// where the program's file watcher writes the files it opens
+		private static readonly string OpenedFolder = Path.Combine(Path.GetTempPath(), "AllalioOpenedFiles");
+
+		/// <summary>The open file dialog (under Mono a modal form of its own).</summary>
+		private static Form FileDialog()
+		{
+			return ProgramDomain.VisibleForms().LastOrDefault(i => i.Modal && i.GetType().Name == "DialogForm");
+		}
+
+		/// <summary>Types the path into the file dialog and clicks its button, once the step has returned.</summary>
+		private static void Choose(Form dialog, string path)
+		{
+			ProgramDomain.AllControls(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+			var button = ProgramDomain.AllControls(dialog).OfType<Button>().First(i => i.Text == "Open" || i.Text == "Save");
+			dialog.BeginInvoke((Action)button.PerformClick);
+		}
+
+		// CC5, CC6: Create → File asks for a file; one larger than MaxFileSize (10 MB) is refused with the code's message,
+		// a small one is stored. Open File writes its bytes into the copy it opens, Save File... into the path the user chooses.
+		[Fact]
+		public void AFileIsAttachedOpenedAndSaved()
+		{
+			Directory.CreateDirectory(folder);
+			if (Directory.Exists(OpenedFolder))
+				Directory.Delete(OpenedFolder, true);
+			using (var stream = File.Create(big))
+				stream.SetLength(11 * 1048576);
+			File.WriteAllText(small, "Small notes");
+			try
+			{
+				using (var program = new ProgramDomain())
+				{
+					program.Run("Allalio.Bf.Client.App.exe", FileListArguments, () =>
+					{
+						var window = MainWindowTests.MainWindow();
+						var grid = DetailViewTests.Grid();
+						var dialog = DetailViewTests.Dialog();
+						var files = FileDialog();
+						if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+							stage = 1;
+						else if (stage == 1 && window != null && window.Text == "File" && grid != null && ProgramDomain.Item(window, "Create") != null)
+						{
+							var create = (ToolStripDropDownItem)ProgramDomain.Item(window, "Create");
+							create.ShowDropDown();
+							create.HideDropDown();
+							window.BeginInvoke((Action)create.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "File").PerformClick);
+							stage = 2;
+						}
+						else if (stage == 2 && files != null)
+						{
+							ProgramDomain.AnswerNextDialog("OK", form => ProgramDomain.Record("refused", MainWindowTests.Texts(form)));
+							Choose(files, big);
+							stage = 3;
+						}
+						else if (stage == 3 && files != null && Refused())
+						{
+							Choose(files, small);
+							stage = 4;
+						}
+						else if (stage == 4 && dialog != null && DetailViewTests.Editor(dialog, "Code").Text != "")
+						{
+							ProgramDomain.Record("attached", dialog.Text + " " + DetailViewTests.Editor(dialog, "Name").Text);
+							ProgramDomain.ClickButton("OK");
+							stage = 5;
+						}
+						else if (stage == 5 && DetailViewTests.DialogEnded && grid.RowCount == 2)
+						{
+							ProgramDomain.Record("listed", string.Join(", ", ProgramDomain.Column(grid, "Name")));
+							grid.CurrentCell = grid.Rows[1].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+							stage = 6;
+						}
+						else if (stage == 6 && ProgramDomain.Click(window, "Open File"))
+							stage = 7;
+						else if (stage == 7 && Opened() != null)
+						{
+							ProgramDomain.Record("opened", File.ReadAllText(Opened()));
+							window.BeginInvoke((Action)(() => ProgramDomain.Click(window, "Save File...")));
+							stage = 8;
+						}
+						else if (stage == 8 && files != null)
+						{
+							Choose(files, saved);
+							stage = 9;
+						}
+						else if (stage == 9 && File.Exists(saved))
+						{
+							ProgramDomain.Record("saved", File.ReadAllText(saved));
+							window.Close();
+							stage = 0;
+							return true;
+						}
+						return false;
+					});
+
+					Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+					Assert.Equal("App InvalidFileSizeFileSize 10", program.Recorded<string>("refused"));
+					Assert.Equal("File [EditMode_New] notes.txt", program.Recorded<string>("attached"));
+					Assert.Equal("readme.txt, notes.txt", program.Recorded<string>("listed"));
+					Assert.Equal("Small notes", program.Recorded<string>("opened"));
+					Assert.Equal("Small notes", program.Recorded<string>("saved"));
+				}
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
+		/// <summary>The copy of the stored notes.txt that Open File wrote for its program, else null.</summary>
+		private static string Opened()
+		{
+			return Directory.Exists(OpenedFolder) ? Directory.GetFiles(OpenedFolder, "notes.txt", SearchOption.AllDirectories).FirstOrDefault() : null;
+		}
+
+		/// <summary>True once the refusal of the large file has been answered.</summary>
+		private static bool Refused()
+		{
+			return AppDomain.CurrentDomain.GetData("recorded:refused") != null;
+		}
+	}
+}
