@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -83,6 +84,68 @@ namespace AllalioBf.Tests.Client
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("TSK1 Projects, TSK2 Projects, TSK3 ", program.Recorded<string>("folders"));
+			}
+		}
+
+		/// <summary>Drops what a drag of the grid's rows carries on the day of the date navigator.</summary>
+		private static void DropOnDay(DataGridView grid, DevExpress.XtraScheduler.DateNavigator calendar, DateTime day)
+		{
+			var data = ((Allalio.Bf.Client.Mvc.Host.MvcGridViewBase)((Allalio.Bf.Client.Mvc.MvcTemplateControl)grid.Parent).Template.View).DragData();
+			var point = Point.Empty;
+			for (var y = 0; y < calendar.Height && point.IsEmpty; y += 2)
+				for (var x = 0; x < calendar.Width && point.IsEmpty; x += 2)
+				{
+					var hit = calendar.HitTest(x, y);
+					if (hit.HitArea == MonthCalendar.HitArea.Date && hit.Time.Date == day) point = calendar.PointToScreen(new Point(x, y));
+				}
+			var args = new DragEventArgs(data, 0, point.X, point.Y, DragDropEffects.Move | DragDropEffects.Copy, DragDropEffects.Move);
+			calendar.BeginInvoke((Action)(() =>
+			{
+				typeof(Control).GetMethod("OnDragOver", Protected).Invoke(calendar, new object[] { args });
+				if (args.Effect == DragDropEffects.Move)
+					typeof(Control).GetMethod("OnDragDrop", Protected).Invoke(calendar, new object[] { args });
+			}));
+		}
+
+		// CC28: a Task dragged from the list onto a day of the date navigator gets that date; the days with Tasks are bold.
+		[Fact]
+		public void ATaskDroppedOnADayGetsThatDate()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var calendar = window == null ? null : ProgramDomain.AllControls(window).OfType<DevExpress.XtraScheduler.DateNavigator>().FirstOrDefault();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && grid.RowCount == 3 && calendar != null)
+					{
+						// the user pages to the Task's month
+						calendar.SetDate(new DateTime(2026, 12, 1));
+						stage = 2;
+					}
+					else if (stage == 2 && calendar.BoldedDates.Length > 0)
+					{
+						ProgramDomain.Record("bold", string.Join(", ", calendar.BoldedDates.Select(i => i.ToString("yyyy-MM-dd"))));
+						grid.CurrentCell = grid[grid.CurrentCell.ColumnIndex, 1];
+						DropOnDay(grid, calendar, new DateTime(2026, 12, 3));
+						stage = 3;
+					}
+					else if (stage == 3 && ProgramDomain.Column(grid, "Date")[1] != "")
+					{
+						ProgramDomain.Record("moved", ProgramDomain.Column(grid, "Code")[1] + " " + DateTime.Parse(ProgramDomain.Column(grid, "Date")[1]).ToString("yyyy-MM-dd"));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("2026-12-01", program.Recorded<string>("bold"));
+				Assert.Equal("TSK2 2026-12-03", program.Recorded<string>("moved"));
 			}
 		}
 

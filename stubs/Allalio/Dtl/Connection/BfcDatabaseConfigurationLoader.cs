@@ -101,6 +101,24 @@ namespace Allalio.Bf.Client.Connection
 				LoadCalendarView(configuration, builder, content, calendar);
 			foreach (var navigator in content.Elements("Navigators").Elements("Navigator"))
 				LoadNavigator(configuration, builder, databaseId, content, navigator);
+			foreach (var navigator in content.Elements("Navigators").Elements("DateNavigator"))
+				LoadDateNavigator(configuration, builder, content, navigator);
+		}
+
+		/// <summary>A month calendar beside an entity's list (Owner) on the days of its date field (Start; Finish when its records
+		/// span days): &lt;DateNavigator Owner Start Finish /&gt;.</summary>
+		static void LoadDateNavigator(BfcDatabaseClientViewsConfiguration configuration, IBfViewsBuilder builder, XElement content, XElement navigator)
+		{
+			var entity = content.Elements("Entities").Elements("Entity").First(e => (string)e.Attribute("Name") == (string)navigator.Attribute("Owner"));
+			var item = configuration.FindEntityItemInfoByMetaName((string)entity.Attribute("Name"), false);
+			var owner = item.EntityInfo().FindGeneralListView();
+			var view = builder.CreateView<ICfgTableView>(Allalio.Bf.CfgViewModel.RowType(owner), BfViewKind.Default, owner.ViewName + ".DateNavigator");
+			ShowFields(view, entity, owner.Caption + " (Dates)", item, item.TableInfo);
+			view.SetNodeValue("IsNavigator", true);
+			view.SetNodeValue("IsDateNavigator", true);
+			view.SetNodeValue("NavigatorStart", (string)navigator.Attribute("Start"));
+			view.SetNodeValue("NavigatorFinish", (string)navigator.Attribute("Finish"));
+			owner.AddAdditionalView(view, true);
 		}
 
 		/// <summary>A tree of an entity's records (Entity) beside the list of another (Owner), whose field (Field) refers to them;

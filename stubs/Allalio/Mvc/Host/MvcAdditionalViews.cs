@@ -1,5 +1,6 @@
 // Stand-in for the maker's framework: additional views of a window (panes under the main view, hidden until shown; navigators
-// beside it, shown at once: a click on a record filters the main view by it, rows of the main view dropped on one get it).
+// beside it, shown at once: a click on a record filters the main view by it, rows of the main view dropped on one get it;
+// date navigators see MvcDateNavigatorView).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -78,7 +79,8 @@ namespace Allalio.Bf.Client.Mvc.Host
                 // a navigator shows no toolbar: the window's actions are the main view's
                 var own = (MvcTemplate)navigator.View.Template;
                 own.TemplateControl.Controls.Remove(own.Toolbar.Strip);
-                var table = (MvcTableViewBase)navigator.View;
+                var table = navigator.View as MvcTableViewBase;
+                if (table == null) continue;
                 var field = info.GetNodeValue<string>("NavigatorField");
                 var control = table.Control;
                 control.AllowDrop = true;

@@ -18,7 +18,7 @@ using Ninject.Core;
 
 namespace Allalio.Bf.Client.Mvc.Host
 {
-    public enum MvcViewKind { Grid, Tree, Detail, Admin, Pivot, Chart, Calendar }
+    public enum MvcViewKind { Grid, Tree, Detail, Admin, Pivot, Chart, Calendar, DateNavigator }
 
     public abstract class MvcBaseView : IMvcBaseView, IMvcUpdateActionsController
     {
@@ -281,9 +281,9 @@ namespace Allalio.Bf.Client.Mvc.Host
         public bool IsPivotGridView() { return Kind == MvcViewKind.Pivot; }
         public bool IsChartView() { return Kind == MvcViewKind.Chart; }
         public bool IsNavigatorView() { return ViewInfo != null && Allalio.Configuration.AllalioConfigurationNodeExtensions.GetNodeValue<bool>(ViewInfo, "IsNavigator"); }
-        public bool IsDateNavigatorView() { return false; }
+        public bool IsDateNavigatorView() { return Kind == MvcViewKind.DateNavigator; }
         public bool IsCalendarDateNavigatorView() { return false; }
-        public bool IsNavigatorInfoDefined() { return false; }
+        public bool IsNavigatorInfoDefined() { return this is Allalio.Bf.Client.Mvc.Views.DateNavigatorView.IMvcDateNavigatorView; }
         public bool IsAdditionalView() { return IsAdditional; }
         public bool IsLookupView() { return IsLookup; }
         public bool IsNormalView() { return !IsAdditional && !IsLookup; }

@@ -34,6 +34,7 @@ namespace Allalio.Bf.Client.Mvc.Templates
             var names = new HashSet<string>(types.SelectMany(t => t.GetInterfaces().Concat(new[] { t })).Select(i => i.Name));
             Func<string, bool> has = n => names.Any(x => x.StartsWith(n, StringComparison.Ordinal));
             if (has("ICfgAdminView") || has("CfgAdminView")) return MvcViewKind.Admin;
+            if (Allalio.Configuration.AllalioConfigurationNodeExtensions.GetNodeValue<bool>(viewInfo, "IsDateNavigator")) return MvcViewKind.DateNavigator;
             if (has("ICfgDetailView") || has("CfgDetailView")) return MvcViewKind.Detail;
             if (has("ICfgTreeView") || has("CfgTreeView") || Allalio.Bf.CfgViewModel.ViewKind(viewInfo) == BfViewKind.TreeView) return MvcViewKind.Tree;
             if (has("ICfgPivotGridView")) return MvcViewKind.Pivot;
@@ -57,6 +58,7 @@ namespace Allalio.Bf.Client.Mvc.Templates
                 case MvcViewKind.Detail: return new MvcDetailViewBase(viewInfo, Kernel);
                 case MvcViewKind.Tree: return new MvcTreeViewBase(viewInfo, Kernel);
                 case MvcViewKind.Calendar: return new MvcCalendarView(viewInfo, Kernel);
+                case MvcViewKind.DateNavigator: return new MvcDateNavigatorView(viewInfo, Kernel);
                 default: return new MvcGridView(viewInfo, Kernel);
             }
         }

@@ -206,10 +206,11 @@ namespace Allalio.Bf.Client.Mvc.Controllers.Navigator
             }
         }
 
-        /// <summary>Moves the rows of context to a date.</summary>
+        /// <summary>Moves the rows of context to a date, then refreshes the view.</summary>
         public void DropToDate(DateTime date, MvcDragDropContext context, string startPropertyName, string finishPropertyName)
         {
-            MoveToDataCore(date, context, startPropertyName, finishPropertyName);
+            if (ViewUpdatingStrategy != null) ViewUpdatingStrategy.Update(View, () => MoveToDataCore(date, context, startPropertyName, finishPropertyName));
+            else MoveToDataCore(date, context, startPropertyName, finishPropertyName);
         }
 
         protected virtual MvcNavigatorReferenceKind GetReferenceKind(ICfgTableViewItem tableItem)
