@@ -40,7 +40,7 @@ namespace AllalioBf.Tests.Client
 
 		// CC32, CC23: Views switches the Folder list to its tree; in manual order two folders move down together, one moves
 		// up, a folder dragged onto another goes below it, Sort Alphabetically orders a level; after Reload View the manual
-		// order is the same.
+		// order is the same, and the manual mode once its layout is saved (SaveLayout).
 		[Fact]
 		public void FoldersAreOrderedByHandInTheirTree()
 		{
@@ -76,14 +76,14 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 6 && ProgramDomain.Click(window, "Move Up"))
 						stage = 7;
-					else if (stage == 7 && Order(tree.Nodes) == "Meetings, Projects, General" && ProgramDomain.Click(window, "Reload View"))
+					else if (stage == 7 && Order(tree.Nodes) == "Meetings, Projects, General" && ProgramDomain.Click(window, "SaveLayout"))
+						stage = 8;
+					else if (stage == 8 && ProgramDomain.Click(window, "Reload View"))
 					{
 						shownTree = tree;
-						stage = 8;
-					}
-					else if (stage == 8 && tree != null && tree != shownTree && ProgramDomain.Click(window, "Sort Manually"))
 						stage = 9;
-					else if (stage == 9 && tree.Columns.Any(i => i.SortIndex >= 0))
+					}
+					else if (stage == 9 && tree != null && tree != shownTree && tree.Columns.Any(i => i.SortIndex >= 0))
 					{
 						ProgramDomain.Record("moved", Order(tree.Nodes));
 						Drop(tree, Node(tree, "Meetings"), Node(tree, "General"));
@@ -99,11 +99,9 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 12 && Order(tree.Nodes) == "General (Meetings), Projects" && ProgramDomain.Click(window, "Reload View"))
 					{
 						shownTree = tree;
-						stage = 13;
-					}
-					else if (stage == 13 && tree != null && tree != shownTree && ProgramDomain.Click(window, "Sort Manually"))
 						stage = 14;
-					else if (stage == 14 && tree.Columns.Any(i => i.SortIndex >= 0))
+					}
+					else if (stage == 14 && tree != null && tree != shownTree && tree.Columns.Any(i => i.SortIndex >= 0))
 					{
 						ProgramDomain.Record("sorted", Order(tree.Nodes));
 						window.Close();

@@ -126,6 +126,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             IsInitialized = true;
             ViewState = Allalio.Bf.Client.Mvc.Controllers.MvcViewState.ReadyForUse;
             Publish(MvcEventKeys.ViewInitialized, EventArgs.Empty);
+            // the controllers read the view's saved settings (kept in its configuration's context)
+            Publish(MvcEventKeys.ViewSettingsLoading, EventArgs.Empty);
         }
 
         /// <summary>Attaches the controllers attached only on request (Manual) that implement T and whose checker accepts the view.</summary>
