@@ -9,8 +9,15 @@ namespace AllalioBf.Tests.Client
 	{
 		private static int stage;
 
+		// the list of the options page with the name (a view of favourites)
+		private static DataGridView List(Form form, string name)
+		{
+			return ProgramDomain.AllControls(ProgramDomain.AllControls(form).First(i => i.Name == name)).OfType<DataGridView>().First();
+		}
+
 		// CC19: Options opens from the main window's menu with the pages of the code; a working time ending before it
-		// starts is refused with the options' message.
+		// starts is refused with the options' message; the saved auto-refresh, working time and favourite view are there
+		// again after a restart.
 		[Fact]
 		public void OptionsOpenAndRefuseAWorkingTimeEndingBeforeItStarts()
 		{
@@ -34,6 +41,9 @@ namespace AllalioBf.Tests.Client
 						{
 							DetailViewTests.Editor(form, "WorkTimeEnd").EditValue = new DateTimeOffset(DateTime.Today.AddHours(20));
 							DetailViewTests.Editor(form, "RefreshMainViewEnabled").EditValue = true;
+							// a double click on a view of the available ones makes it a favourite
+							var available = List(form, "FavoritesAll");
+							ProgramDomain.OnRow(available, Array.IndexOf(ProgramDomain.Column(available, "ViewName"), "Folder"));
 						});
 						// the options window is modal: the click returns once it is closed
 						ProgramDomain.Click(window, "Options");
@@ -57,7 +67,8 @@ namespace AllalioBf.Tests.Client
 							stage = 1;
 						else if (stage == 1 && DetailViewTests.Grid() != null && ProgramDomain.Item(window, "Options") != null)
 						{
-							ProgramDomain.AnswerNextDialog("Cancel", form => ProgramDomain.Record("kept", DetailViewTests.Editor(form, "RefreshMainViewEnabled").EditValue + " " + DetailViewTests.Editor(form, "WorkTimeStart").EditValue));
+							ProgramDomain.AnswerNextDialog("Cancel", form => ProgramDomain.Record("kept", DetailViewTests.Editor(form, "RefreshMainViewEnabled").EditValue + " " + DetailViewTests.Editor(form, "WorkTimeStart").EditValue
+								+ " " + string.Join(",", ProgramDomain.Column(List(form, "FavoritesChecked"), "ViewName"))));
 							ProgramDomain.Click(window, "Options");
 							window.Close();
 							stage = 0;
@@ -66,7 +77,7 @@ namespace AllalioBf.Tests.Client
 						return false;
 					}, 40);
 					Assert.True(restart.Recorded<string>("error") == null, restart.Recorded<string>("error"));
-					Assert.Equal("True " + new DateTimeOffset(DateTime.Today.AddHours(18)), restart.Recorded<string>("kept"));
+					Assert.Equal("True " + new DateTimeOffset(DateTime.Today.AddHours(18)) + " Folder", restart.Recorded<string>("kept"));
 				}
 			}
 		}

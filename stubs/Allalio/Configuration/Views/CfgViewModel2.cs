@@ -78,6 +78,14 @@ namespace Allalio.Bf.Configuration.OptionsViews
 		int RefreshMainViewTimeout { get; set; }
 		bool AlwaysStartWithDashboard { get; set; }
 	}
+
+	/// <summary>The user's favourite views, in their order, with their large icon flags.</summary>
+	[AllalioConfigurationNode(false, typeof(ICfgUserOptions))]
+	public interface ICfgFavoriteViewsUserOptions : IAllalioConfigurationNode
+	{
+		string[] ViewNames { get; set; }
+		bool[] LargeIcons { get; set; }
+	}
 }
 
 namespace Allalio.Bf
@@ -147,7 +155,21 @@ namespace Allalio.Bf
 			builder.ViewInfo.SetViewKind(BfViewKind.PopupWindow);
 			builder.ViewInfo.Caption = viewName;
 			builder.LoadDefaultLayout();
+			// the user options pages that have sub views (lists) get them below the options view
+			if (typeof(TRow) == typeof(IBfUserOptionsView))
+				foreach (var page in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(LoadableTypes)
+					.Where(t => t.IsInterface && t.IsDefined(typeof(BfUserOptionsAttribute), false) && t.IsDefined(typeof(BfOptionsSubviewInitializerAttribute), false)))
+				{
+					var initializer = ((BfOptionsSubviewInitializerAttribute)Attribute.GetCustomAttribute(page, typeof(BfOptionsSubviewInitializerAttribute))).InitializerType;
+					((Allalio.Bf.Client.Mvc.Configuration.IMvcOptionsSubViewInitializer)Activator.CreateInstance(initializer)).Init(builder.ViewInfo.ViewBuilder()).ToList();
+				}
 			return builder.ViewInfo;
+		}
+
+		static IEnumerable<Type> LoadableTypes(System.Reflection.Assembly assembly)
+		{
+			try { return assembly.GetTypes(); }
+			catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
 		}
 
 		public static bool IsDashboardSafe(this ICfgView view) { return view != null && view.IsViewOf<IDBfDashboardView>(); }
@@ -251,6 +273,8 @@ namespace Allalio.Bf
 		public static ICfgUserOptions UserOptions(this IAllalioConfiguration configuration) { return configuration.Root.GetChild<ICfgUserOptions>(false); }
 
 		public static ICfgGeneralUserOptions GeneralUserOptions(this ICfgUserOptions options) { return options.GetChild<ICfgGeneralUserOptions>(false); }
+
+		public static ICfgFavoriteViewsUserOptions FavoriteViews(this ICfgUserOptions options) { return options.GetChild<ICfgFavoriteViewsUserOptions>(false); }
 	}
 }
 

@@ -16,7 +16,7 @@ namespace Allalio.Bf.Client.Mvc.Common
 {
     /// <summary>The main window: the view's template under a menu bar made from the main ribbon layout of the view's
     /// configuration (else one menu per action category of the view), and a status bar from the main bar layout.</summary>
-    public class MvcRibbonForm : Form, IMvcFormService
+    public class MvcRibbonForm : Form, IMvcFormService, Allalio.Bf.Client.Mvc.Controllers.OptionsView.IMvcRibbonActionContainer
     {
         private readonly MenuStrip menu;
         private readonly StatusStrip status = new StatusStrip();
@@ -42,6 +42,16 @@ namespace Allalio.Bf.Client.Mvc.Common
         }
 
         public Form Form { get { return this; } }
+
+        /// <summary>Keeps the favourite views in the user's options of the shown view's configuration.</summary>
+        public void SetFavoriteViews(Allalio.Bf.Configuration.RibbonBar.BfFavoriteViewItem[] views)
+        {
+            var template = templateControl == null ? null : templateControl.Template as MvcTemplate;
+            if (template == null || template.View.ViewInfo == null) return;
+            var favorites = Allalio.Bf.CfgViewModel.FavoriteViews(Allalio.Bf.CfgViewModel.UserOptions(template.View.ViewInfo.Configuration));
+            favorites.ViewNames = views.Select(i => i.ViewName).ToArray();
+            favorites.LargeIcons = views.Select(i => i.LargeIcon).ToArray();
+        }
 
         /// <summary>When set (the default), closing the window closes its view.</summary>
         public bool CloseViewOnClose { get; set; } = true;

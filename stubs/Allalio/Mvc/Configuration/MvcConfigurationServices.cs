@@ -31,7 +31,11 @@ namespace Allalio.Bf.Client.Mvc.Configuration
         void SetLanguage(string cultureInfoName);
     }
 
-    public interface IMvcOptionsSubViewInitializer { }
+    /// <summary>Creates the sub views of an options page (named by BfOptionsSubviewInitializer on the page's row interface).</summary>
+    public interface IMvcOptionsSubViewInitializer
+    {
+        System.Collections.Generic.IEnumerable<Allalio.Bf.Configuration.ICfgView> Init(Allalio.Bf.Configuration.Views.GridView.IBfViewsBuilder viewsBuilder);
+    }
     public interface ICfgPrintSettings { }
     public interface ICfgViewPrintSettings { }
 }
@@ -92,7 +96,6 @@ namespace Allalio.Bf.Client.Mvc
         public Allalio.Configuration.IAllalioConfigurationNode MainCategory { get { return Root; } }
 
         private System.Guid currentDatabaseId;
-        private readonly System.Collections.Generic.List<Allalio.Bf.Configuration.RibbonBar.BfFavoriteViewItem> favorites = new System.Collections.Generic.List<Allalio.Bf.Configuration.RibbonBar.BfFavoriteViewItem>();
 
         /// <summary>Loads a database's configuration into the given one (set by the data layer).</summary>
         public static System.Action<BfcDatabaseClientViewsConfiguration, System.Guid> DefaultLoader { get; set; }
@@ -113,13 +116,9 @@ namespace Allalio.Bf.Client.Mvc
         public bool IsInitialized { get; private set; }
         public Allalio.Bf.Dtl.BfDatabaseFilesMetaData DatabaseInfo { get; set; }
 
-        /// <summary>The favourite views of the user (filled by the loader / the options).</summary>
-        public System.Collections.Generic.IList<Allalio.Bf.Configuration.RibbonBar.BfFavoriteViewItem> FavoriteViews { get { return favorites; } }
-
         public void Unload()
         {
             Clear();
-            favorites.Clear();
             DatabaseInfo = null;
             IsInitialized = false;
         }
@@ -154,7 +153,14 @@ namespace Allalio.Bf.Client.Mvc
             return this.FindEntityInfoByMetaName(metaName, false);
         }
 
-        public Allalio.Bf.Configuration.RibbonBar.BfFavoriteViewItem[] GetFavoriteViews() { return favorites.ToArray(); }
+        /// <summary>The favourite views of the user (kept in the user's options).</summary>
+        public Allalio.Bf.Configuration.RibbonBar.BfFavoriteViewItem[] GetFavoriteViews()
+        {
+            var favorites = this.UserOptions().FavoriteViews();
+            var names = favorites.ViewNames ?? new string[0];
+            return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(names, (name, i) =>
+                new Allalio.Bf.Configuration.RibbonBar.BfFavoriteViewItem(name, favorites.LargeIcons != null && i < favorites.LargeIcons.Length && favorites.LargeIcons[i])));
+        }
 
         public string GetStringValueOrDefault(string key) { return key; }
     }

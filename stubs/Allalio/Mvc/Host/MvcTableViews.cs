@@ -326,6 +326,9 @@ namespace Allalio.Bf.Client.Mvc.Host
         private void ApplyLayoutColumns()
         {
             var layout = this.CurrentLayout();
+            // a grid that filters its rows itself shows the rows its layout's filter accepts
+            var localFilter = layout != null && ViewInfo is Allalio.Bf.Configuration.Views.GridView.ICfgGridView && ((Allalio.Bf.Configuration.Views.GridView.ICfgGridView)ViewInfo).LocalFilteringEnabled ? Allalio.Bf.CfgViewModel.GetViewFilter(layout).Filter : null;
+            if (!ReferenceEquals(localFilter, null)) ControlGridView.ActiveFilterCriteria = localFilter;
             var items = layout == null ? new List<Allalio.Bf.Configuration.Views.GridView.ICfgTableViewColumn>() : Allalio.Bf.CfgViewModel.Columns(layout).ToList();
             var hidden = ViewInfo == null ? new List<string>() : ViewInfo.Items().Items().Where(i => i.Hidden).Select(i => i.Name).ToList();
             if (items.Count == 0 && hidden.Count == 0) return;
