@@ -42,7 +42,7 @@ namespace AllalioBf.Tests.Client
 					var dialog = DetailViewTests.Dialog();
 					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
 						stage = 1;
-					else if (stage == 1 && grid != null && window.Text.StartsWith("Role") && grid.RowCount == 3 && ProgramDomain.Item(window, "Add") != null)
+					else if (stage == 1 && grid != null && window.Text.StartsWith("Role") && grid.RowCount == 4 && ProgramDomain.Item(window, "Add") != null)
 					{
 						var add = (ToolStripDropDownItem)ProgramDomain.Item(window, "Add");
 						add.ShowDropDown();
@@ -63,7 +63,7 @@ namespace AllalioBf.Tests.Client
 						ProgramDomain.ClickButton("OK");
 						stage = 3;
 					}
-					else if (stage == 3 && DetailViewTests.DialogEnded && grid.RowCount == 4)
+					else if (stage == 3 && DetailViewTests.DialogEnded && grid.RowCount == 5)
 					{
 						Add(window, "User");
 						stage = 4;
@@ -83,7 +83,7 @@ namespace AllalioBf.Tests.Client
 						ProgramDomain.ClickButton("OK");
 						stage = 5;
 					}
-					else if (stage == 5 && DetailViewTests.DialogEnded && grid.RowCount == 5)
+					else if (stage == 5 && DetailViewTests.DialogEnded && grid.RowCount == 6)
 					{
 						ProgramDomain.Record("rows", string.Join(", ", Enumerable.Range(0, grid.RowCount).Select(i => ProgramDomain.Column(grid, "Name")[i] + " " + ProgramDomain.Column(grid, "RoleKind")[i])));
 						Focus(grid, "Administrator");
@@ -111,7 +111,7 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("User, Role, Group, Composite", first.Recorded<string>("kinds"));
 				Assert.Contains("Name: PropertyShouldBeNotEmpty", first.Recorded<string>("emptyName"));
 				Assert.Contains("Password: PropertyShouldBeNotEmpty", first.Recorded<string>("emptyPassword"));
-				Assert.Equal("Managers Role, Administrator User, Anna User, Editors Role, Jane User", first.Recorded<string>("rows"));
+				Assert.Equal("Managers Role, Staff Group, Administrator User, Anna User, Editors Role, Jane User", first.Recorded<string>("rows"));
 
 				using (var second = new ProgramDomain(first))
 				{

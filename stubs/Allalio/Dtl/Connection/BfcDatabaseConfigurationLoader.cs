@@ -2,9 +2,9 @@
 // stand-in when a configuration's CurrentDatabaseId is set: the database's description and the views its
 // configuration declares (<Views><View Row="row interface full name" Kind="GridView|DetailView|..." /></Views>), the
 // enumerations it declares (<Enums><Enum Type="enum type full name" /></Enums>, one item per value), and its
-// entities (<Entities><Entity Name Caption Start ServerMode Tree Row DetailRow Table><Field Name Type Reference Default Required Hidden/></Entity></Entities>): each gets its
+// entities (<Entities><Entity Name Caption Start ServerMode Tree Row DetailRow Table Interface><Field Name Type Reference Default Required Hidden/></Entity></Entities>): each gets its
 // entity, item and table infos, a row interface made at run time (IBfBaseEntityItem, IDBfTitleSupport, the interfaces of
-// the fields Code, Active, SystemLock, Follow, Name, one property per other field; a reference is a lookup value) and a grid
+// the fields Code, Active, SystemLock, Follow, Name, one property per other field (the detail view's row: the Interface named too); a reference is a lookup value) and a grid
 // view (shown on the main form; Start="true" makes it the default start view), a detail view and a detail view editing
 // several rows at once of it (ServerMode="true" adds a list reading its rows page by page, Tree="true" a tree view whose
 // rows hang below the row their Parent field names), which show the entity's fields (a reference field is edited by a
@@ -214,8 +214,9 @@ namespace Allalio.Bf.Client.Connection
 			// an entity of the framework's own rows (users) has views of its own only when it names its detail row
 			var row = (string)entity.Attribute("Row");
 			var rowType = row != null ? FindType(row) : EntityRowType(databaseId, name, fields);
-			var detailRowType = entity.Attribute("DetailRow") != null ? FindType((string)entity.Attribute("DetailRow")) : rowType;
-			item.SetNodeValue("RowType", rowType);
+			var detailRowType = entity.Attribute("DetailRow") != null ? FindType((string)entity.Attribute("DetailRow"))
+				: entity.Attribute("Interface") != null ? EntityRowType(databaseId, name, fields, FindType((string)entity.Attribute("Interface"))) : rowType;
+			item.SetNodeValue("RowType", entity.Attribute("Interface") != null ? detailRowType : rowType);
 			if (row != null && detailRowType == rowType) return;
 			var grid = builder.CreateView<ICfgGridView>(rowType, BfViewKind.GridView, BfViewNameBuilderRules.GridName(rowType));
 			grid.AvailableForMainForm = true;
@@ -343,9 +344,9 @@ namespace Allalio.Bf.Client.Connection
 		static ModuleBuilder rowModule;
 
 		/// <summary>The row interface of an entity's root item (one per database, entity and fields).</summary>
-		static Type EntityRowType(Guid databaseId, string name, List<Tuple<string, Type>> fields)
+		static Type EntityRowType(Guid databaseId, string name, List<Tuple<string, Type>> fields, Type rowInterface = null)
 		{
-			var key = databaseId + "|" + name + "|" + string.Join(",", fields.Select(f => f.Item1 + ":" + f.Item2.FullName));
+			var key = databaseId + "|" + name + "|" + rowInterface + "|" + string.Join(",", fields.Select(f => f.Item1 + ":" + f.Item2.FullName));
 			lock (rowTypes)
 			{
 				Type result;
@@ -356,10 +357,13 @@ namespace Allalio.Bf.Client.Connection
 				tb.AddInterfaceImplementation(typeof(IBfBaseEntityItem));
 				tb.AddInterfaceImplementation(typeof(IDBfTitleSupport));
 				var implementedOnce = new HashSet<Type>();
+				// Interface="...": the row implements that interface too, and its fields are that interface's properties
+				if (rowInterface != null) tb.AddInterfaceImplementation(rowInterface);
 				foreach (var field in fields)
 				{
 					Type implemented;
 					if (fieldInterfaces.TryGetValue(field.Item1, out implemented)) { if (implementedOnce.Add(implemented)) tb.AddInterfaceImplementation(implemented); continue; }
+					if (rowInterface != null && rowInterface.GetProperty(field.Item1) != null) continue;
 					var property = tb.DefineProperty(field.Item1, PropertyAttributes.None, field.Item2, null);
 					const MethodAttributes attributes = MethodAttributes.Public | MethodAttributes.Abstract | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot | MethodAttributes.SpecialName;
 					property.SetGetMethod(tb.DefineMethod("get_" + field.Item1, attributes, field.Item2, Type.EmptyTypes));

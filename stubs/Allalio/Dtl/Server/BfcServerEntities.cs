@@ -335,6 +335,7 @@ namespace Allalio.Bf.Client.Connection
 			if (type == typeof(DateTimeOffset)) return DateTimeOffset.Parse(text, CultureInfo.InvariantCulture);
 			if (type == typeof(TimeSpan)) return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
 			if (type.IsEnum) return System.Enum.Parse(type, text);
+			if (type == typeof(AllalioCriteriaValue)) return string.IsNullOrEmpty(text) ? AllalioCriteriaValue.Empty : new AllalioCriteriaValue(CriteriaOperator.Parse(text), text);
 			return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
 		}
 
@@ -425,8 +426,8 @@ namespace Allalio.Bf.Client.Connection
 				Code = Value(root, "Code") as string,
 				Title = Convert.ToString(Value(root, "Name") ?? Value(root, "Code")),
 				MetaName = (string)root.Attribute("Entity"),
-				IsEntityEditable = !systemLock && !locked,
-				AllowDelete = !records.Any(r => (SystemLock(r) & DeleteLocks) != 0),
+				IsEntityEditable = !systemLock && !locked && MayWrite(content, root),
+				AllowDelete = !records.Any(r => (SystemLock(r) & DeleteLocks) != 0) && MayWrite(content, root),
 				SystemLockEdit = systemLock,
 				Archive = (bool?)root.Attribute("Archive") ?? false
 			};
@@ -442,6 +443,8 @@ namespace Allalio.Bf.Client.Connection
 				info.EditMode = BfdEntityEditMode.NoEdit;
 				info.Exception = new BfdEntitySystemLockException("ObjectIsLockedBySystem");
 			}
+			else if (!info.IsEntityEditable && mode == BfdEntityEditMode.Self)
+				info.EditMode = BfdEntityEditMode.NoEdit;
 			return info;
 		}
 
@@ -763,6 +766,7 @@ namespace Allalio.Bf.Client.Connection
 			if (NameCandidates(tableName ?? string.Empty).Contains("User", StringComparer.OrdinalIgnoreCase)) records.AddRange(UserRecords(selectDatabaseId));
 			if (string.Equals(tableName, "Role", StringComparison.OrdinalIgnoreCase)) records.AddRange(UserRoleRecords(selectDatabaseId));
 			records = OwnNotifications(records, tableName);
+			records = ReadableRecords(content, records, tableName);
 			var names = records.SelectMany(r => r.Elements("Value").Select(v => (string)v.Attribute("Name")))
 				.Concat(new[] { "Id", "EntityId", "EntityRevision", "Follow", "Parent", "ModifiedStamp", "EntityItemTitle", "EditPriority", "IsOriginal", "IsMarkedAsDeleted", "Archive" })
 				.Distinct(StringComparer.OrdinalIgnoreCase).ToList();

@@ -896,6 +896,9 @@ namespace Allalio.Bf.Client.Mvc.Host
             if (type == typeof(Allalio.Components.Data.AllalioLookupValue)) editor = new MvcLookupComboEdit();
             // a text field edited by a lookup combo keeps the key of the chosen item
             else if (type == typeof(string) && editorName == "ImageComboLookupEditor") editor = new MvcLookupComboEdit { KeyValues = true };
+            else if (type == typeof(string) && editorName == "RtfEdit") editor = new Allalio.Components.Controls.RtfEditor.RtfEdit();
+            // a filter is edited as its criteria text
+            else if (type == typeof(Allalio.Components.Data.AllalioCriteriaValue)) editor = new TextEdit();
             else if (type == typeof(bool)) editor = new CheckEdit();
             else if (type == typeof(int) || type == typeof(long) || type == typeof(decimal) || type == typeof(short) || type == typeof(double)) editor = new SpinEdit();
             else if (type.IsEnum)
@@ -919,8 +922,15 @@ namespace Allalio.Bf.Client.Mvc.Host
             try
             {
                 // an emptied editor gives the property no value
-                editor.DataBindings.Add("EditValue", row, p.Name, true,
-                    p.IsReadOnly ? DataSourceUpdateMode.Never : DataSourceUpdateMode.OnPropertyChanged).DataSourceNullValue = null;
+                var binding = editor.DataBindings.Add("EditValue", row, p.Name, true,
+                    p.IsReadOnly ? DataSourceUpdateMode.Never : DataSourceUpdateMode.OnPropertyChanged);
+                binding.DataSourceNullValue = null;
+                if (type == typeof(Allalio.Components.Data.AllalioCriteriaValue))
+                {
+                    binding.Format += (o, e) => e.Value = System.Convert.ToString(e.Value);
+                    binding.Parse += (o, e) => e.Value = string.IsNullOrWhiteSpace(e.Value as string) ? Allalio.Components.Data.AllalioCriteriaValue.Empty
+                        : new Allalio.Components.Data.AllalioCriteriaValue(DevExpress.Data.Filtering.CriteriaOperator.Parse((string)e.Value), (string)e.Value);
+                }
             }
             catch (ArgumentException) { }
             return editor;

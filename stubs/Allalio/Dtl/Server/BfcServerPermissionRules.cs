@@ -1,0 +1,63 @@
+// Stand-in for the maker's application server: the permission rules of the roles (Permission records: Role,
+// EntityMetaName, IsRead with ReadFilter, IsWrite with WriteFilter) applied to the users who are members of the roles.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using Allalio.Components.Data;
+
+namespace Allalio.Bf.Client.Connection
+{
+	internal sealed partial class BfcServerStandIn
+	{
+		/// <summary>Set while a rule's filter is evaluated (that select is not restricted itself).</summary>
+		bool applyingRules;
+
+		/// <summary>The rules on the entity of the roles the user executing the command is a member of (none for an
+		/// administrator).</summary>
+		List<XElement> PermissionRules(XElement content, string entityName)
+		{
+			if (applyingRules || commandUser == null || commandUser.IsAdministrator) return new List<XElement>();
+			var roles = Records(content).Where(r => (string)r.Attribute("Entity") == "RoleMember" && Equals(Value(r, "User"), commandUser.UserId))
+				.Select(r => (Guid)r.Attribute("EntityId")).ToList();
+			return Records(content).Where(r => (string)r.Attribute("Entity") == "Permission" && Value(r, "Role") is Guid && roles.Contains((Guid)Value(r, "Role"))
+				&& string.Equals(Convert.ToString(Value(r, "EntityMetaName")), entityName, StringComparison.OrdinalIgnoreCase)).ToList();
+		}
+
+		/// <summary>The ids of the entity's records the rule's filter (ReadFilter or WriteFilter) lets through; an empty
+		/// filter lets all through.</summary>
+		HashSet<object> RuleIds(XElement content, string entityName, XElement rule, string filterName)
+		{
+			var filter = Value(rule, filterName) is AllalioCriteriaValue ? ((AllalioCriteriaValue)Value(rule, filterName)).Criteria : null;
+			applyingRules = true;
+			try
+			{
+				return new HashSet<object>(Select(content, entityName, new object[] { "Id" }, filter, null, false, 0, -1).Table
+					.Cast<AllalioDataRow>().Select(r => r[0]));
+			}
+			finally { applyingRules = false; }
+		}
+
+		/// <summary>The records a select reads: where the user's roles have Read rules on the entity, only the records
+		/// one of their filters lets through.</summary>
+		List<XElement> ReadableRecords(XElement content, List<XElement> records, string tableName)
+		{
+			var entity = EntityConfig(content, tableName);
+			if (entity == null) return records;
+			var name = (string)entity.Attribute("Name");
+			var reads = PermissionRules(content, name).Where(r => true.Equals(Value(r, "IsRead"))).ToList();
+			if (reads.Count == 0) return records;
+			var allowed = new HashSet<object>(reads.SelectMany(r => RuleIds(content, name, r, "ReadFilter")));
+			return records.Where(r => (string)r.Attribute("Entity") != name || allowed.Contains((Guid)r.Attribute("Id"))).ToList();
+		}
+
+		/// <summary>False when the user's roles have rules on the record's entity but no Write rule whose filter lets the
+		/// record through (its detail view opens read-only).</summary>
+		bool MayWrite(XElement content, XElement record)
+		{
+			var name = (string)record.Attribute("Entity");
+			var rules = PermissionRules(content, name);
+			return rules.Count == 0 || rules.Where(r => true.Equals(Value(r, "IsWrite"))).Any(r => RuleIds(content, name, r, "WriteFilter").Contains((Guid)record.Attribute("Id")));
+		}
+	}
+}

@@ -1,0 +1,112 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using DevExpress.XtraEditors;
+using Xunit;
+
+namespace AllalioBf.Tests.Client
+{
+	public class PermissionRuleTests
+	{
+		private static int stage;
+
+		private static string[] Arguments(string url)
+		{
+			return DetailViewTests.LogOnArguments.Concat(new[] { "/url:pritenex://findentity/" + url }).ToArray();
+		}
+
+		/// <summary>Inside the program: chooses the entity kind of the list's Create action, once the step has returned.</summary>
+		private static void Create(Form window, string kind)
+		{
+			var create = (ToolStripDropDownItem)ProgramDomain.Item(window, "Create");
+			create.ShowDropDown();
+			create.HideDropDown();
+			window.BeginInvoke((Action)create.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == kind).PerformClick);
+		}
+
+		// CC14: admin adds a rule for the group Staff (anna is its member): Read Tasks named "Review the budget" (the
+		// empty entity is refused first); anna, logged on, sees only that Task, and with no Write rule it opens read-only.
+		[Fact]
+		public void AReadRuleWithAFilterLeavesTheRolesUserOnlyTheMatchingTasksReadOnly()
+		{
+			using (var first = new ProgramDomain())
+			{
+				first.Run("Allalio.Bf.Client.App.exe", Arguments("PRM1"), () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && window.Text.StartsWith("Permission") && ProgramDomain.Item(window, "Create") != null)
+					{
+						Create(window, "Permission");
+						stage = 2;
+					}
+					else if (stage == 2 && dialog != null && ProgramDomain.AllControls(dialog).Any(i => i.Name == "ReadFilter") && DetailViewTests.Editor(dialog, "Code").Text != "")
+					{
+						var role = ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "Role")).OfType<ComboBox>().First();
+						role.SelectedItem = role.Items.Cast<object>().First(i => i.ToString() == "Staff");
+						((CheckEdit)DetailViewTests.Editor(dialog, "IsRead")).Checked = true;
+						ProgramDomain.AnswerNextDialog("OK", f => { ProgramDomain.Record("empty", MainWindowTests.Texts(f)); stage = 21; });
+						ProgramDomain.ClickButton("OK");
+						stage = 20;
+					}
+					else if (stage == 21 && ProgramDomain.VisibleForms().Length == 2)
+					{
+						DetailViewTests.Editor(dialog, "EntityMetaName").Text = "Task";
+						DetailViewTests.Editor(dialog, "ReadFilter").Text = "[Name] = 'Review the budget'";
+						ProgramDomain.ClickButton("OK");
+						stage = 3;
+					}
+					else if (stage == 3 && DetailViewTests.DialogEnded && grid.RowCount == 2)
+					{
+						ProgramDomain.Record("rules", string.Join(", ", Enumerable.Range(0, 2).Select(i => ProgramDomain.Column(grid, "Role")[i] + " " + ProgramDomain.Column(grid, "EntityMetaName")[i]
+							+ " " + ProgramDomain.Column(grid, "ReadFilter")[i])));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
+				Assert.Contains("EntityMetaName: PropertyShouldBeNotEmpty", first.Recorded<string>("empty"));
+				Assert.Equal("Staff Folder , Staff Task [Name] = 'Review the budget'", first.Recorded<string>("rules"));
+
+				using (var second = new ProgramDomain(first))
+				{
+					second.Run("Allalio.Bf.Client.App.exe", new[] { "/multiple", "user:anna", "password:admin", "dbid:6f3c2a1e-8d4b-4c7a-9e21-5b0d7f4a2c10" }, () =>
+					{
+						var grid = DetailViewTests.Grid();
+						var dialog = DetailViewTests.Dialog();
+						var name = dialog == null ? null : DetailViewTests.Editor(dialog, "Name");
+						if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+							stage = 1;
+						else if (stage == 1 && grid != null)
+						{
+							ProgramDomain.Record("tasks", string.Join(", ", ProgramDomain.Column(grid, "Name")));
+							ProgramDomain.OnRow(grid, 0);
+							stage = 2;
+						}
+						else if (stage == 2 && name != null && name.Text == "Review the budget")
+						{
+							ProgramDomain.Record("readOnly", string.Join(" ", new[] { "Edit", "Save", "Delete" }.Where(i => ProgramDomain.Item(dialog, i) != null)));
+							dialog.Close();
+							stage = 3;
+						}
+						else if (stage == 3 && DetailViewTests.DialogEnded)
+						{
+							MainWindowTests.MainWindow().Close();
+							stage = 0;
+							return true;
+						}
+						return false;
+					});
+					Assert.True(second.Recorded<string>("error") == null, second.Recorded<string>("error"));
+					Assert.Equal("Review the budget", second.Recorded<string>("tasks"));
+					Assert.Equal("", second.Recorded<string>("readOnly"));
+				}
+			}
+		}
+	}
+}
