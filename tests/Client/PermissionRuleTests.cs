@@ -108,5 +108,49 @@ namespace AllalioBf.Tests.Client
 				}
 			}
 		}
+
+		// Issue 14, archivation rules: the rule ARC1 opens with its Entity offering the entities that can be archived;
+		// Task is chosen with a filter and saved, and the list shows it.
+		[Fact]
+		public void AnArchivationRuleOffersTheArchivableEntitiesAndIsSaved()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", Arguments("ARC1"), () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					var entity = dialog == null ? null : ProgramDomain.AllControls(dialog).OfType<ComboBox>().FirstOrDefault(i => i.Parent != null && i.Parent.Name == "EntityMetaName");
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && window.Text.StartsWith("Archivation rule"))
+					{
+						ProgramDomain.OnRow(grid, 0);
+						stage = 2;
+					}
+					else if (stage == 2 && entity != null && entity.Items.Count > 0 && entity.Text == "Folder")
+					{
+						ProgramDomain.Record("entities", string.Join(", ", entity.Items.Cast<object>()));
+						entity.SelectedItem = entity.Items.Cast<object>().First(i => i.ToString() == "Task");
+						DetailViewTests.Editor(dialog, "Filter").Text = "[Name] = 'Review the budget'";
+						stage = 3;
+					}
+					else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))
+						stage = 4;
+					else if (stage == 4 && DetailViewTests.DialogEnded && ProgramDomain.Column(grid, "EntityMetaName")[0] == "Task")
+					{
+						ProgramDomain.Record("saved", ProgramDomain.Column(grid, "EntityMetaName")[0] + " " + ProgramDomain.Column(grid, "Filter")[0]);
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("Folder, Task", program.Recorded<string>("entities"));
+				Assert.Equal("Task [Name] = 'Review the budget'", program.Recorded<string>("saved"));
+			}
+		}
 	}
 }
