@@ -129,7 +129,8 @@ namespace Allalio.Bf.Client.Mvc.Host
         public DevExpress.Data.Filtering.CriteriaOperator CalcViewUserFilter()
         {
             var layout = this.CurrentLayout();
-            return layout == null ? ViewUserFilter : ViewUserFilter & DevExpress.Data.Filtering.CriteriaOperator.And(layout.GetViewFilter().Items().Where(i => i.Active).Select(i => i.Filter));
+            var filter = layout == null ? null : layout.ChildNodes.OfType<Allalio.Bf.Configuration.Views.ICfgTableViewFilter>().FirstOrDefault();
+            return filter == null ? ViewUserFilter : ViewUserFilter & DevExpress.Data.Filtering.CriteriaOperator.And(filter.Items().Where(i => i.Active).Select(i => i.Filter));
         }
 
         /// <summary>Focuses the given data object.</summary>
