@@ -174,6 +174,9 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             var first = !activated;
             activated = true;
+            // the main view of a window shows its navigators beside it
+            var additional = first && IsMain && Template != null ? Template.Services.Service<MvcAdditionalViewService>() : null;
+            if (additional != null) additional.ShowNavigators();
             Publish(MvcEventKeys.ViewActivate, new MvcFirstEventEventArgs(first));
             if (first) RefreshData(true);
         }

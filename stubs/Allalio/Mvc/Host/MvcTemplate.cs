@@ -35,7 +35,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             view.Control.BringToFront();
             services.Add(this);
             if (view is MvcAdminViewBase) services.Add(view);
-            if ((context & (MvcGeneralTemplateComponents.Form | MvcGeneralTemplateComponents.IntegratedAdminGrid)) != 0) services.Add(new MvcAdditionalViewService(this));
+            if ((context & (MvcGeneralTemplateComponents.Form | MvcGeneralTemplateComponents.IntegratedAdminGrid)) != 0
+                || (view.ViewInfo != null && view.ViewInfo.NavigatorViews().Any())) services.Add(new MvcAdditionalViewService(this));
             SetupPopupMenu();
         }
 

@@ -142,8 +142,6 @@ namespace Allalio.Bf.Client.Mvc.Templates
             {
                 var ribbon = template.FormService as MvcRibbonForm;
                 if (ribbon != null && ribbon.TemplateControl == null) ribbon.TemplateControl = template.TemplateControl;
-                var additional = template.Services.Service<MvcAdditionalViewService>();
-                if (additional != null) additional.ShowNavigators();
             }
             return view;
         }
