@@ -304,7 +304,7 @@ namespace Allalio.Bf
 		/// <summary>The value the entity type lookups use for hyperlinks (links to web addresses, not to entities).</summary>
 		public static AllalioLookupValue EntityHyperLinkValue(this IAllalioConfiguration configuration)
 		{
-			return new AllalioLookupValue("HyperLink", configuration.GetStringValue("STR_HyperLink"));
+			return new AllalioLookupValue("EntityHyperLink", configuration.GetStringValue("STR_HyperLink"));
 		}
 
 		/// <summary>The enumeration with this (type) name, else null.</summary>

@@ -9,7 +9,7 @@
 // several rows at once of it (ServerMode="true" adds a list reading its rows page by page, Tree="true" a tree view whose
 // rows hang below the row their Parent field names), which show the entity's fields (a reference field is edited by a
 // lookup of the entity it names) and the sub views the entity's <View> elements declare (a grid's <Column Name
-// GroupIndex SortOrder/> elements are the columns its layout shows) and its <Workflow> its workflow. An entity given a Row type (users)
+// GroupIndex SortOrder Editor/> elements are the columns its layout shows) and its <Workflow> its workflow. An entity given a Row type (users)
 // has that row type, and views only when it names a DetailRow type for its detail view.
 using System;
 using System.Collections.Generic;
@@ -150,7 +150,7 @@ namespace Allalio.Bf.Client.Connection
 					created = builder.CreateView<ICfgDetailView>(rowType, kind, BfViewNameBuilderRules.DetailName(rowType));
 				else
 					created = builder.CreateView<ICfgGridView>(rowType, kind, BfViewNameBuilderRules.GridName(rowType));
-				// <Column Name GroupIndex SortOrder/>: the grid's layout shows these columns in this order, grouped or sorted
+				// <Column Name GroupIndex SortOrder Editor/>: the grid's layout shows these columns in this order, grouped or sorted
 				foreach (var column in view.Elements("Column"))
 				{
 					var layoutColumn = ((ICfgGridView)created).CurrentTableLayout().Column((string)column.Attribute("Name"));
@@ -158,6 +158,8 @@ namespace Allalio.Bf.Client.Connection
 					layoutColumn.GroupIndex = (int?)column.Attribute("GroupIndex") ?? -1;
 					layoutColumn.SortOrder = (DevExpress.Data.ColumnSortOrder)Enum.Parse(typeof(DevExpress.Data.ColumnSortOrder), (string)column.Attribute("SortOrder") ?? "None");
 					layoutColumn.SortIndex = layoutColumn.SortOrder == DevExpress.Data.ColumnSortOrder.None ? -1 : 0;
+					// Editor: the editor of the column's item (ExpressionEditor: a link the user clicks)
+					if (column.Attribute("Editor") != null) ((ICfgGridView)created).Items().GetChild<ICfgTableViewItem>(false, (string)column.Attribute("Name")).EditorName = (string)column.Attribute("Editor");
 				}
 				LoadViews(created.ViewBuilder(), view);
 			}
@@ -170,7 +172,8 @@ namespace Allalio.Bf.Client.Connection
 			{ "Name", typeof(Allalio.Bf.Configuration.DataModel.IDBfBaseName) },
 			{ "Archive", typeof(IDBfEntityArchSupport) },
 			{ "Check", typeof(IDBfSubEntityItemCheckListView) },
-			{ "State", typeof(Allalio.Bf.Configuration.EntityWorkflow.IDBfEntityWorkflow) }, { "Reason", typeof(Allalio.Bf.Configuration.EntityWorkflow.IDBfEntityWorkflow) }
+			{ "State", typeof(Allalio.Bf.Configuration.EntityWorkflow.IDBfEntityWorkflow) }, { "Reason", typeof(Allalio.Bf.Configuration.EntityWorkflow.IDBfEntityWorkflow) },
+			{ "LinkItems", typeof(IDBfEntityLinks) }
 		};
 
 		/// <summary>The type a field has on the client: references are lookup values (id and title), enums enum values.</summary>

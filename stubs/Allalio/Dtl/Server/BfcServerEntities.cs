@@ -172,6 +172,7 @@ namespace Allalio.Bf.Client.Connection
 				SetValue(record, "LinkedEntity", link.LinkedEntityId);
 				SetValue(record, "LinkValue", link.LinkValue);
 				SetValue(record, "Notes", link.Notes);
+				TouchLinked(content, link.EntityId, link.LinkedEntityId);
 				return null;
 			}
 			var reference = command as BfdCommandSubEntityItemSetReference;
@@ -769,7 +770,7 @@ namespace Allalio.Bf.Client.Connection
 			var entity = EntityConfig(content, tableName);
 			if (entity != null) names = names.Union(entity.Elements("Field").Select(f => (string)f.Attribute("Name")), StringComparer.OrdinalIgnoreCase).ToList();
 			var full = new AllalioDataTable(names.Select(n => new AllalioColumnDescriptor(n, typeof(object), false)).ToArray());
-			foreach (var record in records) full.AddRow(names.Select(n => Value(record, n)).ToArray());
+			foreach (var record in records) full.AddRow(names.Select(n => n == "LinkItems" ? LinkItems(content, record) : Value(record, n)).ToArray());
 			var evaluator = new DevExpress.Data.Filtering.ExpressionEvaluator(((ITypedList)full).GetItemProperties(null), filter, false);
 			var rows = full.Cast<AllalioDataRow>().Where(evaluator.Fit).ToList();
 

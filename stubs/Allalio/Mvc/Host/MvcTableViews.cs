@@ -178,6 +178,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             grid.SelectionChanged += (o, e) => Publish(MvcEventKeys.ViewSelectionChanged, EventArgs.Empty);
             grid.ColumnAdded += (o, e) => e.Column.HeaderCell.ContextMenuStrip = QuickFilterMenu(e.Column);
             grid.MouseClick += (o, e) => { Publish(MvcEventKeys.MouseClick, e); ClickHyperLink(e); };
+            // a links cell shows the titles of its links
+            grid.CellFormatting += (o, e) => { var links = e.Value as Allalio.Bf.Server.EntityManager.Configuration.BfdEntityLinkItem[]; if (links != null) { e.Value = string.Join(", ", links.Select(i => i.Title)); e.FormattingApplied = true; } };
             grid.MouseMove += (o, e) => Publish(MvcEventKeys.MouseMove, e);
             grid.MouseDoubleClick += (o, e) => { if (IsItem(e.X, e.Y)) Publish(MvcEventKeys.MouseDoubleClick, e); };
             grid.KeyDown += (o, e) => Publish(MvcEventKeys.ProcessKey, e);
@@ -295,6 +297,17 @@ namespace Allalio.Bf.Client.Mvc.Host
         }
 
         public override bool IsItem(int x, int y) { return RowHandleAt(x, y) >= 0; }
+
+        /// <summary>The item of a list cell (a links cell) at the point: the cell's width is shared by its items in their order.</summary>
+        public override Allalio.Bf.Client.Mvc.Views.MvcListItemViewInfo FindListItemViewInfo(int x, int y)
+        {
+            var c = Control;
+            var hit = grid.HitTest(x, y);
+            var items = hit.Type == DataGridViewHitTestType.Cell ? grid[hit.ColumnIndex, hit.RowIndex].Value as Array : null;
+            if (items == null || items.Length == 0 || items is byte[]) return null;
+            var cell = grid.GetCellDisplayRectangle(hit.ColumnIndex, hit.RowIndex, false);
+            return new Allalio.Bf.Client.Mvc.Views.MvcListItemViewInfo(items.GetValue(Math.Min(items.Length - 1, Math.Max(0, (x - cell.X) * items.Length / Math.Max(1, cell.Width)))));
+        }
 
         public override string FindHitItemName(int x, int y)
         {
@@ -822,6 +835,8 @@ namespace Allalio.Bf.Client.Mvc.Host
 
         private void RowPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            // bindings to the row's own properties (through its list) follow it too
+            if (!reapplying && layout != null && layout.IsHandleCreated) { reapplying = true; layout.BeginInvoke((MethodInvoker)ApplyControlBindings); }
             var editor = FindEditor(e.PropertyName);
             if (editor == null || !editor.IsHandleCreated) return;
             var property = TypeDescriptor.GetProperties(sender).Find(e.PropertyName, false);
@@ -934,6 +949,30 @@ namespace Allalio.Bf.Client.Mvc.Host
 
         /// <summary>The edited value is the key (Id) of the chosen lookup value.</summary>
         public bool KeyValues { get; set; }
+
+        private object lookupView;
+
+        /// <summary>The lookup view (of an entity) whose records the combo lists by their titles, read from the server.</summary>
+        public object LookupViewName
+        {
+            get { return lookupView; }
+            set
+            {
+                if (lookupView == value) return;
+                lookupView = value;
+                var view = value as ICfgView;
+                var list = new BindingList<Allalio.Components.Data.AllalioLookupValue>();
+                var table = view == null ? null : view.TableMetaName();
+                if (!string.IsNullOrEmpty(table))
+                {
+                    var connection = Allalio.Components.AllalioAppKernel.Kernel.Get<Allalio.Bf.Client.Connection.IBfcConnection>();
+                    var fields = new[] { new Allalio.Bf.Dtl.Data.BfdQueryField("Id", typeof(Guid)), new Allalio.Bf.Dtl.Data.BfdQueryField("EntityItemTitle", typeof(string)) };
+                    connection.WrapSendCommand(view.Configuration.DatabaseId(), ctx => connection.AddCommand(new Allalio.Bf.Dtl.Commands.BfdCommandSelectQuery(table, fields, null),
+                        r => { foreach (Allalio.Components.Data.AllalioDataRow row in ((Allalio.Bf.Dtl.Data.BfdSelectQueryResult)r).Table) list.Add(new Allalio.Components.Data.AllalioLookupValue(row[0], Convert.ToString(row[1]))); }));
+                }
+                DataSource = list;
+            }
+        }
 
         public object DataSource
         {

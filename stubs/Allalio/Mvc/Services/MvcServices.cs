@@ -449,7 +449,14 @@ namespace Allalio.Bf.Client.Mvc.Services
             Run(action, v == null ? MvcViewRegistry.Views : new[] { v });
         }
 
-        public void Update(IEnumerable<IMvcBaseView> views, Action action) { Run(action, views); }
+        /// <summary>Runs the action (its commands go to the server in one packet of the views' database), then refreshes the views.</summary>
+        public void Update(IEnumerable<IMvcBaseView> views, Action action)
+        {
+            var list = (views ?? new IMvcBaseView[0]).ToList();
+            var database = list.Where(v => v != null && v.ViewInfo != null && v.ViewInfo.Configuration != null).Select(v => v.ViewInfo.Configuration.DatabaseId()).FirstOrDefault();
+            var connection = action == null || database == Guid.Empty ? null : Allalio.Components.AllalioAppKernel.Kernel.Get<Allalio.Bf.Client.Connection.IBfcConnection>();
+            Run(connection == null || connection.IsPacketExist ? action : () => connection.WrapSendCommand(database, ctx => action()), list);
+        }
 
         public void Update(IEnumerable<IMvcBaseView> updatingViews, bool asyncUpdate)
         {

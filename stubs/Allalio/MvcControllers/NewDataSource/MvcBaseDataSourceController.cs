@@ -133,10 +133,13 @@ namespace Allalio.Bf.Client.Mvc.Controllers.NewDataSource
             return new MvcDataObjectList(this);
         }
 
-        /// <summary>A new data object of the view's class (not added to the list).</summary>
+        /// <summary>A new data object of the view's class (not added to the list); one that holds a configuration gets the view's.</summary>
         public object CreateNewDataObject()
         {
-            return Activator.CreateInstance(DataObjectType);
+            var result = Activator.CreateInstance(DataObjectType);
+            var holder = result as IAllalioConfigurationHolder;
+            if (holder != null && View != null && View.ViewInfo != null) holder.Configuration = View.ViewInfo.Configuration;
+            return result;
         }
 
         public T CreateNewDataObject<T>()
