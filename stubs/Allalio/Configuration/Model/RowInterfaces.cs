@@ -119,7 +119,7 @@ namespace Allalio.Bf.Server.EntityManager.Configuration
 	}
 
 	/// <summary>A subscription to changes of entities of a kind that match a filter.</summary>
-	public interface IDBfSubscriptionEntityChangedDetailView
+	public interface IDBfSubscriptionEntityChangedDetailView : Allalio.Bf.Configuration.Notifications.IDBfBaseSubscriptionDetailView
 	{
 		/// <summary>The entity kind (key: the entity meta name).</summary>
 		AllalioLookupValue EntityInfo { get; set; }
@@ -435,14 +435,15 @@ namespace Allalio.Bf.Configuration.Notifications
 		string Kind { get; set; }
 	}
 
-	public interface IDBfBaseSubscriptionDetailView
+	/// <summary>The form of a subscription (its row is the kind's subscription data object).</summary>
+	public interface IDBfBaseSubscriptionDetailView : IDBfBaseSubscription, Allalio.Bf.Configuration.IDBfSubscription, Allalio.Bf.Server.EntityManager.Configuration.IBfBaseEntityItem
 	{
 		AllalioEnumValue TextFormat { get; set; }
 		string Subject { get; set; }
 		string Body { get; set; }
 	}
 	/// <summary>A subscription to a time event of entities (a date of the entity is reached).</summary>
-	public interface IDBfSubscriptionEntityTimeEventDetailView
+	public interface IDBfSubscriptionEntityTimeEventDetailView : IDBfBaseSubscriptionDetailView
 	{
 		/// <summary>The entity kind (key: the entity meta name).</summary>
 		AllalioLookupValue EntityInfo { get; set; }
@@ -451,10 +452,8 @@ namespace Allalio.Bf.Configuration.Notifications
 		AllalioCriteriaValue ResetFilter { get; set; }
 	}
 
-	public interface IDBfSubscriptionGridView
+	public interface IDBfSubscriptionGridView : IDBfBaseSubscription, Allalio.Bf.Server.EntityManager.Configuration.IBfBaseEntityItem, Allalio.Bf.Server.EntityManager.Configuration.IDBfTitleSupport
 	{
-		/// <summary>Name of the subscription event kind.</summary>
-		string Kind { get; set; }
 	}
 
 	/// <summary>Implemented by entity items that raise time events.</summary>

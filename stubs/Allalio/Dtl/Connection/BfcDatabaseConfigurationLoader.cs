@@ -99,6 +99,15 @@ namespace Allalio.Bf.Client.Connection
 				LoadRelatedSubView(configuration, content, related);
 			foreach (var calendar in content.Elements("CalendarViews").Elements("CalendarView"))
 				LoadCalendarView(configuration, builder, content, calendar);
+			// <SubscriptionEventKinds><Kind Name DisplayName DetailRow /></...>: the kinds of subscriptions users create, each
+			// edited in the detail view of its row type
+			foreach (var kind in content.Elements("SubscriptionEventKinds").Elements("Kind"))
+			{
+				var item = configuration.Root.GetChild<Allalio.Configuration.Locale.ICfgSubscriptionEventKinds>(false).GetChild<Allalio.Configuration.Locale.ICfgSubscriptionEventKind>(false, (string)kind.Attribute("Name"));
+				item.DisplayName = (string)kind.Attribute("DisplayName");
+				item.AllowCreate = true;
+				item.DetailViewName = BfViewNameBuilderRules.DetailName(FindType((string)kind.Attribute("DetailRow")));
+			}
 		}
 
 		/// <summary>A calendar of an entity's records on their date field: &lt;CalendarView Entity Start Subject /&gt;.</summary>

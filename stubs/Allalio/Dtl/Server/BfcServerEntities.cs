@@ -347,7 +347,9 @@ namespace Allalio.Bf.Client.Connection
 			if (name == "Parent") { record.SetAttributeValue("Parent", value is AllalioLookupValue ? ((AllalioLookupValue)value).Id : value); return; }
 			record.Elements("Value").Where(v => string.Equals((string)v.Attribute("Name"), name, StringComparison.OrdinalIgnoreCase)).Remove();
 			if (value is AllalioLookupValue) value = ((AllalioLookupValue)value).Id;
-			if (value == null) return;
+			// a filter is kept as its text; a subscription's data is kept in its own fields (EntityInfo, Filter)
+			if (value is Allalio.Components.Data.AllalioCriteriaValue) value = ((Allalio.Components.Data.AllalioCriteriaValue)value).IsEmpty ? null : value.ToString();
+			if (value == null || value is Allalio.Bf.Dtl.Data.IBfdSubscriptionData) return;
 			string text;
 			if (value is DateTime) text = ((DateTime)value).ToString("o", CultureInfo.InvariantCulture);
 			else if (value is DateTimeOffset) text = ((DateTimeOffset)value).ToString("o", CultureInfo.InvariantCulture);
@@ -541,6 +543,7 @@ namespace Allalio.Bf.Client.Connection
 			}
 			if (create.InitialValues != null)
 				foreach (DictionaryEntry pair in create.InitialValues) SetValue(record, FieldName(pair.Key), pair.Value);
+			OwnSubscription(record, user);
 			if (Value(record, "Code") == null) SetValue(record, "Code", NextCode(content, entity, name));
 			entityLocks[entityId] = session;
 			editCopies[entityId] = new XElement[0];

@@ -174,9 +174,12 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             var first = !activated;
             activated = true;
+            if (first) BeforeFirstActivate();
             Publish(MvcEventKeys.ViewActivate, new MvcFirstEventEventArgs(first));
             if (first) RefreshData(true);
         }
+
+        protected virtual void BeforeFirstActivate() { }
 
         public void Deactivate() { Publish(MvcEventKeys.ViewDeactivate, EventArgs.Empty); }
 

@@ -668,6 +668,18 @@ namespace Allalio.Bf.Client.Mvc.Host
             }
             base.SetDataSource(value);
         }
+        /// <summary>Until the data comes, the editors edit a blank data object of the view's class, so that they are there
+        /// when the controllers first see the view active.</summary>
+        protected override void BeforeFirstActivate()
+        {
+            var source = Controllers.OfType<Allalio.Bf.Client.Mvc.Controllers.NewDataSource.MvcBaseDataSourceController>().FirstOrDefault();
+            if (Row != null || source == null) return;
+            blank = source.CreateNewDataObject();
+            BuildEditors();
+        }
+
+        private object blank;
+
         /// <summary>The edited data object.</summary>
         public object Row { get { var raw = RawDataSource; var list = raw as IList; return list != null ? (list.Count > 0 ? list[0] : null) : raw; } }
         public IEnumerable<IMvcBaseView> SubViews { get { return subViews; } }
@@ -766,7 +778,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             panel.Controls.Clear();
             layout = new DevExpress.XtraLayout.LayoutControl { Dock = DockStyle.Fill };
             editors.Clear();
-            var row = Row;
+            var row = Row ?? blank;
             if (row != null)
             {
                 layout.BeginUpdate();
@@ -896,6 +908,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             if (type == typeof(Allalio.Components.Data.AllalioLookupValue)) editor = new MvcLookupComboEdit();
             // a text field edited by a lookup combo keeps the key of the chosen item
             else if (type == typeof(string) && editorName == "ImageComboLookupEditor") editor = new MvcLookupComboEdit { KeyValues = true };
+            else if (editorName == "RtfEdit") editor = new Allalio.Components.Controls.RtfEditor.RtfEdit();
+            else if (type == typeof(Allalio.Components.Data.AllalioCriteriaValue)) return CriteriaEditor(p, row);
             else if (type == typeof(bool)) editor = new CheckEdit();
             else if (type == typeof(int) || type == typeof(long) || type == typeof(decimal) || type == typeof(short) || type == typeof(double)) editor = new SpinEdit();
             else if (type.IsEnum)
@@ -923,6 +937,17 @@ namespace Allalio.Bf.Client.Mvc.Host
                     p.IsReadOnly ? DataSourceUpdateMode.Never : DataSourceUpdateMode.OnPropertyChanged).DataSourceNullValue = null;
             }
             catch (ArgumentException) { }
+            return editor;
+        }
+
+        /// <summary>A filter (criteria) edited as its text.</summary>
+        private static BaseEdit CriteriaEditor(PropertyDescriptor p, object row)
+        {
+            var editor = new TextEdit();
+            var binding = editor.DataBindings.Add("EditValue", row, p.Name, true, DataSourceUpdateMode.OnPropertyChanged);
+            binding.Format += (o, e) => e.Value = System.Convert.ToString(e.Value);
+            binding.Parse += (o, e) => e.Value = string.IsNullOrWhiteSpace(e.Value as string) ? Allalio.Components.Data.AllalioCriteriaValue.Empty
+                : new Allalio.Components.Data.AllalioCriteriaValue(DevExpress.Data.Filtering.CriteriaOperator.Parse((string)e.Value), null);
             return editor;
         }
     }

@@ -123,7 +123,7 @@ namespace Allalio.Bf.Client.Mvc.Views.TreeView
                 v.InputParameters().ProcessParameter<Allalio.Bf.Client.Mvc.Controllers.Parameters.IMvcViewInputFocusedSelectedParameter>(i => i.SelectedObjects = selected);
             };
             // the controllers of the list give the new record its first values
-            var values = new MvcAddActionInitialValuesCustomizationEventArgs(kind, detail, kind == MvcEditActionKind.AddNew, new System.Collections.Generic.Dictionary<object, object>());
+            var values = new MvcAddActionInitialValuesCustomizationEventArgs(itemKind ?? kind, detail, kind == MvcEditActionKind.AddNew, new System.Collections.Generic.Dictionary<object, object>());
             Publish(MvcEventKeys.EditActionsController_AddActionInitialValuesCustomization, values);
             if (ViewCreatingStrategy.ShowModalView(View, detail, kind, false, null, focused, null, values.InitialFieldValues, initialize))
                 ViewUpdatingStrategy.Update(View);
