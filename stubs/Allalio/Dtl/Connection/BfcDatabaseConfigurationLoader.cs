@@ -109,6 +109,15 @@ namespace Allalio.Bf.Client.Connection
 				LoadNavigator(configuration, builder, databaseId, content, navigator);
 			foreach (var navigator in content.Elements("Navigators").Elements("DateNavigator"))
 				LoadDateNavigator(configuration, builder, content, navigator);
+			// <SubscriptionEventKinds><Kind Name DisplayName DetailRow /></...>: the kinds of subscriptions users create, each
+			// edited in the detail view of its row type
+			foreach (var kind in content.Elements("SubscriptionEventKinds").Elements("Kind"))
+			{
+				var item = configuration.Root.GetChild<Allalio.Configuration.Locale.ICfgSubscriptionEventKinds>(false).GetChild<Allalio.Configuration.Locale.ICfgSubscriptionEventKind>(false, (string)kind.Attribute("Name"));
+				item.DisplayName = (string)kind.Attribute("DisplayName");
+				item.AllowCreate = true;
+				item.DetailViewName = BfViewNameBuilderRules.DetailName(FindType((string)kind.Attribute("DetailRow")));
+			}
 		}
 
 		/// <summary>A month calendar beside an entity's list (Owner) on the days of its date field (Start; Finish when its records

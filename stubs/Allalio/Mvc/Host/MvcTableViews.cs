@@ -704,6 +704,18 @@ namespace Allalio.Bf.Client.Mvc.Host
             }
             base.SetDataSource(value);
         }
+        /// <summary>Until the data comes, the editors edit a blank data object of the view's class, so that they are there
+        /// when the controllers first see the view active.</summary>
+        protected override void BeforeFirstActivate()
+        {
+            var source = Controllers.OfType<Allalio.Bf.Client.Mvc.Controllers.NewDataSource.MvcBaseDataSourceController>().FirstOrDefault();
+            if (Row != null || source == null) return;
+            blank = source.CreateNewDataObject();
+            BuildEditors();
+        }
+
+        private object blank;
+
         /// <summary>The edited data object.</summary>
         public object Row { get { var raw = RawDataSource; var list = raw as IList; return list != null ? (list.Count > 0 ? list[0] : null) : raw; } }
         public IEnumerable<IMvcBaseView> SubViews { get { return subViews; } }
@@ -802,7 +814,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             panel.Controls.Clear();
             layout = new DevExpress.XtraLayout.LayoutControl { Dock = DockStyle.Fill };
             editors.Clear();
-            var row = Row;
+            var row = Row ?? blank;
             if (row != null)
             {
                 layout.BeginUpdate();
