@@ -20,8 +20,8 @@ namespace AllalioBf.Tests.Client
 		/// <summary>Clicks the cell once the step has returned.</summary>
 		internal static void ClickCell(DataGridView grid, int row, string header)
 		{
-			var cell = grid.GetCellDisplayRectangle(ColumnIndex(grid, header), row, false);
 			grid.CurrentCell = grid[ColumnIndex(grid, header), row];
+			var cell = grid.GetCellDisplayRectangle(ColumnIndex(grid, header), row, false);
 			grid.BeginInvoke((Action)(() => typeof(Control).GetMethod("OnMouseClick", Protected).Invoke(grid,
 				new object[] { new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0) })));
 		}
