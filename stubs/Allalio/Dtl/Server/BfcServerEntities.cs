@@ -353,8 +353,9 @@ namespace Allalio.Bf.Client.Connection
 			record.Elements("Value").Where(v => string.Equals((string)v.Attribute("Name"), name, StringComparison.OrdinalIgnoreCase)).Remove();
 			if (value is AllalioLookupValue) value = ((AllalioLookupValue)value).Id;
 			if (value is AllalioImageValue && ((AllalioImageValue)value).IsEmpty) value = null;
-			// a filter is kept as its text; a subscription's data is kept in its own fields (EntityInfo, Filter)
-			if (value is Allalio.Components.Data.AllalioCriteriaValue) value = ((Allalio.Components.Data.AllalioCriteriaValue)value).IsEmpty ? null : value.ToString();
+			// a filter is kept as a filter in a filter field, else as its text; a subscription's data is kept in its own fields (EntityInfo, Filter)
+			if (value is AllalioCriteriaValue) value = ((AllalioCriteriaValue)value).IsEmpty ? null
+				: FieldType(record.Parent.Parent, record, name) == typeof(AllalioCriteriaValue) ? value : value.ToString();
 			if (value == null || value is Allalio.Bf.Dtl.Data.IBfdSubscriptionData) return;
 			string text;
 			if (value is DateTime) text = ((DateTime)value).ToString("o", CultureInfo.InvariantCulture);
