@@ -1372,6 +1372,9 @@ namespace DevExpress.XtraEditors.Repository
             var b = item as RepositoryItemButtonEdit;
             if (b == null) return;
             textEditStyle = b.textEditStyle;
+            // an editor made from these settings tells their handlers of its button clicks
+            ButtonClick = b.ButtonClick;
+            ButtonPressed = b.ButtonPressed;
             buttons.Clear();
             foreach (var eb in b.buttons)
                 buttons.Add(new EditorButton(eb.Kind, eb.Caption, eb.Width, eb.Enabled, eb.Visible, eb.IsLeft, eb.Image) { Tag = eb.Tag, ToolTip = eb.ToolTip, IsDefaultButton = eb.IsDefaultButton });

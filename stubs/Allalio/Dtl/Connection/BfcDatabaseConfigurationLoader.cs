@@ -2,7 +2,7 @@
 // stand-in when a configuration's CurrentDatabaseId is set: the database's description, its MaxFileSize option, the views its
 // configuration declares (<Views><View Row="row interface full name" Kind="GridView|DetailView|..." /></Views>), the
 // enumerations it declares (<Enums><Enum Type="enum type full name" /></Enums>, one item per value), and its
-// entities (<Entities><Entity Name Caption Start ServerMode Tree Row DetailRow Table Interface><Field Name Type Reference Default Required Hidden/></Entity></Entities>): each gets its
+// entities (<Entities><Entity Name Caption Start ServerMode Tree Row DetailRow Table Interface><Field Name Type Reference Editor Default Required Hidden/></Entity></Entities>): each gets its
 // entity, item and table infos, a row interface made at run time (IBfBaseEntityItem, IDBfTitleSupport, the interfaces of
 // the fields Code, Active, SystemLock, Follow, Name, Path (a navigator's areas), Data (a stored file), one property per other field (the detail view's row: the Interface named too); a reference is a lookup value) and a grid
 // view (shown on the main form; Start="true" makes it the default start view), a detail view and a detail view editing
@@ -368,6 +368,8 @@ namespace Allalio.Bf.Client.Connection
 				{
 					filter.Name = (string)field.Attribute("Name");
 					filter.DataSourceName = (string)field.Attribute("Reference");
+					// Editor: the editor of the filter item's value in filter editors (UserLookUpEdit)
+					if (field.Attribute("Editor") != null) filter.EditorName = (string)field.Attribute("Editor");
 				}
 			foreach (var view in views)
 				ShowFields(view, entity, view.IsGridViewServerMode() ? caption + " (ServerMode)" : view.IsTreeView() ? caption + " (Tree)" : caption, item, table);

@@ -86,11 +86,13 @@ namespace Allalio.Bf.Client.Mvc.Configuration
         RepositoryItem CreateRepositoryItem(ICfgRepositoryItem itemInfo, IAllalioConfiguration configuration);
     }
 
-    /// <summary>The default editor provider: a text editor for every item.</summary>
+    /// <summary>The default editor provider: a button editor for a lookup editor kind (UserLookUpEdit ...), a text editor for every other item.</summary>
     public class MvcDefaultEditorProvider : IMvcEditorProvider
     {
         public RepositoryItem CreateRepositoryItem(ICfgRepositoryItem itemInfo, IAllalioConfiguration configuration)
         {
+            var name = itemInfo == null ? null : itemInfo.EditorName;
+            if (name != null && (name.EndsWith("LookUpEdit") || name.EndsWith("ComboBox"))) return new RepositoryItemButtonEdit();
             return new RepositoryItemTextEdit();
         }
     }

@@ -12,8 +12,8 @@ namespace Allalio.Bf.Client.Mvc
     public static class MvcEditorExtensions
     {
         /// <summary>
-        /// Adds a button tagged tag to the editor settings (init sets it up); pressing it runs click with the editor and the
-        /// item. An existing button with the tag is returned as it is.
+        /// Adds a button tagged tag to the editor settings (init sets it up); pressing it (also in an editor made from these
+        /// settings: a copy of the button, found by its tag) runs click with the editor and the item. An existing button with the tag is returned as it is.
         /// </summary>
         public static EditorButton DefineEditorButton(this RepositoryItemButtonEdit repositoryItem, ICfgRepositoryItem itemInfo, string tag,
             ButtonPredefines kind, Action<EditorButton> init, Action<BaseEdit, ICfgRepositoryItem> click)
@@ -25,7 +25,7 @@ namespace Allalio.Bf.Client.Mvc
             if (init != null) init(button);
             repositoryItem.Buttons.Add(button);
             if (click != null)
-                repositoryItem.ButtonClick += (sender, e) => { if (e.Button == button) click(sender as BaseEdit, itemInfo); };
+                repositoryItem.ButtonClick += (sender, e) => { if (Equals(e.Button.Tag, tag)) click(sender as BaseEdit, itemInfo); };
             return button;
         }
 

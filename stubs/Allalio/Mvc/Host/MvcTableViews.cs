@@ -947,8 +947,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             // a text field edited by a lookup combo keeps the key of the chosen item
             else if (type == typeof(string) && editorName == "ImageComboLookupEditor") editor = new MvcLookupComboEdit { KeyValues = true };
             else if (type == typeof(string) && editorName == "RtfEdit") editor = new Allalio.Components.Controls.RtfEditor.RtfEdit();
-            // a filter is edited as its criteria text
-            else if (type == typeof(Allalio.Components.Data.AllalioCriteriaValue)) editor = new TextEdit();
+            // a filter is edited as its criteria text (and by the value editors of its columns)
+            else if (type == typeof(Allalio.Components.Data.AllalioCriteriaValue)) editor = new MvcFilterEdit();
             else if (type == typeof(bool)) editor = new CheckEdit();
             else if (type == typeof(int) || type == typeof(long) || type == typeof(decimal) || type == typeof(short) || type == typeof(double)) editor = new SpinEdit();
             else if (type.IsEnum)
@@ -984,6 +984,69 @@ namespace Allalio.Bf.Client.Mvc.Host
             }
             catch (ArgumentException) { }
             return editor;
+        }
+    }
+
+    /// <summary>The editor of a filter: its criteria text, and below it a choice of the columns the filter offers (FilterColumnInfos,
+    /// a filter columns data source) with the chosen column's own value editor; a value given there makes the filter [column] = value.</summary>
+    public class MvcFilterEdit : TextEdit
+    {
+        private readonly Panel row = new Panel { Dock = DockStyle.Bottom, Height = 22 };
+        private readonly ComboBoxEdit columns = new ComboBoxEdit { Name = "FilterColumn", Dock = DockStyle.Left, Width = 120 };
+        private BaseEdit valueEditor;
+        private object columnInfos;
+
+        public MvcFilterEdit()
+        {
+            row.Controls.Add(columns);
+            Controls.Add(row);
+            columns.EditValueChanged += (o, e) => ShowValueEditor();
+        }
+
+        protected override Size DefaultSize { get { return new Size(100, 44); } }
+
+        /// <summary>The data source of the columns the filter offers (a filter columns data source controller).</summary>
+        public object FilterColumnInfos
+        {
+            get { return columnInfos; }
+            set
+            {
+                if (columnInfos == value) return;
+                if (Columns != null) Columns.ListChanged -= ColumnsChanged;
+                columnInfos = value;
+                if (Columns != null) Columns.ListChanged += ColumnsChanged;
+                ColumnsChanged(null, null);
+            }
+        }
+
+        private BindingList<Allalio.Components.Controls.FilterControl.AllalioFilterColumnInfo> Columns
+        {
+            get { var source = columnInfos as Allalio.Bf.Client.Mvc.Configuration.MvcBaseFilterColumnInfosDataSourceController; return source == null ? null : source.DataSource; }
+        }
+
+        private void ColumnsChanged(object sender, ListChangedEventArgs e)
+        {
+            columns.EditValue = null;
+            columns.Properties.Items.Clear();
+            if (Columns != null) foreach (var column in Columns) columns.Properties.Items.Add(column);
+        }
+
+        /// <summary>The value editor of the chosen column, made from the column's editor settings.</summary>
+        private void ShowValueEditor()
+        {
+            if (valueEditor != null) { row.Controls.Remove(valueEditor); valueEditor.Dispose(); valueEditor = null; }
+            var column = columns.EditValue as Allalio.Components.Controls.FilterControl.AllalioFilterColumnInfo;
+            if (column == null) return;
+            valueEditor = column.Editor == null ? new TextEdit() : column.Editor.CreateEditor();
+            valueEditor.Name = "FilterValue";
+            valueEditor.Dock = DockStyle.Fill;
+            valueEditor.EditValueChanged += (o, e) =>
+            {
+                var value = valueEditor.EditValue is Allalio.Components.Data.AllalioLookupValue ? ((Allalio.Components.Data.AllalioLookupValue)valueEditor.EditValue).Id : valueEditor.EditValue;
+                if (value != null) EditValue = new DevExpress.Data.Filtering.BinaryOperator(column.FieldName, value).ToString();
+            };
+            row.Controls.Add(valueEditor);
+            valueEditor.BringToFront();
         }
     }
 
