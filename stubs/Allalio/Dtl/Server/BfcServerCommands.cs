@@ -51,7 +51,7 @@ namespace Allalio.Bf.Client.Connection
 					case "BfdCommandLicenseKeyGetListAsString": return string.Join(";", LicenseKeys().Select(k => k.Key));
 					case "BfdCommandGetDatabaseBlocking": return (bool?)GetDatabase(((BfdCommandGetDatabaseBlocking)command).DatabaseId).Attribute("Blocked") ?? false;
 				}
-				if (IsEntityCommand(command)) return ExecuteEntityCommand(session, ResolveDatabase(session, databaseId), command);
+				if (IsEntityCommand(command)) return OnSharedFolder(() => ExecuteEntityCommand(session, ResolveDatabase(session, databaseId), command));
 				if (IsDatabaseUserCommand(session, databaseId, command)) return ExecuteDatabaseUserCommand(session, databaseId, command);
 				RequireAdministrator(session);
 				return ExecuteAdministration(session, databaseId, command);
