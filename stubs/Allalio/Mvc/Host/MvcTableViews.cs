@@ -813,6 +813,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             panel.SuspendLayout();
             panel.Controls.Clear();
             layout = new DevExpress.XtraLayout.LayoutControl { Dock = DockStyle.Fill };
+            // an editor (with no buttons) is kept for the new row: controllers hold the editors they looked up
+            var previous = editors.Values.Where(i => !(i is ButtonEdit)).ToDictionary(i => i.Name);
             editors.Clear();
             var row = Row ?? blank;
             if (row != null)
@@ -834,7 +836,9 @@ namespace Allalio.Bf.Client.Mvc.Host
                         layout.Root.AddItem(p.DisplayName, label);
                         continue;
                     }
-                    var editor = CreateEditor(p, row, buttons.Where(b => b.Item1 != null && b.Item1.Name == p.Name).ToList(), items.Where(i => i.Name == p.Name).Select(i => i.EditorName).FirstOrDefault());
+                    BaseEdit kept;
+                    previous.TryGetValue(p.Name, out kept);
+                    var editor = CreateEditor(p, row, buttons.Where(b => b.Item1 != null && b.Item1.Name == p.Name).ToList(), items.Where(i => i.Name == p.Name).Select(i => i.EditorName).FirstOrDefault(), kept);
                     if (editor == null) continue;
                     editor.Name = p.Name;
                     if (readOnly) editor.Properties.ReadOnly = true;
@@ -939,7 +943,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             return null;
         }
 
-        private static BaseEdit CreateEditor(PropertyDescriptor p, object row, List<Tuple<ICfgRepositoryItem, EditorButton, Action<BaseEdit, ICfgRepositoryItem>>> extraButtons, string editorName)
+        private static BaseEdit CreateEditor(PropertyDescriptor p, object row, List<Tuple<ICfgRepositoryItem, EditorButton, Action<BaseEdit, ICfgRepositoryItem>>> extraButtons, string editorName, BaseEdit kept)
         {
             var type = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
             BaseEdit editor;
@@ -967,6 +971,12 @@ namespace Allalio.Bf.Client.Mvc.Host
                 else editor = new TextEdit();
             }
             else return null;
+            if (kept != null && kept.GetType() == editor.GetType())
+            {
+                editor.Dispose();
+                editor = kept;
+                editor.DataBindings.Clear();
+            }
             foreach (var b in extraButtons) AddButton(editor as ButtonEdit, b);
             editor.Properties.ReadOnly = p.IsReadOnly;
             try

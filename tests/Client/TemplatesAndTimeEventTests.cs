@@ -1,0 +1,68 @@
+using System.Linq;
+using System.Windows.Forms;
+using Allalio.Components.Controls.RtfEditor;
+using Xunit;
+
+namespace AllalioBf.Tests.Client
+{
+	public class TemplatesAndTimeEventTests
+	{
+		private static int stage;
+
+		// CL18: the e-mail template EMT1 opens with its Subject (plain text, the template controller's doing) and Body
+		// rich editors; the user changes the subject and the body and saves; the list shows the new subject and the
+		// template opened again shows the new body.
+		[Fact]
+		public void AnEmailTemplateIsEditedAndKept()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments.Concat(new[] { "/url:pritenex://findentity/EMT1" }).ToArray(), () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					var body = dialog == null ? null : ProgramDomain.AllControls(dialog).OfType<RtfEdit>().FirstOrDefault(i => i.Name == "Body");
+					var subject = dialog == null ? null : ProgramDomain.AllControls(dialog).OfType<RtfEdit>().FirstOrDefault(i => i.Name == "Subject");
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && window.Text.StartsWith("E-mail template"))
+					{
+						ProgramDomain.OnRow(grid, 0);
+						stage = 2;
+					}
+					else if (stage == 2 && body != null && body.InnerRichEditControl.Text == "{Name} was changed by {User}.")
+					{
+						ProgramDomain.Record("opened", subject.InnerRichEditControl.Text + " / " + subject.Properties.DisableFormats + " " + body.Properties.DisableFormats);
+						subject.InnerRichEditControl.Text = "Task {Code} was changed";
+						body.InnerRichEditControl.Text = "{Name} was changed by {User} today.";
+						stage = 3;
+					}
+					else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))
+						stage = 4;
+					else if (stage == 4 && DetailViewTests.DialogEnded && ProgramDomain.Column(grid, "Subject")[0] == "Task {Code} was changed")
+					{
+						ProgramDomain.OnRow(grid, 0);
+						stage = 5;
+					}
+					else if (stage == 5 && body != null && body.InnerRichEditControl.Text != "")
+					{
+						ProgramDomain.Record("kept", body.InnerRichEditControl.Text.TrimEnd());
+						dialog.Close();
+						stage = 6;
+					}
+					else if (stage == 6 && DetailViewTests.DialogEnded)
+					{
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("Task {Code} changed / True False", program.Recorded<string>("opened"));
+				Assert.Equal("{Name} was changed by {User} today.", program.Recorded<string>("kept"));
+			}
+		}
+	}
+}
