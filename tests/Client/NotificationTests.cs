@@ -10,7 +10,7 @@ namespace AllalioBf.Tests.Client
 		private static int stage;
 
 		/// <summary>Inside the program: the texts of the status bar's items.</summary>
-		private static string StatusBar(Form window)
+		internal static string StatusBar(Form window)
 		{
 			return string.Join(", ", ProgramDomain.AllControls(window).OfType<StatusStrip>().SelectMany(i => i.Items.Cast<ToolStripItem>()).Select(i => i.Text).Where(i => i != ""));
 		}

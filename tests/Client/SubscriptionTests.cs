@@ -48,7 +48,7 @@ namespace AllalioBf.Tests.Client
 						ProgramDomain.ClickButton("OK");
 						stage = 4;
 					}
-					else if (stage == 4 && DetailViewTests.DialogEnded && grid != null && grid.RowCount == 3)
+					else if (stage == 4 && DetailViewTests.DialogEnded && grid != null && grid.RowCount == 4)
 					{
 						ProgramDomain.Record("saved", string.Join(", ", ProgramDomain.Column(grid, "Kind")));
 						SearchAndOptionsTests.Search(window, "report");
@@ -76,10 +76,10 @@ namespace AllalioBf.Tests.Client
 					return false;
 				});
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
-				Assert.Equal("Entity changed", program.Recorded<string>("kinds"));
-				Assert.Equal("EntityChanged, EntityChanged", program.Recorded<string>("rows"));
+				Assert.Equal("Entity changed, Time event", program.Recorded<string>("kinds"));
+				Assert.Equal("EntityChanged, EntityChanged, TimeEvent", program.Recorded<string>("rows"));
 				Assert.Equal("EntityChanged", program.Recorded<string>("form"));
-				Assert.Equal("EntityChanged, EntityChanged, EntityChanged", program.Recorded<string>("saved"));
+				Assert.Equal("EntityChanged, EntityChanged, TimeEvent, EntityChanged", program.Recorded<string>("saved"));
 				Assert.Contains("Task TSK1 changed by Administrator: Name", program.Recorded<string>("alert"));
 			}
 		}

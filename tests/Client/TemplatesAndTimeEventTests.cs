@@ -8,6 +8,7 @@ namespace AllalioBf.Tests.Client
 	public class TemplatesAndTimeEventTests
 	{
 		private static int stage;
+		private static System.DateTime due, alerted;
 
 		// CL18: the e-mail template EMT1 opens with its Subject (plain text, the template controller's doing) and Body
 		// rich editors; the user changes the subject and the body and saves; the list shows the new subject and the
@@ -62,6 +63,64 @@ namespace AllalioBf.Tests.Client
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Task {Code} changed / True False", program.Recorded<string>("opened"));
 				Assert.Equal("{Name} was changed by {User} today.", program.Recorded<string>("kept"));
+			}
+		}
+
+		// CC12: the seed's time-event subscription SUB2 of admin (Tasks named "Review the budget", their Date): the Task's
+		// Date is set a few seconds ahead and saved; no alert comes before that time, one alert when it comes, and no
+		// second one after.
+		[Fact]
+		public void ATimeEventSubscriptionDueSoonNotifiesOnce()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					var alerts = ProgramDomain.VisibleForms().OfType<DevExpress.XtraBars.Alerter.AlertForm>().ToList();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && window.Text.StartsWith("Task") && ProgramDomain.Column(grid, "Name").Contains("Review the budget"))
+					{
+						ProgramDomain.OnRow(grid, System.Array.IndexOf(ProgramDomain.Column(grid, "Name"), "Review the budget"));
+						stage = 2;
+					}
+					else if (stage == 2 && dialog != null && DetailViewTests.Editor(dialog, "Name").Text == "Review the budget")
+					{
+						due = System.DateTime.Now.AddSeconds(5);
+						DetailViewTests.Editor(dialog, "Date").Text = due.ToString();
+						stage = 3;
+					}
+					else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))
+						stage = 4;
+					else if (stage == 4 && DetailViewTests.DialogEnded)
+					{
+						ProgramDomain.Record("before", alerts.Count + " " + NotificationTests.StatusBar(window));
+						stage = 5;
+					}
+					else if (stage == 5 && alerts.Count > 0)
+					{
+						alerted = System.DateTime.Now;
+						ProgramDomain.Record("alert", MainWindowTests.Texts(alerts[0]));
+						ProgramDomain.Record("early", alerted < due.AddSeconds(-1));
+						stage = 6;
+					}
+					else if (stage == 6 && System.DateTime.Now > alerted.AddSeconds(3))
+					{
+						ProgramDomain.Record("after", alerts.Count + " " + NotificationTests.StatusBar(window));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.StartsWith("0 YouNotHaveUnreadNotifications", program.Recorded<string>("before"));
+				Assert.Contains("Task TSK2: Date", program.Recorded<string>("alert"));
+				Assert.False(program.Recorded<bool>("early"));
+				Assert.StartsWith("1 YouHaveUnreadNotifications 1", program.Recorded<string>("after"));
 			}
 		}
 	}

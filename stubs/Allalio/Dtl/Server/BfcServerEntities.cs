@@ -771,6 +771,7 @@ namespace Allalio.Bf.Client.Connection
 		BfdSelectQueryResult Select(XElement content, string tableName, object[] columns, CriteriaOperator filter, IEnumerable<BfdQueryField> fields,
 			bool distinct, int start, int top)
 		{
+			RaiseTimeEvents(content, tableName);
 			var records = Records(content).Where(r => IsOfTable(r, tableName)).ToList();
 			if (NameCandidates(tableName ?? string.Empty).Contains("User", StringComparer.OrdinalIgnoreCase)) records.AddRange(UserRecords(selectDatabaseId));
 			if (string.Equals(tableName, "Role", StringComparison.OrdinalIgnoreCase)) records.AddRange(UserRoleRecords(selectDatabaseId));

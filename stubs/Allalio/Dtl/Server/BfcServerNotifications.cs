@@ -43,19 +43,13 @@ namespace Allalio.Bf.Client.Connection
 			var entityName = (string)record.Attribute("Entity");
 			foreach (var subscription in Records(content).Where(r => (string)r.Attribute("Entity") == "Subscription").ToList())
 			{
-				if (!string.Equals(Convert.ToString(Value(subscription, "EntityInfo")), entityName, StringComparison.OrdinalIgnoreCase)) continue;
+				if (IsTimeEvent(subscription) || !string.Equals(Convert.ToString(Value(subscription, "EntityInfo")), entityName, StringComparison.OrdinalIgnoreCase)) continue;
 				var filter = Convert.ToString(Value(subscription, "Filter"));
 				if (!string.IsNullOrEmpty(filter) && Select(content, entityName, new object[] { "Id" }, CriteriaOperator.Parse(filter), null, false, 0, -1).Table
 					.Cast<Allalio.Components.Data.AllalioDataRow>().All(r => !Equals(r[0], entityId))) continue;
 				var code = Convert.ToString(Value(record, "Code"));
-				var notification = new XElement("Record", new XAttribute("Entity", "NotificationRecord"), new XAttribute("Id", Guid.NewGuid()));
-				notification.SetAttributeValue("EntityId", notification.Attribute("Id").Value);
-				SetValue(notification, "User", (Guid)Value(subscription, "User"));
-				SetValue(notification, "EventKind", Convert.ToString(Value(subscription, "Kind")));
-				SetValue(notification, "Text", string.Format("{0} {1} changed by {2}: {3}", entityName, code, user.UserDisplayName ?? user.UserName, string.Join(", ", changes.Keys)));
-				SetValue(notification, "Url", string.IsNullOrEmpty(code) ? null : BfdUrlBuilder.ViewEntity(code));
-				SetValue(notification, "IsRead", false);
-				content.Element("Records").Add(notification);
+				AddNotification(content, (Guid)Value(subscription, "User"), Convert.ToString(Value(subscription, "Kind")),
+					string.Format("{0} {1} changed by {2}: {3}", entityName, code, user.UserDisplayName ?? user.UserName, string.Join(", ", changes.Keys)), code);
 			}
 		}
 	}
