@@ -4,7 +4,7 @@
 // enumerations it declares (<Enums><Enum Type="enum type full name" /></Enums>, one item per value), and its
 // entities (<Entities><Entity Name Caption Start ServerMode Tree Row DetailRow Table Interface><Field Name Type Reference Default Required Hidden/></Entity></Entities>): each gets its
 // entity, item and table infos, a row interface made at run time (IBfBaseEntityItem, IDBfTitleSupport, the interfaces of
-// the fields Code, Active, SystemLock, Follow, Name, Path (a navigator's areas), Data (a stored file), one property per other field (the detail view's row: the Interface named too); a reference is a lookup value) and a grid
+// the fields Code, Active, SystemLock, Follow, Name, Path (a navigator's areas), Data (a stored file), Template (made from a template; <Navigators><Templates Owner/> lists them beside the owner's list), one property per other field (the detail view's row: the Interface named too); a reference is a lookup value) and a grid
 // view (shown on the main form; Start="true" makes it the default start view), a detail view and a detail view editing
 // several rows at once of it (ServerMode="true" adds a list reading its rows page by page, Tree="true" a tree view whose
 // rows hang below the row their Parent field names), which show the entity's fields (a reference field is edited by a
@@ -109,6 +109,8 @@ namespace Allalio.Bf.Client.Connection
 				LoadNavigator(configuration, builder, databaseId, content, navigator);
 			foreach (var navigator in content.Elements("Navigators").Elements("DateNavigator"))
 				LoadDateNavigator(configuration, builder, content, navigator);
+			foreach (var templates in content.Elements("Navigators").Elements("Templates"))
+				LoadTemplates(configuration, builder, templates);
 			// <SubscriptionEventKinds><Kind Name DisplayName DetailRow /></...>: the kinds of subscriptions users create, each
 			// edited in the detail view of its row type
 			foreach (var kind in content.Elements("SubscriptionEventKinds").Elements("Kind"))
@@ -133,6 +135,20 @@ namespace Allalio.Bf.Client.Connection
 			view.SetNodeValue("IsDateNavigator", true);
 			view.SetNodeValue("NavigatorStart", (string)navigator.Attribute("Start"));
 			view.SetNodeValue("NavigatorFinish", (string)navigator.Attribute("Finish"));
+			owner.AddAdditionalView(view, true);
+		}
+
+		/// <summary>The templates of an entity (Owner, whose Template field refers to them) beside its list, listed by name:
+		/// &lt;Templates Owner /&gt;.</summary>
+		static void LoadTemplates(BfcDatabaseClientViewsConfiguration configuration, IBfViewsBuilder builder, XElement templates)
+		{
+			var owner = configuration.FindEntityInfoByMetaName((string)templates.Attribute("Owner")).FindGeneralListView();
+			var item = configuration.GetEntityInfo<Allalio.Bf.Configuration.EntityTemplates.IDBfEntityTemplate>().RootEntityItemInfo();
+			foreach (var property in typeof(Allalio.Bf.Configuration.EntityTemplates.IDBfEntityTemplate).GetProperties())
+				item.TableInfo.GetChild<ICfgFieldInfo>(false, property.Name).ValueType = property.PropertyType;
+			var view = builder.CreateView<ICfgGridView>(typeof(Allalio.Bf.Configuration.EntityTemplates.IDBfEntityTemplate), BfViewKind.GridView, owner.ViewName + ".Templates");
+			ShowFields(view, new XElement("Entity", new XElement("Field", new XAttribute("Name", "Name"))), "Templates", item, item.TableInfo);
+			view.SetNodeValue("IsTemplateList", true);
 			owner.AddAdditionalView(view, true);
 		}
 
@@ -279,7 +295,7 @@ namespace Allalio.Bf.Client.Connection
 			{ "Check", typeof(IDBfSubEntityItemCheckListView) },
 			{ "State", typeof(Allalio.Bf.Configuration.EntityWorkflow.IDBfEntityWorkflow) }, { "Reason", typeof(Allalio.Bf.Configuration.EntityWorkflow.IDBfEntityWorkflow) },
 			{ "Data", typeof(Allalio.Bf.Configuration.DataModel.IDBFileEditDetailView) },
-			{ "LinkItems", typeof(IDBfEntityLinks) }
+			{ "LinkItems", typeof(IDBfEntityLinks) }, { "Template", typeof(Allalio.Bf.Configuration.EntityTemplates.IDBfEntityTemplateSupport) }
 		};
 
 		/// <summary>The type a field has on the client: references are lookup values (id and title), enums enum values.</summary>

@@ -60,6 +60,7 @@ namespace Allalio.Bf.Client.Connection
 			if (content.Element("Records") == null) content.Add(new XElement("Records"));
 			selectDatabaseId = databaseId;
 			commandUser = user;
+			CountTemplateItems(content);
 			var result = ExecuteEntityCommand(session, user, content, command);
 			StoreCreatedUsers(databaseId, content, user);
 			SaveContent(databaseId, content);
@@ -548,7 +549,7 @@ namespace Allalio.Bf.Client.Connection
 			{
 				var source = EntityRecords(content, create.SourceId).FirstOrDefault();
 				if (source == null) throw new BfdServerException("EntityNotFound", create.SourceId);
-				record.Add(source.Elements("Value").Where(v => (string)v.Attribute("Name") != "Code").Select(v => new XElement(v)));
+				record.Add(source.Elements("Value").Where(v => (string)v.Attribute("Name") != "Code" && (string)v.Attribute("Name") != "Template").Select(v => new XElement(v)));
 			}
 			if (create.InitialValues != null)
 				foreach (DictionaryEntry pair in create.InitialValues) SetValue(record, FieldName(pair.Key), pair.Value);

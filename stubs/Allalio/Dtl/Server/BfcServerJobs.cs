@@ -111,6 +111,7 @@ namespace Allalio.Bf.Client.Connection
 					copy.Elements("Value").Where(v => (string)v.Attribute("Name") != "Code" && !(options.DuplicatedFields ?? new string[0]).Contains((string)v.Attribute("Name"))).Remove();
 					copy.SetAttributeValue("Id", newEntityId);
 					if (options.FolderId != Guid.Empty) SetValue(copy, "Folder", options.FolderId);
+					if (options.TemplateId != Guid.Empty) SetValue(copy, "Template", options.TemplateId);
 				}
 				else
 					copy.SetAttributeValue("Id", Guid.NewGuid());

@@ -1,6 +1,7 @@
 // Stand-in for the maker's framework: additional views of a window (panes under the main view, hidden until shown; navigators
 // beside it, shown at once: a click on a record filters the main view by it, rows of the main view dropped on one get it;
-// date navigators see MvcDateNavigatorView).
+// date navigators see MvcDateNavigatorView; template lists on the right, rows of the main view dropped on one go to its
+// drag-drop controllers).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -99,6 +100,38 @@ namespace Allalio.Bf.Client.Mvc.Host
             }
         }
 
+        /// <summary>Shows the template lists of the template's view on its right; rows of the main view dropped on one go to
+        /// its drag-drop controllers.</summary>
+        internal void ShowTemplateLists()
+        {
+            foreach (var info in template.View.ViewInfo.AdditionalViewInfos(true).Select(i => i.AdditionalView).Where(v => v != null && v.GetNodeValue<bool>("IsTemplateList")).ToList())
+            {
+                var list = Add(info, DockStyle.Right);
+                if (list == null) continue;
+                list.AdditionalViewVisible = true;
+                template.View.Control.BringToFront();
+                // like a navigator it shows no toolbar (its pane is too narrow for one): a double-click opens a template
+                var own = (MvcTemplate)list.View.Template;
+                own.TemplateControl.Controls.Remove(own.Toolbar.Strip);
+                var control = ((MvcBaseView)list.View).Control;
+                var drops = ((MvcBaseView)list.View).Controllers.OfType<Allalio.Bf.Client.Mvc.MvcUtils.MvcBaseDragDropController>().ToList();
+                Func<DragEventArgs, System.Drawing.Point> at = e => control.PointToClient(new System.Drawing.Point(e.X, e.Y));
+                Func<DragEventArgs, Allalio.Bf.Client.Mvc.Controllers.Common.MvcDragDropContext> context = e => e.Data.GetData(typeof(Allalio.Bf.Client.Mvc.Controllers.Common.MvcDragDropContext)) as Allalio.Bf.Client.Mvc.Controllers.Common.MvcDragDropContext;
+                control.AllowDrop = true;
+                control.DragOver += (o, e) =>
+                {
+                    var dragged = context(e);
+                    var args = new Allalio.Bf.Client.Mvc.Controllers.Common.MvcDragOverEventArgs();
+                    e.Effect = dragged != null && drops.Any(d => d.QueryDrop(list, dragged, at(e).X, at(e).Y, args)) ? DragDropEffects.Move : DragDropEffects.None;
+                };
+                control.DragDrop += (o, e) =>
+                {
+                    var dragged = context(e);
+                    if (dragged != null) foreach (var drop in drops) drop.Drop(list, dragged, at(e).X, at(e).Y);
+                };
+            }
+        }
+
         /// <summary>The navigator's filter of the main view: its field refers to the clicked record (none: no filter).</summary>
         private void Filter(ICfgView navigator, string field, object row)
         {
@@ -116,8 +149,7 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             var strategy = template.View.Kernel.Get<IMvcViewCreatingStrategy>() as MvcViewCreatingStrategy;
             if (strategy == null) return null;
-            var view = strategy.Build(info, MvcGeneralTemplateComponents.Control, template.View, string.Empty, null);
-            view.IsAdditional = true;
+            var view = strategy.Build(info, MvcGeneralTemplateComponents.Control, template.View, string.Empty, null, null, true);
             view.ParentView = template.View;
             var pane = new Panel { Dock = dock, Height = 180, Width = 200, Visible = false };
             var control = ((MvcTemplate)view.Template).TemplateControl;

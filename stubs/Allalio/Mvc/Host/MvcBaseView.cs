@@ -179,7 +179,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             if (first) BeforeFirstActivate();
             // the main view of a window shows its navigators beside it
             var additional = first && IsMain && Template != null ? Template.Services.Service<MvcAdditionalViewService>() : null;
-            if (additional != null) additional.ShowNavigators();
+            if (additional != null) { additional.ShowNavigators(); additional.ShowTemplateLists(); }
             Publish(MvcEventKeys.ViewActivate, new MvcFirstEventEventArgs(first));
             if (first) RefreshData(true);
         }

@@ -113,10 +113,12 @@ namespace Allalio.Bf.Client.Mvc.Templates
 
         /// <summary>Creates the view, its template (and for a top-level window the main form) and attaches the controllers.</summary>
         internal MvcBaseView Build(ICfgView viewInfo, MvcGeneralTemplateComponents templateContext, IMvcBaseView ownerView, string viewContext,
-            Action<IMvcBaseView> onCreateControllers, IMvcBaseView parentView = null)
+            Action<IMvcBaseView> onCreateControllers, IMvcBaseView parentView = null, bool additional = false)
         {
             var view = NewView(viewInfo);
             view.OwnerView = ownerView;
+            // an additional view is one before its controllers are attached
+            view.IsAdditional = additional;
             // a sub view knows its parent before its controllers are attached
             view.ParentView = parentView;
             view.ViewContext = viewContext;

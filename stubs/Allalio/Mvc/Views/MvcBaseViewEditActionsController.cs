@@ -15,7 +15,7 @@ using Ninject.Core;
 
 namespace Allalio.Bf.Client.Mvc.Views.TreeView
 {
-    public abstract class MvcBaseViewEditActionsController : MvcBaseController
+    public abstract class MvcBaseViewEditActionsController : MvcBaseController, Allalio.Bf.Client.Mvc.Controllers.IMvcViewEditActionsController
     {
         [Inject]
         public IMvcMessagingService MessagingService { get; set; }
@@ -70,9 +70,10 @@ namespace Allalio.Bf.Client.Mvc.Views.TreeView
             if (view != null) view.Publish(key, args);
         }
 
-        /// <summary>Asks the controllers to fill the items of the Add action.</summary>
-        protected void FillAddActionItems()
+        /// <summary>Asks the controllers to fill the items of the Add action again.</summary>
+        public void FillAddActionItems()
         {
+            ActionAdd.Clear();
             Publish(MvcEventKeys.ActionAddItemsFilling, new MvcActionUpdateEventArgs(ActionAdd));
         }
 

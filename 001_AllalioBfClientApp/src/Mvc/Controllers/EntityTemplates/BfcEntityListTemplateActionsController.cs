@@ -89,6 +89,19 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.EntityTemplates
         [Subscribe(MvcEventKeys.ViewDataUpdated)]
         void DoView_DataUpdated(object sender, EventArgs ea)
         {
+            // The entity's templates are read again on every data update; UpdateTemplates sets
+            // needUpdate only when they changed.
+            Connection.WrapSendCommand(Configuration.DatabaseId(), ctx =>
+                ctx.SendSelectData(Guid.Empty, new BfdSelectQuery(Configuration.GetEntityInfo<IDBfEntityTemplate>().RootEntityItemInfo().TableInfo.Name,
+                    new object[]
+                    {
+                        (Func<IAllalioCriteriaProvider<IDBfEntityTemplate>, object>)GetIdProperty,
+                        (Func<IAllalioCriteriaProvider<IDBfEntityTemplate>, object>)GetNameProperty
+                    })
+                {
+                    Criteria = (Func<IAllalioCriteriaProvider<IDBfEntityTemplate>, object>)GetTemplatesCriteria
+                }, UpdateTemplates), false);
+
             // Refills the add items once per change to templates; needUpdate starts true so the
             // first data update always fills them.
             if (!needUpdate)

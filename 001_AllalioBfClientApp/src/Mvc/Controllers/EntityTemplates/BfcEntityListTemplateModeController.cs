@@ -147,6 +147,18 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.EntityTemplates
             // read TemplateMode.
             TemplateId = id;
 
+            // The template's name (for the caption) and its entity info (for the permission
+            // flags) are read before the update that uses them.
+            Connection.WrapSendCommand(Configuration.DatabaseId(), ctx =>
+            {
+                ctx.SendSelectData(Guid.Empty, new BfdSelectQuery(Configuration.GetEntityInfo<IDBfEntityTemplate>().RootEntityItemInfo().TableInfo.Name,
+                    new object[] { (Func<IAllalioCriteriaProvider<IDBfEntityTemplate>, object>)ResultDataManagerSource_DataChanging_sourceFilterProvider })
+                {
+                    Criteria = (Func<IAllalioCriteriaProvider<IDBfEntityTemplate>, object>)ActionDataManagerTarget_ActionMethod_providingFilterSender
+                }, SetupTemplates);
+                ctx.AddCommand(new BfdCommandGetEntityInfo(id), DoEntityInfo);
+            }, false);
+
             ViewUpdatingStrategy.Update();
             
             EntityViewPermissionController.InitPermissionsFlags();

@@ -1,0 +1,90 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace AllalioBf.Tests.Client
+{
+	public class EntityTemplateTests
+	{
+		private static int stage;
+
+		/// <summary>The grid of the window's template list (templates true) or of its Task list.</summary>
+		private static DataGridView ViewGrid(Form window, bool templates)
+		{
+			return window == null ? null : ProgramDomain.AllControls(window).OfType<DataGridView>().FirstOrDefault(i =>
+				i.Parent is Allalio.Bf.Client.Mvc.MvcTemplateControl && ((Allalio.Bf.Client.Mvc.MvcTemplateControl)i.Parent).Template.View.ViewInfo != null
+				&& ((Allalio.Bf.Client.Mvc.MvcTemplateControl)i.Parent).Template.View.ViewInfo.Caption == (templates ? "Templates" : "Task"));
+		}
+
+		/// <summary>Drops what a drag of the grid's rows carries on the empty space of the target grid, as a drag with the mouse ends there.</summary>
+		private static void DropOnEmptySpace(DataGridView grid, DataGridView target)
+		{
+			var data = ((Allalio.Bf.Client.Mvc.Host.MvcGridViewBase)((Allalio.Bf.Client.Mvc.MvcTemplateControl)grid.Parent).Template.View).DragData();
+			var point = target.PointToScreen(new System.Drawing.Point(target.Width / 2, target.Height - 5));
+			var args = new DragEventArgs(data, 0, point.X, point.Y, DragDropEffects.Move | DragDropEffects.Copy, DragDropEffects.Move);
+			const BindingFlags Protected = BindingFlags.NonPublic | BindingFlags.Instance;
+			target.BeginInvoke((Action)(() =>
+			{
+				typeof(Control).GetMethod("OnDragOver", Protected).Invoke(target, new object[] { args });
+				if (args.Effect == DragDropEffects.Move)
+					typeof(Control).GetMethod("OnDragDrop", Protected).Invoke(target, new object[] { args });
+			}));
+		}
+
+		// CC15: a Task dragged onto the empty space of the template list makes a template of that name holding a copy of it
+		// (the Task list still shows its own Tasks only); Add from the template prefills a new Task from the copy.
+		[Fact]
+		public void ATemplateMadeByDraggingATaskPrefillsANewTask()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = ViewGrid(window, false);
+					var templates = ViewGrid(window, true);
+					var dialog = DetailViewTests.Dialog();
+					var fields = dialog == null ? null : ProgramDomain.AllControls(dialog).OfType<DataGridView>().FirstOrDefault(i => i.RowCount == 3);
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && grid.RowCount == 3 && templates != null)
+					{
+						grid.CurrentCell = grid[grid.CurrentCell.ColumnIndex, 0];
+						DropOnEmptySpace(grid, templates);
+						stage = 2;
+					}
+					else if (stage == 2 && ProgramDomain.ClickButton("OK", f => f.Controls.OfType<TextBox>().First().Text = "Weekly report"))
+						stage = 3;
+					else if (stage == 3 && fields != null && ProgramDomain.ClickButton("OK"))
+						stage = 4;
+					else if (stage == 4 && DetailViewTests.DialogEnded && templates.RowCount == 1 && ProgramDomain.Item(window, "Weekly report") != null)
+					{
+						var template = (Allalio.Bf.Configuration.EntityTemplates.IDBfEntityTemplate)((Allalio.Bf.Client.Mvc.Host.MvcGridViewBase)((Allalio.Bf.Client.Mvc.MvcTemplateControl)templates.Parent).Template.View).GetDataObject(0);
+						ProgramDomain.Record("lists", (template == null ? "?" : template.Name + " " + template.ItemsCount) + " | " + string.Join(", ", ProgramDomain.Column(grid, "Code")));
+						window.BeginInvoke((Action)(() => ProgramDomain.Click(window, "Weekly report")));
+						stage = 5;
+					}
+					else if (stage == 5 && dialog != null && DetailViewTests.Editor(dialog, "Code").Text != "")
+					{
+						ProgramDomain.Record("new", DetailViewTests.Editor(dialog, "Code").Text + " " + DetailViewTests.Editor(dialog, "Name").Text);
+						dialog.Close();
+						stage = 6;
+					}
+					else if (stage == 6 && DetailViewTests.DialogEnded)
+					{
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("Weekly report 1 | TSK1, TSK2, TSK3", program.Recorded<string>("lists"));
+				Assert.Equal("TSK5 Prepare the report", program.Recorded<string>("new"));
+			}
+		}
+	}
+}
