@@ -34,7 +34,8 @@ namespace AllalioBf.Tests.Client
 		}
 
 		// CC15: a Task dragged onto the empty space of the template list makes a template of that name holding a copy of it
-		// (the Task list still shows its own Tasks only); Add from the template prefills a new Task from the copy.
+		// (the Task list still shows its own Tasks only); Add from the template prefills a new Task from the copy; a
+		// double-click on the template opens its edit mode: the list shows the template's Tasks, the caption its name.
 		[Fact]
 		public void ATemplateMadeByDraggingATaskPrefillsANewTask()
 		{
@@ -74,6 +75,17 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 6 && DetailViewTests.DialogEnded)
 					{
+						// a double-click on the template opens its edit mode
+						var column = templates.Columns.Cast<DataGridViewColumn>().First(i => i.Visible).Index;
+						var cell = templates.GetCellDisplayRectangle(column, 0, false);
+						templates.CurrentCell = templates[column, 0];
+						templates.BeginInvoke((Action)(() => typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(templates,
+							new object[] { new MouseEventArgs(MouseButtons.Left, 2, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0) })));
+						stage = 7;
+					}
+					else if (stage == 7 && grid.RowCount == 1 && window.Text != "Task")
+					{
+						ProgramDomain.Record("mode", ProgramDomain.Column(grid, "Name")[0] + " | " + window.Text);
 						window.Close();
 						stage = 0;
 						return true;
@@ -84,6 +96,7 @@ namespace AllalioBf.Tests.Client
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Weekly report 1 | TSK1, TSK2, TSK3", program.Recorded<string>("lists"));
 				Assert.Equal("TSK5 Prepare the report", program.Recorded<string>("new"));
+				Assert.Equal("Prepare the report | Task STR_Template Weekly report", program.Recorded<string>("mode"));
 			}
 		}
 	}
