@@ -66,7 +66,7 @@ namespace AllalioBf.Tests.Client
 			}
 		}
 
-		// CC12: the seed's time-event subscription SUB2 of admin (Tasks named "Review the budget", their Date): the Task's
+		// CC12: the seed's time-event subscription SUB2 of admin (the Task TSK2, "Review the budget", its Date): the Task's
 		// Date is set a few seconds ahead and saved; no alert comes before that time, one alert when it comes, and no
 		// second one after.
 		[Fact]
