@@ -123,5 +123,57 @@ namespace AllalioBf.Tests.Client
 				Assert.StartsWith("1 YouHaveUnreadNotifications 1", program.Recorded<string>("after"));
 			}
 		}
+
+		// CC12: Add -> "Time event" in the subscription list opens the time-event form; the user picks the entity Task (its
+		// date field, Due, comes with it) and saves; TSK1's Due has passed, so the new subscription notifies at once.
+		[Fact]
+		public void ATimeEventSubscriptionIsAddedByItsFormAndNotifies()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments.Concat(new[] { "/url:pritenex://findentity/SUB1" }).ToArray(), () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					var alerts = ProgramDomain.VisibleForms().OfType<DevExpress.XtraBars.Alerter.AlertForm>().ToList();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && window.Text.StartsWith("Subscription") && ProgramDomain.Item(window, "Add") != null)
+					{
+						var add = (ToolStripDropDownItem)ProgramDomain.Item(window, "Add");
+						add.ShowDropDown();
+						add.HideDropDown();
+						window.BeginInvoke((System.Action)add.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "Time event").PerformClick);
+						stage = 2;
+					}
+					else if (stage == 2 && dialog != null && ProgramDomain.AllControls(dialog).Any(i => i.Name == "DateItem") && dialog.Text.Contains("[EditMode_New]"))
+					{
+						var entity = (DevExpress.XtraEditors.ComboBoxEdit)DetailViewTests.Editor(dialog, "EntityInfo");
+						ProgramDomain.Record("entities", string.Join(", ", entity.Properties.Items.Cast<object>()));
+						entity.EditValue = new Allalio.Components.Data.AllalioLookupValue("Task", "Task");
+						stage = 3;
+					}
+					else if (stage == 3 && DetailViewTests.Editor(dialog, "DateItem").Text != "")
+					{
+						ProgramDomain.Record("form", DetailViewTests.Editor(dialog, "Kind").Text + " " + DetailViewTests.Editor(dialog, "DateItem").Text);
+						ProgramDomain.ClickButton("OK");
+						stage = 4;
+					}
+					else if (stage == 4 && DetailViewTests.DialogEnded && alerts.Count > 0)
+					{
+						ProgramDomain.Record("alert", MainWindowTests.Texts(alerts[0]));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Contains("Task", program.Recorded<string>("entities"));
+				Assert.Equal("TimeEvent Due", program.Recorded<string>("form"));
+				Assert.Contains("Task TSK1: Due", program.Recorded<string>("alert"));
+			}
+		}
 	}
 }

@@ -451,6 +451,8 @@ namespace Allalio.Bf.Configuration.Notifications
 		AllalioCriteriaValue Filter { get; set; }
 		/// <summary>The entities whose event is reset (raised again later).</summary>
 		AllalioCriteriaValue ResetFilter { get; set; }
+		/// <summary>The entity's date field whose time raises the event (key: the field name).</summary>
+		AllalioLookupValue DateItem { get; set; }
 	}
 
 	public interface IDBfSubscriptionGridView : IDBfBaseSubscription, Allalio.Bf.Server.EntityManager.Configuration.IBfBaseEntityItem, Allalio.Bf.Server.EntityManager.Configuration.IDBfTitleSupport

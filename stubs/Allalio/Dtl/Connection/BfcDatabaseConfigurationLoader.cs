@@ -353,6 +353,9 @@ namespace Allalio.Bf.Client.Connection
 			grid.SetNodeValue("MultipleEditDetailViewName", multiple.ViewName);
 			LoadViews(detail.ViewBuilder(), entity);
 			var views = new List<ICfgView> { grid, detail, multiple };
+			// <DetailView Row/>: one more form of the entity's records, of another row (a subscription of another kind)
+			foreach (var other in entity.Elements("DetailView"))
+				views.Add(builder.CreateView<ICfgDetailView>(FindType((string)other.Attribute("Row")), BfViewKind.DetailView, BfViewNameBuilderRules.DetailName(FindType((string)other.Attribute("Row")))));
 			// an entity kept as a tree (its Parent field) has a tree view of its rows too
 			if ((bool?)entity.Attribute("Tree") == true)
 			{
@@ -377,6 +380,7 @@ namespace Allalio.Bf.Client.Connection
 			foreach (var field in fields)
 			{
 				item.FilterItems().GetChild<Allalio.Bf.Configuration.Filter.ICfgFilterItem>(false, field.Item1).DisplayName = field.Item1;
+				item.FilterItems().GetChild<Allalio.Bf.Configuration.Filter.ICfgFilterItem>(false, field.Item1).ValueType = Nullable.GetUnderlyingType(field.Item2) ?? field.Item2;
 				grid.FilterItems().GetChild<Allalio.Bf.Configuration.Filter.ICfgFilterItem>(false, field.Item1).DisplayName = field.Item1;
 			}
 			foreach (var field in entity.Elements("Field").Where(f => f.Attribute("Reference") != null))

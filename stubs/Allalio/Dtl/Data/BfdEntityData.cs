@@ -214,7 +214,7 @@ namespace Allalio.Bf.Dtl.Data
 		public string DateItemName { get; private set; }
 		public DateTimeOffset VersionTime { get; private set; }
 		public bool ResetAllow { get; private set; }
-		public string Kind { get { return "EntityTimeEvent"; } }
+		public string Kind { get { return "TimeEvent"; } }
 
 		public string GetFilterText(IAllalioConfiguration configuration, CriteriaOperator filter)
 		{

@@ -32,7 +32,8 @@ namespace Allalio.Bf.Client.Connection
 					.Cast<Allalio.Components.Data.AllalioDataRow>().Select(r => r[0]).ToList();
 				foreach (var record in Records(content).Where(r => IsOfTable(r, entityName)).ToList())
 				{
-					var date = Value(record, dateItem) as DateTime?;
+					var value = Value(record, dateItem);
+					var date = value == null ? (DateTime?)null : ToDateTime(value);
 					var key = (string)record.Attribute("EntityId") + "@" + (date ?? DateTime.MinValue).Ticks;
 					if (date == null || date > DateTime.Now || raised.Contains(key) || (matching != null && !matching.Contains(Value(record, "Id")))) continue;
 					raised = (raised + " " + key).Trim();

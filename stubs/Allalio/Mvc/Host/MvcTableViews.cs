@@ -854,6 +854,18 @@ namespace Allalio.Bf.Client.Mvc.Host
             if (watchedRow != null) watchedRow.PropertyChanged -= RowPropertyChanged;
             watchedRow = row as INotifyPropertyChanged;
             if (watchedRow != null) watchedRow.PropertyChanged += RowPropertyChanged;
+            // an editor property the row's class binds to a row property (the list a lookup offers); a property the editor's
+            // settings lack is the editor's own
+            if (row != null)
+                foreach (Allalio.Bf.Dtl.Data.BfdBindingCustomAttribute b in row.GetType().GetCustomAttributes(typeof(Allalio.Bf.Dtl.Data.BfdBindingCustomAttribute), true))
+                {
+                    object target = FindEditor(b.TargetPropertyName);
+                    var path = b.EditorPropertyPath.Split('.');
+                    for (var i = 0; i < path.Length - 1 && target != null && PropertyOf(target, path[i]) != null && PropertyOf(PropertyOf(target, path[i]).GetValue(target, null), path.Last()) != null; i++)
+                        target = PropertyOf(target, path[i]).GetValue(target, null);
+                    var property = target == null ? null : PropertyOf(target, path.Last());
+                    if (property != null) property.SetValue(target, TypeDescriptor.GetProperties(row).Find(b.PropertyName, false).GetValue(row), null);
+                }
             ApplyControlBindings();
             announcing = true;
             try
