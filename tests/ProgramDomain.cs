@@ -45,6 +45,18 @@ namespace AllalioBf.Tests
 			return (T)domain.GetData("recorded:" + key);
 		}
 
+		/// <summary>Hands the running program's step a value, read there with Recorded.</summary>
+		public void Tell(string key, object value)
+		{
+			domain.SetData("recorded:" + key, value);
+		}
+
+		/// <summary>Called inside the program's domain: a value the test told.</summary>
+		public static T Told<T>(string key)
+		{
+			return (T)AppDomain.CurrentDomain.GetData("recorded:" + key);
+		}
+
 		/// <summary>Called inside the program's domain: keeps a value for the test.</summary>
 		public static void Record(string key, object value)
 		{

@@ -15,6 +15,7 @@ namespace AllalioBf.Tests.Client
 		public void ATaskChangedByAnnaInASecondStartPopsUpAnAlertForAdmin()
 		{
 			var ended = false;
+			string failed = null;
 			using (var first = new ProgramDomain())
 			using (var second = new ProgramDomain(first))
 			{
@@ -22,33 +23,42 @@ namespace AllalioBf.Tests.Client
 				{
 					while (!Equals(first.Recorded<object>("ready"), true) && !ended)
 						Thread.Sleep(50);
-					if (!ended)
-						second.Run("Allalio.Bf.Client.App.exe", new[] { "/multiple", "user:anna", "password:admin", "dbid:6f3c2a1e-8d4b-4c7a-9e21-5b0d7f4a2c10" }, () =>
-						{
-							var grid = DetailViewTests.Grid();
-							var dialog = DetailViewTests.Dialog();
-							var name = dialog == null ? null : DetailViewTests.Editor(dialog, "Name");
-							if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
-								stage = 1;
-							else if (stage == 1 && grid != null)
+					try
+					{
+						if (!ended)
+							second.Run("Allalio.Bf.Client.App.exe", new[] { "/multiple", "user:anna", "password:admin", "dbid:6f3c2a1e-8d4b-4c7a-9e21-5b0d7f4a2c10" }, () =>
 							{
-								ProgramDomain.OnRow(grid, 0);
-								stage = 2;
-							}
-							else if (stage == 2 && name != null && name.Text == "Prepare the report")
-							{
-								name.Text = "Call the client";
-								stage = 3;
-							}
-							else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))
-								stage = 4;
-							else if (stage == 4 && DetailViewTests.DialogEnded)
-							{
-								MainWindowTests.MainWindow().Close();
-								return true;
-							}
-							return false;
-						});
+								var grid = DetailViewTests.Grid();
+								var dialog = DetailViewTests.Dialog();
+								var name = dialog == null ? null : DetailViewTests.Editor(dialog, "Name");
+								if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+									stage = 1;
+								else if (stage == 1 && grid != null)
+								{
+									ProgramDomain.OnRow(grid, 0);
+									stage = 2;
+								}
+								else if (stage == 2 && name != null && name.Text == "Prepare the report")
+								{
+									name.Text = "Call the client";
+									stage = 3;
+								}
+								else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))
+									stage = 4;
+								else if (stage == 4 && DetailViewTests.DialogEnded)
+								{
+									MainWindowTests.MainWindow().Close();
+									return true;
+								}
+								return false;
+							});
+					}
+					catch (System.Exception ex)
+					{
+						failed = ex.ToString();
+					}
+					// the first program ends (and writes the shared local settings) only after the second has
+					first.Tell("annaEnded", true);
 				});
 				anna.IsBackground = true;
 				anna.Start();
@@ -67,6 +77,10 @@ namespace AllalioBf.Tests.Client
 						var alert = NotificationTests.Alert();
 						ProgramDomain.Record("alert", alert.Text + ": " + MainWindowTests.Texts(alert));
 						ProgramDomain.Record("unread", NotificationTests.StatusBar(window));
+						stage = 3;
+					}
+					else if (stage == 3 && Equals(ProgramDomain.Told<object>("annaEnded"), true))
+					{
 						window.Close();
 						return true;
 					}
@@ -74,6 +88,7 @@ namespace AllalioBf.Tests.Client
 				}, 90);
 				ended = true;
 				anna.Join();
+				Assert.True(failed == null, failed);
 				Assert.True(second.Recorded<string>("error") == null, second.Recorded<string>("error"));
 				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
 				Assert.Contains("Task TSK1 changed by Anna: Name", first.Recorded<string>("alert"));
