@@ -27,7 +27,7 @@ namespace Allalio.Bf.Client.Connection
 		/// refused command is recorded in the event log (failed log-ons and licence keys are recorded where they are refused).</summary>
 		public object Execute(BfcConnectionSession session, Guid databaseId, IDtlCommand command)
 		{
-			try { return ExecuteCommand(session, databaseId, command); }
+			try { return OnSharedFolder(() => ExecuteCommand(session, databaseId, command)); }
 			catch (BfdServerException ex) when (!(ex is BfdAuthenticationException || ex is BfdLicenseException))
 			{
 				var user = session.AuthenticatedUserInfos.FirstOrDefault();
@@ -51,7 +51,7 @@ namespace Allalio.Bf.Client.Connection
 					case "BfdCommandLicenseKeyGetListAsString": return string.Join(";", LicenseKeys().Select(k => k.Key));
 					case "BfdCommandGetDatabaseBlocking": return (bool?)GetDatabase(((BfdCommandGetDatabaseBlocking)command).DatabaseId).Attribute("Blocked") ?? false;
 				}
-				if (IsEntityCommand(command)) return OnSharedFolder(() => ExecuteEntityCommand(session, ResolveDatabase(session, databaseId), command));
+				if (IsEntityCommand(command)) return ExecuteEntityCommand(session, ResolveDatabase(session, databaseId), command);
 				if (IsDatabaseUserCommand(session, databaseId, command)) return ExecuteDatabaseUserCommand(session, databaseId, command);
 				RequireAdministrator(session);
 				return ExecuteAdministration(session, databaseId, command);

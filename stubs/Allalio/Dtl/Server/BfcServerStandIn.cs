@@ -121,7 +121,7 @@ namespace Allalio.Bf.Client.Connection
 		/// <summary>Checks the password of a user of the database and returns the session's user info.</summary>
 		public BfcAuthUserInfo LogOn(Guid databaseId, string userName, string password)
 		{
-			lock (sync)
+			return OnSharedFolder(() =>
 			{
 				var database = FindDatabase(databaseId);
 				if (database == null) throw new BfdServerException("DatabaseNotFound", databaseId);
@@ -142,16 +142,16 @@ namespace Allalio.Bf.Client.Connection
 					UserDisplayName = (string)user.Attribute("DisplayName") ?? (string)user.Attribute("Name"),
 					IsAdministrator = (bool?)user.Attribute("Administrator") ?? false
 				};
-			}
+			});
 		}
 
 		public bool IsDatabaseActive(Guid databaseId)
 		{
-			lock (sync)
+			return OnSharedFolder(() =>
 			{
 				var database = FindDatabase(databaseId);
 				return database != null && (bool)database.Attribute("Active");
-			}
+			});
 		}
 
 		static string Hash(string salt, string password)
@@ -250,7 +250,7 @@ namespace Allalio.Bf.Client.Connection
 
 		void Log(string level, string message, Guid? databaseId, string user, string description)
 		{
-			lock (sync)
+			OnSharedFolder(() =>
 			{
 				var database = databaseId.HasValue ? FindDatabase(databaseId.Value) : null;
 				events.Root.AddFirst(new XElement("Event",
@@ -264,7 +264,7 @@ namespace Allalio.Bf.Client.Connection
 					new XAttribute("Description", description ?? string.Empty)));
 				foreach (var old in events.Root.Elements("Event").Skip(1000).ToList()) old.Remove();
 				events.Save(FilePath("events.xml"));
-			}
+			});
 		}
 
 		#endregion

@@ -19,7 +19,8 @@ namespace Allalio.Bf.Client.Connection
 		/// </summary>
 		void StoreCreatedUsers(Guid databaseId, XElement content, BfcAuthUserInfo user)
 		{
-			var created = Records(content).Where(r => IsOfTable(r, "DBfUser") && !entityLocks.ContainsKey((Guid)r.Attribute("EntityId"))).ToList();
+			// its saved revision tells so in every program on the data folder (a new record has revision 1 until its editing ends)
+			var created = Records(content).Where(r => IsOfTable(r, "DBfUser") && (int?)r.Attribute("Revision") > 1).ToList();
 			foreach (var record in created)
 			{
 				var login = Convert.ToString(Value(record, "Login"));
