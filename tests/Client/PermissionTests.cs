@@ -10,10 +10,10 @@ namespace AllalioBf.Tests.Client
 		private static int stage;
 
 		/// <summary>The role list opened by the url that finds the seed's role Managers.</summary>
-		private static readonly string[] RoleListArguments = DetailViewTests.LogOnArguments.Concat(new[] { "/url:pritenex://findentity/ROL1" }).ToArray();
+		internal static readonly string[] RoleListArguments = DetailViewTests.LogOnArguments.Concat(new[] { "/url:pritenex://findentity/ROL1" }).ToArray();
 
 		/// <summary>Inside the program: chooses the item of the Add action, once the step has returned.</summary>
-		private static void Add(Form window, string kind)
+		internal static void Add(Form window, string kind)
 		{
 			var add = (ToolStripDropDownItem)ProgramDomain.Item(window, "Add");
 			add.ShowDropDown();
