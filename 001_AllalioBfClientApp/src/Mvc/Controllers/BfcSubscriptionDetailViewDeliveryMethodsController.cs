@@ -110,15 +110,29 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers {
 
 		}
 
+		[Subscribe(MvcEventKeys.MvcDataRefreshingController_UpdateDataSource)]
+		void DoDataRefreshingController_UpdateDataSource(Object sender, EventArgs ea) {
+			// Reads the subscription's delivery methods with the view's data; the next direct data
+			// update passes them to SetDeliveryMethods.
+			this.Connection.WrapSendCommand(this.Configuration.DatabaseId(), ctx => ctx.SendSelectData(Guid.Empty,
+				new BfdSelectQuery(typeof(IDBfSubsciptionDeliveryMethod).Name, new Object[] {
+					(Func<IAllalioCriteriaProvider<IDBfSubsciptionDeliveryMethod>, Object>)AddDeliveryMethodItemsSelectQueryCriteria_2,
+					(Func<IAllalioCriteriaProvider<IDBfSubsciptionDeliveryMethod>, Object>)AddDeliveryMethodItemsSelectQueryCriteria_3,
+					(Func<IAllalioCriteriaProvider<IDBfSubsciptionDeliveryMethod>, Object>)AddDeliveryMethodItemsSelectQueryCriteria_4,
+					(Func<IAllalioCriteriaProvider<IDBfSubsciptionDeliveryMethod>, Object>)AddDeliveryMethodItemsSelectQueryCriteria_5,
+					(Func<IAllalioCriteriaProvider<IDBfSubsciptionDeliveryMethod>, Object>)AddDeliveryMethodItemsSelectQueryCriteria_6
+				}) { Criteria = (Func<IAllalioCriteriaProvider<IDBfSubsciptionDeliveryMethod>, Object>)AddDeliveryMethodItemsSelectQueryCriteria },
+				this.DeliveryMethodItemsSelectQueryResultCompleted), false);
+		}
+
 		private void DeliveryMethodItemsSelectQueryResultCompleted(BfdSelectQueryResult r) {
-			// Column names must match the select query's result. "DeliveriMethodActive" is read as
-			// it stands, and the Boolean and AllalioEnumValue casts throw if a row holds null or a
-			// value of another type.
+			// Column names are the select query's properties; the Boolean and AllalioEnumValue casts
+			// throw if a row holds null or a value of another type.
 			this.deliveryItems = r.Table.Select(i => new BfdDeliveryMethodItem {
 				Subject = i["Subject"] as String,
 				Body = i["Body"] as String,
-				DeliveryMethodActive = (Boolean)(i["DeliveriMethodActive"]),
-				Kind = ((AllalioEnumValue)(i["Kind"])).ToValue<BfDeliveryMethodKind>(),
+				DeliveryMethodActive = (Boolean)(i["DeliveryMethodActive"]),
+				Kind = ((AllalioEnumValue)(i["DeliveryMethodKind"])).ToValue<BfDeliveryMethodKind>(),
 				TextFormat = ((AllalioEnumValue)(i["TextFormat"])).ToValue<BfDeliveryMethodTextFormat>()
 			}).ToArray();
 		}

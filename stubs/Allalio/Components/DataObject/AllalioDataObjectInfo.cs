@@ -130,6 +130,11 @@ namespace Allalio.Components.DataObject
 			var target = Nullable.GetUnderlyingType(type) ?? type;
 			if (target.IsEnum)
 				return value is string ? Enum.Parse(target, (string)value) : Enum.ToObject(target, value);
+			// a key or a filter kept as text (a subscription's entity, date item, filter) read into a lookup or filter property
+			if (target == typeof(AllalioLookupValue))
+				return new AllalioLookupValue(value, value.ToString());
+			if (target == typeof(AllalioCriteriaValue))
+				return new AllalioCriteriaValue(DevExpress.Data.Filtering.CriteriaOperator.Parse(value.ToString()), value.ToString());
 			if (target == typeof(Guid))
 				return value is byte[] ? new Guid((byte[])value) : Guid.Parse(value.ToString());
 			if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(target))

@@ -442,6 +442,8 @@ namespace Allalio.Bf.Configuration.Notifications
 		AllalioEnumValue TextFormat { get; set; }
 		string Subject { get; set; }
 		string Body { get; set; }
+		/// <summary>The form's current delivery method is used (kept with the subscription's delivery methods).</summary>
+		bool DeliveryMethodActive { get; set; }
 	}
 	/// <summary>A subscription to a time event of entities (a date of the entity is reached).</summary>
 	public interface IDBfSubscriptionEntityTimeEventDetailView : IDBfBaseSubscriptionDetailView

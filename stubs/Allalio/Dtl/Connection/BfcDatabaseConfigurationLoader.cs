@@ -438,7 +438,8 @@ namespace Allalio.Bf.Client.Connection
 			view.SetNodeValue("TableMetaName", table.Name);
 			foreach (var viewItem in view.Items().Items())
 			{
-				var field = entity.Elements("Field").FirstOrDefault(f => (string)f.Attribute("Name") == viewItem.Name);
+				// <Item Name/>: an item the forms show that is no field of the records (a subscription's delivery method setting)
+				var field = entity.Elements("Field").Concat(entity.Elements("Item")).FirstOrDefault(f => (string)f.Attribute("Name") == viewItem.Name);
 				viewItem.Hidden = field == null || (bool?)field.Attribute("Hidden") == true;
 				viewItem.AllowNull = field == null || (bool?)field.Attribute("Required") != true;
 				if (view is ICfgTableView && !(view is ICfgDetailView)) ((ICfgTableView)view).CurrentTableLayout().Column(viewItem.Name).VisibleIndex = viewItem.Hidden ? -1 : field.ElementsBeforeSelf("Field").Count();

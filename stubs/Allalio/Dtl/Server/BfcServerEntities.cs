@@ -82,6 +82,7 @@ namespace Allalio.Bf.Client.Connection
 			var direct = command as BfdCommandDirectSelect;
 			if (direct != null && direct.Query.TableName == typeof(Allalio.Bf.Server.EntityManager.Configuration.IDBfEntityRegistryRecord).Name) return SelectEntityRegistry(content, direct.Query);
 			if (direct != null && IsEntityItemCount(direct.Query)) return CountEntityItems(content, direct.Query);
+			if (direct != null && direct.Query.TableName == typeof(Allalio.Bf.Configuration.Cm.Entities.IDBfSubsciptionDeliveryMethod).Name) return SelectDeliveryMethods(content, direct.Query);
 			if (direct != null)
 				return Select(content, direct.Query.TableName, direct.Query.Columns.ToArray(), CombineCriteria(direct.Query.TableName, direct.Query.Criteria, direct.Query.Filters), null, false, 0, direct.Query.Range > 0 ? direct.Query.Range : -1);
 			var queryInfo = command as BfdCommandQueryInfo;
@@ -242,21 +243,7 @@ namespace Allalio.Bf.Client.Connection
 				return null;
 			}
 			var delivery = command as BfdCommandSubscriptionDeliveryMethodsUpdate;
-			if (delivery != null)
-			{
-				Records(content).Where(r => (string)r.Attribute("Entity") == "SubscriptionDeliveryMethod" && Equals(Value(r, "Subscription"), delivery.SubscriptionEntityId)).Remove();
-				foreach (var item in delivery.Items)
-				{
-					var record = NewRecord(content, "SubscriptionDeliveryMethod", Guid.NewGuid(), Guid.NewGuid());
-					SetValue(record, "Subscription", delivery.SubscriptionEntityId);
-					SetValue(record, "Kind", Convert.ToString(item.Kind));
-					SetValue(record, "Subject", item.Subject);
-					SetValue(record, "Body", item.Body);
-					SetValue(record, "DeliveriMethodActive", item.DeliveryMethodActive);
-					SetValue(record, "TextFormat", Convert.ToString(item.TextFormat));
-				}
-				return null;
-			}
+			if (delivery != null) { UpdateDeliveryMethods(content, delivery); return null; }
 			throw new BfdServerException("CommandIsNotSupportedByServer", command.GetType().Name);
 		}
 
