@@ -95,10 +95,11 @@ namespace Allalio.Bf.Client.Mvc
         PrepareDataUpdate = 1010,
         /// <summary>A server-mode view's rows are read again by its list (in place of UpdateDataSource).</summary>
         DataSourceMethodUpdateDataSource = 1011,
+        /// <summary>The subscription list asks for the form of an add or edit (an edit of its focused row is EditFocused).</summary>
+        BfcSubscriptionListViewActionsController_GetDetailViewInfo = 1050,
         ActionEdit_CanDelete = CanDelete,
         Activate = ViewActivate,
         ActivateView = ViewActivate,
-        BfcSubscriptionListViewActionsController_GetDetailViewInfo = GetDetailViewInfo,
         ControlClick = MouseClick,
         Controller_ActionAddItemsFilling = ActionAddItemsFilling,
         Controller_SetupEntityViewPermissionFlags = SetupEntityViewPermissionFlags,

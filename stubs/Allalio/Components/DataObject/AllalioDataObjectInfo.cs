@@ -132,6 +132,13 @@ namespace Allalio.Components.DataObject
 				return value is string ? Enum.Parse(target, (string)value) : Enum.ToObject(target, value);
 			if (target == typeof(Guid))
 				return value is byte[] ? new Guid((byte[])value) : Guid.Parse(value.ToString());
+			// a key read for a lookup property (a stored name) is the key of a lookup value shown as itself
+			if (target == typeof(Allalio.Components.Data.AllalioLookupValue))
+				return new Allalio.Components.Data.AllalioLookupValue(value, System.Convert.ToString(value, System.Globalization.CultureInfo.CurrentCulture));
+			// a filter kept as its text
+			if (target == typeof(Allalio.Components.Data.AllalioCriteriaValue) && value is string)
+				return string.IsNullOrWhiteSpace((string)value) ? Allalio.Components.Data.AllalioCriteriaValue.Empty
+					: new Allalio.Components.Data.AllalioCriteriaValue(DevExpress.Data.Filtering.CriteriaOperator.Parse((string)value), (string)value);
 			if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(target))
 				return System.Convert.ChangeType(value, target, System.Globalization.CultureInfo.CurrentCulture);
 			return value;

@@ -453,6 +453,13 @@ namespace Allalio.Bf.Configuration.Notifications
 		AllalioCriteriaValue ResetFilter { get; set; }
 		/// <summary>The entity's date field whose time raises the event (key: the field name).</summary>
 		AllalioLookupValue DateItem { get; set; }
+		/// <summary>How long after the date (before it when negative) the event comes.</summary>
+		Allalio.Components.Duration.AllalioDuration Offset { get; set; }
+		/// <summary>At that time, or at the end of its day (a BfTimeEventOffsetKind).</summary>
+		[Allalio.Components.AllalioEditor(Allalio.Components.AllalioEditorKind.Combo)]
+		AllalioEnumValue OffsetKind { get; set; }
+		/// <summary>When what selects or times the event was last changed (kept with the subscription, not edited).</summary>
+		DateTimeOffset VersionTime { get; set; }
 	}
 
 	public interface IDBfSubscriptionGridView : IDBfBaseSubscription, Allalio.Bf.Server.EntityManager.Configuration.IBfBaseEntityItem, Allalio.Bf.Server.EntityManager.Configuration.IDBfTitleSupport

@@ -89,7 +89,7 @@ namespace Allalio.Bf.Client.Connection
 			{
 				var recordType = queryInfo.Query.RecordType;
 				if (recordType == null) throw new BfdServerException("QueryIsNotSupportedByServer", queryInfo.Query.GetType().Name);
-				return Select(content, recordType.Name, queryInfo.Query.Columns, CombineCriteria(recordType.Name, queryInfo.Query.ClientFilter, null), null, false, 0, -1);
+				return Select(SavedContent(content), recordType.Name, queryInfo.Query.Columns, CombineCriteria(recordType.Name, queryInfo.Query.ClientFilter, null), null, false, 0, -1);
 			}
 			if (command is BfdSelectTreeKeysByCriteriaPackageData) return Guid.NewGuid();
 			if (command.GetType().Name == "BfdSelectDataByCriteriaPackageData`1")
@@ -341,6 +341,7 @@ namespace Allalio.Bf.Client.Connection
 			if (type == typeof(TimeSpan)) return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
 			if (type.IsEnum) return System.Enum.Parse(type, text);
 			if (type == typeof(AllalioCriteriaValue)) return string.IsNullOrEmpty(text) ? AllalioCriteriaValue.Empty : new AllalioCriteriaValue(CriteriaOperator.Parse(text), text);
+			if (IsKeptAsOwnText(type)) return FromOwnText(text, type);
 			return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
 		}
 
@@ -353,15 +354,17 @@ namespace Allalio.Bf.Client.Connection
 			if (name == "Parent") { record.SetAttributeValue("Parent", value is AllalioLookupValue ? ((AllalioLookupValue)value).Id : value); return; }
 			record.Elements("Value").Where(v => string.Equals((string)v.Attribute("Name"), name, StringComparison.OrdinalIgnoreCase)).Remove();
 			if (value is AllalioLookupValue) value = ((AllalioLookupValue)value).Id;
+			if (value is AllalioEnumValue) value = ((AllalioEnumValue)value).Value;
 			if (value is AllalioImageValue && ((AllalioImageValue)value).IsEmpty) value = null;
-			// a filter is kept as a filter in a filter field, else as its text; a subscription's data is kept in its own fields (EntityInfo, Filter)
+			// a filter is kept as a filter in a filter field, else as its text; a subscription's data is kept in its own fields (EntityInfo, Filter) and whole
 			if (value is AllalioCriteriaValue) value = ((AllalioCriteriaValue)value).IsEmpty ? null
 				: FieldType(record.Parent.Parent, record, name) == typeof(AllalioCriteriaValue) ? value : value.ToString();
-			if (value == null || value is Allalio.Bf.Dtl.Data.IBfdSubscriptionData) return;
+			if (value == null) return;
 			string text;
 			if (value is DateTime) text = ((DateTime)value).ToString("o", CultureInfo.InvariantCulture);
 			else if (value is DateTimeOffset) text = ((DateTimeOffset)value).ToString("o", CultureInfo.InvariantCulture);
 			else if (value is byte[]) text = Convert.ToBase64String((byte[])value);
+			else if (IsKeptAsOwnText(value.GetType())) text = OwnText(value);
 			else if (value is AllalioImageValue) { var png = new System.IO.MemoryStream(); ((AllalioImageValue)value).Image.Save(png, System.Drawing.Imaging.ImageFormat.Png); text = Convert.ToBase64String(png.ToArray()); }
 			else text = Convert.ToString(value, CultureInfo.InvariantCulture);
 			record.Add(new XElement("Value", new XAttribute("Name", name), new XAttribute("Type", value.GetType().FullName), text));

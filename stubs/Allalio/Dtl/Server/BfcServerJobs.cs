@@ -54,7 +54,7 @@ namespace Allalio.Bf.Client.Connection
 					case "TimeEventSubscriptionUpdater":
 						var subscription = jobData as BfdTimeEventSubscriptionUpdaterJobData;
 						if (subscription != null)
-							Records(content).Where(r => (string)r.Attribute("Entity") == "TimeEventFlag" && Equals(Value(r, "Subscription"), subscription.SubscriptionId)).Remove();
+							ResetTimeEvents(content, subscription.SubscriptionId);
 						break;
 					default:
 						throw new BfdServerException("JobIsNotSupportedByServer", jobName);

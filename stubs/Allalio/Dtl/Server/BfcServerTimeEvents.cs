@@ -15,8 +15,8 @@ namespace Allalio.Bf.Client.Connection
 		}
 
 		/// <summary>
-		/// At a select of notifications: each time-event subscription (EntityInfo, DateItem the date field, Filter) makes one
-		/// notification for its user per record whose date has come; the record and its date are kept in the subscription's
+		/// At a select of notifications: each time-event subscription (EntityInfo, DateItem the date field, Filter, Offset) makes one
+		/// notification for its user per record whose date (moved by the offset) has come; the record and its date are kept in the subscription's
 		/// Raised value, so each comes once (again only when the date is changed).
 		/// </summary>
 		void RaiseTimeEvents(XElement content, string tableName)
@@ -35,11 +35,11 @@ namespace Allalio.Bf.Client.Connection
 					var value = Value(record, dateItem);
 					var date = value == null ? (DateTime?)null : ToDateTime(value);
 					var key = (string)record.Attribute("EntityId") + "@" + (date ?? DateTime.MinValue).Ticks;
-					if (date == null || date > DateTime.Now || raised.Contains(key) || (matching != null && !matching.Contains(Value(record, "Id")))) continue;
+					if (date == null || EventTime(subscription, date.Value) > DateTime.Now || raised.Contains(key) || (matching != null && !matching.Contains(Value(record, "Id")))) continue;
 					raised = (raised + " " + key).Trim();
 					SetValue(subscription, "Raised", raised);
 					var code = Convert.ToString(Value(record, "Code"));
-					AddNotification(content, (Guid)Value(subscription, "User"), "TimeEvent", string.Format("{0} {1}: {2} {3:g} has come", entityName, code, dateItem, date), code);
+					AddNotification(content, (Guid)Value(subscription, "User"), "TimeEvent", string.Format("{0} {1}: {2} {3:g} has come", entityName, code, dateItem, EventTime(subscription, date.Value)), code);
 				}
 			}
 		}

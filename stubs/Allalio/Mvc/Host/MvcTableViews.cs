@@ -838,7 +838,7 @@ namespace Allalio.Bf.Client.Mvc.Host
                     }
                     BaseEdit kept;
                     previous.TryGetValue(p.Name, out kept);
-                    var editor = CreateEditor(p, row, buttons.Where(b => b.Item1 != null && b.Item1.Name == p.Name).ToList(), items.Where(i => i.Name == p.Name).Select(i => i.EditorName).FirstOrDefault(), kept);
+                    var editor = CreateEditor(p, row, buttons.Where(b => b.Item1 != null && b.Item1.Name == p.Name).ToList(), items.Where(i => i.Name == p.Name).Select(i => i.EditorName).FirstOrDefault() ?? (kind == null ? null : kind.Kind.ToString()), kept);
                     if (editor == null) continue;
                     editor.Name = p.Name;
                     if (readOnly) editor.Properties.ReadOnly = true;
@@ -965,6 +965,15 @@ namespace Allalio.Bf.Client.Mvc.Host
             else if (type == typeof(string) && editorName == "RtfEdit") editor = new Allalio.Components.Controls.RtfEditor.RtfEdit();
             // a filter is edited as its criteria text (and by the value editors of its columns)
             else if (type == typeof(Allalio.Components.Data.AllalioCriteriaValue)) editor = new MvcFilterEdit();
+            // an enum value chosen from the values of its enum; a duration typed as "amount unit" (2 Day)
+            else if (type == typeof(Allalio.Components.Data.AllalioEnumValue) && editorName == "Combo")
+            {
+                var combo = new ComboBoxEdit();
+                var value = (Allalio.Components.Data.AllalioEnumValue)p.GetValue(row);
+                if (!value.IsNull) foreach (Enum v in Enum.GetValues(value.Value.GetType())) combo.Properties.Items.Add(new Allalio.Components.Data.AllalioEnumValue(v));
+                editor = combo;
+            }
+            else if (type == typeof(Allalio.Components.Duration.AllalioDuration)) editor = new TextEdit();
             else if (type == typeof(bool)) editor = new CheckEdit();
             else if (type == typeof(int) || type == typeof(long) || type == typeof(decimal) || type == typeof(short) || type == typeof(double)) editor = new SpinEdit();
             else if (type.IsEnum)
@@ -1003,6 +1012,15 @@ namespace Allalio.Bf.Client.Mvc.Host
                     binding.Parse += (o, e) => e.Value = string.IsNullOrWhiteSpace(e.Value as string) ? Allalio.Components.Data.AllalioCriteriaValue.Empty
                         : new Allalio.Components.Data.AllalioCriteriaValue(DevExpress.Data.Filtering.CriteriaOperator.Parse((string)e.Value), (string)e.Value);
                 }
+                if (type == typeof(Allalio.Components.Duration.AllalioDuration))
+                    binding.Parse += (o, e) =>
+                    {
+                        var parts = System.Convert.ToString(e.Value).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                        double amount;
+                        Allalio.Components.Duration.AllalioDurationValueKind unit;
+                        e.Value = parts.Length == 2 && double.TryParse(parts[0], out amount) && Enum.TryParse(parts[1], true, out unit)
+                            ? new Allalio.Components.Duration.AllalioDuration(amount, unit) : p.GetValue(row);
+                    };
             }
             catch (ArgumentException) { }
             return editor;

@@ -91,11 +91,17 @@ namespace Allalio.Bf.Client.Mvc.Views.TreeView
         /// <summary>Deletes the rows with the given keys.</summary>
         protected virtual void DoDeleteRecords(object[] selectedIds) { }
 
-        /// <summary>The detail view an add / edit opens: the one a controller names, else the view's edit detail view.</summary>
+        /// <summary>The detail view an add / edit opens: the one a controller names (asked by the list's key, then by the
+        /// subscription list's), else the view's edit detail view.</summary>
         protected virtual ICfgDetailView GetDefaultDetailViewInfo(object actionKind, object focusedDataObject, object[] selectedDataObjects)
         {
             var args = new MvcGetDetailViewInfoEventArgs(actionKind, focusedDataObject, selectedDataObjects);
             Publish(MvcEventKeys.GetDetailViewInfo, args);
+            if (!args.Handled && args.DetailViewInfo == null)
+            {
+                args = new MvcGetDetailViewInfoEventArgs(MvcEditActionKind.Edit.Equals(actionKind) ? MvcEditActionKind.EditFocused : actionKind, focusedDataObject, selectedDataObjects);
+                Publish(MvcEventKeys.BfcSubscriptionListViewActionsController_GetDetailViewInfo, args);
+            }
             if (args.Handled || args.DetailViewInfo != null) return args.DetailViewInfo as ICfgDetailView;
             return View.ViewInfo.HasEditDetailViews() ? View.ViewInfo.EditDetailViews().DetailView : null;
         }
