@@ -130,20 +130,15 @@ namespace Allalio.Components.DataObject
 			var target = Nullable.GetUnderlyingType(type) ?? type;
 			if (target.IsEnum)
 				return value is string ? Enum.Parse(target, (string)value) : Enum.ToObject(target, value);
-			// a key or a filter kept as text (a subscription's entity, date item, filter) read into a lookup or filter property
-			if (target == typeof(AllalioLookupValue))
-				return new AllalioLookupValue(value, value.ToString());
-			if (target == typeof(AllalioCriteriaValue))
-				return new AllalioCriteriaValue(DevExpress.Data.Filtering.CriteriaOperator.Parse(value.ToString()), value.ToString());
 			if (target == typeof(Guid))
 				return value is byte[] ? new Guid((byte[])value) : Guid.Parse(value.ToString());
-			// a key read for a lookup property (a stored name) is the key of a lookup value shown as itself
-			if (target == typeof(Allalio.Components.Data.AllalioLookupValue))
-				return new Allalio.Components.Data.AllalioLookupValue(value, System.Convert.ToString(value, System.Globalization.CultureInfo.CurrentCulture));
+			// a key read for a lookup property (a stored name: a subscription's entity, date item) is the key of a lookup value shown as itself
+			if (target == typeof(AllalioLookupValue))
+				return new AllalioLookupValue(value, System.Convert.ToString(value, System.Globalization.CultureInfo.CurrentCulture));
 			// a filter kept as its text
-			if (target == typeof(Allalio.Components.Data.AllalioCriteriaValue) && value is string)
-				return string.IsNullOrWhiteSpace((string)value) ? Allalio.Components.Data.AllalioCriteriaValue.Empty
-					: new Allalio.Components.Data.AllalioCriteriaValue(DevExpress.Data.Filtering.CriteriaOperator.Parse((string)value), (string)value);
+			if (target == typeof(AllalioCriteriaValue) && value is string)
+				return string.IsNullOrWhiteSpace((string)value) ? AllalioCriteriaValue.Empty
+					: new AllalioCriteriaValue(DevExpress.Data.Filtering.CriteriaOperator.Parse((string)value), (string)value);
 			if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(target))
 				return System.Convert.ChangeType(value, target, System.Globalization.CultureInfo.CurrentCulture);
 			return value;

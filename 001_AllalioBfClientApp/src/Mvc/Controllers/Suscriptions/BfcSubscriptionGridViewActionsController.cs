@@ -117,7 +117,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.Suscriptions
 			var dtSub = ea.FocusedDataObject as IDBfBaseSubscription;
 			// Editing an existing row picks the form from the row's stored kind; adding picks it
 			// from the chosen kind action.
-			if (Allalio.Bf.Client.Mvc.Controllers.MvcEditActionKind.Edit.Equals(ea.ActionKind) && dtSub != null)
+			if (Allalio.Bf.Client.Mvc.Controllers.MvcEditActionKind.EditFocused.Equals(ea.ActionKind) && dtSub != null)
 			{
 				ea.DetailViewInfo = GetDetailViewInfo(View.ViewInfo.Configuration, dtSub.Kind);
 				ea.Handled = true;
