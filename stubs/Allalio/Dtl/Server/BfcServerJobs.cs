@@ -18,7 +18,7 @@ namespace Allalio.Bf.Client.Connection
 		/// <summary>Runs a job on a database for a session; the job's record (id, name, state, data) is kept with the records.</summary>
 		public bool RunJob(BfcConnectionSession session, Guid databaseId, string jobName, Guid jobId, object jobData)
 		{
-			lock (sync)
+			return OnSharedFolder(() =>
 			{
 				var user = session.AuthInfoFor(databaseId);
 				if (user == null) throw new BfdAuthenticationException("UserIsNotAuthenticated");
@@ -65,7 +65,7 @@ namespace Allalio.Bf.Client.Connection
 				SaveContent(databaseId, content);
 				Log("Info", "JobCompleted", databaseId, user.UserName, description);
 				return true;
-			}
+			});
 		}
 
 		/// <summary>The entity ids of a job's data: its first property holding Guids.</summary>
