@@ -11,7 +11,7 @@ namespace AllalioBf.Tests.Client
 		private static int stage;
 
 		/// <summary>The grid of the window's template list (templates true) or of its Task list.</summary>
-		private static DataGridView ViewGrid(Form window, bool templates)
+		internal static DataGridView ViewGrid(Form window, bool templates)
 		{
 			return window == null ? null : ProgramDomain.AllControls(window).OfType<DataGridView>().FirstOrDefault(i =>
 				i.Parent is Allalio.Bf.Client.Mvc.MvcTemplateControl && ((Allalio.Bf.Client.Mvc.MvcTemplateControl)i.Parent).Template.View.ViewInfo != null
@@ -19,7 +19,7 @@ namespace AllalioBf.Tests.Client
 		}
 
 		/// <summary>Drops what a drag of the grid's rows carries on the empty space of the target grid, as a drag with the mouse ends there.</summary>
-		private static void DropOnEmptySpace(DataGridView grid, DataGridView target)
+		internal static void DropOnEmptySpace(DataGridView grid, DataGridView target)
 		{
 			var data = ((Allalio.Bf.Client.Mvc.Host.MvcGridViewBase)((Allalio.Bf.Client.Mvc.MvcTemplateControl)grid.Parent).Template.View).DragData();
 			var point = target.PointToScreen(new System.Drawing.Point(target.Width / 2, target.Height - 5));

@@ -97,7 +97,7 @@ namespace Allalio.Bf.Client.Connection
 			{
 				var recordType = command.GetType().GetGenericArguments()[0];
 				var criteria = command.GetType().GetProperty("Criteria").GetValue(command, null);
-				return Select(content, recordType.Name, new object[] { "Id" }, CombineCriteria(recordType.Name, criteria, null), null, false, 0, -1);
+				return SelectTemplateItems(content, criteria) ?? Select(content, recordType.Name, new object[] { "Id" }, CombineCriteria(recordType.Name, criteria, null), null, false, 0, -1);
 			}
 			var create = command as BfdCommandCreateEntity;
 			if (create != null) return CreateEntity(session, user, content, create);

@@ -43,6 +43,7 @@ namespace Allalio.Bf.Client.Connection
 						}
 						break;
 					case "DuplicateEntities":
+						CopySourceTemplate(content, user, ids, jobData as Allalio.Bf.Configuration.DuplicateEntity.BfDuplicateEntitiesJobData);
 						var newIds = ids.Select(id => Duplicate(content, user, id, jobData as Allalio.Bf.Configuration.DuplicateEntity.BfDuplicateEntitiesJobData)).ToArray();
 						SetNewIds(jobData, newIds);
 						break;

@@ -75,8 +75,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             popupMenu.Show(new Point(x, y));
         }
 
-        /// <summary>The popup menu of the view: for the main view the "GeneralPopupMenu" of the main bar layout, else the
-        /// view's actions marked for the context menu.</summary>
+        /// <summary>The popup menu of the view: for the main view and its additional views the "GeneralPopupMenu" of the main
+        /// bar layout, else the view's actions marked for the context menu.</summary>
         private void SetupPopupMenu()
         {
             popupMenu = new ContextMenuStrip();
@@ -86,11 +86,14 @@ namespace Allalio.Bf.Client.Mvc.Host
                 popupMenu.Items.Clear();
                 var kind = Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.PopupMenu;
                 var configuration = View.ViewInfo == null ? null : View.ViewInfo.Configuration;
-                var bar = popupMenuName == null ? MvcBarMenus.Bar(MvcBarMenus.MainLayout(View.IsMainView() ? View : null, false), kind, "GeneralPopupMenu")
+                var main = View.IsAdditionalView() ? View.OwnerView as MvcBaseView : View;
+                var bar = popupMenuName == null ? MvcBarMenus.Bar(MvcBarMenus.MainLayout(main != null && main.IsMainView() ? main : null, false), kind, "GeneralPopupMenu")
                     : configuration == null ? null : configuration.Root.ChildNodes.OfType<Allalio.Bf.Configuration.DefaultBarLayout.ICfgBarLayout>().Select(i => MvcBarMenus.Bar(i, kind, popupMenuName)).FirstOrDefault(i => i != null);
                 if (bar != null)
                 {
                     MvcBarMenus.Fill(bar, View.Actions, popupMenu.Items, false);
+                    // an additional view has no toolbar on screen that keeps its actions' states: they are updated here
+                    if (View.IsAdditionalView()) MvcBarMenus.Sync(popupMenu.Items);
                     e.Cancel = popupMenu.Items.Count == 0;
                     return;
                 }

@@ -1,0 +1,42 @@
+// Stand-in for the maker's application server: copies of entity templates (a template's items, the copy a duplicate job is made under).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using Allalio.Bf.Dtl;
+using Allalio.Bf.Dtl.Data;
+using Allalio.Components.Data;
+using Allalio.Components.DataObject;
+
+namespace Allalio.Bf.Client.Connection
+{
+	internal sealed partial class BfcServerStandIn
+	{
+		/// <summary>The data of a template view by criteria: the ids of the records held by the templates the criteria selects
+		/// (whose Template refers to one of them); null when it selects no template.</summary>
+		BfdSelectQueryResult SelectTemplateItems(XElement content, object criteria)
+		{
+			var templates = Select(content, "EntityTemplate", new object[] { "Id" }, CombineCriteria("EntityTemplate", criteria, null), null, false, 0, -1)
+				.Table.Select(i => i[0]).ToList();
+			if (templates.Count == 0) return null;
+			var result = new AllalioDataTable(new[] { new AllalioColumnDescriptor("Id", typeof(Guid), false) });
+			foreach (var id in Records(content).Where(r => (string)r.Attribute("Entity") != "EntityTemplate" && templates.Contains(Value(r, "Template")))
+				.Select(r => (Guid)r.Attribute("EntityId")).Distinct())
+				result.AddRow(new object[] { id });
+			return new BfdSelectQueryResult(result);
+		}
+
+		/// <summary>A duplicate job's template that is no record yet is made as a copy of the template the job's records are held
+		/// by (its name and entity), under the job's template id.</summary>
+		void CopySourceTemplate(XElement content, BfcAuthUserInfo user, Guid[] ids, Allalio.Bf.Configuration.DuplicateEntity.BfDuplicateEntitiesJobData options)
+		{
+			if (options == null || options.TemplateId == Guid.Empty || FindRecord(content, options.TemplateId) != null) return;
+			var source = ids.SelectMany(id => EntityRecords(content, id)).Select(r => Value(r, "Template")).OfType<Guid>()
+				.Select(id => FindRecord(content, id)).FirstOrDefault(r => r != null && (string)r.Attribute("Entity") == "EntityTemplate");
+			if (source == null) return;
+			var copy = NewRecord(content, "EntityTemplate", options.TemplateId, options.TemplateId);
+			foreach (var value in source.Elements("Value").Where(v => (string)v.Attribute("Name") != "ItemsCount")) copy.Add(new XElement(value));
+			AddHistory(content, user, options.TemplateId, BfdHystoryActionKind.Create, "Duplicate of " + (Guid)source.Attribute("Id"), new Dictionary<string, string>());
+		}
+	}
+}
