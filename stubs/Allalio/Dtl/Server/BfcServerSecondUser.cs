@@ -26,12 +26,12 @@ namespace Allalio.Bf.Client.Connection
 				catch (AbandonedMutexException) { }
 				try
 				{
-					if (turns++ == 0 && WriteTimes() != written) Load();
+					if (turns++ == 0) { if (WriteTimes() != written) Load(); ReadSharedLocks(); }
 					return command();
 				}
 				finally
 				{
-					if (--turns == 0) written = WriteTimes();
+					if (--turns == 0) { WriteSharedLocks(); written = WriteTimes(); }
 					turn.ReleaseMutex();
 				}
 			}

@@ -96,7 +96,7 @@ namespace Allalio.Bf.Client.Connection
 
 		public void Release(BfcConnectionSession session)
 		{
-			lock (sync) sessions.Remove(session);
+			OnSharedFolder(() => { sessions.Remove(session); });
 		}
 
 		static bool IsLocalHost(string host)
