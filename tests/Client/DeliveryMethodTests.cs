@@ -14,8 +14,17 @@ namespace AllalioBf.Tests.Client
 			ProgramDomain.OnRow(grid, 1, Keys.Return);
 		}
 
-		// CC12: a subscription's delivery methods are read with it: the form's current method (the first, pop-up; the server
-		// gives a subscription its methods off) is turned on, saved, and the subscription opened again shows it on.
+		/// <summary>Inside the program: records the delivery methods offered and the current one, and chooses e-mail (the last).</summary>
+		private static void ChooseEmail(Form dialog)
+		{
+			var method = (DevExpress.XtraEditors.ComboBoxEdit)DetailViewTests.Editor(dialog, "CurrentDeliveryMethod");
+			ProgramDomain.Record("methods", string.Join(", ", method.Properties.Items.Cast<object>()) + " / " + method.EditValue);
+			method.EditValue = method.Properties.Items.Cast<object>().Last();
+		}
+
+		// CC12: a subscription's delivery methods are read with it: the form shows the first (pop-up; the server gives a
+		// subscription its methods off); e-mail is chosen, turned on and saved; opened again, pop-up is still off and
+		// e-mail, chosen again, is on.
 		[Fact]
 		public void ADeliveryMethodSetIsReadBackWithItsSubscription()
 		{
@@ -35,6 +44,11 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 2 && dialog != null && ProgramDomain.AllControls(dialog).Any(i => i.Name == "DeliveryMethodActive"))
 					{
+						ChooseEmail(dialog);
+						stage = 20;
+					}
+					else if (stage == 20)
+					{
 						ProgramDomain.Record("before", DetailViewTests.Editor(dialog, "DeliveryMethodActive").EditValue);
 						DetailViewTests.Editor(dialog, "DeliveryMethodActive").EditValue = true;
 						stage = 3;
@@ -47,6 +61,12 @@ namespace AllalioBf.Tests.Client
 						stage = 5;
 					}
 					else if (stage == 5 && dialog != null && ProgramDomain.AllControls(dialog).Any(i => i.Name == "DeliveryMethodActive"))
+					{
+						ProgramDomain.Record("popUpAfter", DetailViewTests.Editor(dialog, "DeliveryMethodActive").EditValue);
+						ChooseEmail(dialog);
+						stage = 50;
+					}
+					else if (stage == 50)
 					{
 						ProgramDomain.Record("after", DetailViewTests.Editor(dialog, "DeliveryMethodActive").EditValue);
 						dialog.Close();
@@ -61,7 +81,9 @@ namespace AllalioBf.Tests.Client
 					return false;
 				});
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("PopUp, Email / PopUp", program.Recorded<string>("methods"));
 				Assert.Equal(false, program.Recorded<object>("before"));
+				Assert.Equal(false, program.Recorded<object>("popUpAfter"));
 				Assert.Equal(true, program.Recorded<object>("after"));
 			}
 		}

@@ -442,6 +442,9 @@ namespace Allalio.Bf.Configuration.Notifications
 		AllalioEnumValue TextFormat { get; set; }
 		string Subject { get; set; }
 		string Body { get; set; }
+		/// <summary>The delivery method (a BfDeliveryMethodKind) whose settings the form shows.</summary>
+		[Allalio.Components.AllalioEditor(Allalio.Components.AllalioEditorKind.Combo)]
+		AllalioEnumValue CurrentDeliveryMethod { get; set; }
 		/// <summary>The form's current delivery method is used (kept with the subscription's delivery methods).</summary>
 		bool DeliveryMethodActive { get; set; }
 	}
