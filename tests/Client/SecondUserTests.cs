@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Xunit;
@@ -6,93 +8,138 @@ namespace AllalioBf.Tests.Client
 {
 	public class SecondUserTests
 	{
+		internal static readonly string[] AnnaArguments = { "/multiple", "user:anna", "password:admin", "dbid:6f3c2a1e-8d4b-4c7a-9e21-5b0d7f4a2c10" };
 		private static int stage;
+		private static int round;
 
-		// CL20, CC12 with two programs on one data folder: admin (subscribed by the seed to Tasks named "Call the client")
-		// waits on the Task list; a second start with /multiple logs on as anna and renames TSK1 so; admin's alert pops up
-		// with the change by Anna and the status bar counts one unread.
+		// CL1 /multiple, CL20, CC1, CC12 with two programs on one data folder, the second its own process as a user starts
+		// it: admin (subscribed by the seed to Tasks named "Call the client") waits on the Task list; anna's second start
+		// opens TSK1 (double-click on its row) and renames it so: admin opens TSK1 read only, edited by Anna; anna saves (OK),
+		// admin's alert pops up with the change by Anna and the status bar counts one unread. Then, turn by turn, anna
+		// renames and saves TSK1 and admin TSK2 while the other's notification poll runs: neither program crashes.
 		[Fact]
 		public void ATaskChangedByAnnaInASecondStartPopsUpAnAlertForAdmin()
 		{
+			const int rounds = 4;
 			var ended = false;
-			string failed = null;
+			string failed = null, annaCrashes = null;
+			var annaRan = false;
 			using (var first = new ProgramDomain())
-			using (var second = new ProgramDomain(first))
 			{
+				var adminAppData = Environment.GetEnvironmentVariable("ALLALIO_APPDATA");
 				var anna = new Thread(() =>
 				{
-					while (!Equals(first.Recorded<object>("ready"), true) && !ended)
-						Thread.Sleep(50);
 					try
 					{
-						if (!ended)
-							second.Run("Allalio.Bf.Client.App.exe", new[] { "/multiple", "user:anna", "password:admin", "dbid:6f3c2a1e-8d4b-4c7a-9e21-5b0d7f4a2c10" }, () =>
+						while (!Equals(first.Recorded<object>("ready"), true) && !ended)
+							Thread.Sleep(50);
+						if (ended)
+							return;
+						using (var second = new SecondProgram(AnnaArguments))
+						{
+							var trial = second.Wait("^TrialTryIt$");
+							second.Click(trial, trial);
+							var main = second.Wait("^Task$");
+							for (var turn = 1; turn <= rounds && !ended; turn++)
 							{
-								var grid = DetailViewTests.Grid();
-								var dialog = DetailViewTests.Dialog();
-								var name = dialog == null ? null : DetailViewTests.Editor(dialog, "Name");
-								if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
-									stage = 1;
-								else if (stage == 1 && grid != null)
+								var dialog = second.Until(() => second.Click(main, main, 420, 80, 2), "^Task$", main);
+								second.Click(dialog, second.Wait("^Name$", dialog), 120, 7);
+								second.Type(turn % 2 == 1 ? "Call the client" : "Prepare the report");
+								second.Wait("^Task \\[EditMode_Edit\\]$", main);
+								if (turn == 1)
 								{
-									ProgramDomain.OnRow(grid, 0);
-									stage = 2;
+									first.Tell("annaEditing", true);
+									while (first.Recorded<string>("refused") == null && !ended)
+										Thread.Sleep(50);
 								}
-								else if (stage == 2 && name != null && name.Text == "Prepare the report")
-								{
-									name.Text = "Call the client";
-									stage = 3;
-								}
-								else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))
-									stage = 4;
-								else if (stage == 4 && DetailViewTests.DialogEnded)
-								{
-									MainWindowTests.MainWindow().Close();
-									return true;
-								}
-								return false;
-							});
+								second.Click(dialog, second.Wait("^OK$", dialog));
+								second.WaitClosed(dialog);
+								first.Tell("annaSaved", turn);
+								while (!Equals(first.Recorded<object>("adminSaved"), turn) && !ended)
+									Thread.Sleep(50);
+							}
+							annaRan = second.Running;
+							annaCrashes = string.Join(Environment.NewLine, second.Crashes.Select(File.ReadAllText));
+						}
 					}
-					catch (System.Exception ex)
+					catch (Exception ex)
 					{
 						failed = ex.ToString();
 					}
-					// the first program ends (and writes the shared local settings) only after the second has
-					first.Tell("annaEnded", true);
+					finally
+					{
+						first.Tell("annaEnded", true);
+					}
 				});
 				anna.IsBackground = true;
 				anna.Start();
 				first.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
 				{
 					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					var name = dialog == null ? null : DetailViewTests.Editor(dialog, "Name");
 					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
 						stage = 1;
-					else if (stage == 1 && DetailViewTests.Grid() != null)
+					else if (stage == 1 && grid != null)
 					{
 						ProgramDomain.Record("ready", true);
 						stage = 2;
 					}
-					else if (stage == 2 && NotificationTests.Alert() != null && !NotificationTests.StatusBar(window).StartsWith("YouNotHave"))
+					else if (stage == 2 && Equals(ProgramDomain.Told<object>("annaEditing"), true) && dialog == null)
 					{
-						var alert = NotificationTests.Alert();
-						ProgramDomain.Record("alert", alert.Text + ": " + MainWindowTests.Texts(alert));
-						ProgramDomain.Record("unread", NotificationTests.StatusBar(window));
+						ProgramDomain.OnRow(grid, 0);
 						stage = 3;
 					}
-					else if (stage == 3 && Equals(ProgramDomain.Told<object>("annaEnded"), true))
+					else if (stage == 3 && name != null && dialog.Text.EndsWith("]"))
+					{
+						ProgramDomain.Record("refused", dialog.Text);
+						dialog.Close();
+						stage = 4;
+					}
+					else if (stage == 4 && NotificationTests.Alert() != null && !NotificationTests.StatusBar(window).StartsWith("YouNotHave"))
+					{
+						ProgramDomain.Record("alert", NotificationTests.Alert().Text + ": " + MainWindowTests.Texts(NotificationTests.Alert()));
+						ProgramDomain.Record("unread", NotificationTests.StatusBar(window));
+						round = 1;
+						stage = 5;
+					}
+					else if (stage == 5 && Equals(ProgramDomain.Told<object>("annaSaved"), round) && DetailViewTests.DialogEnded && dialog == null)
+					{
+						ProgramDomain.OnRow(grid, 1);
+						stage = 6;
+					}
+					else if (stage == 6 && name != null && name.Text != "")
+					{
+						name.Text = "Review the plan " + round;
+						stage = 7;
+					}
+					else if (stage == 7 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))
+						stage = 8;
+					else if (stage == 8 && DetailViewTests.DialogEnded)
+					{
+						ProgramDomain.Record("adminSaved", round);
+						stage = round++ < rounds ? 5 : 9;
+					}
+					else if (stage == 9 && Equals(ProgramDomain.Told<object>("annaEnded"), true))
 					{
 						window.Close();
 						return true;
 					}
 					return false;
-				}, 90);
+				}, 240);
 				ended = true;
 				anna.Join();
 				Assert.True(failed == null, failed);
-				Assert.True(second.Recorded<string>("error") == null, second.Recorded<string>("error"));
 				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
+				Assert.True(annaRan, "anna's program ended");
+				Assert.True(annaCrashes == "", annaCrashes);
+				var adminCrashes = Directory.GetFiles(adminAppData, "crash_*", SearchOption.AllDirectories);
+				Assert.True(adminCrashes.Length == 0, string.Join(Environment.NewLine, adminCrashes.Select(File.ReadAllText)));
+				Assert.Equal("Task [STR_EditBy Anna]", first.Recorded<string>("refused"));
 				Assert.Contains("Task TSK1 changed by Anna: Name", first.Recorded<string>("alert"));
 				Assert.StartsWith("YouHaveUnreadNotifications 1", first.Recorded<string>("unread"));
+				Assert.Equal(rounds, first.Recorded<object>("adminSaved"));
 			}
 		}
 	}

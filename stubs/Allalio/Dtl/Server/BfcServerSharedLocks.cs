@@ -41,7 +41,7 @@ namespace Allalio.Bf.Client.Connection
 				var user = l.Value.AuthenticatedUserInfos.FirstOrDefault() ?? new BfcAuthUserInfo();
 				return new XElement("Lock", new XAttribute("Entity", l.Key), new XAttribute("Program", program), new XAttribute("UserId", user.UserId), new XAttribute("User", user.UserDisplayName ?? user.UserName ?? ""));
 			})));
-			if (locks.ToString() != sharedLocks) locks.Save(FilePath("locks.xml"));
+			if (locks.ToString() != sharedLocks) Save(locks, FilePath("locks.xml"));
 		}
 	}
 }

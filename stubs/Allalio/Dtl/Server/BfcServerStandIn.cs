@@ -41,7 +41,8 @@ namespace Allalio.Bf.Client.Connection
 		BfcServerStandIn(string folder)
 		{
 			DataFolder = folder;
-			Load();
+			// the first turn loads the folder (and seeds a new one)
+			OnSharedFolder(() => { });
 		}
 
 		public string DataFolder { get; private set; }
@@ -187,8 +188,8 @@ namespace Allalio.Bf.Client.Connection
 			var serverElement = new XElement(root.Element("Server"));
 			serverElement.SetAttributeValue("FirstUse", DateTime.UtcNow.ToString("o"));
 			serverElement.SetAttributeValue("SharedBufferFolder", BackupFolder);
-			new XDocument(serverElement).Save(FilePath("server.xml"));
-			new XDocument(new XElement(root.Element("Users"))).Save(FilePath("users.xml"));
+			Save(new XDocument(serverElement), FilePath("server.xml"));
+			Save(new XDocument(new XElement(root.Element("Users"))), FilePath("users.xml"));
 			Directory.CreateDirectory(Path.Combine(DataFolder, "content"));
 			Directory.CreateDirectory(BackupFolder);
 			foreach (var content in root.Element("Contents").Elements("Content"))
@@ -197,9 +198,9 @@ namespace Allalio.Bf.Client.Connection
 				// every record carries the time it was last written (its ModifiedStamp)
 				foreach (var record in copy.Elements("Records").Elements("Record"))
 					record.SetAttributeValue("Stamp", DateTimeOffset.Now.ToString("o", System.Globalization.CultureInfo.InvariantCulture));
-				new XDocument(copy).Save(ContentPath((Guid)content.Attribute("Database")));
+				Save(new XDocument(copy), ContentPath((Guid)content.Attribute("Database")));
 			}
-			new XDocument(new XElement(root.Element("Databases"))).Save(FilePath("databases.xml"));
+			Save(new XDocument(new XElement(root.Element("Databases"))), FilePath("databases.xml"));
 		}
 
 		static Stream OpenSeed()
@@ -214,9 +215,9 @@ namespace Allalio.Bf.Client.Connection
 			throw new InvalidOperationException("The server seed data (ServerSeed.xml) is missing from " + assembly.FullName + ".");
 		}
 
-		void SaveServer() { server.Save(FilePath("server.xml")); }
-		void SaveDatabases() { databases.Save(FilePath("databases.xml")); }
-		void SaveUsers() { users.Save(FilePath("users.xml")); }
+		void SaveServer() { Save(server, FilePath("server.xml")); }
+		void SaveDatabases() { Save(databases, FilePath("databases.xml")); }
+		void SaveUsers() { Save(users, FilePath("users.xml")); }
 
 		XElement FindDatabase(Guid id)
 		{
@@ -239,7 +240,7 @@ namespace Allalio.Bf.Client.Connection
 		void SaveContent(Guid databaseId, XElement content)
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(ContentPath(databaseId)));
-			new XDocument(new XElement(content)).Save(ContentPath(databaseId));
+			Save(new XDocument(new XElement(content)), ContentPath(databaseId));
 		}
 
 		/// <summary>A copy of the stored content (entity configuration, records, committed configuration) of a database.</summary>
@@ -263,7 +264,7 @@ namespace Allalio.Bf.Client.Connection
 					new XAttribute("ScopeName", "Server"),
 					new XAttribute("Description", description ?? string.Empty)));
 				foreach (var old in events.Root.Elements("Event").Skip(1000).ToList()) old.Remove();
-				events.Save(FilePath("events.xml"));
+				Save(events, FilePath("events.xml"));
 			});
 		}
 
