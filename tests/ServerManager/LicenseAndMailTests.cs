@@ -106,7 +106,8 @@ namespace AllalioBf.Tests.ServerManager
 
 		private static BfdAdminMailSettingsViewDataRow savedRow;
 
-		// SM21: a changed sender is saved and shown when the settings are opened again; the test message to a port
+		// SM21: a test message with empty fields is refused by the check (not sent) and so is a Save with an empty sender;
+		// once filled in, the sender is saved and shown when the settings are opened again; the test message to a port
 		// where no server listens reports the failure, which the mail events list shows; Ctrl+C copies the event.
 		[Fact]
 		public void MailSettingsAreSavedAndAFailedTestMessageIsRecorded()
@@ -122,17 +123,30 @@ namespace AllalioBf.Tests.ServerManager
 								stage++;
 							return false;
 						case 1:
-							if (MailRow() == null)
+							var sendEmpty = MailRow() == null ? null : ProgramDomain.Item(window, "Send test message");
+							if (sendEmpty == null)
 								return false;
-							var listener = new TcpListener(IPAddress.Loopback, 0);
-							listener.Start();
-							MailRow().SmtpPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-							listener.Stop();
-							MailRow().SmtpServer = "localhost";
-							MailRow().SenderAddress = "manager@example.com";
+							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("refusedTest", MainWindowTests.Texts(f)));
+							sendEmpty.PerformClick();
+							DetailViewTests.Editor(window, "SmtpServer").Text = "localhost";
 							stage++;
 							return false;
 						case 2:
+							var save = Dialogs() < 1 ? null : ProgramDomain.Item(window, "Save");
+							if (save == null)
+								return false;
+							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("refusedSave", MainWindowTests.Texts(f)));
+							save.PerformClick();
+							stage++;
+							return false;
+						case 3:
+							if (Dialogs() < 2)
+								return false;
+							var listener = new TcpListener(IPAddress.Loopback, 0);
+							listener.Start();
+							DetailViewTests.Editor(window, "SmtpPort").Text = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+							listener.Stop();
+							DetailViewTests.Editor(window, "SenderAddress").Text = "manager@example.com";
 							savedRow = MailRow();
 							if (!ProgramDomain.Click(window, "Save"))
 								return false;
@@ -140,7 +154,7 @@ namespace AllalioBf.Tests.ServerManager
 							ProgramDomain.SelectNode(window, "MailSettings");
 							stage++;
 							return false;
-						case 3:
+						case 4:
 							var row = MailRow();
 							var send = row == null || row == savedRow ? null : ProgramDomain.Item(window, "Send test message");
 							if (send == null)
@@ -167,9 +181,11 @@ namespace AllalioBf.Tests.ServerManager
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Contains("PropertyShouldBeNotEmpty", program.Recorded<string>("refusedTest"));
+				Assert.Contains("SenderAddress", program.Recorded<string>("refusedSave"));
 				Assert.Equal("manager@example.com", program.Recorded<string>("sender"));
 				Assert.NotNull(program.Recorded<string>("failure"));
-				Assert.Equal("TestMailNotSent", program.Recorded<string[]>("events")[0]);
+				Assert.Equal(new[] { "TestMailNotSent" }, program.Recorded<string[]>("events"));
 				Assert.True(program.Recorded<bool>("copied"));
 				Assert.Contains("TestMailNotSent", program.Recorded<string>("clipboard"));
 			}

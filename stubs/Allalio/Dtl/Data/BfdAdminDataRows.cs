@@ -148,14 +148,17 @@ namespace Allalio.Bf.Dtl.Data.AdminMailSettings
 			get { return errorInfoContainer ?? (errorInfoContainer = new AllalioErrorInfoContainer()); }
 		}
 
-		/// <summary>Checks the settings of the chosen server type; the messages are localization keys passed to <paramref name="localize"/>.</summary>
+		/// <summary>Checks the settings of the chosen server type anew (the messages are localization keys passed to
+		/// <paramref name="localize"/>); throws an ArgumentException naming the errors when any.</summary>
 		public void Validate(Func<string, string> localize)
 		{
 			var errors = ErrorInfoContainer;
+			errors.ResetAllErrors();
 			errors.Assert(!string.IsNullOrEmpty(SenderAddress), () => SenderAddress, localize("PropertyShouldBeNotEmpty"));
 			errors.Assert(!EmailServerTypeSmtp || !string.IsNullOrEmpty(SmtpServer), () => SmtpServer, localize("PropertyShouldBeNotEmpty"));
 			errors.Assert(!EmailServerTypeSmtp || (SmtpPort > 0 && SmtpPort < 65536), () => SmtpPort, localize("PropertyValueIsOutOfRange"));
 			errors.Assert(!EmailServerTypeExchange || Uri.IsWellFormedUriString(ExchangeServiceUri ?? string.Empty, UriKind.Absolute), () => ExchangeServiceUri, localize("PropertyShouldBeValidUrl"));
+			if (errors.IsHasAnyError) throw new ArgumentException(errors.ToString());
 		}
 
 		/// <summary>The Exchange web service address the autodiscover service of the sender's domain names; no such service

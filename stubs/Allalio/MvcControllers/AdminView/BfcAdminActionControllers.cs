@@ -74,13 +74,23 @@ namespace Allalio.Bf.Client.AdminView.Controllers.Actions
             get { return Store != null && Store.Modified; }
         }
 
-        /// <summary>Validates and saves; false when nothing was saved.</summary>
+        /// <summary>Validates and saves; false when nothing was saved (a refused check or a failed save is shown).</summary>
         public bool Save()
         {
             var store = Store;
-            if (store == null || !store.Saving() || !store.Validate())
+            try
+            {
+                if (store == null || !store.Saving() || !store.Validate())
+                    return false;
+                store.Save();
+            }
+            catch (Exception ex)
+            {
+                if (MessagingService == null)
+                    throw;
+                MessagingService.ShowError(ex);
                 return false;
-            store.Save();
+            }
             store.Modified = false;
             if (ViewUpdatingStrategy != null)
                 ViewUpdatingStrategy.Update(View);
