@@ -151,6 +151,12 @@ namespace AllalioBf.Tests.ServerManager
 			get { return Path.Combine(Path.GetDirectoryName(Environment.GetEnvironmentVariable("ALLALIO_SERVER_DATA")), "Before.dbk"); }
 		}
 
+		/// <summary>A text file that is no backup (beside the test's data folders).</summary>
+		private static string TextFile
+		{
+			get { return Path.Combine(Path.GetDirectoryName(Environment.GetEnvironmentVariable("ALLALIO_SERVER_DATA")), "notes.txt"); }
+		}
+
 		/// <summary>Inside the program: in the open file dialog, types the path and clicks the button; false while there is none.</summary>
 		private static bool SaveOrOpen(string button, string path)
 		{
@@ -168,8 +174,8 @@ namespace AllalioBf.Tests.ServerManager
 			return true;
 		}
 
-		// SM15: in the backup list, a backup is downloaded to a .dbk file and deleted; the uploaded file is listed again and
-		// Sample is restored from it.
+		// SM15: in the backup list, a backup is downloaded to a .dbk file and deleted; a text file uploaded is refused as no
+		// backup; the uploaded .dbk file is listed again and Sample is restored from it.
 		[Fact]
 		public void BackupFilesAreDownloadedDeletedAndUploaded()
 		{
@@ -206,28 +212,42 @@ namespace AllalioBf.Tests.ServerManager
 								stage++;
 							return false;
 						case 7:
-							if (Backups().Length == 0 && ClickInList("Upload backup..."))
-								stage++;
+							if (Backups().Length > 0 || !ClickInList("Upload backup..."))
+								return false;
+							File.WriteAllText(TextFile, "These are notes, no backup.");
+							stage++;
 							return false;
 						case 8:
-							if (SaveOrOpen("Open", DownloadFile))
+							if (SaveOrOpen("Open", TextFile))
 								stage++;
 							return false;
 						case 9:
+							if (Answer("OK", "invalid"))
+								stage++;
+							return false;
+						case 10:
+							if (Backups().Length == 0 && ClickInList("Upload backup..."))
+								stage++;
+							return false;
+						case 11:
+							if (SaveOrOpen("Open", DownloadFile))
+								stage++;
+							return false;
+						case 12:
 							if (!Answer("OK", "uploaded"))
 								return false;
 							ProgramDomain.Record("listed", string.Join(",", Backups()));
 							stage++;
 							return false;
-						case 10:
+						case 13:
 							if (ProgramDomain.ClickButton("OK"))
 								stage++;
 							return false;
-						case 11:
+						case 14:
 							if (Answer("Yes", "restore"))
 								stage++;
 							return false;
-						case 12:
+						case 15:
 							if (Answer("OK", "restored"))
 								stage++;
 							return false;
@@ -242,6 +262,7 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Contains("DownloadBackupHaveCompletted Before", program.Recorded<string>("downloaded"));
 				Assert.Contains("DoYouWantToDeleteBackup Before", program.Recorded<string>("delete"));
+				Assert.Contains("InvalidBackupFileFormat", program.Recorded<string>("invalid"));
 				Assert.Contains("UploadBackupHaveCompletted Before", program.Recorded<string>("uploaded"));
 				Assert.Equal("Before", program.Recorded<string>("listed"));
 				Assert.Contains("Before", program.Recorded<string>("restored"));
