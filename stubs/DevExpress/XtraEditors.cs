@@ -660,12 +660,12 @@ namespace DevExpress.XtraEditors
         }
     }
 
-    /// <summary>A drop-down list of ImageComboBoxItem: the list shows descriptions, EditValue is the picked item's Value.</summary>
+    /// <summary>A drop-down list of ImageComboBoxItem: the list shows descriptions, EditValue is the picked item's Value (or
+    /// the text typed, where TextEditStyle is set to Standard).</summary>
     public class ImageComboBoxEdit : ComboBoxEdit
     {
         protected override RepositoryItem CreateRepositoryItem() { return new RepositoryItemImageComboBox(); }
         public new RepositoryItemImageComboBox Properties { get { return (RepositoryItemImageComboBox)base.Properties; } }
-        protected override bool UsesList { get { return true; } }
         protected override object ItemToValue(object item) { var i = item as ImageComboBoxItem; return i != null ? i.Value : item; }
     }
 
@@ -1416,6 +1416,7 @@ namespace DevExpress.XtraEditors.Repository
 
     public class RepositoryItemImageComboBox : RepositoryItemComboBox
     {
+        public RepositoryItemImageComboBox() { TextEditStyle = TextEditStyles.DisableTextEditor; }
         protected override ComboBoxItemCollection CreateItemCollection() { return new ImageComboBoxItemCollection(); }
         public new ImageComboBoxItemCollection Items { get { return (ImageComboBoxItemCollection)base.Items; } }
         public object SmallImages { get; set; }

@@ -107,7 +107,7 @@ namespace AllalioBf.Tests.ServerManager
 		}
 
 		// SM8, SM5: the toolbar's wizard creates a blank Firebird database (its name page asks for a name first); the
-		// new database is listed and opens from the Databases menu.
+		// new database is listed as a Firebird one and opens from the Databases menu.
 		[Fact]
 		public void WizardCreatesABlankDatabaseThatIsListedAndOpens()
 		{
@@ -130,6 +130,7 @@ namespace AllalioBf.Tests.ServerManager
 							if (test1 == null)
 								return false;
 							created = Databases().First(i => i.Name == "Test1").Id;
+							ProgramDomain.Record("provider", Databases().First(i => i.Name == "Test1").ProviderName);
 							ProgramDomain.AnswerNextDialog("OK", ConnectTests.LogOnAsAdmin);
 							test1.PerformClick();
 							stage++;
@@ -147,6 +148,7 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal(new[] { "Welcome to Database Creation Wizard!", "Choose the way to create a database", "Choose the database type",
 					"Enter database name", "Check the settings", "Congratulations!" }, program.Recorded<string[]>("pages"));
+				Assert.Equal("Firebird", program.Recorded<string>("provider"));
 				Assert.True(program.Recorded<bool>("opened"));
 			}
 		}
@@ -257,8 +259,8 @@ namespace AllalioBf.Tests.ServerManager
 			}
 		}
 
-		// SM8 branches: the MS SQL page (no server found here) wants a name, and a user and password for SQL Server
-		// authentication, and its summary shows the connection string; the Firebird page wants a name, and a name in use
+		// SM8 branches: the MS SQL page (no server found here) takes a server name typed, wants a database name, and a user
+		// and password for SQL Server authentication, and its summary shows the connection string with the server; the Firebird page wants a name, and a name in use
 		// is refused by the server with the wizard back on the name page.
 		[Fact]
 		public void WizardWantsNamesAndShowsTheConnectionString()
@@ -287,6 +289,7 @@ namespace AllalioBf.Tests.ServerManager
 							if (sql == null)
 								return false;
 							ProgramDomain.Record("sqlWithoutName", NextEnabled());
+							ProgramDomain.AllControls(ProgramDomain.AllControls(sql).First(i => i.Name == "comboServerName")).OfType<ComboBox>().First().Text = "SQLHOST";
 							Type(sql, "textDatabasename", "Sql1");
 							Choose(sql, "SQL Server Authentication");
 							ProgramDomain.Record("sqlAuthWithoutUser", NextEnabled());
@@ -348,7 +351,7 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.False(program.Recorded<bool>("sqlWithoutName"));
 				Assert.False(program.Recorded<bool>("sqlAuthWithoutUser"));
 				Assert.True(program.Recorded<bool>("sqlAuthWithUser"));
-				Assert.Contains("databaseProvider=MSSQL2008;data source=;initial catalog=Sql1;User Id=sa;Password=secret", program.Recorded<string>("connection"));
+				Assert.Contains("databaseProvider=MSSQL2008;data source=SQLHOST;initial catalog=Sql1;User Id=sa;Password=secret", program.Recorded<string>("connection"));
 				Assert.False(program.Recorded<bool>("firebirdWithoutName"));
 				Assert.Contains("DatabaseWithNameAlreadyExists", program.Recorded<string>("refused"));
 			}

@@ -979,9 +979,10 @@ namespace Allalio.Bf.ServerManager.DatabaseWizard.Form
         public string GetSelectedDatabaseInstance()
         {
             // Builds the server part of a connection. For example, server "HOST" with instance
-            // "SQLEXPRESS" gives "HOST\SQLEXPRESS". With no instance, only "HOST" is returned. It
-            // returns an empty string when no server item is selected.
-            var editValue = comboServerName.EditValue as BfcDatabaseServerItem;
+            // "SQLEXPRESS" gives "HOST\SQLEXPRESS". With no instance, only "HOST" is returned. A
+            // server name typed counts as a server without a known version. It returns an empty
+            // string when no server item is selected or typed.
+            var editValue = comboServerName.EditValue as BfcDatabaseServerItem ?? (comboServerName.EditValue as string).WithStr(i => new BfcDatabaseServerItem(i, null, null));
             if (editValue == null)
             {
                 return string.Empty;
@@ -1322,6 +1323,7 @@ namespace Allalio.Bf.ServerManager.DatabaseWizard.Form
             // 
             this.comboServerName.Location = new System.Drawing.Point(173, 22);
             this.comboServerName.Name = "comboServerName";
+            this.comboServerName.Properties.TextEditStyle = DevExpress.XtraEditors.Controls.TextEditStyles.Standard;
             this.comboServerName.Properties.Buttons.AddRange(new DevExpress.XtraEditors.Controls.EditorButton[] {
             new DevExpress.XtraEditors.Controls.EditorButton(DevExpress.XtraEditors.Controls.ButtonPredefines.Combo)});
             this.comboServerName.Properties.Items.AddRange(new DevExpress.XtraEditors.Controls.ImageComboBoxItem[] {

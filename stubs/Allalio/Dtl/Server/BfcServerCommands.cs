@@ -260,6 +260,9 @@ namespace Allalio.Bf.Client.Connection
 			if (content.Element("Records") == null) content.Add(new XElement("Records"));
 			var id = Guid.NewGuid();
 			var provider = command.ProviderKind == BfdDatabaseProviderKind.MsSqlServer ? "MSSQL" : "Firebird";
+			// a Firebird database gets its file here, named after the database (the wizard sends only the name)
+			var connection = provider == "Firebird" && string.IsNullOrEmpty(command.ConnectionString)
+				? "Provider=Firebird;Database=" + string.Join("_", command.DatabaseName.Trim().Split(Path.GetInvalidFileNameChars())) + ".fdb" : command.ConnectionString;
 			databases.Root.Add(new XElement("Database",
 				new XAttribute("Id", id),
 				new XAttribute("Name", command.DatabaseName.Trim()),
@@ -269,7 +272,7 @@ namespace Allalio.Bf.Client.Connection
 				new XAttribute("AutoStart", true),
 				new XAttribute("Customized", customized),
 				new XAttribute("Solutions", (int)BfdAdditionalDatabaseInfo.ToSolutions(command.Solutions)),
-				new XAttribute("ConnectionString", command.ConnectionString ?? string.Empty)));
+				new XAttribute("ConnectionString", connection ?? string.Empty)));
 			SaveContent(id, content);
 			var admin = users.Root.Elements("User").First(u => (Guid)u.Attribute("Database") == BfdDatabases.SystemDatabaseId
 				&& (Guid)u.Attribute("Id") == BfdServerSettingsConst.AdminUserId);
