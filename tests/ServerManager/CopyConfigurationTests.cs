@@ -13,7 +13,7 @@ namespace AllalioBf.Tests.ServerManager
 		private static int stage;
 
 		// SM18: Sample's configuration is copied to Archive, picked in the database choice (which leaves Sample out);
-		// Archive gets the entities, not the records.
+		// Archive gets the whole configuration (entities, views, navigators, ...), not the records.
 		[Fact]
 		public void ConfigurationIsCopiedToThePickedDatabase()
 		{
@@ -55,6 +55,9 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.Contains("CopyDatabaseCfgComplette Sample, Archive", program.Recorded<string>("copied"));
 				var archive = WizardTests.Content("2d7b9e40-1c6a-4f0e-8a3b-7e5c9d1f0a22");
 				Assert.Equal(WizardTests.SampleEntities(), archive.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
+				var sample = WizardTests.Content("6f3c2a1e-8d4b-4c7a-9e21-5b0d7f4a2c10");
+				foreach (var part in new[] { "Views", "Navigators", "RelatedSubViews", "CalendarViews", "StorageRegistries", "Enums", "SubscriptionEventKinds", "Options" })
+					Assert.Equal(sample.Element(part).ToString(), archive.Element(part).ToString());
 				Assert.Empty(archive.Element("Records").Elements());
 			}
 		}

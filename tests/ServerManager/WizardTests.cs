@@ -19,6 +19,7 @@ namespace AllalioBf.Tests.ServerManager
 		private static List<string> pages = new List<string>();
 		private static Guid created;
 		private static bool clicking;
+		private static int waited;
 
 		/// <summary>Inside the program: clicks the item once the step has returned (the wizard it opens is modal).</summary>
 		private static bool ClickLater(string text)
@@ -357,7 +358,8 @@ namespace AllalioBf.Tests.ServerManager
 			}
 		}
 
-		// SM17: Sample migrates to a new database made by the wizard, with its records.
+		// SM17: Sample migrates to a new database made by the wizard, with its records and its whole configuration: the
+		// client opens it with its navigators.
 		[Fact]
 		public void MigrationCopiesTheConfigurationAndRecordsToANewDatabase()
 		{
@@ -389,6 +391,28 @@ namespace AllalioBf.Tests.ServerManager
 				var content = Content(program.Recorded<string>("id"));
 				Assert.Equal(SampleEntities(), content.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
 				Assert.Contains("TSK1", content.Element("Records").Elements().SelectMany(i => i.Elements()).Select(i => i.Value));
+
+				// the client opens the migrated database on its Task list, with the folder and date navigators beside it
+				using (var client = new ProgramDomain(program))
+				{
+					client.Run("Allalio.Bf.Client.App.exe", new[] { "/multiple", "user:admin", "password:admin", "dbid:" + program.Recorded<string>("id") }, () =>
+					{
+						var main = Client.MainWindowTests.MainWindow();
+						if (ProgramDomain.ClickButton("TrialTryIt") || main == null)
+							return false;
+						var folders = ProgramDomain.AllControls(main).OfType<DevExpress.XtraTreeList.TreeList>().FirstOrDefault(i => i.Nodes.Count > 0);
+						var dates = ProgramDomain.AllControls(main).OfType<DevExpress.XtraScheduler.DateNavigator>().FirstOrDefault();
+						if ((folders == null || dates == null) && ++waited < 200)
+							return false;
+						Client.MainWindowTests.RecordMainWindow(main);
+						ProgramDomain.Record("navigators", (folders != null) + " " + (dates != null));
+						main.Close();
+						return true;
+					});
+					Assert.True(client.Recorded<string>("error") == null, client.Recorded<string>("error"));
+					Assert.Equal("TSK1, TSK2, TSK3", client.Recorded<string>("codes"));
+					Assert.Equal("True True", client.Recorded<string>("navigators"));
+				}
 			}
 		}
 	}

@@ -324,16 +324,17 @@ namespace Allalio.Bf.Client.Connection
 			var target = GetDatabase(command.ToDatabaseId);
 			var source = LoadContent(command.FromDatabaseId);
 			var content = LoadContent(command.ToDatabaseId);
-			foreach (var name in new[] { "Entities", "CommittedConfiguration" })
-			{
-				content.Elements(name).Remove();
-				if (source.Element(name) != null) content.Add(new XElement(source.Element(name)));
-			}
+			// the whole configuration (every part but the data: records and their history) replaces the target's, as the
+			// wizard's copy carries it; the data comes along when asked
+			var data = new XName[] { "Records", "History" };
+			content.Elements().Where(i => !data.Contains(i.Name)).Remove();
+			content.Add(source.Elements().Where(i => !data.Contains(i.Name)).Select(i => new XElement(i)));
 			if (command.CopyData)
 			{
-				content.Elements("Records").Remove();
-				content.Add(new XElement(source.Element("Records") ?? new XElement("Records")));
+				content.Elements().Where(i => data.Contains(i.Name)).Remove();
+				content.Add(source.Elements().Where(i => data.Contains(i.Name)).Select(i => new XElement(i)));
 			}
+			if (content.Element("Records") == null) content.Add(new XElement("Records"));
 			target.SetAttributeValue("Customized", (bool?)GetDatabase(command.FromDatabaseId).Attribute("Customized") ?? false);
 			SaveContent(command.ToDatabaseId, content);
 			SaveDatabases();
