@@ -174,7 +174,7 @@ namespace AllalioBf.Tests.ServerManager
 			return true;
 		}
 
-		// SM15: in the backup list, a backup is downloaded to a .dbk file and deleted; a text file uploaded is refused as no
+		// SM15: in the backup list (its toolbar's items drawn apart), a backup is downloaded to a .dbk file and deleted; a text file uploaded is refused as no
 		// backup; the uploaded .dbk file is listed again and Sample is restored from it.
 		[Fact]
 		public void BackupFilesAreDownloadedDeletedAndUploaded()
@@ -192,6 +192,9 @@ namespace AllalioBf.Tests.ServerManager
 							stage += 2;
 							return false;
 						case 2:
+							var list = ProgramDomain.VisibleForms().LastOrDefault(i => i.Text.StartsWith("SelectBackup "));
+							if (list != null)
+								ProgramDomain.Record("overlapping", WindowTests.Overlapping(list));
 							if (ClickInList("Download  backup..."))
 								stage++;
 							return false;
@@ -260,6 +263,7 @@ namespace AllalioBf.Tests.ServerManager
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Empty(program.Recorded<string[]>("overlapping"));
 				Assert.Contains("DownloadBackupHaveCompletted Before", program.Recorded<string>("downloaded"));
 				Assert.Contains("DoYouWantToDeleteBackup Before", program.Recorded<string>("delete"));
 				Assert.Contains("InvalidBackupFileFormat", program.Recorded<string>("invalid"));

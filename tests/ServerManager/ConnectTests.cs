@@ -22,10 +22,10 @@ namespace AllalioBf.Tests.ServerManager
 			boxes[1].Text = "admin";
 		}
 
-		/// <summary>Inside the program: the texts of the Connect menu's items.</summary>
+		/// <summary>Inside the program: the texts of the Connect menu's items (in the General menu).</summary>
 		private static string[] ConnectItems()
 		{
-			var connect = ProgramDomain.AllControls(window).OfType<ToolStrip>().SelectMany(i => i.Items.OfType<ToolStripDropDownItem>())
+			var connect = ProgramDomain.AllControls(window).OfType<ToolStrip>().SelectMany(i => ProgramDomain.Items(i.Items)).OfType<ToolStripDropDownItem>()
 				.First(i => i.Text == "Connect");
 			connect.ShowDropDown();
 			connect.HideDropDown();

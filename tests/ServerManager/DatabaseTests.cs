@@ -15,6 +15,7 @@ namespace AllalioBf.Tests.ServerManager
 
 		// Inside the program's domain (statics are per domain): the step reached and the admin window.
 		private static int stage;
+		private static int waited;
 		internal static Form window;
 
 		/// <summary>Inside the program: the focused row of the database list.</summary>
@@ -155,7 +156,7 @@ namespace AllalioBf.Tests.ServerManager
 		}
 
 		// SM1 arguments, SM5, SM6: db:<id> opens the database as administrator at start (its node joins the tree);
-		// Close Database closes it again.
+		// Close Database closes it again, leaving no greyed tree actions on the window's toolbar.
 		[Fact]
 		public void DatabaseOpenedFromTheCommandLineIsClosed()
 		{
@@ -177,7 +178,11 @@ namespace AllalioBf.Tests.ServerManager
 								stage++;
 							return false;
 						default:
+							if (++waited < 20)
+								return false;
 							ProgramDomain.Record("closed", RootNodes());
+							ProgramDomain.Record("toolbar", WindowTests.Toolbars(window).SelectMany(i => i.Items.Cast<ToolStripItem>()).Where(i => i.Available).Select(i => i.Text).ToArray());
+							ProgramDomain.Record("overlapping", WindowTests.Overlapping(window));
 							window.Close();
 							return true;
 					}
@@ -186,6 +191,10 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal(2, program.Recorded<int>("opened"));
 				Assert.Equal(1, program.Recorded<int>("closed"));
+				// the tree's Add / Remove are in its popup menu, not on the window's toolbar, and no item is drawn over another
+				Assert.DoesNotContain("Add", program.Recorded<string[]>("toolbar"));
+				Assert.DoesNotContain("Remove", program.Recorded<string[]>("toolbar"));
+				Assert.Empty(program.Recorded<string[]>("overlapping"));
 			}
 		}
 

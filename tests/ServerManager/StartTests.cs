@@ -19,7 +19,7 @@ namespace AllalioBf.Tests.ServerManager
 						return false;
 					var controls = ProgramDomain.AllControls(window);
 					ProgramDomain.Record("texts", controls.Select(i => i.Text).ToArray());
-					ProgramDomain.Record("items", controls.OfType<ToolStrip>().SelectMany(i => i.Items.Cast<ToolStripItem>()).Select(i => i.Text).ToArray());
+					ProgramDomain.Record("items", controls.OfType<ToolStrip>().SelectMany(i => ProgramDomain.Items(i.Items)).Select(i => i.Text).ToArray());
 					window.Close();
 					return true;
 				});

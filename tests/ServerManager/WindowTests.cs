@@ -20,6 +20,45 @@ namespace AllalioBf.Tests.ServerManager
 			return ProgramDomain.AllControls(LicenseAndMailTests.Window).OfType<TreeView>().First().Nodes[0];
 		}
 
+		/// <summary>Inside the program: the toolbars of the window (not its menus and status bar).</summary>
+		internal static ToolStrip[] Toolbars(Form form)
+		{
+			return ProgramDomain.AllControls(form).OfType<ToolStrip>().Where(i => !(i is MenuStrip) && !(i is StatusStrip) && i.Visible).ToArray();
+		}
+
+		/// <summary>Inside the program: the texts of the toolbars' items drawn over another item.</summary>
+		internal static string[] Overlapping(Form form)
+		{
+			return Toolbars(form).SelectMany(strip =>
+			{
+				var shown = strip.Items.Cast<ToolStripItem>().Where(i => i.Available && i.Placement == ToolStripItemPlacement.Main).ToList();
+				return shown.Where(i => shown.Any(o => o != i && o.Bounds.IntersectsWith(i.Bounds))).Select(i => i.Text);
+			}).ToArray();
+		}
+
+		/// <summary>Inside the program: the tree's popup menu opened as a right click opens it.</summary>
+		private static ContextMenuStrip Popup()
+		{
+			Control tree = ProgramDomain.AllControls(LicenseAndMailTests.Window).OfType<TreeView>().First();
+			var control = tree;
+			while (control.ContextMenuStrip == null)
+				control = control.Parent;
+			control.ContextMenuStrip.Show(tree, new System.Drawing.Point(10, 10));
+			return control.ContextMenuStrip;
+		}
+
+		/// <summary>Inside the program: clicks the enabled item of the tree's popup menu.</summary>
+		private static bool PopupClick(string text)
+		{
+			var menu = Popup();
+			var item = ProgramDomain.Items(menu.Items).FirstOrDefault(i => i.Text == text && i.Enabled && i.Available);
+			menu.Close();
+			if (item == null)
+				return false;
+			item.PerformClick();
+			return true;
+		}
+
 		// SM27: the window's menus come from the server manager's layouts; Collapse / Expand change the focused node,
 		// Help and About show their messages, the quick filter shows the rows of the focused value and all rows again,
 		// the language and the skin chosen are kept, and Exit ends the program.
@@ -34,12 +73,12 @@ namespace AllalioBf.Tests.ServerManager
 					switch (stage)
 					{
 						case 0:
-							if (!LicenseAndMailTests.Open("ServerManagerProperties (Administrator)") || !ProgramDomain.Click(LicenseAndMailTests.Window, "Collapse"))
+							if (!LicenseAndMailTests.Open("ServerManagerProperties (Administrator)") || !PopupClick("Collapse"))
 								return false;
 							window = LicenseAndMailTests.Window;
 							ProgramDomain.Record("menus", LicenseAndMailTests.Window.MainMenuStrip.Items.Cast<ToolStripItem>().Select(i => i.Text).ToArray());
 							ProgramDomain.Record("collapsed", !Root().IsExpanded);
-							ProgramDomain.Click(window, "Expand");
+							PopupClick("Expand");
 							ProgramDomain.Record("expanded", Root().IsExpanded);
 							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("help", MainWindowTests.Texts(f)));
 							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("about", MainWindowTests.Texts(f)));

@@ -202,8 +202,12 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             this.view = view;
             Strip = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
+            // Mono's first layout of a strip without a window leaves an item put in the overflow drawn over the first one:
+            // laid out again once it has one
+            Strip.HandleCreated += (o, e) => Strip.BeginInvoke((Action)Strip.PerformLayout);
             timer = new Timer { Interval = 400 };
-            timer.Tick += (o, e) => { if (Strip.Visible && Strip.FindForm() != null) UpdateState(); };
+            // a view without toolbar items still keeps its window's caption
+            timer.Tick += (o, e) => { if ((Strip.Visible || items.Count == 0 && Strip.Parent != null && Strip.Parent.Visible) && Strip.FindForm() != null) UpdateState(); };
             timer.Start();
         }
 
@@ -219,6 +223,9 @@ namespace Allalio.Bf.Client.Mvc.Host
             foreach (var action in view.Actions)
             {
                 if ((action.Flags & MvcActionFlags.Fake) != 0 && !PlacedOnChildToolbar(action)) continue;
+                // the admin window's own view offers its actions where its main layouts place them (menus, status bar, the
+                // tree's popup menu), not on a toolbar
+                if (view is MvcAdminViewBase && view.IsMainView() && MvcBarMenus.MainLayout(view, true) != null) continue;
                 var item = MvcActionItems.CreateToolItem(action);
                 items[action] = item;
                 Strip.Items.Add(item);
