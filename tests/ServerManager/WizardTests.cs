@@ -19,6 +19,7 @@ namespace AllalioBf.Tests.ServerManager
 		private static List<string> pages = new List<string>();
 		private static Guid created;
 		private static bool clicking;
+		private static int waited;
 
 		/// <summary>Inside the program: clicks the item once the step has returned (the wizard it opens is modal).</summary>
 		private static bool ClickLater(string text)
@@ -107,7 +108,7 @@ namespace AllalioBf.Tests.ServerManager
 		}
 
 		// SM8, SM5: the toolbar's wizard creates a blank Firebird database (its name page asks for a name first); the
-		// new database is listed and opens from the Databases menu.
+		// new database is listed as a Firebird one and opens from the Databases menu.
 		[Fact]
 		public void WizardCreatesABlankDatabaseThatIsListedAndOpens()
 		{
@@ -130,6 +131,7 @@ namespace AllalioBf.Tests.ServerManager
 							if (test1 == null)
 								return false;
 							created = Databases().First(i => i.Name == "Test1").Id;
+							ProgramDomain.Record("provider", Databases().First(i => i.Name == "Test1").ProviderName);
 							ProgramDomain.AnswerNextDialog("OK", ConnectTests.LogOnAsAdmin);
 							test1.PerformClick();
 							stage++;
@@ -147,6 +149,7 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal(new[] { "Welcome to Database Creation Wizard!", "Choose the way to create a database", "Choose the database type",
 					"Enter database name", "Check the settings", "Congratulations!" }, program.Recorded<string[]>("pages"));
+				Assert.Equal("Firebird", program.Recorded<string>("provider"));
 				Assert.True(program.Recorded<bool>("opened"));
 			}
 		}
@@ -257,8 +260,8 @@ namespace AllalioBf.Tests.ServerManager
 			}
 		}
 
-		// SM8 branches: the MS SQL page (no server found here) wants a name, and a user and password for SQL Server
-		// authentication, and its summary shows the connection string; the Firebird page wants a name, and a name in use
+		// SM8 branches: the MS SQL page (no server found here) takes a server name typed, wants a database name, and a user
+		// and password for SQL Server authentication, and its summary shows the connection string with the server; the Firebird page wants a name, and a name in use
 		// is refused by the server with the wizard back on the name page.
 		[Fact]
 		public void WizardWantsNamesAndShowsTheConnectionString()
@@ -287,6 +290,7 @@ namespace AllalioBf.Tests.ServerManager
 							if (sql == null)
 								return false;
 							ProgramDomain.Record("sqlWithoutName", NextEnabled());
+							ProgramDomain.AllControls(ProgramDomain.AllControls(sql).First(i => i.Name == "comboServerName")).OfType<ComboBox>().First().Text = "SQLHOST";
 							Type(sql, "textDatabasename", "Sql1");
 							Choose(sql, "SQL Server Authentication");
 							ProgramDomain.Record("sqlAuthWithoutUser", NextEnabled());
@@ -348,13 +352,14 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.False(program.Recorded<bool>("sqlWithoutName"));
 				Assert.False(program.Recorded<bool>("sqlAuthWithoutUser"));
 				Assert.True(program.Recorded<bool>("sqlAuthWithUser"));
-				Assert.Contains("databaseProvider=MSSQL2008;data source=;initial catalog=Sql1;User Id=sa;Password=secret", program.Recorded<string>("connection"));
+				Assert.Contains("databaseProvider=MSSQL2008;data source=SQLHOST;initial catalog=Sql1;User Id=sa;Password=secret", program.Recorded<string>("connection"));
 				Assert.False(program.Recorded<bool>("firebirdWithoutName"));
 				Assert.Contains("DatabaseWithNameAlreadyExists", program.Recorded<string>("refused"));
 			}
 		}
 
-		// SM17: Sample migrates to a new database made by the wizard, with its records.
+		// SM17: Sample migrates to a new database made by the wizard, with its records and its whole configuration: the
+		// client opens it with its navigators.
 		[Fact]
 		public void MigrationCopiesTheConfigurationAndRecordsToANewDatabase()
 		{
@@ -386,6 +391,28 @@ namespace AllalioBf.Tests.ServerManager
 				var content = Content(program.Recorded<string>("id"));
 				Assert.Equal(SampleEntities(), content.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
 				Assert.Contains("TSK1", content.Element("Records").Elements().SelectMany(i => i.Elements()).Select(i => i.Value));
+
+				// the client opens the migrated database on its Task list, with the folder and date navigators beside it
+				using (var client = new ProgramDomain(program))
+				{
+					client.Run("Allalio.Bf.Client.App.exe", new[] { "/multiple", "user:admin", "password:admin", "dbid:" + program.Recorded<string>("id") }, () =>
+					{
+						var main = Client.MainWindowTests.MainWindow();
+						if (ProgramDomain.ClickButton("TrialTryIt") || main == null)
+							return false;
+						var folders = ProgramDomain.AllControls(main).OfType<DevExpress.XtraTreeList.TreeList>().FirstOrDefault(i => i.Nodes.Count > 0);
+						var dates = ProgramDomain.AllControls(main).OfType<DevExpress.XtraScheduler.DateNavigator>().FirstOrDefault();
+						if ((folders == null || dates == null) && ++waited < 200)
+							return false;
+						Client.MainWindowTests.RecordMainWindow(main);
+						ProgramDomain.Record("navigators", (folders != null) + " " + (dates != null));
+						main.Close();
+						return true;
+					});
+					Assert.True(client.Recorded<string>("error") == null, client.Recorded<string>("error"));
+					Assert.Equal("TSK1, TSK2, TSK3", client.Recorded<string>("codes"));
+					Assert.Equal("True True", client.Recorded<string>("navigators"));
+				}
 			}
 		}
 	}

@@ -260,6 +260,9 @@ namespace Allalio.Bf.Client.Connection
 			if (content.Element("Records") == null) content.Add(new XElement("Records"));
 			var id = Guid.NewGuid();
 			var provider = command.ProviderKind == BfdDatabaseProviderKind.MsSqlServer ? "MSSQL" : "Firebird";
+			// a Firebird database gets its file here, named after the database (the wizard sends only the name)
+			var connection = provider == "Firebird" && string.IsNullOrEmpty(command.ConnectionString)
+				? "Provider=Firebird;Database=" + string.Join("_", command.DatabaseName.Trim().Split(Path.GetInvalidFileNameChars())) + ".fdb" : command.ConnectionString;
 			databases.Root.Add(new XElement("Database",
 				new XAttribute("Id", id),
 				new XAttribute("Name", command.DatabaseName.Trim()),
@@ -269,7 +272,7 @@ namespace Allalio.Bf.Client.Connection
 				new XAttribute("AutoStart", true),
 				new XAttribute("Customized", customized),
 				new XAttribute("Solutions", (int)BfdAdditionalDatabaseInfo.ToSolutions(command.Solutions)),
-				new XAttribute("ConnectionString", command.ConnectionString ?? string.Empty)));
+				new XAttribute("ConnectionString", connection ?? string.Empty)));
 			SaveContent(id, content);
 			var admin = users.Root.Elements("User").First(u => (Guid)u.Attribute("Database") == BfdDatabases.SystemDatabaseId
 				&& (Guid)u.Attribute("Id") == BfdServerSettingsConst.AdminUserId);
@@ -321,16 +324,17 @@ namespace Allalio.Bf.Client.Connection
 			var target = GetDatabase(command.ToDatabaseId);
 			var source = LoadContent(command.FromDatabaseId);
 			var content = LoadContent(command.ToDatabaseId);
-			foreach (var name in new[] { "Entities", "CommittedConfiguration" })
-			{
-				content.Elements(name).Remove();
-				if (source.Element(name) != null) content.Add(new XElement(source.Element(name)));
-			}
+			// the whole configuration (every part but the data: records and their history) replaces the target's, as the
+			// wizard's copy carries it; the data comes along when asked
+			var data = new XName[] { "Records", "History" };
+			content.Elements().Where(i => !data.Contains(i.Name)).Remove();
+			content.Add(source.Elements().Where(i => !data.Contains(i.Name)).Select(i => new XElement(i)));
 			if (command.CopyData)
 			{
-				content.Elements("Records").Remove();
-				content.Add(new XElement(source.Element("Records") ?? new XElement("Records")));
+				content.Elements().Where(i => data.Contains(i.Name)).Remove();
+				content.Add(source.Elements().Where(i => data.Contains(i.Name)).Select(i => new XElement(i)));
 			}
+			if (content.Element("Records") == null) content.Add(new XElement("Records"));
 			target.SetAttributeValue("Customized", (bool?)GetDatabase(command.FromDatabaseId).Attribute("Customized") ?? false);
 			SaveContent(command.ToDatabaseId, content);
 			SaveDatabases();
