@@ -105,7 +105,7 @@ namespace AllalioBf.Tests.Client
 		}
 
 		// CC33: a click on a Task's active-flag box makes it inactive: its row is greyed, and the flag is read back from
-		// the server.
+		// the server; the system-locked Task refuses it with the server's message.
 		[Fact]
 		public void TheActiveFlagGreysATaskAndIsSaved()
 		{
@@ -128,6 +128,15 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 3)
 					{
 						ProgramDomain.Record("after", ProgramDomain.Column(grid, "Active")[1] + " " + ForeColor(grid, 1, "Name").Name + " " + ForeColor(grid, 0, "Name").Name);
+						ProgramDomain.AnswerNextDialog("OK", form => { ProgramDomain.Record("refused", MainWindowTests.Texts(form)); stage = 4; });
+						ClickCell(grid, 2, "Active");
+						stage = 5;
+					}
+					else if (stage == 4 && ProgramDomain.VisibleForms().Length == 1 && ProgramDomain.Click(window, "Refresh"))
+						stage = 6;
+					else if (stage == 6)
+					{
+						ProgramDomain.Record("locked", ProgramDomain.Column(grid, "Active")[2]);
 						window.Close();
 						stage = 0;
 						return true;
@@ -138,11 +147,13 @@ namespace AllalioBf.Tests.Client
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("0", program.Recorded<string>("before"));
 				Assert.Equal("False GrayText 0", program.Recorded<string>("after"));
+				Assert.Contains("ObjectIsLockedBySystem", program.Recorded<string>("refused"));
+				Assert.Equal("True", program.Recorded<string>("locked"));
 			}
 		}
 
 		// CC34: in inline edit mode a Task's name is edited in its cell and saved; the system-locked Task refuses it with
-		// the server's message; Del asks, then deletes the focused Task.
+		// the server's message, an emptied name as the detail view does; Del asks, then deletes the focused Task.
 		[Fact]
 		public void TasksAreEditedInTheirCellsAndDeletedByDel()
 		{
@@ -168,6 +179,12 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 4 && ProgramDomain.VisibleForms().Length == 1 && ProgramDomain.Column(grid, "Name")[2] == "Keep the server running")
 					{
+						ProgramDomain.AnswerNextDialog("OK", form => { ProgramDomain.Record("empty", MainWindowTests.Texts(form)); stage = 7; });
+						EditCell(grid, 0, "Name", "");
+						stage = 6;
+					}
+					else if (stage == 7 && ProgramDomain.VisibleForms().Length == 1 && ProgramDomain.Column(grid, "Name")[0] == "Prepare the report")
+					{
 						grid.CurrentCell = grid[0, 1];
 						ProgramDomain.AnswerNextDialog("Yes", form => ProgramDomain.Record("question", MainWindowTests.Texts(form)));
 						PressKeys(window, Keys.Delete);
@@ -186,6 +203,7 @@ namespace AllalioBf.Tests.Client
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Budget review", program.Recorded<string>("edited"));
 				Assert.Contains("ObjectIsLockedBySystem", program.Recorded<string>("refused"));
+				Assert.Contains("Name: PropertyShouldBeNotEmpty", program.Recorded<string>("empty"));
 				Assert.Contains("DoYouWantToDeleteEntity", program.Recorded<string>("question"));
 				Assert.Equal("TSK1, TSK3", program.Recorded<string>("codes"));
 			}

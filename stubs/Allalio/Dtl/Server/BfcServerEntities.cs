@@ -113,7 +113,7 @@ namespace Allalio.Bf.Client.Connection
 			var setup = command as BfdCommandSetupEditEntity;
 			if (setup != null) return SetupEdit(session, content, setup);
 			var edit = command as BfdCommandEditEntityItem;
-			if (edit != null) { EditItems(session, content, edit); return null; }
+			if (edit != null) { EditItems(session, user, content, edit); return null; }
 			var end = command as BfdCommandEndEditEntity;
 			if (end != null) { EndEdit(session, user, content, end.EntityIds, false); return null; }
 			var cancel = command as BfdCommandCancelEditEntity;
@@ -374,6 +374,9 @@ namespace Allalio.Bf.Client.Connection
 				new XAttribute("Stamp", DateTimeOffset.Now.ToString("o", CultureInfo.InvariantCulture)));
 			content.Element("Records").Add(record);
 			var config = EntityConfig(content, entity);
+			// a record of an entity in manual order comes after the others
+			if (config != null && config.Elements("Field").Any(f => (string)f.Attribute("Name") == "Follow"))
+				record.SetAttributeValue("Follow", Records(content).Where(r => (string)r.Attribute("Entity") == entity && r.Attribute("Follow") != null).Select(r => (double)r.Attribute("Follow")).DefaultIfEmpty(0).Max() + 1);
 			if (config != null)
 				foreach (var field in config.Elements("Field").Where(f => f.Attribute("Default") != null))
 					SetValue(record, (string)field.Attribute("Name"), Parse((string)field.Attribute("Default"), Allalio.Dtl.Parts.TypeCache.GetType((string)field.Attribute("Type"))));
@@ -478,7 +481,7 @@ namespace Allalio.Bf.Client.Connection
 			return infos.ToArray();
 		}
 
-		void EditItems(BfcConnectionSession session, XElement content, BfdCommandEditEntityItem edit)
+		void EditItems(BfcConnectionSession session, BfcAuthUserInfo user, XElement content, BfdCommandEditEntityItem edit)
 		{
 			var values = edit.Values ?? new Hashtable();
 			foreach (var id in edit.EntityItemIds)
@@ -487,9 +490,24 @@ namespace Allalio.Bf.Client.Connection
 				if (record == null) throw new BfdServerException("EntityItemNotFound", id);
 				var entityId = (Guid)record.Attribute("EntityId");
 				CheckNotLockedByOther(session, content, entityId);
-				if (edit.WithValidating && (SystemLock(record) & EditLocks) != 0) throw new BfdEntitySystemLockException("ObjectIsLockedBySystem");
+				// an edit outside this session's edit session (a list's) is saved at once: checked and recorded as a saved edit session is
+				var saved = !entityLocks.ContainsKey(entityId);
+				if ((edit.WithValidating || saved) && (SystemLock(record) & EditLocks) != 0) throw new BfdEntitySystemLockException("ObjectIsLockedBySystem");
+				var before = new XElement(record);
 				foreach (DictionaryEntry pair in values) SetValue(record, FieldName(pair.Key), pair.Value);
-				if (!entityLocks.ContainsKey(entityId)) record.SetAttributeValue("Revision", ((int?)record.Attribute("Revision") ?? 0) + 1);
+				if (!saved) continue;
+				var config = EntityConfig(content, (string)record.Attribute("Entity"));
+				foreach (DictionaryEntry pair in values)
+					if (config != null && config.Elements("Field").Any(f => (bool?)f.Attribute("Required") == true && string.Equals((string)f.Attribute("Name"), FieldName(pair.Key), StringComparison.OrdinalIgnoreCase))
+						&& string.IsNullOrWhiteSpace(Convert.ToString(Value(record, FieldName(pair.Key)), CultureInfo.InvariantCulture)))
+						throw new BfdServerException("{0}: PropertyShouldBeNotEmpty", FieldName(pair.Key));
+				CheckWorkflow(content, record, before);
+				record.SetAttributeValue("Revision", ((int?)record.Attribute("Revision") ?? 0) + 1);
+				var changes = record.Elements("Value").Where(v => before.Elements("Value").All(o => (string)o.Attribute("Name") != (string)v.Attribute("Name") || o.Value != v.Value))
+					.ToDictionary(v => (string)v.Attribute("Name"), v => v.Value);
+				if (changes.Count == 0) continue;
+				AddHistory(content, user, entityId, BfdHystoryActionKind.Edit, null, changes);
+				NotifySubscribers(content, user, entityId, changes);
 			}
 		}
 
