@@ -121,6 +121,8 @@ namespace DevExpress.XtraGrid
         protected override void OnRowPostPaint(DataGridViewRowPostPaintEventArgs e) { base.OnRowPostPaint(e); if (View != null) View.OnRowPostPaint(e); }
         protected override void OnColumnHeaderMouseClick(DataGridViewCellMouseEventArgs e) { base.OnColumnHeaderMouseClick(e); if (View != null) View.OnColumnHeaderClick(e); }
         protected override void OnCellMouseClick(DataGridViewCellMouseEventArgs e) { base.OnCellMouseClick(e); if (View != null) View.OnCellMouseClick(e); }
+        /// <summary>A right click on a selected row keeps the selection (the popup menu is for the selected rows).</summary>
+        protected override void OnMouseDown(MouseEventArgs e) { var hit = HitTest(e.X, e.Y); if (e.Button != MouseButtons.Right || hit.RowIndex < 0 || !Rows[hit.RowIndex].Selected) base.OnMouseDown(e); }
         protected override void OnCurrentCellChanged(EventArgs e) { base.OnCurrentCellChanged(e); if (View != null) View.OnCurrentCellChanged(); }
         protected override void OnSelectionChanged(EventArgs e) { base.OnSelectionChanged(e); if (View != null) View.OnGridSelectionChanged(); }
         protected override void OnCellBeginEdit(DataGridViewCellCancelEventArgs e) { base.OnCellBeginEdit(e); if (View != null) View.OnCellBeginEdit(e); }

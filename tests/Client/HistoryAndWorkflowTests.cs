@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -82,7 +83,9 @@ namespace AllalioBf.Tests.Client
 			}
 		}
 
-		// CC4: Duplicate... (Ctrl+D) on a Task asks for the fields to copy; the copy gets the chosen ones and is selected.
+		// CC4: Duplicate... of the popup menu, opened by a right click on one of two selected Tasks, asks for the fields to
+		// copy and offers the folders (no target parent: Task is no tree); the copies get the chosen fields, the chosen folder
+		// and the defaults of the others (Active), and are selected.
 		[Fact]
 		public void DuplicateCopiesTheChosenFieldsAndSelectsTheCopy()
 		{
@@ -98,22 +101,36 @@ namespace AllalioBf.Tests.Client
 						stage = 1;
 					else if (stage == 1 && grid != null && ProgramDomain.Item(window, "Duplicate...") != null)
 					{
-						grid.CurrentCell = grid.Rows[0].Cells[0];
-						ListTests.PressKeys(window, Keys.Control | Keys.D);
+						grid.CurrentCell = grid.Rows[0].Cells[ColumnIndex(grid, "Code")];
+						grid.Rows[1].Selected = true;
+						var cell = grid.GetCellDisplayRectangle(ColumnIndex(grid, "Code"), 1, false);
+						grid.BeginInvoke((System.Action)(() => typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid,
+							new object[] { new MouseEventArgs(MouseButtons.Right, 1, cell.X + 2, cell.Y + 2, 0) })));
 						stage = 2;
 					}
-					else if (stage == 2 && fields != null)
+					else if (stage == 2)
 					{
-						ProgramDomain.Record("fields", string.Join(", ", ProgramDomain.Column(fields, "DisplayName")));
-						ListTests.ClickCell(fields, System.Array.IndexOf(ProgramDomain.Column(fields, "DisplayName"), "Date"), "Check");
+						grid.ContextMenuStrip.Show(grid, new System.Drawing.Point(10, 10));
+						var item = ProgramDomain.Items(grid.ContextMenuStrip.Items).First(i => i.Text == "Duplicate..." && i.Enabled && i.Available);
+						grid.ContextMenuStrip.Close();
+						window.BeginInvoke((System.Action)item.PerformClick);
 						stage = 3;
 					}
-					else if (stage == 3 && ProgramDomain.ClickButton("OK"))
-						stage = 4;
-					else if (stage == 4 && DetailViewTests.DialogEnded && grid.RowCount == 4 && grid.SelectedRows.Count == 1)
+					else if (stage == 3 && fields != null && ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "Folder")).OfType<ComboBox>().First().Items.Count > 0)
 					{
-						var row = grid.SelectedRows[0].Index;
-						ProgramDomain.Record("copy", string.Join(" ", new[] { "Code", "Name", "Date", "Folder" }.Select(i => ProgramDomain.Column(grid, i)[row])));
+						ProgramDomain.Record("fields", string.Join(", ", ProgramDomain.Column(fields, "DisplayName")));
+						var folder = ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "Folder")).OfType<ComboBox>().First();
+						ProgramDomain.Record("folders", string.Join(", ", folder.Items.Cast<object>()) + " | " + DetailViewTests.Editor(dialog, "TargetParent").Visible);
+						folder.SelectedIndex = folder.Items.Cast<object>().Select(System.Convert.ToString).ToList().IndexOf("Meetings");
+						ListTests.ClickCell(fields, System.Array.IndexOf(ProgramDomain.Column(fields, "DisplayName"), "Date"), "Check");
+						stage = 4;
+					}
+					else if (stage == 4 && ProgramDomain.ClickButton("OK"))
+						stage = 5;
+					else if (stage == 5 && DetailViewTests.DialogEnded && grid.RowCount == 5 && grid.SelectedRows.Count == 2)
+					{
+						ProgramDomain.Record("copies", string.Join(", ", grid.SelectedRows.Cast<DataGridViewRow>().Select(r => r.Index).OrderBy(i => i)
+							.Select(row => string.Join(" ", new[] { "Code", "Name", "Date", "Folder", "Active" }.Select(i => ProgramDomain.Column(grid, i)[row])))));
 						window.Close();
 						stage = 0;
 						return true;
@@ -123,8 +140,14 @@ namespace AllalioBf.Tests.Client
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Name, Date, Folder", program.Recorded<string>("fields"));
-				Assert.Equal("TSK4 Prepare the report  General", program.Recorded<string>("copy"));
+				Assert.Equal("General, Projects, Meetings, Old projects | False", program.Recorded<string>("folders"));
+				Assert.Equal("TSK4 Prepare the report  Meetings True, TSK5 Review the budget  Meetings True", program.Recorded<string>("copies"));
 			}
+		}
+
+		private static int ColumnIndex(DataGridView grid, string header)
+		{
+			return grid.Columns.Cast<DataGridViewColumn>().First(i => i.HeaderText == header && i.Visible).Index;
 		}
 
 		// CC16: in Archive Mode, Archive Entity hides a Task from the normal list and Restore Entity brings it back.

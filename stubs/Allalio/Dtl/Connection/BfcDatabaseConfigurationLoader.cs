@@ -282,6 +282,15 @@ namespace Allalio.Bf.Client.Connection
 					// Editor: the editor of the column's item (ExpressionEditor: a link the user clicks)
 					if (column.Attribute("Editor") != null) ((ICfgGridView)created).Items().GetChild<ICfgTableViewItem>(false, (string)column.Attribute("Name")).EditorName = (string)column.Attribute("Editor");
 				}
+				// <Item Name Reference/>: the item is a lookup of the referenced entity's records
+				foreach (var element in view.Elements("Item"))
+				{
+					var viewItem = created.Items().Items().First(i => i.Name == (string)element.Attribute("Name"));
+					viewItem.EditorName = "ImageComboLookupEditor";
+					viewItem.DataSourceName = (string)element.Attribute("Reference");
+					viewItem.LookupIdFieldName = "Id";
+					viewItem.LookupDisplayFieldName = "EntityItemTitle";
+				}
 				LoadViews(created.ViewBuilder(), view);
 			}
 		}

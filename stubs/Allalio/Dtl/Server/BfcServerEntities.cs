@@ -377,10 +377,16 @@ namespace Allalio.Bf.Client.Connection
 			// a record of an entity in manual order comes after the others
 			if (config != null && config.Elements("Field").Any(f => (string)f.Attribute("Name") == "Follow"))
 				record.SetAttributeValue("Follow", Records(content).Where(r => (string)r.Attribute("Entity") == entity && r.Attribute("Follow") != null).Select(r => (double)r.Attribute("Follow")).DefaultIfEmpty(0).Max() + 1);
-			if (config != null)
-				foreach (var field in config.Elements("Field").Where(f => f.Attribute("Default") != null))
-					SetValue(record, (string)field.Attribute("Name"), Parse((string)field.Attribute("Default"), Allalio.Dtl.Parts.TypeCache.GetType((string)field.Attribute("Type"))));
+			SetDefaults(config, record);
 			return record;
+		}
+
+		/// <summary>Gives the record's fields without a value the default of their entity's field.</summary>
+		static void SetDefaults(XElement config, XElement record)
+		{
+			if (config != null)
+				foreach (var field in config.Elements("Field").Where(f => f.Attribute("Default") != null && Value(record, (string)f.Attribute("Name")) == null))
+					SetValue(record, (string)field.Attribute("Name"), Parse((string)field.Attribute("Default"), Allalio.Dtl.Parts.TypeCache.GetType((string)field.Attribute("Type"))));
 		}
 
 		/// <summary>Keeps a note of a deleted record (its table, id and time) for the lists that refresh only what changed.</summary>

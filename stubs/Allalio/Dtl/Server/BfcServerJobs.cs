@@ -110,6 +110,8 @@ namespace Allalio.Bf.Client.Connection
 				if (options != null && (Guid)record.Attribute("Id") == entityId)
 				{
 					copy.Elements("Value").Where(v => (string)v.Attribute("Name") != "Code" && !(options.DuplicatedFields ?? new string[0]).Contains((string)v.Attribute("Name"))).Remove();
+					// a field not copied has its default, as in a new record
+					SetDefaults(EntityConfig(content, (string)copy.Attribute("Entity")), copy);
 					copy.SetAttributeValue("Id", newEntityId);
 					if (options.FolderId != Guid.Empty) SetValue(copy, "Folder", options.FolderId);
 					if (options.TemplateId != Guid.Empty) SetValue(copy, "Template", options.TemplateId);

@@ -840,6 +840,10 @@ namespace Allalio.Bf.Client.Mvc.Host
                     previous.TryGetValue(p.Name, out kept);
                     var editor = CreateEditor(p, row, buttons.Where(b => b.Item1 != null && b.Item1.Name == p.Name).ToList(), items.Where(i => i.Name == p.Name).Select(i => i.EditorName).FirstOrDefault() ?? (kind == null ? null : kind.Kind.ToString()), kept);
                     if (editor == null) continue;
+                    // a lookup of an entity in a view of no entity (no lookup bindings attach there) lists the entity's lookup view
+                    var lookupSource = items.Where(i => i.Name == p.Name).Select(i => i.DataSourceName).FirstOrDefault();
+                    if (editor is MvcLookupComboEdit && !string.IsNullOrEmpty(lookupSource) && !Allalio.Bf.CfgEntityModel.IsEntityItemDefined(ViewInfo))
+                        ((MvcLookupComboEdit)editor).LookupViewName = Allalio.Bf.CfgEntityModel.FindLookupView(ViewInfo.Configuration.FindEntityItemInfoByMetaName(lookupSource, false));
                     editor.Name = p.Name;
                     if (readOnly) editor.Properties.ReadOnly = true;
                     editors[p.Name] = editor;
@@ -900,6 +904,18 @@ namespace Allalio.Bf.Client.Mvc.Host
         public void ApplyControlBindings()
         {
             reapplying = false;
+            // an editor the row's class shows only while a row property is true (BfdBindingVisible)
+            var row = Row;
+            foreach (var editor in row == null ? Enumerable.Empty<BaseEdit>() : editors.Values)
+            {
+                var property = TypeDescriptor.GetProperties(row).Find(editor.Name, false);
+                var visible = property == null ? null : property.Attributes.OfType<Allalio.Bf.Dtl.Data.BfdBindingVisibleAttribute>().FirstOrDefault();
+                var bound = visible == null ? null : TypeDescriptor.GetProperties(row).Find(visible.PropertyName, false);
+                var item = bound == null ? null : layout.GetItemByControl(editor);
+                if (item == null) continue;
+                editor.Visible = !Equals(bound.GetValue(row), false);
+                item.Visibility = editor.Visible ? DevExpress.XtraLayout.Utils.LayoutVisibility.Always : DevExpress.XtraLayout.Utils.LayoutVisibility.Never;
+            }
             foreach (var provider in Controllers.OfType<Allalio.Bf.Client.Mvc.Controllers.IMvcControlBindingsProvider>())
             {
                 IEnumerable<Allalio.Bf.Client.Mvc.Controllers.MvcViewControlBinding> bindings;
@@ -1094,6 +1110,15 @@ namespace Allalio.Bf.Client.Mvc.Host
     public class MvcLookupComboEdit : ImageComboBoxEdit
     {
         private IBindingList source;
+
+        protected override RepositoryItem CreateRepositoryItem() { return new ViewRepositoryItem(); }
+
+        /// <summary>The combo's settings; a view given to them (IMvcRepositoryItemView) is the lookup view the combo lists.</summary>
+        public class ViewRepositoryItem : RepositoryItemImageComboBox, Allalio.Bf.Client.Mvc.Controls.IMvcRepositoryItemView
+        {
+            private ICfgView view;
+            public ICfgView ViewInfo { get { return view; } set { view = value; var combo = OwnerEdit as MvcLookupComboEdit; if (combo != null) combo.LookupViewName = value; } }
+        }
 
         /// <summary>The edited value is the key (Id) of the chosen lookup value.</summary>
         public bool KeyValues { get; set; }
