@@ -195,5 +195,66 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("Projects", program.Recorded<string>("new"));
 			}
 		}
+
+		// CC29: with Projects chosen in the folder navigator, Enter on Meetings (reached by the arrow keys) opens that Folder,
+		// whose Go To Related lists its Task (one dropped there before).
+		[Fact]
+		public void GoToRelatedListsTheFoldersTasksWhateverTheNavigatorShows()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var tree = Navigator(window);
+					var dialog = DetailViewTests.Dialog();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && grid.RowCount == 3 && tree != null)
+					{
+						grid.CurrentCell = grid[grid.CurrentCell.ColumnIndex, 0];
+						DropOnFolder(grid, tree, "Meetings");
+						stage = 2;
+					}
+					else if (stage == 2 && ProgramDomain.Column(grid, "Folder")[0] == "Meetings")
+					{
+						ClickFolder(tree, "Projects");
+						stage = 3;
+					}
+					else if (stage == 3 && grid != null && grid.RowCount == 1)
+					{
+						tree.FocusedNode = tree.AllNodes().First(i => i.GetDisplayText("Name") == "Meetings");
+						tree.BeginInvoke((Action)(() => typeof(Control).GetMethod("OnKeyDown", Protected).Invoke(tree, new object[] { new KeyEventArgs(Keys.Return) })));
+						stage = 4;
+					}
+					else if (stage == 4 && dialog != null && DetailViewTests.Editor(dialog, "Name").Text == "Meetings")
+					{
+						var related = ProgramDomain.AllControls(dialog).OfType<ToolStrip>().SelectMany(i => ProgramDomain.Items(i.Items)).ToList().OfType<ToolStripDropDownItem>()
+							.FirstOrDefault(i => i.Text == "Go To Related" && i.DropDownItems.Cast<ToolStripItem>().Any(j => j.Text.StartsWith("STR_")));
+						if (related == null)
+							return false;
+						dialog.BeginInvoke((Action)related.DropDownItems[0].PerformClick);
+						stage = 5;
+					}
+					else if (stage == 5 && grid != null && ProgramDomain.Column(grid, "Folder")[0] == "Meetings")
+					{
+						ProgramDomain.Record("list", string.Join(", ", ProgramDomain.Column(grid, "Code").Zip(ProgramDomain.Column(grid, "Folder"), (c, f) => c + " " + f)));
+						dialog.Close();
+						stage = 6;
+					}
+					else if (stage == 6 && DetailViewTests.DialogEnded)
+					{
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("TSK1 Meetings", program.Recorded<string>("list"));
+			}
+		}
 	}
 }

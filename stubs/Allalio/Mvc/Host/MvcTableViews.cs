@@ -114,7 +114,18 @@ namespace Allalio.Bf.Client.Mvc.Host
         public void SetViewUserFilter(DevExpress.Data.Filtering.CriteriaOperator filter, bool addToHistory = false)
         {
             ViewUserFilter = filter;
+            ReplaceNavigatorFilters(filter);
             RefreshData();
+        }
+
+        /// <summary>A user's filter of a field a navigator filters by (a related list opened for a folder) replaces the navigator's choice.</summary>
+        private void ReplaceNavigatorFilters(DevExpress.Data.Filtering.CriteriaOperator filter)
+        {
+            var layout = this.CurrentLayout();
+            var navigators = layout == null || ReferenceEquals(filter, null) ? null : layout.ChildNodes.OfType<Allalio.Bf.Configuration.Views.ICfgTableViewFilter>().FirstOrDefault();
+            Func<object, string[]> fields = f => System.Text.RegularExpressions.Regex.Matches(System.Convert.ToString(f), @"\[([^\]]+)\]").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value).ToArray();
+            foreach (var item in navigators == null ? Enumerable.Empty<Allalio.Bf.Configuration.Views.ICfgTableViewFilterItem>() : navigators.Items().Where(i => i.Active && fields(i.Filter).Intersect(fields(filter)).Any()))
+                item.Active = false;
         }
 
         public virtual string FindHitItemName(int x, int y) { return null; }
@@ -122,6 +133,7 @@ namespace Allalio.Bf.Client.Mvc.Host
         public void SetViewUserFilterWithHystoryUpdate(DevExpress.Data.Filtering.CriteriaOperator filter, bool refresh)
         {
             ViewUserFilter = filter;
+            ReplaceNavigatorFilters(filter);
             if (refresh) RefreshData();
         }
 
