@@ -14,8 +14,8 @@ namespace AllalioBf.Tests.Client
 			return ProgramDomain.AllControls(DetailViewTests.Editor(dialog, name)).OfType<ComboBox>().First().Items.Cast<object>().Select(i => i.ToString()).ToArray();
 		}
 
-		// CC17: a Task's State offers its state and the targets of its transitions; a new state proposes the transition's
-		// default reason, and the change is saved.
+		// CC17: a Task opened by a double-click offers its state and the targets of its transitions; a new state chosen at
+		// once (without Edit) proposes the transition's default reason, another reason can be chosen, and the change is saved.
 		[Fact]
 		public void AStateChangeOffersItsTransitionsAndReasonsAndIsSaved()
 		{
@@ -32,20 +32,22 @@ namespace AllalioBf.Tests.Client
 						ProgramDomain.OnRow(grid, 0);
 						stage++;
 					}
-					else if (stage == 2 && dialog != null && Choices(dialog, "State").Length > 0 && ProgramDomain.Click(dialog, "Edit"))
-						stage = 7;
-					else if (stage == 7 && dialog.Text.EndsWith("[EditMode_Edit]"))
+					else if (stage == 2 && dialog != null && Choices(dialog, "State").Length > 0 && !DetailViewTests.Editor(dialog, "State").Properties.ReadOnly)
 					{
 						ProgramDomain.Record("states", string.Join(", ", Choices(dialog, "State")));
 						var state = ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "State")).OfType<ComboBox>().First();
 						state.SelectedIndex = System.Array.IndexOf(Choices(dialog, "State"), "In work");
 						stage = 3;
 					}
-					else if (stage == 3 && Choices(dialog, "Reason").Length > 1 && DetailViewTests.Editor(dialog, "Reason").Text != "")
+					else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]") && Choices(dialog, "Reason").Length > 1 && DetailViewTests.Editor(dialog, "Reason").Text != "" && !DetailViewTests.Editor(dialog, "Reason").Properties.ReadOnly)
 					{
 						ProgramDomain.Record("reasons", string.Join(", ", Choices(dialog, "Reason")) + " / " + DetailViewTests.Editor(dialog, "Reason").Text);
-						if (ProgramDomain.Click(dialog, "Save")) stage = 4;
+						var reason = ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "Reason")).OfType<ComboBox>().First();
+						reason.SelectedIndex = System.Array.IndexOf(Choices(dialog, "Reason"), "Planned");
+						stage = 7;
 					}
+					else if (stage == 7 && DetailViewTests.Editor(dialog, "Reason").Text == "Planned" && ProgramDomain.Click(dialog, "Save"))
+						stage = 4;
 					else if (stage == 5 && dialog != null && Choices(dialog, "State").Length > 0)
 					{
 						ProgramDomain.Record("saved", DetailViewTests.Editor(dialog, "State").Text + " / " + DetailViewTests.Editor(dialog, "Reason").Text + " / " + string.Join(", ", Choices(dialog, "State")));
@@ -64,7 +66,7 @@ namespace AllalioBf.Tests.Client
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("New, In work", program.Recorded<string>("states"));
 				Assert.Equal("Planned, Urgent / Urgent", program.Recorded<string>("reasons"));
-				Assert.Equal("In work / Urgent / In work, Done", program.Recorded<string>("saved"));
+				Assert.Equal("In work / Planned / In work, Done", program.Recorded<string>("saved"));
 			}
 		}
 	}

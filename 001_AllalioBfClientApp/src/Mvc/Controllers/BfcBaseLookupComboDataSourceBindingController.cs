@@ -46,6 +46,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
 
         void Tracker_PropertyChanged(object sender, AllalioObjectPropertyChangedEventArgs e)
         {
+            changedInView |= DetailViewGeneralEntityItemController != null && DetailViewGeneralEntityItemController.State == MvcDetailViewState.View;
             DoTrackingPropertyChanged(e);
         }
 
@@ -120,7 +121,8 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
             {
                 return true;
             }
-            if ((state == MvcDetailViewState.Edit)
+            // an edit begun by a change in the view keeps the setup of the row as it was read
+            if ((state == MvcDetailViewState.Edit && !changedInView)
                 || (state == MvcDetailViewState.CopyNew))
             {
                 return true;
@@ -129,6 +131,8 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
         }
 
         Guid prevDetailViewDataRowId;
+
+        bool changedInView;
 
         MvcDetailViewState? prevState;
 
@@ -219,6 +223,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
             // Recorded before DoSetupDataObject so the next state check can spot an Edit→Cancel
             // transition.
             prevState = DetailViewGeneralEntityItemController.With(i => i.State);
+            changedInView = false;
 
             DoSetupDataObject(dataRow);
 
