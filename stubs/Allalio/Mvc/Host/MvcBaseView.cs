@@ -360,14 +360,13 @@ namespace Allalio.Bf.Client.Mvc.Host
             var strategy = (IMvcViewCreatingStrategy)Kernel.Get(typeof(IMvcViewCreatingStrategy));
             var formService = Template is MvcTemplate ? ((MvcTemplate)Template).FormService : null;
             var inMainWindow = formService != null && IsMain && !newViewSpace;
-            var created = strategy.CreateView(viewInfo, MvcGeneralTemplateComponents.Control, newViewSpace ? new MvcViewSpace() : null, beforeShowing,
+            // the main window's new view is main before its controllers are attached (their checkers ask)
+            var created = inMainWindow ? ((MvcViewCreatingStrategy)strategy).CreateView(viewInfo, MvcGeneralTemplateComponents.Control, null, beforeShowing, null, viewContext, formService)
+                : strategy.CreateView(viewInfo, MvcGeneralTemplateComponents.Control, newViewSpace ? new MvcViewSpace() : null, beforeShowing,
                 updateKind, masterView ?? this, default(Allalio.Bf.Configuration.Views.BfViewFlags), viewContext);
             var view = (MvcBaseView)created.MainView;
             if (inMainWindow)
             {
-                ((MvcTemplate)view.Template).Services.Add(formService);
-                view.IsMain = true;
-                view.OwnerView = null;
                 formService.TemplateControl = ((MvcTemplate)view.Template).TemplateControl;
                 view.Activate();
                 Close(true);

@@ -74,7 +74,14 @@ namespace Allalio.Bf.Client.Mvc.Templates
             Action<IMvcBaseView> beforeShowing = null, MvcCreatingStrategyUpdateKind updateKind = MvcCreatingStrategyUpdateKind.None,
             IMvcBaseView masterView = null, BfViewFlags flags = default(BfViewFlags), string viewContext = "")
         {
-            var view = Build(viewInfo, templateContext, masterView, viewContext, null);
+            return CreateView(viewInfo, templateContext, spaceBuilder, beforeShowing, masterView, viewContext, null);
+        }
+
+        /// <summary>Creates the view; given the main window, the view is its main view before its controllers are attached.</summary>
+        internal MvcCreatedViews CreateView(ICfgView viewInfo, MvcGeneralTemplateComponents templateContext, IMvcViewSpace spaceBuilder,
+            Action<IMvcBaseView> beforeShowing, IMvcBaseView masterView, string viewContext, IMvcFormService mainForm)
+        {
+            var view = Build(viewInfo, templateContext, mainForm == null ? masterView : null, viewContext, null, mainForm: mainForm);
             var space = spaceBuilder ?? Kernel.Get<IMvcViewSpaceManager>().ActiveViewSpace;
             view.ViewSpace = space;
             if (space != null) space.Add(view);
@@ -90,14 +97,14 @@ namespace Allalio.Bf.Client.Mvc.Templates
         {
             var old = template as MvcTemplate;
             var context = old == null ? MvcGeneralTemplateComponents.Control : old.TemplateContext & ~MvcGeneralTemplateComponents.Form;
-            var created = CreateView(viewInfo, context, spaceBuilder, beforeShowing, updateKind, masterView, flags, viewContext);
+            var form = old == null ? null : old.FormService;
+            var main = form != null && old.View.IsMain ? form : null;
+            var created = CreateView(viewInfo, context, spaceBuilder, beforeShowing, masterView, viewContext, main);
             var view = (MvcBaseView)created.MainView;
             var control = ((MvcTemplate)view.Template).TemplateControl;
-            var form = old == null ? null : old.FormService;
             if (form != null)
             {
-                ((MvcTemplate)view.Template).Services.Add(form);
-                view.IsMain = old.View.IsMain;
+                if (main == null) ((MvcTemplate)view.Template).Services.Add(form);
                 form.TemplateControl = control;
             }
             else if (old != null && old.TemplateControl.Parent != null)
@@ -113,7 +120,7 @@ namespace Allalio.Bf.Client.Mvc.Templates
 
         /// <summary>Creates the view, its template (and for a top-level window the main form) and attaches the controllers.</summary>
         internal MvcBaseView Build(ICfgView viewInfo, MvcGeneralTemplateComponents templateContext, IMvcBaseView ownerView, string viewContext,
-            Action<IMvcBaseView> onCreateControllers, IMvcBaseView parentView = null, bool additional = false)
+            Action<IMvcBaseView> onCreateControllers, IMvcBaseView parentView = null, bool additional = false, IMvcFormService mainForm = null)
         {
             var view = NewView(viewInfo);
             view.OwnerView = ownerView;
@@ -139,6 +146,8 @@ namespace Allalio.Bf.Client.Mvc.Templates
                 }
                 template.Services.Add(main);
             }
+            // the view replacing the main window's view is main before its controllers are attached
+            if (mainForm != null) { view.IsMain = true; template.Services.Add(mainForm); }
             MvcViewRegistry.Add(view);
             view.CreateControllers(onCreateControllers);
             template.Toolbar.Build();
