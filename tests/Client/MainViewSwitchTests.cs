@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Allalio.Bf.Client.Mvc.Common;
@@ -16,25 +17,46 @@ namespace AllalioBf.Tests.Client
 			return ((MvcTemplate)window.TemplateControl.Template).View.ViewInfo.ViewName;
 		}
 
-		/// <summary>The texts of the items of the main window's menu with the text.</summary>
-		internal static string MenuItems(MvcRibbonForm window, string menu)
+		/// <summary>Opens the main window's menus along the path of item texts; the last item reached (null when one is missing or
+		/// disabled) and the menus opened, to be closed.</summary>
+		private static ToolStripItem Open(MvcRibbonForm window, string[] path, List<ToolStripDropDownItem> opened)
 		{
-			var top = window.Menu.Items.OfType<ToolStripMenuItem>().First(i => i.Text == menu);
-			top.ShowDropDown();
-			top.HideDropDown();
-			return string.Join(" ", top.DropDownItems.Cast<ToolStripItem>().Where(i => i.Available && i.Enabled && !(i is ToolStripSeparator)).Select(i => i.Text));
+			var items = window.Menu.Items;
+			ToolStripItem item = null;
+			foreach (var text in path)
+			{
+				item = items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == text && i.Enabled && i.Available);
+				var drop = item as ToolStripDropDownItem;
+				if (item == null || drop == null || text == path.Last())
+					break;
+				drop.ShowDropDown();
+				opened.Insert(0, drop);
+				items = drop.DropDownItems;
+			}
+			return item;
 		}
 
-		/// <summary>Clicks the item with the text in the main window's menu item "menu", once the step has returned.</summary>
-		internal static bool ClickMenu(MvcRibbonForm window, string menu, string text)
+		/// <summary>The texts of the enabled items of the main window's menu item at the end of the path.</summary>
+		internal static string MenuItems(MvcRibbonForm window, params string[] path)
 		{
-			var top = window.Menu.Items.OfType<ToolStripMenuItem>().FirstOrDefault(i => i.Text == menu);
-			if (top != null)
-				top.ShowDropDown();
-			var item = top == null ? null : ProgramDomain.Items(top.DropDownItems).ToList().FirstOrDefault(i => i.Text == text && i.Enabled && i.Available);
-			if (top != null)
-				top.HideDropDown();
-			if (item == null)
+			var opened = new List<ToolStripDropDownItem>();
+			var menu = Open(window, path, opened) as ToolStripDropDownItem;
+			if (menu != null)
+				menu.ShowDropDown();
+			var texts = menu == null ? null : string.Join(" ", menu.DropDownItems.Cast<ToolStripItem>().Where(i => i.Available && i.Enabled && !(i is ToolStripSeparator)).Select(i => i.Text));
+			if (menu != null)
+				menu.HideDropDown();
+			opened.ForEach(i => i.HideDropDown());
+			return texts;
+		}
+
+		/// <summary>Clicks the main window's menu item at the end of the path, once the step has returned; false while there is none.</summary>
+		internal static bool ClickMenu(MvcRibbonForm window, params string[] path)
+		{
+			var opened = new List<ToolStripDropDownItem>();
+			var item = Open(window, path, opened);
+			opened.ForEach(i => i.HideDropDown());
+			if (item == null || item.Text != path.Last())
 				return false;
 			window.BeginInvoke((Action)item.PerformClick);
 			return true;
@@ -62,7 +84,7 @@ namespace AllalioBf.Tests.Client
 						ListTests.ClickCell(grid, 1, "Active");
 						stage = 3;
 					}
-					else if (stage == 3 && ProgramDomain.Column(grid, "Active")[1] == "False" && ClickMenu(window, "QuickItems", "Task"))
+					else if (stage == 3 && ProgramDomain.Column(grid, "Active")[1] == "False" && ClickMenu(window, "QuickItems", "Create", "Task"))
 						stage = 4;
 					else if (stage == 4 && dialog != null && DetailViewTests.Editor(dialog, "Code").Text != "")
 					{
@@ -85,6 +107,124 @@ namespace AllalioBf.Tests.Client
 				foreach (var item in new[] { "CreateDashboard", "Archive Mode", "Language", "About", "Exit" })
 					Assert.Contains(item, application);
 				Assert.Equal("Task [EditMode_New]", program.Recorded<string>("created"));
+			}
+		}
+	
+		// CL15, CC31: the Navigation item lists the main views; admin opens the Permission list from it and adds a rule
+		// for the group Staff on Role that lets neither read nor write; anna (in Staff) is not offered the Role list.
+		[Fact]
+		public void TheNavigationItemListsTheMainViewsTheUserMayRead()
+		{
+			using (var first = new ProgramDomain())
+			{
+				first.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && ClickMenu(window, "General", "Alltime", "Permission"))
+					{
+						ProgramDomain.Record("views", MenuItems(window, "General", "Alltime"));
+						stage = 2;
+					}
+					else if (stage == 2 && window.Text.StartsWith("Permission") && ClickMenu(window, "QuickItems", "Create", "Permission"))
+						stage = 3;
+					else if (stage == 3 && dialog != null && ProgramDomain.AllControls(dialog).Any(i => i.Name == "Role") && DetailViewTests.Editor(dialog, "Code").Text != "")
+					{
+						var role = ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "Role")).OfType<ComboBox>().First();
+						role.SelectedItem = role.Items.Cast<object>().First(i => i.ToString() == "Staff");
+						DetailViewTests.Editor(dialog, "EntityMetaName").Text = "Role";
+						ProgramDomain.ClickButton("OK");
+						stage = 4;
+					}
+					else if (stage == 4 && DetailViewTests.DialogEnded && grid.RowCount == 2)
+					{
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
+				Assert.Equal("User Folder Folder (Tree) Task Task (ServerMode) Role Notification Subscription File Permission E-mail template Archivation rule Task (Calendar) Work (Pivot) Work (Chart)",
+					first.Recorded<string>("views"));
+
+				using (var second = new ProgramDomain(first))
+				{
+					second.Run("Allalio.Bf.Client.App.exe", new[] { "/multiple", "user:anna", "password:admin", "dbid:6f3c2a1e-8d4b-4c7a-9e21-5b0d7f4a2c10" }, () =>
+					{
+						var window = MainWindowTests.MainWindow();
+						if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+							stage = 1;
+						else if (stage == 1 && DetailViewTests.Grid() != null)
+						{
+							ProgramDomain.Record("views", MenuItems(window, "QuickItems", "Details"));
+							window.Close();
+							stage = 0;
+							return true;
+						}
+						return false;
+					});
+					Assert.True(second.Recorded<string>("error") == null, second.Recorded<string>("error"));
+					Assert.Equal("User Folder Folder (Tree) Task Task (ServerMode) Notification Subscription File Permission E-mail template Archivation rule Task (Calendar) Work (Pivot) Work (Chart)",
+						second.Recorded<string>("views"));
+				}
+			}
+		}
+
+		/// <summary>Presses the keys on the control as the user would: the keys go the way of a command key (to the window's shortcuts).</summary>
+		internal static void Press(Control focused, Keys keys)
+		{
+			var message = Message.Create(focused.Handle, 0x104, (IntPtr)(int)(keys & Keys.KeyCode), IntPtr.Zero);
+			focused.BeginInvoke((Action)(() => typeof(Control).GetMethod("ProcessCmdKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.Invoke(focused, new object[] { message, keys })));
+		}
+
+		private static string shown;
+
+		// CL15: Go Back (Alt+Left) returns to the views shown before, the last first.
+		[Fact]
+		public void GoBackReturnsToTheViewsShownBefore()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && ClickMenu(window, "General", "Alltime", "Folder"))
+						stage = 2;
+					else if (stage == 2 && window.Text.StartsWith("Folder") && ClickMenu(window, "General", "Alltime", "Role"))
+						stage = 3;
+					else if (stage == 3 && grid != null && window.Text.StartsWith("Role"))
+					{
+						shown = ViewName(window);
+						grid.Focus();
+						Press(grid, Keys.Alt | Keys.Left);
+						stage = 4;
+					}
+					else if (stage == 4 && grid != null && !window.Text.StartsWith("Role"))
+					{
+						shown += " " + ViewName(window);
+						Press(grid, Keys.Alt | Keys.Left);
+						stage = 5;
+					}
+					else if (stage == 5 && grid != null && !window.Text.StartsWith("Folder"))
+					{
+						ProgramDomain.Record("views", shown + " " + ViewName(window) + " " + (ClickMenu(window, "General", "GoBack") ? "more" : "first"));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("IDBfRoleGridView.Grid IDBfFolder.Grid IDBfTask.Grid first", program.Recorded<string>("views"));
 			}
 		}
 	}

@@ -32,6 +32,7 @@ using Allalio.Bf.Server.EntityManager.Configuration;
 using Allalio.Bf.Configuration.Source.Queries;
 using Allalio.TableManager.Configuration;
 using Allalio.Configuration;
+using Operations = Allalio.Bf.Configuration.Permissions2.BfdPermissionEntityOperationFlags;
 
 namespace Allalio.Bf.Client.Connection
 {
@@ -98,6 +99,11 @@ namespace Allalio.Bf.Client.Connection
 					item.IntValue = Convert.ToInt64(Enum.Parse(type, name));
 				}
 			}
+			// the entities the user's permission rules forbid to read: no views of them are offered
+			if (user != null)
+				foreach (var name in server.UnreadableEntities(databaseId, user))
+					configuration.Permissions().SetAllowed(name, Enum.GetValues(typeof(Operations)).Cast<Operations>().Aggregate((a, b) => a | b)
+						& ~(Operations.select | Operations.Reading | Operations.EntityViewGet));
 			LoadViews(builder, content.Element("Views"));
 			foreach (var related in content.Elements("RelatedSubViews").Elements("RelatedSubView"))
 				LoadRelatedSubView(configuration, content, related);

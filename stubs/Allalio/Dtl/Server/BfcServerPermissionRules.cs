@@ -1,5 +1,6 @@
 // Stand-in for the maker's application server: the permission rules of the roles (Permission records: Role,
-// EntityMetaName, IsRead with ReadFilter, IsWrite with WriteFilter) applied to the users who are members of the roles.
+// EntityMetaName, IsRead with ReadFilter, IsWrite with WriteFilter) applied to the users who are members of the roles;
+// rules on an entity of which none lets read or write forbid reading it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -45,10 +46,30 @@ namespace Allalio.Bf.Client.Connection
 			var entity = EntityConfig(content, tableName);
 			if (entity == null) return records;
 			var name = (string)entity.Attribute("Name");
-			var reads = PermissionRules(content, name).Where(r => true.Equals(Value(r, "IsRead"))).ToList();
-			if (reads.Count == 0) return records;
+			var rules = PermissionRules(content, name);
+			var reads = rules.Where(r => true.Equals(Value(r, "IsRead"))).ToList();
+			if (reads.Count == 0 && MayRead(rules)) return records;
 			var allowed = new HashSet<object>(reads.SelectMany(r => RuleIds(content, name, r, "ReadFilter")));
 			return records.Where(r => (string)r.Attribute("Entity") != name || allowed.Contains((Guid)r.Attribute("Id"))).ToList();
+		}
+
+		/// <summary>False when the user's roles have rules on the entity and none lets them read or write it.</summary>
+		static bool MayRead(List<XElement> rules)
+		{
+			return rules.Count == 0 || rules.Any(r => true.Equals(Value(r, "IsRead")) || true.Equals(Value(r, "IsWrite")));
+		}
+
+		/// <summary>The entities of the database the user may not read (the client offers no views of them).</summary>
+		internal List<string> UnreadableEntities(Guid databaseId, BfcAuthUserInfo user)
+		{
+			lock (sync)
+			{
+				var content = LoadContent(databaseId);
+				var executing = commandUser;
+				commandUser = user;
+				try { return content.Elements("Entities").Elements("Entity").Select(e => (string)e.Attribute("Name")).Where(i => !MayRead(PermissionRules(content, i))).ToList(); }
+				finally { commandUser = executing; }
+			}
 		}
 
 		/// <summary>False when the user's roles have rules on the record's entity but no Write rule whose filter lets the

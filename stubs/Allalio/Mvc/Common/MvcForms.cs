@@ -133,6 +133,9 @@ namespace Allalio.Bf.Client.Mvc.Common
             MvcFormService.MainForm = this;
         }
 
+        /// <summary>The views the window showed before its view, the last one on top (Go Back returns to it).</summary>
+        public Stack<Allalio.Bf.Configuration.ICfgView> ShownBefore { get; } = new Stack<Allalio.Bf.Configuration.ICfgView>();
+
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
             // the shortcuts of the views around the focus first (a sub view, the right view of the admin view)
@@ -284,6 +287,11 @@ namespace Allalio.Bf.Client.Mvc.Common
                     if (action != null) item = toolItems || action is MvcTextButtonAction ? MvcActionItems.CreateToolItem(action) : MvcActionItems.CreateMenuItem(action);
                     if (item != null && barItem.BeginGroup && target.Count > 0) separate = true;
                 }
+                else if (barItem != null && barItem.ViewCategory != null)
+                {
+                    var chooser = actions.Select(i => i.Controller).OfType<Allalio.Bf.Client.Mvc.Controllers.AdditionalView.MvcChoiceMainViewController>().FirstOrDefault();
+                    if (chooser != null) item = ViewsItem(chooser, barItem.ViewCategory.Value.ToString());
+                }
                 if (item == null) continue;
                 if (separate && target.Count > 0) target.Add(new ToolStripSeparator());
                 separate = false;
@@ -291,6 +299,25 @@ namespace Allalio.Bf.Client.Mvc.Common
                 if (tagged != null) MvcActionItems.Sync(tagged, item);
                 target.Add(item);
             }
+        }
+
+        /// <summary>A view category item: a sub menu of the main views the chooser lists; choosing one shows it in the main window.</summary>
+        private static ToolStripMenuItem ViewsItem(Allalio.Bf.Client.Mvc.Controllers.AdditionalView.MvcChoiceMainViewController chooser, string caption)
+        {
+            var menu = new ToolStripMenuItem(caption);
+            menu.DropDownItems.Add(new ToolStripMenuItem("..."));
+            menu.DropDownOpening += (o, e) =>
+            {
+                menu.DropDownItems.Clear();
+                foreach (var view in chooser.VisibleViews.ToList())
+                {
+                    var shown = view;
+                    var item = new ToolStripMenuItem((view.Caption ?? view.ViewName).Replace("&", "&&")) { Checked = chooser.View.ViewInfo == view };
+                    item.Click += (s, a) => MvcActionItems.Execute(() => chooser.ShowView(shown));
+                    menu.DropDownItems.Add(item);
+                }
+            };
+            return menu;
         }
 
         private static void AddMenu(ToolStripMenuItem menu, ToolStripItemCollection target)

@@ -367,6 +367,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             var view = (MvcBaseView)created.MainView;
             if (inMainWindow)
             {
+                var window = formService as Allalio.Bf.Client.Mvc.Common.MvcRibbonForm;
+                if (window != null && ViewInfo != null) window.ShownBefore.Push(ViewInfo);
                 formService.TemplateControl = ((MvcTemplate)view.Template).TemplateControl;
                 view.Activate();
                 Close(true);

@@ -108,7 +108,30 @@ namespace Allalio.Bf.Client.Mvc.Controllers.AdditionalView
             SetupSimpleAction(ActionCreateDashboard, (sender, e) => CreateDashboard());
             SetupSimpleAction(ActionEditDashboard);
             SetupSimpleAction(ActionDeleteDashboard);
-            SetupSimpleAction(ActionGoBack);
+            SetupSimpleAction(ActionGoBack, GoBack, () => Window != null && Window.ShownBefore.Count > 0);
+            // the views are listed once the view is shown (and again when the permissions change)
+            MvcControllerEvents.Subscribe<MvcFirstEventEventArgs>(this, MvcEventKeys.ViewActivate, (s, e) => { if (e.FirstEvent) UpdateViewsVisible(); });
+        }
+
+        /// <summary>The main window showing the view.</summary>
+        Allalio.Bf.Client.Mvc.Common.MvcRibbonForm Window
+        {
+            get { return View.Template == null ? null : ((Allalio.Bf.Client.Mvc.Host.MvcTemplate)View.Template).FormService as Allalio.Bf.Client.Mvc.Common.MvcRibbonForm; }
+        }
+
+        /// <summary>Shows the view in the main window.</summary>
+        public void ShowView(ICfgView view)
+        {
+            if (view != View.ViewInfo) View.SwitchToView(view, false, null);
+        }
+
+        /// <summary>Shows the view shown before this one; the view left is not one to go back to.</summary>
+        void GoBack()
+        {
+            var window = Window;
+            if (window == null || window.ShownBefore.Count == 0) return;
+            var before = window.ShownBefore.Pop();
+            if (View.SwitchToView(before, false, null) != null && window.ShownBefore.Count > 0) window.ShownBefore.Pop();
         }
 
         /// <summary>Adds a new dashboard view to the configuration, offered in the main window, and shows it there.</summary>
@@ -128,7 +151,7 @@ namespace Allalio.Bf.Client.Mvc.Controllers.AdditionalView
             var configuration = Configuration;
             if (configuration == null)
                 return;
-            foreach (var view in configuration.Views())
+            foreach (var view in configuration.Views().Where(i => i.AvailableForMainForm))
             {
                 var ea = new Allalio.Bf.Client.Mvc.Controllers.TableView.MvcGetViewVisibleEventArgs(view);
                 if (GetViewVisible != null)
