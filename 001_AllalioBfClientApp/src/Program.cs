@@ -219,7 +219,8 @@ namespace Allalio.Bf.Client.App
 					var exeFileName = Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location);
 					// Matches by name prefix, so any other process whose name starts with this exe
 					// name can be taken as the first instance.
-					var instRunned = Process.GetProcesses().Where(i => i.ProcessName.StartsWith(exeFileName) && Process.GetCurrentProcess().Id != i.Id).FirstOrDefault();
+					// (a process that ends while the list is read has no name any more: it is not the first instance)
+					var instRunned = Process.GetProcesses().Where(i => { try { return i.ProcessName.StartsWith(exeFileName) && Process.GetCurrentProcess().Id != i.Id; } catch (InvalidOperationException) { return false; } }).FirstOrDefault();
 					if (instRunned != null)
 					{
 						var style = (int)AllalioNativeMethods.GetWindowLong(instRunned.MainWindowHandle.ToInt32(), AllalioNativeConstants.GWL_STYLE);

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Xunit;
@@ -104,6 +105,10 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("TSK3", program.Recorded<string>("filtered"));
 				Assert.Contains("EntityWithCodeDoesntExist TSK99", program.Recorded<string>("unknown"));
 				Assert.True(handedOff.All(i => i > 0 && i < 3000), string.Join(", ", handedOff));
+				// one url server took the urls: no other found the pipe taken
+				var log = Path.Combine(Environment.GetEnvironmentVariable("ALLALIO_APPDATA"), "Logs", "Allalio.Bf.Client.App.log");
+				using (var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+					Assert.DoesNotContain("All pipe instances are busy", reader.ReadToEnd());
 			}
 		}
 

@@ -11,6 +11,7 @@ using Allalio.Bf.Client.Mvc.Services;
 
 namespace Allalio.Bf.Client.App.UrlHandlers
 {
+    [Singleton]
     public class BfcUrlPrtocolServer : DisposableObject, IInitializable
     {
         private Thread serverThread;

@@ -160,6 +160,7 @@ namespace Allalio.Bf.Client.Mvc.Common
             base.OnFormClosed(e);
             var template = templateControl == null ? null : templateControl.Template as MvcTemplate;
             if (template != null && CloseViewOnClose) template.View.Publish(MvcEventKeys.WindowClosed, EventArgs.Empty);
+            if (template != null && CloseViewOnClose && template.View.IsMain) template.View.Publish(MvcEventKeys.View_ActionDispostingBeforeDelete, EventArgs.Empty);
             if (WindowClosed != null) WindowClosed(this, EventArgs.Empty);
             if (template != null && CloseViewOnClose && !template.View.IsDisposed) template.View.Close(true);
             if (!ReferenceEquals(MvcFormService.MainForm, this)) return;

@@ -393,7 +393,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             if (IsDisposed) return;
             if (saveSettings) SaveControlLayout();
             Publish(MvcEventKeys.ViewClosed, EventArgs.Empty);
-            Publish(MvcEventKeys.View_ActionDispostingBeforeDelete, EventArgs.Empty);
+            // a main view's window tells when it closes (MvcRibbonForm): a view replaced in the window or reloaded leaves it open
+            if (!IsMain) Publish(MvcEventKeys.View_ActionDispostingBeforeDelete, EventArgs.Empty);
             IsDisposed = true;
             ViewState = Allalio.Bf.Client.Mvc.Controllers.MvcViewState.Closed;
             foreach (var c in controllers.OfType<IDisposable>().Reverse().ToArray())
