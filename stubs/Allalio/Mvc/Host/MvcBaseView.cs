@@ -360,14 +360,15 @@ namespace Allalio.Bf.Client.Mvc.Host
             var strategy = (IMvcViewCreatingStrategy)Kernel.Get(typeof(IMvcViewCreatingStrategy));
             var formService = Template is MvcTemplate ? ((MvcTemplate)Template).FormService : null;
             var inMainWindow = formService != null && IsMain && !newViewSpace;
-            var created = strategy.CreateView(viewInfo, MvcGeneralTemplateComponents.Control, newViewSpace ? new MvcViewSpace() : null, beforeShowing,
+            // the main window's new view is main before its controllers are attached (their checkers ask)
+            var created = inMainWindow ? ((MvcViewCreatingStrategy)strategy).CreateView(viewInfo, MvcGeneralTemplateComponents.Control, null, beforeShowing, null, viewContext, formService)
+                : strategy.CreateView(viewInfo, MvcGeneralTemplateComponents.Control, newViewSpace ? new MvcViewSpace() : null, beforeShowing,
                 updateKind, masterView ?? this, default(Allalio.Bf.Configuration.Views.BfViewFlags), viewContext);
             var view = (MvcBaseView)created.MainView;
             if (inMainWindow)
             {
-                ((MvcTemplate)view.Template).Services.Add(formService);
-                view.IsMain = true;
-                view.OwnerView = null;
+                var window = formService as Allalio.Bf.Client.Mvc.Common.MvcRibbonForm;
+                if (window != null && ViewInfo != null) window.ShownBefore.Push(ViewInfo);
                 formService.TemplateControl = ((MvcTemplate)view.Template).TemplateControl;
                 view.Activate();
                 Close(true);
@@ -392,7 +393,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             if (IsDisposed) return;
             if (saveSettings) SaveControlLayout();
             Publish(MvcEventKeys.ViewClosed, EventArgs.Empty);
-            Publish(MvcEventKeys.View_ActionDispostingBeforeDelete, EventArgs.Empty);
+            // a main view's window tells when it closes (MvcRibbonForm): a view replaced in the window or reloaded leaves it open
+            if (!IsMain) Publish(MvcEventKeys.View_ActionDispostingBeforeDelete, EventArgs.Empty);
             IsDisposed = true;
             ViewState = Allalio.Bf.Client.Mvc.Controllers.MvcViewState.Closed;
             foreach (var c in controllers.OfType<IDisposable>().Reverse().ToArray())
