@@ -1091,7 +1091,8 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (!appearance.FocusedRow.BackColor.IsEmpty) grid.DefaultCellStyle.SelectionBackColor = appearance.FocusedRow.BackColor;
             if (!appearance.FocusedRow.ForeColor.IsEmpty) grid.DefaultCellStyle.SelectionForeColor = appearance.FocusedRow.ForeColor;
             if (appearance.HeaderPanel.HasFont) grid.ColumnHeadersDefaultCellStyle.Font = appearance.HeaderPanel.Font;
-            if (rowHeight > 0) grid.RowTemplate.Height = Math.Max(2, rowHeight);
+            // a row is never lower than its font's line with the cell's borders and margins (else Mono draws no text in it)
+            if (rowHeight > 0) grid.RowTemplate.Height = Math.Max((grid.DefaultCellStyle.Font ?? grid.Font).Height + 6, rowHeight);
             else grid.RowTemplate.Height = grid.DefaultCellStyle.Font != null ? grid.DefaultCellStyle.Font.Height + 9 : 22;
             grid.DefaultCellStyle.Alignment = optionsView.ShowPreview ? DataGridViewContentAlignment.TopLeft : DataGridViewContentAlignment.MiddleLeft;
             SyncColumns();

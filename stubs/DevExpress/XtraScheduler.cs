@@ -518,5 +518,53 @@ namespace DevExpress.XtraScheduler
             base.OnDateChanged(drevent);
             if (SchedulerControl != null) SchedulerControl.Start = drevent.Start;
         }
+
+        private Tuple<Size, DateTime> laidOut;
+        private readonly Dictionary<DateTime, Rectangle> days = new Dictionary<DateTime, Rectangle>();
+        private Rectangle dayNames;
+
+        /// <summary>Mono's month calendar draws no day names and days (its hit test knows where they are): they are drawn
+        /// here, in the cells its hit test finds.</summary>
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            var key = Tuple.Create(Size, GetDisplayRange(false).Start);
+            if (!key.Equals(laidOut))
+            {
+                laidOut = key;
+                days.Clear();
+                dayNames = Rectangle.Empty;
+                for (var y = 0; y < Height; y += 2)
+                    for (var x = 0; x < Width; x += 2)
+                    {
+                        var hit = HitTest(x, y);
+                        var cell = new Rectangle(x, y, 2, 2);
+                        Rectangle known;
+                        if (hit.HitArea == HitArea.Date) days[hit.Time.Date] = days.TryGetValue(hit.Time.Date, out known) ? Rectangle.Union(known, cell) : cell;
+                        else if (hit.HitArea == HitArea.DayOfWeek) dayNames = dayNames.IsEmpty ? cell : Rectangle.Union(dayNames, cell);
+                    }
+            }
+            var bold = new HashSet<DateTime>(BoldedDates.Select(i => i.Date));
+            using (var boldFont = new Font(Font, FontStyle.Bold))
+            using (var format = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center })
+            {
+                var names = CultureInfo.CurrentCulture.DateTimeFormat.AbbreviatedDayNames;
+                if (!dayNames.IsEmpty) e.Graphics.FillRectangle(SystemBrushes.Window, dayNames);
+                // a day name above each column of days (the days of a week in the middle of a month)
+                foreach (var column in days.Where(i => i.Key.Day >= 8 && i.Key.Day <= 14))
+                    if (!dayNames.IsEmpty)
+                        e.Graphics.DrawString(names[(int)column.Key.DayOfWeek].Substring(0, Math.Min(2, names[(int)column.Key.DayOfWeek].Length)), Font, SystemBrushes.ControlText, new Rectangle(column.Value.X, dayNames.Y, column.Value.Width, dayNames.Height), format);
+                foreach (var day in days)
+                {
+                    var selected = day.Key >= SelectionStart.Date && day.Key <= SelectionEnd.Date;
+                    e.Graphics.FillRectangle(selected ? SystemBrushes.Highlight : SystemBrushes.Window, day.Value);
+                    var color = selected ? SystemColors.HighlightText : ForeColor;
+                    using (var brush = new SolidBrush(color))
+                        e.Graphics.DrawString(day.Key.Day.ToString(CultureInfo.CurrentCulture), bold.Contains(day.Key) ? boldFont : Font, brush, day.Value, format);
+                    if (day.Key == TodayDate.Date && ShowTodayCircle)
+                        e.Graphics.DrawRectangle(Pens.Red, day.Value.X, day.Value.Y, day.Value.Width - 1, day.Value.Height - 1);
+                }
+            }
+        }
     }
 }

@@ -187,7 +187,9 @@ namespace Allalio.Bf.Client.Ext.Utils
 			}
 			catch (Exception ex)
 			{
+				// the caller's error path shows the user why no program opened it
 				log4net.LogManager.GetLogger(typeof(BfcFileWatcher)).Warn("Cannot open " + path, ex);
+				throw;
 			}
 		}
 

@@ -1,6 +1,6 @@
 // Stand-in for the maker's framework: loads a database's client views configuration from the application server
 // stand-in when a configuration's CurrentDatabaseId is set: the database's description, its MaxFileSize option, the views its
-// configuration declares (<Views><View Row="row interface full name" Kind="GridView|DetailView|..." /></Views>), the
+// configuration declares (<Views><View Row="row interface full name" Kind="GridView|DetailView|..." Caption /></Views>), the
 // enumerations it declares (<Enums><Enum Type="enum type full name" /></Enums>, one item per value), and its
 // entities (<Entities><Entity Name Caption Start ServerMode Tree Row DetailRow Table Interface><Field Name Type Reference Editor Default Required Hidden/></Entity></Entities>): each gets its
 // entity, item and table infos, a row interface made at run time (IBfBaseEntityItem, IDBfTitleSupport, the interfaces of
@@ -271,6 +271,7 @@ namespace Allalio.Bf.Client.Connection
 					created = builder.CreateView<ICfgDetailView>(rowType, kind, BfViewNameBuilderRules.DetailName(rowType));
 				else
 					created = builder.CreateView<ICfgGridView>(rowType, kind, BfViewNameBuilderRules.GridName(rowType));
+				if (view.Attribute("Caption") != null) created.Caption = (string)view.Attribute("Caption");
 				// <Column Name GroupIndex SortOrder Editor/>: the grid's layout shows these columns in this order, grouped or sorted
 				foreach (var column in view.Elements("Column"))
 				{

@@ -170,7 +170,9 @@ namespace Allalio.Bf.Client.Mvc.Host
             grid.Scroll += (o, e) =>
             {
                 var list = DataSource as Allalio.Bf.Client.Mvc.DataSource.MvcListServerDataSource;
-                if (list != null && grid.FirstDisplayedScrollingRowIndex + grid.DisplayedRowCount(true) >= list.Count) list.LoadMore();
+                // (Mono keeps no first displayed row while scrolling: the end is where the scrolled rows' height reaches)
+                if (list != null && (grid.FirstDisplayedScrollingRowIndex + grid.DisplayedRowCount(true) >= list.Count
+                    || grid.VerticalScrollingOffset + grid.ClientSize.Height - grid.ColumnHeadersHeight >= grid.Rows.GetRowsHeight(DataGridViewElementStates.Visible))) list.LoadMore();
             };
             grid.ColumnHeaderMouseClick += (o, e) =>
             {
@@ -740,15 +742,42 @@ namespace Allalio.Bf.Client.Mvc.Host
             var split = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
             split.Panel1.Controls.Add(panel);
             var strategy = (Allalio.Bf.Client.Mvc.Templates.MvcViewCreatingStrategy)Kernel.Get<IMvcViewCreatingStrategy>();
+            // several sub views: one page each, one shown at a time (SubViews of the status bar switches them too)
+            subPages = subInfos.Count > 1 ? new TabControl { Dock = DockStyle.Fill } : null;
+            if (subPages != null) split.Panel2.Controls.Add(subPages);
+            // a toolbar laid out while its page was hidden is laid out again when it shows (Mono overlaps its items)
+            if (subPages != null) subPages.SelectedIndexChanged += (o, e) =>
+            {
+                foreach (var strip in subViews.Select(i => ((MvcTemplate)i.Template).Toolbar.Strip).Where(i => i.Parent != null && i.Parent.Parent == subPages.SelectedTab)) { strip.PerformLayout(); strip.Invalidate(); }
+            };
             foreach (var info in subInfos)
             {
                 var view = strategy.Build(info, Allalio.Bf.Client.Mvc.Templates.MvcGeneralTemplateComponents.Control, this, string.Empty, null, this);
                 // the template control is named after its view (the detail view's item of the sub view has that name)
                 ((MvcTemplate)view.Template).TemplateControl.Name = info.ViewName;
                 subViews.Add(view);
-                split.Panel2.Controls.Add(((MvcTemplate)view.Template).TemplateControl);
+                var page = subPages == null ? (Control)split.Panel2 : new TabPage(info.Caption ?? info.ViewName);
+                page.Controls.Add(((MvcTemplate)view.Template).TemplateControl);
+                if (subPages != null) subPages.TabPages.Add((TabPage)page);
             }
             return split;
+        }
+
+        private TabControl subPages;
+
+        /// <summary>True when the sub view is the one shown under the editors.</summary>
+        public bool IsSubViewShown(IMvcBaseView view)
+        {
+            var c = Control;
+            return subViews.Contains(view) && (subPages == null || subPages.SelectedTab == ((MvcTemplate)view.Template).TemplateControl.Parent);
+        }
+
+        /// <summary>Shows the sub view under the editors (its page) and focuses it.</summary>
+        public void ShowSubView(IMvcBaseView view)
+        {
+            if (!subViews.Contains(view)) return;
+            if (subPages != null) subPages.SelectedTab = (TabPage)((MvcTemplate)view.Template).TemplateControl.Parent;
+            ((MvcBaseView)view).MakeViewFocused();
         }
 
         /// <summary>The sub views (made with the view's control) are read again with the view.</summary>

@@ -70,7 +70,33 @@ namespace Allalio.Bf.Client.Mvc.Controllers.AdditionalView
         public override void Initialize()
         {
             base.Initialize();
-            SetupChoiceAction(ActionSubViews);
+            SetupChoiceAction(ActionSubViews, (s, e) => Show(e.Item), (s, e) => List());
+        }
+
+        /// <summary>The sub views of a detail view (the shown one checked), else the additional views of the view (the visible
+        /// ones checked).</summary>
+        void List()
+        {
+            ActionSubViews.BeginUpdate();
+            ActionSubViews.Clear();
+            var detail = View as Allalio.Bf.Client.Mvc.Host.MvcDetailViewBase;
+            if (detail != null)
+                foreach (var sub in detail.SubViews)
+                    ActionSubViews.AddItem(sub, sub.ViewInfo.Caption ?? sub.ViewName).Checked = detail.IsSubViewShown(sub);
+            var additional = detail == null ? View.FindService<IMvcAdditionalViewService>() : null;
+            if (additional != null)
+                foreach (var view in additional.Views)
+                    ActionSubViews.AddItem(view, view.ViewInfo.Caption ?? view.View.ViewName).Checked = view.AdditionalViewVisible;
+            ActionSubViews.EndUpdate();
+        }
+
+        /// <summary>Shows the chosen sub view; an additional view is shown or hidden.</summary>
+        void Show(MvcChoiceActionItem item)
+        {
+            var detail = View as Allalio.Bf.Client.Mvc.Host.MvcDetailViewBase;
+            var additional = item == null ? null : item.Value as IMvcAdditionalView;
+            if (detail != null && item != null) detail.ShowSubView(item.Value as IMvcBaseView);
+            else if (additional != null) additional.AdditionalViewVisible = !additional.AdditionalViewVisible;
         }
     }
 
