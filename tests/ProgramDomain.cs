@@ -115,6 +115,23 @@ namespace AllalioBf.Tests
 			}
 		}
 
+		/// <summary>
+		/// Called inside the program's domain: true when the control, drawn as on the screen, shows something in the area
+		/// (more than one colour inside its border).
+		/// </summary>
+		public static bool Inked(Control control, System.Drawing.Rectangle area)
+		{
+			using (var bitmap = new System.Drawing.Bitmap(control.Width, control.Height))
+			{
+				control.DrawToBitmap(bitmap, new System.Drawing.Rectangle(0, 0, control.Width, control.Height));
+				var colours = new System.Collections.Generic.HashSet<int>();
+				for (var y = Math.Max(0, area.Top + 2); y < Math.Min(control.Height, area.Bottom - 2); y++)
+					for (var x = Math.Max(0, area.Left + 2); x < Math.Min(control.Width, area.Right - 2); x++)
+						colours.Add(bitmap.GetPixel(x, y).ToArgb());
+				return colours.Count > 1;
+			}
+		}
+
 		/// <summary>Called inside the program's domain: selects the tree node with the text.</summary>
 		public static void SelectNode(Form form, string text)
 		{

@@ -107,7 +107,7 @@ namespace AllalioBf.Tests.Client
 			}));
 		}
 
-		// CC28: a Task dragged from the list onto a day of the date navigator gets that date; the days with Tasks are bold.
+		// CC28: a Task dragged from the list onto a day (drawn) of the date navigator gets that date; the days with Tasks are bold.
 		[Fact]
 		public void ATaskDroppedOnADayGetsThatDate()
 		{
@@ -129,6 +129,16 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 2 && calendar.BoldedDates.Length > 0)
 					{
 						ProgramDomain.Record("bold", string.Join(", ", calendar.BoldedDates.Select(i => i.ToString("yyyy-MM-dd"))));
+						// the day the row is dropped on shows on the screen
+						var day = Rectangle.Empty;
+						for (var y = 0; y < calendar.Height; y += 2)
+							for (var x = 0; x < calendar.Width; x += 2)
+							{
+								var hit = calendar.HitTest(x, y);
+								if (hit.HitArea == MonthCalendar.HitArea.Date && hit.Time.Date == new DateTime(2026, 12, 3))
+									day = day.IsEmpty ? new Rectangle(x, y, 2, 2) : Rectangle.Union(day, new Rectangle(x, y, 2, 2));
+							}
+						ProgramDomain.Record("drawn", ProgramDomain.Inked(calendar, day));
 						grid.CurrentCell = grid[grid.CurrentCell.ColumnIndex, 1];
 						DropOnDay(grid, calendar, new DateTime(2026, 12, 3));
 						stage = 3;
@@ -145,6 +155,7 @@ namespace AllalioBf.Tests.Client
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("2026-12-01", program.Recorded<string>("bold"));
+				Assert.True(program.Recorded<bool>("drawn"));
 				Assert.Equal("TSK2 2026-12-03", program.Recorded<string>("moved"));
 			}
 		}

@@ -34,7 +34,8 @@ namespace AllalioBf.Tests.Client
 		}
 
 		// CC5, CC6: Create → File asks for a file; one larger than MaxFileSize (10 MB) is refused with the code's message,
-		// a small one is stored. Open File writes its bytes into the copy it opens, Save File... into the path the user chooses.
+		// a small one is stored. Open File writes its bytes into the copy it opens (no program opens it here: its error shows),
+		// Save File... into the path the user chooses.
 		[Fact]
 		public void AFileIsAttachedOpenedAndSaved()
 		{
@@ -87,9 +88,14 @@ namespace AllalioBf.Tests.Client
 							grid.CurrentCell = grid.Rows[1].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
 							stage = 6;
 						}
-						else if (stage == 6 && ProgramDomain.Click(window, "Open File"))
+						else if (stage == 6 && ProgramDomain.Item(window, "Open File") != null)
+						{
+							// no program here opens a .txt file: the user is told why
+							ProgramDomain.AnswerNextDialog("OK", form => ProgramDomain.Record("open error", MainWindowTests.Texts(form)));
+							ProgramDomain.Click(window, "Open File");
 							stage = 7;
-						else if (stage == 7 && Opened() != null)
+						}
+						else if (stage == 7 && Opened() != null && AppDomain.CurrentDomain.GetData("recorded:open error") != null)
 						{
 							ProgramDomain.Record("opened", File.ReadAllText(Opened()));
 							window.BeginInvoke((Action)(() => ProgramDomain.Click(window, "Save File...")));
@@ -115,6 +121,7 @@ namespace AllalioBf.Tests.Client
 					Assert.Equal("File [EditMode_New] notes.txt", program.Recorded<string>("attached"));
 					Assert.Equal("readme.txt, notes.txt", program.Recorded<string>("listed"));
 					Assert.Equal("Small notes", program.Recorded<string>("opened"));
+					Assert.Equal("App Access denied", program.Recorded<string>("open error"));
 					Assert.Equal("Small notes", program.Recorded<string>("saved"));
 				}
 			}

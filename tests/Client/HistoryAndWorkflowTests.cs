@@ -20,7 +20,8 @@ namespace AllalioBf.Tests.Client
 			return string.Join(", ", ProgramDomain.Column(grid, "Text").Where(i => i != ""));
 		}
 
-		// CC10: two saved edits of a Task show in its history, newest first; Sort flips the order (its caption follows).
+		// CC10: two saved edits of a Task show in its history, newest first, their values readable; Sort flips the order
+		// (its caption follows).
 		[Fact]
 		public void TheHistoryOfATaskShowsItsSavedEditsAndSortFlipsIt()
 		{
@@ -55,6 +56,10 @@ namespace AllalioBf.Tests.Client
 						stage = 9;
 					else if (stage == 9 && history.RowCount > 3 && ProgramDomain.Item(dialog, "SortDescending") != null)
 					{
+						// the changed value of a row can be read on the screen
+						var row = System.Array.FindIndex(ProgramDomain.Column(history, "Text"), i => i != "");
+						var text = history.Columns.Cast<DataGridViewColumn>().First(i => i.HeaderText == "Text").Index;
+						ProgramDomain.Record("readable", ProgramDomain.Inked(history, history.GetCellDisplayRectangle(text, row, false)));
 						ProgramDomain.Record("newest", Texts(history));
 						ProgramDomain.Record("title", ProgramDomain.Column(history, "SessionTitle")[1]);
 						ProgramDomain.Click(dialog, "SortDescending");
@@ -77,6 +82,7 @@ namespace AllalioBf.Tests.Client
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.StartsWith("Edit by 'Administrator' on ", program.Recorded<string>("title"));
+				Assert.True(program.Recorded<bool>("readable"));
 				Assert.Equal("Second edit, First edit", program.Recorded<string>("newest"));
 				Assert.Equal("First edit, Second edit", program.Recorded<string>("oldest"));
 			}

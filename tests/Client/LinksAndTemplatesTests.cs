@@ -27,7 +27,7 @@ namespace AllalioBf.Tests.Client
 		}
 
 		// CC8, CC9, CC7: Link to... on TSK1 links it to TSK2; the links column of both Tasks shows the link, and a click on
-		// TSK2's link opens TSK1, whose links list shows TSK2; a click on it opens TSK2.
+		// TSK2's link opens TSK1, whose links list (shown by SubViews, alone) shows TSK2; a click on it opens TSK2.
 		[Fact]
 		public void LinkToLinksTwoTasksBothShowTheLinkAndItsClickOpensTheOther()
 		{
@@ -67,9 +67,17 @@ namespace AllalioBf.Tests.Client
 						ListTests.ClickCell(grid, 1, "LinkItems");
 						stage = 6;
 					}
-					else if (stage == 6 && dialog != null && DetailViewTests.Editor(dialog, "Code").Text == "TSK1" && LinksGrid(dialog) != null && LinksGrid(dialog).RowCount > 0)
+					// the links list is one of the record's sub views: the status bar's SubViews shows it
+					else if (stage == 6 && dialog != null && DetailViewTests.Editor(dialog, "Code").Text == "TSK1" && LinksGrid(dialog) != null && ProgramDomain.Click(dialog, "Links"))
+						stage = 10;
+					else if (stage == 10 && LinksGrid(dialog).Visible && LinksGrid(dialog).RowCount > 0)
 					{
 						ProgramDomain.Record("record links", string.Join(", ", ProgramDomain.Column(LinksGrid(dialog), "Title")));
+						// the lists shown and their toolbars, none drawn over another
+						var shown = ProgramDomain.AllControls(dialog).OfType<DataGridView>().Where(i => i.Visible).ToList();
+						var bars = ProgramDomain.AllControls(dialog).OfType<ToolStrip>().Where(i => i.Visible && !(i is MenuStrip) && !(i is StatusStrip))
+							.Select(i => i.RectangleToScreen(i.ClientRectangle)).ToList();
+						ProgramDomain.Record("shown", shown.Count + " " + bars.Count(i => bars.Count(j => j.IntersectsWith(i)) > 1));
 						ListTests.ClickCell(LinksGrid(dialog), 0, "Title");
 						stage = 7;
 					}
@@ -94,6 +102,7 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("AddLinkTo 'TSK1'", program.Recorded<string>("caption"));
 				Assert.Equal("Review the budget / Prepare the report / ", program.Recorded<string>("links"));
 				Assert.Equal("Review the budget", program.Recorded<string>("record links"));
+				Assert.Equal("1 0", program.Recorded<string>("shown"));
 				Assert.Equal("TSK1, then TSK2", program.Recorded<string>("opened"));
 			}
 		}

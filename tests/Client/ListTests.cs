@@ -221,9 +221,9 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 5 && window.Text == "Task (ServerMode)" && grid.RowCount == 400)
 					{
+						// the user scrolls to the end (Ctrl+End)
 						firstPage = grid.RowCount;
-						grid.FirstDisplayedScrollingRowIndex = 399;
-						typeof(DataGridView).GetMethod("OnScroll", Protected).Invoke(grid, new object[] { new ScrollEventArgs(ScrollEventType.LargeIncrement, 399, ScrollOrientation.VerticalScroll) });
+						ProgramDomain.OnRow(grid, 0, Keys.Control | Keys.End);
 						stage = 6;
 					}
 					else if (stage == 6 && grid.RowCount == 453)
