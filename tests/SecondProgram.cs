@@ -87,8 +87,8 @@ namespace AllalioBf.Tests
 			Thread.Sleep(300);
 		}
 
-		/// <summary>Types the keys into the control under the mouse (as they go where the mouse is on a display without a
-		/// window manager), e.g. "ctrl+a" then text.</summary>
+		/// <summary>Selects all (Ctrl+A) in the control under the mouse and types the text over it (keys go where the mouse
+		/// is on a display without a window manager).</summary>
 		public void Type(string text)
 		{
 			Xdotool("key", "ctrl+a", "type", "--delay", "20", text);

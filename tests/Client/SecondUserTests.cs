@@ -43,6 +43,7 @@ namespace AllalioBf.Tests.Client
 							for (var turn = 1; turn <= rounds && !ended; turn++)
 							{
 								var dialog = second.Until(() => second.Click(main, main, 420, 80, 2), "^Task$", main);
+								// the Name box, right of its label
 								second.Click(dialog, second.Wait("^Name$", dialog), 120, 7);
 								second.Type(turn % 2 == 1 ? "Call the client" : "Prepare the report");
 								second.Wait("^Task \\[EditMode_Edit\\]$", main);
