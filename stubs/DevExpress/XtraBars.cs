@@ -260,12 +260,14 @@ namespace DevExpress.XtraBars.Alerter
             Controls.Add(label);
             if (info.Image != null) Controls.Add(new PictureBox { Image = info.Image, Dock = DockStyle.Left, Width = info.Image.Width + 8, SizeMode = PictureBoxSizeMode.CenterImage });
             timer.Interval = Math.Max(1, control.AutoFormDelay);
-            timer.Tick += (s, e) => { if (!Pinned) Close(); };
+            // the alert stays while the mouse is on it or its menu is open
+            timer.Tick += (s, e) => { if (!Pinned && !Bounds.Contains(Cursor.Position) && !MenuOpen) Close(); };
         }
 
         public AlertControl AlertControl { get; private set; }
         public AlertInfo AlertInfo { get; private set; }
         public bool Pinned { get; set; }
+        bool MenuOpen { get { return ContextMenuStrip != null && ContextMenuStrip.Visible && ContextMenuStrip.SourceControl != null && ContextMenuStrip.SourceControl.FindForm() == this; } }
 
         protected override void OnShown(EventArgs e) { base.OnShown(e); if (AlertControl.AutoFormDelay > 0) timer.Start(); }
         protected override void OnFormClosed(FormClosedEventArgs e)

@@ -184,7 +184,8 @@ namespace DevExpress.XtraLayout
         bool arranging;
         int updates;
 
-        public LayoutControl() { Root = new LayoutControlGroup { Name = "Root", TextVisible = false }; }
+        // items past the bottom are reached by scrolling
+        public LayoutControl() { Root = new LayoutControlGroup { Name = "Root", TextVisible = false }; AutoScroll = true; }
 
         public LayoutControlGroup Root
         {
@@ -281,17 +282,20 @@ namespace DevExpress.XtraLayout
         void StackItems(List<LayoutControlItem> items)
         {
             int captionWidth = items.Select(CaptionWidth).DefaultIfEmpty(0).Max();
-            int y = 8;
+            int y = 8 + AutoScrollPosition.Y;
+            // room for the vertical scroll bar the items will need (so that no horizontal one comes)
+            int bar = !VerticalScroll.Visible && items.Where(i => i.Visible).Sum(i => i.Control.Height + 6) + 8 > ClientSize.Height ? SystemInformation.VerticalScrollBarWidth : 0;
             foreach (var item in items)
             {
                 var c = item.Control;
                 if (!item.Visible) { c.Visible = false; continue; }
                 int x = 8 + (captionWidth > 0 ? captionWidth + item.TextToControlDistance : 0);
                 int height = item.SizeConstraintsType == SizeConstraintsType.Custom && item.MinSize.Height > 0 ? Math.Max(c.Height, item.MinSize.Height - 4) : c.Height;
-                int width = c is Button ? c.Width : Math.Max(20, ClientSize.Width - x - 8);
+                int width = c is Button ? c.Width : Math.Max(20, ClientSize.Width - bar - x - 8);
                 c.SetBounds(x, y, width, height);
                 y += height + 6;
             }
+            AutoScrollMinSize = new Size(0, y - AutoScrollPosition.Y);
         }
 
         void PlaceLabel(LayoutControlItem item, bool designed)

@@ -15,9 +15,33 @@ namespace AllalioBf.Tests.Client
 			return ProgramDomain.AllControls(ProgramDomain.AllControls(form).First(i => i.Name == name)).OfType<DataGridView>().First();
 		}
 
-		// CC19: Options opens from the main window's menu with the pages of the code; a working time ending before it
-		// starts is refused with the options' message; the saved auto-refresh, working time and favourite view are there
-		// again after a restart.
+		/// <summary>
+		/// Inside the program: focuses the control (the inner text box of an editor) and sends it the characters of the text as
+		/// typed keys (WM_CHAR), after selecting what it shows.
+		/// </summary>
+		internal static void TypeKeys(Control control, string text)
+		{
+			var box = ProgramDomain.AllControls(control).OfType<TextBoxBase>().FirstOrDefault() ?? control;
+			box.Focus();
+			if (box is TextBoxBase)
+				((TextBoxBase)box).SelectAll();
+			var wndProc = typeof(Control).GetMethod("WndProc", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			foreach (var c in text)
+				wndProc.Invoke(box, new object[] { Message.Create(box.Handle, 0x0102, (IntPtr)c, IntPtr.Zero) });
+		}
+
+		/// <summary>Inside the program: types the times into the working time editors and leaves them (for the check box).</summary>
+		private static void TypeWorkTime(Form form, string start, string end)
+		{
+			TypeKeys(DetailViewTests.Editor(form, "WorkTimeStart"), start);
+			TypeKeys(DetailViewTests.Editor(form, "WorkTimeEnd"), end);
+			DetailViewTests.Editor(form, "RefreshMainViewEnabled").Focus();
+		}
+
+		// CC19: Options opens from the main window's menu with the pages of the code; its working time fields are shown in
+		// the window (scrolled to), and times are typed into them; a working time ending before it starts is refused with
+		// the options' message; the favourite view is chosen by the available list's Add to Favorites; the saved
+		// auto-refresh, working time 08:00-17:00 and favourite view are there again after a restart.
 		[Fact]
 		public void OptionsOpenAndRefuseAWorkingTimeEndingBeforeItStarts()
 		{
@@ -33,17 +57,25 @@ namespace AllalioBf.Tests.Client
 						ProgramDomain.AnswerNextDialog("OK", form =>
 						{
 							ProgramDomain.Record("options", form.Text + " | " + string.Join(",", ProgramDomain.AllControls(form).Where(i => i.Name == "RefreshMainViewEnabled" || i.Name == "WorkTimeStart" || i.Name == "FavoritesComment").Select(i => i.Name)));
-							DetailViewTests.Editor(form, "WorkTimeStart").EditValue = new DateTimeOffset(DateTime.Today.AddHours(18));
-							DetailViewTests.Editor(form, "WorkTimeEnd").EditValue = new DateTimeOffset(DateTime.Today.AddHours(9));
+							// the field below the others is scrolled into the window
+							var start = DetailViewTests.Editor(form, "WorkTimeStart");
+							((ScrollableControl)start.Parent).ScrollControlIntoView(start);
+							ProgramDomain.Record("shown", start.Parent.ClientRectangle.Contains(start.Parent.RectangleToClient(start.RectangleToScreen(start.ClientRectangle))));
+							TypeWorkTime(form, "17:00", "08:00");
 						});
 						ProgramDomain.AnswerNextDialog("OK", form => ProgramDomain.Record("refused", MainWindowTests.Texts(form)));
 						ProgramDomain.AnswerNextDialog("OK", form =>
 						{
-							DetailViewTests.Editor(form, "WorkTimeEnd").EditValue = new DateTimeOffset(DateTime.Today.AddHours(20));
+							TypeWorkTime(form, "08:00", "17:00");
 							DetailViewTests.Editor(form, "RefreshMainViewEnabled").EditValue = true;
-							// a double click on a view of the available ones makes it a favourite
+							// the view Folder of the available ones is made a favourite by the list's Add to Favorites
 							var available = List(form, "FavoritesAll");
-							ProgramDomain.OnRow(available, Array.IndexOf(ProgramDomain.Column(available, "ViewName"), "Folder"));
+							available.CurrentCell = available.Rows[Array.IndexOf(ProgramDomain.Column(available, "ViewName"), "Folder")].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+							// (the list's toolbar shows the state of its actions for the focused row, as its timer does)
+							var list = (Allalio.Bf.Client.Mvc.MvcTemplateControl)form.Controls.Find("FavoritesAll", true)[0];
+							((Allalio.Bf.Client.Mvc.Host.MvcTemplate)list.Template).Toolbar.UpdateState();
+							ProgramDomain.Record("toolbar", string.Join(",", ProgramDomain.AllControls(list).OfType<ToolStrip>().SelectMany(i => i.Items.Cast<ToolStripItem>()).Where(i => i.Available).Select(i => i.Text)));
+							ProgramDomain.Item(form, "Add to Favorites").PerformClick();
 						});
 						// the options window is modal: the click returns once it is closed
 						ProgramDomain.Click(window, "Options");
@@ -56,6 +88,8 @@ namespace AllalioBf.Tests.Client
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("UserOptionsView | RefreshMainViewEnabled,FavoritesComment,WorkTimeStart", program.Recorded<string>("options"));
 				Assert.Contains("InvalidWorkingTimeRange", program.Recorded<string>("refused"));
+				Assert.True(program.Recorded<bool>("shown"));
+				Assert.Contains("Add to Favorites", program.Recorded<string>("toolbar"));
 
 				// the saved options are read back at the next start
 				using (var restart = new ProgramDomain(program))
@@ -67,8 +101,8 @@ namespace AllalioBf.Tests.Client
 							stage = 1;
 						else if (stage == 1 && DetailViewTests.Grid() != null && ProgramDomain.Item(window, "Options") != null)
 						{
-							ProgramDomain.AnswerNextDialog("Cancel", form => ProgramDomain.Record("kept", DetailViewTests.Editor(form, "RefreshMainViewEnabled").EditValue + " " + DetailViewTests.Editor(form, "WorkTimeStart").EditValue
-								+ " " + string.Join(",", ProgramDomain.Column(List(form, "FavoritesChecked"), "ViewName"))));
+							ProgramDomain.AnswerNextDialog("Cancel", form => ProgramDomain.Record("kept", DetailViewTests.Editor(form, "RefreshMainViewEnabled").EditValue + " " + DetailViewTests.Editor(form, "WorkTimeStart").Text
+								+ "-" + DetailViewTests.Editor(form, "WorkTimeEnd").Text + " " + string.Join(",", ProgramDomain.Column(List(form, "FavoritesChecked"), "ViewName"))));
 							ProgramDomain.Click(window, "Options");
 							window.Close();
 							stage = 0;
@@ -77,7 +111,7 @@ namespace AllalioBf.Tests.Client
 						return false;
 					}, 40);
 					Assert.True(restart.Recorded<string>("error") == null, restart.Recorded<string>("error"));
-					Assert.Equal("True " + new DateTimeOffset(DateTime.Today.AddHours(18)) + " Folder", restart.Recorded<string>("kept"));
+					Assert.Equal("True " + DateTime.Today.AddHours(8).ToString("t") + "-" + DateTime.Today.AddHours(17).ToString("t") + " Folder", restart.Recorded<string>("kept"));
 				}
 			}
 		}

@@ -2,6 +2,8 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
 {
 	using Allalio;
 	using System.Collections.Generic;
+	using System.Linq;
+	using Allalio.Components.Controls.ImageComboLookupEditor;
 	using System;
 	using System.Linq.Expressions;
 	using Ninject;
@@ -146,6 +148,20 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
 			get
 			{
                 yield return AddFilterEditColumnInfosBinding<IDBfSubscriptionEntityChangedDetailView>(i => i.Filter, FilterColumnInfos);
+				yield return AddLookupDataSourceBinding<IDBfSubscriptionEntityChangedDetailView>(i => i.EntityInfo, EntityTypes);
+			}
+		}
+
+		private MvcBindingSource<AllalioImageComboBoxItem> entityTypes;
+
+		/// <summary>The entities the subscription can watch (the entity lookup's list), by display name.</summary>
+		public MvcBindingSource<AllalioImageComboBoxItem> EntityTypes
+		{
+			get
+			{
+				return entityTypes ?? (entityTypes = new MvcBindingSource<AllalioImageComboBoxItem>().SetupDataSource(
+					View.ViewInfo.Configuration.EntityInfos().OrderBy(i => i.RootEntityItemInfo().DisplayName)
+						.Select(i => AllalioImageComboBoxItem.CreateWithValueAsLookup(i.MetaName, i.RootEntityItemInfo().DisplayName, i.SmallImageSafe()))));
 			}
 		}
 		

@@ -103,6 +103,25 @@ namespace Allalio.Components.Controls.RtfEditor
 			UpdateToolbar();
 		}
 
+		/// <summary>Room for a few lines of text below the toolbar.</summary>
+		protected override System.Drawing.Size DefaultSize
+		{
+			get { return new System.Drawing.Size(100, 90); }
+		}
+
+		/// <summary>The text of an RTF value (a value that is no RTF as it is): what a list shows of it.</summary>
+		public static string PlainText(string value)
+		{
+			if (value == null || !value.StartsWith(RtfHeader, StringComparison.Ordinal))
+				return value;
+			using (var box = new RichTextBox())
+			{
+				try { box.Rtf = value; }
+				catch (ArgumentException) { return value; }
+				return box.Text.TrimEnd();
+			}
+		}
+
 		private void AddStyleButton(string text, System.Drawing.FontStyle style)
 		{
 			var button = new ToolStripButton(text) { Name = "style" + style };

@@ -252,9 +252,9 @@ namespace Allalio.Bf.Configuration.DataModel
 		AllalioImageValue SmallImage { get; set; }
 	}
 
-	public interface IDBfNotificationRecord
+	/// <summary>A notification of the user (a record with an id).</summary>
+	public interface IDBfNotificationRecord : Vqs.TableManager.Configuration.IVqsBaseRecord
 	{
-		Guid Id { get; set; }
 		/// <summary>Name of the subscription event kind that raised the notification.</summary>
 		string EventKind { get; set; }
 		string Text { get; set; }

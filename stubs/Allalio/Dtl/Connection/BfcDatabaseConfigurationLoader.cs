@@ -111,14 +111,17 @@ namespace Allalio.Bf.Client.Connection
 				LoadDateNavigator(configuration, builder, content, navigator);
 			foreach (var templates in content.Elements("Navigators").Elements("Templates"))
 				LoadTemplates(configuration, builder, templates);
-			// <SubscriptionEventKinds><Kind Name DisplayName DetailRow /></...>: the kinds of subscriptions users create, each
-			// edited in the detail view of its row type
+			// <SubscriptionEventKinds><Kind Name DisplayName DetailRow SmallImage /></...>: the kinds of subscriptions users create, each
+			// edited in the detail view of its row type, with its image (a base64 PNG) in the configuration's images
 			foreach (var kind in content.Elements("SubscriptionEventKinds").Elements("Kind"))
 			{
 				var item = configuration.Root.GetChild<Allalio.Configuration.Locale.ICfgSubscriptionEventKinds>(false).GetChild<Allalio.Configuration.Locale.ICfgSubscriptionEventKind>(false, (string)kind.Attribute("Name"));
 				item.DisplayName = (string)kind.Attribute("DisplayName");
 				item.AllowCreate = true;
 				item.DetailViewName = BfViewNameBuilderRules.DetailName(FindType((string)kind.Attribute("DetailRow")));
+				if (kind.Attribute("SmallImage") == null) continue;
+				configuration.Root.GetChild<Allalio.Configuration.Images.ICfgImages>(false).GetChild<Allalio.Configuration.Images.ICfgImage>(false, item.Name + "Kind").Data = Convert.FromBase64String((string)kind.Attribute("SmallImage"));
+				item.SetNodeValue("SmallImageName", item.Name + "Kind");
 			}
 		}
 

@@ -186,6 +186,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             grid.MouseClick += (o, e) => { Publish(MvcEventKeys.MouseClick, e); ClickHyperLink(e); };
             // a links cell shows the titles of its links
             grid.CellFormatting += (o, e) => { var links = e.Value as Allalio.Bf.Server.EntityManager.Configuration.BfdEntityLinkItem[]; if (links != null) { e.Value = string.Join(", ", links.Select(i => i.Title)); e.FormattingApplied = true; } };
+            // a rich text cell shows its text
+            grid.CellFormatting += (o, e) => { var text = e.Value as string; if (text != null && text.StartsWith(@"{\rtf", StringComparison.Ordinal)) { e.Value = Allalio.Components.Controls.RtfEditor.RtfEdit.PlainText(text); e.FormattingApplied = true; } };
             grid.MouseMove += (o, e) => Publish(MvcEventKeys.MouseMove, e);
             // rows dragged with the left button (past the drag size) carry the view's focused and selected keys
             var down = Point.Empty;
@@ -740,13 +742,17 @@ namespace Allalio.Bf.Client.Mvc.Host
             var split = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
             split.Panel1.Controls.Add(panel);
             var strategy = (Allalio.Bf.Client.Mvc.Templates.MvcViewCreatingStrategy)Kernel.Get<IMvcViewCreatingStrategy>();
+            // several sub views stand side by side
+            var columns = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = subInfos.Count, RowCount = 1 };
+            foreach (var info in subInfos) columns.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f / subInfos.Count));
+            if (subInfos.Count > 1) split.Panel2.Controls.Add(columns);
             foreach (var info in subInfos)
             {
                 var view = strategy.Build(info, Allalio.Bf.Client.Mvc.Templates.MvcGeneralTemplateComponents.Control, this, string.Empty, null, this);
                 // the template control is named after its view (the detail view's item of the sub view has that name)
                 ((MvcTemplate)view.Template).TemplateControl.Name = info.ViewName;
                 subViews.Add(view);
-                split.Panel2.Controls.Add(((MvcTemplate)view.Template).TemplateControl);
+                (subInfos.Count > 1 ? (Control)columns : split.Panel2).Controls.Add(((MvcTemplate)view.Template).TemplateControl);
             }
             return split;
         }
@@ -1002,10 +1008,16 @@ namespace Allalio.Bf.Client.Mvc.Host
             editor.Properties.ReadOnly = p.IsReadOnly;
             try
             {
-                // an emptied editor gives the property no value
+                // an emptied editor gives the property no value; a date or time typed is read when the editor is left (not at
+                // every key), one given by code at once; it is shown in the format of its property
+                var time = type == typeof(DateTime) || type == typeof(DateTimeOffset);
                 var binding = editor.DataBindings.Add("EditValue", row, p.Name, true,
-                    p.IsReadOnly ? DataSourceUpdateMode.Never : DataSourceUpdateMode.OnPropertyChanged);
+                    p.IsReadOnly ? DataSourceUpdateMode.Never : time ? DataSourceUpdateMode.OnValidation : DataSourceUpdateMode.OnPropertyChanged);
                 binding.DataSourceNullValue = null;
+                if (time && !p.IsReadOnly) editor.EditValueChanged += (o, e) => { if (!editor.ContainsFocus) binding.WriteValue(); };
+                var format = time ? row.GetType().GetInterfaces().Select(i => i.GetProperty(p.Name)).Where(i => i != null)
+                    .SelectMany(i => i.GetCustomAttributes(typeof(Allalio.Components.ObjectFormatter.AllalioFormatStringAttribute), true)).Cast<Allalio.Components.ObjectFormatter.AllalioFormatStringAttribute>().FirstOrDefault() : null;
+                if (format != null) editor.Properties.DisplayFormat.FormatString = format.FormatString;
                 if (type == typeof(Allalio.Components.Data.AllalioCriteriaValue))
                 {
                     binding.Format += (o, e) => e.Value = System.Convert.ToString(e.Value);
