@@ -267,7 +267,7 @@ namespace DevExpress.XtraBars.Alerter
         public AlertControl AlertControl { get; private set; }
         public AlertInfo AlertInfo { get; private set; }
         public bool Pinned { get; set; }
-        bool MenuOpen { get { return ContextMenuStrip != null && ContextMenuStrip.Visible && ContextMenuStrip.SourceControl != null && ContextMenuStrip.SourceControl.FindForm() == this; } }
+        bool MenuOpen { get { return ContextMenuStrip != null && ContextMenuStrip.Visible && (ContextMenuStrip.SourceControl == null || ContextMenuStrip.SourceControl == this || ContextMenuStrip.SourceControl.FindForm() == this); } }
 
         protected override void OnShown(EventArgs e) { base.OnShown(e); if (AlertControl.AutoFormDelay > 0) timer.Start(); }
         protected override void OnFormClosed(FormClosedEventArgs e)

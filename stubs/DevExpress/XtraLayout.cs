@@ -284,7 +284,7 @@ namespace DevExpress.XtraLayout
             int captionWidth = items.Select(CaptionWidth).DefaultIfEmpty(0).Max();
             int y = 8 + AutoScrollPosition.Y;
             // room for the vertical scroll bar the items will need (so that no horizontal one comes)
-            int bar = !VerticalScroll.Visible && items.Where(i => i.Visible).Sum(i => i.Control.Height + 6) + 8 > ClientSize.Height ? SystemInformation.VerticalScrollBarWidth : 0;
+            int bar = items.Where(i => i.Visible).Sum(i => i.Control.Height + 6) + 8 > ClientSize.Height ? SystemInformation.VerticalScrollBarWidth : 0;
             foreach (var item in items)
             {
                 var c = item.Control;

@@ -8,6 +8,7 @@ namespace AllalioBf.Tests.Client
 	public class NotificationTests
 	{
 		private static int stage;
+		private static System.DateTime opened;
 
 		/// <summary>Inside the program: the texts of the status bar's items.</summary>
 		internal static string StatusBar(Form window)
@@ -32,8 +33,9 @@ namespace AllalioBf.Tests.Client
 		}
 
 		// CL20, CC11, CC12: the seed's subscription of admin to Tasks named "Call the client": admin renames a Task so, the
-		// server makes a notification, an alert pops up and the status bar counts one unread; the alert's Open Entity opens
-		// the Task; its Mark as Read closes it and the count goes to none; the status bar's button opens the notifications.
+		// server makes a notification, an alert pops up and the status bar counts one unread; the alert stays while its menu
+		// is open; the alert's Open Entity opens the Task; its Mark as Read closes it and the count goes to none; the status
+		// bar's button opens the notifications, and the notification opens in its form with its text.
 		[Fact]
 		public void AChangedTaskPopsUpAnAlertThatMarkAsReadCloses()
 		{
@@ -44,7 +46,7 @@ namespace AllalioBf.Tests.Client
 					var window = MainWindowTests.MainWindow();
 					var grid = DetailViewTests.Grid();
 					var dialog = DetailViewTests.Dialog();
-					var name = dialog == null ? null : DetailViewTests.Editor(dialog, "Name");
+					var name = dialog == null ? null : ProgramDomain.AllControls(dialog).OfType<DevExpress.XtraEditors.BaseEdit>().FirstOrDefault(i => i.Name == "Name");
 					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
 						stage = 1;
 					else if (stage == 1 && grid != null)
@@ -65,6 +67,16 @@ namespace AllalioBf.Tests.Client
 						var alert = Alert();
 						ProgramDomain.Record("alert", alert.Text + ": " + MainWindowTests.Texts(alert));
 						ProgramDomain.Record("unread", StatusBar(window));
+						// the user opens the alert's menu and leaves it open past the alerts' delay (7 seconds)
+						alert.ContextMenuStrip.Show(alert, 5, 5);
+						opened = System.DateTime.Now;
+						stage = 40;
+					}
+					else if (stage == 40 && System.DateTime.Now > opened.AddSeconds(9))
+					{
+						ProgramDomain.Record("stayed", Alert() != null && Alert().ContextMenuStrip.Visible);
+						if (Alert() != null)
+							Alert().ContextMenuStrip.Close();
 						stage = 41;
 					}
 					else if (stage == 41 && MenuItem("Open Entity") != null)
@@ -92,6 +104,18 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 6 && window.Text.StartsWith("Notification") && grid != null)
 					{
 						ProgramDomain.Record("grid", window.Text + ": " + string.Join(", ", ProgramDomain.Column(grid, "Text")) + " " + string.Join(", ", ProgramDomain.Column(grid, "IsRead")));
+						// the notification opens in its form
+						ProgramDomain.OnRow(grid, 0, Keys.Return);
+						stage = 7;
+					}
+					else if (stage == 7 && dialog != null && DetailViewTests.Editor(dialog, "Text").Text != "")
+					{
+						ProgramDomain.Record("form", dialog.Text.Split(' ')[0] + ": " + DetailViewTests.Editor(dialog, "Text").Text + " / " + string.Join(", ", ProgramDomain.VisibleForms().Where(i => !(i is Allalio.Bf.Client.Mvc.Common.MvcRibbonForm)).Select(MainWindowTests.Texts)));
+						dialog.Close();
+						stage = 8;
+					}
+					else if (stage == 8 && DetailViewTests.DialogEnded)
+					{
 						window.Close();
 						stage = 0;
 						return true;
@@ -105,6 +129,8 @@ namespace AllalioBf.Tests.Client
 				Assert.StartsWith("Mark as Read", program.Recorded<string>("menu"));
 				Assert.Equal("Task", program.Recorded<string>("opened"));
 				Assert.Equal("Notification: Task TSK1 changed by Administrator: Name True", program.Recorded<string>("grid"));
+				Assert.True(program.Recorded<bool>("stayed"), "the alert stays while its menu is open");
+				Assert.Equal("Notification: Task TSK1 changed by Administrator: Name / ", program.Recorded<string>("form"));
 			}
 		}
 	}

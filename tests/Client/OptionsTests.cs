@@ -30,6 +30,13 @@ namespace AllalioBf.Tests.Client
 				wndProc.Invoke(box, new object[] { Message.Create(box.Handle, 0x0102, (IntPtr)c, IntPtr.Zero) });
 		}
 
+		/// <summary>Inside the program: sends the key (WM_KEYDOWN) to the focused control, as pressed.</summary>
+		internal static void PressKey(Control control, Keys key)
+		{
+			var wndProc = typeof(Control).GetMethod("WndProc", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			wndProc.Invoke(control, new object[] { Message.Create(control.Handle, 0x0100, (IntPtr)key, IntPtr.Zero) });
+		}
+
 		/// <summary>Inside the program: types the times into the working time editors and leaves them (for the check box).</summary>
 		private static void TypeWorkTime(Form form, string start, string end)
 		{

@@ -11,8 +11,25 @@ namespace AllalioBf.Tests.Client
 		/// <summary>The subscription list opened by the url that finds the seed's subscription SUB1.</summary>
 		private static readonly string[] SubscriptionListArguments = DetailViewTests.LogOnArguments.Concat(new[] { "/url:pritenex://findentity/SUB1" }).ToArray();
 
-		// CC12, CL19: the subscriptions list offers Add by kind; the entity-changed form (a subscription data object) is
-		// filled with the entity Task and a filter and saved; a Task changed so that it matches pops up an alert.
+		/// <summary>Inside the program: whether the grid draws something (other than its background) in the row's Kind cell.</summary>
+		private static bool Drawn(DataGridView grid, int row)
+		{
+			var cell = grid.GetCellDisplayRectangle(grid.Columns.Cast<DataGridViewColumn>().First(i => i.HeaderText == "Kind").Index, row, false);
+			using (var bitmap = new System.Drawing.Bitmap(grid.Width, grid.Height))
+			{
+				grid.DrawToBitmap(bitmap, new System.Drawing.Rectangle(0, 0, grid.Width, grid.Height));
+				var background = bitmap.GetPixel(cell.X + 2, cell.Y + 2);
+				for (var x = cell.X + 2; x < cell.Right - 2; x++)
+					for (var y = cell.Y + 2; y < cell.Bottom - 2; y++)
+						if (bitmap.GetPixel(x, y) != background)
+							return true;
+			}
+			return false;
+		}
+
+		// CC12, CL19: the subscriptions list offers Add by kind; in the entity-changed form (a subscription data object) the
+		// user chooses the entity Task in its list of the database's entities and types a filter, and saves; a Task changed
+		// so that it matches pops up an alert. The list shows each subscription's kind (its image).
 		[Fact]
 		public void ASubscriptionToChangedTasksIsAddedAndAMatchingChangeIsNotified()
 		{
@@ -37,9 +54,13 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 2 && dialog != null && ProgramDomain.AllControls(dialog).Any(i => i.Name == "Filter"))
 					{
-						// the user picks the entity Task and writes the filter
-						DetailViewTests.Editor(dialog, "EntityInfo").EditValue = new Allalio.Components.Data.AllalioLookupValue("Task", "Task");
-						DetailViewTests.Editor(dialog, "Filter").Text = "[Name] = 'Call the bank'";
+						// the user picks the entity Task in the entity list (keys down from its first entity) and types the filter
+						var entities = ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "EntityInfo")).OfType<ComboBox>().First();
+						ProgramDomain.Record("entities", string.Join(", ", entities.Items.Cast<object>()));
+						entities.Focus();
+						for (var i = 0; i < entities.Items.Count && entities.Text != "Task"; i++)
+							OptionsTests.PressKey(entities, Keys.Down);
+						OptionsTests.TypeKeys(DetailViewTests.Editor(dialog, "Filter"), "[Name] = 'Call the bank'");
 						stage = 3;
 					}
 					else if (stage == 3 && dialog.Text.Contains("[EditMode_New]"))
@@ -51,6 +72,7 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 4 && DetailViewTests.DialogEnded && grid != null && grid.RowCount == 4)
 					{
 						ProgramDomain.Record("saved", string.Join(", ", ProgramDomain.Column(grid, "Kind")));
+						ProgramDomain.Record("drawn", Drawn(grid, 3));
 						SearchAndOptionsTests.Search(window, "report");
 						stage = 5;
 					}
@@ -78,8 +100,11 @@ namespace AllalioBf.Tests.Client
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Entity changed, Time event", program.Recorded<string>("kinds"));
 				Assert.Equal("EntityChanged, EntityChanged, TimeEvent", program.Recorded<string>("rows"));
+				Assert.Contains("Folder, Notification", program.Recorded<string>("entities"));
+				Assert.Contains("Task", program.Recorded<string>("entities"));
 				Assert.Equal("EntityChanged", program.Recorded<string>("form"));
 				Assert.Equal("EntityChanged, EntityChanged, TimeEvent, EntityChanged", program.Recorded<string>("saved"));
+				Assert.True(program.Recorded<bool>("drawn"), "the new subscription's Kind is drawn");
 				Assert.Contains("Task TSK1 changed by Administrator: Name", program.Recorded<string>("alert"));
 			}
 		}

@@ -11,8 +11,8 @@ namespace AllalioBf.Tests.Client
 		private static System.DateTime due, alerted;
 
 		// CL18: the e-mail template EMT1 opens with its Subject (plain text, the template controller's doing) and Body
-		// rich editors; the user changes the subject and the body and saves; the list shows the new subject and the
-		// template opened again shows the new body.
+		// rich editors; the user types a new subject and body (the body's text area shown under its toolbar) and saves; the
+		// list shows the new subject and the body's text, and the template opened again shows the new body.
 		[Fact]
 		public void AnEmailTemplateIsEditedAndKept()
 		{
@@ -35,14 +35,17 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 2 && body != null && body.InnerRichEditControl.Text == "{Name} was changed by {User}.")
 					{
 						ProgramDomain.Record("opened", subject.InnerRichEditControl.Text + " / " + subject.Properties.DisableFormats + " " + body.Properties.DisableFormats);
-						subject.InnerRichEditControl.Text = "Task {Code} was changed";
-						body.InnerRichEditControl.Text = "{Name} was changed by {User} today.";
+						// the body's text area is shown below its toolbar, and the user types the subject and the body
+						ProgramDomain.Record("area", body.InnerRichEditControl.Visible && body.InnerRichEditControl.Height >= 2 * body.InnerRichEditControl.Font.Height);
+						OptionsTests.TypeKeys(subject, "Task {Code} was changed");
+						OptionsTests.TypeKeys(body, "{Name} was changed by {User} today.");
 						stage = 3;
 					}
 					else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))
 						stage = 4;
 					else if (stage == 4 && DetailViewTests.DialogEnded && ProgramDomain.Column(grid, "Subject")[0] == "Task {Code} was changed")
 					{
+						ProgramDomain.Record("listed", ProgramDomain.Column(grid, "Body")[0]);
 						ProgramDomain.OnRow(grid, 0);
 						stage = 5;
 					}
@@ -62,6 +65,8 @@ namespace AllalioBf.Tests.Client
 				});
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Task {Code} changed / True False", program.Recorded<string>("opened"));
+				Assert.True(program.Recorded<bool>("area"), "the body's text area is shown");
+				Assert.Equal("{Name} was changed by {User} today.", program.Recorded<string>("listed"));
 				Assert.Equal("{Name} was changed by {User} today.", program.Recorded<string>("kept"));
 			}
 		}

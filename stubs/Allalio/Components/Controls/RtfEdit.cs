@@ -179,6 +179,9 @@ namespace Allalio.Components.Controls.RtfEditor
 			if (control == null)
 				return;
 			var text = value as string ?? string.Empty;
+			// the value the user has just typed is shown already (set again, the text would be read back from its RTF at every key)
+			if (text == CurrentValue(control))
+				return;
 			if (text.StartsWith(RtfHeader, StringComparison.Ordinal))
 			{
 				try

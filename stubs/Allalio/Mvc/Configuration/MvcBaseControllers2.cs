@@ -87,7 +87,7 @@ namespace Allalio.Bf.Client.Mvc.Services
                 var messaging = MvcServicesLocator.Messaging;
                 // the alert whose menu was opened last
                 var menu = messaging == null ? null : messaging.AlertControl.PopupMenu;
-                var opened = menu == null || menu.SourceControl == null ? null : menu.SourceControl.FindForm() as AlertForm;
+                var opened = menu == null || menu.SourceControl == null ? null : menu.SourceControl as AlertForm ?? menu.SourceControl.FindForm() as AlertForm;
                 if (opened != null && !opened.IsDisposed) return opened;
                 return messaging == null ? null : messaging.AlertControl.AlertFormList.LastOrDefault(f => !f.IsDisposed);
             }
