@@ -28,8 +28,9 @@ namespace AllalioBf.Tests.Client
 		}
 
 		// CC12, CL19: the subscriptions list offers Add by kind; in the entity-changed form (a subscription data object) the
-		// user chooses the entity Task in its list of the database's entities and types a filter, and saves; a Task changed
-		// so that it matches pops up an alert. The list shows each subscription's kind (its image).
+		// user chooses the entity Task in its list of the database's entities and, in the filter's editors of a change (the
+		// kind of change, the fields' clauses Changed / ChangeTo), a change of the Name, and saves; a Task whose Name is
+		// changed pops up an alert. The list shows each subscription's kind (its image).
 		[Fact]
 		public void ASubscriptionToChangedTasksIsAddedAndAMatchingChangeIsNotified()
 		{
@@ -60,7 +61,19 @@ namespace AllalioBf.Tests.Client
 						entities.Focus();
 						for (var i = 0; i < entities.Items.Count && entities.Text != "Task"; i++)
 							OptionsTests.PressKey(entities, Keys.Down);
-						OptionsTests.TypeKeys(DetailViewTests.Editor(dialog, "Filter"), "[Name] = 'Call the bank'");
+						// the filter: a change of the Task's Name (the column Name, its clause of a change), chosen by keys
+						var filter = DetailViewTests.Editor(dialog, "Filter");
+						var column = ProgramDomain.AllControls(ProgramDomain.AllControls(filter).First(i => i.Name == "FilterColumn")).OfType<ComboBox>().First();
+						ProgramDomain.Record("columns", string.Join(", ", column.Items.Cast<object>()));
+						column.Focus();
+						for (var i = 0; i < column.Items.Count && column.Text != "Name"; i++)
+							OptionsTests.PressKey(column, Keys.Down);
+						var clause = ProgramDomain.AllControls(ProgramDomain.AllControls(filter).First(i => i.Name == "FilterClause")).OfType<ComboBox>().First();
+						ProgramDomain.Record("clauses", string.Join(", ", clause.Items.Cast<object>()));
+						clause.Focus();
+						for (var i = 0; i < clause.Items.Count && clause.Text != "FilterContext_PropertyChanged"; i++)
+							OptionsTests.PressKey(clause, Keys.Down);
+						ProgramDomain.Record("filter", filter.Text);
 						stage = 3;
 					}
 					else if (stage == 3 && dialog.Text.Contains("[EditMode_New]"))
@@ -103,6 +116,9 @@ namespace AllalioBf.Tests.Client
 				Assert.Contains("Folder, Notification", program.Recorded<string>("entities"));
 				Assert.Contains("Task", program.Recorded<string>("entities"));
 				Assert.Equal("EntityChanged", program.Recorded<string>("form"));
+				Assert.Contains("ActionKind", program.Recorded<string>("columns"));
+				Assert.Equal("=, FilterContext_PropertyChanged, FilterContext_PropertyChangedTo", program.Recorded<string>("clauses"));
+				Assert.Equal("Changed([Name])", program.Recorded<string>("filter"));
 				Assert.Equal("EntityChanged, EntityChanged, TimeEvent, EntityChanged", program.Recorded<string>("saved"));
 				Assert.True(program.Recorded<bool>("drawn"), "the new subscription's Kind is drawn");
 				Assert.Contains("Task TSK1 changed by Administrator: Name", program.Recorded<string>("alert"));

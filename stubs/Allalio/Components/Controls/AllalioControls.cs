@@ -33,6 +33,11 @@ namespace Allalio.Components.Controls.FilterControl
 
 		/// <summary>The number of values the clause takes.</summary>
 		public int OperandCount { get; private set; }
+
+		public override string ToString()
+		{
+			return Caption;
+		}
 	}
 
 	/// <summary>A column the filter editor offers: field name, caption, value type, editor and extra clauses.</summary>
@@ -84,13 +89,15 @@ namespace Allalio.Components.Controls.FilterControl
 			get { return new[] { typeof(IAllalioBaseRecord), typeof(IBfBaseEntityItem) }; }
 		}
 
-		/// <summary>Adds the column of the kind of change (create, edit, delete) of the entity's history.</summary>
+		/// <summary>Adds the column of the kind of change of an entity (the kinds of its history: created, edited), chosen from a list.</summary>
 		public static void AddEntityActionKind(this List<AllalioFilterColumnInfo> columns, IAllalioConfiguration configuration,
 			Func<ICfgRepositoryItem, RepositoryItem> getRepositoryItem)
 		{
 			if (columns.Any(i => i.FieldName == ActionKindFieldName))
 				return;
-			columns.Add(new AllalioFilterColumnInfo(ActionKindFieldName, ActionKindFieldName, typeof(string), null));
+			var kinds = new RepositoryItemComboBox();
+			kinds.Items.AddRange(new object[] { Allalio.Bf.Dtl.BfdHystoryActionKind.Create.ToString(), Allalio.Bf.Dtl.BfdHystoryActionKind.Edit.ToString() });
+			columns.Add(new AllalioFilterColumnInfo(ActionKindFieldName, ActionKindFieldName, typeof(string), kinds));
 		}
 	}
 }

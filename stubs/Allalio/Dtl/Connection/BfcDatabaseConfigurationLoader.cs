@@ -384,6 +384,8 @@ namespace Allalio.Bf.Client.Connection
 			{
 				item.FilterItems().GetChild<Allalio.Bf.Configuration.Filter.ICfgFilterItem>(false, field.Item1).DisplayName = field.Item1;
 				item.FilterItems().GetChild<Allalio.Bf.Configuration.Filter.ICfgFilterItem>(false, field.Item1).ValueType = Nullable.GetUnderlyingType(field.Item2) ?? field.Item2;
+				// a change of the field (it changed, it changed to a value) is a clause of entity-changed subscriptions
+				item.FilterItems().GetChild<Allalio.Bf.Configuration.Filter.ICfgFilterItem>(false, field.Item1).ClauseChangedMask = Allalio.Bf.Configuration.Filter.BfClauseChangedMask.PropertyChanged | Allalio.Bf.Configuration.Filter.BfClauseChangedMask.PropertyChangedTo;
 				grid.FilterItems().GetChild<Allalio.Bf.Configuration.Filter.ICfgFilterItem>(false, field.Item1).DisplayName = field.Item1;
 			}
 			foreach (var field in entity.Elements("Field").Where(f => f.Attribute("Reference") != null))

@@ -521,7 +521,7 @@ namespace Allalio.Bf.Client.Connection
 						record.SetAttributeValue("Revision", ((int?)record.Attribute("Revision") ?? 0) + 1);
 					}
 					if (changes.Count > 0) AddHistory(content, user, entityId, copy == null || copy.Length == 0 ? BfdHystoryActionKind.Create : BfdHystoryActionKind.Edit, null, changes);
-					NotifySubscribers(content, user, entityId, changes);
+					NotifySubscribers(content, user, entityId, changes, copy == null || copy.Length == 0 ? BfdHystoryActionKind.Create : BfdHystoryActionKind.Edit);
 				}
 				entityLocks.Remove(entityId);
 				editCopies.Remove(entityId);

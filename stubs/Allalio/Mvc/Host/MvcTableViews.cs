@@ -1040,19 +1040,34 @@ namespace Allalio.Bf.Client.Mvc.Host
     }
 
     /// <summary>The editor of a filter: its criteria text, and below it a choice of the columns the filter offers (FilterColumnInfos,
-    /// a filter columns data source) with the chosen column's own value editor; a value given there makes the filter [column] = value.</summary>
+    /// a filter columns data source), of the comparison "=" or a clause of the column (a change of it: Changed, ChangeTo), and the
+    /// chosen column's own value editor; the choices make the filter [column] = value, Changed([column]) or ChangeTo([column], value).</summary>
     public class MvcFilterEdit : TextEdit
     {
         private readonly Panel row = new Panel { Dock = DockStyle.Bottom, Height = 22 };
         private readonly ComboBoxEdit columns = new ComboBoxEdit { Name = "FilterColumn", Dock = DockStyle.Left, Width = 120 };
+        private readonly ComboBoxEdit clauses = new ComboBoxEdit { Name = "FilterClause", Dock = DockStyle.Left, Width = 110 };
         private BaseEdit valueEditor;
         private object columnInfos;
 
         public MvcFilterEdit()
         {
             row.Controls.Add(columns);
+            row.Controls.Add(clauses);
             Controls.Add(row);
-            columns.EditValueChanged += (o, e) => ShowValueEditor();
+            columns.EditValueChanged += (o, e) => ShowClauses();
+            clauses.EditValueChanged += (o, e) => ShowValueEditor();
+        }
+
+        private Allalio.Components.Controls.FilterControl.AllalioFilterClauseInfo Clause { get { return clauses.EditValue as Allalio.Components.Controls.FilterControl.AllalioFilterClauseInfo; } }
+
+        /// <summary>The comparison and the clauses of the chosen column.</summary>
+        private void ShowClauses()
+        {
+            clauses.Properties.Items.Clear();
+            var column = columns.EditValue as Allalio.Components.Controls.FilterControl.AllalioFilterColumnInfo;
+            if (column != null) { clauses.Properties.Items.Add("="); foreach (var clause in column.Clauses) clauses.Properties.Items.Add(clause); }
+            if (Equals(clauses.EditValue, "=")) ShowValueEditor(); else clauses.EditValue = column == null ? null : "=";
         }
 
         protected override Size DefaultSize { get { return new Size(100, 44); } }
@@ -1088,14 +1103,18 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             if (valueEditor != null) { row.Controls.Remove(valueEditor); valueEditor.Dispose(); valueEditor = null; }
             var column = columns.EditValue as Allalio.Components.Controls.FilterControl.AllalioFilterColumnInfo;
-            if (column == null) return;
+            if (column == null || clauses.EditValue == null) return;
+            var clause = Clause;
+            // a clause without values (Changed) is the filter at once
+            if (clause != null && clause.OperandCount == 0) { EditValue = new DevExpress.Data.Filtering.FunctionOperator(clause.Name, new DevExpress.Data.Filtering.OperandProperty(column.FieldName)).ToString(); return; }
             valueEditor = column.Editor == null ? new TextEdit() : column.Editor.CreateEditor();
             valueEditor.Name = "FilterValue";
             valueEditor.Dock = DockStyle.Fill;
             valueEditor.EditValueChanged += (o, e) =>
             {
                 var value = valueEditor.EditValue is Allalio.Components.Data.AllalioLookupValue ? ((Allalio.Components.Data.AllalioLookupValue)valueEditor.EditValue).Id : valueEditor.EditValue;
-                if (value != null) EditValue = new DevExpress.Data.Filtering.BinaryOperator(column.FieldName, value).ToString();
+                if (value != null) EditValue = (clause == null ? new DevExpress.Data.Filtering.BinaryOperator(column.FieldName, value)
+                    : (DevExpress.Data.Filtering.CriteriaOperator)new DevExpress.Data.Filtering.FunctionOperator(clause.Name, new DevExpress.Data.Filtering.OperandProperty(column.FieldName), new DevExpress.Data.Filtering.OperandValue(value))).ToString();
             };
             row.Controls.Add(valueEditor);
             valueEditor.BringToFront();
