@@ -83,6 +83,7 @@ namespace AllalioBf.Tests.Client
 							((Allalio.Bf.Client.Mvc.Host.MvcTemplate)list.Template).Toolbar.UpdateState();
 							ProgramDomain.Record("toolbar", string.Join(",", ProgramDomain.AllControls(list).OfType<ToolStrip>().SelectMany(i => i.Items.Cast<ToolStripItem>()).Where(i => i.Available).Select(i => i.Text)));
 							ProgramDomain.Item(form, "Add to Favorites").PerformClick();
+							ProgramDomain.Record("chosen", string.Join(",", ProgramDomain.Column(List(form, "FavoritesChecked"), "ViewName")) + " / " + ProgramDomain.Column(available, "ViewName").Contains("Folder"));
 						});
 						// the options window is modal: the click returns once it is closed
 						ProgramDomain.Click(window, "Options");
@@ -97,6 +98,7 @@ namespace AllalioBf.Tests.Client
 				Assert.Contains("InvalidWorkingTimeRange", program.Recorded<string>("refused"));
 				Assert.True(program.Recorded<bool>("shown"));
 				Assert.Contains("Add to Favorites", program.Recorded<string>("toolbar"));
+				Assert.Equal("Folder / False", program.Recorded<string>("chosen"));
 
 				// the saved options are read back at the next start
 				using (var restart = new ProgramDomain(program))

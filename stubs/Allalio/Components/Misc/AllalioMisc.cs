@@ -295,6 +295,27 @@ namespace Allalio.Components.BindingList
 			Add(item);
 			return item;
 		}
+
+		// a change of an item's property is a change of the list (as BindingList does for items of a T that tells its changes)
+		protected override void InsertItem(int index, T item) { base.InsertItem(index, item); Watch(item, true); }
+		protected override void SetItem(int index, T item) { Watch(this[index], false); base.SetItem(index, item); Watch(item, true); }
+		protected override void RemoveItem(int index) { Watch(this[index], false); base.RemoveItem(index); }
+		protected override void ClearItems() { foreach (var item in this) Watch(item, false); base.ClearItems(); }
+
+		private void Watch(T item, bool watch)
+		{
+			var notifying = item as INotifyPropertyChanged;
+			if (notifying == null || typeof(INotifyPropertyChanged).IsAssignableFrom(typeof(T))) return;
+			notifying.PropertyChanged -= ItemPropertyChanged;
+			if (watch) notifying.PropertyChanged += ItemPropertyChanged;
+		}
+
+		private void ItemPropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			var index = IndexOf((T)sender);
+			if (index >= 0 && RaiseListChangedEvents)
+				OnListChanged(new ListChangedEventArgs(ListChangedType.ItemChanged, index, TypeDescriptor.GetProperties(sender).Find(e.PropertyName ?? string.Empty, false)));
+		}
 	}
 }
 
