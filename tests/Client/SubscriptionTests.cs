@@ -69,7 +69,7 @@ namespace AllalioBf.Tests.Client
 						for (var i = 0; i < column.Items.Count && column.Text != "Name"; i++)
 							OptionsTests.PressKey(column, Keys.Down);
 						var clause = ProgramDomain.AllControls(ProgramDomain.AllControls(filter).First(i => i.Name == "FilterClause")).OfType<ComboBox>().First();
-						ProgramDomain.Record("clauses", string.Join(", ", clause.Items.Cast<object>()));
+						ProgramDomain.Record("clauses", string.Join(", ", clause.Items.Cast<object>()) + (column.Parent.Left < clause.Parent.Left ? "" : " (left of the columns)"));
 						clause.Focus();
 						for (var i = 0; i < clause.Items.Count && clause.Text != "FilterContext_PropertyChanged"; i++)
 							OptionsTests.PressKey(clause, Keys.Down);

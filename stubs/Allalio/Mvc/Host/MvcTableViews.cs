@@ -1052,8 +1052,9 @@ namespace Allalio.Bf.Client.Mvc.Host
 
         public MvcFilterEdit()
         {
-            row.Controls.Add(columns);
+            // (the control added last is docked first: the columns stand left of the clauses)
             row.Controls.Add(clauses);
+            row.Controls.Add(columns);
             Controls.Add(row);
             columns.EditValueChanged += (o, e) => ShowClauses();
             clauses.EditValueChanged += (o, e) => ShowValueEditor();
