@@ -117,14 +117,17 @@ namespace Allalio.Bf.Client.Connection
 				LoadDateNavigator(configuration, builder, content, navigator);
 			foreach (var templates in content.Elements("Navigators").Elements("Templates"))
 				LoadTemplates(configuration, builder, templates);
-			// <SubscriptionEventKinds><Kind Name DisplayName DetailRow /></...>: the kinds of subscriptions users create, each
-			// edited in the detail view of its row type
+			// <SubscriptionEventKinds><Kind Name DisplayName DetailRow SmallImage /></...>: the kinds of subscriptions users create, each
+			// edited in the detail view of its row type, with its image (a base64 PNG) in the configuration's images
 			foreach (var kind in content.Elements("SubscriptionEventKinds").Elements("Kind"))
 			{
 				var item = configuration.Root.GetChild<Allalio.Configuration.Locale.ICfgSubscriptionEventKinds>(false).GetChild<Allalio.Configuration.Locale.ICfgSubscriptionEventKind>(false, (string)kind.Attribute("Name"));
 				item.DisplayName = (string)kind.Attribute("DisplayName");
 				item.AllowCreate = true;
 				item.DetailViewName = BfViewNameBuilderRules.DetailName(FindType((string)kind.Attribute("DetailRow")));
+				if (kind.Attribute("SmallImage") == null) continue;
+				configuration.Root.GetChild<Allalio.Configuration.Images.ICfgImages>(false).GetChild<Allalio.Configuration.Images.ICfgImage>(false, item.Name + "Kind").Data = Convert.FromBase64String((string)kind.Attribute("SmallImage"));
+				item.SetNodeValue("SmallImageName", item.Name + "Kind");
 			}
 		}
 
@@ -397,6 +400,8 @@ namespace Allalio.Bf.Client.Connection
 			{
 				item.FilterItems().GetChild<Allalio.Bf.Configuration.Filter.ICfgFilterItem>(false, field.Item1).DisplayName = field.Item1;
 				item.FilterItems().GetChild<Allalio.Bf.Configuration.Filter.ICfgFilterItem>(false, field.Item1).ValueType = Nullable.GetUnderlyingType(field.Item2) ?? field.Item2;
+				// a change of the field (it changed, it changed to a value) is a clause of entity-changed subscriptions
+				item.FilterItems().GetChild<Allalio.Bf.Configuration.Filter.ICfgFilterItem>(false, field.Item1).ClauseChangedMask = Allalio.Bf.Configuration.Filter.BfClauseChangedMask.PropertyChanged | Allalio.Bf.Configuration.Filter.BfClauseChangedMask.PropertyChangedTo;
 				grid.FilterItems().GetChild<Allalio.Bf.Configuration.Filter.ICfgFilterItem>(false, field.Item1).DisplayName = field.Item1;
 			}
 			foreach (var field in entity.Elements("Field").Where(f => f.Attribute("Reference") != null))

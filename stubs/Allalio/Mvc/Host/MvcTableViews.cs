@@ -200,6 +200,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             grid.MouseClick += (o, e) => { Publish(MvcEventKeys.MouseClick, e); ClickHyperLink(e); };
             // a links cell shows the titles of its links
             grid.CellFormatting += (o, e) => { var links = e.Value as Allalio.Bf.Server.EntityManager.Configuration.BfdEntityLinkItem[]; if (links != null) { e.Value = string.Join(", ", links.Select(i => i.Title)); e.FormattingApplied = true; } };
+            // a rich text cell shows its text
+            grid.CellFormatting += (o, e) => { var text = e.Value as string; if (text != null && text.StartsWith(@"{\rtf", StringComparison.Ordinal)) { e.Value = Allalio.Components.Controls.RtfEditor.RtfEdit.PlainText(text); e.FormattingApplied = true; } };
             grid.MouseMove += (o, e) => Publish(MvcEventKeys.MouseMove, e);
             // rows dragged with the left button (past the drag size) carry the view's focused and selected keys
             var down = Point.Empty;
@@ -1059,10 +1061,16 @@ namespace Allalio.Bf.Client.Mvc.Host
             editor.Properties.ReadOnly = p.IsReadOnly;
             try
             {
-                // an emptied editor gives the property no value
+                // an emptied editor gives the property no value; a date or time typed is read when the editor is left (not at
+                // every key), one given by code at once; it is shown in the format of its property
+                var time = type == typeof(DateTime) || type == typeof(DateTimeOffset);
                 var binding = editor.DataBindings.Add("EditValue", row, p.Name, true,
-                    p.IsReadOnly ? DataSourceUpdateMode.Never : DataSourceUpdateMode.OnPropertyChanged);
+                    p.IsReadOnly ? DataSourceUpdateMode.Never : time ? DataSourceUpdateMode.OnValidation : DataSourceUpdateMode.OnPropertyChanged);
                 binding.DataSourceNullValue = null;
+                if (time && !p.IsReadOnly) editor.EditValueChanged += (o, e) => { if (!editor.ContainsFocus) binding.WriteValue(); };
+                var format = time ? row.GetType().GetInterfaces().Select(i => i.GetProperty(p.Name)).Where(i => i != null)
+                    .SelectMany(i => i.GetCustomAttributes(typeof(Allalio.Components.ObjectFormatter.AllalioFormatStringAttribute), true)).Cast<Allalio.Components.ObjectFormatter.AllalioFormatStringAttribute>().FirstOrDefault() : null;
+                if (format != null) editor.Properties.DisplayFormat.FormatString = format.FormatString;
                 if (type == typeof(Allalio.Components.Data.AllalioCriteriaValue))
                 {
                     binding.Format += (o, e) => e.Value = System.Convert.ToString(e.Value);
@@ -1085,19 +1093,35 @@ namespace Allalio.Bf.Client.Mvc.Host
     }
 
     /// <summary>The editor of a filter: its criteria text, and below it a choice of the columns the filter offers (FilterColumnInfos,
-    /// a filter columns data source) with the chosen column's own value editor; a value given there makes the filter [column] = value.</summary>
+    /// a filter columns data source), of the comparison "=" or a clause of the column (a change of it: Changed, ChangeTo), and the
+    /// chosen column's own value editor; the choices make the filter [column] = value, Changed([column]) or ChangeTo([column], value).</summary>
     public class MvcFilterEdit : TextEdit
     {
         private readonly Panel row = new Panel { Dock = DockStyle.Bottom, Height = 22 };
         private readonly ComboBoxEdit columns = new ComboBoxEdit { Name = "FilterColumn", Dock = DockStyle.Left, Width = 120 };
+        private readonly ComboBoxEdit clauses = new ComboBoxEdit { Name = "FilterClause", Dock = DockStyle.Left, Width = 110 };
         private BaseEdit valueEditor;
         private object columnInfos;
 
         public MvcFilterEdit()
         {
+            // (the control added last is docked first: the columns stand left of the clauses)
+            row.Controls.Add(clauses);
             row.Controls.Add(columns);
             Controls.Add(row);
-            columns.EditValueChanged += (o, e) => ShowValueEditor();
+            columns.EditValueChanged += (o, e) => ShowClauses();
+            clauses.EditValueChanged += (o, e) => ShowValueEditor();
+        }
+
+        private Allalio.Components.Controls.FilterControl.AllalioFilterClauseInfo Clause { get { return clauses.EditValue as Allalio.Components.Controls.FilterControl.AllalioFilterClauseInfo; } }
+
+        /// <summary>The comparison and the clauses of the chosen column.</summary>
+        private void ShowClauses()
+        {
+            clauses.Properties.Items.Clear();
+            var column = columns.EditValue as Allalio.Components.Controls.FilterControl.AllalioFilterColumnInfo;
+            if (column != null) { clauses.Properties.Items.Add("="); foreach (var clause in column.Clauses) clauses.Properties.Items.Add(clause); }
+            if (Equals(clauses.EditValue, "=")) ShowValueEditor(); else clauses.EditValue = column == null ? null : "=";
         }
 
         protected override Size DefaultSize { get { return new Size(100, 44); } }
@@ -1133,14 +1157,18 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             if (valueEditor != null) { row.Controls.Remove(valueEditor); valueEditor.Dispose(); valueEditor = null; }
             var column = columns.EditValue as Allalio.Components.Controls.FilterControl.AllalioFilterColumnInfo;
-            if (column == null) return;
+            if (column == null || clauses.EditValue == null) return;
+            var clause = Clause;
+            // a clause without values (Changed) is the filter at once
+            if (clause != null && clause.OperandCount == 0) { EditValue = new DevExpress.Data.Filtering.FunctionOperator(clause.Name, new DevExpress.Data.Filtering.OperandProperty(column.FieldName)).ToString(); return; }
             valueEditor = column.Editor == null ? new TextEdit() : column.Editor.CreateEditor();
             valueEditor.Name = "FilterValue";
             valueEditor.Dock = DockStyle.Fill;
             valueEditor.EditValueChanged += (o, e) =>
             {
                 var value = valueEditor.EditValue is Allalio.Components.Data.AllalioLookupValue ? ((Allalio.Components.Data.AllalioLookupValue)valueEditor.EditValue).Id : valueEditor.EditValue;
-                if (value != null) EditValue = new DevExpress.Data.Filtering.BinaryOperator(column.FieldName, value).ToString();
+                if (value != null) EditValue = (clause == null ? new DevExpress.Data.Filtering.BinaryOperator(column.FieldName, value)
+                    : (DevExpress.Data.Filtering.CriteriaOperator)new DevExpress.Data.Filtering.FunctionOperator(clause.Name, new DevExpress.Data.Filtering.OperandProperty(column.FieldName), new DevExpress.Data.Filtering.OperandValue(value))).ToString();
             };
             row.Controls.Add(valueEditor);
             valueEditor.BringToFront();
