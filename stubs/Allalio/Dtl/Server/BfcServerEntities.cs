@@ -513,7 +513,7 @@ namespace Allalio.Bf.Client.Connection
 					.ToDictionary(v => (string)v.Attribute("Name"), v => v.Value);
 				if (changes.Count == 0) continue;
 				AddHistory(content, user, entityId, BfdHystoryActionKind.Edit, null, changes);
-				NotifySubscribers(content, user, entityId, changes);
+				NotifySubscribers(content, user, entityId, changes, BfdHystoryActionKind.Edit);
 			}
 		}
 
