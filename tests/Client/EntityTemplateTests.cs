@@ -35,7 +35,8 @@ namespace AllalioBf.Tests.Client
 
 		// CC15: a Task dragged onto the empty space of the template list makes a template of that name holding a copy of it
 		// (the Task list still shows its own Tasks only); Add from the template prefills a new Task from the copy; a
-		// double-click on the template opens its edit mode: the list shows the template's Tasks, the caption its name.
+		// double-click on the template opens its edit mode: the list shows the template's Tasks, the caption its name; Add Sub
+		// Item adds a Task to it.
 		[Fact]
 		public void ATemplateMadeByDraggingATaskPrefillsANewTask()
 		{
@@ -83,9 +84,22 @@ namespace AllalioBf.Tests.Client
 							new object[] { new MouseEventArgs(MouseButtons.Left, 2, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0) })));
 						stage = 7;
 					}
-					else if (stage == 7 && grid.RowCount == 1 && window.Text != "Task")
+					else if (stage == 7 && grid.RowCount == 1 && window.Text != "Task" && ProgramDomain.Item(window, "Add Sub Item") != null)
 					{
 						ProgramDomain.Record("mode", ProgramDomain.Column(grid, "Name")[0] + " | " + window.Text);
+						// Add Sub Item adds a Task to the template
+						window.BeginInvoke((Action)ProgramDomain.Item(window, "Add Sub Item").PerformClick);
+						stage = 8;
+					}
+					else if (stage == 8 && dialog != null && DetailViewTests.Editor(dialog, "Code").Text != "")
+					{
+						DetailViewTests.Editor(dialog, "Name").Text = "Check the figures";
+						ProgramDomain.ClickButton("OK");
+						stage = 9;
+					}
+					else if (stage == 9 && DetailViewTests.DialogEnded && grid.RowCount == 2)
+					{
+						ProgramDomain.Record("added", string.Join(", ", ProgramDomain.Column(grid, "Name")) + " | " + ProgramDomain.VisibleForms().Length);
 						window.Close();
 						stage = 0;
 						return true;
@@ -97,6 +111,7 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("Weekly report 1 | TSK1, TSK2, TSK3", program.Recorded<string>("lists"));
 				Assert.Equal("TSK5 Prepare the report", program.Recorded<string>("new"));
 				Assert.Equal("Prepare the report | Task STR_Template Weekly report", program.Recorded<string>("mode"));
+				Assert.Equal("Prepare the report, Check the figures | 1", program.Recorded<string>("added"));
 			}
 		}
 	}

@@ -35,7 +35,9 @@ namespace Allalio.Bf.Client.Connection
 				.Select(id => FindRecord(content, id)).FirstOrDefault(r => r != null && (string)r.Attribute("Entity") == "EntityTemplate");
 			if (source == null) return;
 			var copy = NewRecord(content, "EntityTemplate", options.TemplateId, options.TemplateId);
-			foreach (var value in source.Elements("Value").Where(v => (string)v.Attribute("Name") != "ItemsCount")) copy.Add(new XElement(value));
+			foreach (var value in source.Elements("Value").Where(v => (string)v.Attribute("Name") != "ItemsCount" && (string)v.Attribute("Name") != "Code")) copy.Add(new XElement(value));
+			// the copy has a code of its own
+			if (Value(source, "Code") != null) SetValue(copy, "Code", NextCode(content, EntityConfig(content, "EntityTemplate"), "EntityTemplate"));
 			AddHistory(content, user, options.TemplateId, BfdHystoryActionKind.Create, "Duplicate of " + (Guid)source.Attribute("Id"), new Dictionary<string, string>());
 		}
 	}
