@@ -117,6 +117,61 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("General (Meetings), Projects", program.Recorded<string>("sorted"));
 			}
 		}
+		// CC23: a folder added in the manually ordered tree comes last, and Move Up moves it above the one before it.
+		[Fact]
+		public void ANewFolderMovesUpOneRow()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", FolderListArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var tree = Tree(window);
+					var dialog = DetailViewTests.Dialog();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && window != null && window.Text == "Folder" && DetailViewTests.Grid() != null)
+					{
+						window.BeginInvoke((Action)ProgramDomain.Item(window, "Folder (Tree)").PerformClick);
+						stage = 2;
+					}
+					else if (stage == 2 && window.Text == "Folder (Tree)" && tree != null && ProgramDomain.Click(window, "Sort Manually"))
+						stage = 3;
+					else if (stage == 3 && Order(tree.Nodes) == "General, Projects, Meetings")
+					{
+						window.BeginInvoke((Action)((ToolStripSplitButton)ProgramDomain.Item(window, "Add")).PerformButtonClick);
+						stage = 4;
+					}
+					else if (stage == 4 && dialog != null && DetailViewTests.Editor(dialog, "Code").Text != "")
+					{
+						DetailViewTests.Editor(dialog, "Name").Text = "Invoices";
+						ProgramDomain.ClickButton("OK");
+						stage = 5;
+					}
+					else if (stage == 5 && DetailViewTests.DialogEnded && tree.AllNodes().Any(i => i.GetDisplayText("Name") == "Invoices"))
+					{
+						ProgramDomain.Record("added", Order(tree.Nodes));
+						tree.FocusedNode = Node(tree, "Invoices");
+						stage = 6;
+					}
+					else if (stage == 6 && ProgramDomain.Click(window, "Move Up"))
+						stage = 7;
+					else if (stage == 7 && Order(tree.Nodes) != ProgramDomain.Told<string>("added"))
+					{
+						ProgramDomain.Record("moved", Order(tree.Nodes));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("General, Projects, Meetings, Invoices", program.Recorded<string>("added"));
+				Assert.Equal("General, Projects, Invoices, Meetings", program.Recorded<string>("moved"));
+			}
+		}
+
 			// CC25: the Folder lookup of a new Task lists the folders; its Add button opens a new Folder, whose saved title is
 		// written back into the field, and the Task saves with it.
 		[Fact]
