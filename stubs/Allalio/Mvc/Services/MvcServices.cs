@@ -504,6 +504,17 @@ namespace Allalio.Bf.Client.Mvc.Services
         private List<IMvcSubscriptionTokenController> tokens;
         private MvcModuleInfo[] modules;
 
+        /// <summary>Loads the program's modules: the module assemblies beside it that its build names (assembly metadata
+        /// "Module"), so their controllers, views and updaters take part from the start.</summary>
+        public MvcModuleManager()
+        {
+            var entry = System.Reflection.Assembly.GetEntryAssembly();
+            if (entry == null) return;
+            foreach (var module in entry.GetCustomAttributes(typeof(System.Reflection.AssemblyMetadataAttribute), false).Cast<System.Reflection.AssemblyMetadataAttribute>()
+                .Where(a => a.Key == "Module" && AvailableModules.Any(m => m.AssemblyName == a.Value)))
+                System.Reflection.Assembly.Load(module.Value);
+        }
+
         /// <summary>The module assemblies ("Allalio.*") found in the program's folder.</summary>
         public IEnumerable<MvcModuleInfo> AvailableModules
         {
