@@ -5,6 +5,7 @@ using Allalio.Bf.Client.Mvc.Host;
 using Allalio.Bf.Configuration;
 using Allalio.Bf.Configuration.Database;
 using Allalio;
+using AllalioBf.Tests.Client;
 using Xunit;
 
 namespace AllalioBf.Tests.ServerManager
@@ -16,6 +17,7 @@ namespace AllalioBf.Tests.ServerManager
 		// Inside the program's domain (statics are per domain): the step reached and the admin window.
 		private static int stage;
 		internal static Form window;
+		private static DateTime closedAt;
 
 		/// <summary>Inside the program: the focused row of the database list.</summary>
 		internal static IDBfDatabaseGridView FocusedDatabase()
@@ -290,6 +292,68 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal(3, program.Recorded<int>("dialogs"));
 				Assert.Equal(20, program.Recorded<int>("saved"));
+			}
+		}
+
+		/// <summary>Inside the program: posts the key to the window that has the keyboard focus, as typing it does.</summary>
+		private static void Type(Keys key)
+		{
+			var xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+			var message = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
+			const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+			var focus = xplat.GetMethod("GetFocus", flags).Invoke(null, null);
+			xplat.GetMethod("PostMessage", flags, null, new[] { typeof(IntPtr), message, typeof(IntPtr), typeof(IntPtr) }, null)
+				.Invoke(null, new[] { focus, Enum.ToObject(message, 0x100), (IntPtr)(int)key, IntPtr.Zero });
+		}
+
+		// SM9, SM10: F4 and Del typed on the list (through the window's keys, as a user types them) open the properties of
+		// each focused database in turn and ask before a delete, also after the first dialog has closed.
+		[Fact]
+		public void KeysOpenThePropertiesOfEachDatabaseAndAskBeforeADelete()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.ServerManager.exe", ConnectArgs, () =>
+				{
+					var grid = window == null ? null : ProgramDomain.AllControls(window).OfType<DataGridView>().LastOrDefault(i => i.Visible);
+					if (stage == 0)
+					{
+						if (OpenDatabases())
+							stage++;
+						return false;
+					}
+					if (grid == null || grid.RowCount != 2 || ProgramDomain.VisibleForms().Length != 1 || LicenseAndMailTests.Dialogs() != stage - 1)
+						return false;
+					// the user types a moment after the dialog has closed
+					if (closedAt == DateTime.MinValue)
+						closedAt = DateTime.Now;
+					if (DateTime.Now - closedAt < TimeSpan.FromSeconds(0.5))
+						return false;
+					closedAt = DateTime.MinValue;
+					if (stage == 5)
+					{
+						window.Close();
+						return true;
+					}
+					// properties of Sample, of Archive, of Sample again, then Del on Archive (answered No)
+					var row = stage == 2 || stage == 4 ? 1 : 0;
+					if (stage == 1)
+						grid.Focus();
+					grid.CurrentCell = grid.Rows[row].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+					if (stage == 4)
+						ProgramDomain.AnswerNextDialog("No", f => ProgramDomain.Record("asked", MainWindowTests.Texts(f)));
+					else
+						ProgramDomain.AnswerNextDialog("Cancel", f => ProgramDomain.Record("opened", ProgramDomain.Told<string>("opened") + DetailViewTests.Editor(f, "Name").Text + ","));
+					Type(stage == 4 ? Keys.Delete : Keys.F4);
+					stage++;
+					ProgramDomain.Record("stage", stage);
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error") + " opened: " + program.Recorded<string>("opened") + " stage " + program.Recorded<int>("stage"));
+				Assert.Equal("Sample,Archive,Sample,", program.Recorded<string>("opened"));
+				Assert.Contains("AllDataForSelectedDatabases", program.Recorded<string>("asked"));
+				Assert.Equal(4, program.Recorded<int>("dialogs"));
 			}
 		}
 

@@ -39,6 +39,13 @@ namespace Allalio.Bf.Client.Mvc.Common
         {
             if (IsDisposed) { Application.Idle -= SyncStatus; return; }
             MvcBarMenus.Sync(status.Items);
+            // without a window manager no window is activated again when a dialog closes, and the keys would go to the
+            // closed dialog: the control active in this window gets the focus back while no window has it
+            var forms = Application.OpenForms.Cast<Form>().ToList();
+            if (!Visible || forms.Any(f => f.ContainsFocus || (f.Modal && f.Visible))) return;
+            Control active = this;
+            while (active is ContainerControl && ((ContainerControl)active).ActiveControl != null) active = ((ContainerControl)active).ActiveControl;
+            if (active != this && active.CanFocus) active.Focus();
         }
 
         public Form Form { get { return this; } }
