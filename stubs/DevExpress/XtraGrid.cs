@@ -68,7 +68,22 @@ namespace DevExpress.XtraGrid
             SelectionMode = DataGridViewSelectionMode.FullRowSelect;
             RowHeadersWidth = 24;
             BackgroundColor = SystemColors.Window;
+            // Mono's fill mode gives a column the user sizes its old width back at once: a column the user sizes (the mouse is
+            // down on the grid; Mono sizes it when the button is released) ends the filling, the others keep their widths
+            MouseDown += (o, e) => userSizing = true;
+            MouseUp += (o, e) => BeginInvoke((MethodInvoker)(() => userSizing = false));
+            ColumnWidthChanged += (o, e) =>
+            {
+                if (!userSizing || AutoSizeColumnsMode != DataGridViewAutoSizeColumnsMode.Fill) return;
+                userSizing = false;
+                var width = e.Column.Width;
+                foreach (DataGridViewColumn column in Columns) column.Width = column.Width;
+                AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.None;
+                e.Column.Width = width;
+            };
         }
+
+        bool userSizing;
 
         public BaseView MainView
         {

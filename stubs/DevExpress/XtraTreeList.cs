@@ -246,11 +246,14 @@ namespace DevExpress.XtraTreeList
                         parent.Nodes.AddNode(pair.Item1);
                     else nodes.AddNode(pair.Item1);
                 }
+                TreeListNode refocused = null;
                 foreach (var node in AllNodes())
                 {
                     if (keyProp != null && expandedKeys.Contains(keyProp.GetValue(node.DataRecord))) node.Expand();
-                    if (focusedKey != null && Equals(keyProp.GetValue(node.DataRecord), focusedKey)) SelectedNode = node;
+                    if (focusedKey != null && Equals(keyProp.GetValue(node.DataRecord), focusedKey)) SelectedNode = refocused = node;
                 }
+                // a focused record that is gone leaves no focus (Mono's tree keeps a removed node selected)
+                if (refocused == null) SelectedNode = null;
             }
             finally { base.EndUpdate(); }
             ApplySort();

@@ -157,7 +157,7 @@ namespace AllalioBf.Tests.ServerManager
 		}
 
 		// SM1 arguments, SM5, SM6: db:<id> opens the database as administrator at start (its node joins the tree);
-		// Close Database closes it again.
+		// Close Database closes it again, and the right pane no longer shows its options.
 		[Fact]
 		public void DatabaseOpenedFromTheCommandLineIsClosed()
 		{
@@ -175,11 +175,17 @@ namespace AllalioBf.Tests.ServerManager
 							stage++;
 							return false;
 						case 1:
+							// the database's options node is selected when the database is closed
+							ProgramDomain.SelectNode(window, "DatabaseOptionsView");
+							if (!OptionsShown())
+								return false;
+							ProgramDomain.Record("options", true);
 							if (ProgramDomain.Click(window, "Close Database", "Yes"))
 								stage++;
 							return false;
 						default:
 							ProgramDomain.Record("closed", RootNodes());
+							ProgramDomain.Record("optionsLeft", OptionsShown());
 							window.Close();
 							return true;
 					}
@@ -187,8 +193,16 @@ namespace AllalioBf.Tests.ServerManager
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal(2, program.Recorded<int>("opened"));
+				Assert.True(program.Recorded<bool>("options"));
 				Assert.Equal(1, program.Recorded<int>("closed"));
+				Assert.False(program.Recorded<bool>("optionsLeft"));
 			}
+		}
+
+		/// <summary>Inside the program: the right pane shows the options of the open database.</summary>
+		private static bool OptionsShown()
+		{
+			return ProgramDomain.AllControls(window).Any(i => i.Name == "MaxFileSize" && i.Visible);
 		}
 
 		internal static int RootNodes()
@@ -304,6 +318,73 @@ namespace AllalioBf.Tests.ServerManager
 			var focus = xplat.GetMethod("GetFocus", flags).Invoke(null, null);
 			xplat.GetMethod("PostMessage", flags, null, new[] { typeof(IntPtr), message, typeof(IntPtr), typeof(IntPtr) }, null)
 				.Invoke(null, new[] { focus, Enum.ToObject(message, 0x100), (IntPtr)(int)key, IntPtr.Zero });
+		}
+
+		/// <summary>Inside the program: the state of the properties dialog's backup fields and its schedule's kind.</summary>
+		private static string BackupFields(Form dialog)
+		{
+			var kind = ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "RecurrenceInfo")).OfType<ComboBox>().First();
+			return string.Join(",", new[] { "RecurrenceInfo", "BackupNamePrefix", "RestrictBackupsCount", "MaxBackupsCount", "Email" }
+				.Select(i => i + (DetailViewTests.Editor(dialog, i).Enabled ? "+" : "-"))) + "," + kind.Text;
+		}
+
+		// SM9: the backup fields follow their switches (AutoBackup, RestrictBackupsCount); a daily schedule chosen with
+		// AutoBackup is saved, shown in the list after Refresh and again in the properties.
+		[Fact]
+		public void ADailyBackupScheduleIsSavedAndShownAgain()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.ServerManager.exe", ConnectArgs, () =>
+				{
+					switch (stage)
+					{
+						case 0:
+							if (OpenDatabases())
+								stage++;
+							return false;
+						case 1:
+							var edit = FocusedDatabase() == null ? null : ProgramDomain.Item(window, "Edit Properties");
+							if (edit == null)
+								return false;
+							ProgramDomain.AnswerNextDialog("OK", f =>
+							{
+								ProgramDomain.Record("off", BackupFields(f));
+								((DevExpress.XtraEditors.CheckEdit)DetailViewTests.Editor(f, "AutoBackup")).Checked = true;
+								ProgramDomain.Record("on", BackupFields(f));
+								var kind = ProgramDomain.AllControls(DetailViewTests.Editor(f, "RecurrenceInfo")).OfType<ComboBox>().First();
+								kind.SelectedItem = kind.Items.Cast<object>().First(i => i.ToString() == "Daily");
+								DetailViewTests.Editor(f, "BackupNamePrefix").Text = "auto";
+							});
+							edit.PerformClick();
+							stage++;
+							return false;
+						case 2:
+							if (ProgramDomain.VisibleForms().Length == 1 && ProgramDomain.Click(window, "Refresh"))
+								stage++;
+							return false;
+						case 3:
+							var grid = ProgramDomain.AllControls(window).OfType<DataGridView>().Last(i => i.Visible);
+							ProgramDomain.Record("listed", ProgramDomain.Column(grid, "RecurrenceInfo")[0]);
+							ProgramDomain.AnswerNextDialog("Cancel", f => ProgramDomain.Record("again", BackupFields(f)));
+							ProgramDomain.Item(window, "Edit Properties").PerformClick();
+							stage++;
+							return false;
+						default:
+							if (ProgramDomain.VisibleForms().Length != 1)
+								return false;
+							window.Close();
+							return true;
+					}
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("RecurrenceInfo-,BackupNamePrefix-,RestrictBackupsCount-,MaxBackupsCount-,Email-,", program.Recorded<string>("off"));
+				Assert.Equal("RecurrenceInfo+,BackupNamePrefix+,RestrictBackupsCount+,MaxBackupsCount-,Email-,", program.Recorded<string>("on"));
+				Assert.StartsWith("Daily every 1 from ", program.Recorded<string>("listed"));
+				Assert.Equal("RecurrenceInfo+,BackupNamePrefix+,RestrictBackupsCount+,MaxBackupsCount-,Email-,Daily", program.Recorded<string>("again"));
+				Assert.Equal(2, program.Recorded<int>("dialogs"));
+			}
 		}
 
 		// SM9, SM10: F4 and Del typed on the list (through the window's keys, as a user types them) open the properties of

@@ -21,8 +21,6 @@ namespace Allalio.Bf.Client.Connection
 {
 	internal sealed partial class BfcServerStandIn
 	{
-		readonly Dictionary<Guid, AllalioRecurrenceInfo> recurrences = new Dictionary<Guid, AllalioRecurrenceInfo>();
-
 		/// <summary>Carries out one command for a session on the database of its packet and returns the command's result; a
 		/// refused command is recorded in the event log (failed log-ons and licence keys are recorded where they are refused).</summary>
 		public object Execute(BfcConnectionSession session, Guid databaseId, IDtlCommand command)
@@ -206,8 +204,10 @@ namespace Allalio.Bf.Client.Connection
 		BfDatabaseFilesMetaData ToMetaData(XElement d)
 		{
 			var id = (Guid)d.Attribute("Id");
-			AllalioRecurrenceInfo recurrence;
-			recurrences.TryGetValue(id, out recurrence);
+			// the backup schedule: <Database BackupStart BackupEnd BackupKind BackupInterval BackupCount>
+			var recurrence = d.Attribute("BackupStart") == null ? new AllalioRecurrenceInfo() : new AllalioRecurrenceInfo((DateTime)d.Attribute("BackupStart"),
+				(DateTime)d.Attribute("BackupEnd"), (AllalioRecurrenceKind)Enum.Parse(typeof(AllalioRecurrenceKind), (string)d.Attribute("BackupKind")),
+				(int)d.Attribute("BackupInterval"), (int)d.Attribute("BackupCount"));
 			return new BfDatabaseFilesMetaData
 			{
 				Id = id,
@@ -290,7 +290,6 @@ namespace Allalio.Bf.Client.Connection
 			database.Remove();
 			users.Root.Elements("User").Where(u => (Guid)u.Attribute("Database") == databaseId).Remove();
 			if (File.Exists(ContentPath(databaseId))) File.Delete(ContentPath(databaseId));
-			recurrences.Remove(databaseId);
 			SaveUsers();
 			SaveDatabases();
 		}
@@ -310,7 +309,12 @@ namespace Allalio.Bf.Client.Connection
 			database.SetAttributeValue("MaxBackupsCount", command.MaxBackupsCount);
 			database.SetAttributeValue("SendReportToEmail", command.SendReportToEmail);
 			database.SetAttributeValue("ReportEmail", command.Email ?? string.Empty);
-			recurrences[command.DatabaseId] = command.RecurrenceInfo;
+			var recurrence = command.RecurrenceInfo;
+			database.SetAttributeValue("BackupStart", recurrence.IsNull ? (DateTime?)null : recurrence.FirstStart);
+			database.SetAttributeValue("BackupEnd", recurrence.IsNull ? (DateTime?)null : recurrence.FirstEnd);
+			database.SetAttributeValue("BackupKind", recurrence.IsNull ? null : recurrence.Kind.ToString());
+			database.SetAttributeValue("BackupInterval", recurrence.IsNull ? (int?)null : recurrence.Interval);
+			database.SetAttributeValue("BackupCount", recurrence.IsNull ? (int?)null : recurrence.OcurrenceCount);
 			SaveDatabases();
 			Log("Info", "DatabasePropertiesChanged", command.DatabaseId, user, null);
 		}

@@ -867,6 +867,7 @@ namespace Allalio.Bf.Client.Mvc.Host
                     if (property != null) property.SetValue(target, TypeDescriptor.GetProperties(row).Find(b.PropertyName, false).GetValue(row), null);
                 }
             ApplyControlBindings();
+            ApplyEnabledSwitches();
             announcing = true;
             try
             {
@@ -888,11 +889,29 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             // bindings to the row's own properties (through its list) follow it too
             if (!reapplying && layout != null && layout.IsHandleCreated) { reapplying = true; layout.BeginInvoke((MethodInvoker)ApplyControlBindings); }
+            ApplyEnabledSwitches();
             var editor = FindEditor(e.PropertyName);
             if (editor == null || !editor.IsHandleCreated) return;
             var property = TypeDescriptor.GetProperties(sender).Find(e.PropertyName, false);
             if (property == null || Equals(editor.EditValue, property.GetValue(sender))) return;
             editor.BeginInvoke((MethodInvoker)(() => { foreach (Binding b in editor.DataBindings) b.ReadValue(); }));
+        }
+
+        /// <summary>The editor of a property marked [BfdBindingEnabled(name)] (on the row's class or its interfaces) is enabled
+        /// only while every such named boolean property of the row is true.</summary>
+        private void ApplyEnabledSwitches()
+        {
+            var row = Row ?? blank;
+            if (row == null) return;
+            var properties = TypeDescriptor.GetProperties(row);
+            var types = new[] { row.GetType() }.Concat(row.GetType().GetInterfaces()).ToList();
+            foreach (var pair in editors)
+            {
+                var switches = types.SelectMany(t => t.GetProperties().Where(i => i.Name == pair.Key))
+                    .SelectMany(i => i.GetCustomAttributes(typeof(Allalio.Bf.Dtl.Data.BfdBindingEnabledAttribute), true))
+                    .Cast<Allalio.Bf.Dtl.Data.BfdBindingEnabledAttribute>().Select(i => properties.Find(i.PropertyName, false)).Where(i => i != null).ToList();
+                if (switches.Count > 0) pair.Value.Enabled = switches.All(i => Equals(i.GetValue(row), true));
+            }
         }
 
         /// <summary>Sets the editor properties the controllers' control bindings name (ReadOnly, PasswordChar, Visible, DataSource ...);
@@ -974,6 +993,7 @@ namespace Allalio.Bf.Client.Mvc.Host
                 editor = combo;
             }
             else if (type == typeof(Allalio.Components.Duration.AllalioDuration)) editor = new TextEdit();
+            else if (type == typeof(Allalio.Components.Controls.AllalioRecurrenceInfo)) editor = new Allalio.Components.Controls.AllalioRecurrenceEdit();
             else if (type == typeof(bool)) editor = new CheckEdit();
             else if (type == typeof(int) || type == typeof(long) || type == typeof(decimal) || type == typeof(short) || type == typeof(double)) editor = new SpinEdit();
             else if (type.IsEnum)
