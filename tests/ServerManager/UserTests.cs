@@ -106,6 +106,8 @@ namespace AllalioBf.Tests.ServerManager
 						case 2:
 							if (dialog == null || !ProgramDomain.AllControls(dialog).Any(i => i.Name == "Password"))
 								return false;
+							// a new user's password fields can be typed in
+							ProgramDomain.Record("typeable", DetailViewTests.Editor(dialog, "Password").Enabled && DetailViewTests.Editor(dialog, "ConfirmationPassword").Enabled);
 							DetailViewTests.Editor(dialog, "Login").Text = "jane";
 							DetailViewTests.Editor(dialog, "DisplayName").Text = "Jane";
 							DetailViewTests.Editor(dialog, "Password").Text = "secret";
@@ -140,6 +142,7 @@ namespace AllalioBf.Tests.ServerManager
 					return false;
 				});
 				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
+				Assert.True(first.Recorded<bool>("typeable"));
 				Assert.Contains("DifferentPasswords", first.Recorded<string>("refused"));
 				Assert.Contains("STR_TestEmailMessageHaveBeenSentToTheMailAddress jane@localhost", first.Recorded<string>("tested"));
 				Assert.Equal(new[] { "admin", "jane" }, first.Recorded<string[]>("users"));
