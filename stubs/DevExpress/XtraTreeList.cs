@@ -175,6 +175,7 @@ namespace DevExpress.XtraTreeList
             get { return SelectedNode as TreeListNode; }
             set
             {
+                lostFocusKey = null;
                 SelectedNode = value;
                 if (value != lastFocused)
                 {
@@ -217,6 +218,8 @@ namespace DevExpress.XtraTreeList
         }
 
         /// <summary>Rebuilds the nodes from the data source, keeping expanded and focused nodes by key.</summary>
+        object lostFocusKey;
+
         public void RefreshDataSource()
         {
             if (dataSource == null) return;
@@ -225,7 +228,7 @@ namespace DevExpress.XtraTreeList
             var keyProp = properties != null ? properties.Find(KeyFieldName ?? string.Empty, true) : null;
             var parentProp = properties != null ? properties.Find(ParentFieldName ?? string.Empty, true) : null;
             var expandedKeys = new HashSet<object>(AllNodes().Where(n => n.Expanded && n.DataRecord != null && keyProp != null).Select(n => keyProp.GetValue(n.DataRecord)));
-            object focusedKey = FocusedNode != null && FocusedNode.DataRecord != null && keyProp != null ? keyProp.GetValue(FocusedNode.DataRecord) : null;
+            object focusedKey = FocusedNode != null && FocusedNode.DataRecord != null && keyProp != null ? keyProp.GetValue(FocusedNode.DataRecord) : lostFocusKey;
             base.BeginUpdate();
             try
             {
@@ -252,7 +255,9 @@ namespace DevExpress.XtraTreeList
                     if (keyProp != null && expandedKeys.Contains(keyProp.GetValue(node.DataRecord))) node.Expand();
                     if (focusedKey != null && Equals(keyProp.GetValue(node.DataRecord), focusedKey)) SelectedNode = refocused = node;
                 }
-                // a focused record that is gone leaves no focus (Mono's tree keeps a removed node selected)
+                // a focused record that is gone leaves no focus (Mono's tree keeps a removed node selected); it is focused again
+                // when it comes back before another node is focused (a list read again row by row)
+                lostFocusKey = refocused == null ? focusedKey : null;
                 if (refocused == null) SelectedNode = null;
             }
             finally { base.EndUpdate(); }
