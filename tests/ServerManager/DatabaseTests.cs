@@ -5,6 +5,7 @@ using Allalio.Bf.Client.Mvc.Host;
 using Allalio.Bf.Configuration;
 using Allalio.Bf.Configuration.Database;
 using Allalio;
+using AllalioBf.Tests.Client;
 using Xunit;
 
 namespace AllalioBf.Tests.ServerManager
@@ -17,6 +18,7 @@ namespace AllalioBf.Tests.ServerManager
 		private static int stage;
 		private static int waited;
 		internal static Form window;
+		private static DateTime closedAt;
 
 		/// <summary>Inside the program: the focused row of the database list.</summary>
 		internal static IDBfDatabaseGridView FocusedDatabase()
@@ -156,7 +158,8 @@ namespace AllalioBf.Tests.ServerManager
 		}
 
 		// SM1 arguments, SM5, SM6: db:<id> opens the database as administrator at start (its node joins the tree);
-		// Close Database closes it again, leaving no greyed tree actions on the window's toolbar.
+		// Close Database closes it again: the right pane no longer shows its options, and no greyed tree actions are left on
+		// the window's toolbar.
 		[Fact]
 		public void DatabaseOpenedFromTheCommandLineIsClosed()
 		{
@@ -174,6 +177,11 @@ namespace AllalioBf.Tests.ServerManager
 							stage++;
 							return false;
 						case 1:
+							// the database's options node is selected when the database is closed
+							ProgramDomain.SelectNode(window, "DatabaseOptionsView");
+							if (!OptionsShown())
+								return false;
+							ProgramDomain.Record("options", true);
 							if (ProgramDomain.Click(window, "Close Database", "Yes"))
 								stage++;
 							return false;
@@ -183,6 +191,7 @@ namespace AllalioBf.Tests.ServerManager
 							ProgramDomain.Record("closed", RootNodes());
 							ProgramDomain.Record("toolbar", WindowTests.Toolbars(window).SelectMany(i => i.Items.Cast<ToolStripItem>()).Where(i => i.Available).Select(i => i.Text).ToArray());
 							ProgramDomain.Record("overlapping", WindowTests.Overlapping(window));
+							ProgramDomain.Record("optionsLeft", OptionsShown());
 							window.Close();
 							return true;
 					}
@@ -190,12 +199,20 @@ namespace AllalioBf.Tests.ServerManager
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal(2, program.Recorded<int>("opened"));
+				Assert.True(program.Recorded<bool>("options"));
 				Assert.Equal(1, program.Recorded<int>("closed"));
 				// the tree's Add / Remove are in its popup menu, not on the window's toolbar, and no item is drawn over another
 				Assert.DoesNotContain("Add", program.Recorded<string[]>("toolbar"));
 				Assert.DoesNotContain("Remove", program.Recorded<string[]>("toolbar"));
 				Assert.Empty(program.Recorded<string[]>("overlapping"));
+				Assert.False(program.Recorded<bool>("optionsLeft"));
 			}
+		}
+
+		/// <summary>Inside the program: the right pane shows the options of the open database.</summary>
+		private static bool OptionsShown()
+		{
+			return ProgramDomain.AllControls(window).Any(i => i.Name == "MaxFileSize" && i.Visible);
 		}
 
 		internal static int RootNodes()
@@ -299,6 +316,135 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal(3, program.Recorded<int>("dialogs"));
 				Assert.Equal(20, program.Recorded<int>("saved"));
+			}
+		}
+
+		/// <summary>Inside the program: posts the key to the window that has the keyboard focus, as typing it does.</summary>
+		private static void Type(Keys key)
+		{
+			var xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+			var message = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
+			const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+			var focus = xplat.GetMethod("GetFocus", flags).Invoke(null, null);
+			xplat.GetMethod("PostMessage", flags, null, new[] { typeof(IntPtr), message, typeof(IntPtr), typeof(IntPtr) }, null)
+				.Invoke(null, new[] { focus, Enum.ToObject(message, 0x100), (IntPtr)(int)key, IntPtr.Zero });
+		}
+
+		/// <summary>Inside the program: the state of the properties dialog's backup fields and its schedule's kind.</summary>
+		private static string BackupFields(Form dialog)
+		{
+			var kind = ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "RecurrenceInfo")).OfType<ComboBox>().First();
+			return string.Join(",", new[] { "RecurrenceInfo", "BackupNamePrefix", "RestrictBackupsCount", "MaxBackupsCount", "Email" }
+				.Select(i => i + (DetailViewTests.Editor(dialog, i).Enabled ? "+" : "-"))) + "," + kind.Text;
+		}
+
+		// SM9: the backup fields follow their switches (AutoBackup, RestrictBackupsCount); a daily schedule chosen with
+		// AutoBackup is saved, shown in the list after Refresh and again in the properties.
+		[Fact]
+		public void ADailyBackupScheduleIsSavedAndShownAgain()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.ServerManager.exe", ConnectArgs, () =>
+				{
+					switch (stage)
+					{
+						case 0:
+							if (OpenDatabases())
+								stage++;
+							return false;
+						case 1:
+							var edit = FocusedDatabase() == null ? null : ProgramDomain.Item(window, "Edit Properties");
+							if (edit == null)
+								return false;
+							ProgramDomain.AnswerNextDialog("OK", f =>
+							{
+								ProgramDomain.Record("off", BackupFields(f));
+								((DevExpress.XtraEditors.CheckEdit)DetailViewTests.Editor(f, "AutoBackup")).Checked = true;
+								ProgramDomain.Record("on", BackupFields(f));
+								var kind = ProgramDomain.AllControls(DetailViewTests.Editor(f, "RecurrenceInfo")).OfType<ComboBox>().First();
+								kind.SelectedItem = kind.Items.Cast<object>().First(i => i.ToString() == "Daily");
+								DetailViewTests.Editor(f, "BackupNamePrefix").Text = "auto";
+							});
+							edit.PerformClick();
+							stage++;
+							return false;
+						case 2:
+							if (ProgramDomain.VisibleForms().Length == 1 && ProgramDomain.Click(window, "Refresh"))
+								stage++;
+							return false;
+						case 3:
+							var grid = ProgramDomain.AllControls(window).OfType<DataGridView>().Last(i => i.Visible);
+							ProgramDomain.Record("listed", ProgramDomain.Column(grid, "RecurrenceInfo")[0]);
+							ProgramDomain.AnswerNextDialog("Cancel", f => ProgramDomain.Record("again", BackupFields(f)));
+							ProgramDomain.Item(window, "Edit Properties").PerformClick();
+							stage++;
+							return false;
+						default:
+							if (ProgramDomain.VisibleForms().Length != 1)
+								return false;
+							window.Close();
+							return true;
+					}
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("RecurrenceInfo-,BackupNamePrefix-,RestrictBackupsCount-,MaxBackupsCount-,Email-,", program.Recorded<string>("off"));
+				Assert.Equal("RecurrenceInfo+,BackupNamePrefix+,RestrictBackupsCount+,MaxBackupsCount-,Email-,", program.Recorded<string>("on"));
+				Assert.StartsWith("Daily every 1 from ", program.Recorded<string>("listed"));
+				Assert.Equal("RecurrenceInfo+,BackupNamePrefix+,RestrictBackupsCount+,MaxBackupsCount-,Email-,Daily", program.Recorded<string>("again"));
+				Assert.Equal(2, program.Recorded<int>("dialogs"));
+			}
+		}
+
+		// SM9, SM10: F4 and Del typed on the list (through the window's keys, as a user types them) open the properties of
+		// each focused database in turn and ask before a delete, also after the first dialog has closed.
+		[Fact]
+		public void KeysOpenThePropertiesOfEachDatabaseAndAskBeforeADelete()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.ServerManager.exe", ConnectArgs, () =>
+				{
+					var grid = window == null ? null : ProgramDomain.AllControls(window).OfType<DataGridView>().LastOrDefault(i => i.Visible);
+					if (stage == 0)
+					{
+						if (OpenDatabases())
+							stage++;
+						return false;
+					}
+					if (grid == null || grid.RowCount != 2 || ProgramDomain.VisibleForms().Length != 1 || LicenseAndMailTests.Dialogs() != stage - 1)
+						return false;
+					// the user types a moment after the dialog has closed
+					if (closedAt == DateTime.MinValue)
+						closedAt = DateTime.Now;
+					if (DateTime.Now - closedAt < TimeSpan.FromSeconds(0.5))
+						return false;
+					closedAt = DateTime.MinValue;
+					if (stage == 5)
+					{
+						window.Close();
+						return true;
+					}
+					// properties of Sample, of Archive, of Sample again, then Del on Archive (answered No)
+					var row = stage == 2 || stage == 4 ? 1 : 0;
+					if (stage == 1)
+						grid.Focus();
+					grid.CurrentCell = grid.Rows[row].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+					if (stage == 4)
+						ProgramDomain.AnswerNextDialog("No", f => ProgramDomain.Record("asked", MainWindowTests.Texts(f)));
+					else
+						ProgramDomain.AnswerNextDialog("Cancel", f => ProgramDomain.Record("opened", ProgramDomain.Told<string>("opened") + DetailViewTests.Editor(f, "Name").Text + ","));
+					Type(stage == 4 ? Keys.Delete : Keys.F4);
+					stage++;
+					ProgramDomain.Record("stage", stage);
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error") + " opened: " + program.Recorded<string>("opened") + " stage " + program.Recorded<int>("stage"));
+				Assert.Equal("Sample,Archive,Sample,", program.Recorded<string>("opened"));
+				Assert.Contains("AllDataForSelectedDatabases", program.Recorded<string>("asked"));
+				Assert.Equal(4, program.Recorded<int>("dialogs"));
 			}
 		}
 
