@@ -23,11 +23,11 @@ namespace AllalioBf.Tests.Client
 		{
 			var items = window.Menu.Items;
 			ToolStripItem item = null;
-			foreach (var text in path)
+			for (var index = 0; index < path.Length; index++)
 			{
-				item = items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == text && i.Enabled && i.Available);
+				item = items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == path[index] && i.Enabled && i.Available);
 				var drop = item as ToolStripDropDownItem;
-				if (item == null || drop == null || text == path.Last())
+				if (item == null || drop == null || index == path.Length - 1)
 					break;
 				drop.ShowDropDown();
 				opened.Insert(0, drop);
@@ -225,6 +225,64 @@ namespace AllalioBf.Tests.Client
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("IDBfRoleGridView.Grid IDBfFolder.Grid IDBfTask.Grid first", program.Recorded<string>("views"));
+			}
+		}
+	
+		// CC13, CC34: the Role list opened by a url handed to the running client lists its kinds under Add; the Permission
+		// list (from the view list), which has no kinds, adds a Permission by Add as the toolbar's button does.
+		[Fact]
+		public void AListOpenedByAHandedUrlOffersItsKindsUnderAdd()
+		{
+			var ended = false;
+			using (var program = new ProgramDomain())
+			{
+				var second = new System.Threading.Thread(() =>
+				{
+					while (!Equals(program.Recorded<object>("ready"), true) && !ended)
+						System.Threading.Thread.Sleep(50);
+					if (!ended)
+						new ProgramDomain(program).Run("Allalio.Bf.Client.App.exe", new[] { "/url:pritenex://findentity/ROL1" }, () => true, 10);
+				}) { IsBackground = true };
+				second.Start();
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null)
+					{
+						ProgramDomain.Record("ready", true);
+						stage = 2;
+					}
+					else if (stage == 2 && window.Text.StartsWith("Role") && grid != null && MenuItems(window, "General", "Add") != "Add" && ClickMenu(window, "General", "Alltime", "Permission"))
+					{
+						ProgramDomain.Record("roles", MenuItems(window, "General", "Add"));
+						stage = 3;
+					}
+					else if (stage == 3 && window.Text.StartsWith("Permission") && ClickMenu(window, "General", "Add", "Add"))
+						stage = 4;
+					else if (stage == 4 && dialog != null && DetailViewTests.Editor(dialog, "Code").Text != "")
+					{
+						ProgramDomain.Record("created", dialog.Text + " " + DetailViewTests.Editor(dialog, "Code").Text);
+						ProgramDomain.ClickButton("Cancel");
+						stage = 5;
+					}
+					else if (stage == 5 && DetailViewTests.DialogEnded)
+					{
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+				ended = true;
+				second.Join(5000);
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("User Role Group Composite", program.Recorded<string>("roles"));
+				Assert.Equal("Permission [EditMode_New] PRM2", program.Recorded<string>("created"));
 			}
 		}
 	}

@@ -349,7 +349,11 @@ namespace Allalio.Bf.Client.Mvc.Host
                 mi.Click += (o, e) => Execute(() => choice.DoExecute(captured));
                 target.Add(mi);
             }
-            if (target.Count == 0) target.Add(new ToolStripMenuItem("(" + CaptionOf(choice) + ")") { Enabled = false });
+            if (target.Count > 0) return;
+            // a choice that is a button too (Add) runs as its button does when it lists no kinds
+            var button = new ToolStripMenuItem(choice.ButtonMode ? CaptionOf(choice) : "(" + CaptionOf(choice) + ")") { Enabled = choice.ButtonMode };
+            button.Click += (o, e) => Execute(choice);
+            target.Add(button);
         }
 
         /// <summary>Shows the action's state on the item; true when its size or visibility changed.</summary>
