@@ -228,6 +228,80 @@ namespace AllalioBf.Tests.Client
 			}
 		}
 	
+		/// <summary>Moves the mouse onto the column's header and presses the right button there (as the window system tells
+		/// the grid), once the step has returned.</summary>
+		private static void RightClickHeader(DataGridView grid, string header)
+		{
+			var column = grid.Columns.Cast<DataGridViewColumn>().First(i => i.HeaderText == header && i.Visible).Index;
+			var cell = grid.GetCellDisplayRectangle(column, -1, false);
+			var point = new System.Drawing.Point(cell.X + cell.Width / 2, cell.Y + cell.Height / 2);
+			Cursor.Position = grid.PointToScreen(point);
+			var at = (IntPtr)((point.Y << 16) | point.X);
+			var wndProc = typeof(DataGridView).GetMethod("WndProc", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			grid.BeginInvoke((Action)(() =>
+			{
+				wndProc.Invoke(grid, new object[] { Message.Create(grid.Handle, 0x204, (IntPtr)2, at) });
+				wndProc.Invoke(grid, new object[] { Message.Create(grid.Handle, 0x205, IntPtr.Zero, at) });
+			}));
+		}
+
+		// CL16, CC24: a right click on the Task list's User header opens the column's menu (not the rows' popup): its first
+		// item, the logged-on user ("Me"), filters the list; General > Filter opens the filter editor with that filter, and
+		// another filter typed there filters the list.
+		[Fact]
+		public void TheHeaderMenusMeAndTheFilterEditorFilterTheList()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var menu = grid == null ? null : grid.Columns.Cast<DataGridViewColumn>().Select(i => i.HeaderCell.ContextMenuStrip).FirstOrDefault(i => i != null && i.Visible);
+					var editor = ProgramDomain.VisibleForms().FirstOrDefault(i => i.Text == "FilterEditor");
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && grid.RowCount == 3)
+					{
+						RightClickHeader(grid, "User");
+						stage = 2;
+					}
+					else if (stage == 2 && menu != null)
+					{
+						ProgramDomain.Record("menu", string.Join(", ", menu.Items.Cast<ToolStripItem>().Select(i => i.Text)));
+						menu.Items[0].PerformClick();
+						menu.Close();
+						stage = 3;
+					}
+					else if (stage == 3 && grid.RowCount == 1 && ClickMenu(window, "General", "Filter"))
+					{
+						ProgramDomain.Record("me", string.Join(", ", ProgramDomain.Column(grid, "Code")));
+						stage = 4;
+					}
+					else if (stage == 4 && editor != null)
+					{
+						var text = ProgramDomain.AllControls(editor).OfType<TextBox>().First();
+						ProgramDomain.Record("editor", text.Text);
+						text.Text = "[Code] = 'TSK3'";
+						ProgramDomain.ClickButton("OK");
+						stage = 5;
+					}
+					else if (stage == 5 && editor == null && grid.RowCount == 1 && ProgramDomain.Column(grid, "Code")[0] == "TSK3")
+					{
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.StartsWith("Administrator, ", program.Recorded<string>("menu"));
+				Assert.Equal("TSK1", program.Recorded<string>("me"));
+				Assert.Equal("[User] = 'Administrator'", program.Recorded<string>("editor"));
+			}
+		}
+	
 		// CC13, CC34: the Role list opened by a url handed to the running client lists its kinds under Add; the Permission
 		// list (from the view list), which has no kinds, adds a Permission by Add as the toolbar's button does.
 		[Fact]

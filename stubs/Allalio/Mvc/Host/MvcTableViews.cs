@@ -183,6 +183,16 @@ namespace Allalio.Bf.Client.Mvc.Host
             grid.CellValuePushed += (o, e) => edited = gridView.GetRowCellValue(gridView.GetVisibleRowHandle(e.RowIndex), grid.Columns[e.ColumnIndex].Tag as DevExpress.XtraGrid.Columns.GridColumn);
             grid.SelectionChanged += (o, e) => Publish(MvcEventKeys.ViewSelectionChanged, EventArgs.Empty);
             grid.ColumnAdded += (o, e) => e.Column.HeaderCell.ContextMenuStrip = QuickFilterMenu(e.Column);
+            // a right click on a column header opens the column's menu (its quick filters), not the rows' popup menu
+            Bus.Subscribe(MvcEventKeys.View_PopupMenuShowing, (o, e) =>
+            {
+                var args = (Allalio.Bf.Client.Mvc.Controllers.EntityListController.MvcPopupMenuShowingEventArgs)e;
+                var hit = grid.HitTest(args.Location.X, args.Location.Y);
+                if (hit.Type != DataGridViewHitTestType.ColumnHeader || hit.ColumnIndex < 0) return;
+                args.Cancel = true;
+                var menu = grid.Columns[hit.ColumnIndex].HeaderCell.ContextMenuStrip;
+                if (menu != null) grid.BeginInvoke((Action)(() => menu.Show(grid, args.Location)));
+            });
             grid.MouseClick += (o, e) => { Publish(MvcEventKeys.MouseClick, e); ClickHyperLink(e); };
             // a links cell shows the titles of its links
             grid.CellFormatting += (o, e) => { var links = e.Value as Allalio.Bf.Server.EntityManager.Configuration.BfdEntityLinkItem[]; if (links != null) { e.Value = string.Join(", ", links.Select(i => i.Title)); e.FormattingApplied = true; } };
@@ -214,6 +224,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             {
                 var field = column.Tag as DevExpress.XtraGrid.Columns.GridColumn;
                 var args = new Allalio.Bf.Client.Mvc.Views.QuickFilters.MvcGetQuickFilterItemsEventArgs(field == null ? column.DataPropertyName : field.FieldName);
+                // the request goes out under both keys the controllers take it by (a grid's ViewUpdating is the values' request)
+                Publish(MvcEventKeys.ViewUpdating, args);
                 Publish(MvcEventKeys.QuickFilterItems, args);
                 menu.Items.Clear();
                 foreach (var item in args.Items.OfType<Allalio.Bf.Client.Mvc.Views.QuickFilters.MvcQuickFilterCheckItem>())

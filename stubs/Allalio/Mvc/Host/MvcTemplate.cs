@@ -84,6 +84,10 @@ namespace Allalio.Bf.Client.Mvc.Host
             {
                 PopupMenuLocation = Control.MousePosition;
                 popupMenu.Items.Clear();
+                // the controllers (and the view) may show another menu at the point
+                var showing = new Allalio.Bf.Client.Mvc.Controllers.EntityListController.MvcPopupMenuShowingEventArgs(View.Control.PointToClient(PopupMenuLocation));
+                if (popupMenuName == null) View.Publish(MvcEventKeys.View_PopupMenuShowing, showing);
+                if (showing.Cancel) { e.Cancel = true; return; }
                 var kind = Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.PopupMenu;
                 var configuration = View.ViewInfo == null ? null : View.ViewInfo.Configuration;
                 var main = View.IsAdditionalView() ? View.OwnerView as MvcBaseView : View;

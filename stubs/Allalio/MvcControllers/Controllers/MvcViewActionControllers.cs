@@ -590,6 +590,40 @@ namespace Allalio.Bf.Client.Mvc.Controllers.PivotGridView
     {
         [Inject, MvcAction("View", "Filter")] public MvcSimpleAction ActionFilter { get; set; }
 
+        public override void Initialize()
+        {
+            base.Initialize();
+            SetupSimpleAction(ActionFilter, (s, e) => EditFilter());
+        }
+
+        /// <summary>The filter editor: the view's user filter as a criteria text; OK filters the view by the text.</summary>
+        void EditFilter()
+        {
+            var view = (Allalio.Bf.Client.Mvc.Host.MvcTableViewBase)View;
+            using (var form = new Form { Text = GetString("FilterEditor"), Size = new Size(520, 160), StartPosition = FormStartPosition.CenterParent, MinimizeBox = false, MaximizeBox = false, ShowInTaskbar = false })
+            {
+                var text = new TextBox { Dock = DockStyle.Top, Name = "Filter", Text = ReferenceEquals(view.ViewUserFilter, null) ? string.Empty : view.ViewUserFilter.ToString() };
+                var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, AutoSize = true };
+                var ok = new Button { Text = "OK" };
+                var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
+                buttons.Controls.AddRange(new Control[] { cancel, ok });
+                form.Controls.Add(text);
+                form.Controls.Add(buttons);
+                form.AcceptButton = ok;
+                form.CancelButton = cancel;
+                ok.Click += (o, a) =>
+                {
+                    try
+                    {
+                        view.SetViewUserFilterWithHystoryUpdate(string.IsNullOrWhiteSpace(text.Text) ? null : CriteriaOperator.Parse(text.Text), true);
+                        form.DialogResult = DialogResult.OK;
+                    }
+                    catch (Exception ex) { MessageBox.Show(form, ex.Message, form.Text); }
+                };
+                form.ShowDialog(Allalio.Bf.Client.Mvc.Host.MvcServicesLocator.OwnerForm);
+            }
+        }
+
         class Checker : IChecker
         {
             public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
