@@ -11,11 +11,21 @@ namespace AllalioBf.Tests.Client
 		private static int stage;
 		private const BindingFlags Protected = BindingFlags.NonPublic | BindingFlags.Instance;
 
-		/// <summary>Types the query into the search box of the window and presses F3, once the step has returned.</summary>
-		internal static void Search(Form form, string query)
+		/// <summary>Types the query into the search box of the main window's page header and presses the key on it, once the
+		/// step has returned; the key goes the way the message loop sends it (the focused control's command keys first).</summary>
+		internal static void Search(Form form, string query, Keys key = Keys.F3)
 		{
-			ProgramDomain.AllControls(form).OfType<ToolStrip>().SelectMany(i => ProgramDomain.Items(i.Items)).OfType<ToolStripTextBox>().First(i => i.Name == "Search").Text = query;
-			form.BeginInvoke((Action)(() => typeof(Form).GetMethod("ProcessCmdKey", Protected).Invoke(form, new object[] { new Message(), Keys.F3 })));
+			var header = ((Allalio.Bf.Client.Mvc.Common.MvcRibbonForm)form).Menu.Items.OfType<ToolStripMenuItem>().First(i => i.Text == "PageHeaderItems");
+			header.ShowDropDown();
+			var box = header.DropDownItems.OfType<ToolStripTextBox>().First(i => i.Name == "Search");
+			box.Focus();
+			box.Text = query;
+			form.BeginInvoke((Action)(() =>
+			{
+				var message = new object[] { Message.Create(box.TextBox.Handle, 0x100, (IntPtr)(int)key, IntPtr.Zero) };
+				if ((int)typeof(Control).GetMethod("PreProcessControlMessageInternal", Protected).Invoke(box.TextBox, message) != (int)PreProcessControlState.MessageProcessed)
+					typeof(Control).GetMethod("WndProc", Protected).Invoke(box.TextBox, message);
+			}));
 		}
 
 		/// <summary>The text of the row's preview, its highlighted pieces in brackets.</summary>
@@ -47,10 +57,10 @@ namespace AllalioBf.Tests.Client
 						stage = 3;
 					else if (stage == 3 && ProgramDomain.VisibleForms().Length == 1)
 					{
-						Search(window, "report");
+						Search(window, "report", Keys.Enter);
 						stage = 4;
 					}
-					else if (stage == 4 && window.Text.Contains("report") && grid.RowCount == 1)
+					else if (stage == 4 && window.Text.Contains("report") && grid.RowCount == 1 && grid.ContainsFocus)
 					{
 						ProgramDomain.Record("found", window.Text + " | " + ProgramDomain.Column(grid, "Code")[0] + " | " + Preview(grid, 0));
 						ProgramDomain.AnswerNextDialog("OK", form => ProgramDomain.Record("warning", MainWindowTests.Texts(form)));

@@ -323,7 +323,21 @@ namespace Allalio.Bf.Client.Mvc.Host
             var box = new ToolStripTextBox(action.Caption) { Tag = action, ToolTipText = action.Caption, Alignment = action.AlignRight ? ToolStripItemAlignment.Right : ToolStripItemAlignment.Left };
             if (action.InitialWidth > 0) box.Size = new Size(action.InitialWidth, box.Height);
             box.TextChanged += (o, e) => action.NewText = box.Text;
-            box.KeyDown += (o, e) => { if (e.KeyCode == Keys.Enter) { e.Handled = true; Execute(action); } };
+            // Enter and the action's key typed in the box run the action (the box takes them before the menus and the window do);
+            // then the menu holding the box closes and the keys go to the window's view again
+            Func<Keys, bool> runs = keys => keys == Keys.Enter || keys == action.ShortCut;
+            box.TextBox.PreviewKeyDown += (o, e) => { if (runs(e.KeyData)) e.IsInputKey = true; };
+            box.KeyDown += (o, e) =>
+            {
+                if (!runs(e.KeyData)) return;
+                e.Handled = e.SuppressKeyPress = true;
+                var dropDown = box.Owner as ToolStripDropDown;
+                var form = (dropDown != null && dropDown.OwnerItem != null ? dropDown.OwnerItem.Owner : box.Owner).FindForm() as MvcRibbonForm;
+                if (dropDown != null) dropDown.Close();
+                Execute(action);
+                var template = form == null || form.TemplateControl == null ? null : form.TemplateControl.Template as MvcTemplate;
+                if (template != null) form.BeginInvoke((Action)template.View.MakeViewFocused);
+            };
             return box;
         }
 
