@@ -8,9 +8,11 @@ namespace AllalioBf.Tests.Client
 	{
 		private static int stage;
 
-		// CC20: the application menu's CreateDashboard adds a dashboard and shows it in the main window with its one row.
+		// CC20: the application menu's CreateDashboard adds a dashboard and shows it in the main window with its one row;
+		// EditDashboard renames it; at the next start it is shown again (the last view) and listed, and DeleteDashboard
+		// removes it and shows the start view.
 		[Fact]
-		public void CreateDashboardOpensADashboard()
+		public void ADashboardIsCreatedRenamedKeptAndDeleted()
 		{
 			using (var program = new ProgramDomain())
 			{
@@ -19,15 +21,17 @@ namespace AllalioBf.Tests.Client
 					var window = MainWindowTests.MainWindow();
 					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
 						stage = 1;
-					else if (stage == 1 && DetailViewTests.Grid() != null && ProgramDomain.Item(window, "CreateDashboard") != null)
-					{
-						window.BeginInvoke((Action)ProgramDomain.Item(window, "CreateDashboard").PerformClick);
+					else if (stage == 1 && DetailViewTests.Grid() != null && MainViewSwitchTests.ClickMenu(window, "ApplicationMenu", "CreateDashboard"))
 						stage = 2;
-					}
-					else if (stage == 2 && window.Text.StartsWith("Dashboard 1"))
+					else if (stage == 2 && window.Text.StartsWith("Dashboard 1") && MainViewSwitchTests.ClickMenu(window, "General", "EditDashboard"))
 					{
 						var dashboard = (Allalio.Bf.Client.Mvc.Views.DetailView.IMvcDetailView)((Allalio.Bf.Client.Mvc.Host.MvcTemplate)window.TemplateControl.Template).View;
 						ProgramDomain.Record("dashboard", window.Text + ": " + (dashboard.DataRow is Allalio.Bf.Configuration.Dashboard.IDBfDashboardView));
+						ProgramDomain.AnswerNextDialog("OK", form => ProgramDomain.AllControls(form).OfType<System.Windows.Forms.TextBox>().First().Text = "Team board");
+						stage = 3;
+					}
+					else if (stage == 3 && window.Text == "Team board")
+					{
 						window.Close();
 						stage = 0;
 						return true;
@@ -36,6 +40,34 @@ namespace AllalioBf.Tests.Client
 				}, 40);
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Dashboard 1: True", program.Recorded<string>("dashboard"));
+
+				using (var restart = new ProgramDomain(program))
+				{
+					restart.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+					{
+						var window = MainWindowTests.MainWindow();
+						if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+							stage = 1;
+						else if (stage == 1 && window != null && window.Text == "Team board" && MainViewSwitchTests.ClickMenu(window, "General", "DeleteDashboard"))
+						{
+							ProgramDomain.Record("kept", window.Text + ": " + MainViewSwitchTests.MenuItems(window, "General", "Alltime"));
+							ProgramDomain.AnswerNextDialog("OK");
+							stage = 2;
+						}
+						else if (stage == 2 && DetailViewTests.Grid() != null && window.Text != "Team board")
+						{
+							ProgramDomain.Record("deleted", window.Text + ": " + MainViewSwitchTests.MenuItems(window, "General", "Alltime"));
+							window.Close();
+							stage = 0;
+							return true;
+						}
+						return false;
+					}, 40);
+					Assert.True(restart.Recorded<string>("error") == null, restart.Recorded<string>("error"));
+					Assert.EndsWith("Work (Pivot) Work (Chart) Team board", restart.Recorded<string>("kept"));
+					Assert.Equal("Task: User Folder Folder (Tree) Task Task (ServerMode) Role Notification Subscription File Permission E-mail template Archivation rule Task (Calendar) Work (Pivot) Work (Chart)",
+						restart.Recorded<string>("deleted"));
+				}
 			}
 		}
 

@@ -231,7 +231,10 @@ namespace Allalio.Bf.Client.Mvc.Common
             var info = view == null ? null : view.ViewInfo;
             var configuration = info == null ? null : info.Configuration;
             var rowType = info == null ? null : Allalio.Bf.CfgViewModel.RowType(info);
-            return MainLayout(configuration, ribbon) ?? (configuration == null || rowType == null ? null
+            // a dashboard shows the dashboard ribbon
+            var dashboard = ribbon && rowType == typeof(Allalio.Bf.Configuration.Dashboard.IDBfDashboardView)
+                ? configuration.FindBarLayout(BfBarLayoutKeys.Ribbon(BfBarLayoutKeys.Of("DashboardLayout"))) : null;
+            return dashboard ?? MainLayout(configuration, ribbon) ?? (configuration == null || rowType == null ? null
                 : BfBarLayoutKeys.Find(configuration, rowType, Allalio.Bf.CfgViewModel.ViewKind(info), Allalio.Bf.Configuration.Views.BfViewFlags.IsMainView, ribbon));
         }
 
@@ -310,6 +313,7 @@ namespace Allalio.Bf.Client.Mvc.Common
             menu.DropDownOpening += (o, e) =>
             {
                 menu.DropDownItems.Clear();
+                chooser.UpdateViewsVisible();
                 foreach (var view in chooser.VisibleViews.ToList())
                 {
                     var shown = view;

@@ -133,11 +133,15 @@ namespace Allalio.Bf.Client.Mvc
             var loader = Loader ?? DefaultLoader;
             if (loader != null) loader(this, currentDatabaseId);
             // the user's options are read back from the user's copy (the views themselves come from the database)
-            var saved = System.IO.File.Exists(FullFileName) ? System.Xml.Linq.XDocument.Load(FullFileName).Root.Element(typeof(Allalio.Bf.Configuration.OptionsViews.ICfgUserOptions).Name) : null;
-            if (saved != null)
+            var copy = System.IO.File.Exists(FullFileName) ? System.Xml.Linq.XDocument.Load(FullFileName).Root : null;
+            var saved = copy == null ? null : copy.Element(typeof(Allalio.Bf.Configuration.OptionsViews.ICfgUserOptions).Name);
+            // and so are the user's dashboards
+            var dashboards = copy == null ? new System.Xml.Linq.XElement[0] : System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(copy.Elements(), i => System.Linq.Enumerable.Any(i.Elements("_v"),
+                v => (string)v.Attribute("n") == "RowType" && v.Value.StartsWith(typeof(Allalio.Bf.Configuration.Dashboard.IDBfDashboardView).FullName + ","))));
+            if (saved != null || dashboards.Length > 0)
             {
                 Allalio.Configuration.AllalioConfigurationDataTypesExtensions.RegisterControlsData(this);
-                Merge(new System.Xml.Linq.XDocument(new System.Xml.Linq.XElement("Configuration", saved)));
+                Merge(new System.Xml.Linq.XDocument(new System.Xml.Linq.XElement("Configuration", saved, dashboards)));
             }
             // the options views of the database, then the default bars, menus and ribbons of the views
             var kernel = Allalio.Components.AllalioAppKernel.Kernel;

@@ -106,11 +106,9 @@ namespace Allalio.Bf.Client.Mvc.Controllers.AdditionalView
         {
             base.Initialize();
             SetupSimpleAction(ActionCreateDashboard, (sender, e) => CreateDashboard());
-            SetupSimpleAction(ActionEditDashboard);
-            SetupSimpleAction(ActionDeleteDashboard);
+            SetupSimpleAction(ActionEditDashboard, EditDashboard, () => IsDashboard);
+            SetupSimpleAction(ActionDeleteDashboard, DeleteDashboard, () => IsDashboard);
             SetupSimpleAction(ActionGoBack, GoBack, () => Window != null && Window.ShownBefore.Count > 0);
-            // the views are listed once the view is shown (and again when the permissions change)
-            MvcControllerEvents.Subscribe<MvcFirstEventEventArgs>(this, MvcEventKeys.ViewActivate, (s, e) => { if (e.FirstEvent) UpdateViewsVisible(); });
         }
 
         /// <summary>The main window showing the view.</summary>
@@ -142,6 +140,38 @@ namespace Allalio.Bf.Client.Mvc.Controllers.AdditionalView
             dashboard.Caption = "Dashboard " + number;
             dashboard.AvailableForMainForm = true;
             View.SwitchToView(dashboard.ViewName);
+        }
+
+        [Inject]
+        public IMvcMessagingService MessagingService { get; set; }
+
+        bool IsDashboard { get { return View.ViewInfo != null && View.ViewInfo.IsViewOf<Allalio.Bf.Configuration.Dashboard.IDBfDashboardView>(); } }
+
+        /// <summary>Renames the shown dashboard.</summary>
+        void EditDashboard()
+        {
+            var caption = View.ViewInfo.Caption;
+            if (Scope.Kernel.InputBox(Configuration, ref caption, "EditDashboard", "DashboardName") && !string.IsNullOrWhiteSpace(caption))
+                View.ViewInfo.Caption = caption;
+        }
+
+        /// <summary>Deletes the shown dashboard (once the user agrees) from the user's views and shows the view shown before it,
+        /// else the start view.</summary>
+        void DeleteDashboard()
+        {
+            var dashboard = View.ViewInfo;
+            if (!MessagingService.ShowLocalizedConfirmation("DoYouWantToDeleteDashboard", dashboard.Caption)) return;
+            var window = Window;
+            var next = (window == null ? null : window.ShownBefore.FirstOrDefault(i => i != dashboard))
+                ?? Configuration.Views().OfType<Allalio.Bf.Configuration.Views.GridView.ICfgGridView>().FirstOrDefault(i => i.DefaultStartView);
+            if (next != null) View.SwitchToView(next, false, null);
+            if (window != null)
+            {
+                var kept = window.ShownBefore.Where(i => i != dashboard).Reverse().ToList();
+                window.ShownBefore.Clear();
+                kept.ForEach(window.ShownBefore.Push);
+            }
+            dashboard.RemoveNode();
         }
 
         /// <summary>Asks again which of the configured views are listed.</summary>
