@@ -228,12 +228,12 @@ namespace AllalioBf.Tests.Client
 			}
 		}
 	
-		/// <summary>Moves the mouse onto the column's header and presses the right button there (as the window system tells
-		/// the grid), once the step has returned.</summary>
-		private static void RightClickHeader(DataGridView grid, string header)
+		/// <summary>Moves the mouse onto the column's header (row -1) or cell and presses the right button there (as the window
+		/// system tells the grid), once the step has returned.</summary>
+		private static void RightClickHeader(DataGridView grid, string header, int row = -1)
 		{
 			var column = grid.Columns.Cast<DataGridViewColumn>().First(i => i.HeaderText == header && i.Visible).Index;
-			var cell = grid.GetCellDisplayRectangle(column, -1, false);
+			var cell = grid.GetCellDisplayRectangle(column, row, false);
 			var point = new System.Drawing.Point(cell.X + cell.Width / 2, cell.Y + cell.Height / 2);
 			Cursor.Position = grid.PointToScreen(point);
 			var at = (IntPtr)((point.Y << 16) | point.X);
@@ -357,6 +357,57 @@ namespace AllalioBf.Tests.Client
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("User Role Group Composite", program.Recorded<string>("roles"));
 				Assert.Equal("Permission [EditMode_New] PRM2", program.Recorded<string>("created"));
+			}
+		}
+	
+		// CL13, CC29: on a Task's Folder cell the rows' popup menu opens the Folder (Open Entity) and finds it in its list
+		// (Find Entity).
+		[Fact]
+		public void ThePopupMenuOpensAndFindsTheEntityOfAReferenceCell()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					var popup = grid == null ? null : grid.ContextMenuStrip;
+					var item = popup == null || !popup.Visible ? null : popup.Items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text.StartsWith(stage == 2 ? "STR_OpenEntityByReference" : "STR_FindEntityByReference") && i.Enabled && i.Available);
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if ((stage == 1 || stage == 4) && DetailViewTests.DialogEnded && grid != null && grid.RowCount == 3 && window.Text.StartsWith("Task"))
+					{
+						RightClickHeader(grid, "Folder", 1);
+						stage++;
+					}
+					else if ((stage == 2 || stage == 5) && item != null)
+					{
+						shown = (stage == 2 ? "" : shown) + item.Text + "; ";
+						ProgramDomain.Record("items", shown);
+						grid.BeginInvoke((Action)item.PerformClick);
+						stage++;
+					}
+					else if (stage == 3 && dialog != null && DetailViewTests.Editor(dialog, "Name").Text != "")
+					{
+						ProgramDomain.Record("opened", dialog.Text.Split(' ')[0] + " " + DetailViewTests.Editor(dialog, "Name").Text);
+						dialog.Close();
+						stage = 4;
+					}
+					else if (stage == 6 && window.Text.StartsWith("Folder") && grid != null && grid.CurrentCell != null)
+					{
+						ProgramDomain.Record("found", ProgramDomain.Column(grid, "Name")[grid.CurrentCell.RowIndex]);
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("STR_OpenEntityByReference Projects; STR_FindEntityByReference Projects; ", program.Recorded<string>("items"));
+				Assert.Equal("Folder Projects", program.Recorded<string>("opened"));
+				Assert.Equal("Projects", program.Recorded<string>("found"));
 			}
 		}
 	}

@@ -275,7 +275,7 @@ namespace AllalioBf.Tests.Client
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
-				Assert.Equal("Open Entity, Find Entity", program.Recorded<string>("menu"));
+				Assert.Equal("Open Entity, Find Entity, CreateNew Folder", program.Recorded<string>("menu"));
 				Assert.Equal("FLD2 Projects", program.Recorded<string>("opened"));
 				Assert.Equal("Projects", program.Recorded<string>("found"));
 			}

@@ -50,8 +50,10 @@ namespace Allalio.Bf.Client.Mvc.Host
 
         private ContextMenuStrip popupMenu;
 
-        /// <summary>True while the view's popup menu is open.</summary>
-        public bool PopupMenuVisble { get { return popupMenu != null && popupMenu.Visible; } }
+        /// <summary>True while the view's popup menu is open, and while the action of its clicked item runs.</summary>
+        public bool PopupMenuVisble { get { return popupMenu != null && (popupMenu.Visible || popupShown); } }
+
+        private bool popupShown;
 
         /// <summary>Screen point the popup menu was opened at.</summary>
         public Point PopupMenuLocation { get; private set; }
@@ -80,6 +82,9 @@ namespace Allalio.Bf.Client.Mvc.Host
         private void SetupPopupMenu()
         {
             popupMenu = new ContextMenuStrip();
+            // the menu counts as open while its items are made (their states read the point it opens at) and until the
+            // action of its clicked item has run (the menu closes first)
+            popupMenu.Opening += (o, e) => popupShown = true;
             popupMenu.Opening += (o, e) =>
             {
                 PopupMenuLocation = Control.MousePosition;
@@ -96,8 +101,8 @@ namespace Allalio.Bf.Client.Mvc.Host
                 if (bar != null)
                 {
                     MvcBarMenus.Fill(bar, View.Actions, popupMenu.Items, false);
-                    // an additional view has no toolbar on screen that keeps its actions' states: they are updated here
-                    if (View.IsAdditionalView()) MvcBarMenus.Sync(popupMenu.Items);
+                    // the items show their actions' states at the point the menu opens at
+                    MvcBarMenus.Sync(popupMenu.Items);
                     e.Cancel = popupMenu.Items.Count == 0;
                     return;
                 }
@@ -110,6 +115,8 @@ namespace Allalio.Bf.Client.Mvc.Host
                 }
                 e.Cancel = popupMenu.Items.Count == 0;
             };
+            popupMenu.Opening += (o, e) => popupShown = !e.Cancel;
+            popupMenu.Closed += (o, e) => popupMenu.BeginInvoke((Action)(() => popupShown = false));
             View.Control.ContextMenuStrip = popupMenu;
         }
 
