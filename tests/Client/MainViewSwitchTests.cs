@@ -245,6 +245,9 @@ namespace AllalioBf.Tests.Client
 			}));
 		}
 
+		/// <summary>The filter editor (its dialog's loop has ended once it is disposed).</summary>
+		private static Form filterEditor;
+
 		// CL16, CC24: a right click on the Task list's User header opens the column's menu (not the rows' popup): its first
 		// item, the logged-on user ("Me"), filters the list; General > Filter opens the filter editor with that filter, and
 		// another filter typed there filters the list.
@@ -269,8 +272,9 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 2 && menu != null)
 					{
 						ProgramDomain.Record("menu", string.Join(", ", menu.Items.Cast<ToolStripItem>().Select(i => i.Text)));
-						menu.Items[0].PerformClick();
+						var me = menu.Items[0];
 						menu.Close();
+						me.PerformClick();
 						stage = 3;
 					}
 					else if (stage == 3 && grid.RowCount == 1 && ClickMenu(window, "General", "Filter"))
@@ -280,13 +284,14 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 4 && editor != null)
 					{
+						filterEditor = editor;
 						var text = ProgramDomain.AllControls(editor).OfType<TextBox>().First();
 						ProgramDomain.Record("editor", text.Text);
 						text.Text = "[Code] = 'TSK3'";
 						ProgramDomain.ClickButton("OK");
 						stage = 5;
 					}
-					else if (stage == 5 && editor == null && grid.RowCount == 1 && ProgramDomain.Column(grid, "Code")[0] == "TSK3")
+					else if (stage == 5 && filterEditor.IsDisposed && grid.RowCount == 1 && ProgramDomain.Column(grid, "Code")[0] == "TSK3")
 					{
 						window.Close();
 						stage = 0;

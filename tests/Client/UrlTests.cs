@@ -148,7 +148,8 @@ namespace AllalioBf.Tests.Client
 			}
 		}
 
-		// CL16: the User column's quick filter offers the logged-on user ("Me") first; choosing it keeps only admin's Tasks.
+		// CL16: the User column's quick filter offers the logged-on user ("Me") first, then the column's values; choosing it
+		// keeps only admin's Tasks.
 		[Fact]
 		public void TheMeQuickFilterKeepsOnlyTheLoggedOnUsersTasks()
 		{
@@ -180,7 +181,7 @@ namespace AllalioBf.Tests.Client
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
-				Assert.Equal("Administrator", program.Recorded<string>("offered"));
+				Assert.Equal("Administrator, Administrator", program.Recorded<string>("offered"));
 				Assert.Equal("TSK1", program.Recorded<string>("mine"));
 			}
 		}
