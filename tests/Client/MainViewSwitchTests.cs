@@ -23,11 +23,11 @@ namespace AllalioBf.Tests.Client
 		{
 			var items = window.Menu.Items;
 			ToolStripItem item = null;
-			foreach (var text in path)
+			for (var index = 0; index < path.Length; index++)
 			{
-				item = items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == text && i.Enabled && i.Available);
+				item = items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == path[index] && i.Enabled && i.Available);
 				var drop = item as ToolStripDropDownItem;
-				if (item == null || drop == null || text == path.Last())
+				if (item == null || drop == null || index == path.Length - 1)
 					break;
 				drop.ShowDropDown();
 				opened.Insert(0, drop);
@@ -225,6 +225,194 @@ namespace AllalioBf.Tests.Client
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("IDBfRoleGridView.Grid IDBfFolder.Grid IDBfTask.Grid first", program.Recorded<string>("views"));
+			}
+		}
+	
+		/// <summary>Moves the mouse onto the column's header (row -1) or cell and presses the right button there (as the window
+		/// system tells the grid), once the step has returned.</summary>
+		private static void RightClickHeader(DataGridView grid, string header, int row = -1)
+		{
+			var column = grid.Columns.Cast<DataGridViewColumn>().First(i => i.HeaderText == header && i.Visible).Index;
+			var cell = grid.GetCellDisplayRectangle(column, row, false);
+			var point = new System.Drawing.Point(cell.X + cell.Width / 2, cell.Y + cell.Height / 2);
+			Cursor.Position = grid.PointToScreen(point);
+			var at = (IntPtr)((point.Y << 16) | point.X);
+			var wndProc = typeof(DataGridView).GetMethod("WndProc", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			grid.BeginInvoke((Action)(() =>
+			{
+				wndProc.Invoke(grid, new object[] { Message.Create(grid.Handle, 0x204, (IntPtr)2, at) });
+				wndProc.Invoke(grid, new object[] { Message.Create(grid.Handle, 0x205, IntPtr.Zero, at) });
+			}));
+		}
+
+		/// <summary>The filter editor (its dialog's loop has ended once it is disposed).</summary>
+		private static Form filterEditor;
+
+		// CL16, CC24: a right click on the Task list's User header opens the column's menu (not the rows' popup): its first
+		// item, the logged-on user ("Me"), filters the list; General > Filter opens the filter editor with that filter, and
+		// another filter typed there filters the list.
+		[Fact]
+		public void TheHeaderMenusMeAndTheFilterEditorFilterTheList()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var menu = grid == null ? null : grid.Columns.Cast<DataGridViewColumn>().Select(i => i.HeaderCell.ContextMenuStrip).FirstOrDefault(i => i != null && i.Visible);
+					var editor = ProgramDomain.VisibleForms().FirstOrDefault(i => i.Text == "FilterEditor");
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && grid.RowCount == 3)
+					{
+						RightClickHeader(grid, "User");
+						stage = 2;
+					}
+					else if (stage == 2 && menu != null)
+					{
+						ProgramDomain.Record("menu", string.Join(", ", menu.Items.Cast<ToolStripItem>().Select(i => i.Text)));
+						var me = menu.Items[0];
+						menu.Close();
+						me.PerformClick();
+						stage = 3;
+					}
+					else if (stage == 3 && grid.RowCount == 1 && ClickMenu(window, "General", "Filter"))
+					{
+						ProgramDomain.Record("me", string.Join(", ", ProgramDomain.Column(grid, "Code")));
+						stage = 4;
+					}
+					else if (stage == 4 && editor != null)
+					{
+						filterEditor = editor;
+						var text = ProgramDomain.AllControls(editor).OfType<TextBox>().First();
+						ProgramDomain.Record("editor", text.Text);
+						text.Text = "[Code] = 'TSK3'";
+						ProgramDomain.ClickButton("OK");
+						stage = 5;
+					}
+					else if (stage == 5 && filterEditor.IsDisposed && grid.RowCount == 1 && ProgramDomain.Column(grid, "Code")[0] == "TSK3")
+					{
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.StartsWith("Administrator, ", program.Recorded<string>("menu"));
+				Assert.Equal("TSK1", program.Recorded<string>("me"));
+				Assert.Equal("[User] = 'Administrator'", program.Recorded<string>("editor"));
+			}
+		}
+	
+		// CC13, CC34: the Role list opened by a url handed to the running client lists its kinds under Add; the Permission
+		// list (from the view list), which has no kinds, adds a Permission by Add as the toolbar's button does.
+		[Fact]
+		public void AListOpenedByAHandedUrlOffersItsKindsUnderAdd()
+		{
+			var ended = false;
+			using (var program = new ProgramDomain())
+			{
+				var second = new System.Threading.Thread(() =>
+				{
+					while (!Equals(program.Recorded<object>("ready"), true) && !ended)
+						System.Threading.Thread.Sleep(50);
+					if (!ended)
+						new ProgramDomain(program).Run("Allalio.Bf.Client.App.exe", new[] { "/url:pritenex://findentity/ROL1" }, () => true, 10);
+				}) { IsBackground = true };
+				second.Start();
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null)
+					{
+						ProgramDomain.Record("ready", true);
+						stage = 2;
+					}
+					else if (stage == 2 && window.Text.StartsWith("Role") && grid != null && MenuItems(window, "General", "Add") != "Add" && ClickMenu(window, "General", "Alltime", "Permission"))
+					{
+						ProgramDomain.Record("roles", MenuItems(window, "General", "Add"));
+						stage = 3;
+					}
+					else if (stage == 3 && window.Text.StartsWith("Permission") && ClickMenu(window, "General", "Add", "Add"))
+						stage = 4;
+					else if (stage == 4 && dialog != null && DetailViewTests.Editor(dialog, "Code").Text != "")
+					{
+						ProgramDomain.Record("created", dialog.Text + " " + DetailViewTests.Editor(dialog, "Code").Text);
+						ProgramDomain.ClickButton("Cancel");
+						stage = 5;
+					}
+					else if (stage == 5 && DetailViewTests.DialogEnded)
+					{
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+				ended = true;
+				second.Join(5000);
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("User Role Group Composite", program.Recorded<string>("roles"));
+				Assert.Equal("Permission [EditMode_New] PRM2", program.Recorded<string>("created"));
+			}
+		}
+	
+		// CL13, CC29: on a Task's Folder cell the rows' popup menu opens the Folder (Open Entity) and finds it in its list
+		// (Find Entity).
+		[Fact]
+		public void ThePopupMenuOpensAndFindsTheEntityOfAReferenceCell()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
+					var popup = grid == null ? null : grid.ContextMenuStrip;
+					var item = popup == null || !popup.Visible ? null : popup.Items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text.StartsWith(stage == 2 ? "STR_OpenEntityByReference" : "STR_FindEntityByReference") && i.Enabled && i.Available);
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if ((stage == 1 || stage == 4) && DetailViewTests.DialogEnded && grid != null && grid.RowCount == 3 && window.Text.StartsWith("Task"))
+					{
+						RightClickHeader(grid, "Folder", 1);
+						stage++;
+					}
+					else if ((stage == 2 || stage == 5) && item != null)
+					{
+						shown = (stage == 2 ? "" : shown) + item.Text + "; ";
+						ProgramDomain.Record("items", shown);
+						grid.BeginInvoke((Action)item.PerformClick);
+						stage++;
+					}
+					else if (stage == 3 && dialog != null && DetailViewTests.Editor(dialog, "Name").Text != "")
+					{
+						ProgramDomain.Record("opened", dialog.Text.Split(' ')[0] + " " + DetailViewTests.Editor(dialog, "Name").Text);
+						dialog.Close();
+						stage = 4;
+					}
+					else if (stage == 6 && window.Text.StartsWith("Folder") && grid != null && grid.CurrentCell != null)
+					{
+						ProgramDomain.Record("found", ProgramDomain.Column(grid, "Name")[grid.CurrentCell.RowIndex]);
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("STR_OpenEntityByReference Projects; STR_FindEntityByReference Projects; ", program.Recorded<string>("items"));
+				Assert.Equal("Folder Projects", program.Recorded<string>("opened"));
+				Assert.Equal("Projects", program.Recorded<string>("found"));
 			}
 		}
 	}

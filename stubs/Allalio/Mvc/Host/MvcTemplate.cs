@@ -50,8 +50,10 @@ namespace Allalio.Bf.Client.Mvc.Host
 
         private ContextMenuStrip popupMenu;
 
-        /// <summary>True while the view's popup menu is open.</summary>
-        public bool PopupMenuVisble { get { return popupMenu != null && popupMenu.Visible; } }
+        /// <summary>True while the view's popup menu is open, and while the action of its clicked item runs.</summary>
+        public bool PopupMenuVisble { get { return popupMenu != null && (popupMenu.Visible || popupShown); } }
+
+        private bool popupShown;
 
         /// <summary>Screen point the popup menu was opened at.</summary>
         public Point PopupMenuLocation { get; private set; }
@@ -80,10 +82,17 @@ namespace Allalio.Bf.Client.Mvc.Host
         private void SetupPopupMenu()
         {
             popupMenu = new ContextMenuStrip();
+            // the menu counts as open while its items are made (their states read the point it opens at) and until the
+            // action of its clicked item has run (the menu closes first)
+            popupMenu.Opening += (o, e) => popupShown = true;
             popupMenu.Opening += (o, e) =>
             {
                 PopupMenuLocation = Control.MousePosition;
                 popupMenu.Items.Clear();
+                // the controllers (and the view) may show another menu at the point
+                var showing = new Allalio.Bf.Client.Mvc.Controllers.EntityListController.MvcPopupMenuShowingEventArgs(View.Control.PointToClient(PopupMenuLocation));
+                if (popupMenuName == null) View.Publish(MvcEventKeys.View_PopupMenuShowing, showing);
+                if (showing.Cancel) { e.Cancel = true; return; }
                 var kind = Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.PopupMenu;
                 var configuration = View.ViewInfo == null ? null : View.ViewInfo.Configuration;
                 var main = View.IsAdditionalView() ? View.OwnerView as MvcBaseView : View;
@@ -92,8 +101,8 @@ namespace Allalio.Bf.Client.Mvc.Host
                 if (bar != null)
                 {
                     MvcBarMenus.Fill(bar, View.Actions, popupMenu.Items, false);
-                    // an additional view has no toolbar on screen that keeps its actions' states: they are updated here
-                    if (View.IsAdditionalView()) MvcBarMenus.Sync(popupMenu.Items);
+                    // the items show their actions' states at the point the menu opens at
+                    MvcBarMenus.Sync(popupMenu.Items);
                     e.Cancel = popupMenu.Items.Count == 0;
                     return;
                 }
@@ -106,6 +115,8 @@ namespace Allalio.Bf.Client.Mvc.Host
                 }
                 e.Cancel = popupMenu.Items.Count == 0;
             };
+            popupMenu.Opening += (o, e) => popupShown = !e.Cancel;
+            popupMenu.Closed += (o, e) => popupMenu.BeginInvoke((Action)(() => popupShown = false));
             View.Control.ContextMenuStrip = popupMenu;
         }
 
@@ -326,7 +337,21 @@ namespace Allalio.Bf.Client.Mvc.Host
             var box = new ToolStripTextBox(action.Caption) { Tag = action, ToolTipText = action.Caption, Alignment = action.AlignRight ? ToolStripItemAlignment.Right : ToolStripItemAlignment.Left };
             if (action.InitialWidth > 0) box.Size = new Size(action.InitialWidth, box.Height);
             box.TextChanged += (o, e) => action.NewText = box.Text;
-            box.KeyDown += (o, e) => { if (e.KeyCode == Keys.Enter) { e.Handled = true; Execute(action); } };
+            // Enter and the action's key typed in the box run the action (the box takes them before the menus and the window do);
+            // then the menu holding the box closes and the keys go to the window's view again
+            Func<Keys, bool> runs = keys => keys == Keys.Enter || keys == action.ShortCut;
+            box.TextBox.PreviewKeyDown += (o, e) => { if (runs(e.KeyData)) e.IsInputKey = true; };
+            box.KeyDown += (o, e) =>
+            {
+                if (!runs(e.KeyData)) return;
+                e.Handled = e.SuppressKeyPress = true;
+                var dropDown = box.Owner as ToolStripDropDown;
+                var form = (dropDown != null && dropDown.OwnerItem != null ? dropDown.OwnerItem.Owner : box.Owner).FindForm() as MvcRibbonForm;
+                if (dropDown != null) dropDown.Close();
+                Execute(action);
+                var template = form == null || form.TemplateControl == null ? null : form.TemplateControl.Template as MvcTemplate;
+                if (template != null) form.BeginInvoke((Action)template.View.MakeViewFocused);
+            };
             return box;
         }
 
@@ -356,7 +381,11 @@ namespace Allalio.Bf.Client.Mvc.Host
                 mi.Click += (o, e) => Execute(() => choice.DoExecute(captured));
                 target.Add(mi);
             }
-            if (target.Count == 0) target.Add(new ToolStripMenuItem("(" + CaptionOf(choice) + ")") { Enabled = false });
+            if (target.Count > 0) return;
+            // a choice that is a button too (Add) runs as its button does when it lists no kinds
+            var button = new ToolStripMenuItem(choice.ButtonMode ? CaptionOf(choice) : "(" + CaptionOf(choice) + ")") { Enabled = choice.ButtonMode };
+            button.Click += (o, e) => Execute(choice);
+            target.Add(button);
         }
 
         /// <summary>Shows the action's state on the item; true when its size or visibility changed.</summary>

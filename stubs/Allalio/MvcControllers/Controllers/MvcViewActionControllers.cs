@@ -132,11 +132,9 @@ namespace Allalio.Bf.Client.Mvc.Controllers.AdditionalView
         {
             base.Initialize();
             SetupSimpleAction(ActionCreateDashboard, (sender, e) => CreateDashboard());
-            SetupSimpleAction(ActionEditDashboard);
-            SetupSimpleAction(ActionDeleteDashboard);
+            SetupSimpleAction(ActionEditDashboard, EditDashboard, () => IsDashboard);
+            SetupSimpleAction(ActionDeleteDashboard, DeleteDashboard, () => IsDashboard);
             SetupSimpleAction(ActionGoBack, GoBack, () => Window != null && Window.ShownBefore.Count > 0);
-            // the views are listed once the view is shown (and again when the permissions change)
-            MvcControllerEvents.Subscribe<MvcFirstEventEventArgs>(this, MvcEventKeys.ViewActivate, (s, e) => { if (e.FirstEvent) UpdateViewsVisible(); });
         }
 
         /// <summary>The main window showing the view.</summary>
@@ -168,6 +166,38 @@ namespace Allalio.Bf.Client.Mvc.Controllers.AdditionalView
             dashboard.Caption = "Dashboard " + number;
             dashboard.AvailableForMainForm = true;
             View.SwitchToView(dashboard.ViewName);
+        }
+
+        [Inject]
+        public IMvcMessagingService MessagingService { get; set; }
+
+        bool IsDashboard { get { return View.ViewInfo != null && View.ViewInfo.IsViewOf<Allalio.Bf.Configuration.Dashboard.IDBfDashboardView>(); } }
+
+        /// <summary>Renames the shown dashboard.</summary>
+        void EditDashboard()
+        {
+            var caption = View.ViewInfo.Caption;
+            if (Scope.Kernel.InputBox(Configuration, ref caption, "EditDashboard", "DashboardName") && !string.IsNullOrWhiteSpace(caption))
+                View.ViewInfo.Caption = caption;
+        }
+
+        /// <summary>Deletes the shown dashboard (once the user agrees) from the user's views and shows the view shown before it,
+        /// else the start view.</summary>
+        void DeleteDashboard()
+        {
+            var dashboard = View.ViewInfo;
+            if (!MessagingService.ShowLocalizedConfirmation("DoYouWantToDeleteDashboard", dashboard.Caption)) return;
+            var window = Window;
+            var next = (window == null ? null : window.ShownBefore.FirstOrDefault(i => i != dashboard))
+                ?? Configuration.Views().OfType<Allalio.Bf.Configuration.Views.GridView.ICfgGridView>().FirstOrDefault(i => i.DefaultStartView);
+            if (next != null) View.SwitchToView(next, false, null);
+            if (window != null)
+            {
+                var kept = window.ShownBefore.Where(i => i != dashboard).Reverse().ToList();
+                window.ShownBefore.Clear();
+                kept.ForEach(window.ShownBefore.Push);
+            }
+            dashboard.RemoveNode();
         }
 
         /// <summary>Asks again which of the configured views are listed.</summary>
@@ -615,6 +645,40 @@ namespace Allalio.Bf.Client.Mvc.Controllers.PivotGridView
     public class MvcUserFilterController : MvcBaseController
     {
         [Inject, MvcAction("View", "Filter")] public MvcSimpleAction ActionFilter { get; set; }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            SetupSimpleAction(ActionFilter, (s, e) => EditFilter());
+        }
+
+        /// <summary>The filter editor: the view's user filter as a criteria text; OK filters the view by the text.</summary>
+        void EditFilter()
+        {
+            var view = (Allalio.Bf.Client.Mvc.Host.MvcTableViewBase)View;
+            using (var form = new Form { Text = GetString("FilterEditor"), Size = new Size(520, 160), StartPosition = FormStartPosition.CenterParent, MinimizeBox = false, MaximizeBox = false, ShowInTaskbar = false })
+            {
+                var text = new TextBox { Dock = DockStyle.Top, Name = "Filter", Text = ReferenceEquals(view.ViewUserFilter, null) ? string.Empty : view.ViewUserFilter.ToString() };
+                var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, AutoSize = true };
+                var ok = new Button { Text = "OK" };
+                var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
+                buttons.Controls.AddRange(new Control[] { cancel, ok });
+                form.Controls.Add(text);
+                form.Controls.Add(buttons);
+                form.AcceptButton = ok;
+                form.CancelButton = cancel;
+                ok.Click += (o, a) =>
+                {
+                    try
+                    {
+                        view.SetViewUserFilterWithHystoryUpdate(string.IsNullOrWhiteSpace(text.Text) ? null : CriteriaOperator.Parse(text.Text), true);
+                        form.DialogResult = DialogResult.OK;
+                    }
+                    catch (Exception ex) { MessageBox.Show(form, ex.Message, form.Text); }
+                };
+                form.ShowDialog(Allalio.Bf.Client.Mvc.Host.MvcServicesLocator.OwnerForm);
+            }
+        }
 
         class Checker : IChecker
         {
