@@ -124,5 +124,75 @@ namespace AllalioBf.Tests.Client
 				}
 			}
 		}
-	}
+	
+		// the detail pane under the main window's list (the view of an additional view of its window), else null
+		private static Allalio.Bf.Client.Mvc.MvcTemplateControl Pane(Form window)
+		{
+			return ProgramDomain.AllControls(window).OfType<Allalio.Bf.Client.Mvc.MvcTemplateControl>()
+				.FirstOrDefault(i => i.Visible && i.Template.View.IsAdditionalView() && i.Template.View.IsDetailView());
+		}
+
+		// the text of the pane's Name editor, else null
+		private static string PaneName(Control pane)
+		{
+			return pane == null ? null : ProgramDomain.AllControls(pane).OfType<DevExpress.XtraEditors.BaseEdit>().Where(i => i.Name == "Name").Select(i => i.Text).FirstOrDefault();
+		}
+
+		// CC19: the Folder list shows the focused Folder under it (its detail pane follows the focus); the options' list of
+		// detail panels offers the list ticked; a click on its check box and OK removes the pane from the main window.
+		[Fact]
+		public void AListsDetailPaneFollowsItsRowAndIsSwitchedOffInTheOptions()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var pane = window == null ? null : Pane(window);
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && ProgramDomain.Click(window, "Folder"))
+						stage = 2;
+					else if (stage == 2 && ProgramDomain.Column(grid, "Name").Length > 1 && !string.IsNullOrEmpty(PaneName(pane)))
+					{
+						// the focus moves to the second Folder: the pane shows it
+						grid.CurrentCell = grid.Rows[1].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+						stage = 3;
+					}
+					else if (stage == 3 && PaneName(pane) == ProgramDomain.Column(grid, "Name")[1])
+					{
+						ProgramDomain.Record("pane", ProgramDomain.Column(grid, "Name")[1] + " " + PaneName(pane));
+						ProgramDomain.AnswerNextDialog("OK", form =>
+						{
+							var list = ProgramDomain.AllControls(ProgramDomain.AllControls(form).First(i => i.Name.Contains("DetailViewEnabled"))).OfType<DataGridView>().First();
+							ProgramDomain.Record("listed", string.Join(",", list.Rows.Cast<DataGridViewRow>().Select(i => i.Cells["ViewName"].FormattedValue + " " + i.Cells["Enabled"].Value)));
+							// a click on the check box of the Folder list's row
+							var row = list.Rows.Cast<DataGridViewRow>().First(i => Convert.ToString(i.Cells["ViewName"].FormattedValue) == "Folder").Index;
+							var cell = list.GetCellDisplayRectangle(list.Columns["Enabled"].Index, row, false);
+							typeof(Control).GetMethod("OnMouseClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(list,
+								new object[] { new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0) });
+							ProgramDomain.Record("ticked", Convert.ToString(list.Rows[row].Cells["Enabled"].Value));
+						});
+						// the options window is modal: the click returns once it is closed
+						ProgramDomain.Click(window, "Options");
+						stage = 4;
+					}
+					else if (stage == 4 && grid != null && pane == null)
+					{
+						ProgramDomain.Record("after", MainViewSwitchTests.ViewName(window) + " " + ProgramDomain.AllControls(window).OfType<DevExpress.XtraEditors.BaseEdit>().Count(i => i.Visible));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				}, 40);
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("Projects Projects", program.Recorded<string>("pane"));
+				Assert.Equal("Folder True", program.Recorded<string>("listed"));
+				Assert.Equal("False", program.Recorded<string>("ticked"));
+				Assert.Equal("IDBfFolderGridView 0", program.Recorded<string>("after"));
+			}
+		}
+}
 }

@@ -4,7 +4,7 @@
 // enumerations it declares (<Enums><Enum Type="enum type full name" /></Enums>, one item per value), and its
 // entities (<Entities><Entity Name Caption Start ServerMode Tree Row DetailRow Table Interface><Field Name Type Reference Editor Default Required Hidden/></Entity></Entities>): each gets its
 // entity, item and table infos, a row interface made at run time (IBfBaseEntityItem, IDBfTitleSupport, the interfaces of
-// the fields Code, Active, SystemLock, Follow, Name, Path (a navigator's areas), Data (a stored file), Template (made from a template; <Navigators><Templates Owner/> lists them beside the owner's list), one property per other field (the detail view's row: the Interface named too); a reference is a lookup value) and a grid
+// the fields Code, Active, SystemLock, Follow, Name, Path (a navigator's areas), Data (a stored file), Template (made from a template; <Navigators><Templates Owner/> lists them beside the owner's list; <DetailPane Owner/> shows the owner's detail view under its list), one property per other field (the detail view's row: the Interface named too); a reference is a lookup value) and a grid
 // view (shown on the main form; Start="true" makes it the default start view), a detail view and a detail view editing
 // several rows at once of it (ServerMode="true" adds a list reading its rows page by page, Tree="true" a tree view whose
 // rows hang below the row their Parent field names), which show the entity's fields (a reference field is edited by a
@@ -117,6 +117,12 @@ namespace Allalio.Bf.Client.Connection
 				LoadDateNavigator(configuration, builder, content, navigator);
 			foreach (var templates in content.Elements("Navigators").Elements("Templates"))
 				LoadTemplates(configuration, builder, templates);
+			// <DetailPane Owner/>: the detail view of an entity under its list, showing the focused row
+			foreach (var pane in content.Elements("Navigators").Elements("DetailPane"))
+			{
+				var owner = configuration.FindEntityInfoByMetaName((string)pane.Attribute("Owner")).FindGeneralListView();
+				owner.AddAdditionalView(owner.EditDetailViews().DetailView, true);
+			}
 			// <SubscriptionEventKinds><Kind Name DisplayName DetailRow SmallImage /></...>: the kinds of subscriptions users create, each
 			// edited in the detail view of its row type, with its image (a base64 PNG) in the configuration's images
 			foreach (var kind in content.Elements("SubscriptionEventKinds").Elements("Kind"))

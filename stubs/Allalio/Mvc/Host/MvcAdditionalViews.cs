@@ -1,7 +1,7 @@
 // Stand-in for the maker's framework: additional views of a window (panes under the main view, hidden until shown; navigators
 // beside it, shown at once: a click on a record filters the main view by it, rows of the main view dropped on one get it;
 // date navigators see MvcDateNavigatorView; template lists on the right, rows of the main view dropped on one go to its
-// drag-drop controllers).
+// drag-drop controllers; detail panes under a list show its focused row).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,6 +27,7 @@ namespace Allalio.Bf.Client.Mvc.Host
 
         public ICfgView ViewInfo { get { return View.ViewInfo; } }
         public IMvcBaseView View { get; private set; }
+        internal Control Pane { get { return pane; } }
 
         public bool AdditionalViewVisible
         {
@@ -129,6 +130,34 @@ namespace Allalio.Bf.Client.Mvc.Host
                     var dragged = context(e);
                     if (dragged != null) foreach (var drop in drops) drop.Drop(list, dragged, at(e).X, at(e).Y);
                 };
+            }
+        }
+
+        /// <summary>Shows the enabled detail panes of the template's list under it, each showing the list's focused row (built
+        /// again when the focus moves).</summary>
+        internal void ShowDetailPanes()
+        {
+            var owner = template.View as MvcTableViewBase;
+            if (owner == null) return;
+            foreach (var info in owner.ViewInfo.AdditionalViewInfos(true).Select(i => i.AdditionalView).Where(v => v != null && v.IsDetailView() && v.IsEntityItemDefined()).ToList())
+            {
+                MvcAdditionalView pane = null;
+                EventHandler follow = (o, e) =>
+                {
+                    if (pane != null)
+                    {
+                        views.Remove(pane);
+                        pane.View.Close(false);
+                        pane.Pane.Dispose();
+                    }
+                    pane = Add(info);
+                    var focused = pane.View.GetService<Allalio.Bf.Client.Mvc.Controllers.Parameters.IMvcViewInputFocusedSelectedParameter>();
+                    if (focused != null) focused.FocusedObject = owner.GetFocusedDataObject();
+                    pane.AdditionalViewVisible = true;
+                    owner.Control.BringToFront();
+                };
+                owner.FocusChanged += follow;
+                follow(owner, EventArgs.Empty);
             }
         }
 

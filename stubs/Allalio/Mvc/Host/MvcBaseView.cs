@@ -177,9 +177,9 @@ namespace Allalio.Bf.Client.Mvc.Host
             var first = !activated;
             activated = true;
             if (first) BeforeFirstActivate();
-            // the main view of a window shows its navigators beside it
+            // the main view of a window shows its navigators, template lists and detail panes beside it
             var additional = first && IsMain && Template != null ? Template.Services.Service<MvcAdditionalViewService>() : null;
-            if (additional != null) { additional.ShowNavigators(); additional.ShowTemplateLists(); }
+            if (additional != null) { additional.ShowNavigators(); additional.ShowTemplateLists(); additional.ShowDetailPanes(); }
             Publish(MvcEventKeys.ViewActivate, new MvcFirstEventEventArgs(first));
             if (first) RefreshData(true);
         }

@@ -36,7 +36,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             services.Add(this);
             if (view is MvcAdminViewBase) services.Add(view);
             if ((context & (MvcGeneralTemplateComponents.Form | MvcGeneralTemplateComponents.IntegratedAdminGrid)) != 0
-                || (view.ViewInfo != null && view.ViewInfo.NavigatorViews().Any())) services.Add(new MvcAdditionalViewService(this));
+                || (view.ViewInfo != null && view.ViewInfo.AdditionalViewInfos(true).Any())) services.Add(new MvcAdditionalViewService(this));
             SetupPopupMenu();
         }
 

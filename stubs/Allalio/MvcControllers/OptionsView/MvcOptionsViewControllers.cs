@@ -96,7 +96,8 @@ namespace Allalio.Bf.Client.Mvc.Controllers.OptionsView
     {
         private System.Collections.Generic.IEnumerable<IMvcOptionsSubViewSaveLoadSupport> Pages
         {
-            get { return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.OfType<IMvcOptionsSubViewSaveLoadSupport>(Scope.Services)); }
+            // the options view's own pages and those of its sub views (lists of options)
+            get { return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.OfType<IMvcOptionsSubViewSaveLoadSupport>(System.Linq.Enumerable.SelectMany(View.WithSubViews(), v => ((Allalio.Bf.Client.Mvc.Host.MvcBaseView)v).Controllers))); }
         }
 
         private Allalio.Components.DataObject.AllalioBaseDataObject Row
