@@ -152,7 +152,7 @@ namespace AllalioBf.Tests.Client
 					var pane = window == null ? null : Pane(window);
 					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
 						stage = 1;
-					else if (stage == 1 && grid != null && ProgramDomain.Click(window, "Folder"))
+					else if (stage == 1 && grid != null && MainViewSwitchTests.ClickMenu(window, "General", "Alltime", "Folder"))
 						stage = 2;
 					else if (stage == 2 && ProgramDomain.Column(grid, "Name").Length > 1 && !string.IsNullOrEmpty(PaneName(pane)))
 					{
@@ -165,14 +165,17 @@ namespace AllalioBf.Tests.Client
 						ProgramDomain.Record("pane", ProgramDomain.Column(grid, "Name")[1] + " " + PaneName(pane));
 						ProgramDomain.AnswerNextDialog("OK", form =>
 						{
+							// (the options are saved with a working time: the sample has none)
+							TypeWorkTime(form, "08:00", "17:00");
 							var list = ProgramDomain.AllControls(ProgramDomain.AllControls(form).First(i => i.Name.Contains("DetailViewEnabled"))).OfType<DataGridView>().First();
-							ProgramDomain.Record("listed", string.Join(",", list.Rows.Cast<DataGridViewRow>().Select(i => i.Cells["ViewName"].FormattedValue + " " + i.Cells["Enabled"].Value)));
+							var enabled = list.Columns.Cast<DataGridViewColumn>().First(i => i.HeaderText == "Enabled" && i.Visible).Index;
+							ProgramDomain.Record("listed", string.Join(",", ProgramDomain.Column(list, "ViewName").Zip(ProgramDomain.Column(list, "Enabled"), (v, e) => v + " " + e)));
 							// a click on the check box of the Folder list's row
-							var row = list.Rows.Cast<DataGridViewRow>().First(i => Convert.ToString(i.Cells["ViewName"].FormattedValue) == "Folder").Index;
-							var cell = list.GetCellDisplayRectangle(list.Columns["Enabled"].Index, row, false);
+							var row = Array.IndexOf(ProgramDomain.Column(list, "ViewName"), "Folder");
+							var cell = list.GetCellDisplayRectangle(enabled, row, false);
 							typeof(Control).GetMethod("OnMouseClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(list,
 								new object[] { new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0) });
-							ProgramDomain.Record("ticked", Convert.ToString(list.Rows[row].Cells["Enabled"].Value));
+							ProgramDomain.Record("ticked", ProgramDomain.Column(list, "Enabled")[row]);
 						});
 						// the options window is modal: the click returns once it is closed
 						ProgramDomain.Click(window, "Options");
@@ -191,7 +194,7 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("Projects Projects", program.Recorded<string>("pane"));
 				Assert.Equal("Folder True", program.Recorded<string>("listed"));
 				Assert.Equal("False", program.Recorded<string>("ticked"));
-				Assert.Equal("IDBfFolderGridView 0", program.Recorded<string>("after"));
+				Assert.Equal("IDBfFolder.Grid 0", program.Recorded<string>("after"));
 			}
 		}
 }

@@ -153,6 +153,9 @@ namespace Allalio.Bf.Client.Mvc.Host
                     pane = Add(info);
                     var focused = pane.View.GetService<Allalio.Bf.Client.Mvc.Controllers.Parameters.IMvcViewInputFocusedSelectedParameter>();
                     if (focused != null) focused.FocusedObject = owner.GetFocusedDataObject();
+                    // it opens the row to view, as the list's Edit does (typing starts editing)
+                    var state = pane.View.GetService<Allalio.Bf.Client.Mvc.Controllers.Parameters.IMvcViewInputDetailInitialStateParameter>();
+                    if (state != null) state.InitialState = MvcDetailViewState.View;
                     pane.AdditionalViewVisible = true;
                     owner.Control.BringToFront();
                 };
