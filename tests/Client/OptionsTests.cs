@@ -139,7 +139,8 @@ namespace AllalioBf.Tests.Client
 		}
 
 		// CC19: the Folder list shows the focused Folder under it (its detail pane follows the focus); the options' list of
-		// detail panels offers the list ticked; a click on its check box and OK removes the pane from the main window.
+		// detail panels offers the list ticked; a click on its check box and OK removes the pane from the main window, and so
+		// it stays after a restart.
 		[Fact]
 		public void AListsDetailPaneFollowsItsRowAndIsSwitchedOffInTheOptions()
 		{
@@ -195,6 +196,35 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("Folder True", program.Recorded<string>("listed"));
 				Assert.Equal("False", program.Recorded<string>("ticked"));
 				Assert.Equal("IDBfFolder.Grid 0", program.Recorded<string>("after"));
+
+				// the switch is kept at the next start: the Folder list shows no pane, the options list it unticked
+				using (var restart = new ProgramDomain(program))
+				{
+					restart.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+					{
+						var window = MainWindowTests.MainWindow();
+						var grid = DetailViewTests.Grid();
+						if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+							stage = 1;
+						else if (stage == 1 && grid != null && MainViewSwitchTests.ClickMenu(window, "General", "Alltime", "Folder"))
+							stage = 2;
+						else if (stage == 2 && grid != null && MainViewSwitchTests.ViewName(window) == "IDBfFolder.Grid" && grid.RowCount > 1)
+						{
+							ProgramDomain.AnswerNextDialog("Cancel", form =>
+							{
+								var list = ProgramDomain.AllControls(ProgramDomain.AllControls(form).First(i => i.Name.Contains("DetailViewEnabled"))).OfType<DataGridView>().First();
+								ProgramDomain.Record("kept", (Pane(window) == null) + " " + string.Join(",", ProgramDomain.Column(list, "ViewName").Zip(ProgramDomain.Column(list, "Enabled"), (v, e) => v + " " + e)));
+							});
+							ProgramDomain.Click(window, "Options");
+							window.Close();
+							stage = 0;
+							return true;
+						}
+						return false;
+					}, 40);
+					Assert.True(restart.Recorded<string>("error") == null, restart.Recorded<string>("error"));
+					Assert.Equal("True Folder False", restart.Recorded<string>("kept"));
+				}
 			}
 		}
 }

@@ -133,11 +133,19 @@ namespace Allalio.Bf.Client.Mvc
             var loader = Loader ?? DefaultLoader;
             if (loader != null) loader(this, currentDatabaseId);
             // the user's options are read back from the user's copy (the views themselves come from the database)
-            var saved = System.IO.File.Exists(FullFileName) ? System.Xml.Linq.XDocument.Load(FullFileName).Root.Element(typeof(Allalio.Bf.Configuration.OptionsViews.ICfgUserOptions).Name) : null;
+            var document = System.IO.File.Exists(FullFileName) ? System.Xml.Linq.XDocument.Load(FullFileName) : null;
+            var saved = document == null ? null : document.Root.Element(typeof(Allalio.Bf.Configuration.OptionsViews.ICfgUserOptions).Name);
             if (saved != null)
             {
                 Allalio.Configuration.AllalioConfigurationDataTypesExtensions.RegisterControlsData(this);
                 Merge(new System.Xml.Linq.XDocument(new System.Xml.Linq.XElement("Configuration", saved)));
+            }
+            // and the user's switches of the views' additional views (the options' detail panels)
+            foreach (var element in document == null ? new System.Xml.Linq.XElement[0] : document.Descendants("ICfgAdditionalViewInfo"))
+            {
+                var owner = Allalio.Bf.CfgViewModel.FindView(this, (string)element.Parent.Attribute("ViewName") ?? "");
+                var info = owner == null ? null : System.Linq.Enumerable.FirstOrDefault(Allalio.Bf.CfgViewModel.AdditionalViewInfos(owner, false), i => i.AdditionalViewName == (string)element.Attribute("AdditionalViewName"));
+                if (info != null && element.Attribute("Enabled") != null) info.Enabled = (bool)element.Attribute("Enabled");
             }
             // the options views of the database, then the default bars, menus and ribbons of the views
             var kernel = Allalio.Components.AllalioAppKernel.Kernel;
