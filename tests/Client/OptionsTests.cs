@@ -124,5 +124,108 @@ namespace AllalioBf.Tests.Client
 				}
 			}
 		}
-	}
+	
+		// the detail pane under the main window's list (the view of an additional view of its window), else null
+		private static Allalio.Bf.Client.Mvc.MvcTemplateControl Pane(Form window)
+		{
+			return ProgramDomain.AllControls(window).OfType<Allalio.Bf.Client.Mvc.MvcTemplateControl>()
+				.FirstOrDefault(i => i.Visible && i.Template.View.IsAdditionalView() && i.Template.View.IsDetailView());
+		}
+
+		// the text of the pane's Name editor, else null
+		private static string PaneName(Control pane)
+		{
+			return pane == null ? null : ProgramDomain.AllControls(pane).OfType<DevExpress.XtraEditors.BaseEdit>().Where(i => i.Name == "Name").Select(i => i.Text).FirstOrDefault();
+		}
+
+		// CC19: the Folder list shows the focused Folder under it (its detail pane follows the focus); the options' list of
+		// detail panels offers the list ticked; a click on its check box and OK removes the pane from the main window, and so
+		// it stays after a restart.
+		[Fact]
+		public void AListsDetailPaneFollowsItsRowAndIsSwitchedOffInTheOptions()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					var pane = window == null ? null : Pane(window);
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && MainViewSwitchTests.ClickMenu(window, "General", "Alltime", "Folder"))
+						stage = 2;
+					else if (stage == 2 && ProgramDomain.Column(grid, "Name").Length > 1 && !string.IsNullOrEmpty(PaneName(pane)))
+					{
+						// the focus moves to the second Folder: the pane shows it
+						grid.CurrentCell = grid.Rows[1].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+						stage = 3;
+					}
+					else if (stage == 3 && PaneName(pane) == ProgramDomain.Column(grid, "Name")[1])
+					{
+						ProgramDomain.Record("pane", ProgramDomain.Column(grid, "Name")[1] + " " + PaneName(pane));
+						ProgramDomain.AnswerNextDialog("OK", form =>
+						{
+							// (the options are saved with a working time: the sample has none)
+							TypeWorkTime(form, "08:00", "17:00");
+							var list = ProgramDomain.AllControls(ProgramDomain.AllControls(form).First(i => i.Name.Contains("DetailViewEnabled"))).OfType<DataGridView>().First();
+							var enabled = list.Columns.Cast<DataGridViewColumn>().First(i => i.HeaderText == "Enabled" && i.Visible).Index;
+							ProgramDomain.Record("listed", string.Join(",", ProgramDomain.Column(list, "ViewName").Zip(ProgramDomain.Column(list, "Enabled"), (v, e) => v + " " + e)));
+							// a click on the check box of the Folder list's row
+							var row = Array.IndexOf(ProgramDomain.Column(list, "ViewName"), "Folder");
+							var cell = list.GetCellDisplayRectangle(enabled, row, false);
+							typeof(Control).GetMethod("OnMouseClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(list,
+								new object[] { new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0) });
+							ProgramDomain.Record("ticked", ProgramDomain.Column(list, "Enabled")[row]);
+						});
+						// the options window is modal: the click returns once it is closed
+						ProgramDomain.Click(window, "Options");
+						stage = 4;
+					}
+					else if (stage == 4 && grid != null && pane == null)
+					{
+						ProgramDomain.Record("after", MainViewSwitchTests.ViewName(window) + " " + ProgramDomain.AllControls(window).OfType<DevExpress.XtraEditors.BaseEdit>().Count(i => i.Visible));
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				}, 40);
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("Projects Projects", program.Recorded<string>("pane"));
+				Assert.Equal("Folder True", program.Recorded<string>("listed"));
+				Assert.Equal("False", program.Recorded<string>("ticked"));
+				Assert.Equal("IDBfFolder.Grid 0", program.Recorded<string>("after"));
+
+				// the switch is kept at the next start: the Folder list shows no pane, the options list it unticked
+				using (var restart = new ProgramDomain(program))
+				{
+					restart.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+					{
+						var window = MainWindowTests.MainWindow();
+						var grid = DetailViewTests.Grid();
+						if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+							stage = 1;
+						else if (stage == 1 && grid != null && MainViewSwitchTests.ClickMenu(window, "General", "Alltime", "Folder"))
+							stage = 2;
+						else if (stage == 2 && grid != null && MainViewSwitchTests.ViewName(window) == "IDBfFolder.Grid" && grid.RowCount > 1)
+						{
+							ProgramDomain.AnswerNextDialog("Cancel", form =>
+							{
+								var list = ProgramDomain.AllControls(ProgramDomain.AllControls(form).First(i => i.Name.Contains("DetailViewEnabled"))).OfType<DataGridView>().First();
+								ProgramDomain.Record("kept", (Pane(window) == null) + " " + string.Join(",", ProgramDomain.Column(list, "ViewName").Zip(ProgramDomain.Column(list, "Enabled"), (v, e) => v + " " + e)));
+							});
+							ProgramDomain.Click(window, "Options");
+							window.Close();
+							stage = 0;
+							return true;
+						}
+						return false;
+					}, 40);
+					Assert.True(restart.Recorded<string>("error") == null, restart.Recorded<string>("error"));
+					Assert.Equal("True Folder False", restart.Recorded<string>("kept"));
+				}
+			}
+		}
+}
 }

@@ -143,6 +143,13 @@ namespace Allalio.Bf.Client.Mvc
                 Allalio.Configuration.AllalioConfigurationDataTypesExtensions.RegisterControlsData(this);
                 Merge(new System.Xml.Linq.XDocument(new System.Xml.Linq.XElement("Configuration", saved, dashboards)));
             }
+            // and the user's switches of the views' additional views (the options' detail panels)
+            foreach (var element in copy == null ? new System.Xml.Linq.XElement[0] : copy.Descendants("ICfgAdditionalViewInfo"))
+            {
+                var owner = Allalio.Bf.CfgViewModel.FindView(this, (string)element.Parent.Attribute("ViewName") ?? "");
+                var info = owner == null ? null : System.Linq.Enumerable.FirstOrDefault(Allalio.Bf.CfgViewModel.AdditionalViewInfos(owner, false), i => i.AdditionalViewName == (string)element.Attribute("AdditionalViewName"));
+                if (info != null && element.Attribute("Enabled") != null) info.Enabled = (bool)element.Attribute("Enabled");
+            }
             // the options views of the database, then the default bars, menus and ribbons of the views
             var kernel = Allalio.Components.AllalioAppKernel.Kernel;
             if (kernel != null)
