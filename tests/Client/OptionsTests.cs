@@ -166,8 +166,6 @@ namespace AllalioBf.Tests.Client
 						ProgramDomain.Record("pane", ProgramDomain.Column(grid, "Name")[1] + " " + PaneName(pane));
 						ProgramDomain.AnswerNextDialog("OK", form =>
 						{
-							// (the options are saved with a working time: the sample has none)
-							TypeWorkTime(form, "08:00", "17:00");
 							var list = ProgramDomain.AllControls(ProgramDomain.AllControls(form).First(i => i.Name.Contains("DetailViewEnabled"))).OfType<DataGridView>().First();
 							var enabled = list.Columns.Cast<DataGridViewColumn>().First(i => i.HeaderText == "Enabled" && i.Visible).Index;
 							ProgramDomain.Record("listed", string.Join(",", ProgramDomain.Column(list, "ViewName").Zip(ProgramDomain.Column(list, "Enabled"), (v, e) => v + " " + e)));

@@ -224,7 +224,13 @@ namespace Allalio.Bf
 			}
 			return duration.Value.ToString("0.##", System.Globalization.CultureInfo.CurrentCulture) + " " + configuration.GetStringValue(unit);
 		}
-		public static ICfgWorkTimeUserOptions WorkTimeUserOptions(this ICfgUserOptions options) { return options.GetChild<ICfgWorkTimeUserOptions>(false); }
+		public static ICfgWorkTimeUserOptions WorkTimeUserOptions(this ICfgUserOptions options)
+		{
+			// a user who never set the working time has the usual working day (a range the options' check accepts)
+			var node = options.GetChild<ICfgWorkTimeUserOptions>(false);
+			if (node.WorkTimeBegin == node.WorkTimeEnd) { node.WorkTimeBegin = TimeSpan.FromHours(9); node.WorkTimeEnd = TimeSpan.FromHours(18); }
+			return node;
+		}
 		public static ICfgNotificationSoundOptions NotificationSoundOptions(this ICfgUserOptions options) { return options.GetChild<ICfgNotificationSoundOptions>(false); }
 		public static ICfgDetailViewUserOptions DetailViewUserOptions(this ICfgUserOptions options) { return options.GetChild<ICfgDetailViewUserOptions>(false); }
 	}
