@@ -114,13 +114,17 @@ namespace AllalioBf.Tests.Client
 							new object[] { new MouseEventArgs(MouseButtons.Right, 1, cell.X + 2, cell.Y + 2, 0) })));
 						stage = 2;
 					}
-					else if (stage == 2)
+					else if (stage == 2 && grid.CurrentCell.RowIndex == 0 && grid.Rows[1].Selected)
 					{
+						// the popup opens where the right click was; its Duplicate... is taken once it shows enabled
 						grid.ContextMenuStrip.Show(grid, new System.Drawing.Point(10, 10));
-						var item = ProgramDomain.Items(grid.ContextMenuStrip.Items).First(i => i.Text == "Duplicate..." && i.Enabled && i.Available);
+						var item = ProgramDomain.Items(grid.ContextMenuStrip.Items).FirstOrDefault(i => i.Text == "Duplicate..." && i.Enabled && i.Available);
 						grid.ContextMenuStrip.Close();
-						window.BeginInvoke((System.Action)item.PerformClick);
-						stage = 3;
+						if (item != null)
+						{
+							window.BeginInvoke((System.Action)item.PerformClick);
+							stage = 3;
+						}
 					}
 					else if (stage == 3 && fields != null && ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "Folder")).OfType<ComboBox>().First().Items.Count > 0)
 					{
