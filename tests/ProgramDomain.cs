@@ -267,7 +267,9 @@ namespace AllalioBf.Tests
 			{
 				watchdog.Stop();
 				Record("error", "the program did not end in time" + (AppDomain.CurrentDomain.GetData("recorded:error") as string)
-					+ " open: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(i => i.GetType().Name + (i.Visible ? "+visible" : "") + (i.Modal ? "+modal" : ""))));
+					+ " open: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(i => i.GetType().Name + (i.Visible ? "+visible" : "") + (i.Modal ? "+modal" : "")))
+					// what the program did not handle tells why it hangs
+					+ string.Concat(Directory.Exists(Environment.GetEnvironmentVariable("ALLALIO_APPDATA")) ? Directory.GetFiles(Environment.GetEnvironmentVariable("ALLALIO_APPDATA"), "crash_*", SearchOption.AllDirectories).Select(File.ReadAllText) : new string[0]));
 				foreach (var form in Application.OpenForms.Cast<Form>().Reverse().ToArray())
 					form.Close();
 				Application.Exit();

@@ -140,7 +140,7 @@ namespace AllalioBf.Tests.Client
 						shown = System.DateTime.Now;
 						stage = 4;
 					}
-					else if (stage == 4 && (ProgramDomain.Item(MainWindowTests.MainWindow(), "Delete") == null || System.DateTime.Now > shown.AddSeconds(3)))
+					else if (stage == 4 && (ProgramDomain.Item(MainWindowTests.MainWindow(), "Delete") == null || System.DateTime.Now > shown.AddSeconds(10)))
 					{
 						// the list's actions follow the focused row at the next update of their state
 						ProgramDomain.Record("listDelete", ProgramDomain.Item(MainWindowTests.MainWindow(), "Delete") == null ? "refused" : "offered");

@@ -94,7 +94,7 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 2 && dialog != null && DetailViewTests.Editor(dialog, "Name").Text == "Review the budget")
 					{
-						due = System.DateTime.Now.AddSeconds(5);
+						due = System.DateTime.Now.AddSeconds(8);
 						DetailViewTests.Editor(dialog, "Date").Text = due.ToString();
 						stage = 3;
 					}

@@ -927,7 +927,18 @@ namespace Allalio.Bf.Client.Connection
 			return lambda.DynamicInvoke(provider) as CriteriaOperator;
 		}
 
+		// the provider class found for each provider type (the search over all loaded types is slow)
+		static readonly Dictionary<Type, Type> providers = new Dictionary<Type, Type>();
+
 		public static object CreateProvider(Type providerType)
+		{
+			Type found;
+			lock (providers)
+				if (!providers.TryGetValue(providerType, out found) && (found = FindProvider(providerType)) != null) providers[providerType] = found;
+			return found == null ? null : Activator.CreateInstance(found);
+		}
+
+		static Type FindProvider(Type providerType)
 		{
 			if (!providerType.IsGenericType) return null;
 			var recordType = providerType.GetGenericArguments()[0];
@@ -942,7 +953,7 @@ namespace Allalio.Bf.Client.Connection
 					Type closed;
 					try { closed = type.MakeGenericType(recordType); }
 					catch (ArgumentException) { continue; }
-					if (providerType.IsAssignableFrom(closed) && closed.GetConstructor(Type.EmptyTypes) != null) return Activator.CreateInstance(closed);
+					if (providerType.IsAssignableFrom(closed) && closed.GetConstructor(Type.EmptyTypes) != null) return closed;
 				}
 			}
 			return null;
