@@ -162,7 +162,7 @@ namespace AllalioBf.Tests
 			if (fill != null)
 				fill(form);
 			var button = find(form);
-			form.BeginInvoke((Action)button.PerformClick);
+			Later(form, button.PerformClick);
 			return true;
 		}
 
@@ -184,8 +184,25 @@ namespace AllalioBf.Tests
 				grid.Rows[index].Selected = true;
 			var cell = grid.GetCellDisplayRectangle(grid.CurrentCell.ColumnIndex, row, false);
 			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-			grid.BeginInvoke((Action)(() => typeof(Control).GetMethod(key == Keys.None ? "OnMouseDoubleClick" : "OnKeyDown", flags).Invoke(grid,
-				new object[] { key == Keys.None ? (EventArgs)new MouseEventArgs(MouseButtons.Left, 2, cell.X + 2, cell.Y + 2, 0) : new KeyEventArgs(key) })));
+			Later(grid, () => typeof(Control).GetMethod(key == Keys.None ? "OnMouseDoubleClick" : "OnKeyDown", flags).Invoke(grid,
+				new object[] { key == Keys.None ? (EventArgs)new MouseEventArgs(MouseButtons.Left, 2, cell.X + 2, cell.Y + 2, 0) : new KeyEventArgs(key) }));
+		}
+
+		private static DateTime queued = DateTime.MinValue;
+
+		/// <summary>
+		/// Runs the user's click or key on the control once the step has returned. Until it has run the step waits: the
+		/// program's loop goes idle before it (inside a dialog that is still open), and a step that ended the program there
+		/// would end that dialog's loop only (under Mono).
+		/// </summary>
+		private static void Later(Control control, Action action)
+		{
+			queued = DateTime.Now;
+			control.BeginInvoke((Action)(() =>
+			{
+				queued = DateTime.MinValue;
+				action();
+			}));
 		}
 
 		private static readonly System.Collections.Generic.Queue<Tuple<string, Action<Form>>> answers = new System.Collections.Generic.Queue<Tuple<string, Action<Form>>>();
@@ -225,7 +242,7 @@ namespace AllalioBf.Tests
 					Record("error", ex.ToString());
 				}
 				// clicked after this tick returns: a click that opens the next dialog must not keep the timer inside this tick
-				dialog.BeginInvoke((Action)button.PerformClick);
+				Later(dialog, button.PerformClick);
 			};
 			answering.Start();
 		}
@@ -239,7 +256,7 @@ namespace AllalioBf.Tests
 			onIdle = (sender, e) =>
 			{
 				// a step that opens a modal dialog runs its loop, which is idle too: the step does not run inside itself
-				if (busy)
+				if (busy || DateTime.Now < queued.AddSeconds(10))
 					return;
 				bool done;
 				busy = true;
@@ -268,7 +285,8 @@ namespace AllalioBf.Tests
 				watchdog.Stop();
 				Record("error", "the program did not end in time" + (AppDomain.CurrentDomain.GetData("recorded:error") as string)
 					+ " open: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(i => i.GetType().Name + (i.Visible ? "+visible" : "") + (i.Modal ? "+modal" : "")))
-					// what the program did not handle tells why it hangs
+					// the loops the program runs in (a dialog's, a timer's) and what it did not handle tell why it hangs
+					+ " in: " + string.Join(" < ", Environment.StackTrace.Split('\n').Select(i => i.Trim()).Where(i => i.Contains("Allalio") || i.Contains("ShowDialog") || i.Contains("RunLoop") || i.Contains("DoEvents")))
 					+ string.Concat(Directory.Exists(Environment.GetEnvironmentVariable("ALLALIO_APPDATA")) ? Directory.GetFiles(Environment.GetEnvironmentVariable("ALLALIO_APPDATA"), "crash_*", SearchOption.AllDirectories).Select(File.ReadAllText) : new string[0]));
 				foreach (var form in Application.OpenForms.Cast<Form>().Reverse().ToArray())
 					form.Close();
