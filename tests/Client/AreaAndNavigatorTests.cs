@@ -70,9 +70,17 @@ namespace AllalioBf.Tests.Client
 						DropOnFolder(grid, tree, "Projects");
 						stage = 2;
 					}
-					else if (stage == 2 && ProgramDomain.Column(grid, "Folder")[0] == "Projects" && ProgramDomain.Click(window, "Refresh"))
+					else if (stage == 2 && ProgramDomain.Column(grid, "Folder")[0] == "Projects")
+					{
+						// the system-locked TSK3 is refused with the server's message
+						ProgramDomain.AnswerNextDialog("OK", form => { ProgramDomain.Record("refused", MainWindowTests.Texts(form)); stage = 4; });
+						grid.CurrentCell = grid[grid.CurrentCell.ColumnIndex, 2];
+						DropOnFolder(grid, tree, "Projects");
 						stage = 3;
-					else if (stage == 3)
+					}
+					else if (stage == 4 && ProgramDomain.VisibleForms().Length == 1 && ProgramDomain.Click(window, "Refresh"))
+						stage = 5;
+					else if (stage == 5)
 					{
 						ProgramDomain.Record("folders", string.Join(", ", ProgramDomain.Column(grid, "Code").Zip(ProgramDomain.Column(grid, "Folder"), (c, f) => c + " " + f)));
 						window.Close();
@@ -83,6 +91,7 @@ namespace AllalioBf.Tests.Client
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Contains("ObjectIsLockedBySystem", program.Recorded<string>("refused"));
 				Assert.Equal("TSK1 Projects, TSK2 Projects, TSK3 ", program.Recorded<string>("folders"));
 			}
 		}
@@ -146,6 +155,17 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 3 && ProgramDomain.Column(grid, "Date")[1] != "")
 					{
 						ProgramDomain.Record("moved", ProgramDomain.Column(grid, "Code")[1] + " " + DateTime.Parse(ProgramDomain.Column(grid, "Date")[1]).ToString("yyyy-MM-dd"));
+						// the system-locked TSK3 is refused as its edit is
+						ProgramDomain.AnswerNextDialog("OK", form => { ProgramDomain.Record("refused", MainWindowTests.Texts(form)); stage = 5; });
+						grid.CurrentCell = grid[grid.CurrentCell.ColumnIndex, 2];
+						DropOnDay(grid, calendar, new DateTime(2026, 12, 3));
+						stage = 4;
+					}
+					else if (stage == 5 && ProgramDomain.VisibleForms().Length == 1 && ProgramDomain.Click(window, "Refresh"))
+						stage = 6;
+					else if (stage == 6)
+					{
+						ProgramDomain.Record("kept", ProgramDomain.Column(grid, "Code")[2] + " " + ProgramDomain.Column(grid, "Date")[2]);
 						window.Close();
 						stage = 0;
 						return true;
@@ -157,6 +177,8 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("2026-12-01", program.Recorded<string>("bold"));
 				Assert.True(program.Recorded<bool>("drawn"));
 				Assert.Equal("TSK2 2026-12-03", program.Recorded<string>("moved"));
+				Assert.Contains("ObjectIsLockedBySystem", program.Recorded<string>("refused"));
+				Assert.Equal("TSK3 ", program.Recorded<string>("kept"));
 			}
 		}
 

@@ -197,13 +197,15 @@ namespace Allalio.Bf.Client.Connection
 			if (move != null)
 			{
 				var date = Convert.ToDateTime(move.Date is DateTimeOffset ? ((DateTimeOffset)move.Date).DateTime : move.Date, CultureInfo.InvariantCulture);
-				foreach (var record in Records(content).Where(r => move.EntityItemIds.Contains((Guid)r.Attribute("Id"))))
+				foreach (var record in Records(content).Where(r => move.EntityItemIds.Contains((Guid)r.Attribute("Id"))).ToList())
 				{
 					var start = Value(record, move.StartPropertyName);
 					var shift = start == null ? TimeSpan.Zero : date - ToDateTime(start);
-					SetValue(record, move.StartPropertyName, date);
+					var values = new Hashtable { { move.StartPropertyName, date } };
 					var finish = Value(record, move.FinishPropertyName);
-					if (!string.IsNullOrEmpty(move.FinishPropertyName) && finish != null) SetValue(record, move.FinishPropertyName, ToDateTime(finish) + shift);
+					if (!string.IsNullOrEmpty(move.FinishPropertyName) && finish != null) values[move.FinishPropertyName] = ToDateTime(finish) + shift;
+					// a move is an edit of the record: checked and saved as one
+					EditItems(session, user, content, new BfdCommandEditEntityItem(move.MetaName, values, false, (Guid)record.Attribute("Id")));
 				}
 				return null;
 			}

@@ -190,6 +190,18 @@ namespace Allalio.Bf.Client.Mvc.Controllers.Navigator
         /// <summary>Drops the rows of context on the navigator item id of tableItem.</summary>
         public void DropToItem(MvcDragDropContext context, object id, ICfgTableViewItem tableItem, bool add)
         {
+            Refusable(() => DropToItemCore(context, id, tableItem, add));
+        }
+
+        /// <summary>Runs a drop; the server's refusal shows its message (a drop handler's exception would only be logged).</summary>
+        private void Refusable(Action drop)
+        {
+            try { drop(); }
+            catch (Allalio.Bf.Dtl.Exceptions.BfdServerException ex) { if (MessagingService != null) MessagingService.ShowError(ex); }
+        }
+
+        private void DropToItemCore(MvcDragDropContext context, object id, ICfgTableViewItem tableItem, bool add)
+        {
             switch (GetReferenceKind(tableItem))
             {
                 case MvcNavigatorReferenceKind.Forbidden:
@@ -209,8 +221,8 @@ namespace Allalio.Bf.Client.Mvc.Controllers.Navigator
         /// <summary>Moves the rows of context to a date, then refreshes the view.</summary>
         public void DropToDate(DateTime date, MvcDragDropContext context, string startPropertyName, string finishPropertyName)
         {
-            if (ViewUpdatingStrategy != null) ViewUpdatingStrategy.Update(View, () => MoveToDataCore(date, context, startPropertyName, finishPropertyName));
-            else MoveToDataCore(date, context, startPropertyName, finishPropertyName);
+            if (ViewUpdatingStrategy != null) Refusable(() => ViewUpdatingStrategy.Update(View, () => MoveToDataCore(date, context, startPropertyName, finishPropertyName)));
+            else Refusable(() => MoveToDataCore(date, context, startPropertyName, finishPropertyName));
         }
 
         protected virtual MvcNavigatorReferenceKind GetReferenceKind(ICfgTableViewItem tableItem)
