@@ -146,7 +146,7 @@ namespace AllalioBf.Tests.Client
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Name, Date, Folder", program.Recorded<string>("fields"));
-				Assert.Equal("General, Projects, Meetings, Old projects | False", program.Recorded<string>("folders"));
+				Assert.Equal("General, Projects, Meetings | False", program.Recorded<string>("folders"));
 				Assert.Equal("TSK4 Prepare the report  Meetings True, TSK5 Review the budget  Meetings True", program.Recorded<string>("copies"));
 			}
 		}

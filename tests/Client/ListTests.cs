@@ -10,6 +10,7 @@ namespace AllalioBf.Tests.Client
 	public class ListTests
 	{
 		private static int stage, firstPage;
+		private static string active;
 		private const BindingFlags Protected = BindingFlags.NonPublic | BindingFlags.Instance;
 
 		private static int ColumnIndex(DataGridView grid, string header)
@@ -247,6 +248,16 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 6 && grid.RowCount == 453)
 					{
 						ProgramDomain.Record("pages", firstPage + " " + grid.RowCount);
+						// the user ticks Active at row 430 (Space), then refreshes: the row stays focused
+						active = ProgramDomain.Column(grid, "Active")[430];
+						ProgramDomain.OnRow(grid, 430, Keys.Space);
+						stage = 7;
+					}
+					else if (stage == 7 && grid.RowCount > 430 && ProgramDomain.Column(grid, "Active")[430] != active && ProgramDomain.Click(window, "Refresh"))
+						stage = 8;
+					else if (stage == 8)
+					{
+						ProgramDomain.Record("focused", grid.CurrentCell.RowIndex + " " + ProgramDomain.Column(grid, "Code")[grid.CurrentCell.RowIndex]);
 						window.Close();
 						stage = 0;
 						return true;
@@ -257,6 +268,7 @@ namespace AllalioBf.Tests.Client
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("453 TSK453", program.Recorded<string>("list"));
 				Assert.Equal("400 453", program.Recorded<string>("pages"));
+				Assert.Equal("430 TSK431", program.Recorded<string>("focused"));
 			}
 		}
 	}

@@ -156,9 +156,21 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 6 && ProgramDomain.Click(window, "Move Up"))
 						stage = 7;
-					else if (stage == 7 && Order(tree.Nodes) != ProgramDomain.Told<string>("added"))
+					else if (stage == 7 && Order(tree.Nodes) != ProgramDomain.Told<string>("added") && ProgramDomain.Item(window, "Add test entities") != null)
 					{
 						ProgramDomain.Record("moved", Order(tree.Nodes));
+						window.BeginInvoke((Action)ProgramDomain.Item(window, "Add test entities").PerformClick);
+						stage = 8;
+					}
+					else if (stage == 8 && ProgramDomain.ClickButton("Go", form => ProgramDomain.AllControls(form).OfType<DevExpress.XtraEditors.TextEdit>().First().Text = "5"))
+						stage = 9;
+					// Refresh until the test folders (made once the count is given) are read
+					else if (stage == 9 && !Order(tree.Nodes).Contains("Test Name 5") && ProgramDomain.VisibleForms().Length == 1)
+						ProgramDomain.Click(window, "Refresh");
+					else if (stage == 9)
+					{
+						// the test folders follow the manual order
+						ProgramDomain.Record("filled", Order(tree.Nodes));
 						window.Close();
 						stage = 0;
 						return true;
@@ -169,6 +181,7 @@ namespace AllalioBf.Tests.Client
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("General, Projects, Meetings, Invoices", program.Recorded<string>("added"));
 				Assert.Equal("General, Projects, Invoices, Meetings", program.Recorded<string>("moved"));
+				Assert.Equal("General, Projects, Invoices, Meetings, Test Name 1, Test Name 2, Test Name 3, Test Name 4, Test Name 5", program.Recorded<string>("filled"));
 			}
 		}
 

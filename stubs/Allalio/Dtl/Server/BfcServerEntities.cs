@@ -635,7 +635,7 @@ namespace Allalio.Bf.Client.Connection
 				{
 					var name = (string)field.Attribute("Name");
 					var type = Type.GetType((string)field.Attribute("Type"), false) ?? typeof(string);
-					if (name == "Code") continue;
+					if (name == "Code" || name == "Follow") continue;
 					if (type == typeof(string)) SetValue(record, name, "Test " + name + " " + (i + 1));
 					else if (type == typeof(DateTime)) SetValue(record, name, DateTime.Today.AddDays(random.Next(-30, 30)));
 					else if (type == typeof(int) || type == typeof(double) || type == typeof(decimal)) SetValue(record, name, Convert.ChangeType(random.Next(1, 1000), type));

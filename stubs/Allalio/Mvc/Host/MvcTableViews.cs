@@ -56,6 +56,13 @@ namespace Allalio.Bf.Client.Mvc.Host
         public void SelectionAddValue(object value) { nextSelection.Add(value); }
         public void FocuseTo(object id) { NextFocusId = id; SetFocus(id); }
 
+        /// <summary>A refresh keeps the focused row focused (unless a row to focus next is given).</summary>
+        public override void RefreshData(bool first = false)
+        {
+            if (NextFocusId == null && !first) NextFocusId = KeyOf(GetFocusedDataObject());
+            base.RefreshData(first);
+        }
+
         protected override void OnDataRefreshed()
         {
             if (NextFocusId != null) SetFocus(NextFocusId);
@@ -314,6 +321,9 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             var c = Control;
             var handle = HandleOf(keyValue);
+            // a server-mode list reads its next pages until it holds the row
+            var list = DataSource as Allalio.Bf.Client.Mvc.DataSource.MvcListServerDataSource;
+            for (var count = -1; handle == GridControl.InvalidRowHandle && list != null && list.Count > count; handle = HandleOf(keyValue)) { count = list.Count; list.LoadMore(); }
             if (handle == GridControl.InvalidRowHandle) return;
             gridView.ClearSelection();
             gridView.FocusedRowHandle = handle;
@@ -1241,7 +1251,9 @@ namespace Allalio.Bf.Client.Mvc.Host
                 {
                     var connection = Allalio.Components.AllalioAppKernel.Kernel.Get<Allalio.Bf.Client.Connection.IBfcConnection>();
                     var fields = new[] { new Allalio.Bf.Dtl.Data.BfdQueryField("Id", typeof(Guid)), new Allalio.Bf.Dtl.Data.BfdQueryField("EntityItemTitle", typeof(string)) };
-                    connection.WrapSendCommand(view.Configuration.DatabaseId(), ctx => connection.AddCommand(new Allalio.Bf.Dtl.Commands.BfdCommandSelectQuery(table, fields, null),
+                    // archived records are offered only in the user's archive mode, as the entity's own lookups do
+                    var filter = view.Configuration.UserOptions().GeneralUserOptions().ArchMode ? null : new DevExpress.Data.Filtering.BinaryOperator("Archive", false);
+                    connection.WrapSendCommand(view.Configuration.DatabaseId(), ctx => connection.AddCommand(new Allalio.Bf.Dtl.Commands.BfdCommandSelectQuery(table, fields, filter),
                         r => { foreach (Allalio.Components.Data.AllalioDataRow row in ((Allalio.Bf.Dtl.Data.BfdSelectQueryResult)r).Table) list.Add(new Allalio.Components.Data.AllalioLookupValue(row[0], Convert.ToString(row[1]))); }));
                 }
                 DataSource = list;
