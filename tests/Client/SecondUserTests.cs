@@ -94,7 +94,8 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 3 && name != null && dialog.Text.EndsWith("]"))
 					{
-						ProgramDomain.Record("refused", dialog.Text);
+						// anna's unsaved typing is not seen
+						ProgramDomain.Record("refused", dialog.Text + " " + name.Text);
 						dialog.Close();
 						stage = 4;
 					}
@@ -137,7 +138,7 @@ namespace AllalioBf.Tests.Client
 				Assert.True(annaCrashes == "", annaCrashes);
 				var adminCrashes = Directory.GetFiles(adminAppData, "crash_*", SearchOption.AllDirectories);
 				Assert.True(adminCrashes.Length == 0, string.Join(Environment.NewLine, adminCrashes.Select(File.ReadAllText)));
-				Assert.Equal("Task [STR_EditBy Anna]", first.Recorded<string>("refused"));
+				Assert.Equal("Task [STR_EditBy Anna] Prepare the report", first.Recorded<string>("refused"));
 				Assert.Contains("Task TSK1 changed by Anna: Name", first.Recorded<string>("alert"));
 				Assert.StartsWith("YouHaveUnreadNotifications 1", first.Recorded<string>("unread"));
 				Assert.Equal(rounds, first.Recorded<object>("adminSaved"));

@@ -31,6 +31,7 @@ namespace Allalio.Bf.Client.Connection
 	{
 		readonly Dictionary<Guid, BfcConnectionSession> entityLocks = new Dictionary<Guid, BfcConnectionSession>();
 		readonly Dictionary<Guid, XElement[]> editCopies = new Dictionary<Guid, XElement[]>();
+		readonly Dictionary<Guid, Dictionary<Guid, XElement[]>> unsaved = new Dictionary<Guid, Dictionary<Guid, XElement[]>>();
 		Guid selectDatabaseId;
 
 		static readonly HashSet<string> entityCommands = new HashSet<string>
@@ -60,10 +61,15 @@ namespace Allalio.Bf.Client.Connection
 			if (content.Element("Records") == null) content.Add(new XElement("Records"));
 			selectDatabaseId = databaseId;
 			commandUser = user;
+			// the session's unsaved edits are its own: the stored content keeps the saved records
+			Dictionary<Guid, XElement[]> own;
+			if (unsaved.TryGetValue(databaseId, out own))
+				foreach (var pair in own.Where(p => entityLocks.ContainsKey(p.Key) && entityLocks[p.Key] == session)) ReplaceRecords(content, pair.Key, pair.Value);
 			CountTemplateItems(content);
 			var result = ExecuteEntityCommand(session, user, content, command);
 			StoreCreatedUsers(databaseId, content, user);
-			SaveContent(databaseId, content);
+			unsaved[databaseId] = editCopies.Keys.Where(entityLocks.ContainsKey).ToDictionary(id => id, id => EntityRecords(content, id).Select(r => new XElement(r)).ToArray());
+			SaveContent(databaseId, SavedContent(content));
 			return result;
 		}
 
@@ -410,6 +416,15 @@ namespace Allalio.Bf.Client.Connection
 		const BfSytemLockFlags EditLocks = BfSytemLockFlags.EditRecord | BfSytemLockFlags.EditEntity | BfSytemLockFlags.System | BfSytemLockFlags.Administrative;
 		const BfSytemLockFlags DeleteLocks = BfSytemLockFlags.DeleteRecord | BfSytemLockFlags.DeleteEntity | BfSytemLockFlags.System | BfSytemLockFlags.Administrative;
 
+		/// <summary>Puts copies of the records in the place of the entity's records (where the first of them stood).</summary>
+		static void ReplaceRecords(XElement content, Guid entityId, IEnumerable<XElement> records)
+		{
+			var old = EntityRecords(content, entityId).ToList();
+			var copies = records.Select(r => new XElement(r)).ToList();
+			if (old.Count > 0) old[0].AddBeforeSelf(copies); else content.Element("Records").Add(copies);
+			old.ForEach(r => r.Remove());
+		}
+
 		static int Revision(XElement content, Guid entityId)
 		{
 			return EntityRecords(content, entityId).Select(r => (int?)r.Attribute("Revision") ?? 0).DefaultIfEmpty(0).Max();
@@ -527,11 +542,7 @@ namespace Allalio.Bf.Client.Connection
 				if (entityLocks.TryGetValue(entityId, out owner) && owner != session) continue;
 				XElement[] copy;
 				editCopies.TryGetValue(entityId, out copy);
-				if (cancel && copy != null)
-				{
-					EntityRecords(content, entityId).Remove();
-					content.Element("Records").Add(copy);
-				}
+				if (cancel && copy != null) ReplaceRecords(content, entityId, copy);
 				else if (!cancel)
 				{
 					var changes = new Dictionary<string, string>();

@@ -58,10 +58,7 @@ namespace Allalio.Bf.Client.Connection
 		{
 			var saved = new XElement(content);
 			foreach (var copy in editCopies.Where(c => Records(saved).Any(r => (Guid)r.Attribute("EntityId") == c.Key)))
-			{
-				Records(saved).Where(r => (Guid)r.Attribute("EntityId") == copy.Key).Remove();
-				saved.Element("Records").Add(copy.Value.Select(r => new XElement(r)));
-			}
+				ReplaceRecords(saved, copy.Key, copy.Value);
 			return saved;
 		}
 
