@@ -17,8 +17,18 @@ namespace AllalioBf.Tests.Client
 			ProgramDomain.Record("ready", step);
 		}
 
+		/// <summary>Inside a program: takes the trial, then closes the main window once its list is shown.</summary>
+		private static bool EndOnceShown()
+		{
+			var window = MainWindowTests.MainWindow();
+			if (ProgramDomain.ClickButton("TrialTryIt") || DetailViewTests.Grid() == null || window == null)
+				return false;
+			window.Close();
+			return true;
+		}
+
 		// CL1, CL9–CL12: a first start with /url opens its Task once the main window is up; later starts (without
-		// /multiple) hand their urls to the first and end at once: findentity focuses the Task in its list, createentity
+		// /multiple, also after a /multiple start has ended) hand their urls to the first and end at once: findentity focuses the Task in its list, createentity
 		// opens a new Task, viewentities shows the list with the url's filter, an unknown code ends in the code's message.
 		[Fact]
 		public void AStartUrlOpensItsTaskAndLaterStartsHandTheirUrlsToTheFirst()
@@ -41,6 +51,9 @@ namespace AllalioBf.Tests.Client
 						// no url for a program that has ended (it would go to the next test's program)
 						if (ended)
 							return;
+						// a /multiple program that has run and ended leaves the pipe to the first
+						if (i == 0)
+							new ProgramDomain(program).Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments.Concat(new[] { "/multiple" }).ToArray(), EndOnceShown, 30);
 						var took = Stopwatch.StartNew();
 						new ProgramDomain(program).Run("Allalio.Bf.Client.App.exe", new[] { "/url:" + urls[i] }, () => true, 10);
 						handedOff[i] = took.ElapsedMilliseconds;
@@ -94,7 +107,7 @@ namespace AllalioBf.Tests.Client
 						return true;
 					}
 					return false;
-				});
+				}, 120);
 				ended = true;
 				second.Join(5000);
 

@@ -73,6 +73,10 @@ namespace Allalio.Bf.Client.App.UrlHandlers
         {
             try
             {
+                // a pipe another program serves stays its own (Windows refuses a second server of it, Mono would take it over)
+                using (var other = new NamedPipeClientStream(".", PipeName, PipeDirection.Out))
+                    try { other.Connect(100); return; } catch (TimeoutException) { } catch (IOException) { }
+
                 while (true)
                 {
                     string pipeName = PipeName;
