@@ -24,8 +24,15 @@ namespace AllalioBf.Tests.Client
 			window.BeginInvoke((Action)create.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == kind).PerformClick);
 		}
 
+		/// <summary>Inside the program: whether the view list (General > Alltime) offers the view.</summary>
+		private static bool Offered(string view)
+		{
+			return (MainViewSwitchTests.MenuItems(MainWindowTests.MainWindow(), "General", "Alltime") ?? "").Split(' ').Contains(view);
+		}
+
 		// CC14: admin adds a rule for the group Staff (anna is its member): Read Tasks named "Review the budget" (the
-		// empty entity is refused first); anna, logged on, sees only that Task, and with no Write rule it opens read-only.
+		// empty entity is refused first); anna, logged on, sees only that Task, and with no Write rule it opens read-only;
+		// once the rule on Folders lets her neither read nor write them, RefreshPermissions no longer offers their list.
 		[Fact]
 		public void AReadRuleWithAFilterLeavesTheRolesUserOnlyTheMatchingTasksReadOnly()
 		{
@@ -96,6 +103,18 @@ namespace AllalioBf.Tests.Client
 						}
 						else if (stage == 3 && DetailViewTests.DialogEnded)
 						{
+							// the rule on Folders is changed to let anna neither read nor write them (in the server's data)
+							ProgramDomain.Record("offered", Offered("Folder"));
+							var file = System.IO.Path.Combine(Environment.GetEnvironmentVariable("ALLALIO_SERVER_DATA"), "content", "6f3c2a1e-8d4b-4c7a-9e21-5b0d7f4a2c10.xml");
+							var content = System.Xml.Linq.XDocument.Load(file);
+							content.Descendants("Value").First(i => (string)i == "PRM1").Parent.Elements("Value").First(i => (string)i.Attribute("Name") == "IsWrite").Value = "false";
+							content.Save(file);
+							if (ProgramDomain.Click(MainWindowTests.MainWindow(), "RefreshPermissions"))
+								stage = 4;
+						}
+						else if (stage == 4)
+						{
+							ProgramDomain.Record("refreshed", Offered("Folder"));
 							MainWindowTests.MainWindow().Close();
 							stage = 0;
 							return true;
@@ -105,6 +124,8 @@ namespace AllalioBf.Tests.Client
 					Assert.True(second.Recorded<string>("error") == null, second.Recorded<string>("error"));
 					Assert.Equal("Review the budget", second.Recorded<string>("tasks"));
 					Assert.Equal("", second.Recorded<string>("readOnly"));
+					Assert.True(second.Recorded<bool>("offered"));
+					Assert.False(second.Recorded<bool>("refreshed"));
 				}
 			}
 		}

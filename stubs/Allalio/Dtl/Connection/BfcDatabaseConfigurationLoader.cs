@@ -63,6 +63,18 @@ namespace Allalio.Bf.Client.Connection
 			settings.MaxResultsRecordsCount = (int?)options.Attribute("MaxResultsRecordsCount") ?? 0;
 		}
 
+		/// <summary>The entities the user's permission rules forbid to read: no views of them are offered (read again when
+		/// the permissions are refreshed).</summary>
+		internal static void LoadPermissions(Allalio.Configuration.IAllalioConfiguration configuration, Guid databaseId)
+		{
+			var user = Allalio.Components.AllalioAppKernel.Kernel.Get<IBfcConnection>().AuthUserInfoForDb(databaseId);
+			if (user == null) return;
+			var unreadable = BfcServerStandIn.Current.UnreadableEntities(databaseId, user);
+			var all = Enum.GetValues(typeof(Operations)).Cast<Operations>().Aggregate((a, b) => a | b);
+			foreach (var name in configuration.Root.GetChild<ICfgPermissions>(false).ChildNodes.OfType<ICfgPermissionItem>().Select(i => i.MetaName).Union(unreadable).ToList())
+				configuration.Permissions().SetAllowed(name, unreadable.Contains(name) ? all & ~(Operations.select | Operations.Reading | Operations.EntityViewGet) : all);
+		}
+
 		static void Load(BfcDatabaseClientViewsConfiguration configuration, Guid databaseId)
 		{
 			var server = BfcServerStandIn.Current;
@@ -99,11 +111,7 @@ namespace Allalio.Bf.Client.Connection
 					item.IntValue = Convert.ToInt64(Enum.Parse(type, name));
 				}
 			}
-			// the entities the user's permission rules forbid to read: no views of them are offered
-			if (user != null)
-				foreach (var name in server.UnreadableEntities(databaseId, user))
-					configuration.Permissions().SetAllowed(name, Enum.GetValues(typeof(Operations)).Cast<Operations>().Aggregate((a, b) => a | b)
-						& ~(Operations.select | Operations.Reading | Operations.EntityViewGet));
+			LoadPermissions(configuration, databaseId);
 			LoadViews(builder, content.Element("Views"));
 			foreach (var related in content.Elements("RelatedSubViews").Elements("RelatedSubView"))
 				LoadRelatedSubView(configuration, content, related);

@@ -35,6 +35,7 @@ namespace Allalio.Bf.Client.Mvc.Controllers.AdditionalView
             base.Initialize();
             SetupSimpleAction(ActionRefreshPermissions, (s, e) =>
             {
+                Allalio.Bf.Client.Connection.BfcDatabaseConfigurationLoader.LoadPermissions(Configuration, Configuration.DatabaseId());
                 Publish(false);
                 ViewUpdatingStrategy.Update(View);
             });
