@@ -9,12 +9,12 @@ namespace AllalioBf.Tests.Client
 	{
 		private static int stage;
 
-		/// <summary>Chooses the item with the text in the combo editor of the dialog; false while it does not list it.</summary>
+		/// <summary>Chooses the item with the text in the combo editor of the dialog; false while it is not shown or does not list it.</summary>
 		private static bool Choose(Form dialog, string name, string text)
 		{
 			var combo = ProgramDomain.AllControls(DetailViewTests.Editor(dialog, name)).OfType<ComboBox>().First();
 			var index = combo.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf(text);
-			if (index < 0)
+			if (index < 0 || !combo.Visible || !combo.Enabled)
 				return false;
 			combo.SelectedIndex = index;
 			return true;

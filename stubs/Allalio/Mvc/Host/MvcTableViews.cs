@@ -987,8 +987,10 @@ namespace Allalio.Bf.Client.Mvc.Host
                 var bound = visible == null ? null : TypeDescriptor.GetProperties(row).Find(visible.PropertyName, false);
                 var item = bound == null ? null : layout.GetItemByControl(editor);
                 if (item == null) continue;
-                editor.Visible = !Equals(bound.GetValue(row), false);
-                item.Visibility = editor.Visible ? DevExpress.XtraLayout.Utils.LayoutVisibility.Always : DevExpress.XtraLayout.Utils.LayoutVisibility.Never;
+                // the layout hides the control of a hidden item as it arranges: the item is set first
+                var shown = !Equals(bound.GetValue(row), false);
+                item.Visibility = shown ? DevExpress.XtraLayout.Utils.LayoutVisibility.Always : DevExpress.XtraLayout.Utils.LayoutVisibility.Never;
+                editor.Visible = shown;
             }
             foreach (var provider in Controllers.OfType<Allalio.Bf.Client.Mvc.Controllers.IMvcControlBindingsProvider>())
             {
