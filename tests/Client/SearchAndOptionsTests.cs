@@ -8,24 +8,47 @@ namespace AllalioBf.Tests.Client
 {
 	public class SearchAndOptionsTests
 	{
-		private static int stage;
+		private static int stage, clicks;
 		private const BindingFlags Protected = BindingFlags.NonPublic | BindingFlags.Instance;
 
-		/// <summary>Types the query into the search box of the main window's page header and presses the key on it, once the
-		/// step has returned; the key goes the way the message loop sends it (the focused control's command keys first).</summary>
-		internal static void Search(Form form, string query, Keys key = Keys.F3)
+		/// <summary>Types the query into the search box of the main window's page header and presses the key on it, as the user
+		/// does: a call opens the menu and clicks into the box; a later one, while the box keeps the focus in the open menu,
+		/// types the keys (true then; the key once the step has returned). Keys go the way the message loop sends them
+		/// while a menu is open: the menu first, then the box's command keys, then the box.</summary>
+		internal static bool Search(Form form, string query, Keys key = Keys.F3)
 		{
 			var header = ((Allalio.Bf.Client.Mvc.Common.MvcRibbonForm)form).Menu.Items.OfType<ToolStripMenuItem>().First(i => i.Text == "PageHeaderItems");
-			header.ShowDropDown();
 			var box = header.DropDownItems.OfType<ToolStripTextBox>().First(i => i.Name == "Search");
-			box.Focus();
-			box.Text = query;
-			form.BeginInvoke((Action)(() =>
+			if (!header.DropDown.Visible)
+				header.ShowDropDown();
+			// a click into the box (again, when the program took the focus as it started); a box that does not keep it is a fault
+			if (!box.Focused)
 			{
-				var message = new object[] { Message.Create(box.TextBox.Handle, 0x100, (IntPtr)(int)key, IntPtr.Zero) };
+				if (clicks++ > 3)
+					throw new InvalidOperationException("the search box does not keep the focus");
+				box.Focus();
+				return false;
+			}
+			clicks = 0;
+			Action<int, int> send = (code, value) =>
+			{
+				var message = new object[] { Message.Create(header.DropDown.Handle, code, (IntPtr)value, IntPtr.Zero) };
+				if ((int)typeof(Control).GetMethod("PreProcessControlMessageInternal", Protected).Invoke(header.DropDown, message) == (int)PreProcessControlState.MessageProcessed)
+					return;
+				message[0] = Message.Create(box.TextBox.Handle, code, (IntPtr)value, IntPtr.Zero);
 				if ((int)typeof(Control).GetMethod("PreProcessControlMessageInternal", Protected).Invoke(box.TextBox, message) != (int)PreProcessControlState.MessageProcessed)
 					typeof(Control).GetMethod("WndProc", Protected).Invoke(box.TextBox, message);
-			}));
+			};
+			box.SelectAll();
+			// the key of a letter, digit or space, then the character it types
+			foreach (var c in query)
+			{
+				if (char.IsLetterOrDigit(c) || c == ' ')
+					send(0x100, char.ToUpperInvariant(c));
+				send(0x102, c);
+			}
+			form.BeginInvoke((Action)(() => send(0x100, (int)key)));
+			return true;
 		}
 
 		/// <summary>The text of the row's preview, its highlighted pieces in brackets.</summary>
@@ -55,24 +78,21 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 2 && ProgramDomain.ClickButton("Go", form => ProgramDomain.AllControls(form).OfType<DevExpress.XtraEditors.TextEdit>().First().Text = "40"))
 						stage = 3;
-					else if (stage == 3 && ProgramDomain.VisibleForms().Length == 1)
-					{
-						Search(window, "report", Keys.Enter);
+					else if (stage == 3 && ProgramDomain.VisibleForms().Length == 1 && Search(window, "report", Keys.Enter))
 						stage = 4;
-					}
 					else if (stage == 4 && window.Text.Contains("report") && grid.RowCount == 1 && grid.ContainsFocus)
 					{
 						ProgramDomain.Record("found", window.Text + " | " + ProgramDomain.Column(grid, "Code")[0] + " | " + Preview(grid, 0));
+						stage = 45;
+					}
+					else if (stage == 45 && Search(window, "\"report"))
+					{
 						ProgramDomain.AnswerNextDialog("OK", form => ProgramDomain.Record("warning", MainWindowTests.Texts(form)));
-						Search(window, "\"report");
 						stage = 5;
 					}
-					else if (stage == 5 && AppDomain.CurrentDomain.GetData("recorded:warning") != null && ProgramDomain.VisibleForms().Length == 1)
-					{
-						Search(window, "Test Name");
+					else if (stage == 5 && AppDomain.CurrentDomain.GetData("recorded:warning") != null && ProgramDomain.VisibleForms().Length == 1 && Search(window, "Test Name"))
 						stage = 6;
-					}
-					else if (stage == 6 && grid.RowCount == 30 && ProgramDomain.Click(window, "Get More Results"))
+					else if (stage == 6 && grid != null && grid.RowCount == 30 && ProgramDomain.Click(window, "Get More Results"))
 						stage = 7;
 					else if (stage == 7 && grid.RowCount == 40)
 					{

@@ -82,11 +82,10 @@ namespace AllalioBf.Tests.Client
 						ProgramDomain.ClickButton("OK");
 						stage = 4;
 					}
-					else if (stage == 4 && DetailViewTests.DialogEnded && grid != null && grid.RowCount == 4)
+					else if (stage == 4 && DetailViewTests.DialogEnded && grid != null && grid.RowCount == 4 && SearchAndOptionsTests.Search(window, "report"))
 					{
 						ProgramDomain.Record("saved", string.Join(", ", ProgramDomain.Column(grid, "Kind")));
 						ProgramDomain.Record("drawn", Drawn(grid, 3));
-						SearchAndOptionsTests.Search(window, "report");
 						stage = 5;
 					}
 					else if (stage == 5 && window.Text.Contains("report") && grid != null && grid.RowCount == 1)

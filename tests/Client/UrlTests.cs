@@ -228,11 +228,8 @@ namespace AllalioBf.Tests.Client
 					var dialog = DetailViewTests.Dialog();
 					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
 						stage = 1;
-					else if (stage == 1 && grid != null)
-					{
-						SearchAndOptionsTests.Search(window, "budget");
+					else if (stage == 1 && grid != null && SearchAndOptionsTests.Search(window, "budget"))
 						stage = 2;
-					}
 					else if (stage == 2 && window.Text.Contains("budget") && grid.RowCount == 1)
 					{
 						ProgramDomain.OnRow(grid, 0, System.Windows.Forms.Keys.Return);

@@ -40,9 +40,10 @@ namespace Allalio.Bf.Client.Mvc.Common
             if (IsDisposed) { Application.Idle -= SyncStatus; return; }
             MvcBarMenus.Sync(status.Items);
             // without a window manager no window is activated again when a dialog closes, and the keys would go to the
-            // closed dialog: the control active in this window gets the focus back while no window has it
+            // closed dialog: the control active in this window gets the focus back while no window (nor an open menu) has it
             var forms = Application.OpenForms.Cast<Form>().ToList();
             if (!Visible || forms.Any(f => f.ContainsFocus || (f.Modal && f.Visible))) return;
+            if (menu.Items.Cast<ToolStripItem>().Concat(status.Items.Cast<ToolStripItem>()).OfType<ToolStripDropDownItem>().Any(i => i.HasDropDownItems && i.DropDown.Visible)) return;
             Control active = this;
             while (active is ContainerControl && ((ContainerControl)active).ActiveControl != null) active = ((ContainerControl)active).ActiveControl;
             if (active != this && active.CanFocus) active.Focus();

@@ -336,11 +336,16 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             var box = new ToolStripTextBox(action.Caption) { Tag = action, ToolTipText = action.Caption, Alignment = action.AlignRight ? ToolStripItemAlignment.Right : ToolStripItemAlignment.Left };
             if (action.InitialWidth > 0) box.Size = new Size(action.InitialWidth, box.Height);
+            // Mono's finalizer of a box never disposed (one in a drop-down menu) takes its text box down off the UI thread, after
+            // the windows are gone, and ends the program with an error
+            GC.SuppressFinalize(box);
             box.TextChanged += (o, e) => action.NewText = box.Text;
             // Enter and the action's key typed in the box run the action (the box takes them before the menus and the window do);
             // then the menu holding the box closes and the keys go to the window's view again
             Func<Keys, bool> runs = keys => keys == Keys.Enter || keys == action.ShortCut;
             box.TextBox.PreviewKeyDown += (o, e) => { if (runs(e.KeyData)) e.IsInputKey = true; };
+            // a drop-down menu holding the box takes the keys first: these go on to the box while it has the focus
+            box.OwnerChanged += (o, e) => { if (box.Owner != null) box.Owner.PreviewKeyDown += (s, a) => { if (box.Focused && runs(a.KeyData)) a.IsInputKey = true; }; };
             box.KeyDown += (o, e) =>
             {
                 if (!runs(e.KeyData)) return;
