@@ -35,7 +35,8 @@ namespace AllalioBf.Tests.Client
 		// CL20, CC11, CC12: the seed's subscription of admin to Tasks named "Call the client": admin renames a Task so, the
 		// server makes a notification, an alert pops up and the status bar counts one unread; the alert stays while its menu
 		// is open; the alert's Open Entity opens the Task; its Mark as Read closes it and the count goes to none; the status
-		// bar's button opens the notifications, and the notification opens in its form with its text.
+		// bar's button opens the notifications, and the notification opens in its form with its text, which is only read (no
+		// OK) and Cancel closes.
 		[Fact]
 		public void AChangedTaskPopsUpAnAlertThatMarkAsReadCloses()
 		{
@@ -110,8 +111,9 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 7 && dialog != null && DetailViewTests.Editor(dialog, "Text").Text != "")
 					{
-						ProgramDomain.Record("form", dialog.Text.Split(' ')[0] + ": " + DetailViewTests.Editor(dialog, "Text").Text + " / " + string.Join(", ", ProgramDomain.VisibleForms().Where(i => !(i is Allalio.Bf.Client.Mvc.Common.MvcRibbonForm)).Select(MainWindowTests.Texts)));
-						dialog.Close();
+						ProgramDomain.Record("form", dialog.Text.Split(' ')[0] + ": " + DetailViewTests.Editor(dialog, "Text").Text + " / " + string.Join(", ", ProgramDomain.VisibleForms().Where(i => !(i is Allalio.Bf.Client.Mvc.Common.MvcRibbonForm)).Select(MainWindowTests.Texts))
+							+ " / " + string.Join(", ", ProgramDomain.AllControls(dialog).OfType<Button>().Where(i => i.Visible).Select(i => i.Text)));
+						ProgramDomain.ClickButton("Cancel");
 						stage = 8;
 					}
 					else if (stage == 8 && DetailViewTests.DialogEnded)
@@ -130,7 +132,7 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("Task", program.Recorded<string>("opened"));
 				Assert.Equal("Notification: Task TSK1 changed by Administrator: Name True", program.Recorded<string>("grid"));
 				Assert.True(program.Recorded<bool>("stayed"), "the alert stays while its menu is open");
-				Assert.Equal("Notification: Task TSK1 changed by Administrator: Name / ", program.Recorded<string>("form"));
+				Assert.Equal("Notification: Task TSK1 changed by Administrator: Name /  / Cancel", program.Recorded<string>("form"));
 			}
 		}
 	}

@@ -214,6 +214,10 @@ namespace Allalio.Bf.Client.Mvc.Templates
                 form.CancelButton = cancel;
                 form.Controls.Add(buttons);
                 form.TemplateControl = mvcTemplate.TemplateControl;
+                // a view whose controllers never save it (a notification) hides and disables OK
+                var update = new Allalio.Bf.Client.Mvc.Actions.MvcSimpleAction();
+                view.Bus.Publish(MvcEventKeys.DetailTemplate_BtnUpdate_Disable, update, EventArgs.Empty);
+                ok.Visible = ok.Enabled = update.IsAvailable;
                 form.Shown += (o, e) => view.Activate();
                 // the view closed by its controllers (after a save or a delete) closes its window
                 view.Bus.Subscribe(MvcEventKeys.ViewClosed, (o, e) => { if (form.Visible) form.BeginInvoke((Action)form.Close); });
