@@ -237,6 +237,8 @@ namespace Allalio.Bf.Client.Mvc.Host
                 // the admin window's own view offers its actions where its main layouts place them (menus, status bar, the
                 // tree's popup menu), not on a toolbar
                 if (view is MvcAdminViewBase && view.IsMainView() && MvcBarMenus.MainLayout(view, true) != null) continue;
+                // another main view leaves the actions of the window's application menu to it (Exit once)
+                if (view.IsMainView() && new[] { Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.ApplicationMenu, Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.ApplicationMenuBottom }.Any(i => Placed(MvcBarMenus.Bar(MvcBarMenus.MainLayout(view, true), i), action))) continue;
                 var item = MvcActionItems.CreateToolItem(action);
                 items[action] = item;
                 Strip.Items.Add(item);
@@ -249,7 +251,12 @@ namespace Allalio.Bf.Client.Mvc.Host
         private bool PlacedOnChildToolbar(MvcBaseAction action)
         {
             var configuration = view.ViewInfo == null ? null : view.ViewInfo.Configuration;
-            var layout = configuration == null ? null : configuration.FindBarLayout(Allalio.Bf.Configuration.DefaultBarLayout.BfBarLayoutKeys.Of(Allalio.Bf.Configuration.DefaultBarLayout.BfcDefaultBarManagerLayoutKind.MdiChildView));
+            return Placed(configuration == null ? null : configuration.FindBarLayout(Allalio.Bf.Configuration.DefaultBarLayout.BfBarLayoutKeys.Of(Allalio.Bf.Configuration.DefaultBarLayout.BfcDefaultBarManagerLayoutKind.MdiChildView)), action);
+        }
+
+        /// <summary>True when the bar layout (or bar) places the action.</summary>
+        private static bool Placed(Allalio.Configuration.IAllalioConfigurationNode layout, MvcBaseAction action)
+        {
             return layout != null && MvcConfigurationSearch.FindNode<Allalio.Bf.Configuration.DefaultBarLayout.ICfgBarItem>(layout, i => i.ControllerType != null
                 && i.ControllerType.IsInstanceOfType(action.Controller) && action.Id != null && action.Id.EndsWith("." + i.ActionName)) != null;
         }
