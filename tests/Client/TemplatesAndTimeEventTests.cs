@@ -10,9 +10,20 @@ namespace AllalioBf.Tests.Client
 		private static int stage;
 		private static System.DateTime due, alerted;
 
+		/// <summary>Selects the word "changed" in the body and returns its font; null while the body does not hold it.</summary>
+		private static System.Drawing.Font Today(RtfEdit body)
+		{
+			var text = body.InnerRichEditControl;
+			if (!text.Text.Contains("changed"))
+				return null;
+			text.Select(text.Text.IndexOf("changed"), 7);
+			return text.SelectionFont;
+		}
+
 		// CL18: the e-mail template EMT1 opens with its Subject (plain text, the template controller's doing) and Body
 		// rich editors; the user types a new subject and body (the body's text area shown under its toolbar) and saves; the
-		// list shows the new subject and the body's text, and the template opened again shows the new body.
+		// list shows the new subject and the body's text, and the template opened again shows the new body with the word made
+		// bold by the B button (a style alone changes the value).
 		[Fact]
 		public void AnEmailTemplateIsEditedAndKept()
 		{
@@ -39,6 +50,12 @@ namespace AllalioBf.Tests.Client
 						ProgramDomain.Record("area", body.InnerRichEditControl.Visible && body.InnerRichEditControl.Height >= 2 * body.InnerRichEditControl.Font.Height);
 						OptionsTests.TypeKeys(subject, "Task {Code} was changed");
 						OptionsTests.TypeKeys(body, "{Name} was changed by {User} today.");
+						stage = 21;
+					}
+					// the word "changed" selected and made bold by the body's B button
+					else if (stage == 21 && Today(body) != null && ProgramDomain.AllControls(body).OfType<ToolStrip>().Any(i => i.Visible && i.Items["styleBold"].Enabled))
+					{
+						ProgramDomain.AllControls(body).OfType<ToolStrip>().First().Items["styleBold"].PerformClick();
 						stage = 3;
 					}
 					else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))
@@ -51,7 +68,7 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 5 && body != null && body.InnerRichEditControl.Text != "")
 					{
-						ProgramDomain.Record("kept", body.InnerRichEditControl.Text.TrimEnd());
+						ProgramDomain.Record("kept", body.InnerRichEditControl.Text.TrimEnd() + " " + Today(body).Bold);
 						dialog.Close();
 						stage = 6;
 					}
@@ -67,7 +84,7 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("Task {Code} changed / True False", program.Recorded<string>("opened"));
 				Assert.True(program.Recorded<bool>("area"), "the body's text area is shown");
 				Assert.Equal("{Name} was changed by {User} today.", program.Recorded<string>("listed"));
-				Assert.Equal("{Name} was changed by {User} today.", program.Recorded<string>("kept"));
+				Assert.Equal("{Name} was changed by {User} today. True", program.Recorded<string>("kept"));
 			}
 		}
 

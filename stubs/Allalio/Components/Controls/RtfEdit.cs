@@ -132,6 +132,8 @@ namespace Allalio.Components.Controls.RtfEditor
 					return;
 				var font = control.SelectionFont ?? control.Font;
 				control.SelectionFont = new System.Drawing.Font(font, font.Style ^ style);
+				// a style alone changes no text: the value changes with it
+				OnUserValue(CurrentValue(control));
 			};
 			toolbar.Items.Add(button);
 		}
