@@ -108,8 +108,12 @@ namespace AllalioBf.Tests.Client
 						var window = MainWindowTests.MainWindow();
 						if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
 							stage = 1;
-						else if (stage == 1 && DetailViewTests.Grid() != null && ProgramDomain.Item(window, "Options") != null)
+						// the favourite view is in the main window's Favorites, and opens there
+						else if (stage == 1 && DetailViewTests.Grid() != null && MainViewSwitchTests.ClickMenu((Allalio.Bf.Client.Mvc.Common.MvcRibbonForm)window, "Favorites", "Folder"))
+							stage = 2;
+						else if (stage == 2 && window.Text.StartsWith("Folder") && DetailViewTests.Grid() != null && ProgramDomain.Item(window, "Options") != null)
 						{
+							ProgramDomain.Record("favorite", window.Text);
 							ProgramDomain.AnswerNextDialog("Cancel", form => ProgramDomain.Record("kept", DetailViewTests.Editor(form, "RefreshMainViewEnabled").EditValue + " " + DetailViewTests.Editor(form, "WorkTimeStart").Text
 								+ "-" + DetailViewTests.Editor(form, "WorkTimeEnd").Text + " " + string.Join(",", ProgramDomain.Column(List(form, "FavoritesChecked"), "ViewName"))));
 							ProgramDomain.Click(window, "Options");
@@ -120,6 +124,7 @@ namespace AllalioBf.Tests.Client
 						return false;
 					}, 40);
 					Assert.True(restart.Recorded<string>("error") == null, restart.Recorded<string>("error"));
+					Assert.StartsWith("Folder", restart.Recorded<string>("favorite"));
 					Assert.Equal("True " + DateTime.Today.AddHours(8).ToString("t") + "-" + DateTime.Today.AddHours(17).ToString("t") + " Folder", restart.Recorded<string>("kept"));
 				}
 			}

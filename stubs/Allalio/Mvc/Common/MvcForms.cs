@@ -59,6 +59,7 @@ namespace Allalio.Bf.Client.Mvc.Common
             var favorites = Allalio.Bf.CfgViewModel.FavoriteViews(Allalio.Bf.CfgViewModel.UserOptions(template.View.ViewInfo.Configuration));
             favorites.ViewNames = views.Select(i => i.ViewName).ToArray();
             favorites.LargeIcons = views.Select(i => i.LargeIcon).ToArray();
+            BuildMenu();
         }
 
         /// <summary>When set (the default), closing the window closes its view.</summary>
@@ -114,6 +115,18 @@ namespace Allalio.Bf.Client.Mvc.Common
             if (ribbon != null)
             {
                 MvcBarMenus.FillRibbon(ribbon, Actions, menu.Items);
+                // the user's favourite views, in their order: a click shows one in the window
+                var configuration = template.View.ViewInfo.Configuration;
+                var chooser = Actions.Select(i => i.Controller).OfType<Allalio.Bf.Client.Mvc.Controllers.AdditionalView.MvcChoiceMainViewController>().FirstOrDefault();
+                var favorites = new ToolStripMenuItem("Favorites");
+                var options = Allalio.Bf.CfgViewModel.UserOptions(configuration);
+                var kept = options == null ? null : Allalio.Bf.CfgViewModel.FavoriteViews(options);
+                foreach (var view in (kept == null || kept.ViewNames == null ? new string[0] : kept.ViewNames).Select(i => Allalio.Bf.CfgViewModel.FindView(configuration, i)).Where(i => i != null && chooser != null))
+                {
+                    var shown = view;
+                    favorites.DropDownItems.Add((view.Caption ?? view.ViewName).Replace("&", "&&"), null, (o, e) => MvcActionItems.Execute(() => chooser.ShowView(shown)));
+                }
+                if (favorites.DropDownItems.Count > 0) menu.Items.Add(favorites);
                 var statusBar = MvcBarMenus.Bar(ribbon, BfBarKind.StatusBar) ?? MvcBarMenus.Bar(MvcBarMenus.MainLayout(template.View, false), BfBarKind.StatusBar);
                 if (statusBar != null) MvcBarMenus.Fill(statusBar, Actions, status.Items, true);
                 return;
