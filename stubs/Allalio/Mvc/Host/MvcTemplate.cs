@@ -237,6 +237,8 @@ namespace Allalio.Bf.Client.Mvc.Host
                 // the admin window's own view offers its actions where its main layouts place them (menus, status bar, the
                 // tree's popup menu), not on a toolbar
                 if (view is MvcAdminViewBase && view.IsMainView() && MvcBarMenus.MainLayout(view, true) != null) continue;
+                // another main view leaves the actions of the window's application menu to it (Exit once)
+                if (view.IsMainView() && new[] { Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.ApplicationMenu, Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.ApplicationMenuBottom }.Any(i => Placed(MvcBarMenus.Bar(MvcBarMenus.MainLayout(view, true), i), action))) continue;
                 var item = MvcActionItems.CreateToolItem(action);
                 items[action] = item;
                 Strip.Items.Add(item);
@@ -249,7 +251,12 @@ namespace Allalio.Bf.Client.Mvc.Host
         private bool PlacedOnChildToolbar(MvcBaseAction action)
         {
             var configuration = view.ViewInfo == null ? null : view.ViewInfo.Configuration;
-            var layout = configuration == null ? null : configuration.FindBarLayout(Allalio.Bf.Configuration.DefaultBarLayout.BfBarLayoutKeys.Of(Allalio.Bf.Configuration.DefaultBarLayout.BfcDefaultBarManagerLayoutKind.MdiChildView));
+            return Placed(configuration == null ? null : configuration.FindBarLayout(Allalio.Bf.Configuration.DefaultBarLayout.BfBarLayoutKeys.Of(Allalio.Bf.Configuration.DefaultBarLayout.BfcDefaultBarManagerLayoutKind.MdiChildView)), action);
+        }
+
+        /// <summary>True when the bar layout (or bar) places the action.</summary>
+        private static bool Placed(Allalio.Configuration.IAllalioConfigurationNode layout, MvcBaseAction action)
+        {
             return layout != null && MvcConfigurationSearch.FindNode<Allalio.Bf.Configuration.DefaultBarLayout.ICfgBarItem>(layout, i => i.ControllerType != null
                 && i.ControllerType.IsInstanceOfType(action.Controller) && action.Id != null && action.Id.EndsWith("." + i.ActionName)) != null;
         }
@@ -336,11 +343,16 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             var box = new ToolStripTextBox(action.Caption) { Tag = action, ToolTipText = action.Caption, Alignment = action.AlignRight ? ToolStripItemAlignment.Right : ToolStripItemAlignment.Left };
             if (action.InitialWidth > 0) box.Size = new Size(action.InitialWidth, box.Height);
+            // Mono's finalizer of a box never disposed (one in a drop-down menu) takes its text box down off the UI thread, after
+            // the windows are gone, and ends the program with an error
+            GC.SuppressFinalize(box);
             box.TextChanged += (o, e) => action.NewText = box.Text;
             // Enter and the action's key typed in the box run the action (the box takes them before the menus and the window do);
             // then the menu holding the box closes and the keys go to the window's view again
             Func<Keys, bool> runs = keys => keys == Keys.Enter || keys == action.ShortCut;
             box.TextBox.PreviewKeyDown += (o, e) => { if (runs(e.KeyData)) e.IsInputKey = true; };
+            // a drop-down menu holding the box takes the keys first: these go on to the box while it has the focus
+            box.OwnerChanged += (o, e) => { if (box.Owner != null) box.Owner.PreviewKeyDown += (s, a) => { if (box.Focused && runs(a.KeyData)) a.IsInputKey = true; }; };
             box.KeyDown += (o, e) =>
             {
                 if (!runs(e.KeyData)) return;
