@@ -673,7 +673,8 @@ namespace Allalio.Bf.Client.Connection
 			if (userId == BfdServerSettingsConst.AdminUserId || userId == BfdServerSettingsConst.SystemUserId) throw new BfdServerException("SystemUserCannotBeDeleted");
 			var target = FindUser(databaseId, userId);
 			if (target == null) throw new BfdServerException("UserNotFound", userId);
-			if (safeMode && sessions.Any(s => s.AuthenticatedUserInfos.Any(i => i.DatabaseId == databaseId && i.UserId == userId)))
+			if (safeMode && (sessions.Any(s => s.AuthenticatedUserInfos.Any(i => i.DatabaseId == databaseId && i.UserId == userId))
+				|| otherLogOns.Any(l => (Guid)l.Attribute("Database") == databaseId && (Guid)l.Attribute("UserId") == userId)))
 				throw new BfdServerException("UserIsLoggedOnAndCannotBeDeleted", (string)target.Attribute("Name"));
 			target.Remove();
 			SaveUsers();

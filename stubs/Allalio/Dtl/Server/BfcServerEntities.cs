@@ -420,6 +420,7 @@ namespace Allalio.Bf.Client.Connection
 		BfdEntityInfo Info(BfcConnectionSession session, XElement content, Guid entityId, BfdEntityEditMode mode)
 		{
 			var records = EntityRecords(content, entityId).ToList();
+			if (records.Count == 0) records = UserRecords(selectDatabaseId).Where(u => (Guid)u.Attribute("Id") == entityId).ToList();
 			if (records.Count == 0)
 				return new BfdEntityInfo { EntityId = entityId, EditMode = BfdEntityEditMode.Removed, Exception = new BfdServerException("ObjectHasBeenRemoved") };
 			var root = records.FirstOrDefault(r => r.Attribute("Parent") == null || EntityConfig(content, (string)r.Attribute("Entity")) != null) ?? records[0];
@@ -480,6 +481,9 @@ namespace Allalio.Bf.Client.Connection
 					{
 						entityLocks[entityId] = session;
 						editCopies[entityId] = EntityRecords(content, entityId).Select(r => new XElement(r)).ToArray();
+						// a user of users.xml is edited as a record until its editing ends (StoreCreatedUsers writes it back)
+						if (editCopies[entityId].Length == 0)
+							content.Element("Records").Add(UserRecords(selectDatabaseId).Where(u => (Guid)u.Attribute("Id") == entityId));
 					}
 				}
 				infos.Add(info);
@@ -789,7 +793,7 @@ namespace Allalio.Bf.Client.Connection
 		{
 			RaiseTimeEvents(content, tableName);
 			var records = Records(content).Where(r => IsOfTable(r, tableName)).ToList();
-			if (NameCandidates(tableName ?? string.Empty).Contains("User", StringComparer.OrdinalIgnoreCase)) records.AddRange(UserRecords(selectDatabaseId));
+			if (NameCandidates(tableName ?? string.Empty).Contains("User", StringComparer.OrdinalIgnoreCase)) records.AddRange(UserRecords(selectDatabaseId).Where(u => FindRecord(content, (Guid)u.Attribute("Id")) == null));
 			if (string.Equals(tableName, "Role", StringComparison.OrdinalIgnoreCase)) records.AddRange(UserRoleRecords(selectDatabaseId));
 			records = OwnNotifications(records, tableName);
 			records = ReadableRecords(content, records, tableName);
@@ -857,7 +861,7 @@ namespace Allalio.Bf.Client.Connection
 				SetValue(record, "EntityItemTitle", (string)user.Attribute("DisplayName") ?? (string)user.Attribute("Name"));
 				SetValue(record, "UserKind", (Allalio.Bf.Dtl.Data.AdminUserListView.ActiveDirectoryUserKind)System.Enum.Parse(typeof(Allalio.Bf.Dtl.Data.AdminUserListView.ActiveDirectoryUserKind), (string)user.Attribute("Kind") ?? "LocalSystemUser"));
 				SetValue(record, "IsAdministrator", (bool?)user.Attribute("Administrator") ?? false);
-				SetValue(record, "Email", (string)user.Attribute("Email"));
+				SetValue(record, "Mail", (string)user.Attribute("Email"));
 				SetValue(record, "Active", true);
 				SetValue(record, "Deleted", (bool?)user.Attribute("Deleted") ?? false);
 				yield return record;

@@ -1,5 +1,6 @@
-// Stand-in for the maker's application server: programs on one data folder (a second start with /multiple) see each other's edit locks.
+// Stand-in for the maker's application server: programs on one data folder (a second start with /multiple) see each other's edit locks and logged-on users.
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -9,7 +10,8 @@ namespace Allalio.Bf.Client.Connection
 	internal sealed partial class BfcServerStandIn
 	{
 		readonly Guid program = Guid.NewGuid();
-		XElement[] otherLocks = new XElement[0];
+		readonly int process = Process.GetCurrentProcess().Id;
+		XElement[] otherLocks = new XElement[0], otherLogOns = new XElement[0];
 		string sharedLocks = new XDocument(new XElement("Locks")).ToString();
 
 		/// <summary>
@@ -23,7 +25,10 @@ namespace Allalio.Bf.Client.Connection
 			var path = FilePath("locks.xml");
 			var locks = File.Exists(path) ? XDocument.Load(path) : new XDocument(new XElement("Locks"));
 			sharedLocks = locks.ToString();
-			otherLocks = locks.Root.Elements("Lock").Where(l => (Guid)l.Attribute("Program") != program).ToArray();
+			// those of a program whose process has ended (without disconnecting) are dropped
+			var others = locks.Root.Elements().Where(l => (Guid)l.Attribute("Program") != program && Running((int?)l.Attribute("Process"))).ToList();
+			otherLocks = others.Where(l => l.Name == "Lock").ToArray();
+			otherLogOns = others.Where(l => l.Name == "LogOn").ToArray();
 			foreach (var held in otherLocks)
 			{
 				var owner = new BfcConnectionSession();
@@ -32,16 +37,25 @@ namespace Allalio.Bf.Client.Connection
 			}
 		}
 
-		/// <summary>At the end of a turn: writes the other programs' locks and those of this program's connected sessions (a
-		/// program that ends disconnects, and so leaves its locks to the others).</summary>
+		/// <summary>At the end of a turn: writes the other programs' locks and logged-on users (LogOn, a database and user)
+		/// and those of this program's connected sessions (a program that ends disconnects, and so leaves its locks to the others).</summary>
 		void WriteSharedLocks()
 		{
-			var locks = new XDocument(new XElement("Locks", otherLocks, entityLocks.Where(l => sessions.Contains(l.Value)).Select(l =>
+			var own = entityLocks.Where(l => sessions.Contains(l.Value)).Select(l =>
 			{
 				var user = l.Value.AuthenticatedUserInfos.FirstOrDefault() ?? new BfcAuthUserInfo();
-				return new XElement("Lock", new XAttribute("Entity", l.Key), new XAttribute("Program", program), new XAttribute("UserId", user.UserId), new XAttribute("User", user.UserDisplayName ?? user.UserName ?? ""));
-			})));
+				return new XElement("Lock", new XAttribute("Entity", l.Key), new XAttribute("Program", program), new XAttribute("Process", process), new XAttribute("UserId", user.UserId), new XAttribute("User", user.UserDisplayName ?? user.UserName ?? ""));
+			}).Concat(sessions.SelectMany(s => s.AuthenticatedUserInfos).Select(i =>
+				new XElement("LogOn", new XAttribute("Program", program), new XAttribute("Process", process), new XAttribute("Database", i.DatabaseId), new XAttribute("UserId", i.UserId))));
+			// in the order of the programs, so that the file is written only when something in it changed
+			var locks = new XDocument(new XElement("Locks", otherLocks.Concat(otherLogOns).Concat(own).OrderBy(e => (string)e.Attribute("Program"))));
 			if (locks.ToString() != sharedLocks) Save(locks, FilePath("locks.xml"));
+		}
+
+		static bool Running(int? id)
+		{
+			try { return id == null || !Process.GetProcessById(id.Value).HasExited; }
+			catch (ArgumentException) { return false; }
 		}
 	}
 }

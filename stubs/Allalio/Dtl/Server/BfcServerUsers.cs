@@ -14,24 +14,33 @@ namespace Allalio.Bf.Client.Connection
 	internal sealed partial class BfcServerStandIn
 	{
 		/// <summary>
-		/// A User record whose editing has ended becomes a local user of the database in users.xml: its login, names and
-		/// mail, and the hash the client code makes of its password (ComputeMD5HashSafe); the password itself is not kept.
+		/// A User record whose editing has ended becomes a local user of the database in users.xml (an administrator in the
+		/// system database, whose users are the server's administrators), or changes the user it was read from: its login,
+		/// names and mail, and for a new user the hash the client code makes of its password (ComputeMD5HashSafe); the
+		/// password itself is not kept.
 		/// </summary>
 		void StoreCreatedUsers(Guid databaseId, XElement content, BfcAuthUserInfo user)
 		{
-			// its saved revision tells so in every program on the data folder (a new record has revision 1 until its editing ends)
-			var created = Records(content).Where(r => IsOfTable(r, "DBfUser") && (int?)r.Attribute("Revision") > 1).ToList();
+			// its saved revision tells so in every program on the data folder (a new record has revision 1 until its editing
+			// ends, a user read from users.xml 0)
+			var created = Records(content).Where(r => IsOfTable(r, "DBfUser")
+				&& (int?)r.Attribute("Revision") > (FindUser(databaseId, (Guid)r.Attribute("EntityId")) == null ? 1 : 0)).ToList();
 			foreach (var record in created)
 			{
 				var login = Convert.ToString(Value(record, "Login"));
-				if (users.Root.Elements("User").Any(u => (Guid)u.Attribute("Database") == databaseId && string.Equals((string)u.Attribute("Name"), login, StringComparison.OrdinalIgnoreCase)))
+				var stored = FindUser(databaseId, (Guid)record.Attribute("EntityId"));
+				if (users.Root.Elements("User").Any(u => u != stored && (Guid)u.Attribute("Database") == databaseId && string.Equals((string)u.Attribute("Name"), login, StringComparison.OrdinalIgnoreCase)))
 					throw new BfdServerException("UserAlreadyExists", login);
-				users.Root.Add(new XElement("User", new XAttribute("Id", (Guid)record.Attribute("EntityId")), new XAttribute("Database", databaseId),
-					new XAttribute("Name", login), new XAttribute("DisplayName", Convert.ToString(Value(record, "DisplayName") ?? login)),
-					new XAttribute("Email", Convert.ToString(Value(record, "Mail"))), new XAttribute("Administrator", false), new XAttribute("Kind", "LocalSystemUser"),
-					new XAttribute("PasswordHash", Convert.ToString(Value(record, "Password")).ComputeMD5HashSafe())));
+				var added = stored == null;
+				if (added)
+					users.Root.Add(stored = new XElement("User", new XAttribute("Id", (Guid)record.Attribute("EntityId")), new XAttribute("Database", databaseId),
+						new XAttribute("Administrator", databaseId == BfdDatabases.SystemDatabaseId), new XAttribute("Kind", "LocalSystemUser"),
+						new XAttribute("PasswordHash", Convert.ToString(Value(record, "Password")).ComputeMD5HashSafe())));
+				stored.SetAttributeValue("Name", login);
+				stored.SetAttributeValue("DisplayName", Convert.ToString(Value(record, "DisplayName") ?? login));
+				stored.SetAttributeValue("Email", Convert.ToString(Value(record, "Mail")));
 				record.Remove();
-				Log("Info", "UserAdded", databaseId, user.UserName, login);
+				Log("Info", added ? "UserAdded" : "UserChanged", databaseId, user.UserName, login);
 			}
 			if (created.Count > 0) SaveUsers();
 		}

@@ -424,7 +424,8 @@ namespace Allalio.Bf.Client.Mvc.Common
                 if (waitWhile()) return;
                 timer.Stop();
                 timer.Dispose();
-                action();
+                // posted, so that what it throws reaches the program's handler as BeginInvoke's does
+                BeginInvoke(action);
             };
             timer.Start();
         }
