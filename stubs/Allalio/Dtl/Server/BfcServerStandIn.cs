@@ -43,6 +43,8 @@ namespace Allalio.Bf.Client.Connection
 			DataFolder = folder;
 			// the first turn loads the folder (and seeds a new one)
 			OnSharedFolder(() => { });
+			// a program that ends drops its connections (its locks and logged-on users are left to the others)
+			System.Windows.Forms.Application.ApplicationExit += (sender, e) => OnSharedFolder(() => sessions.Clear());
 		}
 
 		public string DataFolder { get; private set; }
