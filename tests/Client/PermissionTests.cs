@@ -29,12 +29,17 @@ namespace AllalioBf.Tests.Client
 
 		// CC13: the users and roles list offers Add by role kind (no domain kinds here); a role and a user are added in
 		// their forms (each refuses its empty required field first); the user's password is reset and logs the user on
-		// at the next start; the signed-in admin cannot be deleted (Delete is disabled on its row).
+		// at the next start; the signed-in admin cannot be deleted (Delete is disabled on its row), nor Anna while she is
+		// logged on in a program of her own (the server refuses).
 		[Fact]
 		public void ARoleAndAUserAreAddedAndTheUsersPasswordIsReset()
 		{
 			using (var first = new ProgramDomain())
+			using (var anna = new SecondProgram(SecondUserTests.AnnaArguments))
 			{
+				var trial = anna.Wait("^TrialTryIt$");
+				anna.Click(trial, trial);
+				anna.Wait("^Task$");
 				first.Run("Allalio.Bf.Client.App.exe", RoleListArguments, () =>
 				{
 					var window = MainWindowTests.MainWindow();
@@ -91,6 +96,18 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 6 && ProgramDomain.Item(window, "Delete") == null)
 					{
+						Focus(grid, "Anna");
+						stage = 60;
+					}
+					else if (stage == 60 && ProgramDomain.Item(window, "Delete") != null)
+					{
+						ProgramDomain.AnswerNextDialog("Yes");
+						ProgramDomain.AnswerNextDialog("OK", f => { ProgramDomain.Record("annaRefused", MainWindowTests.Texts(f)); stage = 61; });
+						stage = 600;
+						ProgramDomain.Click(window, "Delete");
+					}
+					else if (stage == 61 && ProgramDomain.VisibleForms().Length == 1 && grid.RowCount == 6)
+					{
 						Focus(grid, "Jane");
 						stage = 7;
 					}
@@ -112,6 +129,7 @@ namespace AllalioBf.Tests.Client
 				Assert.Contains("Name: PropertyShouldBeNotEmpty", first.Recorded<string>("emptyName"));
 				Assert.Contains("Password: PropertyShouldBeNotEmpty", first.Recorded<string>("emptyPassword"));
 				Assert.Equal("Managers Role, Staff Group, Administrator User, Anna User, Editors Role, Jane User", first.Recorded<string>("rows"));
+				Assert.Contains("UserIsLoggedOnAndCannotBeDeleted", first.Recorded<string>("annaRefused"));
 
 				using (var second = new ProgramDomain(first))
 				{

@@ -81,7 +81,9 @@ namespace AllalioBf.Tests.ServerManager
 		}
 
 		// SM23: Add opens the user form; a confirmation that differs from the password is refused with the code's message;
-		// the new local user is listed and logs on with its password at the next start; then the admin deletes it.
+		// the new local user is listed with its mail; it opens for Edit (double-click) with its values and a changed mail is
+		// listed; it logs on with its password at the next start and, an administrator, resets its own password; then the
+		// admin deletes it.
 		[Fact]
 		public void ANewLocalUserIsAddedLogsOnAndIsDeleted()
 		{
@@ -135,6 +137,24 @@ namespace AllalioBf.Tests.ServerManager
 							if (!DetailViewTests.DialogEnded || LicenseAndMailTests.Grid().RowCount != 2)
 								return false;
 							ProgramDomain.Record("users", LicenseAndMailTests.Rows(LicenseAndMailTests.Grid(), "colLogin"));
+							ProgramDomain.Record("mail", LicenseAndMailTests.Rows(LicenseAndMailTests.Grid(), "colMail")[1]);
+							ProgramDomain.OnRow(LicenseAndMailTests.Grid(), 1);
+							stage++;
+							return false;
+						case 7:
+							if (dialog == null || !ProgramDomain.AllControls(dialog).Any(i => i.Name == "Mail") || !DetailViewTests.Editor(dialog, "Mail").Enabled)
+								return false;
+							ProgramDomain.Record("edited", DetailViewTests.Editor(dialog, "Login").Text + " " + DetailViewTests.Editor(dialog, "Mail").Text);
+							DetailViewTests.Editor(dialog, "Mail").Text = "jane@example.org";
+							stage++;
+							return false;
+						case 8:
+							if (dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.ClickButton("OK"))
+								stage++;
+							return false;
+						case 9:
+							if (!DetailViewTests.DialogEnded || LicenseAndMailTests.Rows(LicenseAndMailTests.Grid(), "colMail")[1] != "jane@example.org")
+								return false;
 							LicenseAndMailTests.Window.Close();
 							stage = 0;
 							return true;
@@ -146,16 +166,44 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.Contains("DifferentPasswords", first.Recorded<string>("refused"));
 				Assert.Contains("STR_TestEmailMessageHaveBeenSentToTheMailAddress jane@localhost", first.Recorded<string>("tested"));
 				Assert.Equal(new[] { "admin", "jane" }, first.Recorded<string[]>("users"));
+				Assert.Equal("jane@localhost", first.Recorded<string>("mail"));
+				Assert.Equal("jane jane@localhost", first.Recorded<string>("edited"));
 
 				using (var second = new ProgramDomain(first))
 				{
 					second.Run("Allalio.Bf.ServerManager.exe", new[] { "host:localhost", "user:jane", "password:secret" }, () =>
 					{
-						if (!LicenseAndMailTests.Open("ServerManagerAdministrators"))
-							return false;
-						ProgramDomain.Record("root", ProgramDomain.AllControls(LicenseAndMailTests.Window).OfType<TreeView>().First().Nodes[0].Text);
-						LicenseAndMailTests.Window.Close();
-						return true;
+						switch (stage)
+						{
+							case 0:
+								if (!LicenseAndMailTests.Open("ServerManagerAdministrators"))
+									return false;
+								ProgramDomain.Record("root", ProgramDomain.AllControls(LicenseAndMailTests.Window).OfType<TreeView>().First().Nodes[0].Text);
+								stage++;
+								return false;
+							case 1:
+								var grid = LicenseAndMailTests.Grid();
+								if (grid == null || grid.RowCount != 2)
+									return false;
+								grid.CurrentCell = grid.Rows[1].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+								stage++;
+								return false;
+							case 2:
+								var reset = ProgramDomain.Item(LicenseAndMailTests.Window, "Reset password...");
+								if (reset == null)
+									return false;
+								ProgramDomain.AnswerNextDialog("OK", f => Passwords(f, "other", "other"));
+								reset.PerformClick();
+								stage++;
+								return false;
+							case 3:
+								if (LicenseAndMailTests.Dialogs() != 1 || ProgramDomain.VisibleForms().Length != 1)
+									return false;
+								LicenseAndMailTests.Window.Close();
+								stage = 0;
+								return true;
+						}
+						return false;
 					});
 					Assert.True(second.Recorded<string>("error") == null, second.Recorded<string>("error"));
 					Assert.Equal("ServerManagerProperties (Jane)", second.Recorded<string>("root"));
