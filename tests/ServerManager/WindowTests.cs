@@ -59,7 +59,8 @@ namespace AllalioBf.Tests.ServerManager
 			return true;
 		}
 
-		// SM27: the window's menus come from the server manager's layouts; Collapse / Expand change the focused node,
+		// SM27: the window's menus come from the server manager's layouts; the tree's popup shows only its labelled items;
+		// Collapse / Expand change the focused node,
 		// Help and About show their messages, the quick filter shows the rows of the focused value and all rows again,
 		// the language and the skin chosen are kept, and Exit ends the program.
 		[Fact]
@@ -78,6 +79,9 @@ namespace AllalioBf.Tests.ServerManager
 							window = LicenseAndMailTests.Window;
 							ProgramDomain.Record("menus", LicenseAndMailTests.Window.MainMenuStrip.Items.Cast<ToolStripItem>().Select(i => i.Text).ToArray());
 							ProgramDomain.Record("collapsed", !Root().IsExpanded);
+							var popup = Popup();
+							ProgramDomain.Record("popup", ProgramDomain.Items(popup.Items).Where(i => i.Available && !(i is ToolStripSeparator)).Select(i => i.Text).ToArray());
+							popup.Close();
 							PopupClick("Expand");
 							ProgramDomain.Record("expanded", Root().IsExpanded);
 							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("help", MainWindowTests.Texts(f)));
@@ -116,6 +120,7 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
 				Assert.Equal(new[] { "ApplicationMenu", "General", "PageHeaderItems" }, first.Recorded<string[]>("menus"));
 				Assert.True(first.Recorded<bool>("collapsed"));
+				Assert.Equal(new[] { "Expand", "Collapse", "Refresh", "ConfigurationMode" }, first.Recorded<string[]>("popup"));
 				Assert.True(first.Recorded<bool>("expanded"));
 				Assert.Contains("Help", first.Recorded<string>("help"));
 				Assert.Contains("ServerManager", first.Recorded<string>("about"));

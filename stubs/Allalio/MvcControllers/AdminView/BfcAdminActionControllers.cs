@@ -176,6 +176,8 @@ namespace Allalio.Bf.Client.AdminView.Controllers.Actions
 
         protected virtual void DoUpdate(object sender, EventArgs e)
         {
+            // shown on the tree's nodes of its kind (entities, enums, workflows, ...), which this stand-in's tree does not hold
+            UpdateActionVisible(sender, false);
             UpdateActionEnable(sender, ObjectDataEditDatabaseConfiguration != null && ObjectDataEditDatabaseConfiguration.IsInitialized);
         }
 
