@@ -107,7 +107,8 @@ namespace AllalioBf.Tests.ServerManager
 		private static BfdAdminMailSettingsViewDataRow savedRow;
 
 		// SM21: a test message with empty fields is refused by the check (not sent) and so is a Save with an empty sender;
-		// once filled in, the sender is saved and shown when the settings are opened again; the test message to a port
+		// once filled in, the sender is saved and shown when the settings are opened again (the editors shown before are
+		// gone); the test message to a port
 		// where no server listens reports the failure, which the mail events list shows; Ctrl+C copies the event.
 		[Fact]
 		public void MailSettingsAreSavedAndAFailedTestMessageIsRecorded()
@@ -160,6 +161,9 @@ namespace AllalioBf.Tests.ServerManager
 							if (send == null)
 								return false;
 							ProgramDomain.Record("sender", row.SenderAddress);
+							// the editors of the settings shown before are gone with their windows
+							using (var xdotool = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", "search --name ^SenderAddress$") { UseShellExecute = false, RedirectStandardOutput = true }))
+								ProgramDomain.Record("senderWindows", xdotool.StandardOutput.ReadToEnd().Split('\n').Count(i => i != ""));
 							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("failure", MainWindowTests.Texts(f)));
 							send.PerformClick();
 							stage++;
@@ -184,6 +188,7 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.Contains("PropertyShouldBeNotEmpty", program.Recorded<string>("refusedTest"));
 				Assert.Contains("SenderAddress", program.Recorded<string>("refusedSave"));
 				Assert.Equal("manager@example.com", program.Recorded<string>("sender"));
+				Assert.True(program.Recorded<int>("senderWindows") <= 1, program.Recorded<int>("senderWindows") + " SenderAddress windows");
 				Assert.NotNull(program.Recorded<string>("failure"));
 				Assert.Equal(new[] { "TestMailNotSent" }, program.Recorded<string[]>("events"));
 				Assert.True(program.Recorded<bool>("copied"));

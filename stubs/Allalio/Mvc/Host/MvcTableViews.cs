@@ -681,8 +681,11 @@ namespace Allalio.Bf.Client.Mvc.Host
             if (ReferenceEquals(RightView, view)) return;
             var old = RightView as MvcBaseView;
             RightView = view;
+            var shown = rightPanel.Controls.Cast<Control>().ToArray();
             rightPanel.Controls.Clear();
             if (old != null && !old.IsDisposed) old.Close(true);
+            // the closed view's controls (its editors' windows) go with it
+            foreach (var control in shown) control.Dispose();
             var template = view == null ? null : view.Template as MvcTemplate;
             if (template == null) return;
             template.TemplateControl.Dock = DockStyle.Fill;
@@ -867,6 +870,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             var c = Control;
             panel.SuspendLayout();
             panel.Controls.Clear();
+            var old = layout;
             layout = new DevExpress.XtraLayout.LayoutControl { Dock = DockStyle.Fill };
             // an editor (with no buttons) is kept for the new row: controllers hold the editors they looked up
             var previous = editors.Values.Where(i => !(i is ButtonEdit)).ToDictionary(i => i.Name);
@@ -909,6 +913,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             }
             panel.Controls.Add(layout);
             panel.ResumeLayout();
+            // the former layout goes with its labels and the editors not kept
+            if (old != null) old.Dispose();
             // a row value set by code (a controller) shows in its editor
             if (watchedRow != null) watchedRow.PropertyChanged -= RowPropertyChanged;
             watchedRow = row as INotifyPropertyChanged;
