@@ -127,19 +127,23 @@ namespace AllalioBf.Tests.ServerManager
 			}
 		}
 
-		/// <summary>Inside the program: the options and the entity check list of the open reprocess dialog.</summary>
-		private static void SetReprocess(bool options, bool entities)
+		/// <summary>Inside the program: the options and the entity check list of the open reprocess dialog (the number of
+		/// ticked entities recorded first under the key given).</summary>
+		private static void SetReprocess(bool options, bool entities, string ticked = null)
 		{
 			var view = (IMvcDetailView)MvcViewRegistry.Views.Last(i => !i.IsDisposed && i.ViewInfo != null && i.ViewInfo.IsViewDetail<IDBfDatabaseRefreshDetailView>());
 			var row = (IDBfDatabaseRefreshDetailView)(object)view.DataRow;
 			row.UpdateCalculatedProperties = row.UpdateFullTextSearchIndex = row.UpdateOlapData = options;
 			var list = view.SubViews.Single().DataSource.OfType<IDBfDatabaseRefreshEntityCheckListView>().ToArray();
 			ProgramDomain.Record("entities", list.Select(i => i.EntityMetaName).ToArray());
+			if (ticked != null)
+				ProgramDomain.Record(ticked, list.Count(i => i.Check));
 			foreach (var item in list)
 				item.Check = entities;
 		}
 
-		// SM26: Reprocess Entity Data refuses no option and no entity with the code's messages; with all ticked the job
+		// SM26: Reprocess Entity Data lists the entities by name (no internal columns) and UncheckAll clears their ticks;
+		// it refuses no option and no entity with the code's messages; with all ticked the job
 		// runs over the entities, reports done and is listed in the server's events.
 		[Fact]
 		public void ReprocessRefusesNothingTickedAndRunsOverTheEntities()
@@ -154,7 +158,12 @@ namespace AllalioBf.Tests.ServerManager
 							var reprocess = LicenseAndMailTests.Open("STR_ServerEvents") ? ProgramDomain.Item(LicenseAndMailTests.Window, "Reprocess Entity Data...") : null;
 							if (reprocess == null)
 								return false;
-							ProgramDomain.AnswerNextDialog("OK", f => SetReprocess(false, true));
+							ProgramDomain.AnswerNextDialog("OK", f =>
+							{
+								ProgramDomain.Record("columns", ProgramDomain.AllControls(f).OfType<DataGridView>().Single().Columns.Cast<DataGridViewColumn>().Where(i => i.Visible).Select(i => i.HeaderText).ToArray());
+								ProgramDomain.Click(f, "UncheckAll");
+								SetReprocess(false, true, "ticked");
+							});
 							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("noOption", MainWindowTests.Texts(f)));
 							ProgramDomain.AnswerNextDialog("OK", f => SetReprocess(true, false));
 							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("noEntity", MainWindowTests.Texts(f)));
@@ -178,6 +187,8 @@ namespace AllalioBf.Tests.ServerManager
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal(WizardTests.SampleEntities().OrderBy(i => i, StringComparer.Ordinal), program.Recorded<string[]>("entities").OrderBy(i => i, StringComparer.Ordinal));
+				Assert.Equal(new[] { "Check", "EntityMetaName" }, program.Recorded<string[]>("columns"));
+				Assert.Equal(0, program.Recorded<int>("ticked"));
 				Assert.Contains("STR_YouNeedToSelectAtLeastOneUpdateOptions", program.Recorded<string>("noOption"));
 				Assert.Contains("STR_YouNeedToSelectAtLeastOnEntity", program.Recorded<string>("noEntity"));
 				Assert.Contains("STR_ReprocessEntityDataHaveBeenCompleted", program.Recorded<string>("done"));

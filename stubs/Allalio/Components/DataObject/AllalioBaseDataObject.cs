@@ -72,6 +72,7 @@ namespace Allalio.Components.DataObject
 		}
 
 		/// <summary>The properties of the object (its type's, plus any additional ones given by the host).</summary>
+		[Browsable(false)]
 		public AllalioDataObjectInfo DataObjectInfo
 		{
 			get { return dataObjectInfo ?? (dataObjectInfo = AllalioDataObjectInfo.ForType(GetType())); }
@@ -82,6 +83,7 @@ namespace Allalio.Components.DataObject
 		public virtual void Initialize() { }
 
 		/// <summary>True between BeginInit and EndInit (while the host fills the object).</summary>
+		[Browsable(false)]
 		public bool IsInInit
 		{
 			get { return initCount > 0; }
@@ -99,6 +101,7 @@ namespace Allalio.Components.DataObject
 		}
 
 		/// <summary>True once a property changed outside initialization; cleared by ResetModified.</summary>
+		[Browsable(false)]
 		public bool Modified { get; set; }
 
 		public void ResetModified()
@@ -300,6 +303,7 @@ namespace Allalio.Components.DataObject
 		}
 
 		/// <summary>The errors found by the last Validate.</summary>
+		[Browsable(false)]
 		public AllalioErrorInfoContainer ErrorInfoContainer
 		{
 			get { return errorInfoContainer ?? (errorInfoContainer = new AllalioErrorInfoContainer()); }

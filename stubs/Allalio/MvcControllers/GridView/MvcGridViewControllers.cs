@@ -122,7 +122,7 @@ namespace Allalio.Bf.Client.Mvc.Controllers.GridView
             if (prop == null || IsCheckForViewReadOnly)
                 return;
             foreach (var item in AllAvailableItems.OfType<T>().Where(i => (bool)prop.GetValue(i, null) != value))
-                DoCheckClick(item, new T[0]);
+                DoCheckClick(item, new[] { item });
             UpdateViews();
         }
 
