@@ -8,7 +8,7 @@ namespace AllalioBf.Tests.Client
 {
 	public class FilesTests
 	{
-		private static readonly string[] FileListArguments = DetailViewTests.LogOnArguments.Concat(new[] { "/url:pritenex://findentity/FIL1" }).ToArray();
+		internal static readonly string[] FileListArguments = DetailViewTests.LogOnArguments.Concat(new[] { "/url:pritenex://findentity/FIL1" }).ToArray();
 		private static int stage;
 
 		// the same in the test's and the program's domain
@@ -20,13 +20,13 @@ namespace AllalioBf.Tests.Client
 		private static readonly string OpenedFolder = Path.Combine(Path.GetTempPath(), "AllalioOpenedFiles");
 
 		/// <summary>The open file dialog (under Mono a modal form of its own).</summary>
-		private static Form FileDialog()
+		internal static Form FileDialog()
 		{
 			return ProgramDomain.VisibleForms().LastOrDefault(i => i.Modal && i.GetType().Name == "DialogForm");
 		}
 
 		/// <summary>Types the path into the file dialog and clicks its button, once the step has returned.</summary>
-		private static void Choose(Form dialog, string path)
+		internal static void Choose(Form dialog, string path)
 		{
 			ProgramDomain.AllControls(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
 			var button = ProgramDomain.AllControls(dialog).OfType<Button>().First(i => i.Text == "Open" || i.Text == "Save");

@@ -42,7 +42,7 @@ namespace AllalioBf.Tests.ServerManager
 
 		// SM25, SM24: the database options show MaxFileSize in MB; 5 saved, validated and committed with the backup
 		// "BeforeApply" is shown after a restart (under the database's node, captioned with its arguments), and the
-		// server's events list the backup and the commit.
+		// server's events list the backup and the commit; the client then refuses a 6 MB file.
 		[Fact]
 		public void DatabaseOptionsAreCommittedWithABackup()
 		{
@@ -124,8 +124,48 @@ namespace AllalioBf.Tests.ServerManager
 					Assert.Contains("BackupCreated BeforeApply", events);
 					Assert.True(Array.IndexOf(events, "ConfigurationCommitted ") < Array.IndexOf(events, "BackupCreated BeforeApply"));
 				}
+
+				// the client takes the committed size: a 6 MB file is refused
+				using (var stream = System.IO.File.Create(big))
+					stream.SetLength(6 * 1048576);
+				using (var client = new ProgramDomain(first))
+				{
+					stage = 0;
+					client.Run("Allalio.Bf.Client.App.exe", FilesTests.FileListArguments, () =>
+					{
+						var window = MainWindowTests.MainWindow();
+						if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+							stage = 1;
+						else if (stage == 1 && window != null && window.Text == "File" && DetailViewTests.Grid() != null && ProgramDomain.Item(window, "Create") != null)
+						{
+							var create = (ToolStripDropDownItem)ProgramDomain.Item(window, "Create");
+							create.ShowDropDown();
+							create.HideDropDown();
+							window.BeginInvoke((Action)create.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "File").PerformClick);
+							stage = 2;
+						}
+						else if (stage == 2 && FilesTests.FileDialog() != null)
+						{
+							ProgramDomain.AnswerNextDialog("OK", f => { ProgramDomain.Record("refused", MainWindowTests.Texts(f)); stage = 4; });
+							FilesTests.Choose(FilesTests.FileDialog(), big);
+							stage = 3;
+						}
+						else if (stage == 4 && FilesTests.FileDialog() != null)
+						{
+							FilesTests.FileDialog().Close();
+							window.Close();
+							return true;
+						}
+						return false;
+					});
+					System.IO.File.Delete(big);
+					Assert.Equal("App InvalidFileSizeFileSize 5", client.Recorded<string>("refused"));
+				}
 			}
 		}
+
+		// the same in the test's and the program's domain
+		private static readonly string big = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "allalio-six-mb.bin");
 
 		/// <summary>Inside the program: the options and the entity check list of the open reprocess dialog (the number of
 		/// ticked entities recorded first under the key given).</summary>

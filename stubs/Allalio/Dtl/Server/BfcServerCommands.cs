@@ -353,6 +353,15 @@ namespace Allalio.Bf.Client.Connection
 			content.Add(new XElement("CommittedConfiguration",
 				new XElement("Objects", Serialize(command.ObjectConfigurationData)),
 				new XElement("Views", Serialize(command.ViewsConfigurationData))));
+			// the committed database settings are the database's options (the client's configuration and the analytics read them)
+			var objects = command.ObjectConfigurationData as string;
+			var settings = objects == null ? null : XDocument.Parse(objects).Descendants("ICfgDatabaseSettings").FirstOrDefault();
+			if (settings != null)
+			{
+				if (content.Element("Options") == null) content.Add(new XElement("Options"));
+				foreach (var name in new[] { "MaxFileSize", "MaxResultsRecordsCount" })
+					if (settings.Attribute(name) != null) content.Element("Options").SetAttributeValue(name, (string)settings.Attribute(name));
+			}
 			database.SetAttributeValue("Customized", true);
 			SaveContent(command.DatabaseId, content);
 			SaveDatabases();
