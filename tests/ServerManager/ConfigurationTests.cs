@@ -42,7 +42,7 @@ namespace AllalioBf.Tests.ServerManager
 
 		// SM25, SM24: the database options show MaxFileSize in MB; 5 saved, validated and committed with the backup
 		// "BeforeApply" is shown after a restart (under the database's node, captioned with its arguments), and the
-		// server's events list the backup and the commit.
+		// server's events list the backup and the commit; the client then refuses a 6 MB file.
 		[Fact]
 		public void DatabaseOptionsAreCommittedWithABackup()
 		{
@@ -124,22 +124,66 @@ namespace AllalioBf.Tests.ServerManager
 					Assert.Contains("BackupCreated BeforeApply", events);
 					Assert.True(Array.IndexOf(events, "ConfigurationCommitted ") < Array.IndexOf(events, "BackupCreated BeforeApply"));
 				}
+
+				// the client takes the committed size: a 6 MB file is refused
+				using (var stream = System.IO.File.Create(big))
+					stream.SetLength(6 * 1048576);
+				using (var client = new ProgramDomain(first))
+				{
+					stage = 0;
+					client.Run("Allalio.Bf.Client.App.exe", FilesTests.FileListArguments, () =>
+					{
+						var window = MainWindowTests.MainWindow();
+						if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+							stage = 1;
+						else if (stage == 1 && window != null && window.Text == "File" && DetailViewTests.Grid() != null && ProgramDomain.Item(window, "Create") != null)
+						{
+							var create = (ToolStripDropDownItem)ProgramDomain.Item(window, "Create");
+							create.ShowDropDown();
+							create.HideDropDown();
+							window.BeginInvoke((Action)create.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "File").PerformClick);
+							stage = 2;
+						}
+						else if (stage == 2 && FilesTests.FileDialog() != null)
+						{
+							ProgramDomain.AnswerNextDialog("OK", f => { ProgramDomain.Record("refused", MainWindowTests.Texts(f)); stage = 4; });
+							FilesTests.Choose(FilesTests.FileDialog(), big);
+							stage = 3;
+						}
+						else if (stage == 4 && FilesTests.FileDialog() != null)
+						{
+							FilesTests.FileDialog().Close();
+							window.Close();
+							return true;
+						}
+						return false;
+					});
+					System.IO.File.Delete(big);
+					Assert.Equal("App InvalidFileSizeFileSize 5", client.Recorded<string>("refused"));
+				}
 			}
 		}
 
-		/// <summary>Inside the program: the options and the entity check list of the open reprocess dialog.</summary>
-		private static void SetReprocess(bool options, bool entities)
+		// the same in the test's and the program's domain
+		private static readonly string big = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "allalio-six-mb.bin");
+
+		/// <summary>Inside the program: the options and the entity check list of the open reprocess dialog (the number of
+		/// ticked entities recorded first under the key given).</summary>
+		private static void SetReprocess(bool options, bool entities, string ticked = null)
 		{
 			var view = (IMvcDetailView)MvcViewRegistry.Views.Last(i => !i.IsDisposed && i.ViewInfo != null && i.ViewInfo.IsViewDetail<IDBfDatabaseRefreshDetailView>());
 			var row = (IDBfDatabaseRefreshDetailView)(object)view.DataRow;
 			row.UpdateCalculatedProperties = row.UpdateFullTextSearchIndex = row.UpdateOlapData = options;
 			var list = view.SubViews.Single().DataSource.OfType<IDBfDatabaseRefreshEntityCheckListView>().ToArray();
 			ProgramDomain.Record("entities", list.Select(i => i.EntityMetaName).ToArray());
+			if (ticked != null)
+				ProgramDomain.Record(ticked, list.Count(i => i.Check));
 			foreach (var item in list)
 				item.Check = entities;
 		}
 
-		// SM26: Reprocess Entity Data refuses no option and no entity with the code's messages; with all ticked the job
+		// SM26: Reprocess Entity Data lists the entities by name (no internal columns) and UncheckAll clears their ticks;
+		// it refuses no option and no entity with the code's messages; with all ticked the job
 		// runs over the entities, reports done and is listed in the server's events.
 		[Fact]
 		public void ReprocessRefusesNothingTickedAndRunsOverTheEntities()
@@ -154,7 +198,12 @@ namespace AllalioBf.Tests.ServerManager
 							var reprocess = LicenseAndMailTests.Open("STR_ServerEvents") ? ProgramDomain.Item(LicenseAndMailTests.Window, "Reprocess Entity Data...") : null;
 							if (reprocess == null)
 								return false;
-							ProgramDomain.AnswerNextDialog("OK", f => SetReprocess(false, true));
+							ProgramDomain.AnswerNextDialog("OK", f =>
+							{
+								ProgramDomain.Record("columns", ProgramDomain.AllControls(f).OfType<DataGridView>().Single().Columns.Cast<DataGridViewColumn>().Where(i => i.Visible).Select(i => i.HeaderText).ToArray());
+								ProgramDomain.Click(f, "UncheckAll");
+								SetReprocess(false, true, "ticked");
+							});
 							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("noOption", MainWindowTests.Texts(f)));
 							ProgramDomain.AnswerNextDialog("OK", f => SetReprocess(true, false));
 							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("noEntity", MainWindowTests.Texts(f)));
@@ -178,6 +227,8 @@ namespace AllalioBf.Tests.ServerManager
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal(WizardTests.SampleEntities().OrderBy(i => i, StringComparer.Ordinal), program.Recorded<string[]>("entities").OrderBy(i => i, StringComparer.Ordinal));
+				Assert.Equal(new[] { "Check", "EntityMetaName" }, program.Recorded<string[]>("columns"));
+				Assert.Equal(0, program.Recorded<int>("ticked"));
 				Assert.Contains("STR_YouNeedToSelectAtLeastOneUpdateOptions", program.Recorded<string>("noOption"));
 				Assert.Contains("STR_YouNeedToSelectAtLeastOnEntity", program.Recorded<string>("noEntity"));
 				Assert.Contains("STR_ReprocessEntityDataHaveBeenCompleted", program.Recorded<string>("done"));

@@ -353,6 +353,15 @@ namespace Allalio.Bf.Client.Connection
 			content.Add(new XElement("CommittedConfiguration",
 				new XElement("Objects", Serialize(command.ObjectConfigurationData)),
 				new XElement("Views", Serialize(command.ViewsConfigurationData))));
+			// the committed database settings are the database's options (the client's configuration and the analytics read them)
+			var objects = command.ObjectConfigurationData as string;
+			var settings = objects == null ? null : XDocument.Parse(objects).Descendants("ICfgDatabaseSettings").FirstOrDefault();
+			if (settings != null)
+			{
+				if (content.Element("Options") == null) content.Add(new XElement("Options"));
+				foreach (var name in new[] { "MaxFileSize", "MaxResultsRecordsCount" })
+					if (settings.Attribute(name) != null) content.Element("Options").SetAttributeValue(name, (string)settings.Attribute(name));
+			}
 			database.SetAttributeValue("Customized", true);
 			SaveContent(command.DatabaseId, content);
 			SaveDatabases();
@@ -673,7 +682,8 @@ namespace Allalio.Bf.Client.Connection
 			if (userId == BfdServerSettingsConst.AdminUserId || userId == BfdServerSettingsConst.SystemUserId) throw new BfdServerException("SystemUserCannotBeDeleted");
 			var target = FindUser(databaseId, userId);
 			if (target == null) throw new BfdServerException("UserNotFound", userId);
-			if (safeMode && sessions.Any(s => s.AuthenticatedUserInfos.Any(i => i.DatabaseId == databaseId && i.UserId == userId)))
+			if (safeMode && (sessions.Any(s => s.AuthenticatedUserInfos.Any(i => i.DatabaseId == databaseId && i.UserId == userId))
+				|| otherLogOns.Any(l => (Guid)l.Attribute("Database") == databaseId && (Guid)l.Attribute("UserId") == userId)))
 				throw new BfdServerException("UserIsLoggedOnAndCannotBeDeleted", (string)target.Attribute("Name"));
 			target.Remove();
 			SaveUsers();
