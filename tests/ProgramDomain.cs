@@ -195,7 +195,7 @@ namespace AllalioBf.Tests
 		/// program's loop goes idle before it (inside a dialog that is still open), and a step that ended the program there
 		/// would end that dialog's loop only (under Mono).
 		/// </summary>
-		private static void Later(Control control, Action action)
+		internal static void Later(Control control, Action action)
 		{
 			queued = DateTime.Now;
 			control.BeginInvoke((Action)(() =>
@@ -250,6 +250,11 @@ namespace AllalioBf.Tests
 		private static void InstallStep()
 		{
 			var step = (Func<bool>)AppDomain.CurrentDomain.GetData("step");
+			// the test's stage, where it keeps one, tells which state the program never reached
+			var test = step.Method.DeclaringType;
+			while (test.DeclaringType != null && test.Name.StartsWith("<"))
+				test = test.DeclaringType;
+			var stage = test.GetField("stage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
 			var timeout = (int)AppDomain.CurrentDomain.GetData("timeout");
 			EventHandler onIdle = null;
 			var busy = false;
@@ -283,7 +288,7 @@ namespace AllalioBf.Tests
 			watchdog.Tick += (sender, e) =>
 			{
 				watchdog.Stop();
-				Record("error", "the program did not end in time" + (AppDomain.CurrentDomain.GetData("recorded:error") as string)
+				Record("error", "the program did not end in time" + (stage == null ? "" : " at stage " + stage.GetValue(null)) + (AppDomain.CurrentDomain.GetData("recorded:error") as string)
 					+ " open: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(i => i.GetType().Name + (i.Visible ? "+visible" : "") + (i.Modal ? "+modal" : "")))
 					// the loops the program runs in (a dialog's, a timer's) and what it did not handle tell why it hangs
 					+ " in: " + string.Join(" < ", Environment.StackTrace.Split('\n').Select(i => i.Trim()).Where(i => i.Contains("Allalio") || i.Contains("ShowDialog") || i.Contains("RunLoop") || i.Contains("DoEvents")))

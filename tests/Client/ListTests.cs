@@ -22,9 +22,13 @@ namespace AllalioBf.Tests.Client
 		internal static void ClickCell(DataGridView grid, int row, string header)
 		{
 			grid.CurrentCell = grid[ColumnIndex(grid, header), row];
-			var cell = grid.GetCellDisplayRectangle(ColumnIndex(grid, header), row, false);
-			grid.BeginInvoke((Action)(() => typeof(Control).GetMethod("OnMouseClick", Protected).Invoke(grid,
-				new object[] { new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0) })));
+			// the cell is found where it is drawn when the click comes (a list read again lays its columns out again)
+			ProgramDomain.Later(grid, () =>
+			{
+				var cell = grid.GetCellDisplayRectangle(ColumnIndex(grid, header), row, false);
+				typeof(Control).GetMethod("OnMouseClick", Protected).Invoke(grid,
+					new object[] { new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0) });
+			});
 		}
 
 		/// <summary>Types the value into the cell and leaves it, once the step has returned.</summary>
