@@ -81,8 +81,24 @@ namespace DevExpress.XtraGrid
                 AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.None;
                 e.Column.Width = width;
             };
+            // Mono's grid shows whole columns from the one its scroll bar's value falls in, but the bar's range can end inside
+            // the first column (one the user widened): the value's share of the range, taken of the width left of the columns
+            // that show the last one, picks the first column shown (Mono's FirstDisplayedScrollingColumnIndex does nothing)
+            HorizontalScrollBar.Scroll += (o, e) =>
+            {
+                var widths = Columns.Cast<DataGridViewColumn>().OrderBy(c => c.DisplayIndex).Select(c => c.Width).ToList();
+                int space = ClientSize.Width - RowHeadersWidth - (VerticalScrollBar.Visible ? VerticalScrollBar.Width : 0), last = widths.Count - 1, first = 0;
+                while (last > 0 && widths.Skip(last - 1).Sum() <= space) last--;
+                var offset = widths.Take(last).Sum() * e.NewValue / Math.Max(1, HorizontalScrollBar.Maximum - HorizontalScrollBar.LargeChange + 1);
+                while (first < last && widths.Take(first + 1).Sum() <= offset) first++;
+                if (firstColumn == null || (int)firstColumn.GetValue(this) == first) return;
+                firstColumn.SetValue(this, first);
+                Invalidate();
+                OnScroll(e);
+            };
         }
 
+        static readonly System.Reflection.FieldInfo firstColumn = typeof(DataGridView).GetField("first_col_index", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
         bool userSizing;
 
         public BaseView MainView
