@@ -82,15 +82,16 @@ namespace DevExpress.XtraGrid
                 e.Column.Width = width;
             };
             // Mono's grid shows whole columns from the one its scroll bar's value falls in, but the bar's range can end inside
-            // the first column (one the user widened): the value's share of the range, taken of the width left of the columns
-            // that show the last one, picks the first column shown (Mono's FirstDisplayedScrollingColumnIndex does nothing)
+            // the first column (one the user widened): the value's share of the range is taken of the width before the columns
+            // that show the last one, and the column whose start is nearest is shown first (Mono's FirstDisplayedScrollingColumnIndex
+            // and HorizontalScrollingOffset do nothing)
             HorizontalScrollBar.Scroll += (o, e) =>
             {
                 var widths = Columns.Cast<DataGridViewColumn>().OrderBy(c => c.DisplayIndex).Select(c => c.Width).ToList();
-                int space = ClientSize.Width - RowHeadersWidth - (VerticalScrollBar.Visible ? VerticalScrollBar.Width : 0), last = widths.Count - 1, first = 0;
+                int space = ClientSize.Width - (RowHeadersVisible ? RowHeadersWidth : 0) - (VerticalScrollBar.Visible ? VerticalScrollBar.Width : 0), last = widths.Count - 1, first = 0;
                 while (last > 0 && widths.Skip(last - 1).Sum() <= space) last--;
                 var offset = widths.Take(last).Sum() * e.NewValue / Math.Max(1, HorizontalScrollBar.Maximum - HorizontalScrollBar.LargeChange + 1);
-                while (first < last && widths.Take(first + 1).Sum() <= offset) first++;
+                while (first < last && widths.Take(first + 1).Sum() - widths[first] / 2 <= offset) first++;
                 if (firstColumn == null || (int)firstColumn.GetValue(this) == first) return;
                 firstColumn.SetValue(this, first);
                 Invalidate();

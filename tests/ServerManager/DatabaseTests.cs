@@ -1,5 +1,7 @@
 using System;
+using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Allalio.Bf.Client.Mvc.Host;
 using Allalio.Bf.Configuration;
@@ -53,7 +55,22 @@ namespace AllalioBf.Tests.ServerManager
 			return true;
 		}
 
-		// SM7, SM11: the Databases node lists the sample database; Deactivate (after its question) and Activate change its state.
+		/// <summary>Inside the program, once the step has returned: presses the left button at the first point, moves it over the others and releases it.</summary>
+		private static void Drag(Control control, params Point[] points)
+		{
+			Action<string, Point> call = (name, point) => typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0) });
+			control.BeginInvoke((Action)(() =>
+			{
+				call("OnMouseDown", points[0]);
+				foreach (var point in points.Skip(1))
+					call("OnMouseMove", point);
+				call("OnMouseUp", points.Last());
+			}));
+		}
+
+		// SM7, SM11: the Databases node lists the sample database; once the user widens the Name column past the pane, the
+		// scroll bar's right arrow shows the last column; Deactivate (after its question) and Activate change its state.
 		[Fact]
 		public void DatabasesAreListedAndDeactivatedAndActivated()
 		{
@@ -61,6 +78,8 @@ namespace AllalioBf.Tests.ServerManager
 			{
 				program.Run("Allalio.Bf.ServerManager.exe", ConnectArgs, () =>
 				{
+					var grid = window == null ? null : ProgramDomain.AllControls(window).OfType<DataGridView>().LastOrDefault(i => i.Visible && i.RowCount > 0);
+					var bar = grid == null ? null : (ScrollBar)typeof(DataGridView).GetProperty("HorizontalScrollBar", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(grid);
 					switch (stage)
 					{
 						case 0:
@@ -68,11 +87,31 @@ namespace AllalioBf.Tests.ServerManager
 								stage++;
 							return false;
 						case 1:
+							if (grid == null || grid.ColumnCount < 2)
+								return false;
+							var border = grid.GetColumnDisplayRectangle(0, false).Right - 1;
+							Drag(grid, new Point(border, grid.ColumnHeadersHeight / 2), new Point(border + grid.Width / 2, grid.ColumnHeadersHeight / 2));
+							stage++;
+							return false;
+						case 2:
+							if (bar == null || !bar.Visible || !bar.Enabled)
+								return false;
+							Drag(bar, new Point(bar.Width - bar.Height / 2, bar.Height / 2));
+							stage++;
+							return false;
+						case 3:
+							if (bar.Value == 0)
+								return false;
+							var last = grid.GetColumnDisplayRectangle(grid.ColumnCount - 1, false);
+							ProgramDomain.Record("lastColumnShown", last.Width > 0 && last.Right <= grid.ClientSize.Width);
+							stage++;
+							return false;
+						case 4:
 							ProgramDomain.Record("name", FocusedDatabase().Name);
 							if (ProgramDomain.Click(window, "Deactivate", "Yes"))
 								stage++;
 							return false;
-						case 2:
+						case 5:
 							// the list is read again after the change; until then the row may still be the old one
 							if (FocusedDatabase().ActiveFlag.Value.ToStringSafe() != "NotActive" || !ProgramDomain.Click(window, "Activate"))
 								return false;
@@ -89,6 +128,7 @@ namespace AllalioBf.Tests.ServerManager
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.True(program.Recorded<bool>("lastColumnShown"));
 				Assert.Equal("Sample", program.Recorded<string>("name"));
 				Assert.NotNull(program.Recorded<string>("dialog"));
 				Assert.Equal("NotActive", program.Recorded<string>("deactivated"));
