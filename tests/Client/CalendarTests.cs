@@ -49,7 +49,7 @@ namespace AllalioBf.Tests.Client
 					var scheduler = Scheduler(window);
 					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
 						stage = 1;
-					else if (stage == 1 && DetailViewTests.Grid() != null)
+					else if (stage == 1 && DetailViewTests.Grid() != null && ProgramDomain.Item(window, "Task (Calendar)") != null)
 					{
 						window.BeginInvoke((Action)ProgramDomain.Item(window, "Task (Calendar)").PerformClick);
 						stage = 2;

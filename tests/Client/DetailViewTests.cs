@@ -191,7 +191,7 @@ namespace AllalioBf.Tests.Client
 					var dialog = Dialog();
 					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
 						stage = 1;
-					else if (stage == 1 && grid != null)
+					else if (stage == 1 && grid != null && ProgramDomain.Item(window, "Edit") != null)
 					{
 						grid.CurrentCell = grid.Rows[0].Cells[0];
 						grid.Rows[1].Selected = true;

@@ -227,7 +227,7 @@ namespace AllalioBf.Tests.Client
 					var grid = DetailViewTests.Grid();
 					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
 						stage = 1;
-					else if (stage == 1 && grid != null)
+					else if (stage == 1 && grid != null && ProgramDomain.Item(window, "Add test entities") != null)
 					{
 						window.BeginInvoke((Action)ProgramDomain.Item(window, "Add test entities").PerformClick);
 						stage = 2;
@@ -236,7 +236,7 @@ namespace AllalioBf.Tests.Client
 						stage = 3;
 					else if (stage == 3 && ProgramDomain.VisibleForms().Length == 1 && ProgramDomain.Click(window, "Refresh"))
 						stage = 4;
-					else if (stage == 4 && grid.RowCount == 453)
+					else if (stage == 4 && grid.RowCount == 453 && ProgramDomain.Item(window, "Task (ServerMode)") != null)
 					{
 						ProgramDomain.Record("list", grid.RowCount + " " + ProgramDomain.Column(grid, "Code")[452]);
 						window.BeginInvoke((Action)ProgramDomain.Item(window, "Task (ServerMode)").PerformClick);
@@ -267,7 +267,7 @@ namespace AllalioBf.Tests.Client
 						return true;
 					}
 					return false;
-				});
+				}, 120);
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("453 TSK453", program.Recorded<string>("list"));

@@ -71,7 +71,7 @@ namespace AllalioBf.Tests.Client
 					var grid = DetailViewTests.Grid();
 					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
 						stage = 1;
-					else if (stage == 1 && grid != null)
+					else if (stage == 1 && grid != null && ProgramDomain.Item(window, "Add test entities") != null)
 					{
 						window.BeginInvoke((Action)ProgramDomain.Item(window, "Add test entities").PerformClick);
 						stage = 2;

@@ -130,7 +130,7 @@ namespace AllalioBf.Tests.Client
 					var dialog = DetailViewTests.Dialog();
 					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
 						stage = 1;
-					else if (stage == 1 && window != null && window.Text == "Folder" && DetailViewTests.Grid() != null)
+					else if (stage == 1 && window != null && window.Text == "Folder" && DetailViewTests.Grid() != null && ProgramDomain.Item(window, "Folder (Tree)") != null)
 					{
 						window.BeginInvoke((Action)ProgramDomain.Item(window, "Folder (Tree)").PerformClick);
 						stage = 2;
@@ -256,12 +256,12 @@ namespace AllalioBf.Tests.Client
 					var dialog = DetailViewTests.Dialog();
 					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
 						stage = 1;
-					else if (stage == 1 && window != null && window.Text == "Folder" && DetailViewTests.Grid() != null)
+					else if (stage == 1 && window != null && window.Text == "Folder" && DetailViewTests.Grid() != null && ProgramDomain.Item(window, "Folder (Tree)") != null)
 					{
 						window.BeginInvoke((Action)ProgramDomain.Item(window, "Folder (Tree)").PerformClick);
 						stage = 2;
 					}
-					else if (stage == 2 && window.Text == "Folder (Tree)" && tree != null)
+					else if (stage == 2 && window.Text == "Folder (Tree)" && tree != null && ProgramDomain.Item(window, "Edit") != null)
 					{
 						tree.FocusedNode = Node(tree, "Projects");
 						window.BeginInvoke((Action)ProgramDomain.Item(window, "Edit").PerformClick);

@@ -414,6 +414,8 @@ namespace AllalioBf.Tests.ServerManager
 								stage++;
 							return false;
 						case 3:
+							if (ProgramDomain.Item(window, "Edit Properties") == null)
+								return false;
 							var grid = ProgramDomain.AllControls(window).OfType<DataGridView>().Last(i => i.Visible);
 							ProgramDomain.Record("listed", ProgramDomain.Column(grid, "RecurrenceInfo")[0]);
 							ProgramDomain.AnswerNextDialog("Cancel", f => ProgramDomain.Record("again", BackupFields(f)));
