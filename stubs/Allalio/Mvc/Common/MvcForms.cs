@@ -190,6 +190,10 @@ namespace Allalio.Bf.Client.Mvc.Common
             if (kernel.HasBinding(typeof(Allalio.Bf.Client.Mvc.Configuration.IMvcLocalApplicationConfiguration)))
                 kernel.Get<Allalio.Bf.Client.Mvc.Configuration.IMvcLocalApplicationConfiguration>().SaveDifference();
             Application.Exit();
+            // under Mono a DoEvents after Exit takes its quit message and the loop goes on with no window: the next idle ends it
+            EventHandler again = null;
+            again = (o, e) => { Application.Idle -= again; Application.Exit(); };
+            Application.Idle += again;
         }
 
         private string PositionFile
