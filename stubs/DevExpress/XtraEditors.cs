@@ -652,6 +652,8 @@ namespace DevExpress.XtraEditors
             int index = IndexOfValue(value);
             if (index >= cb.Items.Count) index = -1;
             if (cb.SelectedIndex != index) cb.SelectedIndex = index;
+            // Mono scrolls the box to the end of a text chosen while it is still narrow; show it from its start
+            if (!cb.Focused && cb.DropDownStyle == ComboBoxStyle.DropDown) cb.Select(0, 0);
             if (index < 0 && cb.DropDownStyle != ComboBoxStyle.DropDownList)
             {
                 var text = value == null || value is DBNull ? string.Empty : Properties.GetDisplayText(value);

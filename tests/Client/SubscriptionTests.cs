@@ -79,10 +79,22 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 3 && dialog.Text.Contains("[EditMode_New]"))
 					{
 						ProgramDomain.Record("form", DetailViewTests.Editor(dialog, "Kind").Text);
+						DetailViewTests.Editor(dialog, "DeliveryMethodActive").EditValue = true;
 						ProgramDomain.ClickButton("OK");
+						stage = 40;
+					}
+					else if (stage == 40 && DetailViewTests.DialogEnded && grid != null && grid.RowCount == 4)
+					{
+						ProgramDomain.OnRow(grid, 3, Keys.Return);
+						stage = 41;
+					}
+					else if (stage == 41 && dialog != null && ProgramDomain.AllControls(dialog).Any(i => i.Name == "DeliveryMethodActive"))
+					{
+						ProgramDomain.Record("method", DetailViewTests.Editor(dialog, "CurrentDeliveryMethod").Text + " " + DetailViewTests.Editor(dialog, "DeliveryMethodActive").EditValue);
+						dialog.Close();
 						stage = 4;
 					}
-					else if (stage == 4 && DetailViewTests.DialogEnded && grid != null && grid.RowCount == 4 && SearchAndOptionsTests.Search(window, "report"))
+					else if (stage == 4 && DetailViewTests.DialogEnded && grid != null && SearchAndOptionsTests.Search(window, "report"))
 					{
 						ProgramDomain.Record("saved", string.Join(", ", ProgramDomain.Column(grid, "Kind")));
 						ProgramDomain.Record("drawn", Drawn(grid, 3));
@@ -115,6 +127,7 @@ namespace AllalioBf.Tests.Client
 				Assert.Contains("Folder, Notification", program.Recorded<string>("entities"));
 				Assert.Contains("Task", program.Recorded<string>("entities"));
 				Assert.Equal("EntityChanged", program.Recorded<string>("form"));
+				Assert.Equal("PopUp True", program.Recorded<string>("method"));
 				Assert.Contains("ActionKind", program.Recorded<string>("columns"));
 				Assert.Equal("=, FilterContext_PropertyChanged, FilterContext_PropertyChangedTo", program.Recorded<string>("clauses"));
 				Assert.Equal("Changed([Name])", program.Recorded<string>("filter"));
