@@ -49,7 +49,7 @@ namespace AllalioBf.Tests.Client
 						add.ShowDropDown();
 						add.HideDropDown();
 						ProgramDomain.Record("kinds", string.Join(", ", add.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text)));
-						ProgramDomain.Record("rows", string.Join(", ", ProgramDomain.Column(grid, "Kind")));
+						ProgramDomain.Record("rows", string.Join(", ", ProgramDomain.Column(grid, "Kind").Concat(ProgramDomain.Column(grid, "Filter"))));
 						window.BeginInvoke((System.Action)add.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "Entity changed").PerformClick);
 						stage = 2;
 					}
@@ -123,7 +123,7 @@ namespace AllalioBf.Tests.Client
 				});
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Entity changed, Time event", program.Recorded<string>("kinds"));
-				Assert.Equal("EntityChanged, EntityChanged, TimeEvent", program.Recorded<string>("rows"));
+				Assert.Equal("EntityChanged, EntityChanged, TimeEvent, [Name] = 'Call the client', [Name] = 'Board meetings', [Code] = 'TSK2'", program.Recorded<string>("rows"));
 				Assert.Contains("Folder, Notification", program.Recorded<string>("entities"));
 				Assert.Contains("Task", program.Recorded<string>("entities"));
 				Assert.Equal("EntityChanged", program.Recorded<string>("form"));

@@ -469,6 +469,9 @@ namespace Allalio.Bf.Configuration.Notifications
 
 	public interface IDBfSubscriptionGridView : IDBfBaseSubscription, Allalio.Bf.Server.EntityManager.Configuration.IBfBaseEntityItem, Allalio.Bf.Server.EntityManager.Configuration.IDBfTitleSupport
 	{
+		/// <summary>The list tells its subscriptions apart by what they watch: the entity and its filter.</summary>
+		string EntityInfo { get; set; }
+		string Filter { get; set; }
 	}
 
 	/// <summary>Implemented by entity items that raise time events.</summary>
