@@ -16,8 +16,8 @@ namespace AllalioBf.Tests.Client
 
 		// CC12: the seed's time-event subscription SUB2 opens from the subscription list in its form; its filter is set to
 		// TSK1 (whose Date has passed) and saved: the data changed, so the form asks whether to reprocess (No), and TSK1's
-		// time event comes once. Its offset set to 2 days and saved: asked again, Yes runs the job TimeEventSubscriptionUpdater,
-		// so TSK1 is notified again, at its Date 2 days later. A save that leaves the data as it was (the subject) asks nothing.
+		// time event comes once. An offset "abc" typed is refused (the editor keeps the focus). Its offset set to 2 days and
+		// saved: asked again, Yes runs the job TimeEventSubscriptionUpdater, so TSK1 is notified again, at its Date 2 days later. A save that leaves the data as it was (the subject) asks nothing.
 		[Fact]
 		public void AChangedTimeEventSubscriptionIsReprocessedByItsJob()
 		{
@@ -56,7 +56,15 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 5 && dialog != null && ProgramDomain.AllControls(dialog).Any(i => i.Name == "Offset"))
 					{
+						OptionsTests.TypeKeys(DetailViewTests.Editor(dialog, "Offset"), "abc");
+						DetailViewTests.Editor(dialog, "Filter").Focus();
+						stage = 50;
+					}
+					else if (stage == 50)
+					{
+						ProgramDomain.Record("refused", DetailViewTests.Editor(dialog, "Offset").ContainsFocus + " " + DetailViewTests.Editor(dialog, "Offset").Text);
 						DetailViewTests.Editor(dialog, "Offset").Text = "2 Day";
+						DetailViewTests.Editor(dialog, "Filter").Focus();
 						stage = 6;
 					}
 					else if (stage == 6 && dialog.Text.EndsWith("[EditMode_Edit]"))
@@ -94,6 +102,7 @@ namespace AllalioBf.Tests.Client
 				}, 40);
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Task [Code] = 'TSK2' 0 Minute", program.Recorded<string>("opened"));
+				Assert.Equal("True abc", program.Recorded<string>("refused"));
 				Assert.Contains("STR_SubscriptionWasChangedDoYouWantToReprocessOldEntities", program.Recorded<string>("question"));
 				Assert.Contains("Task TSK1: Date", program.Recorded<string>("first"));
 				Assert.Contains("Task TSK1: Date " + program.Recorded<string>("expected") + " has come", program.Recorded<string>("second"));

@@ -1111,9 +1111,9 @@ namespace Allalio.Bf.Client.Mvc.Host
             editor.Properties.ReadOnly = p.IsReadOnly;
             try
             {
-                // an emptied editor gives the property no value; a date or time typed is read when the editor is left (not at
-                // every key), one given by code at once; it is shown in the format of its property
-                var time = type == typeof(DateTime) || type == typeof(DateTimeOffset);
+                // an emptied editor gives the property no value; a date, time or duration typed is read when the editor is left
+                // (not at every key; one that does not parse keeps the editor), one given by code at once; it is shown in the format of its property
+                var time = type == typeof(DateTime) || type == typeof(DateTimeOffset) || type == typeof(Allalio.Components.Duration.AllalioDuration);
                 var binding = editor.DataBindings.Add("EditValue", row, p.Name, true,
                     p.IsReadOnly ? DataSourceUpdateMode.Never : time ? DataSourceUpdateMode.OnValidation : DataSourceUpdateMode.OnPropertyChanged);
                 binding.DataSourceNullValue = null;
@@ -1131,10 +1131,12 @@ namespace Allalio.Bf.Client.Mvc.Host
                     binding.Parse += (o, e) =>
                     {
                         var parts = System.Convert.ToString(e.Value).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                        double amount;
-                        Allalio.Components.Duration.AllalioDurationValueKind unit;
-                        e.Value = parts.Length == 2 && double.TryParse(parts[0], out amount) && Enum.TryParse(parts[1], true, out unit)
-                            ? new Allalio.Components.Duration.AllalioDuration(amount, unit) : p.GetValue(row);
+                        double amount = 0;
+                        var unit = default(Allalio.Components.Duration.AllalioDurationValueKind);
+                        // a text that is no amount and unit is refused, an emptied one keeps the value
+                        var parsed = parts.Length == 2 && double.TryParse(parts[0], out amount) && Enum.TryParse(parts[1], true, out unit);
+                        if (!parsed && parts.Length > 0) throw new FormatException(System.Convert.ToString(e.Value));
+                        e.Value = parsed ? new Allalio.Components.Duration.AllalioDuration(amount, unit) : p.GetValue(row);
                     };
             }
             catch (ArgumentException) { }
