@@ -734,6 +734,14 @@ namespace Allalio.Bf.Client.Mvc.Host
 
         public dynamic DataRow { get { return Row; } }
 
+        /// <summary>The controllers learn the row's values when its first read is done (DataUpdated): the view is read once more
+        /// then, so that lists built while reading (a lookup offering a deleted user only when the row has it) know them.</summary>
+        public override void RefreshData(bool first = false)
+        {
+            base.RefreshData(first);
+            if (first) base.RefreshData();
+        }
+
         /// <summary>A list given as the data source is shown through a binding source (its current row is the edited one).</summary>
         public override void SetDataSource(object value)
         {
