@@ -165,9 +165,9 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 8 && ProgramDomain.ClickButton("Go", form => ProgramDomain.AllControls(form).OfType<DevExpress.XtraEditors.TextEdit>().First().Text = "5"))
 						stage = 9;
 					// Refresh until the test folders (made once the count is given) are read
-					else if (stage == 9 && !Order(tree.Nodes).Contains("Test Name 5") && ProgramDomain.VisibleForms().Length == 1)
+					else if (stage == 9 && !tree.AllNodes().Any(i => i.GetDisplayText("Name") == "Test Name 5") && ProgramDomain.VisibleForms().Length == 1)
 						ProgramDomain.Click(window, "Refresh");
-					else if (stage == 9)
+					else if (stage == 9 && tree.AllNodes().Any(i => i.GetDisplayText("Name") == "Test Name 5"))
 					{
 						// the test folders follow the manual order
 						ProgramDomain.Record("filled", Order(tree.Nodes));
