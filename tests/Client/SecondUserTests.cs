@@ -44,9 +44,12 @@ namespace AllalioBf.Tests.Client
 							{
 								var dialog = second.Until(() => second.Click(main, main, 420, 80, 2), "^Task$", main);
 								// the Name box, right of its label
-								second.Click(dialog, second.Wait("^Name$", dialog), 120, 7);
-								second.Type(turn % 2 == 1 ? "Call the client" : "Prepare the report");
-								second.Wait("^Task \\[EditMode_Edit\\]$", main);
+								// typed into the Name box (again, while the form still loads and loses the keys) until the form is in edit mode
+								second.Until(() =>
+								{
+									second.Click(dialog, second.Wait("^Name$", dialog), 120, 7);
+									second.Type(turn % 2 == 1 ? "Call the client" : "Prepare the report");
+								}, "^Task \\[EditMode_Edit\\]$", main);
 								if (turn == 1)
 								{
 									first.Tell("annaEditing", true);
