@@ -114,7 +114,10 @@ namespace AllalioBf.Tests.Client
 							new object[] { new MouseEventArgs(MouseButtons.Right, 1, cell.X + 2, cell.Y + 2, 0) })));
 						stage = 2;
 					}
-					else if (stage == 2 && grid.CurrentCell.RowIndex == 0 && grid.Rows[1].Selected)
+					// a list read again in between loses the selection: the user selects the two rows again
+					else if (stage == 2 && !(grid.CurrentCell.RowIndex == 0 && grid.Rows[1].Selected))
+						stage = 1;
+					else if (stage == 2)
 					{
 						// the popup opens where the right click was; its Duplicate... is taken once it shows enabled
 						grid.ContextMenuStrip.Show(grid, new System.Drawing.Point(10, 10));
