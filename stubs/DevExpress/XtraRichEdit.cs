@@ -20,6 +20,42 @@ namespace DevExpress.XtraRichEdit
         public RichEditControl() { }
         public Document Document { get { return document ?? (document = new Document(this)); } }
         public string RtfText { get { return Rtf; } set { Rtf = value; } }
+
+        /// <summary>
+        /// The text as RTF. Mono's writer leaves a brace at the end of a run unescaped when the run holds another one
+        /// ("{User}" before a bold word reads back as "{User"): such RTF is written again here with the bold, italic and
+        /// underline of each character.
+        /// </summary>
+        public new string Rtf
+        {
+            get
+            {
+                var rtf = base.Rtf;
+                var text = Text;
+                if (text.IndexOfAny(new[] { '{', '}' }) < 0)
+                    return rtf;
+                using (var check = new RichTextBox { Rtf = rtf })
+                    if (check.Text.TrimEnd('\n') == text.TrimEnd('\n'))
+                        return rtf;
+                var result = new System.Text.StringBuilder(@"{\rtf1\ansi\deff0{\fonttbl{\f0 " + Font.Name + @";}}\f0\fs" + (int)(Font.SizeInPoints * 2) + " ");
+                int start = SelectionStart, length = SelectionLength;
+                var style = System.Drawing.FontStyle.Regular;
+                for (var i = 0; i < text.Length; i++)
+                {
+                    Select(i, 1);
+                    var next = (SelectionFont ?? Font).Style;
+                    foreach (var tag in new[] { Tuple.Create(System.Drawing.FontStyle.Bold, @"\b", @"\b0"), Tuple.Create(System.Drawing.FontStyle.Italic, @"\i", @"\i0"), Tuple.Create(System.Drawing.FontStyle.Underline, @"\ul", @"\ulnone") })
+                        if ((next & tag.Item1) != (style & tag.Item1))
+                            result.Append((next & tag.Item1) != 0 ? tag.Item2 : tag.Item3).Append(' ');
+                    style = next;
+                    var c = text[i];
+                    result.Append(c == '\n' ? @"\par " : c == '{' || c == '}' || c == '\\' ? "\\" + c : c > 127 ? @"\u" + (int)c + "?" : c.ToString());
+                }
+                Select(start, length);
+                return result.Append('}').ToString();
+            }
+            set { base.Rtf = value; }
+        }
     }
 }
 

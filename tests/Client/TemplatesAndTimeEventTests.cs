@@ -10,20 +10,20 @@ namespace AllalioBf.Tests.Client
 		private static int stage;
 		private static System.DateTime due, alerted;
 
-		/// <summary>Selects the word "changed" in the body and returns its font; null while the body does not hold it.</summary>
-		private static System.Drawing.Font Today(RtfEdit body)
+		/// <summary>Selects the merge field "{User}" in the body and returns its font; null while the body does not hold it.</summary>
+		private static System.Drawing.Font UserField(RtfEdit body)
 		{
 			var text = body.InnerRichEditControl;
-			if (!text.Text.Contains("changed"))
+			if (!text.Text.Contains("{User}"))
 				return null;
-			text.Select(text.Text.IndexOf("changed"), 7);
+			text.Select(text.Text.IndexOf("{User}"), 6);
 			return text.SelectionFont;
 		}
 
 		// CL18: the e-mail template EMT1 opens with its Subject (plain text, the template controller's doing) and Body
 		// rich editors; the user types a new subject and body (the body's text area shown under its toolbar) and saves; the
-		// list shows the new subject and the body's text, and the template opened again shows the new body with the word made
-		// bold by the B button (a style alone changes the value).
+		// list shows the new subject and the body's text, and the template opened again shows the new body with the merge field
+		// "{User}" made bold by the B button (a style alone changes the value; the braces of the field are kept).
 		[Fact]
 		public void AnEmailTemplateIsEditedAndKept()
 		{
@@ -52,8 +52,8 @@ namespace AllalioBf.Tests.Client
 						OptionsTests.TypeKeys(body, "{Name} was changed by {User} today.");
 						stage = 21;
 					}
-					// the word "changed" selected and made bold by the body's B button
-					else if (stage == 21 && Today(body) != null && ProgramDomain.AllControls(body).OfType<ToolStrip>().Any(i => i.Visible && i.Items["styleBold"].Enabled))
+					// the field "{User}" selected and made bold by the body's B button
+					else if (stage == 21 && UserField(body) != null && ProgramDomain.AllControls(body).OfType<ToolStrip>().Any(i => i.Visible && i.Items["styleBold"].Enabled))
 					{
 						ProgramDomain.AllControls(body).OfType<ToolStrip>().First().Items["styleBold"].PerformClick();
 						stage = 3;
@@ -68,7 +68,7 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 5 && body != null && body.InnerRichEditControl.Text != "")
 					{
-						ProgramDomain.Record("kept", body.InnerRichEditControl.Text.TrimEnd() + " " + Today(body).Bold);
+						ProgramDomain.Record("kept", body.InnerRichEditControl.Text.TrimEnd() + " " + UserField(body).Bold);
 						dialog.Close();
 						stage = 6;
 					}
