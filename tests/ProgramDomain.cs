@@ -226,7 +226,8 @@ namespace AllalioBf.Tests
 					return;
 				var answer = answers.Peek();
 				var dialog = VisibleForms().Where(i => !main.Contains(i) && i.Modal).LastOrDefault();
-				var button = dialog == null ? null : AllControls(dialog).OfType<Button>().FirstOrDefault(i => i.Text == answer.Item1);
+				// a button that is not shown and enabled yet (a dialog still being laid out) takes no click
+				var button = dialog == null ? null : AllControls(dialog).OfType<Button>().FirstOrDefault(i => i.Text == answer.Item1 && i.CanSelect);
 				if (button == null)
 					return;
 				answers.Dequeue();
@@ -288,7 +289,7 @@ namespace AllalioBf.Tests
 			watchdog.Tick += (sender, e) =>
 			{
 				watchdog.Stop();
-				Record("error", "the program did not end in time" + (stage == null ? "" : " at stage " + stage.GetValue(null)) + (AppDomain.CurrentDomain.GetData("recorded:error") as string)
+				Record("error", "the program did not end in time" + (stage == null ? "" : " at stage " + stage.GetValue(null)) + " seen: " + AppDomain.CurrentDomain.GetData("recorded:seen") + (AppDomain.CurrentDomain.GetData("recorded:error") as string)
 					+ " open: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(i => i.GetType().Name + (i.Visible ? "+visible" : "") + (i.Modal ? "+modal" : "")))
 					// the loops the program runs in (a dialog's, a timer's) and what it did not handle tell why it hangs
 					+ " in: " + string.Join(" < ", Environment.StackTrace.Split('\n').Select(i => i.Trim()).Where(i => i.Contains("Allalio") || i.Contains("ShowDialog") || i.Contains("RunLoop") || i.Contains("DoEvents")))

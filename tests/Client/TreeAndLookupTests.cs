@@ -11,6 +11,7 @@ namespace AllalioBf.Tests.Client
 	public class TreeAndLookupTests
 	{
 		private static int stage;
+		private static DateTime refreshed;
 		private static TreeList shownTree;
 		private static readonly string[] FolderListArguments = DetailViewTests.LogOnArguments.Concat(new[] { "/url:pritenex://findentity/FLD1" }).ToArray();
 
@@ -164,9 +165,14 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 8 && ProgramDomain.ClickButton("Go", form => ProgramDomain.AllControls(form).OfType<DevExpress.XtraEditors.TextEdit>().First().Text = "5"))
 						stage = 9;
-					// Refresh until the test folders (made once the count is given) are read
-					else if (stage == 9 && !tree.AllNodes().Any(i => i.GetDisplayText("Name") == "Test Name 5") && ProgramDomain.VisibleForms().Length == 1)
-						ProgramDomain.Click(window, "Refresh");
+					// Refresh (every 2 s, a read has its time) until the test folders (made once the count is given) are read
+					else if (stage == 9 && !tree.AllNodes().Any(i => i.GetDisplayText("Name") == "Test Name 5") && ProgramDomain.VisibleForms().Length == 1 && DateTime.Now > refreshed.AddSeconds(2))
+					{
+						// what the step saw, for the message of a test that does not end
+						ProgramDomain.Record("seen", Order(tree.Nodes) + " in " + ProgramDomain.AllControls(window).OfType<TreeList>().Count() + " trees, Refresh " + (ProgramDomain.Item(window, "Refresh") != null) + " at " + DateTime.Now.ToString("HH:mm:ss"));
+						if (ProgramDomain.Click(window, "Refresh"))
+							refreshed = DateTime.Now;
+					}
 					else if (stage == 9 && tree.AllNodes().Any(i => i.GetDisplayText("Name") == "Test Name 5"))
 					{
 						// the test folders follow the manual order
