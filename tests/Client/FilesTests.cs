@@ -25,12 +25,18 @@ namespace AllalioBf.Tests.Client
 			return ProgramDomain.VisibleForms().LastOrDefault(i => i.Modal && i.GetType().Name == "DialogForm");
 		}
 
-		/// <summary>Types the path into the file dialog and clicks its button, once the step has returned.</summary>
-		internal static void Choose(Form dialog, string path)
+		/// <summary>
+		/// Types the path into the file dialog and clicks its button, once the step has returned; false while the button
+		/// cannot take the click (the dialog is still being laid out).
+		/// </summary>
+		internal static bool Choose(Form dialog, string path)
 		{
-			ProgramDomain.AllControls(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
 			var button = ProgramDomain.AllControls(dialog).OfType<Button>().First(i => i.Text == "Open" || i.Text == "Save");
-			dialog.BeginInvoke((Action)button.PerformClick);
+			if (!button.CanSelect)
+				return false;
+			ProgramDomain.AllControls(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+			ProgramDomain.Later(dialog, button.PerformClick);
+			return true;
 		}
 
 		// CC5, CC6: Create → File asks for a file; one larger than MaxFileSize (10 MB) is refused with the code's message,
@@ -65,17 +71,13 @@ namespace AllalioBf.Tests.Client
 							window.BeginInvoke((Action)create.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "File").PerformClick);
 							stage = 2;
 						}
-						else if (stage == 2 && files != null)
+						else if (stage == 2 && files != null && Choose(files, big))
 						{
 							ProgramDomain.AnswerNextDialog("OK", form => ProgramDomain.Record("refused", MainWindowTests.Texts(form)));
-							Choose(files, big);
 							stage = 3;
 						}
-						else if (stage == 3 && files != null && Refused())
-						{
-							Choose(files, small);
+						else if (stage == 3 && files != null && Refused() && Choose(files, small))
 							stage = 4;
-						}
 						else if (stage == 4 && dialog != null && DetailViewTests.Editor(dialog, "Code").Text != "")
 						{
 							ProgramDomain.Record("attached", dialog.Text + " " + DetailViewTests.Editor(dialog, "Name").Text);
@@ -101,11 +103,8 @@ namespace AllalioBf.Tests.Client
 							window.BeginInvoke((Action)(() => ProgramDomain.Click(window, "Save File...")));
 							stage = 8;
 						}
-						else if (stage == 8 && files != null)
-						{
-							Choose(files, saved);
+						else if (stage == 8 && files != null && Choose(files, saved))
 							stage = 9;
-						}
 						else if (stage == 9 && File.Exists(saved))
 						{
 							ProgramDomain.Record("saved", File.ReadAllText(saved));

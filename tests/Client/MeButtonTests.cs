@@ -43,7 +43,7 @@ namespace AllalioBf.Tests.Client
 						column.SelectedItem = column.Items.Cast<object>().First(i => i.ToString() == "User");
 						stage = 4;
 					}
-					else if (stage == 4 && me != null)
+					else if (stage == 4 && me != null && me.CanSelect)
 					{
 						ProgramDomain.Record("button", me.Text);
 						me.PerformClick();

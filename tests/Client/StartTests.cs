@@ -17,10 +17,11 @@ namespace AllalioBf.Tests.Client
 				program.Run("Allalio.Bf.Client.App.exe", new[] { "/multiple" }, () =>
 				{
 					var wizard = ProgramDomain.VisibleForms().OfType<BfcWizardForm>().FirstOrDefault();
-					if (wizard == null)
+					var cancel = wizard == null ? null : ProgramDomain.AllControls(wizard).OfType<Button>().First(i => i.Text == "Cancel");
+					if (cancel == null || !cancel.CanSelect)
 						return false;
 					ProgramDomain.Record("page", ((IBfcWizardForm)wizard).ActivePage.ToString());
-					ProgramDomain.AllControls(wizard).OfType<Button>().First(i => i.Text == "Cancel").PerformClick();
+					cancel.PerformClick();
 					return true;
 				});
 

@@ -144,10 +144,9 @@ namespace AllalioBf.Tests.ServerManager
 							window.BeginInvoke((Action)create.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "File").PerformClick);
 							stage = 2;
 						}
-						else if (stage == 2 && FilesTests.FileDialog() != null)
+						else if (stage == 2 && FilesTests.FileDialog() != null && FilesTests.Choose(FilesTests.FileDialog(), big))
 						{
 							ProgramDomain.AnswerNextDialog("OK", f => { ProgramDomain.Record("refused", MainWindowTests.Texts(f)); stage = 4; });
-							FilesTests.Choose(FilesTests.FileDialog(), big);
 							stage = 3;
 						}
 						else if (stage == 4 && FilesTests.FileDialog() != null)
