@@ -23,36 +23,30 @@ namespace DevExpress.XtraRichEdit
 
         /// <summary>
         /// The text as RTF. Mono's writer leaves a brace at the end of a run unescaped when the run holds another one
-        /// ("{User}" before a bold word reads back as "{User"): such RTF is written again here with the bold, italic and
-        /// underline of each character.
+        /// ("{User}" before a bold word reads back as "{User"); its body (after the generator group) holds no group of its
+        /// own, so each brace there but the closing one is text and is escaped here.
         /// </summary>
         public new string Rtf
         {
             get
             {
                 var rtf = base.Rtf;
-                var text = Text;
-                if (text.IndexOfAny(new[] { '{', '}' }) < 0)
+                const string generator = @"{\*\generator Mono RichTextBox;}";
+                var body = rtf.IndexOf(generator, StringComparison.Ordinal);
+                if (body < 0)
                     return rtf;
-                using (var check = new RichTextBox { Rtf = rtf })
-                    if (check.Text.TrimEnd('\n') == text.TrimEnd('\n'))
-                        return rtf;
-                var result = new System.Text.StringBuilder(@"{\rtf1\ansi\deff0{\fonttbl{\f0 " + Font.Name + @";}}\f0\fs" + (int)(Font.SizeInPoints * 2) + " ");
-                int start = SelectionStart, length = SelectionLength;
-                var style = System.Drawing.FontStyle.Regular;
-                for (var i = 0; i < text.Length; i++)
+                body += generator.Length;
+                var end = rtf.LastIndexOf('}');
+                var result = new System.Text.StringBuilder(rtf.Substring(0, body));
+                for (var i = body; i < end; i++)
                 {
-                    Select(i, 1);
-                    var next = (SelectionFont ?? Font).Style;
-                    foreach (var tag in new[] { Tuple.Create(System.Drawing.FontStyle.Bold, @"\b", @"\b0"), Tuple.Create(System.Drawing.FontStyle.Italic, @"\i", @"\i0"), Tuple.Create(System.Drawing.FontStyle.Underline, @"\ul", @"\ulnone") })
-                        if ((next & tag.Item1) != (style & tag.Item1))
-                            result.Append((next & tag.Item1) != 0 ? tag.Item2 : tag.Item3).Append(' ');
-                    style = next;
-                    var c = text[i];
-                    result.Append(c == '\n' ? @"\par " : c == '{' || c == '}' || c == '\\' ? "\\" + c : c > 127 ? @"\u" + (int)c + "?" : c.ToString());
+                    if (rtf[i] == '\\' && i + 1 < end)
+                        result.Append(rtf[i++]);
+                    else if (rtf[i] == '{' || rtf[i] == '}')
+                        result.Append('\\');
+                    result.Append(rtf[i]);
                 }
-                Select(start, length);
-                return result.Append('}').ToString();
+                return result.Append(rtf.Substring(end)).ToString();
             }
             set { base.Rtf = value; }
         }
