@@ -15,6 +15,7 @@ namespace AllalioBf.Tests
 	{
 		private readonly Process process;
 		private readonly long[] others;
+		private readonly System.Collections.Generic.Queue<string> errors = new System.Collections.Generic.Queue<string>();
 
 		public SecondProgram(params string[] args)
 		{
@@ -30,7 +31,8 @@ namespace AllalioBf.Tests
 			start.EnvironmentVariables["ALLALIO_APPDATA"] = AppData;
 			process = Process.Start(start);
 			process.OutputDataReceived += (sender, e) => { };
-			process.ErrorDataReceived += (sender, e) => { };
+			// the last lines it wrote tell why a program that ended did
+			process.ErrorDataReceived += (sender, e) => { lock (errors) { errors.Enqueue(e.Data); if (errors.Count > 15) errors.Dequeue(); } };
 			process.BeginOutputReadLine();
 			process.BeginErrorReadLine();
 		}
@@ -72,7 +74,9 @@ namespace AllalioBf.Tests
 				if (found.Length > 0)
 					return found.Last();
 				if (!Running)
-					throw new InvalidOperationException("the second program ended while waiting for " + pattern);
+					lock (errors)
+						throw new InvalidOperationException("the second program ended while waiting for " + pattern + " (exit code " + process.ExitCode + "): "
+							+ string.Join(Environment.NewLine, errors.Concat(Crashes.Select(File.ReadAllText))));
 				Thread.Sleep(100);
 			}
 			throw new TimeoutException("the second program showed no window " + pattern + "; it shows: "
