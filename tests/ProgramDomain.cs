@@ -259,11 +259,17 @@ namespace AllalioBf.Tests
 			var timeout = (int)AppDomain.CurrentDomain.GetData("timeout");
 			EventHandler onIdle = null;
 			var busy = false;
+			var stepped = DateTime.MinValue;
+			// a step runs at most every 100 ms (a step that opens menus to find an item would keep the loop from its own
+			// timers); the pulse's ticks make the loop idle again
+			var pulse = new Timer { Interval = 100 };
+			pulse.Start();
 			onIdle = (sender, e) =>
 			{
 				// a step that opens a modal dialog runs its loop, which is idle too: the step does not run inside itself
-				if (busy || DateTime.Now < queued.AddSeconds(10))
+				if (busy || DateTime.Now < queued.AddSeconds(10) || DateTime.Now < stepped.AddMilliseconds(100))
 					return;
+				stepped = DateTime.Now;
 				bool done;
 				busy = true;
 				try
@@ -281,7 +287,10 @@ namespace AllalioBf.Tests
 					busy = false;
 				}
 				if (done)
+				{
 					Application.Idle -= onIdle;
+					pulse.Stop();
+				}
 			};
 			Application.Idle += onIdle;
 			// a timer of the program's thread, so that it also ends the program while a modal dialog is open
