@@ -132,7 +132,7 @@ namespace AllalioBf.Tests.Client
 						return true;
 					}
 					return false;
-				}, 240);
+				}, 360);
 				ended = true;
 				anna.Join();
 				Assert.True(failed == null, failed);

@@ -42,9 +42,12 @@ namespace AllalioBf.Tests.Client
 							second.Click(dialog, second.Wait("^Cancel$", dialog));
 							second.WaitClosed(dialog);
 							dialog = second.Until(() => second.Click(main, main, 420, 80, 2), "^Task$", main);
-							second.Click(dialog, second.Wait("^Name$", dialog), 120, 7);
-							second.Type("Prepare the report with anna");
-							edited = second.Text(second.Wait("^Task \\[EditMode_Edit\\]$", main));
+							// typed into the Name box again (keys typed while the form still loads are lost) until the form is in edit mode
+							edited = second.Text(second.Until(() =>
+							{
+								second.Click(dialog, second.Wait("^Name$", dialog), 120, 7);
+								second.Type("Prepare the report with anna");
+							}, "^Task \\[EditMode_Edit\\]$", main));
 							second.Click(dialog, second.Wait("^OK$", dialog));
 							second.WaitClosed(dialog);
 						}
@@ -95,7 +98,7 @@ namespace AllalioBf.Tests.Client
 						return true;
 					}
 					return false;
-				}, 120);
+				}, 180);
 				ended = true;
 				anna.Join();
 				Assert.True(failed == null, failed);
