@@ -40,11 +40,20 @@ namespace AllalioBf.Tests.Client
 					var dialog = DetailViewTests.Dialog();
 					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
 						stage = 1;
-					else if (stage == 1 && grid != null && window.Text == "Task")
+					// the user right-clicks TSK1's row; its popup's Link to... is taken once it shows enabled
+					else if (stage == 1 && grid != null && window.Text == "Task" && grid.RowCount > 0)
 					{
-						grid.CurrentCell = grid[grid.Columns.Cast<DataGridViewColumn>().First(i => i.Visible).Index, 0];
+						var cell = grid.GetCellDisplayRectangle(grid.Columns.Cast<DataGridViewColumn>().First(i => i.Visible).Index, 0, false);
+						ProgramDomain.Later(grid, () => typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(grid,
+							new object[] { new MouseEventArgs(MouseButtons.Right, 1, cell.X + 2, cell.Y + 2, 0) }));
+						stage = 11;
+					}
+					else if (stage == 11)
+					{
 						grid.ContextMenuStrip.Show(grid, new System.Drawing.Point(10, 10));
 						var item = ProgramDomain.Items(grid.ContextMenuStrip.Items).FirstOrDefault(i => i.Text == "Link to..." && i.Enabled && i.Available);
+						// what the step saw, for the message of a test that does not end
+						ProgramDomain.Record("seen", grid.CurrentCell.RowIndex + " " + string.Join(", ", ProgramDomain.Items(grid.ContextMenuStrip.Items).Select(i => i.Text + (i.Enabled ? "" : "-"))));
 						grid.ContextMenuStrip.Close();
 						if (item != null)
 						{
