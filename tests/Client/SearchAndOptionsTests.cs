@@ -9,6 +9,7 @@ namespace AllalioBf.Tests.Client
 	public class SearchAndOptionsTests
 	{
 		private static int stage, clicks;
+		private static DateTime clicked;
 		private const BindingFlags Protected = BindingFlags.NonPublic | BindingFlags.Instance;
 
 		/// <summary>Types the query into the search box of the main window's page header and presses the key on it, as the user
@@ -93,8 +94,12 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 5 && AppDomain.CurrentDomain.GetData("recorded:warning") != null && ProgramDomain.VisibleForms().Length == 1 && Search(window, "Test Name"))
 						stage = 6;
 					else if (stage == 6 && grid != null && grid.RowCount == 30 && ProgramDomain.Click(window, "Get More Results"))
+					{
+						clicked = DateTime.Now;
 						stage = 7;
-					else if (stage == 7 && grid.RowCount == 40)
+					}
+					// the action's state follows the program's timer: the step gives it 5 s to go
+					else if (stage == 7 && grid.RowCount == 40 && (ProgramDomain.Item(window, "Get More Results") == null || DateTime.Now > clicked.AddSeconds(5)))
 					{
 						ProgramDomain.Record("more", ProgramDomain.Column(grid, "Title")[39] + " " + (ProgramDomain.Item(window, "Get More Results") == null));
 						window.Close();
