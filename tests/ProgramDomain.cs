@@ -97,6 +97,17 @@ namespace AllalioBf.Tests
 				.FirstOrDefault(i => i.Text == text && i.Enabled && i.Available);
 		}
 
+		/// <summary>Called inside the program's domain: opens the grid's popup menu on the row as a right click there does, the
+		/// mouse on the row first (the menu reads where the mouse is: on a column header it opens that column's menu).</summary>
+		public static ContextMenuStrip ShowPopup(DataGridView grid, int row)
+		{
+			var cell = grid.GetCellDisplayRectangle(grid.Columns.Cast<DataGridViewColumn>().First(i => i.Visible).Index, row, false);
+			var point = new System.Drawing.Point(cell.X + 2, cell.Y + 2);
+			Cursor.Position = grid.PointToScreen(point);
+			grid.ContextMenuStrip.Show(grid, point);
+			return grid.ContextMenuStrip;
+		}
+
 		internal static System.Collections.Generic.IEnumerable<ToolStripItem> Items(ToolStripItemCollection items)
 		{
 			foreach (ToolStripItem item in items)

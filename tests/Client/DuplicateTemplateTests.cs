@@ -45,7 +45,7 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 4 && DetailViewTests.DialogEnded && templates.RowCount == 1 && Items(window, "Weekly report").Length == 1)
 					{
 						templates.CurrentCell = templates[templates.Columns.Cast<DataGridViewColumn>().First(i => i.Visible).Index, 0];
-						templates.ContextMenuStrip.Show(templates, new System.Drawing.Point(10, 10));
+						ProgramDomain.ShowPopup(templates, 0);
 						var item = ProgramDomain.Items(templates.ContextMenuStrip.Items).FirstOrDefault(i => i.Text == "Duplicate Template..." && i.Enabled && i.Available);
 						templates.ContextMenuStrip.Close();
 						if (item != null)

@@ -120,7 +120,7 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 2)
 					{
 						// the popup opens where the right click was; its Duplicate... is taken once it shows enabled
-						grid.ContextMenuStrip.Show(grid, new System.Drawing.Point(10, 10));
+						ProgramDomain.ShowPopup(grid, 1);
 						var item = ProgramDomain.Items(grid.ContextMenuStrip.Items).FirstOrDefault(i => i.Text == "Duplicate..." && i.Enabled && i.Available);
 						grid.ContextMenuStrip.Close();
 						if (item != null)

@@ -50,7 +50,7 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 11)
 					{
-						grid.ContextMenuStrip.Show(grid, new System.Drawing.Point(10, 10));
+						ProgramDomain.ShowPopup(grid, 0);
 						var item = ProgramDomain.Items(grid.ContextMenuStrip.Items).FirstOrDefault(i => i.Text == "Link to..." && i.Enabled && i.Available);
 						// what the step saw, for the message of a test that does not end
 						ProgramDomain.Record("seen", grid.CurrentCell.RowIndex + " " + string.Join(", ", ProgramDomain.Items(grid.ContextMenuStrip.Items).Select(i => i.Text + (i.Enabled ? "" : "-"))));
