@@ -214,7 +214,9 @@ namespace AllalioBf.Tests.Client
 						ProgramDomain.AnswerNextDialog("OK", form => ProgramDomain.Record("question", MainWindowTests.Texts(form)));
 						stage = 1;
 					}
-					else if (stage == 1 && list != null && list.HasFocusedValue() && list.GetFocusedKeyValue<Guid>() == new Guid("b7e1d3c2-4a5f-4e6b-8c9d-0a1b2c3d4e04"))
+					else if (stage == 1 && list != null && !(list.HasFocusedValue() && list.GetFocusedKeyValue<Guid>() == new Guid("b7e1d3c2-4a5f-4e6b-8c9d-0a1b2c3d4e04")))
+						ProgramDomain.Record("seen", window.Text + " " + (list.HasFocusedValue() ? list.GetFocusedKeyValue<Guid>().ToString() : "none") + " " + ProgramDomain.Told<object>("dialogs"));
+					else if (stage == 1 && list != null)
 					{
 						window.Close();
 						stage = 0;
