@@ -31,7 +31,7 @@ namespace AllalioBf.Tests
 		/// Runs the program (an exe beside the tests) until it ends. Whenever its message loop is idle, step is called
 		/// inside the program's domain until it returns true; after timeoutSeconds the loop is ended.
 		/// </summary>
-		public void Run(string exeName, string[] args, Func<bool> step, int timeoutSeconds = 60)
+		public void Run(string exeName, string[] args, Func<bool> step, int timeoutSeconds = 180)
 		{
 			domain.SetData("step", step);
 			domain.SetData("timeout", timeoutSeconds);

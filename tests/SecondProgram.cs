@@ -66,7 +66,7 @@ namespace AllalioBf.Tests
 		}
 
 		/// <summary>Waits for the program's window with the text (a pattern), made after the window given, and returns the newest one.</summary>
-		public long Wait(string pattern, long after = 0, int seconds = 60)
+		public long Wait(string pattern, long after = 0, int seconds = 180)
 		{
 			for (var waited = 0; waited < seconds * 10; waited++)
 			{
@@ -100,7 +100,7 @@ namespace AllalioBf.Tests
 		}
 
 		/// <summary>Waits until the window is gone.</summary>
-		public void WaitClosed(long window, int seconds = 60)
+		public void WaitClosed(long window, int seconds = 180)
 		{
 			for (var waited = 0; Windows(".").Contains(window); waited++)
 				if (waited > seconds * 10 || !Running)

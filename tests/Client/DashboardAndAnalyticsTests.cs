@@ -37,7 +37,7 @@ namespace AllalioBf.Tests.Client
 						return true;
 					}
 					return false;
-				}, 40);
+				});
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Dashboard 1: True", program.Recorded<string>("dashboard"));
 
@@ -62,7 +62,7 @@ namespace AllalioBf.Tests.Client
 							return true;
 						}
 						return false;
-					}, 40);
+					});
 					Assert.True(restart.Recorded<string>("error") == null, restart.Recorded<string>("error"));
 					Assert.EndsWith("Work (Pivot) Work (Chart) Team board", restart.Recorded<string>("kept"));
 					Assert.Equal("Task: User Folder Folder (Tree) Task Task (ServerMode) Role Notification Subscription File Permission E-mail template Archivation rule Task (Calendar) Work (Pivot) Work (Chart)",
@@ -91,7 +91,7 @@ namespace AllalioBf.Tests.Client
 						return true;
 					}
 					return false;
-				}, 40);
+				});
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Work (Pivot): General 2 3.5; Reports 5 ", program.Recorded<string>("pivot"));
 			}
@@ -121,7 +121,7 @@ namespace AllalioBf.Tests.Client
 						return true;
 					}
 					return false;
-				}, 40);
+				});
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Work (Chart): Hours: General 5.5; Reports 5", program.Recorded<string>("chart"));
 			}

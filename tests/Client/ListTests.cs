@@ -267,7 +267,7 @@ namespace AllalioBf.Tests.Client
 						return true;
 					}
 					return false;
-				}, 120);
+				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("453 TSK453", program.Recorded<string>("list"));

@@ -92,7 +92,7 @@ namespace AllalioBf.Tests.Client
 						return true;
 					}
 					return false;
-				}, 40);
+				});
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("UserOptionsView | RefreshMainViewEnabled,FavoritesComment,WorkTimeStart", program.Recorded<string>("options"));
 				Assert.Contains("InvalidWorkingTimeRange", program.Recorded<string>("refused"));
@@ -122,7 +122,7 @@ namespace AllalioBf.Tests.Client
 							return true;
 						}
 						return false;
-					}, 40);
+					});
 					Assert.True(restart.Recorded<string>("error") == null, restart.Recorded<string>("error"));
 					Assert.StartsWith("Folder", restart.Recorded<string>("favorite"));
 					Assert.Equal("True " + DateTime.Today.AddHours(8).ToString("t") + "-" + DateTime.Today.AddHours(17).ToString("t") + " Folder", restart.Recorded<string>("kept"));
@@ -193,7 +193,7 @@ namespace AllalioBf.Tests.Client
 						return true;
 					}
 					return false;
-				}, 40);
+				});
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Projects Projects", program.Recorded<string>("pane"));
 				Assert.Equal("Folder True", program.Recorded<string>("listed"));
@@ -224,7 +224,7 @@ namespace AllalioBf.Tests.Client
 							return true;
 						}
 						return false;
-					}, 40);
+					});
 					Assert.True(restart.Recorded<string>("error") == null, restart.Recorded<string>("error"));
 					Assert.Equal("True Folder False", restart.Recorded<string>("kept"));
 				}

@@ -98,7 +98,7 @@ namespace AllalioBf.Tests.Client
 						return true;
 					}
 					return false;
-				}, 180);
+				});
 				ended = true;
 				anna.Join();
 				Assert.True(failed == null, failed);

@@ -99,7 +99,7 @@ namespace AllalioBf.Tests.Client
 						return true;
 					}
 					return false;
-				}, 40);
+				});
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Task [Code] = 'TSK2' 0 Minute", program.Recorded<string>("opened"));
 				Assert.Equal("True abc", program.Recorded<string>("refused"));

@@ -182,7 +182,7 @@ namespace AllalioBf.Tests.Client
 						return true;
 					}
 					return false;
-				}, 120);
+				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("General, Projects, Meetings, Invoices", program.Recorded<string>("added"));

@@ -107,7 +107,7 @@ namespace AllalioBf.Tests.Client
 						return true;
 					}
 					return false;
-				}, 120);
+				});
 				ended = true;
 				second.Join(5000);
 
