@@ -59,8 +59,14 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 2 && ProgramDomain.ClickButton("OK", f => f.Controls.OfType<TextBox>().First().Text = "Weekly report"))
 						stage = 3;
-					else if (stage == 3 && fields != null && ProgramDomain.ClickButton("OK"))
-						stage = 4;
+					else if (stage == 3 && fields != null)
+					{
+						// the duplicate options show the Folder combo to choose from
+						var folder = DetailViewTests.Editor(dialog, "Folder");
+						ProgramDomain.Record("folder", folder.Visible + " " + folder.Enabled);
+						if (ProgramDomain.ClickButton("OK"))
+							stage = 4;
+					}
 					else if (stage == 4 && DetailViewTests.DialogEnded && templates.RowCount == 1 && ProgramDomain.Item(window, "Weekly report") != null)
 					{
 						var template = (Allalio.Bf.Configuration.EntityTemplates.IDBfEntityTemplate)((Allalio.Bf.Client.Mvc.Host.MvcGridViewBase)((Allalio.Bf.Client.Mvc.MvcTemplateControl)templates.Parent).Template.View).GetDataObject(0);
@@ -108,6 +114,7 @@ namespace AllalioBf.Tests.Client
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("True True", program.Recorded<string>("folder"));
 				Assert.Equal("Weekly report 1 | TSK1, TSK2, TSK3", program.Recorded<string>("lists"));
 				Assert.Equal("TSK5 Prepare the report", program.Recorded<string>("new"));
 				Assert.Equal("Prepare the report | Task STR_Template Weekly report", program.Recorded<string>("mode"));

@@ -133,8 +133,11 @@ namespace AllalioBf.Tests.Client
 					{
 						ProgramDomain.Record("fields", string.Join(", ", ProgramDomain.Column(fields, "DisplayName")));
 						var folder = ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "Folder")).OfType<ComboBox>().First();
-						ProgramDomain.Record("folders", string.Join(", ", folder.Items.Cast<object>()) + " | " + DetailViewTests.Editor(dialog, "TargetParent").Visible);
-						folder.SelectedIndex = folder.Items.Cast<object>().Select(System.Convert.ToString).ToList().IndexOf("Meetings");
+						ProgramDomain.Record("folders", string.Join(", ", folder.Items.Cast<object>()) + " | " + folder.Visible + " " + folder.Enabled + " | " + DetailViewTests.Editor(dialog, "TargetParent").Visible);
+						// the user chooses Meetings in the Folder combo by keys (only a combo shown takes the focus)
+						folder.Focus();
+						for (var i = 0; i < folder.Items.Count && folder.Focused && folder.Text != "Meetings"; i++)
+							OptionsTests.PressKey(folder, Keys.Down);
 						ListTests.ClickCell(fields, System.Array.IndexOf(ProgramDomain.Column(fields, "DisplayName"), "Date"), "Check");
 						stage = 4;
 					}
@@ -153,7 +156,7 @@ namespace AllalioBf.Tests.Client
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Name, Date, Folder", program.Recorded<string>("fields"));
-				Assert.Equal("General, Projects, Meetings | False", program.Recorded<string>("folders"));
+				Assert.Equal("General, Projects, Meetings | True True | False", program.Recorded<string>("folders"));
 				Assert.Equal("TSK4 Prepare the report  Meetings True, TSK5 Review the budget  Meetings True", program.Recorded<string>("copies"));
 			}
 		}

@@ -290,7 +290,8 @@ namespace Allalio.Bf.Client.Mvc.Controllers
 
     /// <summary>
     /// Data source of a view over objects of type T that the program fills itself: when the view's refresh starts
-    /// DataUpdateStart runs (it empties DataSource), then RefreshData fills it.
+    /// DataUpdateStart runs (it empties DataSource; a detail view keeps its one object and what was filled in it), then
+    /// RefreshData fills it.
     /// </summary>
     public class MvcBaseCustomObjectDataSourceController<T> : MvcBaseDataSourceController where T : class
     {
@@ -313,7 +314,8 @@ namespace Allalio.Bf.Client.Mvc.Controllers
         /// <summary>Runs before the data is read again.</summary>
         protected virtual void DataUpdateStart()
         {
-            DataSource.Clear();
+            if (View == null || !View.IsDetailView())
+                DataSource.Clear();
         }
 
         /// <summary>Reads the data into DataSource: a detail view gets one new object.</summary>

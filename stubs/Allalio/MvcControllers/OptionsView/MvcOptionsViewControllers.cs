@@ -107,7 +107,7 @@ namespace Allalio.Bf.Client.Mvc.Controllers.OptionsView
 
         protected override void RefreshData()
         {
-            DataSource.Add(CreateNewDataObject());
+            if (DataSource.Count == 0) DataSource.Add(CreateNewDataObject());
         }
 
         public override void Initialize()
