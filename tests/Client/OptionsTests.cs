@@ -47,8 +47,9 @@ namespace AllalioBf.Tests.Client
 
 		// CC19: Options opens from the main window's menu with the pages of the code; its working time fields are shown in
 		// the window (scrolled to), and times are typed into them; a working time ending before it starts is refused with
-		// the options' message; the favourite view is chosen by the available list's Add to Favorites; the saved
-		// auto-refresh, working time 08:00-17:00 and favourite view are there again after a restart.
+		// the options' message; the favourite views are chosen by the available list's Add to Favorites and ordered by the
+		// favourites' Move Up / Move Down and their keys (other keys in the list do no harm); the saved auto-refresh, working
+		// time 08:00-17:00 and favourite views in their order are there again after a restart.
 		[Fact]
 		public void OptionsOpenAndRefuseAWorkingTimeEndingBeforeItStarts()
 		{
@@ -84,6 +85,21 @@ namespace AllalioBf.Tests.Client
 							ProgramDomain.Record("toolbar", string.Join(",", ProgramDomain.AllControls(list).OfType<ToolStrip>().SelectMany(i => i.Items.Cast<ToolStripItem>()).Where(i => i.Available).Select(i => i.Text)));
 							ProgramDomain.Item(form, "Add to Favorites").PerformClick();
 							ProgramDomain.Record("chosen", string.Join(",", ProgramDomain.Column(List(form, "FavoritesChecked"), "ViewName")) + " / " + ProgramDomain.Column(available, "ViewName").Contains("Folder"));
+							// File too; on the page of the favourites, Folder (focused, first: no Move Up) goes down and up by the list's
+							// Move Down / Move Up, and down by its key Ctrl+Down (Down, no shortcut there, changes nothing)
+							available.CurrentCell = available.Rows[Array.IndexOf(ProgramDomain.Column(available, "ViewName"), "File")].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+							ProgramDomain.Item(form, "Add to Favorites").PerformClick();
+							var favorites = List(form, "FavoritesChecked");
+							var page = ProgramDomain.AllControls(form).OfType<TabPage>().First(i => i.Contains(favorites));
+							((TabControl)page.Parent).SelectedTab = page;
+							favorites.CurrentCell = favorites.Rows[0].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+							favorites.Focus();
+							var bar = ((Allalio.Bf.Client.Mvc.Host.MvcTemplate)((Allalio.Bf.Client.Mvc.MvcTemplateControl)form.Controls.Find("FavoritesChecked", true)[0]).Template).Toolbar;
+							Func<string> order = () => string.Join(",", ProgramDomain.Column(favorites, "ViewName")) + (favorites.Visible && form.Visible ? "" : " hidden");
+							Func<string, string> move = text => { bar.UpdateState(); var item = ProgramDomain.Item(form, text); if (item == null) return text + " off"; item.PerformClick(); return order(); };
+							Func<Keys, string> press = keys => { typeof(Control).GetMethod("ProcessCmdKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+								.Invoke(favorites, new object[] { Message.Create(favorites.Handle, 0x100, (IntPtr)(int)(keys & Keys.KeyCode), IntPtr.Zero), keys }); return order(); };
+							ProgramDomain.Record("moved", move("Move Up") + " " + move("Move Down") + " " + press(Keys.Down) + " " + move("Move Up") + " " + press(Keys.Control | Keys.Down));
 						});
 						// the options window is modal: the click returns once it is closed
 						ProgramDomain.Click(window, "Options");
@@ -99,6 +115,7 @@ namespace AllalioBf.Tests.Client
 				Assert.True(program.Recorded<bool>("shown"));
 				Assert.Contains("Add to Favorites", program.Recorded<string>("toolbar"));
 				Assert.Equal("Folder / False", program.Recorded<string>("chosen"));
+				Assert.Equal("Move Up off File,Folder File,Folder Folder,File File,Folder", program.Recorded<string>("moved"));
 
 				// the saved options are read back at the next start
 				using (var restart = new ProgramDomain(program))
@@ -125,7 +142,7 @@ namespace AllalioBf.Tests.Client
 					});
 					Assert.True(restart.Recorded<string>("error") == null, restart.Recorded<string>("error"));
 					Assert.StartsWith("Folder", restart.Recorded<string>("favorite"));
-					Assert.Equal("True " + DateTime.Today.AddHours(8).ToString("t") + "-" + DateTime.Today.AddHours(17).ToString("t") + " Folder", restart.Recorded<string>("kept"));
+					Assert.Equal("True " + DateTime.Today.AddHours(8).ToString("t") + "-" + DateTime.Today.AddHours(17).ToString("t") + " File,Folder", restart.Recorded<string>("kept"));
 				}
 			}
 		}

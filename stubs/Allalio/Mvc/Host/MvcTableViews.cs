@@ -380,10 +380,19 @@ namespace Allalio.Bf.Client.Mvc.Host
         public override object GetDataObject(int x, int y) { var h = RowHandleAt(x, y); return h >= 0 ? gridView.GetRow(h) : null; }
         public bool IsEmptySpace(int x, int y) { return RowHandleAt(x, y) == GridControl.InvalidRowHandle; }
 
-        public bool CanPrev(object dataObject) { return Rows.IndexOf(dataObject) > 0; }
-        public bool CanNext(object dataObject) { var i = Rows.IndexOf(dataObject); return i >= 0 && i < Rows.Count - 1; }
-        public object GetPrevObject(object dataObject) { return CanPrev(dataObject) ? Rows[Rows.IndexOf(dataObject) - 1] : null; }
-        public object GetNextObject(object dataObject) { return CanNext(dataObject) ? Rows[Rows.IndexOf(dataObject) + 1] : null; }
+        public bool CanPrev(object dataObject) { return GetPrevObject(dataObject) != null; }
+        public bool CanNext(object dataObject) { return GetNextObject(dataObject) != null; }
+        public object GetPrevObject(object dataObject) { return Beside(dataObject, -1); }
+        public object GetNextObject(object dataObject) { return Beside(dataObject, 1); }
+
+        // the row shown above (step -1) or below (1) the data object's row, as the grid filters and sorts them, else null
+        private object Beside(object dataObject, int step)
+        {
+            var c = Control;
+            var handle = Rows.IndexOf(dataObject);
+            var shown = handle < 0 ? -1 : gridView.GetVisibleIndex(handle);
+            return shown < 0 ? null : gridView.GetRow(gridView.GetVisibleRowHandle(shown + step));
+        }
 
         /// <summary>Applies the grouping and sorting of the current layout's columns to the grid's columns.</summary>
         public void LoadControlLayout()

@@ -103,15 +103,13 @@ namespace Allalio.Bf.Client.Mvc.Views.GridView
 {
     using Allalio.Bf.Client.Mvc.Views;
 
-    public interface IMvcGridView : IMvcTableView
+    public interface IMvcGridView : IMvcTableView, Allalio.Bf.Client.Mvc.Controllers.Common.IMvcTableNextPrevSupport
     {
         int GetGridRowHandle(object keyValue);
         event EventHandler FocusChanged;
         bool IsEmptySpace(int x, int y);
         bool CanPrev(object dataObject);
         bool CanNext(object dataObject);
-        object GetPrevObject(object dataObject);
-        object GetNextObject(object dataObject);
         /// <summary>Applies the grouping and sorting of the view's current layout to the grid.</summary>
         void LoadControlLayout();
         void ProcessCheckBox_MouseClick<T>(MouseEventArgs e, Expression<Func<T, bool>> property, Action<T, T[]> check) where T : class;
