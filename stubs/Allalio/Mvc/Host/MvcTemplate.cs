@@ -445,7 +445,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             // the first available action with the shortcut (actions change their shortcut with their state)
             foreach (var action in actions.Where(a => !(a is MvcChoiceAction)).ToList())
             {
-                action.DoUpdate();
+                try { action.DoUpdate(); } catch (Exception ex) { System.Diagnostics.Trace.WriteLine(ex.Message); }
                 if (action.ShortCut != keys || !action.IsAvailable) continue;
                 Execute(action);
                 return true;
