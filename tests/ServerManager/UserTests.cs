@@ -80,16 +80,16 @@ namespace AllalioBf.Tests.ServerManager
 			}
 		}
 
-		// SM23: Add opens the user form; a confirmation that differs from the password is refused with the code's message;
-		// the new local user is listed with its mail; it opens for Edit (double-click) with its values and a changed mail is
-		// listed; it logs on with its password at the next start and, an administrator, resets its own password; then the
-		// admin deletes it.
+		// SM23: with the sample database open, Add opens the user form; a confirmation that differs from the password is
+		// refused with the code's message; the new local user is listed with its mail; it opens for Edit (double-click) with
+		// its values and a changed mail is listed; it logs on with its password at the next start and, an administrator,
+		// resets its own password; then the admin deletes it.
 		[Fact]
 		public void ANewLocalUserIsAddedLogsOnAndIsDeleted()
 		{
 			using (var first = new ProgramDomain())
 			{
-				first.Run("Allalio.Bf.ServerManager.exe", new[] { "host:localhost", "user:admin", "password:admin" }, () =>
+				first.Run("Allalio.Bf.ServerManager.exe", new[] { "host:localhost", "user:admin", "password:admin", "db:6f3c2a1e-8d4b-4c7a-9e21-5b0d7f4a2c10" }, () =>
 				{
 					var dialog = DetailViewTests.Dialog();
 					switch (stage)

@@ -206,27 +206,25 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             // the view shows its data source's list from the start, so that the controllers see the rows as they are filled
             if (dataSource == null) BindProvidedDataSource();
-            Publish(MvcEventKeys.PrepareDataUpdate, EventArgs.Empty);
-            Publish(MvcEventKeys.ViewDataUpdateStart, EventArgs.Empty);
-            AddItemFields();
-            Publish(MvcEventKeys.ViewDataRefreshing, EventArgs.Empty);
-            Publish(MvcEventKeys.PrepareUpdateDataSource, EventArgs.Empty);
-            // a detail view tells its controllers that its data is being updated (grids and trees hear the same key's
-            // quick filter requests)
-            if (this is Allalio.Bf.Client.Mvc.Views.DetailView.IMvcDetailView) Publish(MvcEventKeys.DataUpdating, EventArgs.Empty);
+            // the controllers queue their edits and checks in one packet to the view's database, then their reads in a
+            // second one, and fill the rows from the results
+            InPacket(() =>
+            {
+                Publish(MvcEventKeys.PrepareDataUpdate, EventArgs.Empty);
+                Publish(MvcEventKeys.ViewDataUpdateStart, EventArgs.Empty);
+                AddItemFields();
+                Publish(MvcEventKeys.ViewDataRefreshing, EventArgs.Empty);
+                Publish(MvcEventKeys.PrepareUpdateDataSource, EventArgs.Empty);
+                // a detail view tells its controllers that its data is being updated (grids and trees hear the same key's
+                // quick filter requests)
+                if (this is Allalio.Bf.Client.Mvc.Views.DetailView.IMvcDetailView) Publish(MvcEventKeys.DataUpdating, EventArgs.Empty);
+            });
             var cancel = new CancelEventArgs();
-            // the controllers queue their reads in one packet to the server, then fill the rows from the results
-            Action queue = () =>
+            InPacket(() =>
             {
                 Publish(MvcEventKeys.RefreshingDataSource, cancel);
                 if (!cancel.Cancel) Publish(ViewInfo != null && ViewInfo.IsGridViewServerMode() ? MvcEventKeys.DataSourceMethodUpdateDataSource : MvcEventKeys.UpdateDataSource, EventArgs.Empty);
-            };
-            var connection = Kernel != null && Kernel.HasBinding(typeof(Allalio.Bf.Client.Connection.IBfcConnection))
-                ? Kernel.Get<Allalio.Bf.Client.Connection.IBfcConnection>() : null;
-            if (connection != null && connection.Connected)
-                connection.WrapSendCommand(ViewInfo == null || ViewInfo.Configuration == null ? Guid.Empty : ViewInfo.Configuration.DatabaseId(), ctx => queue());
-            else
-                queue();
+            });
             if (!cancel.Cancel) Publish(MvcEventKeys.ViewDataUpdateDirect, EventArgs.Empty);
             BindProvidedDataSource();
             Publish(MvcEventKeys.ViewDataUpdated, new MvcFirstEventEventArgs(first));
@@ -236,6 +234,18 @@ namespace Allalio.Bf.Client.Mvc.Host
         }
 
         protected virtual void OnDataRefreshed() { }
+
+        /// <summary>Runs fill with a packet to the view's database open (the commands the controllers add go there), sent
+        /// when fill ends.</summary>
+        internal void InPacket(Action fill)
+        {
+            var connection = Kernel != null && Kernel.HasBinding(typeof(Allalio.Bf.Client.Connection.IBfcConnection))
+                ? Kernel.Get<Allalio.Bf.Client.Connection.IBfcConnection>() : null;
+            if (connection != null && connection.Connected)
+                connection.WrapSendCommand(ViewInfo == null || ViewInfo.Configuration == null ? Guid.Empty : ViewInfo.Configuration.DatabaseId(), ctx => fill());
+            else
+                fill();
+        }
 
         /// <summary>A tracker of data objects whose changes the view publishes to its controllers.</summary>
         protected Allalio.Components.DataObjectTracker.AllalioDataObjectTracker NewTracker()

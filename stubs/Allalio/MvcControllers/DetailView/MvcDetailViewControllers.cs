@@ -529,11 +529,13 @@ namespace Allalio.Bf.Client.Mvc.Controllers.DetailView
                 return false;
             // the edits not sent yet go first
             var view = View as Allalio.Bf.Client.Mvc.Host.MvcBaseView;
-            if (view != null) view.Publish(MvcEventKeys.PrepareDataUpdate, EventArgs.Empty);
+            if (view != null) view.InPacket(() => view.Publish(MvcEventKeys.PrepareDataUpdate, EventArgs.Empty));
             isInSaving = true;
             try
             {
-                DoSave(continueEdit);
+                // the save's commands go in one packet to the view's database
+                if (view != null) view.InPacket(() => DoSave(continueEdit));
+                else DoSave(continueEdit);
                 State = DoSaved(continueEdit);
                 // the owner view shows what was saved
                 if (!ManualUpdateOwnerViewScope && View != null && View.OwnerView != null && ViewUpdatingStrategy != null)
