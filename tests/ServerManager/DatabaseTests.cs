@@ -379,7 +379,8 @@ namespace AllalioBf.Tests.ServerManager
 		}
 
 		// SM9: the backup fields follow their switches (AutoBackup, RestrictBackupsCount); a daily schedule chosen with
-		// AutoBackup is saved, shown in the list after Refresh and again in the properties.
+		// AutoBackup, 4 typed into its "times" and left by Tab, is saved, shown in the list after Refresh and again in the
+		// properties.
 		[Fact]
 		public void ADailyBackupScheduleIsSavedAndShownAgain()
 		{
@@ -405,6 +406,14 @@ namespace AllalioBf.Tests.ServerManager
 								var kind = ProgramDomain.AllControls(DetailViewTests.Editor(f, "RecurrenceInfo")).OfType<ComboBox>().First();
 								kind.SelectedItem = kind.Items.Cast<object>().First(i => i.ToString() == "Daily");
 								DetailViewTests.Editor(f, "BackupNamePrefix").Text = "auto";
+								// 4 typed into "times" and left by Tab, as the window takes the key
+								var times = ProgramDomain.AllControls(DetailViewTests.Editor(f, "RecurrenceInfo")).OfType<NumericUpDown>().Last();
+								var typed = times.CanSelect;
+								OptionsTests.TypeKeys(times, "4");
+								var box = ProgramDomain.AllControls(times).OfType<TextBox>().First();
+								var tab = Message.Create(box.Handle, 0x100, (IntPtr)Keys.Tab, IntPtr.Zero);
+								box.PreProcessMessage(ref tab);
+								ProgramDomain.Record("times", typed && times.Text == "4" && !times.ContainsFocus);
 							});
 							edit.PerformClick();
 							stage++;
@@ -433,7 +442,9 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("RecurrenceInfo-,BackupNamePrefix-,RestrictBackupsCount-,MaxBackupsCount-,Email-,", program.Recorded<string>("off"));
 				Assert.Equal("RecurrenceInfo+,BackupNamePrefix+,RestrictBackupsCount+,MaxBackupsCount-,Email-,", program.Recorded<string>("on"));
+				Assert.True(program.Recorded<bool>("times"));
 				Assert.StartsWith("Daily every 1 from ", program.Recorded<string>("listed"));
+				Assert.EndsWith(", 4 times", program.Recorded<string>("listed"));
 				Assert.Equal("RecurrenceInfo+,BackupNamePrefix+,RestrictBackupsCount+,MaxBackupsCount-,Email-,Daily", program.Recorded<string>("again"));
 				Assert.Equal(2, program.Recorded<int>("dialogs"));
 			}
