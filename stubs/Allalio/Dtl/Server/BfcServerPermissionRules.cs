@@ -1,6 +1,6 @@
 // Stand-in for the maker's application server: the permission rules of the roles (Permission records: Role,
-// EntityMetaName, IsRead with ReadFilter, IsWrite with WriteFilter) applied to the users who are members of the roles;
-// rules on an entity of which none lets read or write forbid reading it.
+// EntityMetaName, IsRead with ReadFilter, IsWrite with WriteFilter) applied to the users who are members of the roles
+// and, of a user's own role, to the user; rules on an entity of which none lets read or write forbid reading it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,13 +14,13 @@ namespace Allalio.Bf.Client.Connection
 		/// <summary>Set while a rule's filter is evaluated (that select is not restricted itself).</summary>
 		bool applyingRules;
 
-		/// <summary>The rules on the entity of the roles the user executing the command is a member of (none for an
-		/// administrator).</summary>
+		/// <summary>The rules on the entity of the roles the user executing the command is a member of, and of the user's
+		/// own role (a user is a row of the Role list, its id the user's) (none for an administrator).</summary>
 		List<XElement> PermissionRules(XElement content, string entityName)
 		{
 			if (applyingRules || commandUser == null || commandUser.IsAdministrator) return new List<XElement>();
 			var roles = Records(content).Where(r => (string)r.Attribute("Entity") == "RoleMember" && Equals(Value(r, "User"), commandUser.UserId))
-				.Select(r => (Guid)r.Attribute("EntityId")).ToList();
+				.Select(r => (Guid)r.Attribute("EntityId")).Concat(new[] { commandUser.UserId }).ToList();
 			return Records(content).Where(r => (string)r.Attribute("Entity") == "Permission" && Value(r, "Role") is Guid && roles.Contains((Guid)Value(r, "Role"))
 				&& string.Equals(Convert.ToString(Value(r, "EntityMetaName")), entityName, StringComparison.OrdinalIgnoreCase)).ToList();
 		}
