@@ -147,7 +147,9 @@ namespace AllalioBf.Tests.Client
 		}
 
 		// CC12: Add -> "Time event" in the subscription list opens the time-event form; the user picks the entity Task (its
-		// date field, Due, comes with it) and saves; TSK1's Due has passed, so the new subscription notifies at once.
+		// date field, Due, comes with it): the form starts at Immediately and one day, its OffsetKind combo offers the offset
+		// kinds, EndCurrentDayTime is chosen there and saved; TSK1's Due (12/01 09:00) has passed, so the new subscription
+		// notifies at once, for the end of the day after it, and opened again it keeps EndCurrentDayTime.
 		[Fact]
 		public void ATimeEventSubscriptionIsAddedByItsFormAndNotifies()
 		{
@@ -178,13 +180,27 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 3 && DetailViewTests.Editor(dialog, "DateItem").Text != "")
 					{
-						ProgramDomain.Record("form", DetailViewTests.Editor(dialog, "Kind").Text + " " + DetailViewTests.Editor(dialog, "DateItem").Text);
+						var offsetKind = ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "OffsetKind")).OfType<ComboBox>().First();
+						ProgramDomain.Record("form", string.Join(" ", new[] { "Kind", "DateItem", "OffsetKind", "Offset" }.Select(i => DetailViewTests.Editor(dialog, i).Text)));
+						ProgramDomain.Record("kinds", offsetKind.Visible && offsetKind.Enabled ? string.Join(", ", offsetKind.Items.Cast<object>()) : "not shown");
+						offsetKind.SelectedItem = offsetKind.Items.Cast<object>().FirstOrDefault(i => i.ToString() == "EndCurrentDayTime");
 						ProgramDomain.ClickButton("OK");
 						stage = 4;
 					}
 					else if (stage == 4 && DetailViewTests.DialogEnded && alerts.Count > 0)
 					{
 						ProgramDomain.Record("alert", MainWindowTests.Texts(alerts[0]));
+						ProgramDomain.OnRow(grid, grid.RowCount - 1);
+						stage = 5;
+					}
+					else if (stage == 5 && dialog != null && DetailViewTests.Editor(dialog, "DateItem").Text != "")
+					{
+						ProgramDomain.Record("reopened", DetailViewTests.Editor(dialog, "OffsetKind").Text + " " + DetailViewTests.Editor(dialog, "Offset").Text);
+						dialog.Close();
+						stage = 6;
+					}
+					else if (stage == 6 && DetailViewTests.DialogEnded)
+					{
 						window.Close();
 						stage = 0;
 						return true;
@@ -193,8 +209,10 @@ namespace AllalioBf.Tests.Client
 				});
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Contains("Task", program.Recorded<string>("entities"));
-				Assert.Equal("TimeEvent Due", program.Recorded<string>("form"));
-				Assert.Contains("Task TSK1: Due", program.Recorded<string>("alert"));
+				Assert.Equal("TimeEvent Due Immediately 1 Day", program.Recorded<string>("form"));
+				Assert.Equal("Immediately, EndCurrentDayTime", program.Recorded<string>("kinds"));
+				Assert.Contains(string.Format("Task TSK1: Due {0:g}", new System.DateTime(2026, 12, 2, 23, 59, 0)), program.Recorded<string>("alert"));
+				Assert.Equal("EndCurrentDayTime 1 Day", program.Recorded<string>("reopened"));
 			}
 		}
 	}
