@@ -608,7 +608,8 @@ namespace DevExpress.XtraGrid.Views.Grid
         PropertyDescriptorCollection properties;
         CriteriaOperator activeFilter;
         int updates, rowHeight = -1, lastFocused = GridControl.InvalidRowHandle;
-        bool syncingColumns, refreshPending;
+        object lastFocusedRow;
+        bool syncingColumns, refreshPending, rebuilding;
 
         public GridView() : this(null) { }
         public GridView(GridControl grid)
@@ -730,6 +731,8 @@ namespace DevExpress.XtraGrid.Views.Grid
             var selected = grid != null ? GetSelectedRows() : new int[0];
             BuildRows();
             if (grid == null) return;
+            // the rows are laid again under the focus: only a focused row that is not the one before is a change
+            rebuilding = true;
             grid.RowCount = 0;
             if (grid.ColumnCount > 0) grid.RowCount = rows.Count;
             if (optionsView.ShowPreview) ApplyPreviewHeights();
@@ -739,6 +742,8 @@ namespace DevExpress.XtraGrid.Views.Grid
                 dc.HeaderCell.SortGlyphDirection = gc == null || gc.SortOrder == ColumnSortOrder.None ? SortOrder.None : gc.SortOrder == ColumnSortOrder.Ascending ? SortOrder.Ascending : SortOrder.Descending;
             }
             if (focused != GridControl.InvalidRowHandle && GetVisibleIndex(focused) >= 0) FocusedRowHandle = focused;
+            rebuilding = false;
+            OnCurrentCellChanged();
             if (selected.Length > 1) { grid.ClearSelection(); foreach (var h in selected) SelectRow(h); }
             grid.Invalidate();
         }
@@ -996,9 +1001,10 @@ namespace DevExpress.XtraGrid.Views.Grid
         internal void OnCurrentCellChanged()
         {
             int now = FocusedRowHandle;
-            if (now == lastFocused) return;
+            if (rebuilding || now == lastFocused && GetRow(now) == lastFocusedRow) return;
             int prev = lastFocused;
             lastFocused = now;
+            lastFocusedRow = GetRow(now);
             RaiseFocusedRowChanged(new FocusedRowChangedEventArgs(prev, now));
         }
 

@@ -118,6 +118,54 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("General (Meetings), Projects", program.Recorded<string>("sorted"));
 			}
 		}
+
+		// CC34: General > Delete of the focused folder in the Folder list, answered Yes, takes its row away; a click on
+		// another row then shows that folder in the detail pane, and no other dialog opens.
+		[Fact]
+		public void AFolderDeletedInTheFolderListLeavesIt()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", FolderListArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var grid = DetailViewTests.Grid();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && window != null && window.Text == "Folder" && grid != null && grid.RowCount == 3 && grid.CanSelect)
+					{
+						grid.CurrentCell = grid[0, 2];
+						stage = 2;
+					}
+					else if (stage == 2 && DetailViewTests.Editor(window, "Name").Text == "Meetings" && MainViewSwitchTests.ClickMenu((Allalio.Bf.Client.Mvc.Common.MvcRibbonForm)window, "General", "Delete"))
+					{
+						ProgramDomain.AnswerNextDialog("Yes", form => ProgramDomain.Record("question", MainWindowTests.Texts(form)));
+						stage = 3;
+					}
+					else if (stage == 3 && grid.RowCount == 2 && grid.CanSelect)
+					{
+						ProgramDomain.Record("codes", string.Join(", ", ProgramDomain.Column(grid, "Code")));
+						grid.CurrentCell = grid[0, 1];
+						stage = 4;
+					}
+					else if (stage == 4 && grid.CanSelect && DetailViewTests.Editor(window, "Name").Text == "Projects")
+					{
+						ProgramDomain.Record("forms", ProgramDomain.VisibleForms().Length);
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Contains("DoYouWantToDeleteEntity Meetings", program.Recorded<string>("question"));
+				Assert.Equal("FLD1, FLD2", program.Recorded<string>("codes"));
+				Assert.Equal(1, program.Recorded<int>("dialogs"));
+				Assert.Equal(1, program.Recorded<int>("forms"));
+			}
+		}
+
 		// CC23: a folder added in the manually ordered tree comes last, and Move Up moves it above the one before it.
 		[Fact]
 		public void ANewFolderMovesUpOneRow()
