@@ -155,6 +155,11 @@ namespace DevExpress.XtraGrid
         protected override void OnCellMouseClick(DataGridViewCellMouseEventArgs e) { base.OnCellMouseClick(e); if (View != null) View.OnCellMouseClick(e); }
         /// <summary>A right click on a selected row keeps the selection (the popup menu is for the selected rows).</summary>
         protected override void OnMouseDown(MouseEventArgs e) { var hit = HitTest(e.X, e.Y); if (e.Button != MouseButtons.Right || hit.RowIndex < 0 || !Rows[hit.RowIndex].Selected) base.OnMouseDown(e); }
+        /// <summary>Set by a MouseClick handler that took the click (a check-box controller changed the clicked value): the
+        /// clicked cell does not take it too (an editable check box would toggle itself back on the screen).</summary>
+        public bool ClickHandled { get; set; }
+        protected override void OnMouseClick(MouseEventArgs e) { ClickHandled = false; base.OnMouseClick(e); }
+        protected override void OnCellContentClick(DataGridViewCellEventArgs e) { if (!ClickHandled) base.OnCellContentClick(e); }
         protected override void OnCurrentCellChanged(EventArgs e) { base.OnCurrentCellChanged(e); if (View != null) View.OnCurrentCellChanged(); }
         protected override void OnSelectionChanged(EventArgs e) { base.OnSelectionChanged(e); if (View != null) View.OnGridSelectionChanged(); }
         protected override void OnCellBeginEdit(DataGridViewCellCancelEventArgs e) { base.OnCellBeginEdit(e); if (View != null) View.OnCellBeginEdit(e); }

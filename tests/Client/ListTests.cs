@@ -57,6 +57,17 @@ namespace AllalioBf.Tests.Client
 			return args.CellStyle.ForeColor;
 		}
 
+		/// <summary>Whether the cell's check box is drawn ticked (the mark's dark pixels in the box's middle).</summary>
+		private static bool DrawnTicked(DataGridView grid, int row, string header)
+		{
+			var cell = grid.GetCellDisplayRectangle(ColumnIndex(grid, header), row, false);
+			using (var shot = new Bitmap(grid.Width, grid.Height))
+			{
+				grid.DrawToBitmap(shot, new Rectangle(Point.Empty, grid.Size));
+				return Enumerable.Range(0, 25).Any(i => shot.GetPixel(cell.X + cell.Width / 2 + i % 5 - 2, cell.Y + cell.Height / 2 + i / 5 - 2).GetBrightness() < 0.2);
+			}
+		}
+
 		// CC31: Create → Task opens a new Task ([EditMode_New], the next code); OK without its required name is refused,
 		// with a name it saves the Task, which the list shows focused.
 		[Fact]
@@ -110,7 +121,8 @@ namespace AllalioBf.Tests.Client
 		}
 
 		// CC33: a click on a Task's active-flag box makes it inactive: its row is greyed, and the flag is read back from
-		// the server; the system-locked Task refuses it with the server's message.
+		// the server; the system-locked Task refuses it with the server's message; in inline edit mode a click ticks the
+		// box again, drawn at once.
 		[Fact]
 		public void TheActiveFlagGreysATaskAndIsSaved()
 		{
@@ -142,6 +154,16 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 6)
 					{
 						ProgramDomain.Record("locked", ProgramDomain.Column(grid, "Active")[2]);
+						stage = ProgramDomain.Click(window, "InplaceEdit") ? 7 : 6;
+					}
+					else if (stage == 7)
+					{
+						ClickCell(grid, 1, "Active");
+						stage = 8;
+					}
+					else if (stage == 8 && ProgramDomain.Column(grid, "Active")[1] == "True")
+					{
+						ProgramDomain.Record("ticked", DrawnTicked(grid, 1, "Active") + " " + DrawnTicked(grid, 0, "Active") + " " + DrawnTicked(grid, 2, "Active"));
 						window.Close();
 						stage = 0;
 						return true;
@@ -154,6 +176,7 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("False GrayText 0", program.Recorded<string>("after"));
 				Assert.Contains("ObjectIsLockedBySystem", program.Recorded<string>("refused"));
 				Assert.Equal("True", program.Recorded<string>("locked"));
+				Assert.Equal("True True True", program.Recorded<string>("ticked"));
 			}
 		}
 

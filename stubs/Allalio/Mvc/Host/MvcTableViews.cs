@@ -433,6 +433,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             check(row, onlyFocused ? new[] { row } : GetSelectedDataObjects().OfType<T>().ToArray());
             if (after != null) after(row);
             gridView.RefreshData();
+            grid.ClickHandled = handled;
             return handled;
         }
 
@@ -446,6 +447,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             var row = gridView.GetRow(hit.RowHandle) as T;
             if (row != null) check(row, GetSelectedDataObjects().OfType<T>().ToArray());
             gridView.RefreshData();
+            grid.ClickHandled = handled;
         }
 
         /// <summary>Space toggles the focused row.</summary>
