@@ -59,8 +59,8 @@ namespace AllalioBf.Tests.Client
 			return string.Concat(found.ViewContent.Select(i => i.Highlighted ? "[" + i.Text + "]" : i.Text));
 		}
 
-		// CC18: F3 searches for the word of a Task's name and lists it with its preview; a query with an open quote shows
-		// the warning of the search view; Get More Results adds the next 30 results.
+		// CC18: F3 searches for the word of a Task's name and lists it with its preview (its content column shows the text); a
+		// query with an open quote shows the warning of the search view; Get More Results adds the next 30 results.
 		[Fact]
 		public void SearchListsFoundTasksAndGetsMoreResults()
 		{
@@ -83,7 +83,7 @@ namespace AllalioBf.Tests.Client
 						stage = 4;
 					else if (stage == 4 && window.Text.Contains("report") && grid.RowCount == 1 && grid.ContainsFocus)
 					{
-						ProgramDomain.Record("found", window.Text + " | " + ProgramDomain.Column(grid, "Code")[0] + " | " + Preview(grid, 0));
+						ProgramDomain.Record("found", window.Text + " | " + ProgramDomain.Column(grid, "Code")[0] + " | " + Preview(grid, 0) + " | " + ProgramDomain.Column(grid, "ViewContent")[0]);
 						stage = 45;
 					}
 					else if (stage == 45 && Search(window, "\"report"))
@@ -110,7 +110,7 @@ namespace AllalioBf.Tests.Client
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
-				Assert.Equal("ResultsForQuery report | TSK1 | Code: TSK1; Name: Prepare the [report]; State: New", program.Recorded<string>("found"));
+				Assert.Equal("ResultsForQuery report | TSK1 | Code: TSK1; Name: Prepare the [report]; State: New | Code: TSK1; Name: Prepare the report; State: New", program.Recorded<string>("found"));
 				Assert.Contains("InvalidSearchQuery SearchQueryCannotBeParsed: \"report", program.Recorded<string>("warning"));
 				Assert.Equal("Test Name 40 True", program.Recorded<string>("more"));
 			}

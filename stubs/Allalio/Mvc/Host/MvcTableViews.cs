@@ -219,6 +219,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             grid.CellFormatting += (o, e) => { var links = e.Value as Allalio.Bf.Server.EntityManager.Configuration.BfdEntityLinkItem[]; if (links != null) { e.Value = string.Join(", ", links.Select(i => i.Title)); e.FormattingApplied = true; } };
             // a rich text cell shows its text
             grid.CellFormatting += (o, e) => { var text = e.Value as string; if (text != null && text.StartsWith(@"{\rtf", StringComparison.Ordinal)) { e.Value = Allalio.Components.Controls.RtfEditor.RtfEdit.PlainText(text); e.FormattingApplied = true; } };
+            // a search result's content cell shows its text (the found words with the text around them)
+            grid.CellFormatting += (o, e) => { var chunks = e.Value as Allalio.Components.Controls.HightlightEdit.AllalioStringChunk[]; if (chunks != null) { e.Value = string.Concat(chunks.Select(i => i.Text)); e.FormattingApplied = true; } };
             grid.MouseMove += (o, e) => Publish(MvcEventKeys.MouseMove, e);
             // rows dragged with the left button (past the drag size) carry the view's focused and selected keys
             var down = Point.Empty;
