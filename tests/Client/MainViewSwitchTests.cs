@@ -184,7 +184,16 @@ namespace AllalioBf.Tests.Client
 
 		private static string shown;
 
-		// CL15: Go Back (Alt+Left) returns to the views shown before, the last first.
+		/// <summary>The check items the list's popup offers (opened on its first row).</summary>
+		private static string CheckItems(DataGridView grid)
+		{
+			var items = ProgramDomain.Items(ProgramDomain.ShowPopup(grid, 0).Items).Where(i => i.Available && i.Enabled && i.Text.EndsWith("heckAll")).Select(i => i.Text).ToList();
+			grid.ContextMenuStrip.Close();
+			return string.Join(" ", items);
+		}
+
+		// CL15: Go Back (Alt+Left) returns to the views shown before, the last first; CheckAll / UncheckAll show in the
+		// popup of a list with check boxes (Task's Active), not in the Role list.
 		[Fact]
 		public void GoBackReturnsToTheViewsShownBefore()
 		{
@@ -203,6 +212,7 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 3 && grid != null && window.Text.StartsWith("Role"))
 					{
 						shown = ViewName(window);
+						ProgramDomain.Record("roleChecks", CheckItems(grid));
 						grid.Focus();
 						Press(grid, Keys.Alt | Keys.Left);
 						stage = 4;
@@ -216,6 +226,7 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 5 && grid != null && !window.Text.StartsWith("Folder"))
 					{
 						ProgramDomain.Record("views", shown + " " + ViewName(window) + " " + (ClickMenu(window, "General", "GoBack") ? "more" : "first"));
+						ProgramDomain.Record("taskChecks", CheckItems(grid));
 						window.Close();
 						stage = 0;
 						return true;
@@ -225,6 +236,8 @@ namespace AllalioBf.Tests.Client
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("IDBfRoleGridView.Grid IDBfFolder.Grid IDBfTask.Grid first", program.Recorded<string>("views"));
+				Assert.Equal("", program.Recorded<string>("roleChecks"));
+				Assert.Equal("CheckAll UncheckAll", program.Recorded<string>("taskChecks"));
 			}
 		}
 	

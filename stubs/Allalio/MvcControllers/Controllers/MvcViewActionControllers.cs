@@ -540,11 +540,13 @@ namespace Allalio.Bf.Client.Mvc.Controllers.PivotGridView
                     c.CheckAll(value);
         }
 
+        /// <summary>A list with check boxes: one a check-box controller (that can check all its rows) goes to.</summary>
         class Checker : IChecker
         {
             public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
             {
-                return view.IsGridView();
+                return view.IsGridView() && Allalio.Bf.Client.Mvc.Host.MvcControllerFactory.ControllerTypes
+                    .Any(t => typeof(IMvcCheckAllSupport).IsAssignableFrom(t) && Allalio.Bf.Client.Mvc.Host.MvcControllerFactory.Accepts(t, view, template));
             }
         }
     }
