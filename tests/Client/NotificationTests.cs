@@ -34,9 +34,9 @@ namespace AllalioBf.Tests.Client
 
 		// CL20, CC11, CC12: the seed's subscription of admin to Tasks named "Call the client": admin renames a Task so, the
 		// server makes a notification, an alert pops up and the status bar counts one unread; the alert stays while its menu
-		// is open; the alert's Open Entity opens the Task; its Mark as Read closes it and the count goes to none; the status
-		// bar's button opens the notifications, and the notification opens in its form with its text, which is only read (no
-		// OK) and Cancel closes.
+		// is open (its actions show there, not on the window's toolbar); the alert's Open Entity opens the Task; its Mark as
+		// Read closes it and the count goes to none; the status bar's button opens the notifications, and the notification
+		// opens in its form with its text, which is only read (no OK) and Cancel closes.
 		[Fact]
 		public void AChangedTaskPopsUpAnAlertThatMarkAsReadCloses()
 		{
@@ -76,6 +76,9 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 40 && System.DateTime.Now > opened.AddSeconds(9))
 					{
 						ProgramDomain.Record("stayed", Alert() != null && Alert().ContextMenuStrip.Visible);
+						// the alert's actions are on its own menu, not on the window's toolbars
+						ProgramDomain.Record("toolbar", ProgramDomain.AllControls(window).OfType<ToolStrip>().Where(i => !(i is MenuStrip) && !(i is StatusStrip))
+							.SelectMany(i => i.Items.Cast<ToolStripItem>()).Count(i => i.Available && i.Text == "Mark as Read"));
 						if (Alert() != null)
 							Alert().ContextMenuStrip.Close();
 						stage = 41;
@@ -128,6 +131,7 @@ namespace AllalioBf.Tests.Client
 				Assert.StartsWith("YouNotHaveUnreadNotifications", program.Recorded<string>("before"));
 				Assert.Contains("Task TSK1 changed by Administrator: Name", program.Recorded<string>("alert"));
 				Assert.StartsWith("YouHaveUnreadNotifications 1", program.Recorded<string>("unread"));
+				Assert.Equal(0, program.Recorded<int>("toolbar"));
 				Assert.StartsWith("Mark as Read", program.Recorded<string>("menu"));
 				Assert.Equal("Task", program.Recorded<string>("opened"));
 				Assert.Equal("Notification: Task TSK1 changed by Administrator: Name True", program.Recorded<string>("grid"));

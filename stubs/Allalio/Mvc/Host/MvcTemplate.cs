@@ -239,6 +239,8 @@ namespace Allalio.Bf.Client.Mvc.Host
                 if (view is MvcAdminViewBase && view.IsMainView() && MvcBarMenus.MainLayout(view, true) != null) continue;
                 // another main view leaves the actions of the window's application menu to it (Exit once)
                 if (view.IsMainView() && new[] { Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.ApplicationMenu, Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.ApplicationMenuBottom }.Any(i => Placed(MvcBarMenus.Bar(MvcBarMenus.MainLayout(view, true), i), action))) continue;
+                // the alerts' actions (the main layout's "AlertPopupMenu") act on the alert whose menu is open: they show there only
+                if (Placed(MvcBarMenus.Bar(MvcBarMenus.MainLayout(view.ViewInfo == null ? null : view.ViewInfo.Configuration, false), Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.PopupMenu, "AlertPopupMenu"), action)) continue;
                 var item = MvcActionItems.CreateToolItem(action);
                 items[action] = item;
                 Strip.Items.Add(item);
