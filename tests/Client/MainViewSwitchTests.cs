@@ -184,11 +184,14 @@ namespace AllalioBf.Tests.Client
 
 		private static string shown;
 
-		/// <summary>The check items the list's popup offers (opened on its first row).</summary>
+		/// <summary>The check items the list's popup offers (opened on its first row; the mouse goes back where it was, off
+		/// the cells later lists show).</summary>
 		private static string CheckItems(DataGridView grid)
 		{
+			var mouse = Cursor.Position;
 			var items = ProgramDomain.Items(ProgramDomain.ShowPopup(grid, 0).Items).Where(i => i.Available && i.Enabled && i.Text.EndsWith("heckAll")).Select(i => i.Text).ToList();
 			grid.ContextMenuStrip.Close();
+			Cursor.Position = mouse;
 			return string.Join(" ", items);
 		}
 
