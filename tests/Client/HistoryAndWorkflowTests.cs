@@ -141,7 +141,8 @@ namespace AllalioBf.Tests.Client
 						ListTests.ClickCell(fields, System.Array.IndexOf(ProgramDomain.Column(fields, "DisplayName"), "Date"), "Check");
 						stage = 4;
 					}
-					else if (stage == 4 && ProgramDomain.ClickButton("OK"))
+					// the fields grid, read again on the choice, no longer offers the Folder
+					else if (stage == 4 && ProgramDomain.ClickButton("OK", d => ProgramDomain.Record("chosen", string.Join(", ", ProgramDomain.Column(ProgramDomain.AllControls(d).OfType<DataGridView>().First(), "DisplayName")))))
 						stage = 5;
 					else if (stage == 5 && DetailViewTests.DialogEnded && grid.RowCount == 5 && grid.SelectedRows.Count == 2)
 					{
@@ -157,6 +158,7 @@ namespace AllalioBf.Tests.Client
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Name, Date, Folder", program.Recorded<string>("fields"));
 				Assert.Equal("General, Projects, Meetings | True True | False", program.Recorded<string>("folders"));
+				Assert.Equal("Name, Date", program.Recorded<string>("chosen"));
 				Assert.Equal("TSK4 Prepare the report  Meetings True, TSK5 Review the budget  Meetings True", program.Recorded<string>("copies"));
 			}
 		}

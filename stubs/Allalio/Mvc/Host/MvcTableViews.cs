@@ -853,11 +853,9 @@ namespace Allalio.Bf.Client.Mvc.Host
 
         protected override void OnDataSourceChanged()
         {
-            if (tracker != null)
-            {
-                tracker.Clear();
-                if (Row != null) tracker.Add(Row);
-            }
+            // the view tracks its row from the start: its controllers hear of each change of a value
+            Tracker.Clear();
+            if (Row != null) tracker.Add(Row);
             BuildEditors();
             // the window shows the state of the new row at once (its caption)
             var template = Template as MvcTemplate;
