@@ -679,9 +679,20 @@ namespace DevExpress.XtraEditors
 
         protected override Control CreateInnerControl()
         {
-            var nud = new NumericUpDown { Minimum = decimal.MinValue, Maximum = decimal.MaxValue };
+            var nud = new NumberBox { Minimum = decimal.MinValue, Maximum = decimal.MaxValue };
             nud.ValueChanged += (s, e) => OnUserValue(nud.Value);
             return nud;
+        }
+
+        /// <summary>A number box that takes its typed text as its value when the focus leaves it (Mono's box does so only for
+        /// text it counts as typed, and misses the first key typed after its text was set again to the same number).</summary>
+        public sealed class NumberBox : NumericUpDown
+        {
+            protected override void OnLeave(EventArgs e)
+            {
+                ValidateEditText();
+                base.OnLeave(e);
+            }
         }
 
         protected override bool IsDrawnByInner(EditorButton button) { return button.Kind == ButtonPredefines.SpinUp || button.Kind == ButtonPredefines.SpinDown || button.Kind == ButtonPredefines.Combo; }

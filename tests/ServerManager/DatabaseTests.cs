@@ -380,7 +380,7 @@ namespace AllalioBf.Tests.ServerManager
 
 		// SM9: the backup fields follow their switches (AutoBackup, RestrictBackupsCount); a daily schedule chosen with
 		// AutoBackup, 4 typed into its "times" and left by Tab, is saved, shown in the list after Refresh and again in the
-		// properties.
+		// properties; so is a MaxBackupsCount typed and left by Tab, also after the same number was typed as shown.
 		[Fact]
 		public void ADailyBackupScheduleIsSavedAndShownAgain()
 		{
@@ -407,13 +407,23 @@ namespace AllalioBf.Tests.ServerManager
 								kind.SelectedItem = kind.Items.Cast<object>().First(i => i.ToString() == "Daily");
 								DetailViewTests.Editor(f, "BackupNamePrefix").Text = "auto";
 								// 4 typed into "times" and left by Tab, as the window takes the key
+								Action<Control, string> typeAndTab = (field, number) =>
+								{
+									OptionsTests.TypeKeys(field, number);
+									var box = ProgramDomain.AllControls(field).OfType<TextBox>().First();
+									var tab = Message.Create(box.Handle, 0x100, (IntPtr)Keys.Tab, IntPtr.Zero);
+									box.PreProcessMessage(ref tab);
+								};
 								var times = ProgramDomain.AllControls(DetailViewTests.Editor(f, "RecurrenceInfo")).OfType<NumericUpDown>().Last();
 								var typed = times.CanSelect;
-								OptionsTests.TypeKeys(times, "4");
-								var box = ProgramDomain.AllControls(times).OfType<TextBox>().First();
-								var tab = Message.Create(box.Handle, 0x100, (IntPtr)Keys.Tab, IntPtr.Zero);
-								box.PreProcessMessage(ref tab);
+								typeAndTab(times, "4");
 								ProgramDomain.Record("times", typed && times.Text == "4" && !times.ContainsFocus);
+								// MaxBackupsCount: 20.00 typed as the box shows it, then 5, each left by Tab
+								((DevExpress.XtraEditors.CheckEdit)DetailViewTests.Editor(f, "RestrictBackupsCount")).Checked = true;
+								var count = DetailViewTests.Editor(f, "MaxBackupsCount");
+								ProgramDomain.Record("count", count.Enabled && count.CanSelect);
+								typeAndTab(count, "20.00");
+								typeAndTab(count, "5");
 							});
 							edit.PerformClick();
 							stage++;
@@ -427,6 +437,8 @@ namespace AllalioBf.Tests.ServerManager
 								return false;
 							var grid = ProgramDomain.AllControls(window).OfType<DataGridView>().Last(i => i.Visible);
 							ProgramDomain.Record("listed", ProgramDomain.Column(grid, "RecurrenceInfo")[0]);
+							var row = FocusedDatabase();
+							ProgramDomain.Record("saved", row.GetType().GetProperty("MaxBackupsCount").GetValue(row, null));
 							ProgramDomain.AnswerNextDialog("Cancel", f => ProgramDomain.Record("again", BackupFields(f)));
 							ProgramDomain.Item(window, "Edit Properties").PerformClick();
 							stage++;
@@ -445,7 +457,9 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.True(program.Recorded<bool>("times"));
 				Assert.StartsWith("Daily every 1 from ", program.Recorded<string>("listed"));
 				Assert.EndsWith(", 4 times", program.Recorded<string>("listed"));
-				Assert.Equal("RecurrenceInfo+,BackupNamePrefix+,RestrictBackupsCount+,MaxBackupsCount-,Email-,Daily", program.Recorded<string>("again"));
+				Assert.True(program.Recorded<bool>("count"));
+				Assert.Equal(5, program.Recorded<int>("saved"));
+				Assert.Equal("RecurrenceInfo+,BackupNamePrefix+,RestrictBackupsCount+,MaxBackupsCount+,Email-,Daily", program.Recorded<string>("again"));
 				Assert.Equal(2, program.Recorded<int>("dialogs"));
 			}
 		}

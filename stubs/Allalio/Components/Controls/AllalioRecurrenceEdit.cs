@@ -38,9 +38,9 @@ namespace Allalio.Components.Controls
 			kind.Items.Add(string.Empty);
 			foreach (var value in Enum.GetValues(typeof(AllalioRecurrenceKind)))
 				kind.Items.Add(value);
-			interval = new NumberBox { Minimum = 1, Maximum = 1000, Width = 45, Name = "Interval" };
+			interval = new SpinEdit.NumberBox { Minimum = 1, Maximum = 1000, Width = 45, Name = "Interval" };
 			start = new DateTimePicker { Format = DateTimePickerFormat.Short, CustomFormat = "g", Width = 120, Name = "Start" };
-			count = new NumberBox { Minimum = 0, Maximum = 100000, Width = 55, Name = "Count" };
+			count = new SpinEdit.NumberBox { Minimum = 0, Maximum = 100000, Width = 55, Name = "Count" };
 			panel.Controls.Add(kind);
 			panel.Controls.Add(new Label { Text = "every", AutoSize = true, Margin = new Padding(3, 6, 0, 0) });
 			panel.Controls.Add(interval);
@@ -53,17 +53,6 @@ namespace Allalio.Components.Controls
 			start.ValueChanged += (o, e) => OnUserChange(false);
 			count.ValueChanged += (o, e) => OnUserChange(false);
 			return panel;
-		}
-
-		/// <summary>A number box that takes its typed text as its value when the focus leaves it (Mono's box does so only for
-		/// text it counts as typed, and misses the first key typed after its text was set again to the same number).</summary>
-		private sealed class NumberBox : NumericUpDown
-		{
-			protected override void OnLeave(EventArgs e)
-			{
-				ValidateEditText();
-				base.OnLeave(e);
-			}
 		}
 
 		/// <summary>The schedule the parts show; a kind chosen for an empty schedule starts at the initial values.</summary>
