@@ -101,7 +101,7 @@ namespace AllalioBf.Tests
 		/// mouse on the row first (the menu reads where the mouse is: on a column header it opens that column's menu).</summary>
 		public static ContextMenuStrip ShowPopup(DataGridView grid, int row)
 		{
-			var cell = grid.GetCellDisplayRectangle(grid.Columns.Cast<DataGridViewColumn>().First(i => i.Visible).Index, row, false);
+			var cell = Shown(grid).GetCellDisplayRectangle(grid.Columns.Cast<DataGridViewColumn>().First(i => i.Visible).Index, row, false);
 			var point = new System.Drawing.Point(cell.X + 2, cell.Y + 2);
 			Cursor.Position = grid.PointToScreen(point);
 			grid.ContextMenuStrip.Show(grid, point);
@@ -143,11 +143,19 @@ namespace AllalioBf.Tests
 			}
 		}
 
+		/// <summary>Called inside the program's domain: the control, once the user can see and reach it (shown, enabled); else it throws.</summary>
+		public static T Shown<T>(T control) where T : Control
+		{
+			if (!control.Visible || !control.Enabled)
+				throw new InvalidOperationException((control.Name == "" ? control.GetType().Name : control.Name) + " is not shown and enabled (visible " + control.Visible + ", enabled " + control.Enabled + ")");
+			return control;
+		}
+
 		/// <summary>Called inside the program's domain: selects the tree node with the text.</summary>
 		public static void SelectNode(Form form, string text)
 		{
 			var tree = AllControls(form).OfType<TreeView>().First();
-			tree.SelectedNode = Nodes(tree.Nodes).First(i => i.Text == text);
+			Shown(tree).SelectedNode = Nodes(tree.Nodes).First(i => i.Text == text);
 		}
 
 		private static System.Collections.Generic.IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)
@@ -190,7 +198,7 @@ namespace AllalioBf.Tests
 		/// </summary>
 		public static void OnRow(DataGridView grid, int row, Keys key = Keys.None, params int[] selected)
 		{
-			grid.CurrentCell = grid.Rows[row].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+			Shown(grid).CurrentCell = grid.Rows[row].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
 			foreach (var index in selected)
 				grid.Rows[index].Selected = true;
 			var cell = grid.GetCellDisplayRectangle(grid.CurrentCell.ColumnIndex, row, false);

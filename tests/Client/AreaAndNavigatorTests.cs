@@ -29,7 +29,7 @@ namespace AllalioBf.Tests.Client
 		/// <summary>Clicks the folder's node (which focuses it) once the step has returned.</summary>
 		private static void ClickFolder(TreeList tree, string folder)
 		{
-			var point = Middle(tree, folder);
+			var point = Middle(ProgramDomain.Shown(tree), folder);
 			tree.BeginInvoke((Action)(() =>
 			{
 				tree.FocusedNode = tree.GetNodeAt(point) as TreeListNode;
@@ -66,7 +66,7 @@ namespace AllalioBf.Tests.Client
 						stage = 1;
 					else if (stage == 1 && grid != null && grid.RowCount == 3 && tree != null)
 					{
-						grid.CurrentCell = grid[grid.CurrentCell.ColumnIndex, 0];
+						ProgramDomain.Shown(grid).CurrentCell = grid[grid.CurrentCell.ColumnIndex, 0];
 						DropOnFolder(grid, tree, "Projects");
 						stage = 2;
 					}
@@ -74,7 +74,7 @@ namespace AllalioBf.Tests.Client
 					{
 						// the system-locked TSK3 is refused with the server's message
 						ProgramDomain.AnswerNextDialog("OK", form => { ProgramDomain.Record("refused", MainWindowTests.Texts(form)); stage = 4; });
-						grid.CurrentCell = grid[grid.CurrentCell.ColumnIndex, 2];
+						ProgramDomain.Shown(grid).CurrentCell = grid[grid.CurrentCell.ColumnIndex, 2];
 						DropOnFolder(grid, tree, "Projects");
 						stage = 3;
 					}
@@ -148,7 +148,7 @@ namespace AllalioBf.Tests.Client
 									day = day.IsEmpty ? new Rectangle(x, y, 2, 2) : Rectangle.Union(day, new Rectangle(x, y, 2, 2));
 							}
 						ProgramDomain.Record("drawn", ProgramDomain.Inked(calendar, day));
-						grid.CurrentCell = grid[grid.CurrentCell.ColumnIndex, 1];
+						ProgramDomain.Shown(grid).CurrentCell = grid[grid.CurrentCell.ColumnIndex, 1];
 						DropOnDay(grid, calendar, new DateTime(2026, 12, 3));
 						stage = 3;
 					}
@@ -157,7 +157,7 @@ namespace AllalioBf.Tests.Client
 						ProgramDomain.Record("moved", ProgramDomain.Column(grid, "Code")[1] + " " + DateTime.Parse(ProgramDomain.Column(grid, "Date")[1]).ToString("yyyy-MM-dd"));
 						// the system-locked TSK3 is refused as its edit is
 						ProgramDomain.AnswerNextDialog("OK", form => { ProgramDomain.Record("refused", MainWindowTests.Texts(form)); stage = 5; });
-						grid.CurrentCell = grid[grid.CurrentCell.ColumnIndex, 2];
+						ProgramDomain.Shown(grid).CurrentCell = grid[grid.CurrentCell.ColumnIndex, 2];
 						DropOnDay(grid, calendar, new DateTime(2026, 12, 3));
 						stage = 4;
 					}
@@ -246,7 +246,7 @@ namespace AllalioBf.Tests.Client
 						stage = 1;
 					else if (stage == 1 && grid != null && grid.RowCount == 3 && tree != null)
 					{
-						grid.CurrentCell = grid[grid.CurrentCell.ColumnIndex, 0];
+						ProgramDomain.Shown(grid).CurrentCell = grid[grid.CurrentCell.ColumnIndex, 0];
 						DropOnFolder(grid, tree, "Meetings");
 						stage = 2;
 					}

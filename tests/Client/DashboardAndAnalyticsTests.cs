@@ -27,7 +27,7 @@ namespace AllalioBf.Tests.Client
 					{
 						var dashboard = (Allalio.Bf.Client.Mvc.Views.DetailView.IMvcDetailView)((Allalio.Bf.Client.Mvc.Host.MvcTemplate)window.TemplateControl.Template).View;
 						ProgramDomain.Record("dashboard", window.Text + ": " + (dashboard.DataRow is Allalio.Bf.Configuration.Dashboard.IDBfDashboardView));
-						ProgramDomain.AnswerNextDialog("OK", form => ProgramDomain.AllControls(form).OfType<System.Windows.Forms.TextBox>().First().Text = "Team board");
+						ProgramDomain.AnswerNextDialog("OK", form => ProgramDomain.Shown(ProgramDomain.AllControls(form).OfType<System.Windows.Forms.TextBox>().First()).Text = "Team board");
 						stage = 3;
 					}
 					else if (stage == 3 && window.Text == "Team board")

@@ -19,7 +19,7 @@ namespace AllalioBf.Tests.Client
 		{
 			var method = (DevExpress.XtraEditors.ComboBoxEdit)DetailViewTests.Editor(dialog, "CurrentDeliveryMethod");
 			ProgramDomain.Record("methods", string.Join(", ", method.Properties.Items.Cast<object>()) + " / " + method.EditValue);
-			method.EditValue = method.Properties.Items.Cast<object>().Last();
+			ProgramDomain.Shown(method).EditValue = method.Properties.Items.Cast<object>().Last();
 		}
 
 		// CC12: a subscription's delivery methods are read with it: the form shows the first (pop-up; the server gives a
@@ -50,7 +50,7 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 20)
 					{
 						ProgramDomain.Record("before", DetailViewTests.Editor(dialog, "DeliveryMethodActive").EditValue);
-						DetailViewTests.Editor(dialog, "DeliveryMethodActive").EditValue = true;
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "DeliveryMethodActive")).EditValue = true;
 						stage = 3;
 					}
 					else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.ClickButton("OK"))

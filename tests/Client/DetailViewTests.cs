@@ -61,7 +61,7 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 2 && name != null && name.Text == "Prepare the report")
 					{
 						ProgramDomain.Record("viewed", dialog.Text);
-						name.Text = "Prepare the annual report";
+						ProgramDomain.Shown(name).Text = "Prepare the annual report";
 						stage = 3;
 					}
 					else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))
@@ -76,7 +76,7 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 5 && name != null && name.Text == "Review the budget")
 					{
-						name.Text = "Changed";
+						ProgramDomain.Shown(name).Text = "Changed";
 						stage = 6;
 					}
 					else if (stage == 6 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Cancel"))
@@ -149,7 +149,7 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 5 && name != null && name.Text == "Prepare the report")
 					{
-						name.Text = "";
+						ProgramDomain.Shown(name).Text = "";
 						stage = 6;
 					}
 					else if (stage == 6 && dialog.Text.EndsWith("[EditMode_Edit]"))
@@ -193,7 +193,7 @@ namespace AllalioBf.Tests.Client
 						stage = 1;
 					else if (stage == 1 && grid != null && ProgramDomain.Item(window, "Edit") != null)
 					{
-						grid.CurrentCell = grid.Rows[0].Cells[0];
+						ProgramDomain.Shown(grid).CurrentCell = grid.Rows[0].Cells[0];
 						grid.Rows[1].Selected = true;
 						window.BeginInvoke((System.Action)ProgramDomain.Item(window, "Edit").PerformClick);
 						stage = 2;
@@ -202,7 +202,7 @@ namespace AllalioBf.Tests.Client
 					{
 						ProgramDomain.Record("multiple", dialog.Text + ": " + string.Join(", ", new[] { "Name", "Date", "Folder", "Active" }.Select(i => i + " " + Editor(dialog, i).Properties.NullText)));
 						var folder = ProgramDomain.AllControls(Editor(dialog, "Folder")).OfType<ComboBox>().First();
-						folder.SelectedIndex = folder.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf("Projects");
+						ProgramDomain.Shown(folder).SelectedIndex = folder.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf("Projects");
 						ProgramDomain.ClickButton("OK");
 						stage = 3;
 					}

@@ -34,17 +34,17 @@ namespace AllalioBf.Tests.Client
 						stage = 1;
 					else if (stage == 1 && grid != null && grid.RowCount == 3 && templates != null)
 					{
-						grid.CurrentCell = grid[grid.CurrentCell.ColumnIndex, 0];
+						ProgramDomain.Shown(grid).CurrentCell = grid[grid.CurrentCell.ColumnIndex, 0];
 						EntityTemplateTests.DropOnEmptySpace(grid, templates);
 						stage = 2;
 					}
-					else if (stage == 2 && ProgramDomain.ClickButton("OK", f => f.Controls.OfType<TextBox>().First().Text = "Weekly report"))
+					else if (stage == 2 && ProgramDomain.ClickButton("OK", f => ProgramDomain.Shown(f.Controls.OfType<TextBox>().First()).Text = "Weekly report"))
 						stage = 3;
 					else if (stage == 3 && fields != null && ProgramDomain.ClickButton("OK"))
 						stage = 4;
 					else if (stage == 4 && DetailViewTests.DialogEnded && templates.RowCount == 1 && Items(window, "Weekly report").Length == 1)
 					{
-						templates.CurrentCell = templates[templates.Columns.Cast<DataGridViewColumn>().First(i => i.Visible).Index, 0];
+						ProgramDomain.Shown(templates).CurrentCell = templates[templates.Columns.Cast<DataGridViewColumn>().First(i => i.Visible).Index, 0];
 						ProgramDomain.ShowPopup(templates, 0);
 						var item = ProgramDomain.Items(templates.ContextMenuStrip.Items).FirstOrDefault(i => i.Text == "Duplicate Template..." && i.Enabled && i.Available);
 						templates.ContextMenuStrip.Close();

@@ -53,11 +53,11 @@ namespace AllalioBf.Tests.Client
 						stage = 1;
 					else if (stage == 1 && grid != null && grid.RowCount == 3 && templates != null)
 					{
-						grid.CurrentCell = grid[grid.CurrentCell.ColumnIndex, 0];
+						ProgramDomain.Shown(grid).CurrentCell = grid[grid.CurrentCell.ColumnIndex, 0];
 						DropOnEmptySpace(grid, templates);
 						stage = 2;
 					}
-					else if (stage == 2 && ProgramDomain.ClickButton("OK", f => f.Controls.OfType<TextBox>().First().Text = "Weekly report"))
+					else if (stage == 2 && ProgramDomain.ClickButton("OK", f => ProgramDomain.Shown(f.Controls.OfType<TextBox>().First()).Text = "Weekly report"))
 						stage = 3;
 					else if (stage == 3 && fields != null)
 					{
@@ -85,7 +85,7 @@ namespace AllalioBf.Tests.Client
 						// a double-click on the template opens its edit mode
 						var column = templates.Columns.Cast<DataGridViewColumn>().First(i => i.Visible).Index;
 						var cell = templates.GetCellDisplayRectangle(column, 0, false);
-						templates.CurrentCell = templates[column, 0];
+						ProgramDomain.Shown(templates).CurrentCell = templates[column, 0];
 						templates.BeginInvoke((Action)(() => typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(templates,
 							new object[] { new MouseEventArgs(MouseButtons.Left, 2, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0) })));
 						stage = 7;
@@ -99,7 +99,7 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 8 && dialog != null && DetailViewTests.Editor(dialog, "Code").Text != "")
 					{
-						DetailViewTests.Editor(dialog, "Name").Text = "Check the figures";
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Name")).Text = "Check the figures";
 						ProgramDomain.ClickButton("OK");
 						stage = 9;
 					}

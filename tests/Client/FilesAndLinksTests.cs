@@ -36,14 +36,14 @@ namespace AllalioBf.Tests.Client
 					{
 						ProgramDomain.Record("states", string.Join(", ", Choices(dialog, "State")));
 						var state = ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "State")).OfType<ComboBox>().First();
-						state.SelectedIndex = System.Array.IndexOf(Choices(dialog, "State"), "In work");
+						ProgramDomain.Shown(state).SelectedIndex = System.Array.IndexOf(Choices(dialog, "State"), "In work");
 						stage = 3;
 					}
 					else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]") && Choices(dialog, "Reason").Length > 1 && DetailViewTests.Editor(dialog, "Reason").Text != "" && !DetailViewTests.Editor(dialog, "Reason").Properties.ReadOnly)
 					{
 						ProgramDomain.Record("reasons", string.Join(", ", Choices(dialog, "Reason")) + " / " + DetailViewTests.Editor(dialog, "Reason").Text);
 						var reason = ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "Reason")).OfType<ComboBox>().First();
-						reason.SelectedIndex = System.Array.IndexOf(Choices(dialog, "Reason"), "Planned");
+						ProgramDomain.Shown(reason).SelectedIndex = System.Array.IndexOf(Choices(dialog, "Reason"), "Planned");
 						stage = 7;
 					}
 					else if (stage == 7 && DetailViewTests.Editor(dialog, "Reason").Text == "Planned" && ProgramDomain.Click(dialog, "Save"))

@@ -34,7 +34,7 @@ namespace AllalioBf.Tests.Client
 			var button = ProgramDomain.AllControls(dialog).OfType<Button>().First(i => i.Text == "Open" || i.Text == "Save");
 			if (!button.CanSelect)
 				return false;
-			ProgramDomain.AllControls(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+			ProgramDomain.Shown(ProgramDomain.AllControls(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown)).Text = path;
 			ProgramDomain.Later(dialog, button.PerformClick);
 			return true;
 		}
@@ -87,7 +87,7 @@ namespace AllalioBf.Tests.Client
 						else if (stage == 5 && DetailViewTests.DialogEnded && grid.RowCount == 2)
 						{
 							ProgramDomain.Record("listed", string.Join(", ", ProgramDomain.Column(grid, "Name")));
-							grid.CurrentCell = grid.Rows[1].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+							ProgramDomain.Shown(grid).CurrentCell = grid.Rows[1].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
 							stage = 6;
 						}
 						else if (stage == 6 && ProgramDomain.Item(window, "Open File") != null)

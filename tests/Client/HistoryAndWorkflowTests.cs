@@ -43,7 +43,7 @@ namespace AllalioBf.Tests.Client
 					}
 					else if ((stage == 2 || stage == 5) && name != null && name.Text != "")
 					{
-						name.Text = stage == 2 ? "First edit" : "Second edit";
+						ProgramDomain.Shown(name).Text = stage == 2 ? "First edit" : "Second edit";
 						stage++;
 					}
 					else if ((stage == 3 || stage == 6) && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))
@@ -107,7 +107,7 @@ namespace AllalioBf.Tests.Client
 						stage = 1;
 					else if (stage == 1 && grid != null && ProgramDomain.Item(window, "Duplicate...") != null)
 					{
-						grid.CurrentCell = grid.Rows[0].Cells[ColumnIndex(grid, "Code")];
+						ProgramDomain.Shown(grid).CurrentCell = grid.Rows[0].Cells[ColumnIndex(grid, "Code")];
 						grid.Rows[1].Selected = true;
 						var cell = grid.GetCellDisplayRectangle(ColumnIndex(grid, "Code"), 1, false);
 						grid.BeginInvoke((System.Action)(() => typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid,
@@ -193,7 +193,7 @@ namespace AllalioBf.Tests.Client
 						// TSK2 is archived (restored), then Archive Mode is left once its row shows it
 						var row = grid.Rows[System.Array.IndexOf(ProgramDomain.Column(grid, "Code"), "TSK2")];
 						if (grid.CurrentCell == null || grid.CurrentCell.RowIndex != row.Index)
-							grid.CurrentCell = row.Cells[0];
+							ProgramDomain.Shown(grid).CurrentCell = row.Cells[0];
 						else if ((stage == 2 || stage == 5) && ProgramDomain.Click(window, stage == 2 ? "Archive Entity" : "Restore Entity"))
 							stage++;
 						else if ((stage == 3 || stage == 6) && ProgramDomain.Item(window, stage == 3 ? "Restore Entity" : "Archive Entity") != null && ProgramDomain.Click(window, "Archive Mode"))

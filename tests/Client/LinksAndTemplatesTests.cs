@@ -16,7 +16,7 @@ namespace AllalioBf.Tests.Client
 			var index = combo.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf(text);
 			if (index < 0 || !combo.Visible || !combo.Enabled)
 				return false;
-			combo.SelectedIndex = index;
+			ProgramDomain.Shown(combo).SelectedIndex = index;
 			return true;
 		}
 

@@ -21,7 +21,7 @@ namespace AllalioBf.Tests.Client
 		/// <summary>Clicks the cell once the step has returned.</summary>
 		internal static void ClickCell(DataGridView grid, int row, string header)
 		{
-			grid.CurrentCell = grid[ColumnIndex(grid, header), row];
+			ProgramDomain.Shown(grid).CurrentCell = grid[ColumnIndex(grid, header), row];
 			// the cell is found where it is drawn when the click comes (a list read again lays its columns out again)
 			ProgramDomain.Later(grid, () =>
 			{
@@ -36,7 +36,7 @@ namespace AllalioBf.Tests.Client
 		{
 			grid.BeginInvoke((Action)(() =>
 			{
-				grid.CurrentCell = grid[ColumnIndex(grid, header), row];
+				ProgramDomain.Shown(grid).CurrentCell = grid[ColumnIndex(grid, header), row];
 				grid.BeginEdit(true);
 				grid.EditingControl.Text = value;
 				grid.EndEdit();
@@ -99,7 +99,7 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 3 && ProgramDomain.VisibleForms().Length == 2)
 					{
-						DetailViewTests.Editor(dialog, "Name").Text = "Write the plan";
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Name")).Text = "Write the plan";
 						ProgramDomain.ClickButton("OK");
 						stage = 4;
 					}
@@ -213,7 +213,7 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 7 && ProgramDomain.VisibleForms().Length == 1 && ProgramDomain.Column(grid, "Name")[0] == "Prepare the report")
 					{
-						grid.CurrentCell = grid[0, 1];
+						ProgramDomain.Shown(grid).CurrentCell = grid[0, 1];
 						ProgramDomain.AnswerNextDialog("Yes", form => ProgramDomain.Record("question", MainWindowTests.Texts(form)));
 						PressKeys(window, Keys.Delete);
 						stage = 5;
@@ -255,7 +255,7 @@ namespace AllalioBf.Tests.Client
 						window.BeginInvoke((Action)ProgramDomain.Item(window, "Add test entities").PerformClick);
 						stage = 2;
 					}
-					else if (stage == 2 && ProgramDomain.ClickButton("Go", form => ProgramDomain.AllControls(form).OfType<DevExpress.XtraEditors.TextEdit>().First().Text = "450"))
+					else if (stage == 2 && ProgramDomain.ClickButton("Go", form => ProgramDomain.Shown(ProgramDomain.AllControls(form).OfType<DevExpress.XtraEditors.TextEdit>().First()).Text = "450"))
 						stage = 3;
 					else if (stage == 3 && ProgramDomain.VisibleForms().Length == 1 && ProgramDomain.Click(window, "Refresh"))
 						stage = 4;

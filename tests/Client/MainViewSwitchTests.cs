@@ -134,8 +134,8 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 3 && dialog != null && ProgramDomain.AllControls(dialog).Any(i => i.Name == "Role") && DetailViewTests.Editor(dialog, "Code").Text != "")
 					{
 						var role = ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "Role")).OfType<ComboBox>().First();
-						role.SelectedItem = role.Items.Cast<object>().First(i => i.ToString() == "Staff");
-						DetailViewTests.Editor(dialog, "EntityMetaName").Text = "Role";
+						ProgramDomain.Shown(role).SelectedItem = role.Items.Cast<object>().First(i => i.ToString() == "Staff");
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "EntityMetaName")).Text = "Role";
 						ProgramDomain.ClickButton("OK");
 						stage = 4;
 					}
@@ -303,7 +303,7 @@ namespace AllalioBf.Tests.Client
 						filterEditor = editor;
 						var text = ProgramDomain.AllControls(editor).OfType<TextBox>().First();
 						ProgramDomain.Record("editor", text.Text);
-						text.Text = "[Code] = 'TSK3'";
+						ProgramDomain.Shown(text).Text = "[Code] = 'TSK3'";
 						ProgramDomain.ClickButton("OK");
 						stage = 5;
 					}

@@ -87,8 +87,8 @@ namespace AllalioBf.Tests.Client
 			{
 				ProgramDomain.Record("logOnError", LogOnError());
 				var boxes = ProgramDomain.AllControls(form).OfType<TextBox>().ToArray();
-				boxes[0].Text = "admin";
-				boxes[1].Text = password;
+				ProgramDomain.Shown(boxes[0]).Text = "admin";
+				ProgramDomain.Shown(boxes[1]).Text = password;
 			});
 		}
 

@@ -35,12 +35,12 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 2 && entity != null && entity.Items.Count > 0 && entity.Text == "Folder")
 					{
-						entity.SelectedItem = entity.Items.Cast<object>().First(i => i.ToString() == "Task");
+						ProgramDomain.Shown(entity).SelectedItem = entity.Items.Cast<object>().First(i => i.ToString() == "Task");
 						stage = 3;
 					}
 					else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]") && column != null && column.Items.Cast<object>().Any(i => i.ToString() == "User"))
 					{
-						column.SelectedItem = column.Items.Cast<object>().First(i => i.ToString() == "User");
+						ProgramDomain.Shown(column).SelectedItem = column.Items.Cast<object>().First(i => i.ToString() == "User");
 						stage = 4;
 					}
 					else if (stage == 4 && me != null && me.CanSelect)

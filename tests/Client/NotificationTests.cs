@@ -58,7 +58,7 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 2 && name != null && name.Text == "Prepare the report")
 					{
-						name.Text = "Call the client";
+						ProgramDomain.Shown(name).Text = "Call the client";
 						stage = 3;
 					}
 					else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))

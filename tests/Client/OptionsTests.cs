@@ -21,7 +21,7 @@ namespace AllalioBf.Tests.Client
 		/// </summary>
 		internal static void TypeKeys(Control control, string text)
 		{
-			var box = ProgramDomain.AllControls(control).OfType<TextBoxBase>().FirstOrDefault() ?? control;
+			var box = ProgramDomain.AllControls(ProgramDomain.Shown(control)).OfType<TextBoxBase>().FirstOrDefault() ?? control;
 			box.Focus();
 			if (box is TextBoxBase)
 				((TextBoxBase)box).SelectAll();
@@ -75,10 +75,12 @@ namespace AllalioBf.Tests.Client
 						ProgramDomain.AnswerNextDialog("OK", form =>
 						{
 							TypeWorkTime(form, "08:00", "17:00");
-							DetailViewTests.Editor(form, "RefreshMainViewEnabled").EditValue = true;
-							// the view Folder of the available ones is made a favourite by the list's Add to Favorites
+							ProgramDomain.Shown(DetailViewTests.Editor(form, "RefreshMainViewEnabled")).EditValue = true;
+							// the view Folder of the available ones (on their page) is made a favourite by the list's Add to Favorites
 							var available = List(form, "FavoritesAll");
-							available.CurrentCell = available.Rows[Array.IndexOf(ProgramDomain.Column(available, "ViewName"), "Folder")].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+							var page = ProgramDomain.AllControls(form).OfType<TabPage>().First(i => i.Contains(available));
+							((TabControl)page.Parent).SelectedTab = page;
+							ProgramDomain.Shown(available).CurrentCell = available.Rows[Array.IndexOf(ProgramDomain.Column(available, "ViewName"), "Folder")].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
 							// (the list's toolbar shows the state of its actions for the focused row, as its timer does)
 							var list = (Allalio.Bf.Client.Mvc.MvcTemplateControl)form.Controls.Find("FavoritesAll", true)[0];
 							((Allalio.Bf.Client.Mvc.Host.MvcTemplate)list.Template).Toolbar.UpdateState();
@@ -87,12 +89,12 @@ namespace AllalioBf.Tests.Client
 							ProgramDomain.Record("chosen", string.Join(",", ProgramDomain.Column(List(form, "FavoritesChecked"), "ViewName")) + " / " + ProgramDomain.Column(available, "ViewName").Contains("Folder"));
 							// File too; on the page of the favourites, Folder (focused, first: no Move Up) goes down and up by the list's
 							// Move Down / Move Up, and down by its key Ctrl+Down (Down, no shortcut there, changes nothing)
-							available.CurrentCell = available.Rows[Array.IndexOf(ProgramDomain.Column(available, "ViewName"), "File")].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+							ProgramDomain.Shown(available).CurrentCell = available.Rows[Array.IndexOf(ProgramDomain.Column(available, "ViewName"), "File")].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
 							ProgramDomain.Item(form, "Add to Favorites").PerformClick();
 							var favorites = List(form, "FavoritesChecked");
-							var page = ProgramDomain.AllControls(form).OfType<TabPage>().First(i => i.Contains(favorites));
+							page = ProgramDomain.AllControls(form).OfType<TabPage>().First(i => i.Contains(favorites));
 							((TabControl)page.Parent).SelectedTab = page;
-							favorites.CurrentCell = favorites.Rows[0].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+							ProgramDomain.Shown(favorites).CurrentCell = favorites.Rows[0].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
 							favorites.Focus();
 							var bar = ((Allalio.Bf.Client.Mvc.Host.MvcTemplate)((Allalio.Bf.Client.Mvc.MvcTemplateControl)form.Controls.Find("FavoritesChecked", true)[0]).Template).Toolbar;
 							Func<string> order = () => string.Join(",", ProgramDomain.Column(favorites, "ViewName")) + (favorites.Visible && form.Visible ? "" : " hidden");
@@ -180,7 +182,7 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 2 && ProgramDomain.Column(grid, "Name").Length > 1 && !string.IsNullOrEmpty(PaneName(pane)))
 					{
 						// the focus moves to the second Folder: the pane shows it
-						grid.CurrentCell = grid.Rows[1].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+						ProgramDomain.Shown(grid).CurrentCell = grid.Rows[1].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
 						stage = 3;
 					}
 					else if (stage == 3 && PaneName(pane) == ProgramDomain.Column(grid, "Name")[1])

@@ -54,16 +54,16 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 2 && dialog != null && ProgramDomain.AllControls(dialog).Any(i => i.Name == "ReadFilter") && DetailViewTests.Editor(dialog, "Code").Text != "")
 					{
 						var role = ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "Role")).OfType<ComboBox>().First(i => i.Visible && i.Enabled);
-						role.SelectedItem = role.Items.Cast<object>().First(i => i.ToString() == "Anna");
-						((CheckEdit)DetailViewTests.Editor(dialog, "IsRead")).Checked = true;
+						ProgramDomain.Shown(role).SelectedItem = role.Items.Cast<object>().First(i => i.ToString() == "Anna");
+						ProgramDomain.Shown((CheckEdit)DetailViewTests.Editor(dialog, "IsRead")).Checked = true;
 						ProgramDomain.AnswerNextDialog("OK", f => { ProgramDomain.Record("empty", MainWindowTests.Texts(f)); stage = 21; });
 						ProgramDomain.ClickButton("OK");
 						stage = 20;
 					}
 					else if (stage == 21 && ProgramDomain.VisibleForms().Length == 2)
 					{
-						DetailViewTests.Editor(dialog, "EntityMetaName").Text = "Task";
-						DetailViewTests.Editor(dialog, "ReadFilter").Text = "[Name] = 'Review the budget'";
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "EntityMetaName")).Text = "Task";
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "ReadFilter")).Text = "[Name] = 'Review the budget'";
 						ProgramDomain.ClickButton("OK");
 						stage = 3;
 					}
@@ -154,8 +154,8 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 2 && entity != null && entity.Items.Count > 0 && entity.Text == "Folder")
 					{
 						ProgramDomain.Record("entities", string.Join(", ", entity.Items.Cast<object>()));
-						entity.SelectedItem = entity.Items.Cast<object>().First(i => i.ToString() == "Task");
-						DetailViewTests.Editor(dialog, "Filter").Text = "[Name] = 'Review the budget'";
+						ProgramDomain.Shown(entity).SelectedItem = entity.Items.Cast<object>().First(i => i.ToString() == "Task");
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Filter")).Text = "[Name] = 'Review the budget'";
 						stage = 3;
 					}
 					else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))

@@ -24,7 +24,7 @@ namespace AllalioBf.Tests.Client
 		/// <summary>Inside the program: focuses the row of that name.</summary>
 		private static void Focus(DataGridView grid, string name)
 		{
-			grid.CurrentCell = grid.Rows[ProgramDomain.Column(grid, "Name").ToList().IndexOf(name)].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+			ProgramDomain.Shown(grid).CurrentCell = grid.Rows[ProgramDomain.Column(grid, "Name").ToList().IndexOf(name)].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
 		}
 
 		// CC13: the users and roles list offers Add by role kind (no domain kinds here); a role and a user are added in
@@ -64,7 +64,7 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 21 && ProgramDomain.VisibleForms().Length == 2)
 					{
-						DetailViewTests.Editor(dialog, "Name").Text = "Editors";
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Name")).Text = "Editors";
 						ProgramDomain.ClickButton("OK");
 						stage = 3;
 					}
@@ -75,16 +75,16 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 4 && dialog != null && ProgramDomain.AllControls(dialog).Any(i => i.Name == "Password"))
 					{
-						DetailViewTests.Editor(dialog, "Login").Text = "jane";
-						DetailViewTests.Editor(dialog, "DisplayName").Text = "Jane";
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Login")).Text = "jane";
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "DisplayName")).Text = "Jane";
 						ProgramDomain.AnswerNextDialog("OK", f => { ProgramDomain.Record("emptyPassword", MainWindowTests.Texts(f)); stage = 41; });
 						ProgramDomain.ClickButton("OK");
 						stage = 40;
 					}
 					else if (stage == 41 && ProgramDomain.VisibleForms().Length == 2)
 					{
-						DetailViewTests.Editor(dialog, "Password").Text = "first";
-						DetailViewTests.Editor(dialog, "ConfirmationPassword").Text = "first";
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Password")).Text = "first";
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "ConfirmationPassword")).Text = "first";
 						ProgramDomain.ClickButton("OK");
 						stage = 5;
 					}

@@ -77,7 +77,7 @@ namespace AllalioBf.Tests.Client
 						window.BeginInvoke((Action)ProgramDomain.Item(window, "Add test entities").PerformClick);
 						stage = 2;
 					}
-					else if (stage == 2 && ProgramDomain.ClickButton("Go", form => ProgramDomain.AllControls(form).OfType<DevExpress.XtraEditors.TextEdit>().First().Text = "40"))
+					else if (stage == 2 && ProgramDomain.ClickButton("Go", form => ProgramDomain.Shown(ProgramDomain.AllControls(form).OfType<DevExpress.XtraEditors.TextEdit>().First()).Text = "40"))
 						stage = 3;
 					else if (stage == 3 && ProgramDomain.VisibleForms().Length == 1 && Search(window, "report", Keys.Enter))
 						stage = 4;

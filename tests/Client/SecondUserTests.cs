@@ -116,7 +116,7 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 6 && name != null && name.Text != "")
 					{
-						name.Text = "Review the plan " + round;
+						ProgramDomain.Shown(name).Text = "Review the plan " + round;
 						stage = 7;
 					}
 					else if (stage == 7 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))

@@ -77,7 +77,7 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 2 && name != null && name.Text == "Prepare the report")
 					{
-						name.Text = "Prepare the report for anna";
+						ProgramDomain.Shown(name).Text = "Prepare the report for anna";
 						stage = 3;
 					}
 					else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]"))

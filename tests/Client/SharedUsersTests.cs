@@ -39,10 +39,10 @@ namespace AllalioBf.Tests.Client
 								}
 								else if (stage == 2 && dialog != null && ProgramDomain.AllControls(dialog).Any(i => i.Name == "Password"))
 								{
-									DetailViewTests.Editor(dialog, "Login").Text = "jane";
-									DetailViewTests.Editor(dialog, "DisplayName").Text = "Jane";
-									DetailViewTests.Editor(dialog, "Password").Text = "first";
-									DetailViewTests.Editor(dialog, "ConfirmationPassword").Text = "first";
+									ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Login")).Text = "jane";
+									ProgramDomain.Shown(DetailViewTests.Editor(dialog, "DisplayName")).Text = "Jane";
+									ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Password")).Text = "first";
+									ProgramDomain.Shown(DetailViewTests.Editor(dialog, "ConfirmationPassword")).Text = "first";
 									ProgramDomain.ClickButton("OK");
 									stage = 3;
 								}

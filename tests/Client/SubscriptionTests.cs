@@ -79,7 +79,7 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 3 && dialog.Text.Contains("[EditMode_New]"))
 					{
 						ProgramDomain.Record("form", DetailViewTests.Editor(dialog, "Kind").Text);
-						DetailViewTests.Editor(dialog, "DeliveryMethodActive").EditValue = true;
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "DeliveryMethodActive")).EditValue = true;
 						ProgramDomain.ClickButton("OK");
 						stage = 40;
 					}
@@ -107,7 +107,7 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 6 && dialog != null && DetailViewTests.Editor(dialog, "Name").Text == "Prepare the report")
 					{
-						DetailViewTests.Editor(dialog, "Name").Text = "Call the bank";
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Name")).Text = "Call the bank";
 						stage = 7;
 					}
 					else if (stage == 7 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.ClickButton("OK"))

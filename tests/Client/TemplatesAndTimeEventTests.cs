@@ -112,7 +112,7 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 2 && dialog != null && DetailViewTests.Editor(dialog, "Name").Text == "Review the budget")
 					{
 						due = System.DateTime.Now.AddSeconds(8);
-						DetailViewTests.Editor(dialog, "Date").Text = due.ToString();
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Date")).Text = due.ToString();
 						stage = 3;
 					}
 					else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))
@@ -175,7 +175,7 @@ namespace AllalioBf.Tests.Client
 					{
 						var entity = (DevExpress.XtraEditors.ComboBoxEdit)DetailViewTests.Editor(dialog, "EntityInfo");
 						ProgramDomain.Record("entities", string.Join(", ", entity.Properties.Items.Cast<object>()));
-						entity.EditValue = new Allalio.Components.Data.AllalioLookupValue("Task", "Task");
+						ProgramDomain.Shown(entity).EditValue = new Allalio.Components.Data.AllalioLookupValue("Task", "Task");
 						stage = 3;
 					}
 					else if (stage == 3 && DetailViewTests.Editor(dialog, "DateItem").Text != "")
@@ -183,7 +183,7 @@ namespace AllalioBf.Tests.Client
 						var offsetKind = ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "OffsetKind")).OfType<ComboBox>().First();
 						ProgramDomain.Record("form", string.Join(" ", new[] { "Kind", "DateItem", "OffsetKind", "Offset" }.Select(i => DetailViewTests.Editor(dialog, i).Text)));
 						ProgramDomain.Record("kinds", offsetKind.Visible && offsetKind.Enabled ? string.Join(", ", offsetKind.Items.Cast<object>()) : "not shown");
-						offsetKind.SelectedItem = offsetKind.Items.Cast<object>().FirstOrDefault(i => i.ToString() == "EndCurrentDayTime");
+						ProgramDomain.Shown(offsetKind).SelectedItem = offsetKind.Items.Cast<object>().FirstOrDefault(i => i.ToString() == "EndCurrentDayTime");
 						ProgramDomain.ClickButton("OK");
 						stage = 4;
 					}

@@ -39,7 +39,7 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 2 && dialog != null && ProgramDomain.AllControls(dialog).Any(i => i.Name == "Offset"))
 					{
 						ProgramDomain.Record("opened", DetailViewTests.Editor(dialog, "EntityInfo").Text + " " + DetailViewTests.Editor(dialog, "Filter").Text + " " + DetailViewTests.Editor(dialog, "Offset").Text);
-						DetailViewTests.Editor(dialog, "Filter").Text = "[Code] = 'TSK1'";
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Filter")).Text = "[Code] = 'TSK1'";
 						stage = 3;
 					}
 					else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]"))
@@ -63,7 +63,7 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 50)
 					{
 						ProgramDomain.Record("refused", DetailViewTests.Editor(dialog, "Offset").ContainsFocus + " " + DetailViewTests.Editor(dialog, "Offset").Text);
-						DetailViewTests.Editor(dialog, "Offset").Text = "2 Day";
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Offset")).Text = "2 Day";
 						DetailViewTests.Editor(dialog, "Filter").Focus();
 						stage = 6;
 					}
@@ -84,7 +84,13 @@ namespace AllalioBf.Tests.Client
 					{
 						ProgramDomain.Record("reopened", DetailViewTests.Editor(dialog, "Filter").Text + " " + DetailViewTests.Editor(dialog, "Offset").Text + " " + DetailViewTests.Editor(dialog, "OffsetKind").Text
 							+ " of " + string.Join(", ", ((DevExpress.XtraEditors.ComboBoxEdit)DetailViewTests.Editor(dialog, "OffsetKind")).Properties.Items.Cast<object>()));
-						ProgramDomain.AllControls(dialog).OfType<Allalio.Components.Controls.RtfEditor.RtfEdit>().First(i => i.Name == "Subject").InnerRichEditControl.Text = "Budget review";
+						// the subject takes text once its delivery method is on (the seed's are off)
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "DeliveryMethodActive")).EditValue = true;
+						stage = 80;
+					}
+					else if (stage == 80 && DetailViewTests.Editor(dialog, "Subject").Enabled)
+					{
+						ProgramDomain.Shown(ProgramDomain.AllControls(dialog).OfType<Allalio.Components.Controls.RtfEditor.RtfEdit>().First(i => i.Name == "Subject").InnerRichEditControl).Text = "Budget review";
 						stage = 9;
 					}
 					else if (stage == 9 && dialog.Text.EndsWith("[EditMode_Edit]"))

@@ -134,7 +134,7 @@ namespace AllalioBf.Tests.Client
 						stage = 1;
 					else if (stage == 1 && window != null && window.Text == "Folder" && grid != null && grid.RowCount == 3 && grid.CanSelect)
 					{
-						grid.CurrentCell = grid[0, 2];
+						ProgramDomain.Shown(grid).CurrentCell = grid[0, 2];
 						stage = 2;
 					}
 					else if (stage == 2 && DetailViewTests.Editor(window, "Name").Text == "Meetings" && MainViewSwitchTests.ClickMenu((Allalio.Bf.Client.Mvc.Common.MvcRibbonForm)window, "General", "Delete"))
@@ -145,7 +145,7 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 3 && grid.RowCount == 2 && grid.CanSelect)
 					{
 						ProgramDomain.Record("codes", string.Join(", ", ProgramDomain.Column(grid, "Code")));
-						grid.CurrentCell = grid[0, 1];
+						ProgramDomain.Shown(grid).CurrentCell = grid[0, 1];
 						stage = 4;
 					}
 					else if (stage == 4 && grid.CanSelect && DetailViewTests.Editor(window, "Name").Text == "Projects")
@@ -193,7 +193,7 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 4 && dialog != null && DetailViewTests.Editor(dialog, "Code").Text != "")
 					{
-						DetailViewTests.Editor(dialog, "Name").Text = "Invoices";
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Name")).Text = "Invoices";
 						ProgramDomain.ClickButton("OK");
 						stage = 5;
 					}
@@ -211,7 +211,7 @@ namespace AllalioBf.Tests.Client
 						window.BeginInvoke((Action)ProgramDomain.Item(window, "Add test entities").PerformClick);
 						stage = 8;
 					}
-					else if (stage == 8 && ProgramDomain.ClickButton("Go", form => ProgramDomain.AllControls(form).OfType<DevExpress.XtraEditors.TextEdit>().First().Text = "5"))
+					else if (stage == 8 && ProgramDomain.ClickButton("Go", form => ProgramDomain.Shown(ProgramDomain.AllControls(form).OfType<DevExpress.XtraEditors.TextEdit>().First()).Text = "5"))
 						stage = 9;
 					// Refresh (every 2 s, a read has its time) until the test folders (made once the count is given) are read
 					else if (stage == 9 && !tree.AllNodes().Any(i => i.GetDisplayText("Name") == "Test Name 5") && ProgramDomain.VisibleForms().Length == 1 && DateTime.Now > refreshed.AddSeconds(2))
@@ -270,13 +270,13 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 3 && dialog != null && dialog.Text.StartsWith("Folder") && ProgramDomain.AllControls(dialog).OfType<DevExpress.XtraEditors.BaseEdit>().Any(i => i.Name == "Code" && i.Text != ""))
 					{
-						DetailViewTests.Editor(dialog, "Name").Text = "Invoices";
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Name")).Text = "Invoices";
 						ProgramDomain.ClickButton("OK");
 						stage = 4;
 					}
 					else if (stage == 4 && dialog != null && dialog.Text.StartsWith("Task") && DetailViewTests.Editor(dialog, "Folder").Text == "Invoices")
 					{
-						DetailViewTests.Editor(dialog, "Name").Text = "Pay the bills";
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Name")).Text = "Pay the bills";
 						ProgramDomain.ClickButton("OK");
 						stage = 5;
 					}
@@ -323,7 +323,7 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 3 && dialog != null && ProgramDomain.AllControls(dialog).OfType<DevExpress.XtraEditors.BaseEdit>().Any(i => i.Name == "Name" && i.Text == "Projects"))
 					{
-						DetailViewTests.Editor(dialog, "Name").Text = "Plans";
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Name")).Text = "Plans";
 						stage = 4;
 					}
 					else if (stage == 4 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))

@@ -15,7 +15,7 @@ namespace AllalioBf.Tests.Client
 		private static void ClickLink(DataGridView grid, int row, string header)
 		{
 			var column = grid.Columns.Cast<DataGridViewColumn>().First(i => i.HeaderText == header && i.Visible).Index;
-			var cell = grid.GetCellDisplayRectangle(column, row, false);
+			var cell = ProgramDomain.Shown(grid).GetCellDisplayRectangle(column, row, false);
 			var args = new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0);
 			grid.BeginInvoke((Action)(() =>
 			{
@@ -107,7 +107,7 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 3 && dialog != folderDialog && dialog != null && DetailViewTests.Editor(dialog, "Code").Text != "")
 					{
 						ProgramDomain.Record("new", DetailViewTests.Editor(dialog, "Folder").Text);
-						DetailViewTests.Editor(dialog, "Name").Text = "File the report";
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Name")).Text = "File the report";
 						ProgramDomain.ClickButton("OK");
 						stage = 4;
 					}

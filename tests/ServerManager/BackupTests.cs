@@ -22,7 +22,7 @@ namespace AllalioBf.Tests.ServerManager
 			{
 				ProgramDomain.Record(key, Client.MainWindowTests.Texts(f));
 				if (typed != null)
-					ProgramDomain.AllControls(f).OfType<TextBox>().First().Text = typed;
+					ProgramDomain.Shown(ProgramDomain.AllControls(f).OfType<TextBox>().First()).Text = typed;
 			});
 		}
 
@@ -161,7 +161,7 @@ namespace AllalioBf.Tests.ServerManager
 		private static bool SaveOrOpen(string button, string path)
 		{
 			return ProgramDomain.VisibleForms().Any(i => i.Text == "EnterBackupFileName" || i.Text == "SelectBackupFileForUploadToServer")
-				&& ProgramDomain.ClickButton(button, f => ProgramDomain.AllControls(f).OfType<ComboBox>().First(i => i.Text.EndsWith(".dbk") || i.Text == "").Text = path);
+				&& ProgramDomain.ClickButton(button, f => ProgramDomain.Shown(ProgramDomain.AllControls(f).OfType<ComboBox>().First(i => i.Text.EndsWith(".dbk") || i.Text == "")).Text = path);
 		}
 
 		/// <summary>Inside the program: clicks the item of the backup list once it is enabled (after the step has returned).</summary>

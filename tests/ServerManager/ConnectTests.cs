@@ -18,8 +18,8 @@ namespace AllalioBf.Tests.ServerManager
 		internal static void LogOnAsAdmin(Form logOn)
 		{
 			var boxes = ProgramDomain.AllControls(logOn).OfType<TextBox>().ToArray();
-			boxes[0].Text = "admin";
-			boxes[1].Text = "admin";
+			ProgramDomain.Shown(boxes[0]).Text = "admin";
+			ProgramDomain.Shown(boxes[1]).Text = "admin";
 		}
 
 		/// <summary>Inside the program: the texts of the Connect menu's items (in the General menu).</summary>
@@ -82,7 +82,7 @@ namespace AllalioBf.Tests.ServerManager
 					var connect = FindWindow() ? ProgramDomain.Item(window, "ConnectToNewServer") : null;
 					if (connect == null)
 						return false;
-					ProgramDomain.AnswerNextDialog("Ok", i => ProgramDomain.AllControls(i).OfType<DevExpress.XtraEditors.SpinEdit>().First().EditValue = 6496);
+					ProgramDomain.AnswerNextDialog("Ok", i => ProgramDomain.Shown(ProgramDomain.AllControls(i).OfType<DevExpress.XtraEditors.SpinEdit>().First()).EditValue = 6496);
 					ProgramDomain.AnswerNextDialog("OK");
 					connect.PerformClick();
 					ProgramDomain.Record("nodes", ProgramDomain.AllControls(window).OfType<TreeView>().First().Nodes.Count);

@@ -42,7 +42,7 @@ namespace AllalioBf.Tests.ServerManager
 		internal static void FocusRow(int index)
 		{
 			var grid = ProgramDomain.AllControls(window).OfType<DataGridView>().Last(i => i.Visible && i.Rows.Count > index);
-			grid.CurrentCell = grid.Rows[index].Cells[0];
+			ProgramDomain.Shown(grid).CurrentCell = grid.Rows[index].Cells[0];
 		}
 
 		/// <summary>Inside the program: the admin window connected at start, with the Databases node selected.</summary>
@@ -60,7 +60,7 @@ namespace AllalioBf.Tests.ServerManager
 		{
 			Action<string, Point> call = (name, point) => typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance)
 				.Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0) });
-			control.BeginInvoke((Action)(() =>
+			ProgramDomain.Shown(control).BeginInvoke((Action)(() =>
 			{
 				call("OnMouseDown", points[0]);
 				foreach (var point in points.Skip(1))
@@ -401,11 +401,11 @@ namespace AllalioBf.Tests.ServerManager
 							ProgramDomain.AnswerNextDialog("OK", f =>
 							{
 								ProgramDomain.Record("off", BackupFields(f));
-								((DevExpress.XtraEditors.CheckEdit)DetailViewTests.Editor(f, "AutoBackup")).Checked = true;
+								ProgramDomain.Shown((DevExpress.XtraEditors.CheckEdit)DetailViewTests.Editor(f, "AutoBackup")).Checked = true;
 								ProgramDomain.Record("on", BackupFields(f));
 								var kind = ProgramDomain.AllControls(DetailViewTests.Editor(f, "RecurrenceInfo")).OfType<ComboBox>().First();
-								kind.SelectedItem = kind.Items.Cast<object>().First(i => i.ToString() == "Daily");
-								DetailViewTests.Editor(f, "BackupNamePrefix").Text = "auto";
+								ProgramDomain.Shown(kind).SelectedItem = kind.Items.Cast<object>().First(i => i.ToString() == "Daily");
+								ProgramDomain.Shown(DetailViewTests.Editor(f, "BackupNamePrefix")).Text = "auto";
 								// 4 typed into "times" and left by Tab, as the window takes the key
 								var times = ProgramDomain.AllControls(DetailViewTests.Editor(f, "RecurrenceInfo")).OfType<NumericUpDown>().Last();
 								var typed = times.CanSelect;
@@ -483,7 +483,7 @@ namespace AllalioBf.Tests.ServerManager
 					var row = stage == 2 || stage == 4 ? 1 : 0;
 					if (stage == 1)
 						grid.Focus();
-					grid.CurrentCell = grid.Rows[row].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+					ProgramDomain.Shown(grid).CurrentCell = grid.Rows[row].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
 					if (stage == 4)
 						ProgramDomain.AnswerNextDialog("No", f => ProgramDomain.Record("asked", MainWindowTests.Texts(f)));
 					else

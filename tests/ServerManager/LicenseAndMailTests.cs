@@ -66,7 +66,7 @@ namespace AllalioBf.Tests.ServerManager
 							if (add == null)
 								return false;
 							ProgramDomain.Record("columns", Grid().Columns.Cast<DataGridViewColumn>().Where(i => i.Visible).Select(i => i.HeaderText).ToArray());
-							ProgramDomain.AnswerNextDialog("Add", f => ProgramDomain.AllControls(f).OfType<TextBox>().First().Text = "AAAA-BBBB-CCCC-DDDD");
+							ProgramDomain.AnswerNextDialog("Add", f => ProgramDomain.Shown(ProgramDomain.AllControls(f).OfType<TextBox>().First()).Text = "AAAA-BBBB-CCCC-DDDD");
 							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("refused", MainWindowTests.Texts(f)));
 							ProgramDomain.AnswerNextDialog("Add");
 							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("refusedEmpty", MainWindowTests.Texts(f)));
@@ -129,7 +129,7 @@ namespace AllalioBf.Tests.ServerManager
 								return false;
 							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("refusedTest", MainWindowTests.Texts(f)));
 							sendEmpty.PerformClick();
-							DetailViewTests.Editor(window, "SmtpServer").Text = "localhost";
+							ProgramDomain.Shown(DetailViewTests.Editor(window, "SmtpServer")).Text = "localhost";
 							stage++;
 							return false;
 						case 2:
@@ -145,9 +145,9 @@ namespace AllalioBf.Tests.ServerManager
 								return false;
 							var listener = new TcpListener(IPAddress.Loopback, 0);
 							listener.Start();
-							DetailViewTests.Editor(window, "SmtpPort").Text = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+							ProgramDomain.Shown(DetailViewTests.Editor(window, "SmtpPort")).Text = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
 							listener.Stop();
-							DetailViewTests.Editor(window, "SenderAddress").Text = "manager@example.com";
+							ProgramDomain.Shown(DetailViewTests.Editor(window, "SenderAddress")).Text = "manager@example.com";
 							savedRow = MailRow();
 							if (!ProgramDomain.Click(window, "Save"))
 								return false;
@@ -174,7 +174,7 @@ namespace AllalioBf.Tests.ServerManager
 								return false;
 							ProgramDomain.Record("events", Rows(grid, "colMessage"));
 							grid.Focus();
-							grid.CurrentCell = grid.Rows[0].Cells[0];
+							ProgramDomain.Shown(grid).CurrentCell = grid.Rows[0].Cells[0];
 							var message = Message.Create(grid.Handle, 0x100, (IntPtr)Keys.C, IntPtr.Zero);
 							var processCmdKey = typeof(Form).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance);
 							ProgramDomain.Record("copied", processCmdKey.Invoke(window, new object[] { message, Keys.Control | Keys.C }));

@@ -18,8 +18,8 @@ namespace AllalioBf.Tests.ServerManager
 		internal static void Passwords(Form dialog, string password, string confirmation)
 		{
 			var boxes = ProgramDomain.AllControls(dialog).OfType<TextBox>().ToArray();
-			boxes[2].Text = password;
-			boxes[3].Text = confirmation;
+			ProgramDomain.Shown(boxes[2]).Text = password;
+			ProgramDomain.Shown(boxes[3]).Text = confirmation;
 		}
 
 		// SM23: the server administrators list the admin; the logged-on admin cannot be deleted and no directory domain
@@ -110,10 +110,10 @@ namespace AllalioBf.Tests.ServerManager
 								return false;
 							// a new user's password fields can be typed in
 							ProgramDomain.Record("typeable", DetailViewTests.Editor(dialog, "Password").Enabled && DetailViewTests.Editor(dialog, "ConfirmationPassword").Enabled);
-							DetailViewTests.Editor(dialog, "Login").Text = "jane";
-							DetailViewTests.Editor(dialog, "DisplayName").Text = "Jane";
-							DetailViewTests.Editor(dialog, "Password").Text = "secret";
-							DetailViewTests.Editor(dialog, "ConfirmationPassword").Text = "secrets";
+							ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Login")).Text = "jane";
+							ProgramDomain.Shown(DetailViewTests.Editor(dialog, "DisplayName")).Text = "Jane";
+							ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Password")).Text = "secret";
+							ProgramDomain.Shown(DetailViewTests.Editor(dialog, "ConfirmationPassword")).Text = "secrets";
 							ProgramDomain.AnswerNextDialog("OK", f => { ProgramDomain.Record("refused", MainWindowTests.Texts(f)); stage = 4; });
 							ProgramDomain.ClickButton("OK");
 							stage++;
@@ -121,10 +121,10 @@ namespace AllalioBf.Tests.ServerManager
 						case 4:
 							if (ProgramDomain.VisibleForms().Length != 2)
 								return false;
-							DetailViewTests.Editor(dialog, "ConfirmationPassword").Text = "secret";
+							ProgramDomain.Shown(DetailViewTests.Editor(dialog, "ConfirmationPassword")).Text = "secret";
 							// Test e-mail: the mail field's button sends BfdCommandCheckMail and says so
 							var mail = (DevExpress.XtraEditors.ButtonEdit)DetailViewTests.Editor(dialog, "Mail");
-							mail.Text = "jane@localhost";
+							ProgramDomain.Shown(mail).Text = "jane@localhost";
 							ProgramDomain.AnswerNextDialog("OK", f => { ProgramDomain.Record("tested", MainWindowTests.Texts(f)); stage = 5; });
 							mail.BeginInvoke((System.Action)(() => mail.PerformClick(mail.Properties.Buttons.Cast<DevExpress.XtraEditors.Controls.EditorButton>().First(i => "TestEMail".Equals(i.Tag)))));
 							stage = 40;
@@ -145,7 +145,7 @@ namespace AllalioBf.Tests.ServerManager
 							if (dialog == null || !ProgramDomain.AllControls(dialog).Any(i => i.Name == "Mail") || !DetailViewTests.Editor(dialog, "Mail").Enabled)
 								return false;
 							ProgramDomain.Record("edited", DetailViewTests.Editor(dialog, "Login").Text + " " + DetailViewTests.Editor(dialog, "Mail").Text);
-							DetailViewTests.Editor(dialog, "Mail").Text = "jane@example.org";
+							ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Mail")).Text = "jane@example.org";
 							stage++;
 							return false;
 						case 8:
@@ -185,7 +185,7 @@ namespace AllalioBf.Tests.ServerManager
 								var grid = LicenseAndMailTests.Grid();
 								if (grid == null || grid.RowCount != 2)
 									return false;
-								grid.CurrentCell = grid.Rows[1].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+								ProgramDomain.Shown(grid).CurrentCell = grid.Rows[1].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
 								stage++;
 								return false;
 							case 2:
@@ -223,7 +223,7 @@ namespace AllalioBf.Tests.ServerManager
 								var grid = LicenseAndMailTests.Grid();
 								if (grid == null || grid.RowCount != 2)
 									return false;
-								grid.CurrentCell = grid.Rows[1].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+								ProgramDomain.Shown(grid).CurrentCell = grid.Rows[1].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
 								stage++;
 								return false;
 							case 2:

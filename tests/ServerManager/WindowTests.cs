@@ -95,7 +95,7 @@ namespace AllalioBf.Tests.ServerManager
 							var grid = LicenseAndMailTests.Grid();
 							if (grid == null || grid.Rows.Count < 2)
 								return false;
-							grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(i => (string)i.Cells["colName"].Value == "Archive").Cells["colName"];
+							ProgramDomain.Shown(grid).CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(i => (string)i.Cells["colName"].Value == "Archive").Cells["colName"];
 							stage++;
 							return false;
 						case 2:

@@ -71,7 +71,7 @@ namespace AllalioBf.Tests.ServerManager
 		/// <summary>Inside the program: types into the page's editor of the name.</summary>
 		private static void Type(BaseWizardPage page, string editor, string text)
 		{
-			ProgramDomain.AllControls(ProgramDomain.AllControls(page).First(i => i.Name == editor)).OfType<TextBox>().First().Text = text;
+			ProgramDomain.Shown(ProgramDomain.AllControls(ProgramDomain.AllControls(page).First(i => i.Name == editor)).OfType<TextBox>().First()).Text = text;
 		}
 
 		/// <summary>Inside the program: whether the wizard's Next button is enabled.</summary>
@@ -83,7 +83,7 @@ namespace AllalioBf.Tests.ServerManager
 		/// <summary>Inside the program: checks the page's choice with the text.</summary>
 		private static void Choose(BaseWizardPage page, string text)
 		{
-			ProgramDomain.AllControls(page).OfType<RadioButton>().First(i => i.Text.Trim() == text).Checked = true;
+			ProgramDomain.Shown(ProgramDomain.AllControls(page).OfType<RadioButton>().First(i => i.Text.Trim() == text)).Checked = true;
 		}
 
 		/// <summary>Inside the program: focuses the row of the page's list (the view made last) whose data object has the name.</summary>
@@ -92,7 +92,7 @@ namespace AllalioBf.Tests.ServerManager
 			var view = (Allalio.Bf.Client.Mvc.Views.IMvcTableView)Allalio.Bf.Client.Mvc.Host.MvcViewRegistry.Views.Last(i => !i.IsDisposed && i is Allalio.Bf.Client.Mvc.Views.IMvcTableView);
 			var rows = ((System.Collections.IEnumerable)view.DataSource).Cast<object>().ToList();
 			var grid = ProgramDomain.AllControls(page).OfType<DataGridView>().First();
-			grid.CurrentCell = grid.Rows[rows.FindIndex(i => (string)i.GetType().GetProperty("Name").GetValue(i, null) == name)].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+			ProgramDomain.Shown(grid).CurrentCell = grid.Rows[rows.FindIndex(i => (string)i.GetType().GetProperty("Name").GetValue(i, null) == name)].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
 		}
 
 		/// <summary>The entities the sample database declares (its stored configuration).</summary>
@@ -290,7 +290,7 @@ namespace AllalioBf.Tests.ServerManager
 							if (sql == null)
 								return false;
 							ProgramDomain.Record("sqlWithoutName", NextEnabled());
-							ProgramDomain.AllControls(ProgramDomain.AllControls(sql).First(i => i.Name == "comboServerName")).OfType<ComboBox>().First().Text = "SQLHOST";
+							ProgramDomain.Shown(ProgramDomain.AllControls(ProgramDomain.AllControls(sql).First(i => i.Name == "comboServerName")).OfType<ComboBox>().First()).Text = "SQLHOST";
 							Type(sql, "textDatabasename", "Sql1");
 							Choose(sql, "SQL Server Authentication");
 							ProgramDomain.Record("sqlAuthWithoutUser", NextEnabled());
