@@ -419,7 +419,7 @@ namespace AllalioBf.Tests.ServerManager
 								typeAndTab(times, "4");
 								ProgramDomain.Record("times", typed && times.Text == "4" && !times.ContainsFocus);
 								// MaxBackupsCount: 20.00 typed as the box shows it, then 5, each left by Tab
-								((DevExpress.XtraEditors.CheckEdit)DetailViewTests.Editor(f, "RestrictBackupsCount")).Checked = true;
+								ProgramDomain.Shown((DevExpress.XtraEditors.CheckEdit)DetailViewTests.Editor(f, "RestrictBackupsCount")).Checked = true;
 								var count = DetailViewTests.Editor(f, "MaxBackupsCount");
 								ProgramDomain.Record("count", count.Enabled && count.CanSelect);
 								typeAndTab(count, "20.00");
