@@ -23,9 +23,12 @@ namespace AllalioBf.Tests
 			ownsFolder = earlierRun == null;
 			Environment.SetEnvironmentVariable("ALLALIO_APPDATA", Path.Combine(folder, "appdata"));
 			Environment.SetEnvironmentVariable("ALLALIO_SERVER_DATA", Path.Combine(folder, "server"));
-			var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory };
+			var setup = new AppDomainSetup { ApplicationBase = Folder };
 			domain = AppDomain.CreateDomain("program-" + Guid.NewGuid().ToString("N"), null, setup);
 		}
+
+		/// <summary>The tests' folder, where the programs lie beside them (the runner runs the tests in its own domain).</summary>
+		internal static readonly string Folder = Path.GetDirectoryName(typeof(ProgramDomain).Assembly.Location);
 
 		/// <summary>
 		/// Runs the program (an exe beside the tests) until it ends. Whenever its message loop is idle, step is called
@@ -36,7 +39,15 @@ namespace AllalioBf.Tests
 			domain.SetData("step", step);
 			domain.SetData("timeout", timeoutSeconds);
 			domain.DoCallBack(InstallStep);
-			domain.ExecuteAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exeName), args);
+			// a program its watchdog cannot end (a loop that takes no timer tick, dialogs opening without end) is aborted a
+			// minute later: its test fails with the place where it hung, and the run goes on
+			var thread = System.Threading.Thread.CurrentThread;
+			var ended = false;
+			using (new System.Threading.Timer(state => { if (!ended) thread.Abort(); }, null, (timeoutSeconds + 60) * 1000, System.Threading.Timeout.Infinite))
+			{
+				domain.ExecuteAssembly(Path.Combine(Folder, exeName), args);
+				ended = true;
+			}
 		}
 
 		/// <summary>A value the step recorded with Record.</summary>

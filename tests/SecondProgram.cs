@@ -21,7 +21,7 @@ namespace AllalioBf.Tests
 		{
 			AppData = Path.Combine(Path.GetDirectoryName(Environment.GetEnvironmentVariable("ALLALIO_SERVER_DATA")), "second-appdata");
 			others = Clients(Xdotool("search", "--name", ".")).ToArray();
-			var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Allalio.Bf.Client.App.exe");
+			var exe = Path.Combine(ProgramDomain.Folder, "Allalio.Bf.Client.App.exe");
 			var start = new ProcessStartInfo("mono", string.Join(" ", new[] { exe }.Concat(args).Select(i => "\"" + i + "\"")))
 			{
 				UseShellExecute = false,
@@ -148,8 +148,13 @@ namespace AllalioBf.Tests
 			using (var xdotool = Process.Start(start))
 			{
 				var output = xdotool.StandardOutput.ReadToEndAsync();
-				xdotool.StandardError.ReadToEnd();
-				xdotool.WaitForExit();
+				xdotool.StandardError.ReadToEndAsync();
+				// an xdotool that does not end fails the test instead of holding the run
+				if (!xdotool.WaitForExit(60000))
+				{
+					xdotool.Kill();
+					throw new TimeoutException("xdotool " + string.Join(" ", args) + " did not end");
+				}
 				return output.Result;
 			}
 		}

@@ -7,7 +7,9 @@ runner=$(find "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9
 results=$(mktemp)
 export MONO_IOMAP=all
 status=0
-xvfb-run -a mono "$runner" bin/AllalioBf.Tests/AllalioBf.Tests.dll -parallel none -noshadow -xml "$results" &
+# The tests run in the runner's own domain (-noappdomain): unloading a domain of their own at the end was seen busy for
+# minutes on the programs' threads, before the results were written. -verbose names each test as it starts and ends.
+xvfb-run -a mono "$runner" bin/AllalioBf.Tests/AllalioBf.Tests.dll -parallel none -noshadow -noappdomain -verbose -xml "$results" &
 runner_pid=$!
 # Once the results are written, Mono's shutdown finalizes the objects of every program's domain (minutes): the results
 # decide, and the runner is ended when they are complete.
