@@ -465,7 +465,8 @@ namespace AllalioBf.Tests.ServerManager
 		}
 
 		// SM9, SM10: F4 and Del typed on the list (through the window's keys, as a user types them) open the properties of
-		// each focused database in turn and ask before a delete, also after the first dialog has closed.
+		// each focused database in turn and ask before a delete, also after the first dialog has closed; each OK stores
+		// AutoActivate as the user left it.
 		[Fact]
 		public void KeysOpenThePropertiesOfEachDatabaseAndAskBeforeADelete()
 		{
@@ -501,7 +502,17 @@ namespace AllalioBf.Tests.ServerManager
 					if (stage == 4)
 						ProgramDomain.AnswerNextDialog("No", f => ProgramDomain.Record("asked", MainWindowTests.Texts(f)));
 					else
-						ProgramDomain.AnswerNextDialog("Cancel", f => ProgramDomain.Record("opened", ProgramDomain.Told<string>("opened") + DetailViewTests.Editor(f, "Name").Text + ","));
+					{
+						// Sample's AutoActivate is unticked, then ticked again; Archive's (unticked) is left as it is
+						var sample = stage != 2;
+						ProgramDomain.AnswerNextDialog("OK", f =>
+						{
+							var autoActivate = (DevExpress.XtraEditors.CheckEdit)DetailViewTests.Editor(f, "AutoActivate");
+							ProgramDomain.Record("opened", ProgramDomain.Told<string>("opened") + DetailViewTests.Editor(f, "Name").Text + (autoActivate.Checked ? "+," : "-,"));
+							if (sample)
+								ProgramDomain.Shown(autoActivate).Checked = !autoActivate.Checked;
+						});
+					}
 					Type(stage == 4 ? Keys.Delete : Keys.F4);
 					stage++;
 					ProgramDomain.Record("stage", stage);
@@ -509,13 +520,15 @@ namespace AllalioBf.Tests.ServerManager
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error") + " opened: " + program.Recorded<string>("opened") + " stage " + program.Recorded<int>("stage"));
-				Assert.Equal("Sample,Archive,Sample,", program.Recorded<string>("opened"));
+				Assert.Equal("Sample+,Archive-,Sample-,", program.Recorded<string>("opened"));
+				var databases = System.Xml.Linq.XDocument.Load(System.IO.Path.Combine(Environment.GetEnvironmentVariable("ALLALIO_SERVER_DATA"), "databases.xml")).Root.Elements();
+				Assert.Equal("System:true,Sample:true,Archive:false", string.Join(",", databases.Select(i => (string)i.Attribute("Name") + ":" + (string)i.Attribute("AutoStart"))));
 				Assert.Contains("AllDataForSelectedDatabases", program.Recorded<string>("asked"));
 				Assert.Equal(4, program.Recorded<int>("dialogs"));
 			}
 		}
 
-		// SM5: the Databases menu lists the databases; picking one asks for the log-on and opens it as administrator.
+		// SM5: the Databases menu lists the databases; picking Archive asks for the log-on and opens it as administrator.
 		[Fact]
 		public void DatabasesMenuOpensADatabaseAfterTheLogOn()
 		{
@@ -530,17 +543,17 @@ namespace AllalioBf.Tests.ServerManager
 								stage++;
 							return false;
 						case 1:
-							var sample = ProgramDomain.Item(window, "Sample");
-							if (sample == null)
+							var archive = ProgramDomain.Item(window, "Archive");
+							if (archive == null)
 								return false;
 							ProgramDomain.AnswerNextDialog("OK", ConnectTests.LogOnAsAdmin);
-							sample.PerformClick();
+							archive.PerformClick();
 							stage++;
 							return false;
 						default:
 							if (RootNodes() < 2)
 								return false;
-							ProgramDomain.Record("opened", RootNodes());
+							ProgramDomain.Record("opened", ProgramDomain.AllControls(window).OfType<TreeView>().First().Nodes[1].Text);
 							window.Close();
 							return true;
 					}
@@ -548,7 +561,7 @@ namespace AllalioBf.Tests.ServerManager
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal(1, program.Recorded<int>("dialogs"));
-				Assert.Equal(2, program.Recorded<int>("opened"));
+				Assert.Equal("DatabasePrefix Archive, Administrator", program.Recorded<string>("opened"));
 			}
 		}
 }

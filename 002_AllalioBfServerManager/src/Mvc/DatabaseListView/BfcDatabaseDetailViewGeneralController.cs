@@ -44,9 +44,9 @@ namespace Allalio.Bf.ServerManager.Mvc.DatabaseListView {
         protected override void DoSave(bool continueEdit) {
             // The row must be a database detail row; any other data object makes this cast throw.
             IDBfDatabaseDetailView row = (IDBfDatabaseDetailView)this.DataRow;
-            // The fourth argument is always true here, whatever the row holds; the rest go in the
-            // order the command constructor expects, so a reordering here silently swaps values.
-            Connection.AddCommand(new BfdCommandDatabaseEditProperties(row.Id, row.Name, row.Blocked, true, row.AutoBackup, row.RecurrenceInfo, row.BackupNamePrefix, row.RestrictBackupsCount, row.MaxBackupsCount, row.SendReportToEmail, row.Email));
+            // The values go in the order the command constructor expects, so a reordering here
+            // silently swaps values.
+            Connection.AddCommand(new BfdCommandDatabaseEditProperties(row.Id, row.Name, row.Blocked, row.AutoActivate, row.AutoBackup, row.RecurrenceInfo, row.BackupNamePrefix, row.RestrictBackupsCount, row.MaxBackupsCount, row.SendReportToEmail, row.Email));
         }
 
         /// <summary>
