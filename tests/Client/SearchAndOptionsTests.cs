@@ -60,7 +60,8 @@ namespace AllalioBf.Tests.Client
 		}
 
 		// CC18: F3 searches for the word of a Task's name and lists it with its preview (its content column shows the text); a
-		// query with an open quote shows the warning of the search view; Get More Results adds the next 30 results.
+		// query with an open quote shows the warning of the search view; Get More Results adds the next 30 results; a Task
+		// created in the program and a seeded Task renamed there are found with their text too.
 		[Fact]
 		public void SearchListsFoundTasksAndGetsMoreResults()
 		{
@@ -70,9 +71,37 @@ namespace AllalioBf.Tests.Client
 				{
 					var window = MainWindowTests.MainWindow();
 					var grid = DetailViewTests.Grid();
+					var dialog = DetailViewTests.Dialog();
 					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
 						stage = 1;
-					else if (stage == 1 && grid != null && ProgramDomain.Item(window, "Add test entities") != null)
+					// Create → Task, named; then TSK2 opened, renamed and saved
+					else if (stage == 1 && grid != null && ProgramDomain.Item(window, "Create") != null)
+					{
+						var create = (ToolStripDropDownItem)ProgramDomain.Item(window, "Create");
+						create.ShowDropDown();
+						create.HideDropDown();
+						ProgramDomain.Later(window, create.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "Task").PerformClick);
+						stage = 11;
+					}
+					else if (stage == 11 && dialog != null && DetailViewTests.Editor(dialog, "Code").Text != "")
+					{
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Name")).Text = "Send the invoice";
+						ProgramDomain.ClickButton("OK");
+						stage = 12;
+					}
+					else if (stage == 12 && DetailViewTests.DialogEnded && grid.RowCount == 4)
+					{
+						ProgramDomain.OnRow(grid, 1);
+						stage = 13;
+					}
+					else if (stage == 13 && dialog != null && DetailViewTests.Editor(dialog, "Name").Text == "Review the budget")
+					{
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Name")).Text = "Review the budget invoice";
+						stage = 14;
+					}
+					else if (stage == 14 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))
+						stage = 15;
+					else if (stage == 15 && DetailViewTests.DialogEnded && ProgramDomain.Item(window, "Add test entities") != null)
 					{
 						window.BeginInvoke((Action)ProgramDomain.Item(window, "Add test entities").PerformClick);
 						stage = 2;
@@ -102,6 +131,13 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 7 && grid.RowCount == 40 && (ProgramDomain.Item(window, "Get More Results") == null || DateTime.Now > clicked.AddSeconds(5)))
 					{
 						ProgramDomain.Record("more", ProgramDomain.Column(grid, "Title")[39] + " " + (ProgramDomain.Item(window, "Get More Results") == null));
+						stage = 8;
+					}
+					else if (stage == 8 && Search(window, "invoice", Keys.Enter))
+						stage = 9;
+					else if (stage == 9 && window.Text.Contains("invoice") && grid.RowCount == 2 && grid.ContainsFocus)
+					{
+						ProgramDomain.Record("saved", string.Join(" | ", Enumerable.Range(0, 2).Select(i => Preview(grid, i) + " / " + ProgramDomain.Column(grid, "ViewContent")[i])));
 						window.Close();
 						stage = 0;
 						return true;
@@ -113,6 +149,8 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("ResultsForQuery report | TSK1 | Code: TSK1; Name: Prepare the [report]; State: New | Code: TSK1; Name: Prepare the report; State: New", program.Recorded<string>("found"));
 				Assert.Contains("InvalidSearchQuery SearchQueryCannotBeParsed: \"report", program.Recorded<string>("warning"));
 				Assert.Equal("Test Name 40 True", program.Recorded<string>("more"));
+				Assert.Equal("Code: TSK2; Link: centriqs://viewentity/TSK1; Name: Review the budget [invoice] / Code: TSK2; Link: centriqs://viewentity/TSK1; Name: Review the budget invoice"
+					+ " | Code: TSK4; Name: Send the [invoice] / Code: TSK4; Name: Send the invoice", program.Recorded<string>("saved"));
 			}
 		}
 	}

@@ -734,7 +734,7 @@ namespace Allalio.Bf.Client.Connection
 		/// <summary>The record's text values, the found words in highlighted pieces.</summary>
 		static AllalioStringChunk[] Preview(XElement record, string[] words, bool highlight)
 		{
-			var text = string.Join("; ", record.Elements("Value").Where(v => v.Attribute("Type") == null).Select(v => (string)v.Attribute("Name") + ": " + v.Value));
+			var text = string.Join("; ", record.Elements("Value").Where(v => ((string)v.Attribute("Type") ?? "System.String") == "System.String").Select(v => (string)v.Attribute("Name") + ": " + v.Value));
 			var chunks = new List<AllalioStringChunk>();
 			var start = 0;
 			while (start < text.Length)
