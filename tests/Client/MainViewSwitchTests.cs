@@ -195,8 +195,26 @@ namespace AllalioBf.Tests.Client
 			return string.Join(" ", items);
 		}
 
+		/// <summary>Clicks the item of the list's popup (opened on its first row; the mouse goes back where it was), once the
+		/// step has returned.</summary>
+		private static void ClickPopupItem(DataGridView grid, string text)
+		{
+			var mouse = Cursor.Position;
+			var item = ProgramDomain.Items(ProgramDomain.ShowPopup(grid, 0).Items).First(i => i.Text == text && i.Available && i.Enabled);
+			grid.ContextMenuStrip.Close();
+			Cursor.Position = mouse;
+			ProgramDomain.Later(grid, item.PerformClick);
+		}
+
+		/// <summary>The Active column of the list: the values, then whether each box is drawn ticked.</summary>
+		private static string ActiveFlags(DataGridView grid)
+		{
+			return string.Join(" ", ProgramDomain.Column(grid, "Active")) + " | " + string.Join(" ", Enumerable.Range(0, grid.RowCount).Select(i => ListTests.DrawnTicked(grid, i, "Active")));
+		}
+
 		// CL15: Go Back (Alt+Left) returns to the views shown before, the last first; CheckAll / UncheckAll show in the
-		// popup of a list with check boxes (Task's Active), not in the Role list.
+		// popup of a list with check boxes (Task's Active), not in the Role list; there UncheckAll unticks every Task but
+		// the system-locked TSK3, whose refusal shows once, CheckAll ticks them again, each drawn at once.
 		[Fact]
 		public void GoBackReturnsToTheViewsShownBefore()
 		{
@@ -230,6 +248,19 @@ namespace AllalioBf.Tests.Client
 					{
 						ProgramDomain.Record("views", shown + " " + ViewName(window) + " " + (ClickMenu(window, "General", "GoBack") ? "more" : "first"));
 						ProgramDomain.Record("taskChecks", CheckItems(grid));
+						ProgramDomain.AnswerNextDialog("OK", form => ProgramDomain.Record("refusal", MainWindowTests.Texts(form)));
+						ClickPopupItem(grid, "UncheckAll");
+						stage = 6;
+					}
+					else if (stage == 6 && AppDomain.CurrentDomain.GetData("recorded:refusal") != null && ProgramDomain.VisibleForms().Length == 1)
+					{
+						ProgramDomain.Record("unchecked", ActiveFlags(grid));
+						ClickPopupItem(grid, "CheckAll");
+						stage = 7;
+					}
+					else if (stage == 7)
+					{
+						ProgramDomain.Record("checked", ActiveFlags(grid) + " | " + AppDomain.CurrentDomain.GetData("recorded:dialogs"));
 						window.Close();
 						stage = 0;
 						return true;
@@ -241,6 +272,9 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("IDBfRoleGridView.Grid IDBfFolder.Grid IDBfTask.Grid first", program.Recorded<string>("views"));
 				Assert.Equal("", program.Recorded<string>("roleChecks"));
 				Assert.Equal("CheckAll UncheckAll", program.Recorded<string>("taskChecks"));
+				Assert.Contains("UpdateHaveFinishedWithSomeErrors 1, ObjectIsLockedBySystem", program.Recorded<string>("refusal"));
+				Assert.Equal("False False True | False False True", program.Recorded<string>("unchecked"));
+				Assert.Equal("True True True | True True True | 1", program.Recorded<string>("checked"));
 			}
 		}
 	

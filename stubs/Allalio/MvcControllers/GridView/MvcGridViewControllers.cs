@@ -113,7 +113,8 @@ namespace Allalio.Bf.Client.Mvc.Controllers.GridView
             MvcControllerEvents.Subscribe<KeyEventArgs>(this, MvcEventKeys.GridView_ProcessKey, DoView_ProcessKey);
         }
 
-        /// <summary>Checks (or unchecks) every available row.</summary>
+        /// <summary>Checks (or unchecks) every available row: one click on the first row to change, with all rows to
+        /// change selected; the views are updated also when the click fails.</summary>
         public void CheckAll(bool value)
         {
             var expr = GetCheckPropertyName();
@@ -121,9 +122,16 @@ namespace Allalio.Bf.Client.Mvc.Controllers.GridView
             var prop = member == null ? null : member.Member as System.Reflection.PropertyInfo;
             if (prop == null || IsCheckForViewReadOnly)
                 return;
-            foreach (var item in AllAvailableItems.OfType<T>().Where(i => (bool)prop.GetValue(i, null) != value))
-                DoCheckClick(item, new[] { item });
-            UpdateViews();
+            var items = AllAvailableItems.OfType<T>().Where(i => (bool)prop.GetValue(i, null) != value).ToArray();
+            try
+            {
+                if (items.Length > 0)
+                    DoCheckClick(items[0], items);
+            }
+            finally
+            {
+                UpdateViews();
+            }
         }
 
         /// <summary>Mouse click on the grid (event GridView_MouseClick).</summary>
