@@ -58,7 +58,7 @@ namespace AllalioBf.Tests.Client
 		}
 
 		/// <summary>Whether the cell's check box is drawn ticked (the mark's dark pixels in the box's middle).</summary>
-		private static bool DrawnTicked(DataGridView grid, int row, string header)
+		internal static bool DrawnTicked(DataGridView grid, int row, string header)
 		{
 			var cell = grid.GetCellDisplayRectangle(ColumnIndex(grid, header), row, false);
 			using (var shot = new Bitmap(grid.Width, grid.Height))
@@ -122,7 +122,7 @@ namespace AllalioBf.Tests.Client
 
 		// CC33: a click on a Task's active-flag box makes it inactive: its row is greyed, and the flag is read back from
 		// the server; the system-locked Task refuses it with the server's message; in inline edit mode a click ticks the
-		// box again, drawn at once.
+		// box again, drawn at once, and the locked Task's refusal shows once, its box drawn as stored, also after the row is left.
 		[Fact]
 		public void TheActiveFlagGreysATaskAndIsSaved()
 		{
@@ -164,6 +164,20 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 8 && ProgramDomain.Column(grid, "Active")[1] == "True")
 					{
 						ProgramDomain.Record("ticked", DrawnTicked(grid, 1, "Active") + " " + DrawnTicked(grid, 0, "Active") + " " + DrawnTicked(grid, 2, "Active"));
+						ProgramDomain.AnswerNextDialog("OK", form => ProgramDomain.Record("refusedInPlace", MainWindowTests.Texts(form)));
+						ClickCell(grid, 2, "Active");
+						stage = 9;
+					}
+					else if (stage == 9 && AppDomain.CurrentDomain.GetData("recorded:refusedInPlace") != null && ProgramDomain.VisibleForms().Length == 1)
+					{
+						ProgramDomain.Record("lockedInPlace", DrawnTicked(grid, 2, "Active") + " " + ProgramDomain.Column(grid, "Active")[2]);
+						// the user leaves the row: a click on the first Task's name
+						ProgramDomain.Later(grid, () => grid.CurrentCell = grid[ColumnIndex(grid, "Name"), 0]);
+						stage = 10;
+					}
+					else if (stage == 10 && ProgramDomain.Click(window, "Refresh"))
+					{
+						ProgramDomain.Record("left", ProgramDomain.VisibleForms().Length + " " + AppDomain.CurrentDomain.GetData("recorded:dialogs") + " " + DrawnTicked(grid, 2, "Active") + " " + ProgramDomain.Column(grid, "Active")[2]);
 						window.Close();
 						stage = 0;
 						return true;
@@ -177,6 +191,10 @@ namespace AllalioBf.Tests.Client
 				Assert.Contains("ObjectIsLockedBySystem", program.Recorded<string>("refused"));
 				Assert.Equal("True", program.Recorded<string>("locked"));
 				Assert.Equal("True True True", program.Recorded<string>("ticked"));
+				Assert.Contains("ObjectIsLockedBySystem", program.Recorded<string>("refusedInPlace"));
+				Assert.Equal("True True", program.Recorded<string>("lockedInPlace"));
+				// no second message: the window alone, two refusals answered in all
+				Assert.Equal("1 2 True True", program.Recorded<string>("left"));
 			}
 		}
 

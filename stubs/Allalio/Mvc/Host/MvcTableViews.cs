@@ -441,10 +441,11 @@ namespace Allalio.Bf.Client.Mvc.Host
             if (!hit.InRow || hit.Column == null || member == null || hit.Column.FieldName != member.Member.Name) return false;
             var row = gridView.GetRow(hit.RowHandle) as T;
             if (row == null) return false;
+            // taken before the check, which may be refused: the clicked cell keeps the stored value
+            grid.ClickHandled = handled;
             check(row, onlyFocused ? new[] { row } : GetSelectedDataObjects().OfType<T>().ToArray());
             if (after != null) after(row);
             gridView.RefreshData();
-            grid.ClickHandled = handled;
             return handled;
         }
 
