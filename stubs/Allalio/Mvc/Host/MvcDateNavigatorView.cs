@@ -12,9 +12,13 @@ using Ninject.Core;
 
 namespace Allalio.Bf.Client.Mvc.Host
 {
-    public class MvcDateNavigatorView : MvcBaseView, IMvcDateNavigatorView, ICfgNavigatorInfo
+    public class MvcDateNavigatorView : MvcBaseView, IMvcDateNavigatorView, ICfgNavigatorInfo, IMvcDataObjectTrackingService
     {
         private DateNavigator calendar;
+        private Allalio.Components.DataObjectTracker.AllalioDataObjectTracker tracker;
+
+        /// <summary>Tracks the changes of the records the navigator shows.</summary>
+        public Allalio.Components.DataObjectTracker.AllalioDataObjectTracker Tracker { get { return tracker ?? (tracker = NewTracker()); } }
 
         public MvcDateNavigatorView(ICfgView viewInfo, IKernel kernel) : base(viewInfo, kernel, MvcViewKind.DateNavigator) { }
 
