@@ -30,10 +30,10 @@ namespace AllalioBf.Tests.Client
 			return (MainViewSwitchTests.MenuItems(MainWindowTests.MainWindow(), "General", "Alltime") ?? "").Split(' ').Contains(view);
 		}
 
-		// CC14: admin adds a rule for Anna herself (the Role combo offers the users): Read Tasks named "Review the budget"
-		// (the empty entity is refused first); anna, logged on, sees only that Task, and with no Write rule it opens
-		// read-only; once the rule of her group Staff on Folders lets her neither read nor write them, RefreshPermissions
-		// no longer offers their list.
+		// CC14: admin adds a rule for Anna's group Staff (the Role combo offers the groups, not the role Managers nor the
+		// users): Read Tasks named "Review the budget" (the empty entity is refused first); anna, logged on, sees only that
+		// Task, and with no Write rule it opens read-only; once the rule of her group on Folders lets her neither read nor
+		// write them, RefreshPermissions no longer offers their list.
 		[Fact]
 		public void AReadRuleWithAFilterLeavesTheRolesUserOnlyTheMatchingTasksReadOnly()
 		{
@@ -54,7 +54,8 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 2 && dialog != null && ProgramDomain.AllControls(dialog).Any(i => i.Name == "ReadFilter") && DetailViewTests.Editor(dialog, "Code").Text != "")
 					{
 						var role = ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "Role")).OfType<ComboBox>().First(i => i.Visible && i.Enabled);
-						ProgramDomain.Shown(role).SelectedItem = role.Items.Cast<object>().First(i => i.ToString() == "Anna");
+						ProgramDomain.Record("roles", string.Join(", ", role.Items.Cast<object>()));
+						ProgramDomain.Shown(role).SelectedItem = role.Items.Cast<object>().First(i => i.ToString() == "Staff");
 						ProgramDomain.Shown((CheckEdit)DetailViewTests.Editor(dialog, "IsRead")).Checked = true;
 						ProgramDomain.AnswerNextDialog("OK", f => { ProgramDomain.Record("empty", MainWindowTests.Texts(f)); stage = 21; });
 						ProgramDomain.ClickButton("OK");
@@ -79,7 +80,8 @@ namespace AllalioBf.Tests.Client
 				});
 				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
 				Assert.Contains("EntityMetaName: PropertyShouldBeNotEmpty", first.Recorded<string>("empty"));
-				Assert.Equal("Staff Folder , Anna Task [Name] = 'Review the budget'", first.Recorded<string>("rules"));
+				Assert.Equal("Staff", first.Recorded<string>("roles"));
+				Assert.Equal("Staff Folder , Staff Task [Name] = 'Review the budget'", first.Recorded<string>("rules"));
 
 				using (var second = new ProgramDomain(first))
 				{

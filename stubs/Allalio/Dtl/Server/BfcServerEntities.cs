@@ -807,7 +807,7 @@ namespace Allalio.Bf.Client.Connection
 			RaiseTimeEvents(content, tableName);
 			var records = Records(content).Where(r => IsOfTable(r, tableName)).ToList();
 			if (NameCandidates(tableName ?? string.Empty).Contains("User", StringComparer.OrdinalIgnoreCase)) records.AddRange(UserRecords(selectDatabaseId).Where(u => FindRecord(content, (Guid)u.Attribute("Id")) == null));
-			if (string.Equals(tableName, "Role", StringComparison.OrdinalIgnoreCase)) records.AddRange(UserRoleRecords(selectDatabaseId));
+			if (NameCandidates(tableName ?? string.Empty).Contains("Role", StringComparer.OrdinalIgnoreCase)) records.AddRange(UserRoleRecords(selectDatabaseId));
 			records = OwnNotifications(records, tableName);
 			records = ReadableRecords(content, records, tableName);
 			var names = records.SelectMany(r => r.Elements("Value").Select(v => (string)v.Attribute("Name")))
