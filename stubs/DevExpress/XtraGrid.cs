@@ -595,7 +595,7 @@ namespace DevExpress.XtraGrid.Views.Grid
     /// </summary>
     public class GridView : ColumnView
     {
-        struct RowEntry { public int Handle; public int Level; }
+        struct RowEntry { public int Handle; public int Level; public object Record; }
         sealed class GroupData { public GridColumn Column; public object Value; public int Level; public string Key; public int ChildCount; }
 
         readonly GridOptionsView optionsView = new GridOptionsView();
@@ -733,7 +733,8 @@ namespace DevExpress.XtraGrid.Views.Grid
             refreshPending = false;
             var grid = Grid;
             int focused = FocusedRowHandle;
-            var selected = grid != null ? GetSelectedRows() : new int[0];
+            // the selected records as they were laid (by now the list may hold other records at their handles)
+            var selected = grid != null ? GetSelectedRows().Select(h => rows[GetVisibleIndex(h)].Record).ToList() : new List<object>();
             BuildRows();
             if (grid == null) return;
             // the rows are laid again under the focus: only a focused row that is not the one before is a change
@@ -749,7 +750,13 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (focused != GridControl.InvalidRowHandle && GetVisibleIndex(focused) >= 0) FocusedRowHandle = focused;
             rebuilding = false;
             OnCurrentCellChanged();
-            if (selected.Length > 1) { grid.ClearSelection(); foreach (var h in selected) SelectRow(h); }
+            // the selected records stay selected where they are laid now, none of the rows that took their places
+            if (selected.Count > 1)
+            {
+                grid.ClearSelection();
+                foreach (var r in rows.Where(r => r.Handle >= 0 && selected.Contains(r.Record))) SelectRow(r.Handle);
+                if (grid.SelectedRows.Count == 0) SelectRow(FocusedRowHandle);
+            }
             grid.Invalidate();
         }
 
@@ -787,7 +794,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             var groupColumns = keys.Where(c => c.GroupIndex >= 0).ToList();
             if (groupColumns.Count == 0)
             {
-                foreach (var h in handles) rows.Add(new RowEntry { Handle = h, Level = 0 });
+                foreach (var h in handles) rows.Add(new RowEntry { Handle = h, Level = 0, Record = list[h] });
                 return;
             }
             int nextGroup = -1;
@@ -812,7 +819,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 }
                 first = false;
                 foreach (var g in open) g.ChildCount++;
-                if (IsVisibleLevel(open, groupColumns.Count)) rows.Add(new RowEntry { Handle = h, Level = groupColumns.Count });
+                if (IsVisibleLevel(open, groupColumns.Count)) rows.Add(new RowEntry { Handle = h, Level = groupColumns.Count, Record = list[h] });
             }
         }
 
