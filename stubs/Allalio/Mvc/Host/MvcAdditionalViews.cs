@@ -84,6 +84,10 @@ namespace Allalio.Bf.Client.Mvc.Host
                 var table = navigator.View as MvcTableViewBase;
                 if (table == null) continue;
                 var field = info.GetNodeValue<string>("NavigatorField");
+                // built anew it shows no record chosen, so a choice made in it before (kept in the layout) no longer filters
+                var layout = ((IMvcBaseView)template.View).CurrentLayout();
+                var chosen = layout == null ? null : layout.ChildNodes.OfType<Allalio.Bf.Configuration.Views.ICfgTableViewFilter>().Select(i => i.GetChild<Allalio.Bf.Configuration.Views.ICfgTableViewFilterItem>(true, info.ViewName)).FirstOrDefault();
+                if (chosen != null) { chosen.Active = false; chosen.Data = null; chosen.Filter = null; }
                 var control = table.Control;
                 control.AllowDrop = true;
                 control.MouseClick += (o, e) => Filter(info, field, table.GetDataObject(e.X, e.Y));
