@@ -182,8 +182,9 @@ namespace AllalioBf.Tests.Client
 			}
 		}
 
-		// CC27: the folder navigator beside the Task list: a click on a folder lists its Tasks only; a Task added there gets
-		// that folder.
+		// CC27, CL10, CL13: the folder navigator beside the Task list: a click on a folder lists its Tasks only; a Task added
+		// there gets that folder. After General > Alltime > Folder and back the navigator is new, as at the start, and the
+		// list is not narrowed by the folder chosen before: Find Entity of TSK3 (Ctrl+Enter in the search results) finds it.
 		[Fact]
 		public void AFolderOfTheNavigatorFiltersTheTasksAndANewTaskGetsIt()
 		{
@@ -214,8 +215,25 @@ namespace AllalioBf.Tests.Client
 						dialog.Close();
 						stage = 4;
 					}
-					else if (stage == 4 && DetailViewTests.DialogEnded)
+					else if (stage == 4 && DetailViewTests.DialogEnded && MainViewSwitchTests.ClickMenu(window, "General", "Alltime", "Folder"))
+						stage = 5;
+					else if (stage == 5 && window.Text.StartsWith("Folder") && grid != null && MainViewSwitchTests.ClickMenu(window, "General", "Alltime", "Task"))
+						stage = 6;
+					else if (stage == 6 && MainViewSwitchTests.ViewName(window) == "IDBfTask.Grid" && tree != null && grid != null)
 					{
+						ProgramDomain.Record("back", string.Join(", ", ProgramDomain.Column(grid, "Code")));
+						stage = 7;
+					}
+					else if (stage == 7 && SearchAndOptionsTests.Search(window, "server"))
+						stage = 8;
+					else if (stage == 8 && window.Text.Contains("server") && grid.RowCount == 1)
+					{
+						ProgramDomain.OnRow(grid, 0, Keys.Control | Keys.Return);
+						stage = 9;
+					}
+					else if (stage == 9 && grid != null && !window.Text.Contains("server") && grid.CurrentCell != null && ProgramDomain.Column(grid, "Code")[grid.CurrentCell.RowIndex] == "TSK3")
+					{
+						ProgramDomain.Record("found", "TSK3 of " + grid.RowCount);
 						window.Close();
 						stage = 0;
 						return true;
@@ -226,6 +244,8 @@ namespace AllalioBf.Tests.Client
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("TSK2", program.Recorded<string>("filtered"));
 				Assert.Equal("Projects", program.Recorded<string>("new"));
+				Assert.Equal("TSK1, TSK2, TSK3", program.Recorded<string>("back"));
+				Assert.Equal("TSK3 of 3", program.Recorded<string>("found"));
 			}
 		}
 

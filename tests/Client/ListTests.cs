@@ -181,7 +181,9 @@ namespace AllalioBf.Tests.Client
 		}
 
 		// CC34: in inline edit mode a Task's name is edited in its cell and saved; the system-locked Task refuses it with
-		// the server's message, an emptied name as the detail view does; Del asks, then deletes the focused Task.
+		// the server's message, an emptied name as the detail view does; Del asks, then deletes the focused Task. Of test
+		// Tasks added, two selected are deleted together by General > Delete; no other row is selected then, and Delete
+		// offers the focused Task alone.
 		[Fact]
 		public void TasksAreEditedInTheirCellsAndDeletedByDel()
 		{
@@ -221,6 +223,33 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 5 && grid.RowCount == 2)
 					{
 						ProgramDomain.Record("codes", string.Join(", ", ProgramDomain.Column(grid, "Code")));
+						window.BeginInvoke((Action)ProgramDomain.Item(window, "Add test entities").PerformClick);
+						stage = 8;
+					}
+					else if (stage == 8 && ProgramDomain.ClickButton("Go", form => ProgramDomain.Shown(ProgramDomain.AllControls(form).OfType<DevExpress.XtraEditors.TextEdit>().First()).Text = "5"))
+						stage = 9;
+					else if (stage == 9 && ProgramDomain.VisibleForms().Length == 1 && ProgramDomain.Click(window, "Refresh"))
+						stage = 10;
+					else if (stage == 10 && grid.RowCount == 7)
+					{
+						// TSK5 and TSK6 selected, the focus on TSK6
+						ProgramDomain.Shown(grid).CurrentCell = grid[0, 4];
+						grid.Rows[3].Selected = true;
+						stage = 11;
+					}
+					else if (stage == 11 && MainViewSwitchTests.ClickMenu(window, "General", "Delete"))
+					{
+						ProgramDomain.AnswerNextDialog("Yes", form => ProgramDomain.Record("two", MainWindowTests.Texts(form)));
+						stage = 12;
+					}
+					else if (stage == 12 && grid.RowCount == 5 && MainViewSwitchTests.ClickMenu(window, "General", "Delete"))
+					{
+						ProgramDomain.Record("left", string.Join(", ", ProgramDomain.Column(grid, "Code")) + "; selected " + string.Join(", ", grid.SelectedRows.Cast<DataGridViewRow>().Select(i => ProgramDomain.Column(grid, "Code")[i.Index]).OrderBy(i => i)));
+						ProgramDomain.AnswerNextDialog("No", form => { ProgramDomain.Record("next", MainWindowTests.Texts(form)); stage = 14; });
+						stage = 13;
+					}
+					else if (stage == 14 && ProgramDomain.VisibleForms().Length == 1)
+					{
 						window.Close();
 						stage = 0;
 						return true;
@@ -234,6 +263,9 @@ namespace AllalioBf.Tests.Client
 				Assert.Contains("Name: PropertyShouldBeNotEmpty", program.Recorded<string>("empty"));
 				Assert.Contains("DoYouWantToDeleteEntity", program.Recorded<string>("question"));
 				Assert.Equal("TSK1, TSK3", program.Recorded<string>("codes"));
+				Assert.Contains("DoYouWantToDeleteSelectedObjects 2", program.Recorded<string>("two"));
+				Assert.Equal("TSK1, TSK3, TSK4, TSK7, TSK8; selected TSK8", program.Recorded<string>("left"));
+				Assert.Contains("DoYouWantToDeleteEntity", program.Recorded<string>("next"));
 			}
 		}
 
