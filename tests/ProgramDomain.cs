@@ -125,9 +125,9 @@ namespace AllalioBf.Tests
 			{
 				yield return item;
 				var dropDown = item as ToolStripDropDownItem;
-				if (dropDown != null && dropDown.Enabled)
+				if (dropDown != null && dropDown.Enabled && dropDown.Available)
 				{
-					// the items of a choice are made when its list opens
+					// the items of a choice are made when its list opens (a hidden one the user cannot open)
 					dropDown.ShowDropDown();
 					dropDown.HideDropDown();
 				}

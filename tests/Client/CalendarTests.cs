@@ -64,7 +64,7 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 3 && Shown(scheduler, date) != "-")
 					{
 						ProgramDomain.Record("shown", Shown(scheduler, date) + " / " + Shown(scheduler, date.AddDays(2)));
-						// the view's toolbar leaves what the window's menus hold to them: Exit once
+						// the view's toolbar leaves what the window's menus and the tray's menu hold to them: Exit is in the window's menu only
 						ProgramDomain.Record("exits", ProgramDomain.AllControls(window).OfType<ToolStrip>().Where(i => !(i is MenuStrip) && !(i is StatusStrip)).Sum(i => i.Items.Cast<ToolStripItem>().Count(t => t.Text == "Exit")));
 						var from = DayCell(scheduler, date, 1);
 						var to = DayCell(scheduler, date.AddDays(2), 1);
@@ -89,7 +89,7 @@ namespace AllalioBf.Tests.Client
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Prepare the report / -", program.Recorded<string>("shown"));
-				Assert.Equal(1, program.Recorded<int>("exits"));
+				Assert.Equal(0, program.Recorded<int>("exits"));
 				Assert.Equal("- / Prepare the report", program.Recorded<string>("moved"));
 			}
 		}

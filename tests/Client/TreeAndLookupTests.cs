@@ -343,8 +343,8 @@ namespace AllalioBf.Tests.Client
 			}
 		}
 
-		// CC25: the menu button of a Task's filled Folder field offers Open Entity and Find Entity: Open shows the Folder's
-		// detail view, Find focuses the Folder in its list.
+		// CC25: the menu button of a Task's filled Folder field offers Open Entity and Find Entity (there only, not on the
+		// Task's toolbar): Open shows the Folder's detail view, Find focuses the Folder in its list.
 		[Fact]
 		public void AFolderOfATaskIsOpenedAndFoundFromItsLookup()
 		{
@@ -365,6 +365,8 @@ namespace AllalioBf.Tests.Client
 					}
 					else if ((stage == 2 || stage == 5) && dialog != null && dialog.Text.StartsWith("Task") && MenuButton(dialog) != null)
 					{
+						if (stage == 2)
+							ProgramDomain.Record("toolbar", ServerManager.LicenseAndMailTests.LookupItems(dialog));
 						dialog.BeginInvoke((Action)MenuButton(dialog).PerformClick);
 						stage++;
 					}
@@ -397,6 +399,7 @@ namespace AllalioBf.Tests.Client
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("", program.Recorded<string>("toolbar"));
 				Assert.Equal("Open Entity, Find Entity, CreateNew Folder", program.Recorded<string>("menu"));
 				Assert.Equal("FLD2 Projects", program.Recorded<string>("opened"));
 				Assert.Equal("Projects", program.Recorded<string>("found"));

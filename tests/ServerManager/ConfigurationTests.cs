@@ -60,6 +60,7 @@ namespace AllalioBf.Tests.ServerManager
 							if (MaxFileSize() == null)
 								return false;
 							ProgramDomain.Record("loaded", MaxFileSize());
+							ProgramDomain.Record("toolbar", LicenseAndMailTests.LookupItems(LicenseAndMailTests.Window));
 							OptionsRow().GetType().GetProperty("MaxFileSize").SetValue(OptionsRow(), 5L, null);
 							stage++;
 							return false;
@@ -87,6 +88,7 @@ namespace AllalioBf.Tests.ServerManager
 				});
 				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
 				Assert.Equal(10L, first.Recorded<long>("loaded"));
+				Assert.Equal("", first.Recorded<string>("toolbar"));
 				Assert.Equal(2, first.Recorded<int>("dialogs"));
 				Assert.Contains("ValidationCompleteThereAreNorErrorsHaveBeenFound", first.Recorded<string>("validated"));
 

@@ -34,6 +34,13 @@ namespace AllalioBf.Tests.ServerManager
 			return true;
 		}
 
+		/// <summary>Inside the program: the items of a lookup field's menu (Open Entity, Find Entity, CreateNew ...) the window's toolbars show.</summary>
+		internal static string LookupItems(Form form)
+		{
+			return string.Join(", ", WindowTests.Toolbars(form).SelectMany(i => i.Items.Cast<ToolStripItem>())
+				.Where(i => i.Available && (i.Text == "Open Entity" || i.Text == "Find Entity" || i.Text.StartsWith("CreateNew"))).Select(i => i.Text));
+		}
+
 		/// <summary>Inside the program: the shown grid of the right view.</summary>
 		internal static DataGridView Grid()
 		{
@@ -127,6 +134,7 @@ namespace AllalioBf.Tests.ServerManager
 							var sendEmpty = MailRow() == null ? null : ProgramDomain.Item(window, "Send test message");
 							if (sendEmpty == null)
 								return false;
+							ProgramDomain.Record("toolbar", LookupItems(window));
 							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("refusedTest", MainWindowTests.Texts(f)));
 							sendEmpty.PerformClick();
 							ProgramDomain.Shown(DetailViewTests.Editor(window, "SmtpServer")).Text = "localhost";
@@ -185,6 +193,7 @@ namespace AllalioBf.Tests.ServerManager
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("", program.Recorded<string>("toolbar"));
 				Assert.Contains("PropertyShouldBeNotEmpty", program.Recorded<string>("refusedTest"));
 				Assert.Contains("SenderAddress", program.Recorded<string>("refusedSave"));
 				Assert.Equal("manager@example.com", program.Recorded<string>("sender"));

@@ -128,7 +128,10 @@ namespace Allalio.Bf.Client.Mvc.Common
                 }
                 if (favorites.DropDownItems.Count > 0) menu.Items.Add(favorites);
                 var statusBar = MvcBarMenus.Bar(ribbon, BfBarKind.StatusBar) ?? MvcBarMenus.Bar(MvcBarMenus.MainLayout(template.View, false), BfBarKind.StatusBar);
-                if (statusBar != null) MvcBarMenus.Fill(statusBar, Actions, status.Items, true);
+                // an action flagged for the main view's status bar shows in the main window only
+                if (statusBar != null) MvcBarMenus.Fill(statusBar, Actions.Where(i => template.View.IsMainView() || (i.Flags & MvcActionFlags.VisibleInMainViewStatusBar) == 0), status.Items, true);
+                // its items show their actions' states at once, as a toolbar's do
+                MvcBarMenus.Sync(status.Items);
                 return;
             }
             foreach (var group in Actions.Where(a => (a.Flags & MvcActionFlags.Fake) == 0).GroupBy(a => a.Category ?? "Actions"))

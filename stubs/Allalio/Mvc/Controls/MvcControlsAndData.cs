@@ -31,7 +31,7 @@ namespace Allalio.Bf.Client.Mvc.Controls
         }
     }
 
-    /// <summary>A controller that adds items to the view's popup menu.</summary>
+    /// <summary>A controller that shows popup menus of its own (each named by its tag, the name of its popup menu bar).</summary>
     public interface IMvcPopupMenuProvider
     {
         IEnumerable<MvcPopupMenuItem> PopupMenus { get; }

@@ -239,8 +239,10 @@ namespace Allalio.Bf.Client.Mvc.Host
                 if (view is MvcAdminViewBase && view.IsMainView() && MvcBarMenus.MainLayout(view, true) != null) continue;
                 // another main view leaves the actions of the window's application menu to it (Exit once)
                 if (view.IsMainView() && new[] { Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.ApplicationMenu, Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.ApplicationMenuBottom }.Any(i => Placed(MvcBarMenus.Bar(MvcBarMenus.MainLayout(view, true), i), action))) continue;
-                // the alerts' actions (the main layout's "AlertPopupMenu") act on the alert whose menu is open: they show there only
-                if (Placed(MvcBarMenus.Bar(MvcBarMenus.MainLayout(view.ViewInfo == null ? null : view.ViewInfo.Configuration, false), Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.PopupMenu, "AlertPopupMenu"), action)) continue;
+                // an action the bar layouts place only on a status bar (the window's) or on a popup menu of its own (the lookup
+                // button's "EntityMenuButton", the alerts' "AlertPopupMenu", the tray's) shows there only, as do the actions of a
+                // controller that shows popup menus of its own (the lookup button's, also in a configuration without its layout)
+                if (PlacedOnlyOffToolbar(action) || action.Controller is Allalio.Bf.Client.Mvc.Controls.IMvcPopupMenuProvider) continue;
                 var item = MvcActionItems.CreateToolItem(action);
                 items[action] = item;
                 Strip.Items.Add(item);
@@ -254,6 +256,18 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             var configuration = view.ViewInfo == null ? null : view.ViewInfo.Configuration;
             return Placed(configuration == null ? null : configuration.FindBarLayout(Allalio.Bf.Configuration.DefaultBarLayout.BfBarLayoutKeys.Of(Allalio.Bf.Configuration.DefaultBarLayout.BfcDefaultBarManagerLayoutKind.MdiChildView)), action);
+        }
+
+        /// <summary>True when the bar layouts of the view's configuration place the action, and only on status bars and on popup
+        /// menus other than the view's own ("GeneralPopupMenu").</summary>
+        private bool PlacedOnlyOffToolbar(MvcBaseAction action)
+        {
+            var configuration = view.ViewInfo == null ? null : view.ViewInfo.Configuration;
+            if (configuration == null) return false;
+            var bars = configuration.Root.ChildNodes.OfType<Allalio.Bf.Configuration.DefaultBarLayout.ICfgBarLayout>()
+                .SelectMany(i => i.ChildNodes.OfType<Allalio.Bf.Configuration.DefaultBarLayout.ICfgBar>()).Where(i => Placed(i, action)).ToList();
+            return bars.Count > 0 && bars.All(i => i.Kind == Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.StatusBar
+                || i.Kind == Allalio.Bf.Configuration.DefaultBarLayout.BfBarKind.PopupMenu && i.Name != "GeneralPopupMenu");
         }
 
         /// <summary>True when the bar layout (or bar) places the action.</summary>
