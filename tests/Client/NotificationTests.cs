@@ -27,6 +27,33 @@ namespace AllalioBf.Tests.Client
 			return item;
 		}
 
+		/// <summary>Inside the program: clicks the enabled item of the window's toolbars (false while there is none).</summary>
+		private static bool ToolbarClick(Form window, string text)
+		{
+			var item = ServerManager.WindowTests.Toolbars(window).SelectMany(i => i.Items.Cast<ToolStripItem>()).FirstOrDefault(i => i.Text == text && i.Enabled && i.Available);
+			if (item != null)
+				item.PerformClick();
+			return item != null;
+		}
+
+		/// <summary>Inside the program: clicks the enabled item of the popup menu of the list's first row (false while there is none).</summary>
+		private static bool PopupClick(DataGridView grid, string text)
+		{
+			var menu = ProgramDomain.ShowPopup(grid, 0);
+			var item = menu.Items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == text && i.Enabled && i.Available);
+			menu.Close();
+			if (item != null)
+				item.PerformClick();
+			return item != null;
+		}
+
+		/// <summary>Inside the program: the IsRead cells of the notification list shown in the window.</summary>
+		private static string Read(Form window)
+		{
+			var list = ProgramDomain.AllControls(window).OfType<DataGridView>().FirstOrDefault(i => i.Visible && i.Columns.Cast<DataGridViewColumn>().Any(c => c.HeaderText == "IsRead"));
+			return list == null ? null : string.Join(", ", ProgramDomain.Column(list, "IsRead"));
+		}
+
 		internal static AlertForm Alert()
 		{
 			return ProgramDomain.VisibleForms().OfType<AlertForm>().FirstOrDefault();
@@ -35,8 +62,10 @@ namespace AllalioBf.Tests.Client
 		// CL20, CC11, CC12: the seed's subscription of admin to Tasks named "Call the client": admin renames a Task so, the
 		// server makes a notification, an alert pops up and the status bar counts one unread; the alert stays while its menu
 		// is open (its actions show there, not on the window's toolbar); the alert's Open Entity opens the Task; its Mark as
-		// Read closes it and the count goes to none; the status bar's button opens the notifications, and the notification
-		// opens in its form with its text, which is only read (no OK) and Cancel closes.
+		// Read closes it and the count goes to none; the status bar's button (in the main window's status bar only) opens the
+		// notifications; MarkUnread and MarkRead change the row and the count, ShowUnreadOnly hides the read row while it is
+		// on, MarkAllRead reads all; the notification opens in its form with its text, which is only read (no OK) and
+		// Cancel closes.
 		[Fact]
 		public void AChangedTaskPopsUpAnAlertThatMarkAsReadCloses()
 		{
@@ -58,6 +87,9 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 2 && name != null && name.Text == "Prepare the report")
 					{
+						// the notifications' status action is shown once, in the main window's status bar (the Task's window shows it nowhere)
+						ProgramDomain.Record("status action", string.Join(", ", ProgramDomain.VisibleForms().SelectMany(f => ProgramDomain.AllControls(f).OfType<ToolStrip>()
+							.Where(i => i.Items.Cast<ToolStripItem>().Any(t => t.Available && t.Text.StartsWith("YouNotHave"))).Select(i => (f == window ? "main " : "other ") + i.GetType().Name))));
 						ProgramDomain.Shown(name).Text = "Call the client";
 						stage = 3;
 					}
@@ -108,6 +140,33 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 6 && window.Text.StartsWith("Notification") && grid != null)
 					{
 						ProgramDomain.Record("grid", window.Text + ": " + string.Join(", ", ProgramDomain.Column(grid, "Text")) + " " + string.Join(", ", ProgramDomain.Column(grid, "IsRead")));
+						stage = 60;
+					}
+					else if (stage == 60 && PopupClick(grid, "MarkUnread"))
+						stage = 61;
+					else if (stage == 61 && Read(window) == "False" && StatusBar(window).StartsWith("YouHaveUnreadNotifications 1"))
+					{
+						ProgramDomain.Record("marked unread", Read(window));
+						stage = 610;
+					}
+					else if (stage == 610 && ToolbarClick(window, "ShowUnreadOnly"))
+						stage = 62;
+					else if (stage == 62 && ToolbarClick(window, "MarkRead"))
+						stage = 63;
+					else if (stage == 63 && Read(window) == "" && StatusBar(window).StartsWith("YouNotHave"))
+					{
+						ProgramDomain.Record("unread only", Read(window));
+						stage = 630;
+					}
+					else if (stage == 630 && ToolbarClick(window, "ShowUnreadOnly"))
+						stage = 64;
+					else if (stage == 64 && Read(window) == "True" && PopupClick(grid, "MarkUnread"))
+						stage = 65;
+					else if (stage == 65 && Read(window) == "False" && StatusBar(window).StartsWith("YouHave") && ToolbarClick(window, "MarkAllRead"))
+						stage = 66;
+					else if (stage == 66 && Read(window) == "True" && StatusBar(window).StartsWith("YouNotHave"))
+					{
+						ProgramDomain.Record("all read", Read(window));
 						// the notification opens in its form
 						ProgramDomain.OnRow(grid, 0, Keys.Return);
 						stage = 7;
@@ -134,7 +193,11 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal(0, program.Recorded<int>("toolbar"));
 				Assert.StartsWith("Mark as Read", program.Recorded<string>("menu"));
 				Assert.Equal("Task", program.Recorded<string>("opened"));
+				Assert.Equal("main StatusStrip", program.Recorded<string>("status action"));
 				Assert.Equal("Notification: Task TSK1 changed by Administrator: Name True", program.Recorded<string>("grid"));
+				Assert.Equal("False", program.Recorded<string>("marked unread"));
+				Assert.Equal("", program.Recorded<string>("unread only"));
+				Assert.Equal("True", program.Recorded<string>("all read"));
 				Assert.True(program.Recorded<bool>("stayed"), "the alert stays while its menu is open");
 				Assert.Equal("Notification: Task TSK1 changed by Administrator: Name /  / Cancel", program.Recorded<string>("form"));
 			}

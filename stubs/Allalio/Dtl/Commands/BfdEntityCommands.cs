@@ -443,12 +443,18 @@ namespace Allalio.Bf.Dtl.Commands
 		public Guid[] NotificationIds { get; private set; }
 	}
 
-	/// <summary>Marks all notifications of the user as read (or unread).</summary>
+	/// <summary>Marks the notifications of the user as read (or unread): the given ones, else all.</summary>
 	[Serializable]
 	public class BfdCommandChangeNotifications : IDtlCommand
 	{
-		public BfdCommandChangeNotifications(bool isRead) { IsRead = isRead; }
+		public BfdCommandChangeNotifications(bool isRead, IEnumerable<Guid> notificationIds = null)
+		{
+			IsRead = isRead;
+			NotificationIds = notificationIds == null ? null : notificationIds.ToArray();
+		}
 		public bool IsRead { get; private set; }
+		/// <summary>The notifications changed; null: all of the user's.</summary>
+		public Guid[] NotificationIds { get; private set; }
 	}
 
 	/// <summary>Creates test entities (with sub-items) in an entity.</summary>

@@ -233,7 +233,7 @@ namespace Allalio.Bf.Client.Connection
 				return null;
 			}
 			var notifications = command as BfdCommandChangeNotifications;
-			if (notifications != null) { ChangeNotifications(content, user, notifications.IsRead); return null; }
+			if (notifications != null) { ChangeNotifications(content, user, notifications.IsRead, notifications.NotificationIds); return null; }
 			var fill = command as BfdCommandTestFillEntity;
 			if (fill != null) { TestFill(session, user, content, fill); return null; }
 			var next = command as BfCommandGetNextFollowValue;

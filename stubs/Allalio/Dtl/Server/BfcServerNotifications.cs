@@ -52,10 +52,11 @@ namespace Allalio.Bf.Client.Connection
 			return records.Where(r => Equals(Value(r, "User"), commandUser.UserId)).ToList();
 		}
 
-		/// <summary>Marks all notifications of the user as read (or unread).</summary>
-		void ChangeNotifications(XElement content, BfcAuthUserInfo user, bool isRead)
+		/// <summary>Marks the notifications of the user as read (or unread): the given ones, else all.</summary>
+		void ChangeNotifications(XElement content, BfcAuthUserInfo user, bool isRead, Guid[] ids)
 		{
-			foreach (var record in Records(content).Where(r => IsOfTable(r, "NotificationRecord") && Equals(Value(r, "User"), user.UserId)))
+			foreach (var record in Records(content).Where(r => IsOfTable(r, "NotificationRecord") && Equals(Value(r, "User"), user.UserId)
+				&& (ids == null || ids.Contains((Guid)r.Attribute("Id")))))
 				SetValue(record, "IsRead", isRead);
 		}
 

@@ -502,24 +502,6 @@ namespace Allalio.Bf.Client.Mvc.Controllers.ChartView.LayoutEditor
 
 namespace Allalio.Bf.Client.Mvc.Controllers.PivotGridView
 {
-    /// <summary>The actions of the notification views.</summary>
-    [MvcController]
-    public class BfcNotificationViewActionController : MvcBaseController
-    {
-        [Inject, MvcAction("Notifications", "MarkAllRead")] public MvcSimpleAction MarkAllReadAction { get; set; }
-        [Inject, MvcAction("Notifications", "MarkRead")] public MvcSimpleAction MarkCurrentReadAction { get; set; }
-        [Inject, MvcAction("Notifications", "MarkUnread")] public MvcSimpleAction MarkCurrentUnreadAction { get; set; }
-        [Inject, MvcAction("Notifications", "ShowUnreadOnly")] public MvcSimpleAction ShowUnreadOnlyAction { get; set; }
-
-        class Checker : IChecker
-        {
-            public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
-            {
-                return view.ViewInfo != null && view.ViewInfo.IsViewOf<Allalio.Bf.Configuration.DataModel.IDBfNotificationRecord>();
-            }
-        }
-    }
-
     [MvcController]
     public class MvcCheckListActionController : MvcBaseController
     {
