@@ -222,8 +222,9 @@ namespace AllalioBf.Tests.Client
 			}
 		}
 
-		// CC3: a Task opened by itself (here from the start url) finds itself in its list: Find It, and once its window is
-		// closed the list has the Task focused.
+		// CC3, CL9: a Task opened by itself (here from the start url) shows itself again after a change and Reload View;
+		// it finds itself in its list: Find It, and once its window is closed the list has the Task focused; Archive Mode
+		// then switches with no message.
 		[Fact]
 		public void FindItFocusesTheTaskInItsList()
 		{
@@ -235,14 +236,28 @@ namespace AllalioBf.Tests.Client
 					var dialog = Dialog();
 					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
 						stage = 1;
-					else if (stage == 1 && dialog != null && Editor(dialog, "Name").Text == "Review the budget" && ProgramDomain.Click(dialog, "STR_FindItIn Task"))
+					else if (stage == 1 && dialog != null && Editor(dialog, "Name").Text == "Review the budget")
 					{
+						ProgramDomain.Shown(Editor(dialog, "Name")).Text = "Review the budget again";
+						stage = 10;
+					}
+					else if (stage == 10 && ProgramDomain.Click(dialog, "Reload View"))
+						stage = 11;
+					else if (stage == 11 && dialog != null && Editor(dialog, "Name").Text == "Review the budget" && ProgramDomain.Click(dialog, "STR_FindItIn Task"))
+					{
+						ProgramDomain.Record("reloaded", Editor(dialog, "Code").Text + " " + Editor(dialog, "Name").Text);
 						ProgramDomain.ClickButton("Cancel");
 						stage = 2;
 					}
-					else if (stage == 2 && DialogEnded && grid != null && grid.CurrentCell.RowIndex == 1)
+					else if (stage == 2 && DialogEnded && grid != null && grid.CurrentCell.RowIndex == 1 && ProgramDomain.Click(MainWindowTests.MainWindow(), "Archive Mode"))
 					{
 						ProgramDomain.Record("focused", ProgramDomain.Column(grid, "Code")[grid.CurrentCell.RowIndex]);
+						shown = System.DateTime.Now;
+						stage = 3;
+					}
+					else if (stage == 3 && System.DateTime.Now > shown.AddSeconds(2))
+					{
+						ProgramDomain.Record("boxes", string.Join(", ", ProgramDomain.VisibleForms().Where(i => i.Modal).Select(MainWindowTests.Texts)));
 						MainWindowTests.MainWindow().Close();
 						stage = 0;
 						return true;
@@ -251,7 +266,9 @@ namespace AllalioBf.Tests.Client
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("TSK2 Review the budget", program.Recorded<string>("reloaded"));
 				Assert.Equal("TSK2", program.Recorded<string>("focused"));
+				Assert.Equal("", program.Recorded<string>("boxes"));
 			}
 		}
 	}

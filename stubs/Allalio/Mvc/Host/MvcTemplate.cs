@@ -48,6 +48,9 @@ namespace Allalio.Bf.Client.Mvc.Host
         public MvcActionBar Toolbar { get { return toolbar; } }
         public IMvcFormService FormService { get { return services.Service<IMvcFormService>(); } }
 
+        /// <summary>Makes the view of this template again in its window (set for a modal view); null when there is none.</summary>
+        internal Func<Allalio.Bf.Configuration.ICfgView, MvcBaseView> Remake { get; set; }
+
         private ContextMenuStrip popupMenu;
 
         /// <summary>True while the view's popup menu is open, and while the action of its clicked item runs.</summary>

@@ -96,6 +96,8 @@ namespace Allalio.Bf.Client.Mvc.Templates
             MvcCreatingStrategyUpdateKind updateKind, IMvcBaseView masterView, BfViewFlags flags, string viewContext)
         {
             var old = template as MvcTemplate;
+            // a view made again in the window of a modal view is made as that one was (on its row) and shown there
+            if (old != null && old.Remake != null) return new MvcCreatedViews(old.Remake(viewInfo), null);
             var context = old == null ? MvcGeneralTemplateComponents.Control : old.TemplateContext & ~MvcGeneralTemplateComponents.Form;
             var form = old == null ? null : old.FormService;
             var main = form != null && old.View.IsMain ? form : null;
@@ -186,25 +188,28 @@ namespace Allalio.Bf.Client.Mvc.Templates
                 if (beforeCreatedView != null) beforeCreatedView(v);
                 if (onCreateControllers != null) onCreateControllers(v);
             };
-            var view = Build(viewInfo, template | MvcGeneralTemplateComponents.ObjectActionListEditor, ownerView, string.Empty, beforeControllers);
-            if (focusedObject != null)
+            Func<ICfgView, MvcBaseView> make = info =>
             {
-                // the view opened on a row of its owner knows that row (its data source controllers read it)
-                var focused = view.GetService<Allalio.Bf.Client.Mvc.Controllers.Parameters.IMvcViewInputFocusedSelectedParameter>();
-                if (focused != null) focused.FocusedObject = focusedObject;
-            }
-            foreach (var a in new[] { prepareView, beforeAttachClientComponents, onBeforeShowView }) if (a != null) a(view);
-            // a detail view without a data source of its own shows the row it was opened on
-            if (focusedObject != null && view.DataSource == null && view.IsDetailView() && !view.Controllers.OfType<IMvcDataSourceProvider>().Any()) view.SetDataSource(focusedObject);
+                var made = Build(info, template | MvcGeneralTemplateComponents.ObjectActionListEditor, ownerView, string.Empty, beforeControllers);
+                if (focusedObject != null)
+                {
+                    // the view opened on a row of its owner knows that row (its data source controllers read it)
+                    var focused = made.GetService<Allalio.Bf.Client.Mvc.Controllers.Parameters.IMvcViewInputFocusedSelectedParameter>();
+                    if (focused != null) focused.FocusedObject = focusedObject;
+                }
+                foreach (var a in new[] { prepareView, beforeAttachClientComponents, onBeforeShowView }) if (a != null) a(made);
+                // a detail view without a data source of its own shows the row it was opened on
+                if (focusedObject != null && made.DataSource == null && made.IsDetailView() && !made.Controllers.OfType<IMvcDataSourceProvider>().Any()) made.SetDataSource(focusedObject);
+                return made;
+            };
+            var view = make(viewInfo);
             // a detail view takes its first data before it is shown (a new file record asks for its file); a controller may stop it
             try { if (view.IsDetailView()) view.Bus.Publish(MvcEventKeys.DoDetailView_InitData, view, EventArgs.Empty); }
             catch (Allalio.Bf.Client.Mvc.Controllers.Parameters.MvcBreakCreateViewException) { view.Close(saveState); return false; }
             bool saved;
-            var mvcTemplate = (MvcTemplate)view.Template;
             using (var form = new MvcRibbonForm { CloseViewOnClose = false, Text = viewInfo == null ? view.ViewName : (viewInfo.Caption ?? view.ViewName),
                 Size = new System.Drawing.Size(640, 480), StartPosition = FormStartPosition.CenterParent, MinimizeBox = false, ShowInTaskbar = false })
             {
-                mvcTemplate.Services.Add(form);
                 var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, AutoSize = true };
                 var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
                 var ok = new Button { Text = "OK" };
@@ -213,14 +218,32 @@ namespace Allalio.Bf.Client.Mvc.Templates
                 form.AcceptButton = ok;
                 form.CancelButton = cancel;
                 form.Controls.Add(buttons);
-                form.TemplateControl = mvcTemplate.TemplateControl;
-                // a view whose controllers never save it (a notification) hides and disables OK
-                var update = new Allalio.Bf.Client.Mvc.Actions.MvcSimpleAction();
-                view.Bus.Publish(MvcEventKeys.DetailTemplate_BtnUpdate_Disable, update, EventArgs.Empty);
-                ok.Visible = ok.Enabled = update.IsAvailable;
+                Action<MvcBaseView> attach = null;
+                attach = shown =>
+                {
+                    var shownTemplate = (MvcTemplate)shown.Template;
+                    shownTemplate.Services.Add(form);
+                    form.TemplateControl = shownTemplate.TemplateControl;
+                    // a view whose controllers never save it (a notification) hides and disables OK
+                    var update = new Allalio.Bf.Client.Mvc.Actions.MvcSimpleAction();
+                    shown.Bus.Publish(MvcEventKeys.DetailTemplate_BtnUpdate_Disable, update, EventArgs.Empty);
+                    ok.Visible = ok.Enabled = update.IsAvailable;
+                    // the view closed by its controllers (after a save or a delete) closes its window, unless it has been made
+                    // again there (Reload View) by then
+                    shown.Bus.Subscribe(MvcEventKeys.ViewClosed, (o, e) => { if (form.Visible) form.BeginInvoke((Action)(() => { if (view.IsDisposed) form.Close(); })); });
+                    // made again in this window (Reload View), the view is made as this one was, on the same row
+                    shownTemplate.Remake = info =>
+                    {
+                        var made = make(info);
+                        if (made.IsDetailView()) made.Bus.Publish(MvcEventKeys.DoDetailView_InitData, made, EventArgs.Empty);
+                        view = made;
+                        attach(made);
+                        made.Activate();
+                        return made;
+                    };
+                };
+                attach(view);
                 form.Shown += (o, e) => view.Activate();
-                // the view closed by its controllers (after a save or a delete) closes its window
-                view.Bus.Subscribe(MvcEventKeys.ViewClosed, (o, e) => { if (form.Visible) form.BeginInvoke((Action)form.Close); });
                 // OK saves first (its messages are shown while the window is still open) and closes only after a save
                 ok.Click += (o, e) =>
                 {
@@ -232,7 +255,7 @@ namespace Allalio.Bf.Client.Mvc.Templates
                 };
                 saved = form.ShowDialog(MvcServicesLocator.OwnerForm) == DialogResult.OK;
                 form.TemplateControl = null;
-                mvcTemplate.Services.Remove(form);
+                ((MvcTemplate)view.Template).Services.Remove(form);
             }
             if (saved)
             {
