@@ -457,6 +457,8 @@ namespace DevExpress.XtraEditors
 
         public void Select(int start, int length)
         {
+            // an editor its view has put away (made anew for a new row) has no text to select
+            if (IsDisposed) return;
             var tb = InnerControl as TextBoxBase;
             if (tb != null) { tb.Select(Math.Min(start, tb.TextLength), length); return; }
             var cb = InnerControl as ComboBox;

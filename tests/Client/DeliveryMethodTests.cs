@@ -14,17 +14,26 @@ namespace AllalioBf.Tests.Client
 			ProgramDomain.OnRow(grid, 1, Keys.Return);
 		}
 
-		/// <summary>Inside the program: records the delivery methods offered and the current one, and chooses e-mail (the last).</summary>
+		/// <summary>Inside the program: records the delivery methods offered and the current one, and chooses e-mail (the last)
+		/// by keys in the list-only combo.</summary>
 		private static void ChooseEmail(Form dialog)
 		{
 			var method = (DevExpress.XtraEditors.ComboBoxEdit)DetailViewTests.Editor(dialog, "CurrentDeliveryMethod");
 			ProgramDomain.Record("methods", string.Join(", ", method.Properties.Items.Cast<object>()) + " / " + method.EditValue);
-			ProgramDomain.Shown(method).EditValue = method.Properties.Items.Cast<object>().Last();
+			var combo = ProgramDomain.AllControls(method).OfType<ComboBox>().First();
+			ProgramDomain.Shown(combo).Focus();
+			OptionsTests.PressKey(combo, Keys.Down);
 		}
 
-		// CC12: a subscription's delivery methods are read with it: the form shows the first (pop-up; the server gives a
-		// subscription its methods off); e-mail is chosen, turned on and saved; opened again, pop-up is still off and
-		// e-mail, chosen again, is on.
+		/// <summary>Inside the program: the texts of the message boxes shown over the forms.</summary>
+		private static string Boxes()
+		{
+			return string.Join(" ", ProgramDomain.VisibleForms().Where(i => i.Modal && !(i is Allalio.Bf.Client.Mvc.Common.MvcRibbonForm)).Select(MainWindowTests.Texts));
+		}
+
+		// CC12, CL19: a subscription's delivery methods are read with it: the form shows the first (pop-up; the server gives a
+		// subscription its methods off); e-mail is chosen (the first change of the stored subscription, by keys in the
+		// list-only combo: no error box), turned on and saved; opened again, pop-up is still off and e-mail, chosen again, is on.
 		[Fact]
 		public void ADeliveryMethodSetIsReadBackWithItsSubscription()
 		{
@@ -53,7 +62,17 @@ namespace AllalioBf.Tests.Client
 						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "DeliveryMethodActive")).EditValue = true;
 						stage = 3;
 					}
-					else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.ClickButton("OK"))
+					else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]"))
+						stage = 30;
+					// a box the change brought shows by the step after its edit started
+					else if (stage == 30)
+					{
+						ProgramDomain.Record("box", Boxes());
+						if (Boxes() != "")
+							ProgramDomain.ClickButton("OK");
+						stage = 31;
+					}
+					else if (stage == 31 && ProgramDomain.ClickButton("OK"))
 						stage = 4;
 					else if (stage == 4 && DetailViewTests.DialogEnded && grid != null)
 					{
@@ -81,6 +100,7 @@ namespace AllalioBf.Tests.Client
 					return false;
 				});
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("", program.Recorded<string>("box"));
 				Assert.Equal("PopUp, Email / PopUp", program.Recorded<string>("methods"));
 				Assert.Equal(false, program.Recorded<object>("before"));
 				Assert.Equal(false, program.Recorded<object>("popUpAfter"));

@@ -88,8 +88,8 @@ namespace AllalioBf.Tests.Client
 			}
 		}
 
-		// CC12: the seed's time-event subscription SUB2 of admin (the Task TSK2, "Review the budget", its Date): the Task's
-		// Date is set a few seconds ahead and saved; no alert comes before that time, one alert when it comes, and no
+		// CC12: the seed's time-event subscription SUB2 of admin (the Task TSK2, "Review the budget", its Due): the Task's
+		// Due is set a few seconds ahead and saved; no alert comes before that time, one alert when it comes, and no
 		// second one after.
 		[Fact]
 		public void ATimeEventSubscriptionDueSoonNotifiesOnce()
@@ -112,7 +112,7 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 2 && dialog != null && DetailViewTests.Editor(dialog, "Name").Text == "Review the budget")
 					{
 						due = System.DateTime.Now.AddSeconds(8);
-						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Date")).Text = due.ToString();
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Due")).Text = due.ToString();
 						stage = 3;
 					}
 					else if (stage == 3 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))
@@ -140,7 +140,7 @@ namespace AllalioBf.Tests.Client
 				});
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.StartsWith("0 YouNotHaveUnreadNotifications", program.Recorded<string>("before"));
-				Assert.Contains("Task TSK2: Date", program.Recorded<string>("alert"));
+				Assert.Contains("Task TSK2: Due", program.Recorded<string>("alert"));
 				Assert.False(program.Recorded<bool>("early"));
 				Assert.StartsWith("1 YouHaveUnreadNotifications 1", program.Recorded<string>("after"));
 			}

@@ -14,10 +14,12 @@ namespace AllalioBf.Tests.Client
 			ProgramDomain.OnRow(grid, System.Array.IndexOf(ProgramDomain.Column(grid, "Kind"), "TimeEvent"));
 		}
 
-		// CC12: the seed's time-event subscription SUB2 opens from the subscription list in its form; its filter is set to
-		// TSK1 (whose Date has passed) and saved: the data changed, so the form asks whether to reprocess (No), and TSK1's
-		// time event comes once. An offset "abc" typed is refused (the editor keeps the focus). Its offset set to 2 days and
-		// saved: asked again, Yes runs the job TimeEventSubscriptionUpdater, so TSK1 is notified again, at its Date 2 days later. A save that leaves the data as it was (the subject) asks nothing.
+		// CC12, CL19: the seed's time-event subscription SUB2 opens from the subscription list in its form, with its date item
+		// Due; its filter is set to TSK1 (whose Due has passed) and saved: the data changed, so the form asks whether to
+		// reprocess (No), and TSK1's time event comes once. Opened again, its OffsetKind is changed first (by keys in the
+		// list-only combo: no error box); an offset "abc" typed is refused (the editor keeps the focus). Its offset set to 2
+		// days and saved: asked again, Yes runs the job TimeEventSubscriptionUpdater, so TSK1 is notified again, at the end of
+		// the day 2 days after its Due. A save that leaves the data as it was (the subject) asks nothing.
 		[Fact]
 		public void AChangedTimeEventSubscriptionIsReprocessedByItsJob()
 		{
@@ -38,7 +40,7 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 2 && dialog != null && ProgramDomain.AllControls(dialog).Any(i => i.Name == "Offset"))
 					{
-						ProgramDomain.Record("opened", DetailViewTests.Editor(dialog, "EntityInfo").Text + " " + DetailViewTests.Editor(dialog, "Filter").Text + " " + DetailViewTests.Editor(dialog, "Offset").Text);
+						ProgramDomain.Record("opened", string.Join(" ", new[] { "EntityInfo", "DateItem", "Filter", "Offset" }.Select(i => DetailViewTests.Editor(dialog, i).Text)));
 						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Filter")).Text = "[Code] = 'TSK1'";
 						stage = 3;
 					}
@@ -55,6 +57,24 @@ namespace AllalioBf.Tests.Client
 						stage = 5;
 					}
 					else if (stage == 5 && dialog != null && ProgramDomain.AllControls(dialog).Any(i => i.Name == "Offset"))
+					{
+						var offsetKind = ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "OffsetKind")).OfType<ComboBox>().First();
+						ProgramDomain.Shown(offsetKind).Focus();
+						OptionsTests.PressKey(offsetKind, Keys.Down);
+						stage = 51;
+					}
+					// the change starts the edit; a box it brings shows by the next step
+					else if (stage == 51 && dialog.Text.EndsWith("[EditMode_Edit]"))
+						stage = 52;
+					else if (stage == 52)
+					{
+						var box = string.Join(" ", ProgramDomain.VisibleForms().Where(i => i.Modal && !(i is Allalio.Bf.Client.Mvc.Common.MvcRibbonForm)).Select(MainWindowTests.Texts));
+						ProgramDomain.Record("box", box);
+						if (box != "")
+							ProgramDomain.ClickButton("OK");
+						stage = 53;
+					}
+					else if (stage == 53)
 					{
 						OptionsTests.TypeKeys(DetailViewTests.Editor(dialog, "Offset"), "abc");
 						DetailViewTests.Editor(dialog, "Filter").Focus();
@@ -76,7 +96,7 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 7 && DetailViewTests.DialogEnded && alerts.Count == 2)
 					{
 						ProgramDomain.Record("second", MainWindowTests.Texts(alerts.Last()));
-						ProgramDomain.Record("expected", new System.DateTime(2026, 12, 3, 9, 0, 0).ToString("g"));
+						ProgramDomain.Record("expected", new System.DateTime(2026, 12, 3, 23, 59, 0).ToString("g"));
 						OpenTimeEventSubscription(grid);
 						stage = 8;
 					}
@@ -107,12 +127,13 @@ namespace AllalioBf.Tests.Client
 					return false;
 				});
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
-				Assert.Equal("Task [Code] = 'TSK2' 0 Minute", program.Recorded<string>("opened"));
+				Assert.Equal("Task Due [Code] = 'TSK2' 0 Minute", program.Recorded<string>("opened"));
+				Assert.Equal("", program.Recorded<string>("box"));
 				Assert.Equal("True abc", program.Recorded<string>("refused"));
 				Assert.Contains("STR_SubscriptionWasChangedDoYouWantToReprocessOldEntities", program.Recorded<string>("question"));
-				Assert.Contains("Task TSK1: Date", program.Recorded<string>("first"));
-				Assert.Contains("Task TSK1: Date " + program.Recorded<string>("expected") + " has come", program.Recorded<string>("second"));
-				Assert.Equal("[Code] = 'TSK1' 2 Day Immediately of Immediately, EndCurrentDayTime", program.Recorded<string>("reopened"));
+				Assert.Contains("Task TSK1: Due", program.Recorded<string>("first"));
+				Assert.Contains("Task TSK1: Due " + program.Recorded<string>("expected") + " has come", program.Recorded<string>("second"));
+				Assert.Equal("[Code] = 'TSK1' 2 Day EndCurrentDayTime of Immediately, EndCurrentDayTime", program.Recorded<string>("reopened"));
 				Assert.Equal(2, program.Recorded<int>("dialogs"));
 			}
 		}
