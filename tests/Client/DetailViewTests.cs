@@ -11,6 +11,7 @@ namespace AllalioBf.Tests.Client
 		internal static readonly string[] LogOnArguments = { "/multiple", "user:admin", "password:admin", "dbid:6f3c2a1e-8d4b-4c7a-9e21-5b0d7f4a2c10" };
 		private static int stage;
 		private static System.DateTime shown;
+		private static string refused;
 
 		internal static DataGridView Grid()
 		{
@@ -178,7 +179,8 @@ namespace AllalioBf.Tests.Client
 		}
 
 		// CC2: two Tasks selected → Edit opens the multiple edit: fields where they differ show "DifferentValues"; a
-		// Folder chosen there is saved to both.
+		// Folder chosen there is saved to both. Edited again with another Folder and the required Name cleared, the save is
+		// refused with the Name message (Cancel there, then Cancel of the form) and nothing is stored.
 		[Fact]
 		public void TwoTasksAreEditedAtOnce()
 		{
@@ -206,9 +208,38 @@ namespace AllalioBf.Tests.Client
 						ProgramDomain.ClickButton("OK");
 						stage = 3;
 					}
-					else if (stage == 3 && DialogEnded && ProgramDomain.Column(grid, "Folder")[0] == "Projects")
+					else if (stage == 3 && DialogEnded && ProgramDomain.Column(grid, "Folder")[0] == "Projects" && ProgramDomain.Item(window, "Edit") != null)
 					{
 						ProgramDomain.Record("folders", string.Join(", ", ProgramDomain.Column(grid, "Folder")));
+						ProgramDomain.Shown(grid).CurrentCell = grid.Rows[0].Cells[0];
+						grid.Rows[1].Selected = true;
+						window.BeginInvoke((System.Action)ProgramDomain.Item(window, "Edit").PerformClick);
+						stage = 4;
+					}
+					else if (stage == 4 && dialog != null && Editor(dialog, "Name").Properties.NullText != "" && dialog.Text.StartsWith("MultipleEditOfEntity"))
+					{
+						var folder = ProgramDomain.AllControls(Editor(dialog, "Folder")).OfType<ComboBox>().First();
+						ProgramDomain.Shown(folder).SelectedIndex = folder.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf("Meetings");
+						// the user types into the Name and takes the text back out
+						OptionsTests.TypeKeys(Editor(dialog, "Name"), "x");
+						ProgramDomain.Shown(Editor(dialog, "Name")).Text = "";
+						refused = null;
+						ProgramDomain.AnswerNextDialog("Cancel", form => refused = MainWindowTests.Texts(form));
+						ProgramDomain.ClickButton("OK");
+						stage = 5;
+					}
+					// the form stays open after the refusal; its Cancel drops the edit
+					else if (stage == 5 && refused != null && dialog != null && dialog.Enabled && ProgramDomain.ClickButton("Cancel"))
+					{
+						ProgramDomain.Record("refused", refused);
+						stage = 6;
+					}
+					// (a save taken without the refusal ends the form)
+					else if (stage == 5 && DialogEnded)
+						stage = 6;
+					else if (stage == 6 && DialogEnded)
+					{
+						ProgramDomain.Record("kept", string.Join(", ", ProgramDomain.Column(grid, "Name").Take(2).Concat(ProgramDomain.Column(grid, "Folder").Take(2))));
 						window.Close();
 						stage = 0;
 						return true;
@@ -219,6 +250,8 @@ namespace AllalioBf.Tests.Client
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("MultipleEditOfEntity Task - TSK1,TSK2: Name DifferentValues, Date DifferentValues, Folder DifferentValues, Active ", program.Recorded<string>("multiple"));
 				Assert.Equal("Projects, Projects, ", program.Recorded<string>("folders"));
+				Assert.Contains("ErrorApplyEntity Prepare the report, Name: PropertyShouldBeNotEmpty", program.Recorded<string>("refused"));
+				Assert.Equal("Prepare the report, Review the budget, Projects, Projects", program.Recorded<string>("kept"));
 			}
 		}
 

@@ -520,14 +520,15 @@ namespace Allalio.Bf.Client.Connection
 				// an edit outside this session's edit session (a list's) is saved at once: checked and recorded as a saved edit session is
 				var saved = !entityLocks.ContainsKey(entityId);
 				if ((edit.WithValidating || saved) && (SystemLock(record) & EditLocks) != 0) throw new BfdEntitySystemLockException("ObjectIsLockedBySystem");
+				// a validating edit (a multiple edit's) is checked as a saved one, before it changes the record
+				var config = EntityConfig(content, (string)record.Attribute("Entity"));
+				foreach (DictionaryEntry pair in values)
+					if ((edit.WithValidating || saved) && config != null && config.Elements("Field").Any(f => (bool?)f.Attribute("Required") == true && string.Equals((string)f.Attribute("Name"), FieldName(pair.Key), StringComparison.OrdinalIgnoreCase))
+						&& string.IsNullOrWhiteSpace(Convert.ToString(pair.Value, CultureInfo.InvariantCulture)))
+						throw new BfdServerException("{0}: PropertyShouldBeNotEmpty", FieldName(pair.Key));
 				var before = new XElement(record);
 				foreach (DictionaryEntry pair in values) SetValue(record, FieldName(pair.Key), pair.Value);
 				if (!saved) continue;
-				var config = EntityConfig(content, (string)record.Attribute("Entity"));
-				foreach (DictionaryEntry pair in values)
-					if (config != null && config.Elements("Field").Any(f => (bool?)f.Attribute("Required") == true && string.Equals((string)f.Attribute("Name"), FieldName(pair.Key), StringComparison.OrdinalIgnoreCase))
-						&& string.IsNullOrWhiteSpace(Convert.ToString(Value(record, FieldName(pair.Key)), CultureInfo.InvariantCulture)))
-						throw new BfdServerException("{0}: PropertyShouldBeNotEmpty", FieldName(pair.Key));
 				CheckWorkflow(content, record, before);
 				record.SetAttributeValue("Revision", ((int?)record.Attribute("Revision") ?? 0) + 1);
 				var changes = record.Elements("Value").Where(v => before.Elements("Value").All(o => (string)o.Attribute("Name") != (string)v.Attribute("Name") || o.Value != v.Value))

@@ -543,6 +543,9 @@ namespace Allalio.Bf.Client.Mvc.Controllers.DetailView
             }
             catch (Exception ex)
             {
+                // a save the user cancelled (in a question of the save) ends without a message
+                if (ex is OperationCanceledException)
+                    return false;
                 if (DoSaveError(ex) != SaveExceptionResult.Handled)
                 {
                     if (silent || MessagingService == null)
