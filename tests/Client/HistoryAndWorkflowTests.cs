@@ -91,7 +91,8 @@ namespace AllalioBf.Tests.Client
 
 		// CC4: Duplicate... of the popup menu, opened by a right click on one of two selected Tasks, asks for the fields to
 		// copy and offers the folders (no target parent: Task is no tree); the copies get the chosen fields, the chosen folder
-		// and the defaults of the others (Active), and are selected.
+		// and the defaults of the others (Active), and are selected. After Exit and a restart, Duplicate... of the toolbar
+		// offers the folder and the ticked fields chosen last.
 		[Fact]
 		public void DuplicateCopiesTheChosenFieldsAndSelectsTheCopy()
 		{
@@ -148,18 +149,52 @@ namespace AllalioBf.Tests.Client
 					{
 						ProgramDomain.Record("copies", string.Join(", ", grid.SelectedRows.Cast<DataGridViewRow>().Select(r => r.Index).OrderBy(i => i)
 							.Select(row => string.Join(" ", new[] { "Code", "Name", "Date", "Folder", "Active" }.Select(i => ProgramDomain.Column(grid, i)[row])))));
-						window.Close();
+						ProgramDomain.Click(window, "Exit");
 						stage = 0;
 						return true;
 					}
 					return false;
 				});
-
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Name, Date, Folder", program.Recorded<string>("fields"));
 				Assert.Equal("General, Projects, Meetings | True True | False", program.Recorded<string>("folders"));
 				Assert.Equal("Name, Date", program.Recorded<string>("chosen"));
 				Assert.Equal("TSK4 Prepare the report  Meetings True, TSK5 Review the budget  Meetings True", program.Recorded<string>("copies"));
+
+				using (var restarted = new ProgramDomain(program))
+				{
+					restarted.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+					{
+						var window = MainWindowTests.MainWindow();
+						var grid = DetailViewTests.Grid();
+						var dialog = DetailViewTests.Dialog();
+						var fields = dialog == null ? null : ProgramDomain.AllControls(dialog).OfType<DataGridView>().FirstOrDefault(i => i.RowCount > 0);
+						if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+							stage = 1;
+						else if (stage == 1 && grid != null && ProgramDomain.Item(window, "Duplicate...") != null)
+						{
+							ProgramDomain.Shown(grid).CurrentCell = grid.Rows[0].Cells[ColumnIndex(grid, "Code")];
+							window.BeginInvoke((System.Action)ProgramDomain.Item(window, "Duplicate...").PerformClick);
+							stage = 2;
+						}
+						else if (stage == 2 && fields != null && ProgramDomain.AllControls(DetailViewTests.Editor(dialog, "Folder")).OfType<ComboBox>().First().Items.Count > 0)
+						{
+							ProgramDomain.Record("restarted", DetailViewTests.Editor(dialog, "Folder").Text + " | " + string.Join(", ", fields.Rows.Cast<DataGridViewRow>()
+								.Select(r => ProgramDomain.Column(fields, "DisplayName")[r.Index] + " " + ProgramDomain.Column(fields, "Check")[r.Index])));
+							ProgramDomain.ClickButton("Cancel");
+							stage = 3;
+						}
+						else if (stage == 3 && DetailViewTests.DialogEnded)
+						{
+							window.Close();
+							stage = 0;
+							return true;
+						}
+						return false;
+					});
+					Assert.True(restarted.Recorded<string>("error") == null, restarted.Recorded<string>("error"));
+					Assert.Equal("Meetings | Name True, Date False", restarted.Recorded<string>("restarted"));
+				}
 			}
 		}
 

@@ -1,7 +1,8 @@
 // Stand-in for the maker's framework: the configuration (root node + schema of registered node types) and its XML file.
 // File format: <Configuration> with one element per node, named after its interface (Type.Name); simple property values
 // are attributes; other values (arrays, types, values with no interface property) are <_v n="name" t="type">text</_v>
-// (arrays: <_v n="name" t="elementType[]"><i>text</i>...</_v>). Elements of node types the schema does not know are skipped.
+// (arrays: <_v n="name" t="elementType[]"><i>text</i>...</_v>; a structure with no text form: <_v n="name" t="type" f="binary">base64
+// of its serialization</_v>). Elements of node types the schema does not know are skipped.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,6 +11,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Linq;
 
 namespace Allalio.Configuration
@@ -191,9 +193,21 @@ namespace Allalio.Configuration
 				return element;
 			}
 			var converter = TypeDescriptor.GetConverter(value.GetType());
-			if (!converter.CanConvertTo(typeof(string)) || !converter.CanConvertFrom(typeof(string))) return null;
 			element.SetAttributeValue("t", value.GetType().AssemblyQualifiedName);
-			element.Value = ToText(value);
+			if (converter.CanConvertTo(typeof(string)) && converter.CanConvertFrom(typeof(string)))
+			{
+				element.Value = ToText(value);
+				return element;
+			}
+			// a value with no text form (a lookup value) is kept serialized; one that cannot be is left out
+			if (!value.GetType().IsValueType || !value.GetType().IsSerializable) return null;
+			element.SetAttributeValue("f", "binary");
+			using (var stream = new MemoryStream())
+			{
+				try { new BinaryFormatter().Serialize(stream, value); }
+				catch (System.Runtime.Serialization.SerializationException) { return null; }
+				element.Value = Convert.ToBase64String(stream.ToArray());
+			}
 			return element;
 		}
 
@@ -204,6 +218,9 @@ namespace Allalio.Configuration
 			if (isArray) typeName = typeName.Substring(0, typeName.Length - 2);
 			var type = typeName == "System.Type" ? typeof(Type) : Type.GetType(typeName, false);
 			if (type == null) return null;
+			if ((string)element.Attribute("f") == "binary")
+				using (var stream = new MemoryStream(Convert.FromBase64String(element.Value)))
+					return new BinaryFormatter().Deserialize(stream);
 			if (!isArray) return FromText(element.Value, type);
 			var items = element.Elements("i").Select(i => FromText(i.Value, type)).ToList();
 			var array = Array.CreateInstance(type, items.Count);

@@ -138,10 +138,14 @@ namespace Allalio.Bf.Client.Mvc
             // and so are the user's dashboards
             var dashboards = copy == null ? new System.Xml.Linq.XElement[0] : System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(copy.Elements(), i => System.Linq.Enumerable.Any(i.Elements("_v"),
                 v => (string)v.Attribute("n") == "RowType" && v.Value.StartsWith(typeof(Allalio.Bf.Configuration.Dashboard.IDBfDashboardView).FullName + ","))));
-            if (saved != null || dashboards.Length > 0)
+            // and the duplicate options last chosen (kept with the options view, a view of the database)
+            var duplicateOptions = copy == null ? new System.Xml.Linq.XElement[0] : System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(
+                copy.Descendants(typeof(Allalio.Bf.Configuration.DuplicateEntity.ICfgDuplicateOptionsViewData).Name), i => i.Parent.Parent == copy && Allalio.Bf.CfgViewModel.FindView(this, (string)i.Parent.Attribute("ViewName") ?? "") != null),
+                i => new System.Xml.Linq.XElement(i.Parent.Name, i.Parent.Attribute("ViewName"), i)));
+            if (saved != null || dashboards.Length > 0 || duplicateOptions.Length > 0)
             {
                 Allalio.Configuration.AllalioConfigurationDataTypesExtensions.RegisterControlsData(this);
-                Merge(new System.Xml.Linq.XDocument(new System.Xml.Linq.XElement("Configuration", saved, dashboards)));
+                Merge(new System.Xml.Linq.XDocument(new System.Xml.Linq.XElement("Configuration", saved, dashboards, duplicateOptions)));
             }
             // and the user's switches of the views' additional views (the options' detail panels)
             foreach (var element in copy == null ? new System.Xml.Linq.XElement[0] : copy.Descendants("ICfgAdditionalViewInfo"))
