@@ -99,6 +99,13 @@ namespace AllalioBf.Tests
 			Thread.Sleep(300);
 		}
 
+		/// <summary>Presses the keys (xdotool key names, e.g. Tab) in the control that has the focus.</summary>
+		public void Key(params string[] keys)
+		{
+			Xdotool(new[] { "key" }.Concat(keys).ToArray());
+			Thread.Sleep(300);
+		}
+
 		/// <summary>Waits until the window is gone.</summary>
 		public void WaitClosed(long window, int seconds = 180)
 		{

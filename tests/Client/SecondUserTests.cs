@@ -47,7 +47,9 @@ namespace AllalioBf.Tests.Client
 								// typed into the Name box (again, while the form still loads and loses the keys) until the form is in edit mode
 								second.Until(() =>
 								{
-									second.Click(dialog, second.Wait("^Name$", dialog), 120, 7);
+									// the Name is below the editors the form shows at first: the user tabs to it from the Due above it
+									second.Click(dialog, second.Wait("^Due$", dialog), 120, 7);
+									second.Key("Tab", "Tab");
 									second.Type(turn % 2 == 1 ? "Call the client" : "Prepare the report");
 								}, "^Task \\[EditMode_Edit\\]$", main);
 								if (turn == 1)

@@ -45,7 +45,9 @@ namespace AllalioBf.Tests.Client
 							// typed into the Name box again (keys typed while the form still loads are lost) until the form is in edit mode
 							edited = second.Text(second.Until(() =>
 							{
-								second.Click(dialog, second.Wait("^Name$", dialog), 120, 7);
+								// the Name is below the editors the form shows at first: the user tabs to it from the Due above it
+								second.Click(dialog, second.Wait("^Due$", dialog), 120, 7);
+								second.Key("Tab", "Tab");
 								second.Type("Prepare the report with anna");
 							}, "^Task \\[EditMode_Edit\\]$", main));
 							second.Click(dialog, second.Wait("^OK$", dialog));
