@@ -401,7 +401,9 @@ namespace Allalio.Bf.Client.Connection
 		void NoteDeleted(XElement content, XElement record)
 		{
 			var note = NewRecord(content, AllalioMetaNameAttribute.GetMetaName(typeof(IDAllalioDeletedRecordHandle)), Guid.NewGuid(), Guid.NewGuid());
-			SetValue(note, "TableName", (string)record.Attribute("Entity"));
+			var entity = (string)record.Attribute("Entity");
+			var config = EntityConfig(content, entity);
+			SetValue(note, "TableName", (config == null ? null : (string)config.Attribute("Table")) ?? entity);
 			SetValue(note, "RecordId", (Guid)record.Attribute("Id"));
 			SetValue(note, "DeletedStamp", DateTimeOffset.Now);
 		}

@@ -110,8 +110,11 @@ namespace Allalio.Bf.Client.Connection
 				if (options != null && (Guid)record.Attribute("Id") == entityId)
 				{
 					copy.Elements("Value").Where(v => (string)v.Attribute("Name") != "Code" && !(options.DuplicatedFields ?? new string[0]).Contains((string)v.Attribute("Name"))).Remove();
-					// a field not copied has its default, as in a new record
-					SetDefaults(EntityConfig(content, (string)copy.Attribute("Entity")), copy);
+					// a field not copied has its default, as in a new record; a required one left empty is refused, as in a save
+					var config = EntityConfig(content, (string)copy.Attribute("Entity"));
+					SetDefaults(config, copy);
+					var empty = config == null ? null : config.Elements("Field").FirstOrDefault(f => (bool?)f.Attribute("Required") == true && string.IsNullOrWhiteSpace(Convert.ToString(Value(copy, (string)f.Attribute("Name")), CultureInfo.InvariantCulture)));
+					if (empty != null) throw new BfdServerException("{0}: PropertyShouldBeNotEmpty", (string)empty.Attribute("Name"));
 					copy.SetAttributeValue("Id", newEntityId);
 					if (options.FolderId != Guid.Empty) SetValue(copy, "Folder", options.FolderId);
 					if (options.TemplateId != Guid.Empty) SetValue(copy, "Template", options.TemplateId);

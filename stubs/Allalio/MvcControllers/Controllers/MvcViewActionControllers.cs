@@ -400,6 +400,47 @@ namespace Allalio.Bf.Client.Mvc.Controllers.CalendarView
         [Inject, MvcAction("Calendar", "Resources")] public MvcChoiceAction ActionResourceSelect { get; set; }
         [Inject, MvcAction("Calendar", "DateNavigatorPosition")] public MvcChoiceAction ActionDateNaviagtorPosition { get; set; }
 
+        // the scheduler's views, from the one showing least to the one showing most
+        static readonly DevExpress.XtraScheduler.SchedulerViewType[] Zoom =
+        {
+            DevExpress.XtraScheduler.SchedulerViewType.Day, DevExpress.XtraScheduler.SchedulerViewType.WorkWeek,
+            DevExpress.XtraScheduler.SchedulerViewType.Week, DevExpress.XtraScheduler.SchedulerViewType.Month
+        };
+
+        DevExpress.XtraScheduler.SchedulerControl Scheduler { get { return ((Allalio.Bf.Client.Mvc.Views.CalendarView.IMvcCalendarView)View).SchedulerControl; } }
+
+        int ZoomLevel { get { return Array.IndexOf(Zoom, Scheduler.ActiveViewType); } }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            SetupSimpleAction(ActionBack, () => Move(-1), null);
+            SetupSimpleAction(ActionNext, () => Move(1), null);
+            SetupSimpleAction(ActionToday, () => Scheduler.GoToToday(), null);
+            SetupSimpleAction(ActionZoomIn, () => Scheduler.ActiveViewType = Zoom[ZoomLevel - 1], () => ZoomLevel > 0);
+            SetupSimpleAction(ActionZoomOut, () => Scheduler.ActiveViewType = Zoom[ZoomLevel + 1], () => ZoomLevel < Zoom.Length - 1);
+            SetupChoiceAction(ActionChoiceCalendarView, (s, e) => { if (e.Item != null) Scheduler.ActiveViewType = e.Item.ValueAs<DevExpress.XtraScheduler.SchedulerViewType>(); }, (s, e) =>
+            {
+                ActionChoiceCalendarView.BeginUpdate();
+                ActionChoiceCalendarView.Clear();
+                foreach (var type in Zoom)
+                    ActionChoiceCalendarView.AddItem(type, GetString(type.ToString())).Checked = type == Scheduler.ActiveViewType;
+                ActionChoiceCalendarView.EndUpdate();
+            });
+            // the calendar has no resources to group by or choose, and no date navigator of its own
+            foreach (var action in new[] { ActionGroupType, ActionResourceSelect, ActionDateNaviagtorPosition })
+                SetupChoiceAction(action, null, (s, e) => UpdateActionEnable(s, false));
+        }
+
+        /// <summary>Shows the period of the active view before (-1) or after (1) the one shown.</summary>
+        void Move(int direction)
+        {
+            var scheduler = Scheduler;
+            var dayView = scheduler.ActiveView as DevExpress.XtraScheduler.DayView;
+            scheduler.Start = scheduler.ActiveViewType == DevExpress.XtraScheduler.SchedulerViewType.Month ? scheduler.Start.AddMonths(direction)
+                : scheduler.Start.AddDays(direction * (scheduler.ActiveViewType == DevExpress.XtraScheduler.SchedulerViewType.Day ? dayView.DayCount : 7));
+        }
+
         class Checker : IChecker
         {
             public bool IsAttachableToView(IMvcBaseView view, IMvcTemplate template)
