@@ -58,6 +58,21 @@ namespace DevExpress.XtraGrid
         string dataMember = string.Empty;
         readonly List<BaseView> viewCollection = new List<BaseView>();
 
+        /// <summary>How far the rows are scrolled: the vertical scroll bar's value, kept within its range (Mono's grid shows the
+        /// rows from the one the value falls in when its bar is scrolled, not when the value is set).</summary>
+        internal int ScrollValue
+        {
+            get { return VerticalScrollBar.Value; }
+            set
+            {
+                var bar = VerticalScrollBar;
+                bar.Value = Math.Max(bar.Minimum, Math.Min(value, bar.Maximum - bar.LargeChange + 1));
+                if (scrollRows != null) scrollRows.Invoke(this, new object[] { bar, new ScrollEventArgs(ScrollEventType.ThumbPosition, bar.Value) });
+            }
+        }
+
+        static readonly System.Reflection.MethodInfo scrollRows = typeof(DataGridView).GetMethod("OnVScrollBarScroll", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+
         public GridControl()
         {
             VirtualMode = true;
@@ -733,6 +748,8 @@ namespace DevExpress.XtraGrid.Views.Grid
             refreshPending = false;
             var grid = Grid;
             int focused = FocusedRowHandle;
+            // the rows are laid again as far scrolled as they were
+            int scrolled = grid != null ? grid.ScrollValue : 0;
             // the selected records as they were laid (by now the list may hold other records at their handles)
             var selected = grid != null ? GetSelectedRows().Select(h => rows[GetVisibleIndex(h)].Record).ToList() : new List<object>();
             BuildRows();
@@ -748,6 +765,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 dc.HeaderCell.SortGlyphDirection = gc == null || gc.SortOrder == ColumnSortOrder.None ? SortOrder.None : gc.SortOrder == ColumnSortOrder.Ascending ? SortOrder.Ascending : SortOrder.Descending;
             }
             if (focused != GridControl.InvalidRowHandle && GetVisibleIndex(focused) >= 0) FocusedRowHandle = focused;
+            if (scrolled > 0) grid.ScrollValue = scrolled;
             rebuilding = false;
             OnCurrentCellChanged();
             // the selected records stay selected where they are laid now, none of the rows that took their places

@@ -56,9 +56,12 @@ namespace Allalio.Bf.Client.Connection
 			if (committed != null)
 				configuration.Merge(XDocument.Parse(committed));
 			var options = server.GetDatabaseContent(databaseId).Element("Options");
-			if (committed != null || views || options == null)
+			if (views)
 				return;
+			// the object model has its settings node also where the server keeps no options (one made later is a change)
 			var settings = configuration.DatabaseSettings();
+			if (committed != null || options == null)
+				return;
 			settings.MaxFileSize = (long?)options.Attribute("MaxFileSize") ?? 0;
 			settings.MaxResultsRecordsCount = (int?)options.Attribute("MaxResultsRecordsCount") ?? 0;
 		}

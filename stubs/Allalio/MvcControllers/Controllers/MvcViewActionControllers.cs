@@ -678,13 +678,16 @@ namespace Allalio.Bf.Client.Mvc.Controllers.PivotGridView
             SetupSimpleAction(ActionFilter, (s, e) => EditFilter());
         }
 
-        /// <summary>The filter editor: the view's user filter as a criteria text; OK filters the view by the text.</summary>
+        /// <summary>The filter editor: the view's user filter as a criteria text; OK filters the view by the text. A list the
+        /// program fills itself (no table its data source reads with the user filter) is filtered by its grid's own filter.</summary>
         void EditFilter()
         {
             var view = (Allalio.Bf.Client.Mvc.Host.MvcTableViewBase)View;
+            var grid = string.IsNullOrEmpty(View.ViewInfo.TableMetaName()) ? view.ControlGridView : null;
+            var current = grid != null ? grid.ActiveFilterCriteria : view.ViewUserFilter;
             using (var form = new Form { Text = GetString("FilterEditor"), Size = new Size(520, 160), StartPosition = FormStartPosition.CenterParent, MinimizeBox = false, MaximizeBox = false, ShowInTaskbar = false })
             {
-                var text = new TextBox { Dock = DockStyle.Top, Name = "Filter", Text = ReferenceEquals(view.ViewUserFilter, null) ? string.Empty : view.ViewUserFilter.ToString() };
+                var text = new TextBox { Dock = DockStyle.Top, Name = "Filter", Text = ReferenceEquals(current, null) ? string.Empty : current.ToString() };
                 var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, AutoSize = true };
                 var ok = new Button { Text = "OK" };
                 var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
@@ -697,7 +700,9 @@ namespace Allalio.Bf.Client.Mvc.Controllers.PivotGridView
                 {
                     try
                     {
-                        view.SetViewUserFilterWithHystoryUpdate(string.IsNullOrWhiteSpace(text.Text) ? null : CriteriaOperator.Parse(text.Text), true);
+                        var criteria = string.IsNullOrWhiteSpace(text.Text) ? null : CriteriaOperator.Parse(text.Text);
+                        if (grid != null) grid.ActiveFilterCriteria = criteria;
+                        else view.SetViewUserFilterWithHystoryUpdate(criteria, true);
                         form.DialogResult = DialogResult.OK;
                     }
                     catch (Exception ex) { MessageBox.Show(form, ex.Message, form.Text); }
