@@ -93,5 +93,77 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("- / Prepare the report", program.Recorded<string>("moved"));
 			}
 		}
+
+		/// <summary>Months from one date to another.</summary>
+		private static int Months(DateTime from, DateTime to)
+		{
+			return to.Year * 12 + to.Month - from.Year * 12 - from.Month;
+		}
+
+		// CC22: the calendar's actions: Next and Back page by the active view's period, ZoomIn and ZoomOut show less or more,
+		// CalendarView offers the scheduler's views and switches to the chosen one, Today comes back to today; the actions on
+		// resources and a date navigator, which the calendar has none of, are unavailable.
+		[Fact]
+		public void TheCalendarActionsPageZoomAndSwitchItsView()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.Client.App.exe", DetailViewTests.LogOnArguments, () =>
+				{
+					var window = MainWindowTests.MainWindow();
+					var scheduler = Scheduler(window);
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && DetailViewTests.Grid() != null && ProgramDomain.Item(window, "Task (Calendar)") != null)
+					{
+						window.BeginInvoke((Action)ProgramDomain.Item(window, "Task (Calendar)").PerformClick);
+						stage = 2;
+					}
+					// the action states follow the program's timer: ZoomOut is off once they are shown
+					else if (stage == 2 && window.Text == "Task (Calendar)" && scheduler != null && ProgramDomain.Item(window, "ZoomIn") != null && ProgramDomain.Item(window, "ZoomOut") == null)
+					{
+						ProgramDomain.Record("unavailable", string.Join(", ", new[] { "ZoomOut", "GroupType", "Resources", "DateNavigatorPosition" }.Where(i => ProgramDomain.Item(window, i) == null)));
+						var shown = scheduler.Start;
+						ProgramDomain.Click(window, "Next");
+						var next = Months(shown, scheduler.Start);
+						ProgramDomain.Click(window, "Back");
+						ProgramDomain.Record("paged", scheduler.ActiveViewType + " " + next + " " + Months(shown, scheduler.Start));
+						ProgramDomain.Click(window, "ZoomIn");
+						stage = 3;
+					}
+					else if (stage == 3 && ProgramDomain.Item(window, "ZoomOut") != null)
+					{
+						var shown = scheduler.Start;
+						ProgramDomain.Click(window, "Next");
+						ProgramDomain.Record("zoomedIn", scheduler.ActiveViewType + " " + (scheduler.Start - shown).TotalDays);
+						ProgramDomain.Click(window, "ZoomOut");
+						// the choice lists its items when it opens
+						var choice = (ToolStripDropDownItem)ProgramDomain.Item(window, "CalendarView");
+						choice.ShowDropDown();
+						choice.HideDropDown();
+						var views = choice.DropDownItems.Cast<ToolStripMenuItem>().ToArray();
+						ProgramDomain.Record("views", string.Join(", ", views.Select(i => i.Text + (i.Checked ? "*" : ""))));
+						views.First(i => i.Text == "Day").PerformClick();
+						shown = scheduler.Start;
+						ProgramDomain.Click(window, "Next");
+						ProgramDomain.Record("day", scheduler.ActiveViewType + " " + (scheduler.Start - shown).TotalDays);
+						ProgramDomain.Click(window, "Today");
+						ProgramDomain.Record("today", scheduler.Start == DateTime.Today);
+						window.Close();
+						stage = 0;
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal("ZoomOut, GroupType, Resources, DateNavigatorPosition", program.Recorded<string>("unavailable"));
+				Assert.Equal("Month 1 0", program.Recorded<string>("paged"));
+				Assert.Equal("Week 7", program.Recorded<string>("zoomedIn"));
+				Assert.Equal("Day, WorkWeek, Week, Month*", program.Recorded<string>("views"));
+				Assert.Equal("Day 1", program.Recorded<string>("day"));
+				Assert.True(program.Recorded<bool>("today"));
+			}
+		}
 	}
 }

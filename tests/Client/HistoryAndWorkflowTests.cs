@@ -92,7 +92,7 @@ namespace AllalioBf.Tests.Client
 		// CC4: Duplicate... of the popup menu, opened by a right click on one of two selected Tasks, asks for the fields to
 		// copy and offers the folders (no target parent: Task is no tree); the copies get the chosen fields, the chosen folder
 		// and the defaults of the others (Active), and are selected. After Exit and a restart, Duplicate... of the toolbar
-		// offers the folder and the ticked fields chosen last.
+		// offers the folder and the ticked fields chosen last; with the required Name unticked it is refused and stores nothing.
 		[Fact]
 		public void DuplicateCopiesTheChosenFieldsAndSelectsTheCopy()
 		{
@@ -181,11 +181,19 @@ namespace AllalioBf.Tests.Client
 						{
 							ProgramDomain.Record("restarted", DetailViewTests.Editor(dialog, "Folder").Text + " | " + string.Join(", ", fields.Rows.Cast<DataGridViewRow>()
 								.Select(r => ProgramDomain.Column(fields, "DisplayName")[r.Index] + " " + ProgramDomain.Column(fields, "Check")[r.Index])));
-							ProgramDomain.ClickButton("Cancel");
+							// with the required Name unticked the copy is refused and nothing is stored
+							ListTests.ClickCell(fields, System.Array.IndexOf(ProgramDomain.Column(fields, "DisplayName"), "Name"), "Check");
 							stage = 3;
 						}
-						else if (stage == 3 && DetailViewTests.DialogEnded)
+						else if (stage == 3 && fields != null && ProgramDomain.Column(fields, "Check")[System.Array.IndexOf(ProgramDomain.Column(fields, "DisplayName"), "Name")] == "False")
 						{
+							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("refused", MainWindowTests.Texts(f)));
+							ProgramDomain.ClickButton("OK");
+							stage = 4;
+						}
+						else if (stage == 4 && DetailViewTests.DialogEnded && ProgramDomain.VisibleForms().Length == 1 && ProgramDomain.Told<string>("refused") != null)
+						{
+							ProgramDomain.Record("stored", grid.RowCount);
 							window.Close();
 							stage = 0;
 							return true;
@@ -194,6 +202,8 @@ namespace AllalioBf.Tests.Client
 					});
 					Assert.True(restarted.Recorded<string>("error") == null, restarted.Recorded<string>("error"));
 					Assert.Equal("Meetings | Name True, Date False", restarted.Recorded<string>("restarted"));
+					Assert.Contains("Name: PropertyShouldBeNotEmpty", restarted.Recorded<string>("refused"));
+					Assert.Equal(5, restarted.Recorded<int>("stored"));
 				}
 			}
 		}

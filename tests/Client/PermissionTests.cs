@@ -30,7 +30,8 @@ namespace AllalioBf.Tests.Client
 		// CC13: the users and roles list offers Add by role kind (no domain kinds here); a role and a user are added in
 		// their forms (each refuses its empty required field first); the user's password is reset and logs the user on
 		// at the next start; the signed-in admin cannot be deleted (Delete is disabled on its row), nor Anna while she is
-		// logged on in a program of her own (the server refuses).
+		// logged on in a program of her own (the server refuses). Add > Group opens the add-from-domain form, whose Cancel
+		// stores nothing; a deleted role leaves the list at once.
 		[Fact]
 		public void ARoleAndAUserAreAddedAndTheUsersPasswordIsReset()
 		{
@@ -116,8 +117,33 @@ namespace AllalioBf.Tests.Client
 						ProgramDomain.AnswerNextDialog("OK", f => { UserTests.Passwords(f, "secret", "secret"); stage = 8; });
 						ProgramDomain.Click(window, "Reset Password");
 					}
+					// Add > Group opens the add-from-domain form, and Cancel there stores nothing
 					else if (stage == 8 && DetailViewTests.DialogEnded && ProgramDomain.VisibleForms().Length == 1)
 					{
+						Add(window, "Group");
+						stage = 9;
+					}
+					else if (stage == 9 && dialog != null && ProgramDomain.AllControls(dialog).Any(i => i.Name == "Name"))
+					{
+						ProgramDomain.Record("group", dialog.Text);
+						ProgramDomain.ClickButton("Cancel");
+						stage = 10;
+					}
+					else if (stage == 10 && DetailViewTests.DialogEnded && ProgramDomain.VisibleForms().Length == 1)
+					{
+						Focus(grid, "Editors");
+						stage = 11;
+					}
+					// a deleted role leaves the open list at once
+					else if (stage == 11 && ProgramDomain.Item(window, "Delete") != null)
+					{
+						ProgramDomain.AnswerNextDialog("Yes");
+						ProgramDomain.Click(window, "Delete");
+						stage = 12;
+					}
+					else if (stage == 12 && grid.RowCount == 5)
+					{
+						ProgramDomain.Record("deleted", string.Join(", ", ProgramDomain.Column(grid, "Name")));
 						window.Close();
 						stage = 0;
 						return true;
@@ -130,6 +156,8 @@ namespace AllalioBf.Tests.Client
 				Assert.Contains("Password: PropertyShouldBeNotEmpty", first.Recorded<string>("emptyPassword"));
 				Assert.Equal("Managers Role, Staff Group, Administrator User, Anna User, Editors Role, Jane User", first.Recorded<string>("rows"));
 				Assert.Contains("UserIsLoggedOnAndCannotBeDeleted", first.Recorded<string>("annaRefused"));
+				Assert.Equal("AddDomainUserGroup", first.Recorded<string>("group"));
+				Assert.Equal("Managers, Staff, Administrator, Anna, Jane", first.Recorded<string>("deleted"));
 
 				using (var second = new ProgramDomain(first))
 				{

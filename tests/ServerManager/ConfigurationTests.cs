@@ -21,7 +21,7 @@ namespace AllalioBf.Tests.ServerManager
 		private static int stage;
 
 		/// <summary>Inside the program: the row of the shown database options view, else null.</summary>
-		private static object OptionsRow()
+		internal static object OptionsRow()
 		{
 			var view = MvcViewRegistry.Views.LastOrDefault(i => !i.IsDisposed && i.ViewInfo != null && i.ViewInfo.IsViewDetail<IBfDatabaseOptionsView>());
 			return view == null ? null : ((IMvcDetailView)view).DataRow;
@@ -181,6 +181,64 @@ namespace AllalioBf.Tests.ServerManager
 				ProgramDomain.Record(ticked, list.Count(i => i.Check));
 			foreach (var item in list)
 				item.Check = entities;
+		}
+
+		/// <summary>Inside the program: the row the grid shows first (the one drawn under its column headers).</summary>
+		private static int FirstShown(DataGridView grid)
+		{
+			return grid.HitTest(grid.RowHeadersWidth + 4, grid.ColumnHeadersHeight + 4).RowIndex;
+		}
+
+		// SM26: in the entity list scrolled down, a click on a box ticks off the row under the mouse, and the rows stay where
+		// they were for the next click.
+		[Fact]
+		public void AClickInTheScrolledEntityListTicksTheRowUnderTheMouse()
+		{
+			using (var program = new ProgramDomain())
+			{
+				program.Run("Allalio.Bf.ServerManager.exe", OpenSampleArgs, () =>
+				{
+					var dialog = ProgramDomain.VisibleForms().LastOrDefault(i => i.Modal);
+					var grid = dialog == null ? null : ProgramDomain.AllControls(dialog).OfType<DataGridView>().SingleOrDefault(i => i.RowCount > 0);
+					var reprocess = stage == 0 && LicenseAndMailTests.Open("STR_ServerEvents") ? ProgramDomain.Item(LicenseAndMailTests.Window, "Reprocess Entity Data...") : null;
+					if (reprocess != null)
+					{
+						LicenseAndMailTests.Window.BeginInvoke((Action)reprocess.PerformClick);
+						stage = 1;
+					}
+					// the user pages down the list
+					else if (stage == 1 && grid != null && grid.CurrentCell != null)
+					{
+						grid.Focus();
+						OptionsTests.PressKey(grid, Keys.PageDown);
+						stage = 2;
+					}
+					else if (stage == 2 && FirstShown(grid) > 0)
+					{
+						ProgramDomain.Record("clicked", ProgramDomain.Column(grid, "EntityMetaName")[FirstShown(grid)]);
+						ProgramDomain.Record("shown", FirstShown(grid));
+						ListTests.ClickCell(grid, FirstShown(grid), "Check");
+						stage = 3;
+					}
+					else if (stage == 3 && ProgramDomain.Column(grid, "Check").Contains("False"))
+					{
+						ProgramDomain.Record("unticked", string.Join(", ", ProgramDomain.Column(grid, "EntityMetaName").Where((name, i) => ProgramDomain.Column(grid, "Check")[i] == "False")));
+						ProgramDomain.Record("shownAfter", FirstShown(grid));
+						ProgramDomain.ClickButton("Cancel");
+						stage = 4;
+					}
+					else if (stage == 4 && dialog == null)
+					{
+						LicenseAndMailTests.Window.Close();
+						return true;
+					}
+					return false;
+				});
+
+				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.Equal(program.Recorded<string>("clicked"), program.Recorded<string>("unticked"));
+				Assert.Equal(program.Recorded<int>("shown"), program.Recorded<int>("shownAfter"));
+			}
 		}
 
 		// SM26: Reprocess Entity Data lists the entities by name (no internal columns) and UncheckAll clears their ticks;

@@ -528,7 +528,18 @@ namespace AllalioBf.Tests.ServerManager
 			}
 		}
 
-		// SM5: the Databases menu lists the databases; picking Archive asks for the log-on and opens it as administrator.
+		/// <summary>Inside the program: the question shown over the window (answered Yes), else null.</summary>
+		private static string Question()
+		{
+			var question = ProgramDomain.VisibleForms().FirstOrDefault(i => i.Modal);
+			if (question == null)
+				return null;
+			ProgramDomain.ClickButton("Yes");
+			return MainWindowTests.Texts(question);
+		}
+
+		// SM5, SM6: the Databases menu lists the databases; picking Archive asks for the log-on and opens it as
+		// administrator. Its options looked at, Close Database asks nothing; a changed MaxFileSize saved asks first.
 		[Fact]
 		public void DatabasesMenuOpensADatabaseAfterTheLogOn()
 		{
@@ -543,6 +554,7 @@ namespace AllalioBf.Tests.ServerManager
 								stage++;
 							return false;
 						case 1:
+						case 4:
 							var archive = ProgramDomain.Item(window, "Archive");
 							if (archive == null)
 								return false;
@@ -550,18 +562,52 @@ namespace AllalioBf.Tests.ServerManager
 							archive.PerformClick();
 							stage++;
 							return false;
-						default:
+						case 2:
+						case 5:
 							if (RootNodes() < 2)
 								return false;
 							ProgramDomain.Record("opened", ProgramDomain.AllControls(window).OfType<TreeView>().First().Nodes[1].Text);
+							ProgramDomain.SelectNode(window, "DatabaseOptionsView");
+							if (!OptionsShown())
+								return false;
+							if (stage == 5)
+							{
+								var options = ConfigurationTests.OptionsRow();
+								options.GetType().GetProperty("MaxFileSize").SetValue(options, 5L, null);
+							}
+							stage++;
+							return false;
+						case 3:
+						case 6:
+							if (stage == 6 && !ProgramDomain.Click(window, "Save"))
+								return false;
+							// a question asked runs its loop after the step
+							var close = ProgramDomain.Item(window, "Close Database");
+							if (close == null)
+								return false;
+							window.BeginInvoke((Action)close.PerformClick);
+							stage += 10;
+							return false;
+						default:
+							var question = Question();
+							if (question != null)
+								ProgramDomain.Record(stage == 13 ? "looked" : "changed", question);
+							if (RootNodes() > 1 || ProgramDomain.VisibleForms().Length > 1)
+								return false;
+							if (stage == 13)
+							{
+								stage = 4;
+								return false;
+							}
 							window.Close();
 							return true;
 					}
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
-				Assert.Equal(1, program.Recorded<int>("dialogs"));
 				Assert.Equal("DatabasePrefix Archive, Administrator", program.Recorded<string>("opened"));
+				Assert.Null(program.Recorded<string>("looked"));
+				Assert.Contains("AllUnsavedChangingsWillBeLostDoYouWantToCintinue", program.Recorded<string>("changed"));
 			}
 		}
 }

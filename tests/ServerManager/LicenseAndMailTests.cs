@@ -205,7 +205,14 @@ namespace AllalioBf.Tests.ServerManager
 			}
 		}
 
-		// SM22: the server events list this session's connect and log-on, newest first, in the columns of its layout.
+		/// <summary>Inside the program: the text box of the filter editor.</summary>
+		private static TextBox FilterText(Form editor)
+		{
+			return ProgramDomain.Shown(ProgramDomain.AllControls(editor).OfType<TextBox>().First());
+		}
+
+		// SM22: the server events list this session's connect and log-on, newest first, in the columns of its layout;
+		// Filter narrows the list to the rows its criteria fits, and an empty criteria shows them all again.
 		[Fact]
 		public void ServerEventsListTheSessionNewestFirst()
 		{
@@ -222,11 +229,28 @@ namespace AllalioBf.Tests.ServerManager
 					var grid = Grid();
 					if (grid == null || grid.Rows.Count == 0)
 						return false;
-					ProgramDomain.Record("columns", grid.Columns.Cast<DataGridViewColumn>().Select(i => i.HeaderText).ToArray());
-					ProgramDomain.Record("messages", Rows(grid, "colMessage"));
-					ProgramDomain.Record("times", grid.Rows.Cast<DataGridViewRow>().Select(i => (DateTime)i.Cells["colTimeStamp"].Value).ToArray());
-					window.Close();
-					return true;
+					if (stage == 1 && ProgramDomain.Item(window, "Filter") != null)
+					{
+						ProgramDomain.Record("columns", grid.Columns.Cast<DataGridViewColumn>().Select(i => i.HeaderText).ToArray());
+						ProgramDomain.Record("messages", Rows(grid, "colMessage"));
+						ProgramDomain.Record("times", grid.Rows.Cast<DataGridViewRow>().Select(i => (DateTime)i.Cells["colTimeStamp"].Value).ToArray());
+						ProgramDomain.AnswerNextDialog("OK", f => FilterText(f).Text = "[Message] = 'ClientConnected'");
+						ProgramDomain.Click(window, "Filter");
+						stage++;
+					}
+					else if (stage == 2 && grid.Rows.Count == 1)
+					{
+						ProgramDomain.Record("filtered", Rows(grid, "colMessage"));
+						ProgramDomain.AnswerNextDialog("OK", f => { ProgramDomain.Record("criteria", FilterText(f).Text); FilterText(f).Text = ""; });
+						ProgramDomain.Click(window, "Filter");
+						stage++;
+					}
+					else if (stage == 3 && grid.Rows.Count == 2)
+					{
+						window.Close();
+						return true;
+					}
+					return false;
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
@@ -234,6 +258,8 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.Equal(new[] { "UserLoggedOn", "ClientConnected" }, program.Recorded<string[]>("messages"));
 				var times = program.Recorded<DateTime[]>("times");
 				Assert.True(times[0] >= times[1]);
+				Assert.Equal(new[] { "ClientConnected" }, program.Recorded<string[]>("filtered"));
+				Assert.Equal("[Message] = 'ClientConnected'", program.Recorded<string>("criteria"));
 			}
 		}
 	}
