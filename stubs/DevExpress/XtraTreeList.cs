@@ -217,7 +217,7 @@ namespace DevExpress.XtraTreeList
                     columns.AddVisible(pd.Name);
         }
 
-        /// <summary>Rebuilds the nodes from the data source, keeping expanded and focused nodes by key.</summary>
+        /// <summary>Rebuilds the nodes from the data source, keeping expanded, focused and first shown nodes by key; the focused node is brought into sight.</summary>
         object lostFocusKey;
 
         public void RefreshDataSource()
@@ -229,6 +229,8 @@ namespace DevExpress.XtraTreeList
             var parentProp = properties != null ? properties.Find(ParentFieldName ?? string.Empty, true) : null;
             var expandedKeys = new HashSet<object>(AllNodes().Where(n => n.Expanded && n.DataRecord != null && keyProp != null).Select(n => keyProp.GetValue(n.DataRecord)));
             object focusedKey = FocusedNode != null && FocusedNode.DataRecord != null && keyProp != null ? keyProp.GetValue(FocusedNode.DataRecord) : lostFocusKey;
+            var top = TopNode as TreeListNode;
+            object topKey = top != null && top.DataRecord != null && keyProp != null ? keyProp.GetValue(top.DataRecord) : null;
             base.BeginUpdate();
             try
             {
@@ -263,6 +265,9 @@ namespace DevExpress.XtraTreeList
             finally { base.EndUpdate(); }
             ApplySort();
             RefreshAllNodes();
+            top = topKey == null ? null : FindNodeByKeyID(topKey);
+            if (top != null) TopNode = top;
+            if (SelectedNode != null) SelectedNode.EnsureVisible();
         }
 
         /// <summary>The key of a record's parent record (its ParentFieldName value).</summary>

@@ -166,7 +166,24 @@ namespace AllalioBf.Tests.Client
 			}
 		}
 
-		// CC23: a folder added in the manually ordered tree comes last, and Move Up moves it above the one before it.
+		/// <summary>The first folder the tree shows and whether its focused folder is in sight.</summary>
+		private static string Place(TreeList tree)
+		{
+			var focused = tree.FocusedNode;
+			return "top " + ((TreeListNode)tree.TopNode).GetDisplayText("Name") + ", " + focused.GetDisplayText("Name") + (focused.Bounds.Top >= 0 && focused.Bounds.Bottom <= tree.ClientSize.Height ? " in sight" : " out of sight");
+		}
+
+		/// <summary>Presses the mouse on the node, drags it onto the middle of the target node and lets it go there.</summary>
+		private static void Drag(TreeList tree, TreeListNode node, TreeListNode target)
+		{
+			var from = tree.PointToScreen(new System.Drawing.Point(node.Bounds.X + 5, node.Bounds.Y + node.Bounds.Height / 2));
+			var to = tree.PointToScreen(new System.Drawing.Point(target.Bounds.X + 5, target.Bounds.Y + target.Bounds.Height / 2));
+			System.Diagnostics.Process.Start("xdotool", string.Format("mousemove {0} {1} mousedown 1 sleep 0.3 mousemove {0} {2} sleep 0.3 mousemove {3} {4} sleep 0.5 mouseup 1", from.X, from.Y, from.Y - 5, to.X, to.Y)).Dispose();
+		}
+
+		// CC23: a folder added in the manually ordered tree comes last, and Move Up moves it above the one before it. In the
+		// tree scrolled to its end Move Up and a drag (of the folder pressed, not the one focused before) keep its place, with
+		// the moved folder in sight.
 		[Fact]
 		public void ANewFolderMovesUpOneRow()
 		{
@@ -211,20 +228,39 @@ namespace AllalioBf.Tests.Client
 						window.BeginInvoke((Action)ProgramDomain.Item(window, "Add test entities").PerformClick);
 						stage = 8;
 					}
-					else if (stage == 8 && ProgramDomain.ClickButton("Go", form => ProgramDomain.Shown(ProgramDomain.AllControls(form).OfType<DevExpress.XtraEditors.TextEdit>().First()).Text = "5"))
+					else if (stage == 8 && ProgramDomain.ClickButton("Go", form => ProgramDomain.Shown(ProgramDomain.AllControls(form).OfType<DevExpress.XtraEditors.TextEdit>().First()).Text = "40"))
 						stage = 9;
 					// Refresh (every 2 s, a read has its time) until the test folders (made once the count is given) are read
-					else if (stage == 9 && !tree.AllNodes().Any(i => i.GetDisplayText("Name") == "Test Name 5") && ProgramDomain.VisibleForms().Length == 1 && DateTime.Now > refreshed.AddSeconds(2))
+					else if (stage == 9 && !tree.AllNodes().Any(i => i.GetDisplayText("Name") == "Test Name 40") && ProgramDomain.VisibleForms().Length == 1 && DateTime.Now > refreshed.AddSeconds(2))
 					{
 						// what the step saw, for the message of a test that does not end
 						ProgramDomain.Record("seen", Order(tree.Nodes) + " in " + ProgramDomain.AllControls(window).OfType<TreeList>().Count() + " trees, Refresh " + (ProgramDomain.Item(window, "Refresh") != null) + " at " + DateTime.Now.ToString("HH:mm:ss"));
 						if (ProgramDomain.Click(window, "Refresh"))
 							refreshed = DateTime.Now;
 					}
-					else if (stage == 9 && tree.AllNodes().Any(i => i.GetDisplayText("Name") == "Test Name 5"))
+					else if (stage == 9 && tree.AllNodes().Any(i => i.GetDisplayText("Name") == "Test Name 40"))
 					{
 						// the test folders follow the manual order
 						ProgramDomain.Record("filled", Order(tree.Nodes));
+						ProgramDomain.Shown(tree).TopNode = tree.Nodes.LastNode;
+						tree.FocusedNode = Node(tree, "Test Name 39");
+						stage = 10;
+					}
+					else if (stage == 10 && ProgramDomain.Item(window, "Move Up") != null)
+					{
+						ProgramDomain.Record("scrolled", Place(tree));
+						ProgramDomain.Click(window, "Move Up");
+						stage = 11;
+					}
+					else if (stage == 11 && Order(tree.Nodes).EndsWith("Test Name 39, Test Name 38, Test Name 40"))
+					{
+						ProgramDomain.Record("moved up", Place(tree));
+						Drag(tree, Node(tree, "Test Name 40"), Node(tree, "Test Name 37"));
+						stage = 12;
+					}
+					else if (stage == 12 && Node(tree, "Test Name 37").Nodes.Count > 0)
+					{
+						ProgramDomain.Record("dragged", Order(tree.Nodes).Substring(Order(tree.Nodes).IndexOf("Test Name 36")) + ", " + Place(tree));
 						window.Close();
 						stage = 0;
 						return true;
@@ -235,7 +271,11 @@ namespace AllalioBf.Tests.Client
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("General, Projects, Meetings, Invoices", program.Recorded<string>("added"));
 				Assert.Equal("General, Projects, Invoices, Meetings", program.Recorded<string>("moved"));
-				Assert.Equal("General, Projects, Invoices, Meetings, Test Name 1, Test Name 2, Test Name 3, Test Name 4, Test Name 5", program.Recorded<string>("filled"));
+				Assert.Equal("General, Projects, Invoices, Meetings, " + string.Join(", ", Enumerable.Range(1, 40).Select(i => "Test Name " + i)), program.Recorded<string>("filled"));
+				Assert.DoesNotContain("top General", program.Recorded<string>("scrolled"));
+				Assert.Equal(program.Recorded<string>("scrolled"), program.Recorded<string>("moved up"));
+				Assert.Contains("Test Name 39 in sight", program.Recorded<string>("moved up"));
+				Assert.Equal("Test Name 36, Test Name 37 (Test Name 40), Test Name 39, Test Name 38, " + program.Recorded<string>("scrolled").Replace("39", "40"), program.Recorded<string>("dragged"));
 			}
 		}
 

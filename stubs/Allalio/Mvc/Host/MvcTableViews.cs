@@ -490,8 +490,13 @@ namespace Allalio.Bf.Client.Mvc.Host
         {
             tree = new ViewTreeList(this) { Dock = DockStyle.Fill, KeyFieldName = "Id", ParentFieldName = "ParentId", AllowDrop = true };
             tree.OptionsBehavior.Editable = false;
-            // nodes dragged onto a node: its middle puts them below it, its top or bottom edge before or after it
-            tree.ItemDrag += (o, e) => tree.DoDragDrop(tree.Selection.ToArray(), DragDropEffects.Move);
+            // nodes dragged onto a node: its middle puts them below it, its top or bottom edge before or after it; a node pressed
+            // outside the selection is focused and dragged alone (under Mono it is selected only when the mouse is let go)
+            tree.ItemDrag += (o, e) =>
+            {
+                if (!tree.Selection.Contains((TreeListNode)e.Item)) tree.FocusedNode = (TreeListNode)e.Item;
+                tree.DoDragDrop(tree.Selection.ToArray(), DragDropEffects.Move);
+            };
             tree.DragOver += (o, e) => e.Effect = e.Data.GetDataPresent(typeof(TreeListNode[])) ? DragDropEffects.Move : DragDropEffects.None;
             tree.DragDrop += (o, e) =>
             {
