@@ -39,9 +39,10 @@ namespace AllalioBf.Tests.Client
 			return true;
 		}
 
-		// CC5, CC6: Create → File asks for a file; one larger than MaxFileSize (10 MB) is refused with the code's message,
-		// a small one is stored. Open File writes its bytes into the copy it opens (no program opens it here: its error shows),
-		// Save File... into the path the user chooses.
+		// CC5, CC6, CC24: Create → File asks for a file; one larger than MaxFileSize (10 MB) is refused with the code's
+		// message, a small one is stored; a Filter that hid the first file, cleared, shows it in its place again. Open File
+		// writes its bytes into the copy it opens (no program opens it here: its error shows), Save File... into the path the
+		// user chooses.
 		[Fact]
 		public void AFileIsAttachedOpenedAndSaved()
 		{
@@ -84,9 +85,16 @@ namespace AllalioBf.Tests.Client
 							ProgramDomain.ClickButton("OK");
 							stage = 5;
 						}
-						else if (stage == 5 && DetailViewTests.DialogEnded && grid.RowCount == 2)
+						else if (stage == 5 && DetailViewTests.DialogEnded && grid.RowCount == 2 && MainViewSwitchTests.Filter(window, "[Name] = 'notes.txt'"))
 						{
 							ProgramDomain.Record("listed", string.Join(", ", ProgramDomain.Column(grid, "Name")));
+							stage = 50;
+						}
+						else if (stage == 50 && grid.RowCount == 1 && MainViewSwitchTests.Filter(window, ""))
+							stage = 51;
+						else if (stage == 51 && grid.RowCount == 2)
+						{
+							ProgramDomain.Record("widened", string.Join(", ", ProgramDomain.Column(grid, "Name")));
 							ProgramDomain.Shown(grid).CurrentCell = grid.Rows[1].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
 							stage = 6;
 						}
@@ -119,6 +127,8 @@ namespace AllalioBf.Tests.Client
 					Assert.Equal("App InvalidFileSizeFileSize 10", program.Recorded<string>("refused"));
 					Assert.Equal("File [EditMode_New] notes.txt", program.Recorded<string>("attached"));
 					Assert.Equal("readme.txt, notes.txt", program.Recorded<string>("listed"));
+					// the row a filter hid comes back in its own place
+					Assert.Equal("readme.txt, notes.txt", program.Recorded<string>("widened"));
 					Assert.Equal("Small notes", program.Recorded<string>("opened"));
 					Assert.Equal("App Access denied", program.Recorded<string>("open error"));
 					Assert.Equal("Small notes", program.Recorded<string>("saved"));

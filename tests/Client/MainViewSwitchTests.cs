@@ -62,6 +62,16 @@ namespace AllalioBf.Tests.Client
 			return true;
 		}
 
+		/// <summary>Types the criteria into the editor General > Filter opens and clicks its OK, once the step has returned; false
+		/// while there is no Filter.</summary>
+		internal static bool Filter(MvcRibbonForm window, string criteria)
+		{
+			if (!ClickMenu(window, "General", "Filter"))
+				return false;
+			ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Shown(ProgramDomain.AllControls(f).OfType<TextBox>().First()).Text = criteria);
+			return true;
+		}
+
 		// CL15, CC31, CC33: after the main window switches to another view (Views > Task (ServerMode)) it keeps the
 		// application menu's actions, Create opens a new Task and the Active box toggles.
 		[Fact]
@@ -280,7 +290,7 @@ namespace AllalioBf.Tests.Client
 	
 		/// <summary>Moves the mouse onto the column's header (row -1) or cell and presses the right button there (as the window
 		/// system tells the grid), once the step has returned.</summary>
-		private static void RightClickHeader(DataGridView grid, string header, int row = -1)
+		internal static void RightClickHeader(DataGridView grid, string header, int row = -1)
 		{
 			var column = grid.Columns.Cast<DataGridViewColumn>().First(i => i.HeaderText == header && i.Visible).Index;
 			var cell = grid.GetCellDisplayRectangle(column, row, false);

@@ -65,7 +65,8 @@ namespace AllalioBf.Tests.Client
 		// Read closes it and the count goes to none; the status bar's button (in the main window's status bar only) opens the
 		// notifications; MarkUnread and MarkRead change the row and the count, ShowUnreadOnly hides the read row while it is
 		// on, MarkAllRead reads all; the notification opens in its form with its text, which is only read (no OK) and
-		// Cancel closes.
+		// Cancel closes. A second Task named so makes a second notification; ShowUnreadOnly on and off shows the read one
+		// in its own place again.
 		[Fact]
 		public void AChangedTaskPopsUpAnAlertThatMarkAsReadCloses()
 		{
@@ -178,8 +179,38 @@ namespace AllalioBf.Tests.Client
 						ProgramDomain.ClickButton("Cancel");
 						stage = 8;
 					}
-					else if (stage == 8 && DetailViewTests.DialogEnded)
+					// a second Task named so makes a second notification; ShowUnreadOnly on and off shows the read one in its place
+					else if (stage == 8 && DetailViewTests.DialogEnded && MainViewSwitchTests.ClickMenu(window, "General", "GoBack"))
+						stage = 80;
+					else if (stage == 80 && window.Text.StartsWith("Task") && grid != null)
 					{
+						ProgramDomain.OnRow(grid, 1);
+						stage = 81;
+					}
+					else if (stage == 81 && name != null && name.Text != "")
+					{
+						ProgramDomain.Shown(name).Text = "Call the client";
+						stage = 82;
+					}
+					else if (stage == 82 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.Click(dialog, "Save"))
+						stage = 83;
+					else if (stage == 83 && DetailViewTests.DialogEnded && StatusBar(window).StartsWith("YouHaveUnreadNotifications 1"))
+					{
+						ProgramDomain.AllControls(window).OfType<StatusStrip>().SelectMany(i => i.Items.OfType<ToolStripSplitButton>()).First(i => i.Text.StartsWith("YouHave")).PerformButtonClick();
+						stage = 84;
+					}
+					else if (stage == 84 && window.Text.StartsWith("Notification") && grid.RowCount == 2)
+					{
+						ProgramDomain.Record("shown", string.Join(", ", ProgramDomain.Column(grid, "Text")));
+						stage = 840;
+					}
+					else if (stage == 840 && ToolbarClick(window, "ShowUnreadOnly"))
+						stage = 85;
+					else if (stage == 85 && grid.RowCount == 1 && ToolbarClick(window, "ShowUnreadOnly"))
+						stage = 86;
+					else if (stage == 86 && grid.RowCount == 2)
+					{
+						ProgramDomain.Record("widened", string.Join(", ", ProgramDomain.Column(grid, "Text")));
 						window.Close();
 						stage = 0;
 						return true;
@@ -200,6 +231,8 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("True", program.Recorded<string>("all read"));
 				Assert.True(program.Recorded<bool>("stayed"), "the alert stays while its menu is open");
 				Assert.Equal("Notification: Task TSK1 changed by Administrator: Name /  / Cancel", program.Recorded<string>("form"));
+				Assert.Equal("Task TSK1 changed by Administrator: Name, Task TSK2 changed by Administrator: Name", program.Recorded<string>("shown"));
+				Assert.Equal(program.Recorded<string>("shown"), program.Recorded<string>("widened"));
 			}
 		}
 	}

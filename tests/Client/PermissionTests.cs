@@ -31,7 +31,8 @@ namespace AllalioBf.Tests.Client
 		// their forms (each refuses its empty required field first); the user's password is reset and logs the user on
 		// at the next start; the signed-in admin cannot be deleted (Delete is disabled on its row), nor Anna while she is
 		// logged on in a program of her own (the server refuses). Add > Group opens the add-from-domain form, whose Cancel
-		// stores nothing; a deleted role leaves the list at once.
+		// stores nothing; a deleted role leaves the list at once. A quick filter of the Name header narrows the list to Anna
+		// and the Filter cleared shows the rows in their places again.
 		[Fact]
 		public void ARoleAndAUserAreAddedAndTheUsersPasswordIsReset()
 		{
@@ -46,8 +47,29 @@ namespace AllalioBf.Tests.Client
 					var window = MainWindowTests.MainWindow();
 					var grid = DetailViewTests.Grid();
 					var dialog = DetailViewTests.Dialog();
+					var quick = grid == null ? null : grid.Columns.Cast<DataGridViewColumn>().Select(i => i.HeaderCell.ContextMenuStrip).FirstOrDefault(i => i != null && i.Visible);
 					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 100;
+					// the header's quick filter narrows the list to Anna; a cleared Filter shows the rows in their places
+					else if (stage == 100 && grid != null && window.Text.StartsWith("Role") && grid.RowCount == 4)
+					{
+						ProgramDomain.Record("roles", string.Join(", ", ProgramDomain.Column(grid, "Name")));
+						MainViewSwitchTests.RightClickHeader(grid, "Name");
+						stage = 101;
+					}
+					else if (stage == 101 && quick != null)
+					{
+						quick.Close();
+						quick.Items.Cast<ToolStripItem>().First(i => i.Text == "Anna").PerformClick();
+						stage = 102;
+					}
+					else if (stage == 102 && grid.RowCount == 1 && MainViewSwitchTests.Filter(window, ""))
+						stage = 103;
+					else if (stage == 103 && grid.RowCount == 4)
+					{
+						ProgramDomain.Record("widened", string.Join(", ", ProgramDomain.Column(grid, "Name")));
 						stage = 1;
+					}
 					else if (stage == 1 && grid != null && window.Text.StartsWith("Role") && grid.RowCount == 4 && ProgramDomain.Item(window, "Add") != null)
 					{
 						var add = (ToolStripDropDownItem)ProgramDomain.Item(window, "Add");
@@ -151,6 +173,8 @@ namespace AllalioBf.Tests.Client
 					return false;
 				});
 				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
+				Assert.Equal("Managers, Staff, Administrator, Anna", first.Recorded<string>("roles"));
+				Assert.Equal("Managers, Staff, Administrator, Anna", first.Recorded<string>("widened"));
 				Assert.Equal("User, Role, Group, Composite", first.Recorded<string>("kinds"));
 				Assert.Contains("Name: PropertyShouldBeNotEmpty", first.Recorded<string>("emptyName"));
 				Assert.Contains("Password: PropertyShouldBeNotEmpty", first.Recorded<string>("emptyPassword"));

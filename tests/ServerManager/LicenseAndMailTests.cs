@@ -206,7 +206,7 @@ namespace AllalioBf.Tests.ServerManager
 		}
 
 		/// <summary>Inside the program: the text box of the filter editor.</summary>
-		private static TextBox FilterText(Form editor)
+		internal static TextBox FilterText(Form editor)
 		{
 			return ProgramDomain.Shown(ProgramDomain.AllControls(editor).OfType<TextBox>().First());
 		}

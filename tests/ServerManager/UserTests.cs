@@ -83,7 +83,8 @@ namespace AllalioBf.Tests.ServerManager
 		// SM23: with the sample database open, Add opens the user form; a confirmation that differs from the password is
 		// refused with the code's message; the new local user is listed with its mail; it opens for Edit (double-click) with
 		// its values and a changed mail is listed; it logs on with its password at the next start and, an administrator,
-		// resets its own password; then the admin deletes it.
+		// resets its own password; then the admin filters it alone, clears the Filter (admin shows in its place again) and
+		// deletes it.
 		[Fact]
 		public void ANewLocalUserIsAddedLogsOnAndIsDeleted()
 		{
@@ -213,18 +214,29 @@ namespace AllalioBf.Tests.ServerManager
 				{
 					third.Run("Allalio.Bf.ServerManager.exe", new[] { "host:localhost", "user:admin", "password:admin" }, () =>
 					{
+						var grid = LicenseAndMailTests.Window == null ? null : LicenseAndMailTests.Grid();
 						switch (stage)
 						{
 							case 0:
 								if (LicenseAndMailTests.Open("ServerManagerAdministrators"))
 									stage++;
 								return false;
+							// a Filter that hid admin, cleared, shows admin in its place again
 							case 1:
-								var grid = LicenseAndMailTests.Grid();
-								if (grid == null || grid.RowCount != 2)
+							case 11:
+								if (grid == null || grid.RowCount != (stage == 1 ? 2 : 1) || ProgramDomain.Item(LicenseAndMailTests.Window, "Filter") == null)
 									return false;
+								var criteria = stage == 1 ? "[Login] = 'jane'" : "";
+								ProgramDomain.AnswerNextDialog("OK", f => LicenseAndMailTests.FilterText(f).Text = criteria);
+								ProgramDomain.Click(LicenseAndMailTests.Window, "Filter");
+								stage = stage == 1 ? 11 : 12;
+								return false;
+							case 12:
+								if (grid.RowCount != 2)
+									return false;
+								ProgramDomain.Record("widened", LicenseAndMailTests.Rows(grid, "colLogin"));
 								ProgramDomain.Shown(grid).CurrentCell = grid.Rows[1].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
-								stage++;
+								stage = 2;
 								return false;
 							case 2:
 								if (!ProgramDomain.Click(LicenseAndMailTests.Window, "Delete", "Yes"))
@@ -242,6 +254,7 @@ namespace AllalioBf.Tests.ServerManager
 						return false;
 					});
 					Assert.True(third.Recorded<string>("error") == null, third.Recorded<string>("error"));
+					Assert.Equal(new[] { "admin", "jane" }, third.Recorded<string[]>("widened"));
 					Assert.Equal(new[] { "admin" }, third.Recorded<string[]>("left"));
 				}
 			}

@@ -12,8 +12,9 @@ namespace Allalio.Components.Data
 		/// <summary>
 		/// Merges the rows into the list, matching them to items by the id property: an item whose stamp differs from the
 		/// row's (or that has no stamp column) takes the row's values, a row with a new id becomes a new item (AddNew).
-		/// Outside the lite mode the table holds every row, so items whose id is not in it are removed, unless
-		/// notClearDataSource. Returns the newest stamp of the rows (DateTimeOffset.MinValue when there is none).
+		/// Outside the lite mode the table holds every row, so items whose id is not in it are removed and the others take
+		/// the table's order, unless notClearDataSource. Returns the newest stamp of the rows (DateTimeOffset.MinValue when
+		/// there is none).
 		/// </summary>
 		public static DateTimeOffset MergeFromDataTable(this IBindingList dataSource, AllalioDataTable table, string idPropertyName,
 			string stampPropertyName, bool liteRefreshingMode, bool notClearDataSource)
@@ -48,6 +49,7 @@ namespace Allalio.Components.Data
 			else if (!notClearDataSource)
 				dataSource.Clear();
 			var seen = new HashSet<object>();
+			var order = new List<object>();
 			foreach (var row in table)
 			{
 				if (stampIndex >= 0 && row[stampIndex] is DateTimeOffset && (DateTimeOffset)row[stampIndex] > newest)
@@ -59,20 +61,30 @@ namespace Allalio.Components.Data
 				{
 					if (stampIndex < 0 || !Equals(GetValue(existing, stampPropertyName), row[stampIndex]))
 						Fill(existing, columns, row);
+					order.Add(existing);
 					continue;
 				}
 				var added = dataSource.AddNew();
 				Fill(added, columns, row);
 				var cancelAddNew = dataSource as ICancelAddNew;
 				if (cancelAddNew != null) cancelAddNew.EndNew(dataSource.IndexOf(added));
-				if (id != null) items[id] = added;
+				if (id != null) { items[id] = added; order.Add(added); }
 			}
 			if (!liteRefreshingMode && !notClearDataSource && idIndex >= 0)
+			{
 				for (int i = dataSource.Count - 1; i >= 0; i--)
 				{
 					var id = GetValue(dataSource[i], idPropertyName);
 					if (id == null || !seen.Contains(id)) dataSource.RemoveAt(i);
 				}
+				// the rows a filter hid come back in their own places: the list takes the table's order
+				for (int i = 0; i < order.Count && i < dataSource.Count; i++)
+					if (!ReferenceEquals(dataSource[i], order[i]))
+					{
+						dataSource.Remove(order[i]);
+						dataSource.Insert(i, order[i]);
+					}
+			}
 			return newest;
 		}
 
