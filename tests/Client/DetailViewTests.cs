@@ -115,7 +115,8 @@ namespace AllalioBf.Tests.Client
 		}
 
 		// CC1: the system-locked Task opens read only, without Edit, Lock or Delete, and cannot be deleted from the list;
-		// a Task whose required name is emptied is not saved: the message names the field.
+		// a Task whose required name is emptied is not saved: the message names the field. Its fields scrolled down to the
+		// Name stay so when typing starts and after the refused save.
 		[Fact]
 		public void ALockedTaskCannotBeChangedAndARequiredFieldIsChecked()
 		{
@@ -148,17 +149,22 @@ namespace AllalioBf.Tests.Client
 						ProgramDomain.OnRow(grid, 0);
 						stage = 5;
 					}
+					// the user scrolls the fields down to the Name: it stays in sight when typing starts and after the refused save
 					else if (stage == 5 && name != null && name.Text == "Prepare the report")
 					{
+						((ScrollableControl)name.Parent).ScrollControlIntoView(name);
+						ProgramDomain.Record("scrolled", ((ScrollableControl)name.Parent).AutoScrollPosition.Y);
 						ProgramDomain.Shown(name).Text = "";
 						stage = 6;
 					}
 					else if (stage == 6 && dialog.Text.EndsWith("[EditMode_Edit]"))
 					{
+						ProgramDomain.Record("typing", ((ScrollableControl)name.Parent).AutoScrollPosition.Y);
 						ProgramDomain.AnswerNextDialog("OK", form => { ProgramDomain.Record("message", MainWindowTests.Texts(form)); stage = 7; });
 						ProgramDomain.Click(dialog, "Save");
 					}
-					else if (stage == 7 && ProgramDomain.VisibleForms().Length == 2 && ProgramDomain.ClickButton("Cancel"))
+					else if (stage == 7 && ProgramDomain.VisibleForms().Length == 2 && ProgramDomain.ClickButton("Cancel",
+						form => ProgramDomain.Record("after", ((ScrollableControl)name.Parent).AutoScrollPosition.Y)))
 						stage = 8;
 					else if (stage == 8 && DialogEnded)
 					{
@@ -174,6 +180,9 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("True ", program.Recorded<string>("locked"));
 				Assert.Equal("refused", program.Recorded<string>("listDelete"));
 				Assert.Contains("Name: PropertyShouldBeNotEmpty", program.Recorded<string>("message"));
+				Assert.True(program.Recorded<int>("scrolled") < 0, "the fields scroll");
+				Assert.Equal(program.Recorded<int>("scrolled"), program.Recorded<int>("typing"));
+				Assert.Equal(program.Recorded<int>("scrolled"), program.Recorded<int>("after"));
 				Assert.Equal("Prepare the report, Review the budget, Keep the server running", program.Recorded<string>("names"));
 			}
 		}

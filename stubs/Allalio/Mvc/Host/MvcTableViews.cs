@@ -901,6 +901,7 @@ namespace Allalio.Bf.Client.Mvc.Host
             panel.SuspendLayout();
             panel.Controls.Clear();
             var old = layout;
+            var scrolled = old == null ? Point.Empty : old.AutoScrollPosition;
             layout = new DevExpress.XtraLayout.LayoutControl { Dock = DockStyle.Fill };
             // an editor (with no buttons) is kept for the new row: controllers hold the editors they looked up
             var previous = editors.Values.Where(i => !(i is ButtonEdit)).ToDictionary(i => i.Name);
@@ -943,6 +944,8 @@ namespace Allalio.Bf.Client.Mvc.Host
             }
             panel.Controls.Add(layout);
             panel.ResumeLayout();
+            // the new editors show as far scrolled as the former ones
+            layout.AutoScrollPosition = new Point(-scrolled.X, -scrolled.Y);
             // the former layout goes with its labels and the editors not kept
             if (old != null) old.Dispose();
             // a row value set by code (a controller) shows in its editor
