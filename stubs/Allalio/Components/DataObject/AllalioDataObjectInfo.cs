@@ -128,8 +128,9 @@ namespace Allalio.Components.DataObject
 		private static object Convert(object value, Type type)
 		{
 			var target = Nullable.GetUnderlyingType(type) ?? type;
+			// an enum property takes a list's enum value (with its display name) by its number
 			if (target.IsEnum)
-				return value is string ? Enum.Parse(target, (string)value) : Enum.ToObject(target, value);
+				return value is string ? Enum.Parse(target, (string)value) : Enum.ToObject(target, value is AllalioEnumValue ? ((AllalioEnumValue)value).Value : value);
 			if (target == typeof(Guid))
 				return value is byte[] ? new Guid((byte[])value) : Guid.Parse(value.ToString());
 			// a key read for a lookup property (a stored name: a subscription's entity, date item) is the key of a lookup value shown as itself

@@ -1,5 +1,5 @@
 // Stand-in for the maker's framework: smaller helpers (window messages to forms, the older data object base,
-// domain user lists on a machine without a domain, interface property lists, module loading, embedded images,
+// domain user and group lists on a machine without a domain, interface property lists, module loading, embedded images,
 // icons of files, image combo items, data object binding lists, service holders).
 using System;
 using System.Collections.Generic;
@@ -63,13 +63,13 @@ namespace Vqs.Components.DataObjectTracker
 
 namespace Allalio.Components.ActiveDirectory
 {
-	/// <summary>Users and groups of the domain. This machine has no directory: the domain is the user's own, with the local user only.</summary>
+	/// <summary>Users and groups of the domain. This machine has no directory: the domain is the user's own, with the local user and the machine's groups.</summary>
 	public static class AllalioActiveDirectoryHelper
 	{
-		/// <summary>The directory domain of this machine: none here (there is no directory service), so empty.</summary>
+		/// <summary>The directory domain: none here (no directory service), so this machine's own, the user's domain name.</summary>
 		public static string CurrentDomain
 		{
-			get { return string.Empty; }
+			get { return Environment.UserDomainName; }
 		}
 
 		/// <summary>The user names of the domain (here: the current user when the domain is the user's own).</summary>
@@ -80,10 +80,16 @@ namespace Allalio.Components.ActiveDirectory
 				: new string[0];
 		}
 
-		/// <summary>The group names of the domain (none without a directory).</summary>
+		/// <summary>
+		/// The group names of the domain (here: the groups of this machine's /etc/group when the domain is the user's own); as in
+		/// a directory a name names one account, so a group named as a user (the user's own group) is left to the user.
+		/// </summary>
 		public static string[] GetGroupNames(string domainName)
 		{
-			return new string[0];
+			return string.Equals(domainName, Environment.UserDomainName, StringComparison.OrdinalIgnoreCase) && File.Exists("/etc/group")
+				? File.ReadLines("/etc/group").Select(i => i.Split(':')[0]).Where(i => i.Length > 0)
+					.Except(GetUserNames(domainName), StringComparer.OrdinalIgnoreCase).ToArray()
+				: new string[0];
 		}
 	}
 }

@@ -14,6 +14,7 @@ using Allalio.Bf.Dtl.Data.AdminLicenseKeyView;
 using Allalio.Bf.Dtl.Data.AdminMailSettings;
 using Allalio.Bf.Dtl.Exceptions;
 using Allalio.Bf.Dtl.Expressions.MemberInfo;
+using Allalio.Components.ActiveDirectory;
 using Allalio.Components.Controls;
 using ProtoBuf;
 
@@ -672,7 +673,8 @@ namespace Allalio.Bf.Client.Connection
 			if (users.Root.Elements("User").Any(u => (Guid)u.Attribute("Database") == databaseId && string.Equals((string)u.Attribute("Name"), fullName, StringComparison.OrdinalIgnoreCase)))
 				throw new BfdServerException("UserAlreadyExists", fullName);
 			users.Root.Add(new XElement("User", new XAttribute("Id", Guid.NewGuid()), new XAttribute("Database", databaseId),
-				new XAttribute("Name", fullName), new XAttribute("DisplayName", name), new XAttribute("Administrator", false), new XAttribute("Kind", "User")));
+				new XAttribute("Name", fullName), new XAttribute("DisplayName", name), new XAttribute("Administrator", false),
+				new XAttribute("Kind", AllalioActiveDirectoryHelper.GetGroupNames(domain).Contains(name, StringComparer.OrdinalIgnoreCase) ? "Group" : "User")));
 			SaveUsers();
 			Log("Info", "DomainUserAdded", databaseId, user, fullName);
 		}

@@ -645,16 +645,21 @@ namespace Allalio.Bf.Client.Connection
 			var entity = EntityConfig(content, fill.MetaName);
 			if (entity == null) throw new BfdServerException("EntityNotFound", fill.MetaName);
 			var random = new Random();
+			var number = 0;
 			for (var i = 0; i < fill.Count; i++)
 			{
 				var entityId = Guid.NewGuid();
 				var record = NewRecord(content, (string)entity.Attribute("Name"), entityId, entityId);
+				// a test user is a user of the database (its record made as one whose editing has ended), under a login not taken
+				var isUser = IsOfTable(record, "DBfUser");
+				do number++; while (isUser && UserRecords(selectDatabaseId).Any(u => (string)Value(u, "Login") == "Test Login " + number));
+				if (isUser) record.SetAttributeValue("Revision", 2);
 				foreach (var field in entity.Elements("Field").Where(f => f.Attribute("Reference") == null))
 				{
 					var name = (string)field.Attribute("Name");
 					var type = Type.GetType((string)field.Attribute("Type"), false) ?? typeof(string);
 					if (name == "Code" || name == "Follow") continue;
-					if (type == typeof(string)) SetValue(record, name, "Test " + name + " " + (i + 1));
+					if (type == typeof(string)) SetValue(record, name, "Test " + name + " " + number);
 					else if (type == typeof(DateTime)) SetValue(record, name, DateTime.Today.AddDays(random.Next(-30, 30)));
 					else if (type == typeof(int) || type == typeof(double) || type == typeof(decimal)) SetValue(record, name, Convert.ChangeType(random.Next(1, 1000), type));
 					else if (type == typeof(bool)) SetValue(record, name, random.Next(2) == 1);

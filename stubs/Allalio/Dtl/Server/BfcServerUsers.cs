@@ -45,7 +45,10 @@ namespace Allalio.Bf.Client.Connection
 			if (created.Count > 0) SaveUsers();
 		}
 
-		/// <summary>The users of a database as rows of the Role table: the personal role (kind User) of each user not deleted, owned by the user.</summary>
+		/// <summary>The role kind of each user kind (local, domain user, domain group).</summary>
+		static readonly BfRoleKind[] RoleKinds = { BfRoleKind.User, BfRoleKind.AdDomainUser, BfRoleKind.AdDomainGroup };
+
+		/// <summary>The users of a database as rows of the Role table: the personal role (kind User, or the domain kinds) of each user not deleted, owned by the user.</summary>
 		IEnumerable<XElement> UserRoleRecords(Guid databaseId)
 		{
 			foreach (var user in UserRecords(databaseId).Where(u => !(bool)Value(u, "Deleted")))
@@ -53,7 +56,7 @@ namespace Allalio.Bf.Client.Connection
 				var record = new XElement("Record", new XAttribute("Entity", "Role"), new XAttribute("Id", (Guid)user.Attribute("Id")), new XAttribute("EntityId", (Guid)user.Attribute("Id")));
 				SetValue(record, "Name", Value(user, "DisplayName"));
 				SetValue(record, "RoleCode", Value(user, "Login"));
-				SetValue(record, "RoleKind", BfRoleKind.User);
+				SetValue(record, "RoleKind", RoleKinds[(int)Value(user, "UserKind")]);
 				SetValue(record, "RoleOwner", (Guid)user.Attribute("Id"));
 				SetValue(record, "EntityItemTitle", Value(user, "DisplayName"));
 				yield return record;
@@ -61,12 +64,12 @@ namespace Allalio.Bf.Client.Connection
 		}
 
 		/// <summary>
-		/// True for a password reset or user removal sent by a client logged on only to a database (not to the server), as
-		/// an administrator of that database: it acts on the users of that database.
+		/// True for a password reset, user removal or domain user added sent by a client logged on only to a database (not to the
+		/// server), as an administrator of that database: it acts on the users of that database.
 		/// </summary>
 		bool IsDatabaseUserCommand(BfcConnectionSession session, Guid databaseId, IDtlCommand command)
 		{
-			if (!(command is BfdCommandUserSetPassword || command is BfdCommandUserRemove) || session.AuthInfoFor(BfdDatabases.SystemDatabaseId) != null) return false;
+			if (!(command is BfdCommandUserSetPassword || command is BfdCommandUserRemove || command is BfdCommandUserDomainAdd) || session.AuthInfoFor(BfdDatabases.SystemDatabaseId) != null) return false;
 			var user = session.AuthInfoFor(ResolveDatabase(session, databaseId));
 			if (user == null || !user.IsAdministrator) throw new BfdPermissionException("DatabaseAdministratorRightsRequired");
 			return true;
@@ -80,6 +83,8 @@ namespace Allalio.Bf.Client.Connection
 			if (password != null) SetPassword(target, password.UserId, password.Password, user);
 			var remove = command as BfdCommandUserRemove;
 			if (remove != null) RemoveUser(target, remove.UserId, remove.SafeMode, user);
+			var domainAdd = command as BfdCommandUserDomainAdd;
+			if (domainAdd != null) AddDomainUser(target, domainAdd.Name, domainAdd.DomainName, user);
 			return null;
 		}
 

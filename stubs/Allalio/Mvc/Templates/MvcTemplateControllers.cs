@@ -28,6 +28,9 @@ namespace Allalio.Bf.Client.Mvc.Templates
         [Inject, Optional]
         public IMvcMessagingService MessagingService { get; set; }
 
+        [Inject, Optional]
+        public IMvcViewUpdatingStrategy ViewUpdatingStrategy { get; set; }
+
         public TRow DataRow { get { return dataRow ?? (dataRow = CreateAndInitializeDataRow(true)); } }
 
         public dynamic DataSource { get { return DataRow; } }
@@ -55,7 +58,7 @@ namespace Allalio.Bf.Client.Mvc.Templates
 
         protected abstract void DoSaveData(bool continueEdit, TRow dataRow);
 
-        /// <summary>Saves when the view is confirmed; a failure keeps the view open and is shown.</summary>
+        /// <summary>Saves when the view is confirmed, then refreshes the view that opened it; a failure keeps the view open and is shown.</summary>
         [Allalio.Components.MessageBroker.Subscribe("MvcEditActionsController_Saving")]
         private void DoSaving(object sender, CancelEventArgs ea)
         {
@@ -66,7 +69,11 @@ namespace Allalio.Bf.Client.Mvc.Templates
                 ea.Cancel = true;
                 return;
             }
-            try { DoSaveData(false, DataRow); }
+            try
+            {
+                DoSaveData(false, DataRow);
+                if (ViewUpdatingStrategy != null && View.OwnerView != null) ViewUpdatingStrategy.Update(View.OwnerView);
+            }
             catch (Exception ex)
             {
                 if (ex is OutOfMemoryException) throw;
