@@ -27,11 +27,12 @@ namespace AllalioBf.Tests.Client
 			ProgramDomain.Shown(grid).CurrentCell = grid.Rows[ProgramDomain.Column(grid, "Name").ToList().IndexOf(name)].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
 		}
 
-		// CC13: the users and roles list offers Add by role kind (no domain kinds here); a role and a user are added in
-		// their forms (each refuses its empty required field first); the user's password is reset and logs the user on
-		// at the next start; the signed-in admin cannot be deleted (Delete is disabled on its row), nor Anna while she is
-		// logged on in a program of her own (the server refuses). Add > Group opens the add-from-domain form, whose Cancel
-		// stores nothing; a deleted role leaves the list at once.
+		// CC13: the users and roles list offers Add by role kind (the domain kinds too: the domain is this machine); a role and
+		// a user are added in their forms (each refuses its empty required field first); the user's password is reset and logs
+		// the user on at the next start; the signed-in admin cannot be deleted (Delete is disabled on its row), nor Anna while
+		// she is logged on in a program of her own (the server refuses). Add > Group opens the add-from-domain form, whose
+		// Cancel stores nothing; Add > AdDomainUser lists this machine's user and Add > AdDomainGroup its groups, OK adds the
+		// one chosen at once; a deleted role leaves the list at once.
 		[Fact]
 		public void ARoleAndAUserAreAddedAndTheUsersPasswordIsReset()
 		{
@@ -131,6 +132,24 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 10 && DetailViewTests.DialogEnded && ProgramDomain.VisibleForms().Length == 1)
 					{
+						Add(window, "AdDomainUser");
+						stage = 100;
+					}
+					else if ((stage == 100 || stage == 102) && UserTests.DomainNames(dialog) != null)
+					{
+						ProgramDomain.Record(stage == 100 ? "domainUsers" : "domainGroup", UserTests.DomainNames(dialog).Items.Cast<object>().Select(i => i.ToString()).ToArray());
+						ProgramDomain.Shown(UserTests.DomainNames(dialog)).SelectedIndex = 0;
+						ProgramDomain.ClickButton("OK");
+						stage++;
+					}
+					else if (stage == 101 && DetailViewTests.DialogEnded && grid.RowCount == 7)
+					{
+						Add(window, "AdDomainGroup");
+						stage = 102;
+					}
+					else if (stage == 103 && DetailViewTests.DialogEnded && grid.RowCount == 8)
+					{
+						ProgramDomain.Record("domainRows", Enumerable.Range(6, 2).Select(i => ProgramDomain.Column(grid, "RoleCode")[i] + " " + ProgramDomain.Column(grid, "RoleKind")[i]).ToArray());
 						Focus(grid, "Editors");
 						stage = 11;
 					}
@@ -141,7 +160,7 @@ namespace AllalioBf.Tests.Client
 						ProgramDomain.Click(window, "Delete");
 						stage = 12;
 					}
-					else if (stage == 12 && grid.RowCount == 5)
+					else if (stage == 12 && grid.RowCount == 7)
 					{
 						ProgramDomain.Record("deleted", string.Join(", ", ProgramDomain.Column(grid, "Name")));
 						window.Close();
@@ -151,13 +170,17 @@ namespace AllalioBf.Tests.Client
 					return false;
 				});
 				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
-				Assert.Equal("User, Role, Group, Composite", first.Recorded<string>("kinds"));
+				Assert.Equal("User, Role, Group, Composite, AdDomainUser, AdDomainGroup", first.Recorded<string>("kinds"));
 				Assert.Contains("Name: PropertyShouldBeNotEmpty", first.Recorded<string>("emptyName"));
 				Assert.Contains("Password: PropertyShouldBeNotEmpty", first.Recorded<string>("emptyPassword"));
 				Assert.Equal("Managers Role, Staff Group, Administrator User, Anna User, Editors Role, Jane User", first.Recorded<string>("rows"));
 				Assert.Contains("UserIsLoggedOnAndCannotBeDeleted", first.Recorded<string>("annaRefused"));
 				Assert.Equal("AddDomainUserGroup", first.Recorded<string>("group"));
-				Assert.Equal("Managers, Staff, Administrator, Anna, Jane", first.Recorded<string>("deleted"));
+				var domain = System.Environment.UserDomainName + "\\";
+				var group = first.Recorded<string[]>("domainGroup")[0].Substring("DomainGroupFormat ".Length);
+				Assert.Equal(new[] { System.Environment.UserName }, first.Recorded<string[]>("domainUsers"));
+				Assert.Equal(new[] { domain + System.Environment.UserName + " AdDomainUser", domain + group + " AdDomainGroup" }, first.Recorded<string[]>("domainRows"));
+				Assert.Equal("Managers, Staff, Administrator, Anna, Jane, " + System.Environment.UserName + ", " + group, first.Recorded<string>("deleted"));
 
 				using (var second = new ProgramDomain(first))
 				{

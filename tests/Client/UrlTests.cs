@@ -276,8 +276,19 @@ namespace AllalioBf.Tests.Client
 			}
 		}
 
+		/// <summary>The member list's rows ticked or unticked, one after the other.</summary>
+		private static readonly int[] Clicks = { 1, 3, 3, 4 };
+
+		/// <summary>The Refresh of the role's own bar (the one with Save), which reads the role and its member list again.</summary>
+		private static System.Windows.Forms.ToolStripItem Reload(System.Windows.Forms.Form dialog)
+		{
+			return ProgramDomain.AllControls(dialog).OfType<System.Windows.Forms.ToolStrip>().SelectMany(i => i.Items.Cast<System.Windows.Forms.ToolStripItem>())
+				.First(i => i.Text == "Refresh" && i.Available && i.Owner.Items.Cast<System.Windows.Forms.ToolStripItem>().Any(j => j.Text == "Save"));
+		}
+
 		// CL17: a role opened from its url lists the users to tick (BfcUserMembersCheckListViewController leaves out the deleted
 		// user Olga, no member); ticking one makes them a member (kept by the server), which the list shows again after Refresh.
+		// CC35, CC26: Add test entities (3) in the member list adds three users, listed after Refresh, ticked and unticked.
 		[Fact]
 		public void TickingAUserInARolesMemberListMakesThemAMember()
 		{
@@ -294,15 +305,34 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 1 && members != null && ProgramDomain.Column(members, "EntityItemTitle").Contains("Anna"))
 					{
 						ProgramDomain.Record("members", string.Join(", ", ProgramDomain.Column(members, "EntityItemTitle")) + ": " + string.Join(", ", ProgramDomain.Column(members, "Check")));
-						ListTests.ClickCell(members, ProgramDomain.Column(members, "EntityItemTitle").ToList().IndexOf("Anna"), "Check");
-						stage = 2;
+						// the member list's own Add test entities (its bar has CheckAll)
+						dialog.BeginInvoke((Action)ProgramDomain.AllControls(dialog).OfType<System.Windows.Forms.ToolStrip>().SelectMany(i => i.Items.Cast<System.Windows.Forms.ToolStripItem>())
+							.First(i => i.Text == "Add test entities" && i.Available && i.Owner.Items.Cast<System.Windows.Forms.ToolStripItem>().Any(j => j.Text == "CheckAll")).PerformClick);
+						stage = 10;
 					}
-					else if (stage == 2 && members != null && ProgramDomain.Column(members, "Check").Contains("True"))
+					else if (stage == 10 && ProgramDomain.ClickButton("Go", form => ProgramDomain.Shown(ProgramDomain.AllControls(form).OfType<DevExpress.XtraEditors.TextEdit>().First()).Text = "3"))
+						stage = 11;
+					else if (stage == 11 && ProgramDomain.VisibleForms().Length == 2)
 					{
-						// the Refresh of the role's own bar (the one with Save), which reads the role and its member list again
-						var reload = ProgramDomain.AllControls(dialog).OfType<System.Windows.Forms.ToolStrip>().SelectMany(i => i.Items.Cast<System.Windows.Forms.ToolStripItem>())
-							.First(i => i.Text == "Refresh" && i.Available && i.Owner.Items.Cast<System.Windows.Forms.ToolStripItem>().Any(j => j.Text == "Save"));
-						dialog.BeginInvoke((Action)reload.PerformClick);
+						dialog.BeginInvoke((Action)Reload(dialog).PerformClick);
+						stage = 12;
+					}
+					else if (stage == 12 && members != null && members.RowCount == 5)
+					{
+						ProgramDomain.Record("filled", string.Join(", ", ProgramDomain.Column(members, "EntityItemTitle")));
+						ListTests.ClickCell(members, Clicks[0], "Check");
+						stage = 13;
+					}
+					// Anna ticked, Test DisplayName 2 ticked and unticked, Test DisplayName 3 ticked: a click once the one before shows
+					else if (stage >= 13 && stage <= 16 && members != null && ProgramDomain.Column(members, "Check")[Clicks[stage - 13]] == (stage == 15 ? "False" : "True"))
+					{
+						if (stage < 16)
+							ListTests.ClickCell(members, Clicks[stage - 12], "Check");
+						stage = stage < 16 ? stage + 1 : 2;
+					}
+					else if (stage == 2 && members != null)
+					{
+						dialog.BeginInvoke((Action)Reload(dialog).PerformClick);
 						stage = 3;
 					}
 					else if (stage == 3 && members != null && ProgramDomain.ClickButton("Cancel", form => ProgramDomain.Record("reloaded", string.Join(", ", ProgramDomain.Column(members, "Check")))))
@@ -318,7 +348,8 @@ namespace AllalioBf.Tests.Client
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Administrator, Anna: False, False", program.Recorded<string>("members"));
-				Assert.Equal("False, True", program.Recorded<string>("reloaded"));
+				Assert.Equal("Administrator, Anna, Test DisplayName 1, Test DisplayName 2, Test DisplayName 3", program.Recorded<string>("filled"));
+				Assert.Equal("False, True, False, False, True", program.Recorded<string>("reloaded"));
 			}
 		}
 	}

@@ -22,9 +22,17 @@ namespace AllalioBf.Tests.ServerManager
 			ProgramDomain.Shown(boxes[3]).Text = confirmation;
 		}
 
-		// SM23: the server administrators list the admin; the logged-on admin cannot be deleted and no directory domain
-		// offers its users; Reset password refuses a confirmation that differs and sets the new one, which the next
-		// log-on needs.
+		/// <summary>Inside the program: the list of names of the add-from-domain form, once it has its names.</summary>
+		internal static ComboBox DomainNames(Form dialog)
+		{
+			var names = dialog == null ? null : ProgramDomain.AllControls(dialog).OfType<ComboBox>().FirstOrDefault();
+			return names != null && names.Items.Count > 0 ? names : null;
+		}
+
+		// SM23: the server administrators list the admin; the logged-on admin cannot be deleted; Reset password refuses a
+		// confirmation that differs and sets the new one, which the next log-on needs. Add Domain User/Group... lists this
+		// machine's user and groups (the domain is the machine): the user chosen is listed at once as DOMAIN\user and is
+		// not offered Reset password, added again it is refused; a group is added too; OK with nothing chosen is refused.
 		[Fact]
 		public void AdministratorsPasswordIsResetAndTheLoggedOnAdminIsNotDeleted()
 		{
@@ -32,6 +40,8 @@ namespace AllalioBf.Tests.ServerManager
 			{
 				first.Run("Allalio.Bf.ServerManager.exe", new[] { "host:localhost", "user:admin", "password:admin" }, () =>
 				{
+					var dialog = DetailViewTests.Dialog();
+					var grid = LicenseAndMailTests.Window == null ? null : LicenseAndMailTests.Grid();
 					switch (stage)
 					{
 						case 0:
@@ -46,11 +56,79 @@ namespace AllalioBf.Tests.ServerManager
 							var users = MvcViewRegistry.Views.Last(i => !i.IsDisposed && i.ViewInfo != null && i.ViewInfo.IsViewGrid<IDBfUser>());
 							ProgramDomain.Record("selected", ((IMvcTableView)users).GetSelectedDataObjects().Length);
 							ProgramDomain.Record("delete", ProgramDomain.Item(LicenseAndMailTests.Window, "Delete") != null);
-							ProgramDomain.Record("domain", ProgramDomain.Item(LicenseAndMailTests.Window, "Add Domain User/Group...") != null);
 							ProgramDomain.AnswerNextDialog("OK", f => Passwords(f, "secret", "secrets"));
 							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("refused", MainWindowTests.Texts(f)));
 							ProgramDomain.AnswerNextDialog("OK", f => Passwords(f, "secret", "secret"));
 							reset.PerformClick();
+							ProgramDomain.Record("resetDialogs", LicenseAndMailTests.Dialogs());
+							stage++;
+							return false;
+						case 2:
+						case 6:
+						case 9:
+							var domainAdd = ProgramDomain.Item(LicenseAndMailTests.Window, "Add Domain User/Group...");
+							if (domainAdd == null || !DetailViewTests.DialogEnded)
+								return false;
+							LicenseAndMailTests.Window.BeginInvoke((System.Action)domainAdd.PerformClick);
+							stage++;
+							return false;
+						case 3:
+							if (DomainNames(dialog) == null)
+								return false;
+							ProgramDomain.Record("names", DomainNames(dialog).Items.Cast<object>().Select(i => i.ToString()).ToArray());
+							ProgramDomain.Shown(DomainNames(dialog)).SelectedIndex = 0;
+							ProgramDomain.ClickButton("OK");
+							stage++;
+							return false;
+						case 4:
+							if (!DetailViewTests.DialogEnded || grid.RowCount != 2)
+								return false;
+							ProgramDomain.Record("added", LicenseAndMailTests.Rows(grid, "colLogin"));
+							ProgramDomain.Shown(grid).CurrentCell = grid.Rows[1].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+							stage++;
+							return false;
+						case 5:
+							// Delete follows the focus to the domain user (the logged-on admin has none)
+							if (ProgramDomain.Item(LicenseAndMailTests.Window, "Delete") == null)
+								return false;
+							ProgramDomain.Record("resetDomainUser", ProgramDomain.Item(LicenseAndMailTests.Window, "Reset password...") != null);
+							stage++;
+							return false;
+						case 7:
+							if (DomainNames(dialog) == null)
+								return false;
+							ProgramDomain.Shown(DomainNames(dialog)).SelectedIndex = 0;
+							ProgramDomain.AnswerNextDialog("OK", f => { ProgramDomain.Record("again", MainWindowTests.Texts(f)); stage = 8; });
+							ProgramDomain.ClickButton("OK");
+							stage = 70;
+							return false;
+						case 8:
+							if (ProgramDomain.VisibleForms().Length != 2)
+								return false;
+							ProgramDomain.Shown(DomainNames(dialog)).SelectedIndex = 1;
+							ProgramDomain.ClickButton("OK");
+							stage = 80;
+							return false;
+						case 80:
+							if (!DetailViewTests.DialogEnded || grid.RowCount != 3)
+								return false;
+							ProgramDomain.Record("group", LicenseAndMailTests.Rows(grid, "colLogin")[2]);
+							stage = 9;
+							return false;
+						case 10:
+							if (DomainNames(dialog) == null)
+								return false;
+							ProgramDomain.AnswerNextDialog("OK", f => { ProgramDomain.Record("empty", MainWindowTests.Texts(f)); stage = 11; });
+							ProgramDomain.ClickButton("OK");
+							stage = 100;
+							return false;
+						case 11:
+							if (ProgramDomain.VisibleForms().Length == 2 && ProgramDomain.ClickButton("Cancel"))
+								stage++;
+							return false;
+						case 12:
+							if (!DetailViewTests.DialogEnded)
+								return false;
 							LicenseAndMailTests.Window.Close();
 							return true;
 					}
@@ -60,9 +138,17 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.Equal(new[] { "admin" }, first.Recorded<string[]>("users"));
 				Assert.Equal(1, first.Recorded<int>("selected"));
 				Assert.False(first.Recorded<bool>("delete"));
-				Assert.False(first.Recorded<bool>("domain"));
 				Assert.Contains("DifferentPasswords", first.Recorded<string>("refused"));
-				Assert.Equal(3, first.Recorded<int>("dialogs"));
+				Assert.Equal(3, first.Recorded<int>("resetDialogs"));
+				var names = first.Recorded<string[]>("names");
+				var domain = System.Environment.UserDomainName + "\\";
+				Assert.Equal(System.Environment.UserName, names[0]);
+				Assert.True(names.Length > 1 && names.Skip(1).All(i => i.StartsWith("DomainGroupFormat ")), string.Join(", ", names));
+				Assert.Equal(new[] { "admin", domain + names[0] }, first.Recorded<string[]>("added"));
+				Assert.False(first.Recorded<bool>("resetDomainUser"));
+				Assert.Contains("UserAlreadyExists", first.Recorded<string>("again"));
+				Assert.Equal(domain + names[1].Substring("DomainGroupFormat ".Length), first.Recorded<string>("group"));
+				Assert.Contains("UserNameIsEmpty", first.Recorded<string>("empty"));
 
 				using (var second = new ProgramDomain(first))
 				{
