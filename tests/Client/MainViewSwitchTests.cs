@@ -420,7 +420,7 @@ namespace AllalioBf.Tests.Client
 				second.Join(5000);
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
-				Assert.Equal("User Role Group Composite", program.Recorded<string>("roles"));
+				Assert.Equal("User Role Group Composite AdDomainUser AdDomainGroup", program.Recorded<string>("roles"));
 				Assert.Equal("Permission [EditMode_New] PRM2", program.Recorded<string>("created"));
 			}
 		}
