@@ -108,12 +108,14 @@ namespace AllalioBf.Tests
 				.FirstOrDefault(i => i.Text == text && i.Enabled && i.Available);
 		}
 
-		/// <summary>Called inside the program's domain: opens the grid's popup menu on the row as a right click there does, the
-		/// mouse on the row first (the menu reads where the mouse is: on a column header it opens that column's menu).</summary>
-		public static ContextMenuStrip ShowPopup(DataGridView grid, int row)
+		/// <summary>Called inside the program's domain: opens the grid's popup menu on the row as a right click there does (at
+		/// the row's left end, or its right end), the mouse on the row first (the menu reads where the mouse is: on a column
+		/// header it opens that column's menu).</summary>
+		public static ContextMenuStrip ShowPopup(DataGridView grid, int row, bool rightEnd = false)
 		{
-			var cell = Shown(grid).GetCellDisplayRectangle(grid.Columns.Cast<DataGridViewColumn>().First(i => i.Visible).Index, row, false);
-			var point = new System.Drawing.Point(cell.X + 2, cell.Y + 2);
+			var columns = grid.Columns.Cast<DataGridViewColumn>().Where(i => i.Visible);
+			var cell = Shown(grid).GetCellDisplayRectangle((rightEnd ? columns.OrderBy(i => i.DisplayIndex).Last() : columns.First()).Index, row, false);
+			var point = new System.Drawing.Point(rightEnd ? cell.Right - 2 : cell.X + 2, cell.Y + 2);
 			Cursor.Position = grid.PointToScreen(point);
 			grid.ContextMenuStrip.Show(grid, point);
 			return grid.ContextMenuStrip;

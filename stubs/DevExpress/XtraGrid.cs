@@ -58,20 +58,33 @@ namespace DevExpress.XtraGrid
         string dataMember = string.Empty;
         readonly List<BaseView> viewCollection = new List<BaseView>();
 
-        /// <summary>How far the rows are scrolled: the vertical scroll bar's value, kept within its range (Mono's grid shows the
-        /// rows from the one the value falls in when its bar is scrolled, not when the value is set).</summary>
+        /// <summary>How far the rows are scrolled: the height of the rows above the first one shown (Mono's grid shows the rows
+        /// from the one its bar's value falls in when the bar is scrolled, not when the value is set). A value set stays asked
+        /// for until the rows are painted or scrolled: a list read row by row is laid again for each row, and its first rows do
+        /// not reach it.</summary>
         internal int ScrollValue
         {
-            get { return VerticalScrollBar.Value; }
+            get { return kept ?? (firstRow == null ? VerticalScrollBar.Value : Enumerable.Range(0, Math.Min((int)firstRow.GetValue(this), RowCount)).Sum(i => Rows.SharedRow(i).Height)); }
             set
             {
                 var bar = VerticalScrollBar;
-                bar.Value = Math.Max(bar.Minimum, Math.Min(value, bar.Maximum - bar.LargeChange + 1));
+                bar.Value = Math.Max(bar.Minimum, Math.Min(value, bar.Maximum));
                 if (scrollRows != null) scrollRows.Invoke(this, new object[] { bar, new ScrollEventArgs(ScrollEventType.ThumbPosition, bar.Value) });
+                kept = value;
             }
         }
 
+        /// <summary>Lays the scroll bars as they will be painted, so that rows laid again are scrolled as far as they fill the grid
+        /// above its horizontal bar (Mono lays its bars when it paints, the horizontal one by whether the vertical one showed before).</summary>
+        internal void LayBars() { if (layBars != null) { layBars.Invoke(this, null); layBars.Invoke(this, null); } }
+
+        int? kept;
+        protected override void OnPaint(PaintEventArgs e) { base.OnPaint(e); kept = null; }
+        protected override void OnScroll(ScrollEventArgs e) { kept = null; base.OnScroll(e); }
+
         static readonly System.Reflection.MethodInfo scrollRows = typeof(DataGridView).GetMethod("OnVScrollBarScroll", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        static readonly System.Reflection.FieldInfo firstRow = typeof(DataGridView).GetField("first_row_index", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        static readonly System.Reflection.MethodInfo layBars = typeof(DataGridView).GetMethod("RefreshScrollBars", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 
         public GridControl()
         {
@@ -181,6 +194,22 @@ namespace DevExpress.XtraGrid
         protected override void OnColumnWidthChanged(DataGridViewColumnEventArgs e) { base.OnColumnWidthChanged(e); if (View != null) View.OnGridColumnWidthChanged(e.Column); }
         protected override void OnColumnDisplayIndexChanged(DataGridViewColumnEventArgs e) { base.OnColumnDisplayIndexChanged(e); if (View != null) View.OnGridColumnMoved(); }
         protected override void OnDataError(bool displayErrorDialogIfNoHandler, DataGridViewDataErrorEventArgs e) { e.ThrowException = false; base.OnDataError(false, e); }
+
+        /// <summary>The rows' popup menu shows whole on the screen: Mono places a menu before its Opening fills it (by the size
+        /// it had before), so once open it is moved above the mouse where it does not fit below, left of it where it does not fit right.</summary>
+        protected override void OnContextMenuStripChanged(EventArgs e)
+        {
+            base.OnContextMenuStripChanged(e);
+            if (ContextMenuStrip != null) { ContextMenuStrip.Opened -= KeepOnScreen; ContextMenuStrip.Opened += KeepOnScreen; }
+        }
+
+        static void KeepOnScreen(object sender, EventArgs e)
+        {
+            var menu = (ToolStripDropDown)sender;
+            Point at = MousePosition;
+            var screen = Screen.FromPoint(at).Bounds;
+            menu.Location = new Point(at.X + menu.Width <= screen.Right ? at.X : Math.Max(screen.Left, at.X - menu.Width), at.Y + menu.Height <= screen.Bottom ? at.Y : Math.Max(screen.Top, at.Y - menu.Height));
+        }
     }
 }
 
@@ -629,7 +658,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         CriteriaOperator activeFilter;
         int updates, rowHeight = -1, lastFocused = GridControl.InvalidRowHandle;
         object lastFocusedRow;
-        bool syncingColumns, refreshPending, rebuilding;
+        bool syncingColumns, refreshPending, rebuilding, sorted;
 
         public GridView() : this(null) { }
         public GridView(GridControl grid)
@@ -748,8 +777,9 @@ namespace DevExpress.XtraGrid.Views.Grid
             refreshPending = false;
             var grid = Grid;
             int focused = FocusedRowHandle;
-            // the rows are laid again as far scrolled as they were
-            int scrolled = grid != null ? grid.ScrollValue : 0;
+            // the rows are laid again as far scrolled as they were; after a sort the grid shows the focused row where it is now
+            int scrolled = grid != null && !sorted ? grid.ScrollValue : 0;
+            sorted = false;
             // the selected records as they were laid (by now the list may hold other records at their handles)
             var selected = grid != null ? GetSelectedRows().Select(h => rows[GetVisibleIndex(h)].Record).ToList() : new List<object>();
             BuildRows();
@@ -759,6 +789,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             grid.RowCount = 0;
             if (grid.ColumnCount > 0) grid.RowCount = rows.Count;
             if (optionsView.ShowPreview) ApplyPreviewHeights();
+            grid.LayBars();
             foreach (DataGridViewColumn dc in grid.Columns)
             {
                 var gc = dc.Tag as GridColumn;
@@ -1340,6 +1371,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 if ((Control.ModifierKeys & Keys.Shift) == 0)
                     foreach (var c in Columns) if (c != column && c.GroupIndex < 0) c.SortOrder = ColumnSortOrder.None;
                 column.SortOrder = next;
+                sorted = true;
             }
             finally { EndUpdate(); }
         }

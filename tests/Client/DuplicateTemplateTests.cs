@@ -45,7 +45,9 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 4 && DetailViewTests.DialogEnded && templates.RowCount == 1 && Items(window, "Weekly report").Length == 1)
 					{
 						ProgramDomain.Shown(templates).CurrentCell = templates[templates.Columns.Cast<DataGridViewColumn>().First(i => i.Visible).Index, 0];
-						ProgramDomain.ShowPopup(templates, 0);
+						// the menu opened at the row's right end, near the screen's right edge, shows whole on the screen
+						ProgramDomain.ShowPopup(templates, 0, true);
+						ProgramDomain.Record("menu", Screen.FromControl(templates).Bounds.Contains(templates.ContextMenuStrip.Bounds));
 						var item = ProgramDomain.Items(templates.ContextMenuStrip.Items).FirstOrDefault(i => i.Text == "Duplicate Template..." && i.Enabled && i.Available);
 						templates.ContextMenuStrip.Close();
 						if (item != null)
@@ -88,6 +90,7 @@ namespace AllalioBf.Tests.Client
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
+				Assert.True(program.Recorded<bool>("menu"));
 				Assert.Contains("Weekly report", program.Recorded<string>("question"));
 				Assert.Equal("Weekly report 1, Weekly report 1 | 1 | TSK5 Prepare the report", program.Recorded<string>("copy"));
 				Assert.Equal("TSK6 Prepare the report", program.Recorded<string>("new"));

@@ -13,7 +13,7 @@ namespace AllalioBf.Tests.Client
 		private static string active;
 		private const BindingFlags Protected = BindingFlags.NonPublic | BindingFlags.Instance;
 
-		private static int ColumnIndex(DataGridView grid, string header)
+		internal static int ColumnIndex(DataGridView grid, string header)
 		{
 			return grid.Columns.Cast<DataGridViewColumn>().First(i => i.HeaderText == header && i.Visible).Index;
 		}
@@ -28,6 +28,17 @@ namespace AllalioBf.Tests.Client
 				var cell = grid.GetCellDisplayRectangle(ColumnIndex(grid, header), row, false);
 				typeof(Control).GetMethod("OnMouseClick", Protected).Invoke(grid,
 					new object[] { new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0) });
+			});
+		}
+
+		/// <summary>Clicks the column's header (a sort) once the step has returned.</summary>
+		internal static void ClickHeader(DataGridView grid, string header)
+		{
+			ProgramDomain.Later(ProgramDomain.Shown(grid), () =>
+			{
+				var column = grid.GetColumnDisplayRectangle(ColumnIndex(grid, header), false);
+				typeof(Control).GetMethod("OnMouseClick", Protected).Invoke(grid,
+					new object[] { new MouseEventArgs(MouseButtons.Left, 1, column.X + column.Width / 2, grid.ColumnHeadersHeight / 2, 0) });
 			});
 		}
 
@@ -287,8 +298,8 @@ namespace AllalioBf.Tests.Client
 			}
 		}
 
-		// CC35, CC24: Add test entities (450) adds Tasks the list shows after Refresh; the server-mode list of Tasks reads
-		// them a page (400) at a time, the next page when the grid is scrolled to its end.
+		// CC35, CC24: Add test entities (450) adds Tasks the list shows after Refresh (its popup menu on the bottom row shows
+		// whole); the server-mode list of Tasks reads them a page (400) at a time, the next page when the grid is scrolled to its end.
 		[Fact]
 		public void TestTasksAreAddedAndTheServerModeListPagesThroughThem()
 		{
@@ -312,6 +323,10 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 4 && grid.RowCount == 453 && ProgramDomain.Item(window, "Task (ServerMode)") != null)
 					{
 						ProgramDomain.Record("list", grid.RowCount + " " + ProgramDomain.Column(grid, "Code")[452]);
+						// a popup menu opened on the bottom row shown shows whole on the screen
+						var menu = ProgramDomain.ShowPopup(grid, ServerManager.ConfigurationTests.FirstShown(grid) + grid.DisplayedRowCount(false) - 1);
+						ProgramDomain.Record("menu", Screen.FromControl(grid).Bounds.Contains(menu.Bounds));
+						menu.Close();
 						window.BeginInvoke((Action)ProgramDomain.Item(window, "Task (ServerMode)").PerformClick);
 						stage = 5;
 					}
@@ -344,6 +359,7 @@ namespace AllalioBf.Tests.Client
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("453 TSK453", program.Recorded<string>("list"));
+				Assert.True(program.Recorded<bool>("menu"));
 				Assert.Equal("400 453", program.Recorded<string>("pages"));
 				Assert.Equal("430 TSK431", program.Recorded<string>("focused"));
 			}

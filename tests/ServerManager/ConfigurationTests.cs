@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Allalio.Bf.Client.Mvc.Host;
@@ -184,13 +185,13 @@ namespace AllalioBf.Tests.ServerManager
 		}
 
 		/// <summary>Inside the program: the row the grid shows first (the one drawn under its column headers).</summary>
-		private static int FirstShown(DataGridView grid)
+		internal static int FirstShown(DataGridView grid)
 		{
 			return grid.HitTest(grid.RowHeadersWidth + 4, grid.ColumnHeadersHeight + 4).RowIndex;
 		}
 
-		// SM26: in the entity list scrolled down, a click on a box ticks off the row under the mouse, and the rows stay where
-		// they were for the next click.
+		// SM26: in the entity list scrolled down, and scrolled to its very end, a click on a box ticks off the row under the
+		// mouse, and the rows stay where they were for the next click; sorted by name, the list shows the focused row.
 		[Fact]
 		public void AClickInTheScrolledEntityListTicksTheRowUnderTheMouse()
 		{
@@ -224,10 +225,36 @@ namespace AllalioBf.Tests.ServerManager
 					{
 						ProgramDomain.Record("unticked", string.Join(", ", ProgramDomain.Column(grid, "EntityMetaName").Where((name, i) => ProgramDomain.Column(grid, "Check")[i] == "False")));
 						ProgramDomain.Record("shownAfter", FirstShown(grid));
-						ProgramDomain.ClickButton("Cancel");
+						// the user widens the Check column a little: a horizontal bar shows while the vertical one does
+						var border = grid.GetColumnDisplayRectangle(ListTests.ColumnIndex(grid, "Check"), false).Right - 1;
+						DatabaseTests.Drag(grid, new Point(border, grid.ColumnHeadersHeight / 2), new Point(border + 8, grid.ColumnHeadersHeight / 2));
 						stage = 4;
 					}
-					else if (stage == 4 && dialog == null)
+					// the user pages down to the list's very end and ticks there
+					else if (stage == 4 && grid.Controls.OfType<HScrollBar>().Single().Visible && grid.CurrentCell.RowIndex < grid.RowCount - 1)
+						OptionsTests.PressKey(grid, Keys.PageDown);
+					else if (stage == 4 && grid.Controls.OfType<HScrollBar>().Single().Visible)
+					{
+						ProgramDomain.Record("endShown", FirstShown(grid));
+						ListTests.ClickCell(grid, FirstShown(grid), "Check");
+						stage = 5;
+					}
+					else if (stage == 5 && ProgramDomain.Column(grid, "Check").Count(i => i == "False") == 2)
+					{
+						ProgramDomain.Record("endShownAfter", FirstShown(grid));
+						// the user sorts the list by name descending (a second click): the focused row moves up, and the list shows it
+						ListTests.ClickHeader(grid, "EntityMetaName");
+						ListTests.ClickHeader(grid, "EntityMetaName");
+						stage = 6;
+					}
+					else if (stage == 6 && ProgramDomain.Column(grid, "EntityMetaName")[0] == "Task" && grid.Controls.OfType<HScrollBar>().Single().Visible)
+					{
+						int row = grid.CurrentCell.RowIndex;
+						ProgramDomain.Record("sorted", ProgramDomain.Column(grid, "EntityMetaName")[row] + (row >= FirstShown(grid) && row < FirstShown(grid) + grid.DisplayedRowCount(false) ? " shown" : " out of sight"));
+						ProgramDomain.ClickButton("Cancel");
+						stage = 7;
+					}
+					else if (stage == 7 && dialog == null)
 					{
 						LicenseAndMailTests.Window.Close();
 						return true;
@@ -238,6 +265,8 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal(program.Recorded<string>("clicked"), program.Recorded<string>("unticked"));
 				Assert.Equal(program.Recorded<int>("shown"), program.Recorded<int>("shownAfter"));
+				Assert.Equal(program.Recorded<int>("endShown"), program.Recorded<int>("endShownAfter"));
+				Assert.Equal("Role shown", program.Recorded<string>("sorted"));
 			}
 		}
 

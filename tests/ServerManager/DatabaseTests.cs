@@ -56,7 +56,7 @@ namespace AllalioBf.Tests.ServerManager
 		}
 
 		/// <summary>Inside the program, once the step has returned: presses the left button at the first point, moves it over the others and releases it.</summary>
-		private static void Drag(Control control, params Point[] points)
+		internal static void Drag(Control control, params Point[] points)
 		{
 			Action<string, Point> call = (name, point) => typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance)
 				.Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0) });

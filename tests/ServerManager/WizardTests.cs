@@ -210,7 +210,8 @@ namespace AllalioBf.Tests.ServerManager
 			}
 		}
 
-		// SM8: the wizard makes a database from a backup of Sample (with its records) and one from Sample's structure only.
+		// SM8, SM7: the wizard makes a database from a backup of Sample (with its records) and one from Sample's structure
+		// only; the four databases, scrolled to their end in a small window, stay there after a Backup.
 		[Fact]
 		public void WizardCreatesFromABackupAndFromAStructure()
 		{
@@ -245,6 +246,34 @@ namespace AllalioBf.Tests.ServerManager
 								return false;
 							ProgramDomain.Record("restored", Databases().First(i => i.Name == "Restored").Id.ToString());
 							ProgramDomain.Record("structure", Databases().First(i => i.Name == "Structure").Id.ToString());
+							// the user makes the window small, so that two of the four databases show above the horizontal bar
+							var grid = ProgramDomain.AllControls(window).OfType<DataGridView>().Last(i => i.Visible);
+							window.Height -= grid.ClientSize.Height - grid.ColumnHeadersHeight - grid.RowTemplate.Height * 5 / 2 - SystemInformation.HorizontalScrollBarHeight;
+							stage++;
+							return false;
+						case 3:
+							// ... scrolls the list to its end by the scroll bar's down arrow, clicks the row shown first and backs it up
+							grid = ProgramDomain.AllControls(window).OfType<DataGridView>().Last(i => i.Visible);
+							var bar = grid.Controls.OfType<VScrollBar>().Single();
+							if (!bar.Visible || bar.Value < bar.Maximum - bar.LargeChange + 1)
+							{
+								if (bar.Visible)
+									Drag(bar, new System.Drawing.Point(bar.Width / 2, bar.Height - bar.Width / 2));
+								return false;
+							}
+							FocusRow(ConfigurationTests.FirstShown(grid));
+							ProgramDomain.Record("endShown", ConfigurationTests.FirstShown(grid));
+							ProgramDomain.AnswerNextDialog("OK");
+							ProgramDomain.AnswerNextDialog("OK", f => ProgramDomain.Record("backedUp", true));
+							if (ProgramDomain.Click(window, "Backup"))
+								stage++;
+							return false;
+						case 4:
+							// the list read again after the backup stays scrolled to its end
+							grid = ProgramDomain.AllControls(window).OfType<DataGridView>().Last(i => i.Visible);
+							if (ProgramDomain.Told<object>("backedUp") == null || ++waited < 10 || grid.RowCount < 4)
+								return false;
+							ProgramDomain.Record("refreshedShown", ConfigurationTests.FirstShown(grid));
 							window.Close();
 							return true;
 					}
@@ -257,6 +286,8 @@ namespace AllalioBf.Tests.ServerManager
 				var structure = Content(program.Recorded<string>("structure"));
 				Assert.Equal(SampleEntities(), structure.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
 				Assert.Empty(structure.Element("Records").Elements());
+				Assert.Equal(2, program.Recorded<int>("endShown"));
+				Assert.Equal(2, program.Recorded<int>("refreshedShown"));
 			}
 		}
 
