@@ -194,22 +194,6 @@ namespace DevExpress.XtraGrid
         protected override void OnColumnWidthChanged(DataGridViewColumnEventArgs e) { base.OnColumnWidthChanged(e); if (View != null) View.OnGridColumnWidthChanged(e.Column); }
         protected override void OnColumnDisplayIndexChanged(DataGridViewColumnEventArgs e) { base.OnColumnDisplayIndexChanged(e); if (View != null) View.OnGridColumnMoved(); }
         protected override void OnDataError(bool displayErrorDialogIfNoHandler, DataGridViewDataErrorEventArgs e) { e.ThrowException = false; base.OnDataError(false, e); }
-
-        /// <summary>The rows' popup menu shows whole on the screen: Mono places a menu before its Opening fills it (by the size
-        /// it had before), so once open it is moved above the mouse where it does not fit below, left of it where it does not fit right.</summary>
-        protected override void OnContextMenuStripChanged(EventArgs e)
-        {
-            base.OnContextMenuStripChanged(e);
-            if (ContextMenuStrip != null) { ContextMenuStrip.Opened -= KeepOnScreen; ContextMenuStrip.Opened += KeepOnScreen; }
-        }
-
-        static void KeepOnScreen(object sender, EventArgs e)
-        {
-            var menu = (ToolStripDropDown)sender;
-            Point at = MousePosition;
-            var screen = Screen.FromPoint(at).Bounds;
-            menu.Location = new Point(at.X + menu.Width <= screen.Right ? at.X : Math.Max(screen.Left, at.X - menu.Width), at.Y + menu.Height <= screen.Bottom ? at.Y : Math.Max(screen.Top, at.Y - menu.Height));
-        }
     }
 }
 

@@ -245,6 +245,7 @@ namespace Allalio.Bf.Client.Mvc.Host
         private ContextMenuStrip QuickFilterMenu(DataGridViewColumn column)
         {
             var menu = new ContextMenuStrip();
+            menu.Opened += MvcTemplate.KeepOnScreen;
             menu.Opening += (o, e) =>
             {
                 var field = column.Tag as DevExpress.XtraGrid.Columns.GridColumn;

@@ -120,7 +120,18 @@ namespace Allalio.Bf.Client.Mvc.Host
             };
             popupMenu.Opening += (o, e) => popupShown = !e.Cancel;
             popupMenu.Closed += (o, e) => popupMenu.BeginInvoke((Action)(() => popupShown = false));
+            popupMenu.Opened += KeepOnScreen;
             View.Control.ContextMenuStrip = popupMenu;
+        }
+
+        /// <summary>A view's menu shows whole on the screen: Mono places a menu before its Opening fills it (by the size it had
+        /// before), so once open it is moved above the mouse where it does not fit below, left of it where it does not fit right.</summary>
+        internal static void KeepOnScreen(object sender, EventArgs e)
+        {
+            var menu = (ToolStripDropDown)sender;
+            Point at = Control.MousePosition;
+            var screen = Screen.FromPoint(at).Bounds;
+            menu.Location = new Point(at.X + menu.Width <= screen.Right ? at.X : Math.Max(screen.Left, at.X - menu.Width), at.Y + menu.Height <= screen.Bottom ? at.Y : Math.Max(screen.Top, at.Y - menu.Height));
         }
 
         public bool IsClientApp() { return BfcApplication.IsClientApp(this); }
