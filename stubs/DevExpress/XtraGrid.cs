@@ -97,8 +97,8 @@ namespace DevExpress.XtraGrid
             RowHeadersWidth = 24;
             BackgroundColor = SystemColors.Window;
             // Mono's fill mode gives a column the user sizes its old width back at once: a column the user sizes (the mouse is
-            // down on the grid; Mono sizes it when the button is released) ends the filling, the others keep their widths
-            MouseDown += (o, e) => userSizing = true;
+            // down on the column headers; Mono sizes it when the button is released) ends the filling, the others keep their widths
+            MouseDown += (o, e) => userSizing = HitTest(e.X, e.Y).Type == DataGridViewHitTestType.ColumnHeader;
             MouseUp += (o, e) => BeginInvoke((MethodInvoker)(() => userSizing = false));
             ColumnWidthChanged += (o, e) =>
             {

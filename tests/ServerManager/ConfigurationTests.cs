@@ -218,6 +218,9 @@ namespace AllalioBf.Tests.ServerManager
 					{
 						ProgramDomain.Record("clicked", ProgramDomain.Column(grid, "EntityMetaName")[FirstShown(grid)]);
 						ProgramDomain.Record("shown", FirstShown(grid));
+						// the mouse goes down on the box before the click, as a user's does
+						var box = grid.GetCellDisplayRectangle(ListTests.ColumnIndex(grid, "Check"), FirstShown(grid), false);
+						DatabaseTests.Drag(grid, new Point(box.X + box.Width / 2, box.Y + box.Height / 2));
 						ListTests.ClickCell(grid, FirstShown(grid), "Check");
 						stage = 3;
 					}
@@ -225,6 +228,7 @@ namespace AllalioBf.Tests.ServerManager
 					{
 						ProgramDomain.Record("unticked", string.Join(", ", ProgramDomain.Column(grid, "EntityMetaName").Where((name, i) => ProgramDomain.Column(grid, "Check")[i] == "False")));
 						ProgramDomain.Record("shownAfter", FirstShown(grid));
+						ProgramDomain.Record("barAfterTick", grid.Controls.OfType<HScrollBar>().Single().Visible);
 						// the user widens the Check column a little: a horizontal bar shows while the vertical one does
 						var border = grid.GetColumnDisplayRectangle(ListTests.ColumnIndex(grid, "Check"), false).Right - 1;
 						DatabaseTests.Drag(grid, new Point(border, grid.ColumnHeadersHeight / 2), new Point(border + 8, grid.ColumnHeadersHeight / 2));
@@ -265,6 +269,8 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal(program.Recorded<string>("clicked"), program.Recorded<string>("unticked"));
 				Assert.Equal(program.Recorded<int>("shown"), program.Recorded<int>("shownAfter"));
+				// a tick is no column sized by the user: the columns still fill the list, with no horizontal bar
+				Assert.False(program.Recorded<bool>("barAfterTick"));
 				Assert.Equal(program.Recorded<int>("endShown"), program.Recorded<int>("endShownAfter"));
 				Assert.Equal("Role shown", program.Recorded<string>("sorted"));
 			}
