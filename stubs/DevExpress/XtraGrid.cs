@@ -74,12 +74,30 @@ namespace DevExpress.XtraGrid
             }
         }
 
-        /// <summary>Lays the scroll bars as they will be painted, so that rows laid again are scrolled as far as they fill the grid
-        /// above its horizontal bar (Mono lays its bars when it paints, the horizontal one by whether the vertical one showed before).</summary>
-        internal void LayBars() { if (layBars != null) { layBars.Invoke(this, null); layBars.Invoke(this, null); } }
+        /// <summary>Lays the scroll bars of a grid on the screen as they will be painted, so that rows laid again are scrolled as far
+        /// as they fill the grid above its horizontal bar (Mono lays its bars when it paints, the horizontal one by whether the
+        /// vertical one showed before). A bar made visible paints the grid at once: the grid paints when the program is idle, not
+        /// while its list is being filled. A grid not shown lays its bars when it is painted (Mono places only bars it sees).</summary>
+        internal void LayBars()
+        {
+            if (layBars == null || !Visible) return;
+            laying = true;
+            try { layBars.Invoke(this, null); layBars.Invoke(this, null); }
+            finally { laying = false; }
+        }
+
+        /// <summary>Puts the vertical bar's thumb where the rows are shown from (rows laid again from their top, or scrolled to the
+        /// focused row, leave Mono's bar where it was).</summary>
+        internal void SyncBar()
+        {
+            kept = null;
+            var bar = VerticalScrollBar;
+            bar.Value = Math.Max(bar.Minimum, Math.Min(ScrollValue, bar.Maximum));
+        }
 
         int? kept;
-        protected override void OnPaint(PaintEventArgs e) { base.OnPaint(e); kept = null; }
+        bool laying;
+        protected override void OnPaint(PaintEventArgs e) { if (laying) return; base.OnPaint(e); kept = null; }
         protected override void OnScroll(ScrollEventArgs e) { kept = null; base.OnScroll(e); }
 
         static readonly System.Reflection.MethodInfo scrollRows = typeof(DataGridView).GetMethod("OnVScrollBarScroll", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
@@ -97,8 +115,9 @@ namespace DevExpress.XtraGrid
             RowHeadersWidth = 24;
             BackgroundColor = SystemColors.Window;
             // Mono's fill mode gives a column the user sizes its old width back at once: a column the user sizes (the mouse is
-            // down on the column headers; Mono sizes it when the button is released) ends the filling, the others keep their widths
-            MouseDown += (o, e) => userSizing = HitTest(e.X, e.Y).Type == DataGridViewHitTestType.ColumnHeader;
+            // down on a column header's right edge, as Mono takes it; Mono sizes it when the button is released) ends the filling,
+            // the others keep their widths; a click on a header sorts and the columns go on filling the grid
+            MouseDown += (o, e) => { var hit = HitTest(e.X, e.Y); userSizing = hit.Type == DataGridViewHitTestType.ColumnHeader && e.X >= GetColumnDisplayRectangle(hit.ColumnIndex, false).Right - 4; };
             MouseUp += (o, e) => BeginInvoke((MethodInvoker)(() => userSizing = false));
             ColumnWidthChanged += (o, e) =>
             {
@@ -781,6 +800,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             }
             if (focused != GridControl.InvalidRowHandle && GetVisibleIndex(focused) >= 0) FocusedRowHandle = focused;
             if (scrolled > 0) grid.ScrollValue = scrolled;
+            else grid.SyncBar();
             rebuilding = false;
             OnCurrentCellChanged();
             // the selected records stay selected where they are laid now, none of the rows that took their places

@@ -31,14 +31,15 @@ namespace AllalioBf.Tests.Client
 			});
 		}
 
-		/// <summary>Clicks the column's header (a sort) once the step has returned.</summary>
+		/// <summary>Clicks the column's header (a sort: the mouse goes down and up, as a user's does) once the step has returned.</summary>
 		internal static void ClickHeader(DataGridView grid, string header)
 		{
 			ProgramDomain.Later(ProgramDomain.Shown(grid), () =>
 			{
 				var column = grid.GetColumnDisplayRectangle(ColumnIndex(grid, header), false);
-				typeof(Control).GetMethod("OnMouseClick", Protected).Invoke(grid,
-					new object[] { new MouseEventArgs(MouseButtons.Left, 1, column.X + column.Width / 2, grid.ColumnHeadersHeight / 2, 0) });
+				foreach (var name in new[] { "OnMouseDown", "OnMouseUp", "OnMouseClick" })
+					typeof(Control).GetMethod(name, Protected).Invoke(grid,
+						new object[] { new MouseEventArgs(MouseButtons.Left, 1, column.X + column.Width / 2, grid.ColumnHeadersHeight / 2, 0) });
 			});
 		}
 
@@ -299,7 +300,8 @@ namespace AllalioBf.Tests.Client
 		}
 
 		// CC35, CC24: Add test entities (450) adds Tasks the list shows after Refresh (its popup menu on the bottom row shows
-		// whole); the server-mode list of Tasks reads them a page (400) at a time, the next page when the grid is scrolled to its end.
+		// whole); the server-mode list of Tasks reads them a page (400) at a time, the next page when the grid is scrolled to its end;
+		// sorted by a header click, it keeps its focused row focused and in sight.
 		[Fact]
 		public void TestTasksAreAddedAndTheServerModeListPagesThroughThem()
 		{
@@ -350,6 +352,14 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 8)
 					{
 						ProgramDomain.Record("focused", grid.CurrentCell.RowIndex + " " + ProgramDomain.Column(grid, "Code")[grid.CurrentCell.RowIndex]);
+						// the user sorts by Name (on the server): the row stays focused, in sight
+						ClickHeader(grid, "Name");
+						stage = 9;
+					}
+					else if (stage == 9 && ProgramDomain.Column(grid, "Code")[0] == "TSK3")
+					{
+						int row = grid.CurrentCell.RowIndex, first = ServerManager.ConfigurationTests.FirstShown(grid);
+						ProgramDomain.Record("sorted", ProgramDomain.Column(grid, "Code")[row] + (row >= first && row < first + grid.DisplayedRowCount(false) ? " shown" : " out of sight"));
 						window.Close();
 						stage = 0;
 						return true;
@@ -362,6 +372,7 @@ namespace AllalioBf.Tests.Client
 				Assert.True(program.Recorded<bool>("menu"));
 				Assert.Equal("400 453", program.Recorded<string>("pages"));
 				Assert.Equal("430 TSK431", program.Recorded<string>("focused"));
+				Assert.Equal("TSK431 shown", program.Recorded<string>("sorted"));
 			}
 		}
 	}

@@ -80,6 +80,10 @@ namespace AllalioBf.Tests.Client
 							var available = List(form, "FavoritesAll");
 							var page = ProgramDomain.AllControls(form).OfType<TabPage>().First(i => i.Contains(available));
 							((TabControl)page.Parent).SelectedTab = page;
+							// the list, filled before its page showed, draws its scroll bar along its right edge
+							available.Refresh();
+							var scroll = available.Controls.OfType<VScrollBar>().Single();
+							ProgramDomain.Record("scroll", scroll.Visible && scroll.Right >= available.ClientSize.Width - 2 && scroll.Height > available.ClientSize.Height / 2);
 							ProgramDomain.Shown(available).CurrentCell = available.Rows[Array.IndexOf(ProgramDomain.Column(available, "ViewName"), "Folder")].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
 							// (the list's toolbar shows the state of its actions for the focused row, as its timer does)
 							var list = (Allalio.Bf.Client.Mvc.MvcTemplateControl)form.Controls.Find("FavoritesAll", true)[0];
@@ -115,6 +119,7 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("UserOptionsView | RefreshMainViewEnabled,FavoritesComment,WorkTimeStart", program.Recorded<string>("options"));
 				Assert.Contains("InvalidWorkingTimeRange", program.Recorded<string>("refused"));
 				Assert.True(program.Recorded<bool>("shown"));
+				Assert.True(program.Recorded<bool>("scroll"));
 				Assert.Contains("Add to Favorites", program.Recorded<string>("toolbar"));
 				Assert.Equal("Folder / False", program.Recorded<string>("chosen"));
 				Assert.Equal("Move Up off File,Folder File,Folder Folder,File File,Folder", program.Recorded<string>("moved"));

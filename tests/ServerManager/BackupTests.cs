@@ -77,7 +77,8 @@ namespace AllalioBf.Tests.ServerManager
 			}
 		}
 
-		// SM14: after the task is changed, Restore of Sample from its backup (picked in the backup list) brings it back.
+		// SM14: after the task is changed, Restore of Sample from its backup (picked at the end of the backup list, longer
+		// than the dialog) brings it back.
 		[Fact]
 		public void RestoreBringsBackTheRecordsOfTheBackup()
 		{
@@ -90,6 +91,12 @@ namespace AllalioBf.Tests.ServerManager
 						case 0:
 							if (!BackUpSample())
 								return false;
+							for (int i = 2; i <= 25; i++)
+							{
+								AnswerOk("named", "Later " + i);
+								AnswerOk("complete");
+								ProgramDomain.Click(window, "Backup");
+							}
 							// the task is changed as the client saves it (in the server's data)
 							var name = TaskName();
 							name.Value = "Changed";
@@ -102,27 +109,76 @@ namespace AllalioBf.Tests.ServerManager
 							stage++;
 							return false;
 						case 2:
-							// the backup list opens on the newest backup of Sample
-							if (!ProgramDomain.ClickButton("OK", f => ProgramDomain.Record("list", f.Text)))
+							// the backup list opens on the newest backup of Sample; the user scrolls to the oldest and picks it
+							var list = ProgramDomain.VisibleForms().LastOrDefault(i => i.Text.StartsWith("SelectBackup "));
+							var grid = list == null ? null : ProgramDomain.AllControls(list).OfType<DataGridView>().SingleOrDefault(i => i.RowCount == 25);
+							if (grid == null || !ProgramDomain.ClickButton("OK", f => ProgramDomain.Record("list", f.Text + " " + ProgramDomain.Column(grid, "Name")[0])))
 								return false;
+							ProgramDomain.Shown(grid).CurrentCell = grid[Client.ListTests.ColumnIndex(grid, "Name"), 24];
 							ProgramDomain.AnswerNextDialog("Yes");
 							AnswerOk("restored");
 							stage++;
 							return false;
-						default:
+						case 3:
 							if (AppDomain.CurrentDomain.GetData("recorded:restored") == null)
 								return false;
 							ProgramDomain.Record("name", TaskName().Value);
-							window.Close();
-							return true;
+							ProgramDomain.SelectNode(window, "STR_ServerEvents");
+							stage++;
+							return false;
 					}
+					// SM22: the event log, longer than the pane, paged down; narrowed by Filter and widened again, it shows its rows
+					// and its scroll bar's thumb at the top; clicks on headers sort it and its columns still fill it after Refresh
+					var events = ProgramDomain.AllControls(window).OfType<DataGridView>().LastOrDefault(i => i.Visible && i.RowCount > 0);
+					if (events == null || events.CurrentCell == null)
+						return false;
+					if (stage == 4 && events.RowCount == 28)
+					{
+						events.Focus();
+						Client.OptionsTests.PressKey(events, Keys.PageDown);
+						stage++;
+					}
+					else if (stage == 5 && ConfigurationTests.FirstShown(events) > 0)
+					{
+						ProgramDomain.AnswerNextDialog("OK", f => LicenseAndMailTests.FilterText(f).Text = "[Message] = 'DatabaseRestored'");
+						ProgramDomain.Click(window, "Filter");
+						stage++;
+					}
+					else if (stage == 6 && events.RowCount == 1)
+					{
+						ProgramDomain.AnswerNextDialog("OK", f => LicenseAndMailTests.FilterText(f).Text = "");
+						ProgramDomain.Click(window, "Filter");
+						stage++;
+					}
+					else if (stage == 7 && events.RowCount == 28)
+					{
+						ProgramDomain.Record("widened", ConfigurationTests.FirstShown(events) + " " + events.Controls.OfType<VScrollBar>().Single().Value);
+						Client.ListTests.ClickHeader(events, "TimeStamp");
+						stage++;
+					}
+					else if (stage == 8 && ProgramDomain.Column(events, "Message")[0] == "ClientConnected")
+					{
+						Client.ListTests.ClickHeader(events, "Message");
+						stage++;
+					}
+					else if (stage == 9 && ProgramDomain.Column(events, "Message")[0] == "BackupCreated" && ProgramDomain.Click(window, "Refresh"))
+						stage++;
+					else if (stage == 10 && events.RowCount == 28)
+					{
+						ProgramDomain.Record("sortedBar", events.Controls.OfType<HScrollBar>().Single().Visible);
+						window.Close();
+						return true;
+					}
+					return false;
 				});
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Changed", program.Recorded<string>("changed"));
-				Assert.Equal("SelectBackup Sample", program.Recorded<string>("list"));
+				Assert.Equal("SelectBackup Sample Later 25", program.Recorded<string>("list"));
 				Assert.Contains("Before", program.Recorded<string>("restored"));
 				Assert.Equal("Prepare the report", program.Recorded<string>("name"));
+				Assert.Equal("0 0", program.Recorded<string>("widened"));
+				Assert.False(program.Recorded<bool>("sortedBar"));
 			}
 		}
 

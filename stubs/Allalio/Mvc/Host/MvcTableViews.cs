@@ -199,7 +199,10 @@ namespace Allalio.Bf.Client.Mvc.Host
                 var column = grid.Columns[e.ColumnIndex].Tag as DevExpress.XtraGrid.Columns.GridColumn;
                 if (list == null || column == null) return;
                 var sorted = list.Sorting == null ? null : list.Sorting.FirstOrDefault(i => ((DevExpress.Data.Filtering.OperandProperty)i.SortExpression).PropertyName == column.FieldName);
+                var focused = KeyOf(GetFocusedDataObject());
                 list.Sort(column.FieldName, sorted != null && !sorted.IsDesc);
+                // the focused row stays focused where the sorted rows have it
+                if (focused != null) SetFocus(focused);
             };
             grid.CellValuePushed += (o, e) => edited = gridView.GetRowCellValue(gridView.GetVisibleRowHandle(e.RowIndex), grid.Columns[e.ColumnIndex].Tag as DevExpress.XtraGrid.Columns.GridColumn);
             grid.SelectionChanged += (o, e) => Publish(MvcEventKeys.ViewSelectionChanged, EventArgs.Empty);
