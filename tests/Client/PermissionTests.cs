@@ -32,7 +32,7 @@ namespace AllalioBf.Tests.Client
 		// the user on at the next start; the signed-in admin cannot be deleted (Delete is disabled on its row), nor Anna while
 		// she is logged on in a program of her own (the server refuses). Add > Group opens the add-from-domain form, whose
 		// Cancel stores nothing; Add > AdDomainUser lists this machine's user and Add > AdDomainGroup its groups, OK adds the
-		// one chosen at once; a deleted role leaves the list at once. A quick filter of the Name header narrows the list to
+		// one chosen at once; a deleted role and a deleted domain group leave the list at once. A quick filter of the Name header narrows the list to
 		// Anna and the Filter cleared shows the rows in their places again.
 		[Fact]
 		public void ARoleAndAUserAreAddedAndTheUsersPasswordIsReset()
@@ -185,6 +185,19 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 12 && grid.RowCount == 7)
 					{
 						ProgramDomain.Record("deleted", string.Join(", ", ProgramDomain.Column(grid, "Name")));
+						Focus(grid, ProgramDomain.Column(grid, "Name").Last());
+						stage = 13;
+					}
+					// so does a deleted domain group (removed as a user)
+					else if (stage == 13 && ProgramDomain.Item(window, "Delete") != null)
+					{
+						ProgramDomain.AnswerNextDialog("Yes");
+						ProgramDomain.Click(window, "Delete");
+						stage = 14;
+					}
+					else if (stage == 14 && grid.RowCount == 6)
+					{
+						ProgramDomain.Record("groupDeleted", string.Join(", ", ProgramDomain.Column(grid, "Name")));
 						window.Close();
 						stage = 0;
 						return true;
@@ -205,6 +218,7 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal(new[] { System.Environment.UserName }, first.Recorded<string[]>("domainUsers"));
 				Assert.Equal(new[] { domain + System.Environment.UserName + " AdDomainUser", domain + group + " AdDomainGroup" }, first.Recorded<string[]>("domainRows"));
 				Assert.Equal("Managers, Staff, Administrator, Anna, Jane, " + System.Environment.UserName + ", " + group, first.Recorded<string>("deleted"));
+				Assert.Equal("Managers, Staff, Administrator, Anna, Jane, " + System.Environment.UserName, first.Recorded<string>("groupDeleted"));
 
 				using (var second = new ProgramDomain(first))
 				{

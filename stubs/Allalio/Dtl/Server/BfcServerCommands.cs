@@ -689,6 +689,9 @@ namespace Allalio.Bf.Client.Connection
 				throw new BfdServerException("UserIsLoggedOnAndCannotBeDeleted", (string)target.Attribute("Name"));
 			target.Remove();
 			SaveUsers();
+			// the user's row of the Role list is deleted with it: a note tells the lists that refresh only what changed
+			var content = LoadContent(databaseId);
+			if (EntityConfig(content, "Role") != null) { NoteDeleted(content, new XElement("Record", new XAttribute("Entity", "Role"), new XAttribute("Id", userId))); SaveContent(databaseId, content); }
 			Log("Info", "UserRemoved", databaseId, user, (string)target.Attribute("Name"));
 		}
 
