@@ -459,6 +459,14 @@ namespace DevExpress.XtraTreeList
             if (FocusedNodeChanged != null) FocusedNodeChanged(this, new FocusedNodeChangedEventArgs(old, now));
         }
 
+        /// <summary>A right click focuses the node under the mouse, unless it is selected (the popup menu is for the selected nodes).</summary>
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            base.OnMouseDown(e);
+            var node = GetNodeAt(e.X, e.Y) as TreeListNode;
+            if (e.Button == MouseButtons.Right && node != null && !selection.Contains(node)) FocusedNode = node;
+        }
+
         protected override void OnAfterExpand(TreeViewEventArgs e) { base.OnAfterExpand(e); RefreshNode(e.Node as TreeListNode); }
         protected override void OnAfterCollapse(TreeViewEventArgs e) { base.OnAfterCollapse(e); RefreshNode(e.Node as TreeListNode); }
         #endregion

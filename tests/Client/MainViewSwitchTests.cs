@@ -294,14 +294,20 @@ namespace AllalioBf.Tests.Client
 		{
 			var column = grid.Columns.Cast<DataGridViewColumn>().First(i => i.HeaderText == header && i.Visible).Index;
 			var cell = grid.GetCellDisplayRectangle(column, row, false);
-			var point = new System.Drawing.Point(cell.X + cell.Width / 2, cell.Y + cell.Height / 2);
-			Cursor.Position = grid.PointToScreen(point);
+			RightClick(grid, new System.Drawing.Point(cell.X + cell.Width / 2, cell.Y + cell.Height / 2));
+		}
+
+		/// <summary>Moves the mouse onto the control's point and presses the right button there (as the window system tells
+		/// the control), once the step has returned.</summary>
+		internal static void RightClick(Control control, System.Drawing.Point point)
+		{
+			Cursor.Position = control.PointToScreen(point);
 			var at = (IntPtr)((point.Y << 16) | point.X);
-			var wndProc = typeof(DataGridView).GetMethod("WndProc", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-			grid.BeginInvoke((Action)(() =>
+			var wndProc = typeof(Control).GetMethod("WndProc", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			control.BeginInvoke((Action)(() =>
 			{
-				wndProc.Invoke(grid, new object[] { Message.Create(grid.Handle, 0x204, (IntPtr)2, at) });
-				wndProc.Invoke(grid, new object[] { Message.Create(grid.Handle, 0x205, IntPtr.Zero, at) });
+				wndProc.Invoke(control, new object[] { Message.Create(control.Handle, 0x204, (IntPtr)2, at) });
+				wndProc.Invoke(control, new object[] { Message.Create(control.Handle, 0x205, IntPtr.Zero, at) });
 			}));
 		}
 

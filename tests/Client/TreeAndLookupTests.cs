@@ -41,7 +41,8 @@ namespace AllalioBf.Tests.Client
 
 		// CC32, CC23: Views switches the Folder list to its tree; in manual order two folders move down together, one moves
 		// up, a folder dragged onto another goes below it, Sort Alphabetically orders a level; after Reload View the manual
-		// order is the same, and the manual mode once its layout is saved (SaveLayout).
+		// order is the same, and the manual mode once its layout is saved (SaveLayout). A right click on a folder opens the
+		// menu for it, whose Add Sub Item stores a new folder under it.
 		[Fact]
 		public void FoldersAreOrderedByHandInTheirTree()
 		{
@@ -51,6 +52,9 @@ namespace AllalioBf.Tests.Client
 				{
 					var window = MainWindowTests.MainWindow();
 					var tree = Tree(window);
+					var dialog = DetailViewTests.Dialog();
+					var popup = window == null ? null : ProgramDomain.AllControls(window).Select(i => i.ContextMenuStrip).FirstOrDefault(i => i != null && i.Visible);
+					var subItem = popup == null ? null : popup.Items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text.StartsWith("AddSubItemCaption") && i.Enabled);
 					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
 						stage = 1;
 					else if (stage == 1 && window != null && window.Text == "Folder" && DetailViewTests.Grid() != null)
@@ -105,6 +109,27 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 14 && tree != null && tree != shownTree && tree.Columns.Any(i => i.SortIndex >= 0))
 					{
 						ProgramDomain.Record("sorted", Order(tree.Nodes));
+						// a right click on a folder not focused opens the menu for it: Add Sub Item adds a folder under it
+						tree.FocusedNode = Node(tree, "Projects");
+						var bounds = Node(tree, "General").Bounds;
+						MainViewSwitchTests.RightClick(tree, new System.Drawing.Point(bounds.X + 5, bounds.Y + bounds.Height / 2));
+						stage = 15;
+					}
+					else if (stage == 15 && subItem != null)
+					{
+						ProgramDomain.Record("clicked", tree.FocusedNode.GetDisplayText("Name"));
+						window.BeginInvoke((Action)subItem.PerformClick);
+						stage = 16;
+					}
+					else if (stage == 16 && dialog != null && DetailViewTests.Editor(dialog, "Code").Text != "")
+					{
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Name")).Text = "Minutes";
+						ProgramDomain.ClickButton("OK");
+						stage = 17;
+					}
+					else if (stage == 17 && DetailViewTests.DialogEnded && tree.AllNodes().Any(i => i.GetDisplayText("Name") == "Minutes"))
+					{
+						ProgramDomain.Record("sub item", Order(tree.Nodes));
 						window.Close();
 						stage = 0;
 						return true;
@@ -116,6 +141,8 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal("Folder, Folder (Tree)", program.Recorded<string>("views"));
 				Assert.Equal("Meetings, Projects, General", program.Recorded<string>("moved"));
 				Assert.Equal("General (Meetings), Projects", program.Recorded<string>("sorted"));
+				Assert.Equal("General", program.Recorded<string>("clicked"));
+				Assert.Equal("General (Meetings, Minutes), Projects", program.Recorded<string>("sub item"));
 			}
 		}
 

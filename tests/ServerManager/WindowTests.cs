@@ -60,7 +60,7 @@ namespace AllalioBf.Tests.ServerManager
 		}
 
 		// SM27: the window's menus come from the server manager's layouts; the tree's popup shows only its labelled items;
-		// Collapse / Expand change the focused node,
+		// Collapse / Expand change the focused node, or the node right-clicked,
 		// Help and About show their messages, the quick filter shows the rows of the focused value and all rows again,
 		// the language and the skin chosen are kept, and Exit ends the program.
 		[Fact]
@@ -107,8 +107,22 @@ namespace AllalioBf.Tests.ServerManager
 							if (ProgramDomain.Click(window, "ResetColumnFilter"))
 								stage++;
 							return false;
-						default:
+						// a right click on the root, with Databases focused, opens the menu for the root: Collapse collapses it
+						case 4:
 							ProgramDomain.Record("all", LicenseAndMailTests.Grid().Rows.Count);
+							MainViewSwitchTests.RightClick(Root().TreeView, new System.Drawing.Point(Root().Bounds.X + 5, Root().Bounds.Y + Root().Bounds.Height / 2));
+							stage++;
+							return false;
+						case 5:
+							var menu = ProgramDomain.AllControls(window).Select(i => i.ContextMenuStrip).FirstOrDefault(i => i != null && i.Visible);
+							if (menu == null)
+								return false;
+							menu.Close();
+							menu.Items.Cast<ToolStripItem>().First(i => i.Text == "Collapse").PerformClick();
+							ProgramDomain.Record("rootCollapsed", !Root().IsExpanded);
+							stage++;
+							return false;
+						default:
 							ProgramDomain.Click(window, CultureInfo.GetCultureInfo("ru-RU").NativeName);
 							ProgramDomain.Click(window, "Caramel");
 							ProgramDomain.Click(window, "Exit");
@@ -126,6 +140,7 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.Contains("ServerManager", first.Recorded<string>("about"));
 				Assert.Equal(new[] { "Archive" }, first.Recorded<string[]>("filtered"));
 				Assert.Equal(2, first.Recorded<int>("all"));
+				Assert.True(first.Recorded<bool>("rootCollapsed"));
 
 				using (var second = new ProgramDomain(first))
 				{

@@ -44,7 +44,7 @@ namespace Allalio.Bf.Client.Mvc.Views.TreeView
         {
             base.Initialize();
             SetupChoiceAction(ActionAdd, (o, e) => DoAdd(e.Item), (o, e) => UpdateAction(o, MvcEventKeys.ActionEdit_CanEdit, true));
-            SetupSimpleAction(ActionAddSubItem, (o, e) => DoAddOrEdit(MvcEditActionKind.AddNew), (o, e) => UpdateAction(o, MvcEventKeys.ActionEdit_CanAddSubItem, Table != null && Table.HasFocusedValue()));
+            SetupSimpleAction(ActionAddSubItem, (o, e) => DoAddOrEdit(MvcEditActionKind.AddNew, null, true), (o, e) => UpdateAction(o, MvcEventKeys.ActionEdit_CanAddSubItem, Table != null && Table.HasFocusedValue()));
             SetupSimpleAction(ActionEdit, (o, e) => DoAddOrEdit(MvcEditActionKind.Edit), (o, e) => UpdateAction(o, MvcEventKeys.ActionEdit_CanEdit, Table != null && Table.HasFocusedValue()));
             SetupSimpleAction(ActionDelete, (o, e) => DoDelete(), (o, e) => UpdateAction(o, MvcEventKeys.CanDelete, Table != null && Table.HasSelectedValues()));
             ActionAdd.ButtonMode = true;
@@ -118,7 +118,7 @@ namespace Allalio.Bf.Client.Mvc.Views.TreeView
             DoAddOrEdit(MvcEditActionKind.AddNew, item == null ? null : item.Value);
         }
 
-        private void DoAddOrEdit(MvcEditActionKind kind, object itemKind = null)
+        private void DoAddOrEdit(MvcEditActionKind kind, object itemKind = null, bool subItem = false)
         {
             var focused = kind == MvcEditActionKind.AddNew ? null : Table.GetFocusedDataObject();
             var selected = Table.GetSelectedDataObjects();
@@ -131,6 +131,8 @@ namespace Allalio.Bf.Client.Mvc.Views.TreeView
             };
             // the controllers of the list give the new record its first values
             var values = new MvcAddActionInitialValuesCustomizationEventArgs(itemKind ?? kind, detail, kind == MvcEditActionKind.AddNew, new System.Collections.Generic.Dictionary<object, object>());
+            // a sub item of a tree is the focused node's child
+            if (subItem && View.ViewInfo.ParentItem != null) values.InitialFieldValues[View.ViewInfo.ParentItem.FieldName] = MvcBaseView.KeyOf(Table.GetFocusedDataObject());
             Publish(MvcEventKeys.EditActionsController_AddActionInitialValuesCustomization, values);
             if (ViewCreatingStrategy.ShowModalView(View, detail, kind, false, null, focused, null, values.InitialFieldValues, initialize))
                 ViewUpdatingStrategy.Update(View);
