@@ -364,6 +364,9 @@ namespace DevExpress.XtraEditors
         {
             var box = new TextBox();
             box.TextChanged += (s, e) => OnInnerTextChanged(box);
+            // the null text shows only while the box has no focus
+            box.GotFocus += (s, e) => UpdateInnerControl();
+            box.LostFocus += (s, e) => UpdateInnerControl();
             box.KeyPress += (s, e) =>
             {
                 if (char.IsControl(e.KeyChar)) return;

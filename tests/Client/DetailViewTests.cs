@@ -188,7 +188,7 @@ namespace AllalioBf.Tests.Client
 		}
 
 		// CC2: two Tasks selected → Edit opens the multiple edit: fields where they differ show "DifferentValues"; a
-		// Folder chosen there is saved to both. Edited again with another Folder and the required Name cleared, the save is
+		// Folder chosen there and a Name typed after a click into it are saved to both, the Codes left alone are kept. Edited again with another Folder and the required Name cleared, the save is
 		// refused with the Name message (Cancel there, then Cancel of the form) and nothing is stored.
 		[Fact]
 		public void TwoTasksAreEditedAtOnce()
@@ -212,6 +212,13 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 2 && dialog != null && Editor(dialog, "Name").Properties.NullText != "" && dialog.Text.StartsWith("MultipleEditOfEntity"))
 					{
 						ProgramDomain.Record("multiple", dialog.Text + ": " + string.Join(", ", new[] { "Name", "Date", "Folder", "Active" }.Select(i => i + " " + Editor(dialog, i).Properties.NullText)));
+						MainViewSwitchTests.RightClick(ProgramDomain.AllControls(ProgramDomain.Shown(Editor(dialog, "Name"))).OfType<TextBox>().First(), new System.Drawing.Point(5, 5), true);
+						stage = 20;
+					}
+					// a click into the Name and typing stores just the typed text on both
+					else if (stage == 20 && Editor(dialog, "Name").ContainsFocus)
+					{
+						OptionsTests.TypeKeys(Editor(dialog, "Name"), "Abc", true);
 						var folder = ProgramDomain.AllControls(Editor(dialog, "Folder")).OfType<ComboBox>().First();
 						ProgramDomain.Shown(folder).SelectedIndex = folder.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf("Projects");
 						ProgramDomain.ClickButton("OK");
@@ -219,13 +226,13 @@ namespace AllalioBf.Tests.Client
 					}
 					else if (stage == 3 && DialogEnded && ProgramDomain.Column(grid, "Folder")[0] == "Projects" && ProgramDomain.Item(window, "Edit") != null)
 					{
-						ProgramDomain.Record("folders", string.Join(", ", ProgramDomain.Column(grid, "Folder")));
+						ProgramDomain.Record("folders", string.Join(", ", ProgramDomain.Column(grid, "Folder").Concat(ProgramDomain.Column(grid, "Name").Take(2)).Concat(ProgramDomain.Column(grid, "Code").Take(2))));
 						ProgramDomain.Shown(grid).CurrentCell = grid.Rows[0].Cells[0];
 						grid.Rows[1].Selected = true;
 						window.BeginInvoke((System.Action)ProgramDomain.Item(window, "Edit").PerformClick);
 						stage = 4;
 					}
-					else if (stage == 4 && dialog != null && Editor(dialog, "Name").Properties.NullText != "" && dialog.Text.StartsWith("MultipleEditOfEntity"))
+					else if (stage == 4 && dialog != null && Editor(dialog, "Date").Properties.NullText != "" && dialog.Text.StartsWith("MultipleEditOfEntity"))
 					{
 						var folder = ProgramDomain.AllControls(Editor(dialog, "Folder")).OfType<ComboBox>().First();
 						ProgramDomain.Shown(folder).SelectedIndex = folder.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf("Meetings");
@@ -258,9 +265,9 @@ namespace AllalioBf.Tests.Client
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("MultipleEditOfEntity Task - TSK1,TSK2: Name DifferentValues, Date DifferentValues, Folder DifferentValues, Active ", program.Recorded<string>("multiple"));
-				Assert.Equal("Projects, Projects, ", program.Recorded<string>("folders"));
-				Assert.Contains("ErrorApplyEntity Prepare the report, Name: PropertyShouldBeNotEmpty", program.Recorded<string>("refused"));
-				Assert.Equal("Prepare the report, Review the budget, Projects, Projects", program.Recorded<string>("kept"));
+				Assert.Equal("Projects, Projects, , Abc, Abc, TSK1, TSK2", program.Recorded<string>("folders"));
+				Assert.Contains("ErrorApplyEntity Abc, Name: PropertyShouldBeNotEmpty", program.Recorded<string>("refused"));
+				Assert.Equal("Abc, Abc, Projects, Projects", program.Recorded<string>("kept"));
 			}
 		}
 

@@ -297,17 +297,17 @@ namespace AllalioBf.Tests.Client
 			RightClick(grid, new System.Drawing.Point(cell.X + cell.Width / 2, cell.Y + cell.Height / 2));
 		}
 
-		/// <summary>Moves the mouse onto the control's point and presses the right button there (as the window system tells
-		/// the control), once the step has returned.</summary>
-		internal static void RightClick(Control control, System.Drawing.Point point)
+		/// <summary>Moves the mouse onto the control's point and presses the right (or left) button there (as the window system
+		/// tells the control), once the step has returned.</summary>
+		internal static void RightClick(Control control, System.Drawing.Point point, bool left = false)
 		{
 			Cursor.Position = control.PointToScreen(point);
 			var at = (IntPtr)((point.Y << 16) | point.X);
 			var wndProc = typeof(Control).GetMethod("WndProc", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 			control.BeginInvoke((Action)(() =>
 			{
-				wndProc.Invoke(control, new object[] { Message.Create(control.Handle, 0x204, (IntPtr)2, at) });
-				wndProc.Invoke(control, new object[] { Message.Create(control.Handle, 0x205, IntPtr.Zero, at) });
+				wndProc.Invoke(control, new object[] { Message.Create(control.Handle, left ? 0x201 : 0x204, (IntPtr)(left ? 1 : 2), at) });
+				wndProc.Invoke(control, new object[] { Message.Create(control.Handle, left ? 0x202 : 0x205, IntPtr.Zero, at) });
 			}));
 		}
 

@@ -17,13 +17,14 @@ namespace AllalioBf.Tests.Client
 
 		/// <summary>
 		/// Inside the program: focuses the control (the inner text box of an editor) and sends it the characters of the text as
-		/// typed keys (WM_CHAR), after selecting what it shows.
+		/// typed keys (WM_CHAR), after selecting what it shows (unless clicked into: then where the click left it).
 		/// </summary>
-		internal static void TypeKeys(Control control, string text)
+		internal static void TypeKeys(Control control, string text, bool clicked = false)
 		{
 			var box = ProgramDomain.AllControls(ProgramDomain.Shown(control)).OfType<TextBoxBase>().FirstOrDefault() ?? control;
-			box.Focus();
-			if (box is TextBoxBase)
+			if (!clicked)
+				box.Focus();
+			if (box is TextBoxBase && !clicked)
 				((TextBoxBase)box).SelectAll();
 			var wndProc = typeof(Control).GetMethod("WndProc", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 			foreach (var c in text)
