@@ -286,9 +286,19 @@ namespace AllalioBf.Tests.Client
 				.First(i => i.Text == "Refresh" && i.Available && i.Owner.Items.Cast<System.Windows.Forms.ToolStripItem>().Any(j => j.Text == "Save"));
 		}
 
+		/// <summary>The item of the member list's own bar (the one with CheckAll).</summary>
+		private static System.Windows.Forms.ToolStripItem MemberItem(System.Windows.Forms.Form dialog, string text)
+		{
+			return ProgramDomain.AllControls(dialog).OfType<System.Windows.Forms.ToolStrip>().SelectMany(i => i.Items.Cast<System.Windows.Forms.ToolStripItem>())
+				.First(i => i.Text == text && i.Available && i.Owner.Items.Cast<System.Windows.Forms.ToolStripItem>().Any(j => j.Text == "CheckAll"));
+		}
+
+		private static System.Windows.Forms.DataGridView list;
+
 		// CL17: a role opened from its url lists the users to tick (BfcUserMembersCheckListViewController leaves out the deleted
 		// user Olga, no member); ticking one makes them a member (kept by the server), which the list shows again after Refresh.
-		// CC35, CC26: Add test entities (3) in the member list adds three users, listed after Refresh, ticked and unticked.
+		// CC35, CC26: Add test entities (6) in the member list adds six users, listed after Refresh, ticked and unticked; the
+		// list scrolled to its end keeps its place after Add Domain User/Group... and OK.
 		[Fact]
 		public void TickingAUserInARolesMemberListMakesThemAMember()
 		{
@@ -305,22 +315,45 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 1 && members != null && ProgramDomain.Column(members, "EntityItemTitle").Contains("Anna"))
 					{
 						ProgramDomain.Record("members", string.Join(", ", ProgramDomain.Column(members, "EntityItemTitle")) + ": " + string.Join(", ", ProgramDomain.Column(members, "Check")));
-						// the member list's own Add test entities (its bar has CheckAll)
-						dialog.BeginInvoke((Action)ProgramDomain.AllControls(dialog).OfType<System.Windows.Forms.ToolStrip>().SelectMany(i => i.Items.Cast<System.Windows.Forms.ToolStripItem>())
-							.First(i => i.Text == "Add test entities" && i.Available && i.Owner.Items.Cast<System.Windows.Forms.ToolStripItem>().Any(j => j.Text == "CheckAll")).PerformClick);
+						dialog.BeginInvoke((Action)MemberItem(dialog, "Add test entities").PerformClick);
 						stage = 10;
 					}
-					else if (stage == 10 && ProgramDomain.ClickButton("Go", form => ProgramDomain.Shown(ProgramDomain.AllControls(form).OfType<DevExpress.XtraEditors.TextEdit>().First()).Text = "3"))
+					else if (stage == 10 && ProgramDomain.ClickButton("Go", form => ProgramDomain.Shown(ProgramDomain.AllControls(form).OfType<DevExpress.XtraEditors.TextEdit>().First()).Text = "6"))
 						stage = 11;
 					else if (stage == 11 && ProgramDomain.VisibleForms().Length == 2)
 					{
 						dialog.BeginInvoke((Action)Reload(dialog).PerformClick);
 						stage = 12;
 					}
-					else if (stage == 12 && members != null && members.RowCount == 5)
+					else if (stage == 12 && members != null && members.RowCount == 8)
 					{
 						ProgramDomain.Record("filled", string.Join(", ", ProgramDomain.Column(members, "EntityItemTitle")));
-						ListTests.ClickCell(members, Clicks[0], "Check");
+						list = members;
+						stage = 120;
+					}
+					// scrolled to its end by the scroll bar's down arrow, the list keeps its place after a domain user is added
+					else if (stage == 120)
+					{
+						var bar = list.Controls.OfType<System.Windows.Forms.VScrollBar>().Single();
+						if (bar.Value < bar.Maximum - bar.LargeChange + 1)
+							AllalioBf.Tests.ServerManager.DatabaseTests.Drag(bar, new System.Drawing.Point(bar.Width / 2, bar.Height - bar.Width / 2));
+						else
+						{
+							ProgramDomain.Record("scrolled", AllalioBf.Tests.ServerManager.ConfigurationTests.FirstShown(list));
+							dialog.BeginInvoke((Action)MemberItem(dialog, "Add Domain User/Group...").PerformClick);
+							stage = 121;
+						}
+					}
+					else if (stage == 121 && AllalioBf.Tests.ServerManager.UserTests.DomainNames(dialog) != null)
+					{
+						ProgramDomain.Shown(AllalioBf.Tests.ServerManager.UserTests.DomainNames(dialog)).SelectedIndex = 0;
+						ProgramDomain.ClickButton("OK");
+						stage = 122;
+					}
+					else if (stage == 122 && list.RowCount == 9)
+					{
+						ProgramDomain.Record("added", AllalioBf.Tests.ServerManager.ConfigurationTests.FirstShown(list));
+						ListTests.ClickCell(list, Clicks[0], "Check");
 						stage = 13;
 					}
 					// Anna ticked, Test DisplayName 2 ticked and unticked, Test DisplayName 3 ticked: a click once the one before shows
@@ -348,8 +381,10 @@ namespace AllalioBf.Tests.Client
 
 				Assert.True(program.Recorded<string>("error") == null, program.Recorded<string>("error"));
 				Assert.Equal("Administrator, Anna: False, False", program.Recorded<string>("members"));
-				Assert.Equal("Administrator, Anna, Test DisplayName 1, Test DisplayName 2, Test DisplayName 3", program.Recorded<string>("filled"));
-				Assert.Equal("False, True, False, False, True", program.Recorded<string>("reloaded"));
+				Assert.Equal("Administrator, Anna, " + string.Join(", ", Enumerable.Range(1, 6).Select(i => "Test DisplayName " + i)), program.Recorded<string>("filled"));
+				Assert.NotEqual(0, program.Recorded<int>("scrolled"));
+				Assert.Equal(program.Recorded<int>("scrolled"), program.Recorded<int>("added"));
+				Assert.Equal("False, True, False, False, True, False, False, False, False", program.Recorded<string>("reloaded"));
 			}
 		}
 	}

@@ -65,7 +65,8 @@ namespace Allalio.Bf.Client.Mvc.Host
 
         protected override void OnDataRefreshed()
         {
-            if (NextFocusId != null) SetFocus(NextFocusId);
+            // a row focused already stays where it is shown (focused again, the grid would scroll it into sight)
+            if (NextFocusId != null && !Equals(KeyOf(GetFocusedDataObject()), NextFocusId)) SetFocus(NextFocusId);
             if (nextSelection.Count > 0) SetSelection(nextSelection.ToList());
             NextFocusId = null;
             nextSelection.Clear();
