@@ -15,6 +15,8 @@ namespace AllalioBf.Tests
 		private readonly AppDomain domain;
 		private readonly string folder;
 		private readonly bool ownsFolder;
+		// the runner's current folder, which a program's file dialog changes (a program of its own process would end)
+		private readonly string directory = Environment.CurrentDirectory;
 
 		/// <summary>A new program domain; given the domain of an earlier run, it uses that run's folders (a restart).</summary>
 		public ProgramDomain(ProgramDomain earlierRun = null)
@@ -344,6 +346,7 @@ namespace AllalioBf.Tests
 
 		public void Dispose()
 		{
+			Environment.CurrentDirectory = directory;
 			// The domain is left loaded: the programs leave background threads (pipe server, timers) that would block its
 			// unloading; the test process ends them.
 			// A client's url pipe server still waiting for a connection when its program ended is woken, so its aborted

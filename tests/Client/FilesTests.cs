@@ -16,6 +16,7 @@ namespace AllalioBf.Tests.Client
 		private static readonly string big = Path.Combine(folder, "big.bin");
 		private static readonly string small = Path.Combine(folder, "notes.txt");
 		private static readonly string saved = Path.Combine(folder, "saved.txt");
+		private static readonly string savedRenamed = Path.Combine(folder, "saved renamed.txt");
 		// where the program's file watcher writes the files it opens
 		private static readonly string OpenedFolder = Path.Combine(Path.GetTempPath(), "AllalioOpenedFiles");
 
@@ -42,7 +43,7 @@ namespace AllalioBf.Tests.Client
 		// CC5, CC6, CC24: Create → File asks for a file; one larger than MaxFileSize (10 MB) is refused with the code's
 		// message, a small one is stored; a Filter that hid the first file, cleared, shows it in its place again. Open File
 		// writes its bytes into the copy it opens (no program opens it here: its error shows), Save File... into the path the
-		// user chooses.
+		// user chooses. A stored file renamed in its form keeps its content; a new file renamed before OK is refused.
 		[Fact]
 		public void AFileIsAttachedOpenedAndSaved()
 		{
@@ -66,10 +67,7 @@ namespace AllalioBf.Tests.Client
 							stage = 1;
 						else if (stage == 1 && window != null && window.Text == "File" && grid != null && ProgramDomain.Item(window, "Create") != null)
 						{
-							var create = (ToolStripDropDownItem)ProgramDomain.Item(window, "Create");
-							create.ShowDropDown();
-							create.HideDropDown();
-							window.BeginInvoke((Action)create.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "File").PerformClick);
+							CreateFile(window);
 							stage = 2;
 						}
 						else if (stage == 2 && files != null && Choose(files, big))
@@ -116,6 +114,49 @@ namespace AllalioBf.Tests.Client
 						else if (stage == 9 && File.Exists(saved))
 						{
 							ProgramDomain.Record("saved", File.ReadAllText(saved));
+							ProgramDomain.OnRow(grid, 0);
+							stage = 10;
+						}
+						else if (stage == 10 && dialog != null && DetailViewTests.Editor(dialog, "Name").Text == "readme.txt")
+						{
+							ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Name")).Text = "readme renamed.txt";
+							stage = 11;
+						}
+						else if (stage == 11 && dialog.Text.EndsWith("[EditMode_Edit]") && ProgramDomain.ClickButton("OK"))
+							stage = 12;
+						else if (stage == 12 && DetailViewTests.DialogEnded && ProgramDomain.Column(grid, "Name")[0] == "readme renamed.txt")
+						{
+							ProgramDomain.Shown(grid).CurrentCell = grid.Rows[0].Cells.Cast<DataGridViewCell>().First(i => i.Visible);
+							window.BeginInvoke((Action)(() => ProgramDomain.Click(window, "Save File...")));
+							stage = 13;
+						}
+						else if (stage == 13 && files != null && Choose(files, savedRenamed))
+							stage = 14;
+						else if (stage == 14 && File.Exists(savedRenamed))
+						{
+							ProgramDomain.Record("renamed", File.ReadAllText(savedRenamed));
+							CreateFile(window);
+							stage = 15;
+						}
+						else if (stage == 15 && files != null && Choose(files, small))
+							stage = 16;
+						else if (stage == 16 && dialog != null && DetailViewTests.Editor(dialog, "Code").Text != "")
+						{
+							ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Name")).Text = "other.txt";
+							stage = 17;
+						}
+						else if (stage == 17 && ProgramDomain.ClickButton("OK"))
+							stage = 18;
+						// the message over the form
+						else if (stage == 18 && ProgramDomain.VisibleForms().Length == 3 && ProgramDomain.ClickButton("OK", form => ProgramDomain.Record("new renamed", MainWindowTests.Texts(form))))
+							stage = 19;
+						else if (stage == 19 && ProgramDomain.VisibleForms().Length == 2 && ProgramDomain.ClickButton("Cancel"))
+							stage = 20;
+						else if (stage == 20 && DetailViewTests.DialogEnded && ProgramDomain.Click(window, "Refresh"))
+							stage = 21;
+						else if (stage == 21 && ProgramDomain.VisibleForms().Length == 1)
+						{
+							ProgramDomain.Record("kept", string.Join(", ", ProgramDomain.Column(grid, "Name")));
 							window.Close();
 							stage = 0;
 							return true;
@@ -132,12 +173,25 @@ namespace AllalioBf.Tests.Client
 					Assert.Equal("Small notes", program.Recorded<string>("opened"));
 					Assert.Equal("App Access denied", program.Recorded<string>("open error"));
 					Assert.Equal("Small notes", program.Recorded<string>("saved"));
+					// a stored file renamed in its form keeps its content; a new one renamed before its first save is refused
+					Assert.Equal("Read me.", program.Recorded<string>("renamed"));
+					Assert.Equal("App FileName: FileNameIsEmptyOrFileDoesntExists", program.Recorded<string>("new renamed"));
+					Assert.Equal("readme renamed.txt, notes.txt", program.Recorded<string>("kept"));
 				}
 			}
 			finally
 			{
 				Directory.Delete(folder, true);
 			}
+		}
+
+		/// <summary>Create → File, once the step has returned (the file dialog it opens is modal).</summary>
+		private static void CreateFile(Form window)
+		{
+			var create = (ToolStripDropDownItem)ProgramDomain.Item(window, "Create");
+			create.ShowDropDown();
+			create.HideDropDown();
+			window.BeginInvoke((Action)create.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "File").PerformClick);
 		}
 
 		/// <summary>The copy of the stored notes.txt that Open File wrote for its program, else null.</summary>

@@ -44,7 +44,7 @@ namespace AllalioBf.Tests.Client
 		}
 
 		/// <summary>Types the value into the cell and leaves it, once the step has returned.</summary>
-		private static void EditCell(DataGridView grid, int row, string header, string value)
+		internal static void EditCell(DataGridView grid, int row, string header, string value)
 		{
 			grid.BeginInvoke((Action)(() =>
 			{

@@ -211,12 +211,33 @@ namespace AllalioBf.Tests.ServerManager
 		}
 
 		// SM8, SM7: the wizard makes a database from a backup of Sample (with its records) and one from Sample's structure
-		// only; the four databases, scrolled to their end in a small window, stay there after a Backup.
+		// only (with no records and no history of Sample's edited Task); the four databases, scrolled to their end in a
+		// small window, stay there after a Backup.
 		[Fact]
 		public void WizardCreatesFromABackupAndFromAStructure()
 		{
-			using (var program = new ProgramDomain())
+			using (var client = new ProgramDomain())
+			using (var program = new ProgramDomain(client))
 			{
+				client.Run("Allalio.Bf.Client.App.exe", Client.DetailViewTests.LogOnArguments, () =>
+				{
+					var main = Client.MainWindowTests.MainWindow();
+					var grid = Client.DetailViewTests.Grid();
+					if (stage == 0 && ProgramDomain.ClickButton("TrialTryIt"))
+						stage = 1;
+					else if (stage == 1 && grid != null && ProgramDomain.Click(main, "InplaceEdit"))
+					{
+						Client.ListTests.EditCell(grid, 0, "Name", "Edited");
+						stage = 2;
+					}
+					else if (stage == 2 && ProgramDomain.Column(grid, "Name")[0] == "Edited")
+					{
+						main.Close();
+						return true;
+					}
+					return false;
+				});
+				Assert.NotNull(Content("6f3c2a1e-8d4b-4c7a-9e21-5b0d7f4a2c10").Element("History"));
 				program.Run("Allalio.Bf.ServerManager.exe", ConnectArgs, () =>
 				{
 					switch (stage)
@@ -286,6 +307,7 @@ namespace AllalioBf.Tests.ServerManager
 				var structure = Content(program.Recorded<string>("structure"));
 				Assert.Equal(SampleEntities(), structure.Element("Entities").Elements().Select(i => (string)i.Attribute("Name")));
 				Assert.Empty(structure.Element("Records").Elements());
+				Assert.Null(structure.Element("History"));
 				Assert.Equal(2, program.Recorded<int>("endShown"));
 				Assert.Equal(2, program.Recorded<int>("refreshedShown"));
 			}

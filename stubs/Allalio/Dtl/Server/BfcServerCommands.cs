@@ -254,7 +254,8 @@ namespace Allalio.Bf.Client.Connection
 			{
 				var source = GetDatabase(command.SourceDatabaseId.Value);
 				content = new XElement(LoadContent(command.SourceDatabaseId.Value));
-				if (command.CopyStructureOnly) content.Elements("Records").Remove();
+				// the data (records and their history) stays behind
+				if (command.CopyStructureOnly) content.Elements().Where(i => i.Name == "Records" || i.Name == "History").Remove();
 				customized = (bool?)source.Attribute("Customized") ?? false;
 			}
 			else content = new XElement("Content", new XElement("Entities"));

@@ -267,6 +267,14 @@ namespace Allalio.Bf.Client.Connection
 			return Records(content).Where(r => (Guid)r.Attribute("EntityId") == entityId);
 		}
 
+		/// <summary>True when the record's content (Data) is saved: an edit not saved yet (a new record's) does not count.</summary>
+		bool IsDataStored(XElement record)
+		{
+			XElement[] copy;
+			if (editCopies.TryGetValue((Guid)record.Attribute("EntityId"), out copy)) record = copy.FirstOrDefault(r => (string)r.Attribute("Id") == (string)record.Attribute("Id"));
+			return record != null && Value(record, "Data") != null;
+		}
+
 		static XElement FindRecord(XElement content, Guid id)
 		{
 			return Records(content).FirstOrDefault(r => (Guid)r.Attribute("Id") == id);
@@ -347,6 +355,8 @@ namespace Allalio.Bf.Client.Connection
 			record.SetAttributeValue("Stamp", DateTimeOffset.Now.ToString("o", CultureInfo.InvariantCulture));
 			if (name == "Follow") { record.SetAttributeValue("Follow", value == null ? null : Convert.ToString(value, CultureInfo.InvariantCulture)); return; }
 			if (name == "Parent") { record.SetAttributeValue("Parent", value is AllalioLookupValue ? ((AllalioLookupValue)value).Id : value); return; }
+			// a save that brings no new content keeps the stored content
+			if (value == null && record.Parent != null && FieldType(record.Parent.Parent, record, name) == typeof(byte[])) return;
 			record.Elements("Value").Where(v => string.Equals((string)v.Attribute("Name"), name, StringComparison.OrdinalIgnoreCase)).Remove();
 			if (value is AllalioLookupValue) value = ((AllalioLookupValue)value).Id;
 			if (value is AllalioEnumValue) value = ((AllalioEnumValue)value).Value;
@@ -824,7 +834,7 @@ namespace Allalio.Bf.Client.Connection
 			var entity = EntityConfig(content, tableName);
 			if (entity != null) names = names.Union(entity.Elements("Field").Select(f => (string)f.Attribute("Name")), StringComparer.OrdinalIgnoreCase).ToList();
 			var full = new AllalioDataTable(names.Select(n => new AllalioColumnDescriptor(n, typeof(object), false)).ToArray());
-			foreach (var record in records) full.AddRow(names.Select(n => n == "LinkItems" ? LinkItems(content, record) : Value(record, n)).ToArray());
+			foreach (var record in records) full.AddRow(names.Select(n => n == "LinkItems" ? LinkItems(content, record) : n == "IsDataExists" ? IsDataStored(record) : Value(record, n)).ToArray());
 			var evaluator = new DevExpress.Data.Filtering.ExpressionEvaluator(((ITypedList)full).GetItemProperties(null), filter, false);
 			var rows = full.Cast<AllalioDataRow>().Where(evaluator.Fit).ToList();
 

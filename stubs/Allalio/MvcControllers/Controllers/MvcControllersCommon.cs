@@ -186,6 +186,8 @@ namespace Allalio.Bf.Client.Mvc.Controllers
                 }
                 while (dlg.ShowDialog(owner) == DialogResult.OK)
                 {
+                    // as the Windows dialog does, the chosen file's folder becomes the current one
+                    Environment.CurrentDirectory = System.IO.Path.GetDirectoryName(dlg.FileName);
                     if (accept == null || accept(dlg.FileName))
                         return true;
                 }

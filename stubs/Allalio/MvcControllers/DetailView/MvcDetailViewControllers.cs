@@ -369,15 +369,12 @@ namespace Allalio.Bf.Client.Mvc.Controllers.DetailView
             SetupSimpleAction(ActionPrev, (s, e) => MoveTo(false), (s, e) => UpdateActionEnable(s, CanMove(false)));
             SetupSimpleAction(ActionNext, (s, e) => MoveTo(true), (s, e) => UpdateActionEnable(s, CanMove(true)));
             MvcControllerEvents.Subscribe<EventArgs>(this, MvcEventKeys.Actions_OK_Execute, (s, e) => Save());
-            // a data object whose editors are enabled by an IsNew of its own ([BfdBindingEnabled("IsNew")]) learns whether the
-            // view makes it
+            // a data object whose class declares an IsNew of its own (not one built for a row) learns whether the view makes it
             MvcControllerEvents.Subscribe<EventArgs>(this, MvcEventKeys.DataUpdateDirect, (s, e) =>
             {
                 var row = DataRow as Allalio.Components.DataObject.AllalioBaseDataObject;
                 var isNew = row == null ? null : row.GetType().GetProperty("IsNew", typeof(bool));
-                if (isNew != null && isNew.CanWrite && row.GetType().GetProperties().Any(i => i.GetCustomAttributes(typeof(Allalio.Bf.Dtl.Data.BfdBindingEnabledAttribute), true)
-                    .Cast<Allalio.Bf.Dtl.Data.BfdBindingEnabledAttribute>().Any(a => a.PropertyName == "IsNew")))
-                    isNew.SetValue(row, IsNew, null);
+                if (isNew != null && isNew.CanWrite && !isNew.DeclaringType.Assembly.IsDynamic) isNew.SetValue(row, IsNew, null);
             });
             // the OK of a modal window: the window closes itself once the data is saved
             MvcControllerEvents.Subscribe<CancelEventArgs>(this, MvcEventKeys.MvcEditActionsController_Saving, (s, e) => e.Cancel = !Save(true));
