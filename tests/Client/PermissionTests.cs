@@ -32,7 +32,8 @@ namespace AllalioBf.Tests.Client
 		// the user on at the next start; the signed-in admin cannot be deleted (Delete is disabled on its row), nor Anna while
 		// she is logged on in a program of her own (the server refuses). Add > Group opens the add-from-domain form, whose
 		// Cancel stores nothing; Add > AdDomainUser lists this machine's user and Add > AdDomainGroup its groups, OK adds the
-		// one chosen at once; a deleted role and a deleted domain group leave the list at once. A quick filter of the Name header narrows the list to
+		// one chosen at once; a deleted role and a deleted domain group leave the list at once; a user renamed in its form
+		// is its role's owner by the new name after Refresh. A quick filter of the Name header narrows the list to
 		// Anna and the Filter cleared shows the rows in their places again.
 		[Fact]
 		public void ARoleAndAUserAreAddedAndTheUsersPasswordIsReset()
@@ -101,10 +102,12 @@ namespace AllalioBf.Tests.Client
 					{
 						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Login")).Text = "jane";
 						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "DisplayName")).Text = "Jane";
-						ProgramDomain.AnswerNextDialog("OK", f => { ProgramDomain.Record("emptyPassword", MainWindowTests.Texts(f)); stage = 41; });
 						ProgramDomain.ClickButton("OK");
 						stage = 40;
 					}
+					// the message over the form
+					else if (stage == 40 && ProgramDomain.VisibleForms().Length == 3 && ProgramDomain.ClickButton("OK", f => ProgramDomain.Record("emptyPassword", MainWindowTests.Texts(f))))
+						stage = 41;
 					else if (stage == 41 && ProgramDomain.VisibleForms().Length == 2)
 					{
 						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Password")).Text = "first";
@@ -198,6 +201,22 @@ namespace AllalioBf.Tests.Client
 					else if (stage == 14 && grid.RowCount == 6)
 					{
 						ProgramDomain.Record("groupDeleted", string.Join(", ", ProgramDomain.Column(grid, "Name")));
+						ProgramDomain.OnRow(grid, ProgramDomain.Column(grid, "Name").ToList().IndexOf("Jane"));
+						stage = 15;
+					}
+					// the user renamed in its form has its new name as the owner of its role after Refresh
+					else if (stage == 15 && dialog != null && ProgramDomain.Click(dialog, "Edit"))
+						stage = 16;
+					else if (stage == 16 && dialog.Text.EndsWith("[EditMode_Edit]"))
+					{
+						ProgramDomain.Shown(DetailViewTests.Editor(dialog, "DisplayName")).Text = "Janet";
+						ProgramDomain.ClickButton("OK");
+						stage = 17;
+					}
+					else if (stage == 17 && DetailViewTests.DialogEnded && ProgramDomain.Column(grid, "Name").Contains("Janet") && ProgramDomain.Click(window, "Refresh"))
+					{
+						var row = ProgramDomain.Column(grid, "Name").ToList().IndexOf("Janet");
+						ProgramDomain.Record("renamed", ProgramDomain.Column(grid, "Name")[row] + " " + ProgramDomain.Column(grid, "RoleOwner")[row]);
 						window.Close();
 						stage = 0;
 						return true;
@@ -219,6 +238,7 @@ namespace AllalioBf.Tests.Client
 				Assert.Equal(new[] { domain + System.Environment.UserName + " AdDomainUser", domain + group + " AdDomainGroup" }, first.Recorded<string[]>("domainRows"));
 				Assert.Equal("Managers, Staff, Administrator, Anna, Jane, " + System.Environment.UserName + ", " + group, first.Recorded<string>("deleted"));
 				Assert.Equal("Managers, Staff, Administrator, Anna, Jane, " + System.Environment.UserName, first.Recorded<string>("groupDeleted"));
+				Assert.Equal("Janet Janet", first.Recorded<string>("renamed"));
 
 				using (var second = new ProgramDomain(first))
 				{

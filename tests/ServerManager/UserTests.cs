@@ -98,9 +98,13 @@ namespace AllalioBf.Tests.ServerManager
 							if (DomainNames(dialog) == null)
 								return false;
 							ProgramDomain.Shown(DomainNames(dialog)).SelectedIndex = 0;
-							ProgramDomain.AnswerNextDialog("OK", f => { ProgramDomain.Record("again", MainWindowTests.Texts(f)); stage = 8; });
 							ProgramDomain.ClickButton("OK");
 							stage = 70;
+							return false;
+						// the message over the form
+						case 70:
+							if (ProgramDomain.VisibleForms().Length == 3 && ProgramDomain.ClickButton("OK", f => ProgramDomain.Record("again", MainWindowTests.Texts(f))))
+								stage = 8;
 							return false;
 						case 8:
 							if (ProgramDomain.VisibleForms().Length != 2)
@@ -118,9 +122,12 @@ namespace AllalioBf.Tests.ServerManager
 						case 10:
 							if (DomainNames(dialog) == null)
 								return false;
-							ProgramDomain.AnswerNextDialog("OK", f => { ProgramDomain.Record("empty", MainWindowTests.Texts(f)); stage = 11; });
 							ProgramDomain.ClickButton("OK");
 							stage = 100;
+							return false;
+						case 100:
+							if (ProgramDomain.VisibleForms().Length == 3 && ProgramDomain.ClickButton("OK", f => ProgramDomain.Record("empty", MainWindowTests.Texts(f))))
+								stage = 11;
 							return false;
 						case 11:
 							if (ProgramDomain.VisibleForms().Length == 2 && ProgramDomain.ClickButton("Cancel"))
@@ -167,7 +174,8 @@ namespace AllalioBf.Tests.ServerManager
 		}
 
 		// SM23: with the sample database open, Add opens the user form; a confirmation that differs from the password is
-		// refused with the code's message; the new local user is listed with its mail; it opens for Edit (double-click) with
+		// refused with the code's message, so is the login of an existing user, and the corrected login is stored: the new
+		// local user is listed with its mail; it opens for Edit (double-click) with
 		// its values and a changed mail is listed; it logs on with its password at the next start and, an administrator,
 		// resets its own password; then the admin filters it alone, clears the Filter (admin shows in its place again) and
 		// deletes it.
@@ -197,7 +205,7 @@ namespace AllalioBf.Tests.ServerManager
 								return false;
 							// a new user's password fields can be typed in
 							ProgramDomain.Record("typeable", DetailViewTests.Editor(dialog, "Password").Enabled && DetailViewTests.Editor(dialog, "ConfirmationPassword").Enabled);
-							ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Login")).Text = "jane";
+							ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Login")).Text = "admin";
 							ProgramDomain.Shown(DetailViewTests.Editor(dialog, "DisplayName")).Text = "Jane";
 							ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Password")).Text = "secret";
 							ProgramDomain.Shown(DetailViewTests.Editor(dialog, "ConfirmationPassword")).Text = "secrets";
@@ -218,7 +226,19 @@ namespace AllalioBf.Tests.ServerManager
 							return false;
 						case 5:
 							ProgramDomain.ClickButton("OK");
-							stage++;
+							stage = 50;
+							return false;
+						// the server's refusal over the form; the login corrected is stored
+						case 50:
+							if (ProgramDomain.VisibleForms().Length == 3 && ProgramDomain.ClickButton("OK", f => ProgramDomain.Record("duplicate", MainWindowTests.Texts(f))))
+								stage++;
+							return false;
+						case 51:
+							if (ProgramDomain.VisibleForms().Length != 2)
+								return false;
+							ProgramDomain.Shown(DetailViewTests.Editor(dialog, "Login")).Text = "jane";
+							ProgramDomain.ClickButton("OK");
+							stage = 6;
 							return false;
 						case 6:
 							if (!DetailViewTests.DialogEnded || LicenseAndMailTests.Grid().RowCount != 2)
@@ -251,6 +271,7 @@ namespace AllalioBf.Tests.ServerManager
 				Assert.True(first.Recorded<string>("error") == null, first.Recorded<string>("error"));
 				Assert.True(first.Recorded<bool>("typeable"));
 				Assert.Contains("DifferentPasswords", first.Recorded<string>("refused"));
+				Assert.Contains("UserAlreadyExists", first.Recorded<string>("duplicate"));
 				Assert.Contains("STR_TestEmailMessageHaveBeenSentToTheMailAddress jane@localhost", first.Recorded<string>("tested"));
 				Assert.Equal(new[] { "admin", "jane" }, first.Recorded<string[]>("users"));
 				Assert.Equal("jane@localhost", first.Recorded<string>("mail"));

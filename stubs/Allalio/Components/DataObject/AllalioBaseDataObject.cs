@@ -262,7 +262,8 @@ namespace Allalio.Components.DataObject
 		public void SetStoredValue(string propertyName, object value)
 		{
 			object old;
-			if (values.TryGetValue(propertyName, out old) && Equals(old, value))
+			// a lookup value of the same key with another text is a change
+			if (values.TryGetValue(propertyName, out old) && Equals(old, value) && !(old is AllalioLookupValue && value is AllalioLookupValue && ((AllalioLookupValue)old).DisplayText != ((AllalioLookupValue)value).DisplayText))
 				return;
 			values[propertyName] = value;
 			OnValueChanged(propertyName);

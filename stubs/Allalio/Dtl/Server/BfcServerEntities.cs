@@ -66,8 +66,23 @@ namespace Allalio.Bf.Client.Connection
 			if (unsaved.TryGetValue(databaseId, out own))
 				foreach (var pair in own.Where(p => entityLocks.ContainsKey(p.Key) && entityLocks[p.Key] == session)) ReplaceRecords(content, pair.Key, pair.Value);
 			CountTemplateItems(content);
-			var result = ExecuteEntityCommand(session, user, content, command);
-			StoreCreatedUsers(databaseId, content, user);
+			// a refused command leaves the edits as they were before it (its content is not saved)
+			var locks = entityLocks.ToList();
+			var copies = editCopies.ToList();
+			object result;
+			try
+			{
+				result = ExecuteEntityCommand(session, user, content, command);
+				StoreCreatedUsers(databaseId, content, user);
+			}
+			catch (BfdServerException)
+			{
+				entityLocks.Clear();
+				editCopies.Clear();
+				locks.ForEach(l => entityLocks.Add(l.Key, l.Value));
+				copies.ForEach(c => editCopies.Add(c.Key, c.Value));
+				throw;
+			}
 			unsaved[databaseId] = editCopies.Keys.Where(entityLocks.ContainsKey).ToDictionary(id => id, id => EntityRecords(content, id).Select(r => new XElement(r)).ToArray());
 			SaveContent(databaseId, SavedContent(content));
 			return result;
