@@ -138,7 +138,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
 
                 if (!View.IsMainView())
                 {
-                    if (!DetailViewGeneralEntityItemController.IsNew && !cfgEntityItemInfo.IsRoot())
+                    if (DetailViewGeneralEntityItemController != null && !DetailViewGeneralEntityItemController.IsNew && !cfgEntityItemInfo.IsRoot())
                     {
                         // With no owner view this counts as true. A title is shown when the owner
                         // is the main view or holds a different entity; otherwise the code is
