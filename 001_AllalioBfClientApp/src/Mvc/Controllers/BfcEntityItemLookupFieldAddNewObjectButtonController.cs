@@ -434,7 +434,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
                 // The add button shows only while the field is empty, create permission holds, and
                 // the bound editor on the form is enabled and writable; with no matching editor
                 // (for example in a grid) the last check passes by default.
-                button.Visible = value.IsEmpty 
+                button.Visible = (value == null || value.IsEmpty) 
                     && Configuration.IsAllowEntityOperation(Connection, BfdPermissionEntityOperationFlags.AllowCreate, entityMetaName)
                     && View.As<IMvcDetailView>().With(i => i.Controls.OfType<ButtonEdit>().FirstOrDefault(k => k.Name == itemName))
                     .With(i => i.Enabled && !i.Properties.IsReadOnlyEx(), true);
@@ -444,7 +444,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
             {
                 // The menu button shows only for a filled value, and never for the system and
                 // unassigned user or role ids in exceptIds.
-                button.Visible = !value.IsEmpty && !exceptIds.Contains(value.Id.As<Guid>());
+                button.Visible = value != null && !value.IsEmpty && !exceptIds.Contains(value.Id.As<Guid>());
             }
         }
 
