@@ -87,8 +87,8 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
         private void TreeListControl_CompareNodeValues(object sender, CompareNodeValuesEventArgs e)
         {
             // When the tree follows another sort order the default comparison stays. The optional
-            // injected controller is used here without a null check.
-            if (this.EntityItemTreeViewFollowSortingController.FollowSorting)
+            // injected controller may be absent, in which case the tree does not follow.
+            if (this.EntityItemTreeViewFollowSortingController != null && this.EntityItemTreeViewFollowSortingController.FollowSorting)
             {
                 return;
             }
@@ -115,7 +115,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
 
         /// <summary>
         /// Parses from the first digit to the end, so "AB12" gives 12. The tail must be all digits
-        /// and fit in an int, otherwise int.Parse throws.
+        /// and fit in an int, otherwise the code counts as 0.
         /// </summary>
         private static int GetCode(string code)
         {
@@ -124,7 +124,15 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
                 return 0;
             }
 
-            return int.Parse(code.Substring(code.IndexOfAny(nums)));
+            int start = code.IndexOfAny(nums);
+            if (start < 0)
+            {
+                return 0;
+            }
+
+            int value;
+            int.TryParse(code.Substring(start), out value);
+            return value;
         }
 
         private class Checker : IChecker
