@@ -139,8 +139,8 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
 
 							BfdSelectQueryResult result = c.GetDirectDataAdmin(query.Compile());
 
-							// The count is read from the first row and first column of the result.
-							SetCount(l.Name, ((long)result.Table[0][0]));
+							// The count is read from the first row and second column of the result.
+							SetCount(l.Name, ((long)result.Table[0][1]));
 						}
 					}, false);
 

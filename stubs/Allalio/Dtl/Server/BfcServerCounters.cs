@@ -19,8 +19,9 @@ namespace Allalio.Bf.Client.Connection
 			return query.TableName == typeof(IBfBaseEntityItem).Name && query.Columns.OfType<LambdaExpression>().Any(i => QueryFunction(i) == "Count");
 		}
 
-		/// <summary>One row, one column: how many records of the database's entities the query's criteria select. IsOriginal() (a column
-		/// or a criterion) keeps the originals: every record here; another criteria lambda gives the operator it returns.</summary>
+		/// <summary>One row, a column per query column: how many records of the database's entities the query's criteria select
+		/// (Count()), and true for IsOriginal(), which as a column or a criterion keeps the originals: every record here; another
+		/// criteria lambda gives the operator it returns.</summary>
 		BfdSelectQueryResult CountEntityItems(XElement content, BfdSelectQuery query)
 		{
 			var criteria = Flatten(query.Criteria).OfType<LambdaExpression>().Where(i => QueryFunction(i) != "IsOriginal")
@@ -28,8 +29,9 @@ namespace Allalio.Bf.Client.Connection
 			var filter = criteria.Count == 0 ? null : CriteriaOperator.And(criteria);
 			long count = Records(content).Select(r => (string)r.Attribute("Entity")).Distinct()
 				.Sum(entity => Select(content, entity, new object[] { "Id" }, filter, null, false, 0, -1).Table.Count);
-			var result = new AllalioDataTable(new[] { new AllalioColumnDescriptor("Count", typeof(long), false) });
-			result.AddRow(new object[] { count });
+			var columns = query.Columns.OfType<LambdaExpression>().Select(QueryFunction).ToArray();
+			var result = new AllalioDataTable(columns.Select(i => new AllalioColumnDescriptor(i, i == "Count" ? typeof(long) : typeof(bool), false)).ToArray());
+			result.AddRow(columns.Select(i => i == "Count" ? (object)count : true).ToArray());
 			return new BfdSelectQueryResult(result);
 		}
 
