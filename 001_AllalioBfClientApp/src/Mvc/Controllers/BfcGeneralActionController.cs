@@ -225,9 +225,9 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
                         continue;
                     }
                     var category = entityInfo.RootEntityItemInfo().DisplayName;
-                    // The root item's display name is passed as both title and category, so items
-                    // of one root share a menu group.
-                    items.Add(new Item(entityInfo, category, detailView));
+                    // The entity's display name is the title and the root item's display name is
+                    // the category, so items of one root share a menu group.
+                    items.Add(new Item(entityInfo, entityInfo.DisplayName, detailView, category));
                 }
 
                 // Sorting on root display name plus title keeps groups together and orders items
