@@ -121,7 +121,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.CalendarView
         {
             // A startable timer is not reset here, so a pending post-create refresh survives
             // ordinary fetch requests.
-            if (!startable) ResetFetchAppointmentsTimer(true);
+            if (!startable) ResetFetchAppointmentsTimer(false);
             // 500 ms for the post-create refresh, 50 ms for debounced fetches.
             TimerManager.SetTimer(TimerName(startable), startable ? 500 : 50, DoFetchAppointments, currentInterval);
         }
