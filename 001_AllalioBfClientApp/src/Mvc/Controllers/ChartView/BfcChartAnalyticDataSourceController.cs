@@ -508,12 +508,12 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.ChartView
 
       List<AllalioColumnDescriptor> columnArray = SetupDataSourceColumns(points);
 
-      ICfgEnum enumInfo = xAxisItem.Configuration.FindEnum(xAxisItem.SourceRegistryField.NonNullableTypeName);
+      ICfgEnum enumInfo = xAxisItem == null ? null : xAxisItem.Configuration.FindEnum(xAxisItem.SourceRegistryField.NonNullableTypeName);
 
       // When the axis field type is not itself an enum, the dimension registry over the item's
       // table is checked for a meta name of the form Dim_Enum_<name>, and <name> is looked up as
       // the enum.
-      if (enumInfo == null)
+      if (enumInfo == null && xAxisItem != null)
       {
         ICfgTableInfo tableInfo = xAxisItem.Configuration.FindTableInfoByName(xAxisItem.DataSourceName, false);
         string enumName = tableInfo.With(
@@ -560,7 +560,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.ChartView
       {
         arg.Row = PointsDataSource.AddNew();
 
-        string dimensionValue = FormatPivotItemValue(xAxisItem, arg.Argument);
+        string dimensionValue = xAxisItem == null ? null : FormatPivotItemValue(xAxisItem, arg.Argument);
 
         if (dimensionValue.IsNullOrEmpty())
         {
