@@ -352,9 +352,9 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.DetailView
                 {
                     State = MvcDetailViewState.Empty;
                 }
-                // When permissions must be refreshed the owner is not updated here, so no message
-                // is thrown and the method returns quietly.
-                if (!updatePermissions) UpdateOwner(updatePermissions, message, @params);
+                // The owner is updated here, refreshing permissions when required, and the
+                // message is thrown.
+                UpdateOwner(updatePermissions, message, @params);
                 return;
             }
             #endregion // Если открыты в форме владельце или на обычной форме - то просто уведоляем владельца
