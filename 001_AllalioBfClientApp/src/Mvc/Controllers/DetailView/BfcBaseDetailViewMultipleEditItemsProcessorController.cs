@@ -72,7 +72,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.DetailView {
             get {
                 // Filters are built once, on first use; several filters for one item are combined
                 // with AND, and items outside ItemNames are dropped.
-                if(itemFilters == null) itemFilters = View.Scope.Services.OfType<IBfcMultipleEditItemFilters>().SelectMany(i => i.ItemFilters).GroupBy(i => i.Item1).Where(i => itemNames.Contains(i.Key)).ToDictionary(i => i.Key, i => CriteriaOperator.And(i.Select(c => c.Item2)));
+                if(itemFilters == null) itemFilters = View.Scope.Services.OfType<IBfcMultipleEditItemFilters>().SelectMany(i => i.ItemFilters).GroupBy(i => i.Item1).Where(i => ItemNames.Contains(i.Key)).ToDictionary(i => i.Key, i => CriteriaOperator.And(i.Select(c => c.Item2)));
                 return itemFilters;
             }
         }
