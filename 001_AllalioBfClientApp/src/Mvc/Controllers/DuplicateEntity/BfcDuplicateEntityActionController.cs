@@ -280,7 +280,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.DuplicateEntity
 				}
 			});
 
-			if (View.ViewInfo.EntityItemInfo().EntityInfo().FindTreeInfo() != null)
+			if (View.ViewInfo.EntityItemInfo().EntityInfo().FindTreeInfo() != null && View.IsTreeView())
 			{
 				// Expands each copy's parent so the new node is visible; nodes not found are
 				// skipped.
