@@ -113,14 +113,14 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.DuplicateEntity
             }
             if (row.DuplicateSubItemsVisible)
             {
-                // Saved settings may be absent; then the value set above for an add action, or the
-                // row default, stays.
-                r.With(i => row.DuplicateSubItems = i.DuplicateSubItems);
+                // Saved settings may be absent, and an add action ignores them; then the value set
+                // above for an add action, or the row default, stays.
+                if (row.DuplicateSubItemsEnabled) r.With(i => row.DuplicateSubItems = i.DuplicateSubItems);
             }
-            if (row.TargetParentVisible)
+            if (row.TargetParentVisible && View.OwnerView is IMvcTreeView)
             {
-                // The target parent is shown only for tree entities, so the owner view is expected
-                // to be a tree view here.
+                // The default target parent is read from the selected tree nodes, so it is filled
+                // only when the owner view is a tree view.
                 var tree = ((IMvcTreeView) View.OwnerView);
                 // Each selected node maps to its parent's entity item, or null at root level.
                 // Distinct collapses equal parents, so selecting two siblings of one folder yields
