@@ -197,7 +197,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.EntityRelatedSubViews
                 Ninject.Core.Infrastructure.ILocator locator = AllalioAppKernel.Kernel;
                 locator.Get<IBfcConnection>().WrapSendCommand(view.ViewInfo.Configuration.DatabaseId(), (i) =>
                 {
-                    i.AddCommand(BfdCommandSelectQuery.Build(q => q.In(view.ViewInfo.EntityInfo())
+                    i.AddCommand(BfdCommandSelectQuery.Build(q => q.In(view.ParentView.ViewInfo.EntityInfo())
                         .Where((IAllalioCriteriaProvider<IBfEntityCodeSupport> j) => j.Property("Id").Eq(BfEntityRelatedSubViewController.FindParentViewEntityId(view)))
                         .AddResultItem(arg => arg.Add((IAllalioCriteriaProvider<IBfEntityCodeSupport> j) => j.Property(x => x.Code)))
                     ).ToCommand(), d =>
