@@ -12,17 +12,16 @@ namespace Allalio.Bf.Client.Connection
 {
 	internal sealed partial class BfcServerStandIn
 	{
-		/// <summary>The data of a template view by criteria: the ids of the records held by the templates the criteria selects
-		/// (whose Template refers to one of them); null when it selects no template.</summary>
+		/// <summary>The data of a template view by criteria over every entity item: the ids of the records the criteria selects (a
+		/// template's items, whose Template refers to it); null when it selects none.</summary>
 		BfdSelectQueryResult SelectTemplateItems(XElement content, object criteria)
 		{
-			var templates = Select(content, "EntityTemplate", new object[] { "Id" }, CombineCriteria("EntityTemplate", criteria, null), null, false, 0, -1)
-				.Table.Select(i => i[0]).ToList();
-			if (templates.Count == 0) return null;
+			var filter = CombineCriteria("EntityTemplate", criteria, null);
+			var ids = Records(content).Select(r => (string)r.Attribute("Entity")).Distinct()
+				.SelectMany(entity => Select(content, entity, new object[] { "EntityId" }, filter, null, false, 0, -1).Table.Select(i => i[0])).Distinct().ToList();
+			if (ids.Count == 0) return null;
 			var result = new AllalioDataTable(new[] { new AllalioColumnDescriptor("Id", typeof(Guid), false) });
-			foreach (var id in Records(content).Where(r => (string)r.Attribute("Entity") != "EntityTemplate" && templates.Contains(Value(r, "Template")))
-				.Select(r => (Guid)r.Attribute("EntityId")).Distinct())
-				result.AddRow(new object[] { id });
+			foreach (var id in ids) result.AddRow(new object[] { id });
 			return new BfdSelectQueryResult(result);
 		}
 

@@ -272,7 +272,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.EntityTemplates
                     new BfdSelectDataByCriteriaPackageData<IBfBaseEntityItem>
                     {
                         ViewId = EditView.GetConfiguredViewId(),
-                        Criteria = i => i.Property<Guid>(j => j.Id).Eq(View.GetFocusedKeyValue<Guid>())
+                        Criteria = i => i.Property(pTemplate).Eq(View.GetFocusedKeyValue<Guid>())
                             & i.IsOriginal()
                     });
                 itemsCommand.OnReadDataResult = i => itemIds = i.Table.Select(j => j[0].As<Guid>()).
