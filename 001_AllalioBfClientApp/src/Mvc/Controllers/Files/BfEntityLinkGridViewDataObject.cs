@@ -134,7 +134,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.Files
         protected override void OnEntityMetaNameChanged()
         {
             base.OnEntityMetaNameChanged();
-            if (EntitySmallImage.IsEmpty && EntityMetaName.IsNotEmpty())
+            if ((EntitySmallImage == null || EntitySmallImage.IsEmpty) && EntityMetaName.IsNotEmpty())
             {
                 SmallImage = (AllalioImageValue)this.Configuration.GetEntityInfoByMetaName(EntityMetaName).SmallImageSafe();
             }
