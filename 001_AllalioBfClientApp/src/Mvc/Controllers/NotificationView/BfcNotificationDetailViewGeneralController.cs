@@ -85,8 +85,8 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.NotificationView
 
         protected override MvcDetailViewState GetInitialState()
         {
-            // With no focused object the view opens in Preview; with one it opens in Editing.
-            return InputFocusedSelectedObjectsParameter.FocusedObject == null ? MvcDetailViewState.Preview : MvcDetailViewState.Editing;
+            // The view is read-only, so it opens in Preview whether or not an object is focused.
+            return MvcDetailViewState.Preview;
         }
 
         protected override void DoSave(bool continueEdit)
