@@ -197,19 +197,26 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.SubEntityItemCheckListView {
         /// for rows that started mixed.
         /// </summary>
         private void DoCheckClick(IDBfSubEntityItemCheckListMultipleEditView row, IDBfSubEntityItemCheckListMultipleEditView[] selectedRows) {
+            bool? newCheck;
             if (row.Check == null) {
-                row.Check = true;
+                newCheck = true;
             } else {
                 if (row.Check.Value) {
-                    row.Check = false;
+                    newCheck = false;
                 } else {
                     var initial = GetInitialCheck(row);
                     if (initial != null) {
-                        row.Check = true;
+                        newCheck = true;
                     } else {
-                        row.Check = null;
+                        newCheck = null;
                     }
                 }
+            }
+
+            // The focused row and the selected rows take the same new value; the mixed state is
+            // kept only for rows that started mixed.
+            foreach (var r in new[] { row }.Union(selectedRows)) {
+                r.Check = newCheck == null && GetInitialCheck(r) != null ? true : newCheck;
             }
 
             // Tracker changes are reset after each toggle, so a check change is not left as
