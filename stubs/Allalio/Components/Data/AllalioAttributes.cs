@@ -23,7 +23,7 @@ namespace Allalio.Components
 		TextEditor,
 		Combo,
 		DateTime,
-		FolderPath,
+		FilePath,
 		ExpressionEditor,
 		UserLookUpEdit,
 		UserRepositoryItemGeneralLookupValueComboBox

@@ -19,7 +19,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.UserOptions
         /// </summary>
         [AllalioDisplayName("Sound File Path")]        
         [BfdBindingEnabled("IsNotificationSoundEnabled")]
-        [AllalioEditor(AllalioEditorKind.FolderPath)]
+        [AllalioEditor(AllalioEditorKind.FilePath)]
         [AllalioStringSize(4096)]
         string NotificationSoundFilePath { get; set; }
     }
