@@ -508,6 +508,7 @@ namespace Allalio.Bf.ServerManager.DatabaseWizard.Form
                 using (MessagingService.BeginWait("PleaseWaitWhileSearchingDbServers"))
                 {
                     BfcDatabaseServerItem[] databaseServers = null;
+                    Exception enumerationError = null;
 
                     WaitCallback waitCallback = null;
                     using (var resetEvent = new ManualResetEvent(false))
@@ -516,8 +517,18 @@ namespace Allalio.Bf.ServerManager.DatabaseWizard.Form
                         {
                             waitCallback = state =>
                             {
-                                databaseServers = DatabaseServersEnumerator.EnumerateDatabaseServers();
-                                resetEvent.Set();
+                                try
+                                {
+                                    databaseServers = DatabaseServersEnumerator.EnumerateDatabaseServers();
+                                }
+                                catch (Exception ex)
+                                {
+                                    enumerationError = ex;
+                                }
+                                finally
+                                {
+                                    resetEvent.Set();
+                                }
                             };
                         }
                         ThreadPool.QueueUserWorkItem(waitCallback);
@@ -526,8 +537,10 @@ namespace Allalio.Bf.ServerManager.DatabaseWizard.Form
                     }
 
                     // Null only if the worker set nothing; an exception inside the callback
-                    // happens on the pool thread, leaves the event unset and this loop would keep
-                    // pumping.
+                    // is captured on the pool thread, the event is still set and the error is
+                    // shown here.
+                    if (enumerationError != null)
+                        MessagingService.ShowError(enumerationError);
                     if (databaseServers != null)
                         WizardForm.FillDatabaseServersList(databaseServers);
                 }
