@@ -163,14 +163,14 @@ namespace Allalio.Bf.ServerManager.Mvc.Controllers {
 
         [Subscribe(BfcAdminEventKeys.SavingConfigurationChanges)]
         private void DoSavingConfigurationChanges(object sender, CancelEventArgs ea) {
-            // Switching mode is cancelled unless the changes were committed or discarded.
+            // Switching mode is cancelled unless there were no changes or they were committed or discarded.
             ea.Cancel = !Commit("CommitConfirmationOnModeSwitch", true);
         }
 
         /// <summary>
         /// Shows the commit confirmation and, on success, sends the changes to the server. Returns
-        /// true only when the changes were committed or discarded; false when the user cancelled,
-        /// detail view data blocked it, nothing was modified, validation failed or the commit
+        /// true when nothing was modified or the changes were committed or discarded; false when
+        /// the user cancelled, detail view data blocked it, validation failed or the commit
         /// threw.
         /// </summary>
         private bool Commit(string confirmationMessageKey, bool addDiscardOption = false) {
@@ -178,7 +178,7 @@ namespace Allalio.Bf.ServerManager.Mvc.Controllers {
                 return false;
             }
             if (!HasConfigurationsChangings) {
-                return false;
+                return true;
             }
 
             string[] buttons = addDiscardOption
