@@ -133,7 +133,7 @@ namespace AllalioBf.Tests.Client
 			}
 		}
 
-		// Issue 14, archivation rules: the rule ARC1 opens with its Entity offering the entities that can be archived;
+		// Archivation rules: the rule ARC1 opens with its Entity offering the entities that can be archived;
 		// Task is chosen with a filter and saved, and the list shows it.
 		[Fact]
 		public void AnArchivationRuleOffersTheArchivableEntitiesAndIsSaved()

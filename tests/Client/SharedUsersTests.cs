@@ -8,7 +8,7 @@ namespace AllalioBf.Tests.Client
 	{
 		private static int stage;
 
-		// Issue 12, two programs on one data folder: admin's role list is open in the first start; a second start with
+		// Two programs on one data folder: admin's role list is open in the first start; a second start with
 		// /multiple adds the user Jane there; Refresh in the first, still running, then lists Jane too.
 		[Fact]
 		public void AUserAddedInASecondStartIsListedByTheFirstAfterRefresh()
