@@ -152,9 +152,9 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.EntityTemplates
             Connection.WrapSendCommand(Configuration.DatabaseId(), ctx =>
             {
                 ctx.SendSelectData(Guid.Empty, new BfdSelectQuery(Configuration.GetEntityInfo<IDBfEntityTemplate>().RootEntityItemInfo().TableInfo.Name,
-                    new object[] { (Func<IAllalioCriteriaProvider<IDBfEntityTemplate>, object>)ResultDataManagerSource_DataChanging_sourceFilterProvider })
+                    new object[] { (Func<IAllalioCriteriaProvider<IDBfEntityTemplate>, object>)TemplateNameColumn })
                 {
-                    Criteria = (Func<IAllalioCriteriaProvider<IDBfEntityTemplate>, object>)ActionDataManagerTarget_ActionMethod_providingFilterSender
+                    Criteria = (Func<IAllalioCriteriaProvider<IDBfEntityTemplate>, object>)TemplateByIdCriteria
                 }, SetupTemplates);
                 ctx.AddCommand(new BfdCommandGetEntityInfo(id), DoEntityInfo);
             }, false);
@@ -266,12 +266,12 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.EntityTemplates
             TemplateName = i.Table.FirstOrDefault().With(j => j[0] as String);
         }
 
-        DevExpress.Data.Filtering.CriteriaOperator ActionDataManagerTarget_ActionMethod_providingFilterSender(IAllalioCriteriaProvider<IDBfEntityTemplate> i)
+        DevExpress.Data.Filtering.CriteriaOperator TemplateByIdCriteria(IAllalioCriteriaProvider<IDBfEntityTemplate> i)
         {
             return i.Property(j => j.Id).Eq(TemplateId.Value);
         }
 
-        static DevExpress.Data.Filtering.CriteriaOperator ResultDataManagerSource_DataChanging_sourceFilterProvider(IAllalioCriteriaProvider<IDBfEntityTemplate> i)
+        static DevExpress.Data.Filtering.CriteriaOperator TemplateNameColumn(IAllalioCriteriaProvider<IDBfEntityTemplate> i)
         {
             return i.Property(j => j.Name);
         }
