@@ -536,9 +536,8 @@ namespace Allalio.Bf.ServerManager.DatabaseWizard.Form
                             Application.DoEvents();
                     }
 
-                    // Null only if the worker set nothing; an exception inside the callback
-                    // is captured on the pool thread, the event is still set and the error is
-                    // shown here.
+                    // An exception of the enumeration is caught on the pool thread, which still
+                    // sets the event, and is shown here; the list then stays null.
                     if (enumerationError != null)
                         MessagingService.ShowError(enumerationError);
                     if (databaseServers != null)
