@@ -104,7 +104,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
                     // a row that is not a base entity item never gets it.
                     if ((DetailView.DataRow as IBfBaseEntityItem).With(i => i.EditPriority <= 100))
                     {
-                        AddSuffix(ea, 195, "[{0}]".FormatEx(modeLockedString));
+                        AddSuffix(ea, BfcViewSufixes.ENTITY_LOCK, "[{0}]".FormatEx(modeLockedString));
                     }
                 }
 
@@ -122,7 +122,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
                     var template = ((AllalioBaseDataObject)(object)DetailView.DataRow).Get<AllalioLookupValue>(pTemplate);
                     if (!template.IsEmpty)
                     {
-                        AddSuffix(ea, 210, GetString("STR_TemplateDVCaption").FormatEx(template));
+                        AddSuffix(ea, BfcViewSufixes.ENTITY_TEMPLATE, GetString("STR_TemplateDVCaption").FormatEx(template));
                     }
                 }
 
@@ -132,7 +132,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
                     // archived.
                     if (DetailViewGeneralEntityItemController.With(i => i.EntityItemInfos.FirstOrDefault().Archive) && cfgEntityItemInfo.IsRoot())
                     {
-                        AddSuffix(ea, 200, GetString("STR_Archived"));
+                        AddSuffix(ea, BfcViewSufixes.ENTITY_ARCHIVED, GetString("STR_Archived"));
                     }
                 }
 

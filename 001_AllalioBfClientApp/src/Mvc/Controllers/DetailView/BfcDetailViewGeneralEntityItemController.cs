@@ -302,13 +302,13 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.DetailView
 					var suffix = "[{0}]".FormatEx(mode);
 					if (View.IsMainView())
 					{
-						// Key 190 fixes the suffix's slot among the caption suffixes. It goes on
+						// The key fixes the suffix's slot among the caption suffixes. It goes on
 						// the view caption in the main view and on the template caption elsewhere.
-						ea.ViewCaptionSufixes[190] = suffix;
+						ea.ViewCaptionSufixes[BfcViewSufixes.ENTITY_EDITMODE] = suffix;
 					}
 					else
 					{
-						ea.TemplateCaptionSufixes[190] = suffix;
+						ea.TemplateCaptionSufixes[BfcViewSufixes.ENTITY_EDITMODE] = suffix;
 					}
 				}
 			}

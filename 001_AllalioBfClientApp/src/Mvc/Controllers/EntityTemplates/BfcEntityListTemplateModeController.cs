@@ -234,7 +234,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.EntityTemplates
             ea.HandledViewCaption = true;
 
             // Key 210 sets where this suffix sorts among other caption suffixes.
-            ea.ViewCaptionSufixes[210] = GetString("STR_Template").FormatEx(TemplateName);
+            ea.ViewCaptionSufixes[BfcViewSufixes.ENTITY_TEMPLATE] = GetString("STR_Template").FormatEx(TemplateName);
         }
 
         [Subscribe(MvcEventKeys.View_Mvc_Controllers_BfcEntityViewPermissionController_SetupEntityViewPermissionFlags)]
