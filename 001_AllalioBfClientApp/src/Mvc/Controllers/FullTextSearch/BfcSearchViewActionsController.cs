@@ -68,9 +68,9 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers.FullTextSearch
       // is disabled.
       if (!CanGetMoreResults) return;
 
-      // Each request raises the wanted result count by 30 and reloads the view. For example, 30
+      // Each request raises the wanted result count by a fetch (30) and reloads the view. For example, 30
       // becomes 60.
-      ViewUpdatingStrategy.Update(View, () => { SearchViewParameters.CurrentResultsCount += 30; });
+      ViewUpdatingStrategy.Update(View, () => { SearchViewParameters.CurrentResultsCount += BfcSearchViewDataSourceController.INT_FetchSize; });
     }
     #endregion
 
