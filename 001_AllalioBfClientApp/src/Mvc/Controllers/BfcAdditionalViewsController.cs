@@ -21,7 +21,7 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
 
     bool CheckEntityItemViewPermissions(ICfgView view)
     {
-      return view.IsEntityItemDefined() || true;
+      return view.IsAllowShowView(Connection);
     }
 
     public bool IsAllowView(ICfgAdditionalViewInfo additionalViewInfo)
