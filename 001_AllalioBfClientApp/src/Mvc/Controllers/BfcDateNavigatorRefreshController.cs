@@ -138,11 +138,11 @@ namespace Allalio.Bf.Client.App.Mvc.Controllers
 
             var entityItemState = ((IMvcBaseView)View).OwnerView.EntityItemState();
 
-            // Items in history are limited to originals; in any other known state originals are
+            // The Original state is limited to originals; in any other known state originals are
             // excluded. With no state the filter is not narrowed.
             if (entityItemState != null)
             {
-                if (entityItemState == BfdEntityItemState.InHistory)
+                if (entityItemState == BfdEntityItemState.Original)
                     criteria &= Criteria.Build<IBfBaseEntityItem>(i => i.IsOriginal());
                 else
                     criteria &= new BinaryOperator("IsOriginal", false);
