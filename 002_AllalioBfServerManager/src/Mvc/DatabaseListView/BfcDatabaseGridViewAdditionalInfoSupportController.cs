@@ -12,6 +12,7 @@ namespace Allalio.Bf.ServerManager.Mvc.DatabaseListView {
     using Allalio.Bf.Client.Mvc.Services;
     using Allalio.Bf.Client.Mvc.Views;
     using Allalio.Bf.Client.Mvc.Views.GridView;
+    using Allalio.Bf.Client.Mvc.Views.DetailView;
     using Allalio.Bf.Dtl.BasicTypes;
     using Allalio.Bf.Configuration;
     using Allalio.Components;
@@ -171,8 +172,8 @@ namespace Allalio.Bf.ServerManager.Mvc.DatabaseListView {
             IMvcDetailViewCaptionInfo info = View.Template.Services.Service<IMvcDetailViewCaptionInfo>();
             // The caption is shown only in read-only mode; if the row is not a base database data
             // object, With gives false and the caption stays hidden.
-            info.CaptionVisible = (DataRow as BfcBaseDatabaseViewDataObject).With(i => i.ReadOnlyMode);
-            if ((DataRow as BfcBaseDatabaseViewDataObject).With(i => i.ReadOnlyMode)) {
+            info.CaptionVisible = (((IMvcDetailView)View).DataRow as BfcBaseDatabaseViewDataObject).With(i => i.ReadOnlyMode);
+            if ((((IMvcDetailView)View).DataRow as BfcBaseDatabaseViewDataObject).With(i => i.ReadOnlyMode)) {
                 info.Caption = GetString("SomeDatabasePropertiesHaveReadOnlyState");
             }
         }
