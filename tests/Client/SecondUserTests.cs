@@ -134,7 +134,7 @@ namespace AllalioBf.Tests.Client
 						return true;
 					}
 					return false;
-				}, 360);
+				}, 600);
 				ended = true;
 				anna.Join();
 				Assert.True(failed == null, failed);

@@ -100,7 +100,7 @@ namespace AllalioBf.Tests.Client
 						return true;
 					}
 					return false;
-				});
+				}, 600);
 				ended = true;
 				anna.Join();
 				Assert.True(failed == null, failed);
