@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 namespace AllalioBf.Tests
@@ -344,6 +346,51 @@ namespace AllalioBf.Tests
 			watchdog.Start();
 		}
 
+		/// <summary>Destroys the top-level windows an ended program leaves in its loaded domain (popups and menus never shown,
+		/// hidden forms): left to the display, they made every later search of its windows slower.</summary>
+		private void DestroyWindows()
+		{
+			domain.DoCallBack(RecordClient);
+			var client = (long)domain.GetData("client");
+			var display = client == 0 ? IntPtr.Zero : XOpenDisplay(IntPtr.Zero);
+			if (display == IntPtr.Zero)
+				return;
+			IntPtr root, parent, children;
+			int count;
+			XQueryTree(display, XDefaultRootWindow(display), out root, out parent, out children, out count);
+			for (var i = 0; i < count; i++)
+				// the X server gives each connection (each program's domain) its own range of window ids
+				if (Marshal.ReadInt64(children, i * 8) >> 21 == client)
+					XDestroyWindow(display, Marshal.ReadIntPtr(children, i * 8));
+			if (children != IntPtr.Zero)
+				XFree(children);
+			XCloseDisplay(display);
+		}
+
+		private static void RecordClient()
+		{
+			var fosterParent = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUIX11").GetField("FosterParent", BindingFlags.Static | BindingFlags.NonPublic);
+			AppDomain.CurrentDomain.SetData("client", ((IntPtr)fosterParent.GetValue(null)).ToInt64() >> 21);
+		}
+
+		[DllImport("libX11")]
+		private static extern IntPtr XOpenDisplay(IntPtr name);
+
+		[DllImport("libX11")]
+		private static extern IntPtr XDefaultRootWindow(IntPtr display);
+
+		[DllImport("libX11")]
+		private static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
+
+		[DllImport("libX11")]
+		private static extern int XDestroyWindow(IntPtr display, IntPtr window);
+
+		[DllImport("libX11")]
+		private static extern int XFree(IntPtr data);
+
+		[DllImport("libX11")]
+		private static extern int XCloseDisplay(IntPtr display);
+
 		public void Dispose()
 		{
 			Environment.CurrentDirectory = directory;
@@ -353,6 +400,7 @@ namespace AllalioBf.Tests
 			// thread ends instead of taking the next program's urls.
 			using (var pipe = new System.IO.Pipes.NamedPipeClientStream(".", Allalio.Bf.Client.App.UrlHandlers.BfcUrlPrtocolServer.PipeName, System.IO.Pipes.PipeDirection.Out))
 				try { pipe.Connect(100); } catch (TimeoutException) { } catch (IOException) { }
+			DestroyWindows();
 			try
 			{
 				// a restart's folders belong to the first run
